@@ -1,0 +1,17 @@
+namespace Flux;
+
+class WristSimControl
+{
+}
+
+class WristSimContext
+{
+}
+
+class WristSimRun
+{
+}
+
+class WristSimSubRun
+{
+}

@@ -1,0 +1,138 @@
+using System;
+using System.Linq;
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows.Controls;
+using System.Reflection;
+using System.Windows;
+
+namespace Flux
+{
+// a list of things to choose from
+
+//----------------------------------------------------------------------
+
+public class GChoiceItem
+	{
+	public string Text;
+	public object Value;
+	public bool Enabled;
+	public object Tooltip;
+
+	public GChoiceItem(object text, object value, bool enabled, object tooltip = null)
+		{
+		Text = MiscExtensions.XL(text ?? value);
+		Value = value;
+		Enabled = enabled;
+
+		// textual tips need translating
+		if(tooltip != null && !(tooltip is FrameworkElement || tooltip is Delegate))
+			tooltip = MiscExtensions.XL(tooltip);
+
+		Tooltip = tooltip;		// possibly an action to be called for dynamically creating the tooltip
+		}
+
+	public GChoiceItem(object value, bool enabled, object tooltip = null) : this(value, value, enabled, tooltip)
+		{}
+
+	public GChoiceItem(object value ) : this(value, true, value.XL())
+		{}
+
+	public override string ToString()
+		{
+		return Text;
+		}
+	}
+
+
+
+//----------------------------------------------------------------------
+
+public class GChoices : GElement
+	{
+	string mChoicesField;
+	public bool NoLabel;
+	public bool WideCombo;
+	public bool BoldLabel;
+
+	// the passed field should be an enumerated type, the normal kind would be used to make a set
+	// of combobox choices
+
+	public GChoices(string name, EGTag tag, object target, string field, string choicesField) : base(name, tag, target, field)
+		{
+		mChoicesField = choicesField;
+		}
+
+	public GChoices(EGTag tag, object target, string field, string choicesField = null) : base(tag, target, field)
+		{
+		mChoicesField = choicesField;
+		}
+
+	// ctor for gang
+
+	public GChoices(GChoices[] gang) : base(gang)
+		{
+		WideCombo = gang[0].WideCombo;
+		}
+
+	public IList Choices
+		{
+		get
+			{
+			if(Gang != null)
+				return ((GChoices) Gang[0]).Choices;
+
+			if(mChoicesField == null)
+				{
+				List<GChoiceItem> strings = new List<GChoiceItem>();
+				foreach(object e in Enum.GetValues(Value.GetType()))
+					if(!e.ToString().StartsWith("_"))
+						strings.Add( new GChoiceItem( e.XL(), e, true, (e as Enum)?.TT()));
+
+				return strings;
+				}
+
+			return BA.GetField(Target, mChoicesField) as IList;
+			}
+		}
+	}
+
+
+
+//----------------------------------------------------------------------
+
+public class GTabs : GElement
+	{
+	string mChoicesField;
+	public bool NoLabel;
+
+	public GTabs(EGTag tag, object target, string field, string choicesField) : base(tag, target, field)
+		{
+		mChoicesField = choicesField;
+		}
+
+	public int Index
+		{
+		get
+			{
+			if(Choices is IList<GChoiceItem> choices)
+				return choices.IndexOf( a => Equals(a.Value, Value));
+
+			throw new NotSupportedException();
+			}
+		set
+			{
+			if(Choices is IList<GChoiceItem> choices)
+				Value = choices[value].Value;
+			}
+		}
+
+	public IList Choices
+		{
+		get
+			{
+			return BA.GetField(Target, mChoicesField) as IList;
+			}
+		}
+	}
+}
