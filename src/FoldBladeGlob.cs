@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.IO.Compression;
 using System.Xml.Serialization;
-using BendInst;
 using Flux.Internal;
-using Flux.IO;
 namespace Flux
 {
 //=================================================================================================

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.Immutable;
-using BendInst;
-using Flux.IO;
 using Flux.Internal;
 
 namespace Flux

@@ -7,7 +7,6 @@ namespace
 Flux
 {
 
-using WPF;
 
 public partial class MsgBox
 	{

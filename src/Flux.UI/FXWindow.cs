@@ -37,6 +37,9 @@ public enum			EFlag											: int
 					NoCloseBtn		  =1<<17,
 					DefaultWin		  =(CloseOnEsc | PosMemo | SizeMemo | Resizeable | Translucent),
 					DefaultDlg		  =(CloseOnEsc | PosMemo | SizeMemo | Resizeable),
+					Size			  =(PosMemo | SizeMemo | Resizeable),					//Older names: a sizeable window that
+					NeedResult		  =Modal,												//remembers its place, a dialog whose
+					SimpleResult	  =(OKButton | CancelButton),							//result is awaited, OK and Cancel.
 					}
 
 			protected Menu						Menu							{get;private set;}

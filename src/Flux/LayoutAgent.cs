@@ -5,14 +5,15 @@ using System.Collections.Generic;
 namespace Flux;
 
 class LayoutAgent : ISheafEditFilter, ISheafEditListener {
-	readonly Layout mLayout;
+	Layout mLayout;
 	Measure2D mMeasure;
 
 	public LayoutAgent(Layout lay) => mLayout = lay;
 
 	public Layout Layout { get => mLayout; }
 
-	public Scene Activate(Func<VModel, VModel> makeWrapperVM) {
+	public Scene Activate(Func<VModel, VModel> makeWrapperVM, Layout lay) {
+		mLayout = lay ?? mLayout;
 		Size2 sheetSize = mLayout.SheetSize;
 		Bound2 bound = new(0, 0, sheetSize.X, sheetSize.Y);
 		LayoutShellVM vm = new(mLayout);
@@ -182,6 +183,13 @@ class LayoutAgent : ISheafEditFilter, ISheafEditListener {
 			}
 		}
 		return false;
+	}
+
+	/// <summary>Select all picks every placement; other edit commands are not the layout's</summary>
+	public bool HandleEditCmd(EEditCmd cmd, bool execute) {
+		if (cmd != EEditCmd.SelectAll) return false;
+		if (execute) HandleCmd(ECmd.SelectAll, null);
+		return true;
 	}
 
 	public bool HandleKey(System.Windows.Input.Key key) {

@@ -12,7 +12,7 @@ class TransferAgent : PartEditAgent {
 		mCell = (mTech = mPart.TransferTech).Cell;
 	}
 
-	public override void SwitchMachine() {
+	public void SwitchMachine() {
 		TransferCell[] cells = TransferCell.All;
 		if (cells.Length > 1) {
 			int newIdx = UI.PickOne(cells.Select(a => a.Name), cells.IndexOf(mTech.Cell), true);

@@ -1,4 +1,3 @@
-using BA = Flux.BasicAppearance;
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
@@ -320,13 +319,13 @@ namespace Flux
           cell.ToolTip = "?";
           cell.ToolTipOpening += OnCmdTooltipOpening;
 
-          var image = sCmdImages[cmd].GetUIIcon(32).ToImage(28);
+          var image = sCmdImages.GetValueOrDefault(cmd, "blank").GetUIIcon(32).ToImage(28);
           if(!need_flip)
             image.HorizontalAlignment = HorizontalAlignment.Left;
           if((mSpringLoadedMode != ECmd.None ? cmd == mSpringLoadedMode : cmd == mSelectedCmd))
           {
             var p = new Canvas { Width = need_flip ? 28 : 32, Height = 28 };
-            var backLight = sCmdImages[cmd].GetUIIcon(
+            var backLight = sCmdImages.GetValueOrDefault(cmd, "blank").GetUIIcon(
               size: 32,
               style: UI.EIconStyle.AlphaMask
             ).ToImage(28);

@@ -1,4 +1,3 @@
-using BA = Flux.BasicAppearance;
 using System.Windows;
 using System.Windows.Media.Effects;
 using System.Windows.Controls;

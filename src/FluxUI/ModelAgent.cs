@@ -1,5 +1,4 @@
 using System.Linq;
-using Base;
 using Geo;
 using Geo3D;
 using System.Windows.Input;

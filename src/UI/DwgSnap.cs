@@ -61,7 +61,7 @@ namespace Flux
 
       public Segment? Segment {
          get {
-            return mSegClose < 0 || mSegClose > mSegs.Count ? null : (Segment?)mSegs[mSegClose];
+            return mSegClose < 0 || mSegClose >= mSegs.Count ? null : (Segment?)mSegs[mSegClose];
          }
       }
 
@@ -88,9 +88,9 @@ namespace Flux
          return Compute( pt, FX.PickBoxF );
       }
 
-      public Point2 Compute( Point2 pt, double pickBoxF )
+      public Point2 Compute( Point2 ptIn, double pickBoxF )
       {
-         mPtIn         = pt;
+         mPtIn         = ptIn;
          mPick         = pickBoxF;
          mPickSq       = mPick * mPick;
 
@@ -101,7 +101,7 @@ namespace Flux
 
          mDistSq = mDistSqOn = mPickSq;  
          mSnap         = ESnap.None;
-         mPtSnap       = pt;
+         mPtSnap       = ptIn;
 
          mUsedCons1 = mUsedCons2 = -1;
          mSegClose = -1;

@@ -57,6 +57,8 @@ namespace Flux
 
       protected abstract void DrawMore();
 
+      protected const double D90 = Math.PI / 2;
+
       // ReSharper disable once InconsistentNaming
       protected bool NoSnaps 
       {

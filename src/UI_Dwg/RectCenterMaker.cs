@@ -1,5 +1,4 @@
 namespace Flux;
-using UITx.Panels;
 
 using static UIModeName;
 

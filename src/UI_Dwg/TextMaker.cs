@@ -1,7 +1,5 @@
 namespace Flux;
 using System.Linq;
-using UITx.Panels;
-using UITx.Widgets;
 
 using static UIModeName;
 

@@ -21,7 +21,7 @@ namespace Flux
 
 		void InIt()
 		{
-			this.TranslateCtrls("LaserPageView");
+			UI.TranslateCtrls(this, "LaserPageView");
 			cCutCondsTab.Header = 6041.XL();
 			cPierceCondsTab.Header = 6042.XL();
 			cMaterial.Text = Page.Material;

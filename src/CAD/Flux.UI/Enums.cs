@@ -78,6 +78,9 @@ public enum EMode
    DCallout = 63,
    DSegment = 64,
    DSmart = 65,
+   None = SP,
+   CoordSys = NL,
+   DRadiusCenter = DInRadius,
    }
 
 enum ESnap
@@ -97,6 +100,8 @@ enum ESnap
    Corner = 12,
    Construction = 13,
    IntersectCons = 14,
+   Nil = None,
+   Off = None,
    }
 
 enum EWidgetInput
@@ -107,4 +112,6 @@ enum EWidgetInput
    Text = 3,
    Button = 4,
    Checkbox = 5,
+   Distance = Default,
+   Normal = Default,
    }

@@ -1275,6 +1275,36 @@ namespace Flux
 		Right1						= 1057,
 		ImportBTD					= 1058,
 		ExportBTD					= 1059,
-		UnskipAllForBending			= 1060
+		UnskipAllForBending			= 1060,
+		TableKind					= 1061,
+		[Degree]
+		FeedAngle					= 1062,
+		BGPullback1A				= 1063,
+		Unteach						= 1064,
+		[Length]
+		NTriPlines					= 1065,
+		NStep						= 1066,
+		Identify					= 1067,
+		FGLeftX						= 1068,
+		DefineSequence				= 1069,
+		DefineRotOrder				= 1070,
+		AutoComputeOn				= 1071,
+		// Names of other generations for the same tags
+		RAdvanced					= Advanced,
+		StraightSegment				= LineSegment,
+		CurvedSegment				= ArcSegment,
+		StraightLine				= Line,
+		CurvedLine					= Arc,
+		OpenLine					= OpenPline,
+		ClosedLine					= ClosedPline,
+		Recenter					= Recenter1,
+		EditHeightTaller			= TallerTool,
+		EditHeightShorter			= ShorterTool,
+		EditWiderVDie				= WiderDie,
+		EditNarrowerVDie			= NarrowerDie,
 	}
+
+	/// <summary>Older name of EGTag: three panels still say `using EGTag = Flux.EElem;`, an alias that the type
+	/// EGTag above shadows inside namespace Flux, so it needs only to name a type.</summary>
+	public enum EElem { }
 }

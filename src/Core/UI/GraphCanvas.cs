@@ -7,6 +7,7 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
+using Path = System.Windows.Shapes.Path;
 
 namespace Flux
 {	public class GraphCanvas : UserControl

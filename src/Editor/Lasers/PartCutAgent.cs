@@ -9,6 +9,7 @@ namespace Flux
     internal class PartCutAgent : PartEditAgent
     {
         FlatTech mTech;
+        readonly CutAgent mAgentImp;
         public PartCutAgent(PartEditor pe) : base(pe)
         {
             mTech = mPart.CutTech;

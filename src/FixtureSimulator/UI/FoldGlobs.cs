@@ -8,7 +8,7 @@ using Dan4 = System.Windows.Media.Media3D;
 using static Flux.Def;
 using static Flux.Def.EDimension;
 using static Flux.Prefs.EPref;
-using static Geo;
+using static Flux.Geo;
 
 namespace Flux
 {

@@ -173,7 +173,7 @@ public abstract class FTable : UserControl
 		object[] colTooltip = ColTooltip;
 
 		// Row indicator
-		var marker = UI.GetUIIcon("row-marker", 12, UI.EIconStyle.Normal).ToImage(0, 0);
+		var marker = UI.GetUIIcon("row-marker", 12, UI.EIconStyle.Normal).ToImage();
 		marker.VerticalAlignment = VerticalAlignment.Center;
 		marker.HorizontalAlignment = HorizontalAlignment.Center;
 		Panel.SetZIndex(marker, 10);
@@ -205,7 +205,7 @@ public abstract class FTable : UserControl
 				Child = new TextBlock {
 					TextAlignment = TextAlignment.Center,
 					Margin = Geo.Thk(4 + extraPadding, 0, extraPadding, 0),
-					Padding = Geo.Thk(),
+					Padding = Geo.Thk(0),
 					Text = ColName[c],
 					VerticalAlignment = VerticalAlignment.Center,
 				},
@@ -545,7 +545,7 @@ public abstract class FTable : UserControl
 				Text = text.ToString(),
 				Background = Brushes.Transparent,
 				Margin = Geo.Thk(2, 0, 2, 0),
-				BorderThickness = Geo.Thk(),
+				BorderThickness = Geo.Thk(0),
 				Tag = Tuple.Create(row, col),
 				AcceptsReturn = false,
 				AcceptsTab = false,

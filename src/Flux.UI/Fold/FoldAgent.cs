@@ -1,3 +1,5 @@
+using System.Windows.Input;
+
 namespace Flux;
 
 internal class FoldAgent : PartEditAgent

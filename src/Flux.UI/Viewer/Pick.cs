@@ -1,4 +1,3 @@
-using Flux.V;
 using System;
 
 namespace Flux

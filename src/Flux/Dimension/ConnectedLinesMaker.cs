@@ -129,7 +129,7 @@ class ConnectedLinesMaker : DwgWidget
          this.mSlope = double.NaN;
          this.mSeg = null;
 
-         this.Undo.Mark(this.Mode.XL());
+         Undo.Mark(this.Mode.XL());
       }
 
       this.Panel.Phase = this.mLast.IsNil ? 0 : this.mSlope.IsNaN() ? 1 : 2;

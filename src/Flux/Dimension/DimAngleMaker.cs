@@ -31,7 +31,7 @@ class DimAngleMaker : DimensionMaker
       if (phase == 3)
       {
          var linear = this.mS1 == null || this.mS2 == null;
-         var p3 = this.Snapped(this.GLMouse.Pos2D);
+         var p3 = this.Snapped(GLMouse.Pos2D);
          Point2 pc = default;
          Point2 p1, p2;
          var p4 = Point2.Nil;
@@ -193,12 +193,12 @@ class DimAngleMaker : DimensionMaker
             if (this.mS1 != null && this.mS2 != null)
             {
                ++this.Phase;
-               this.miDefault = this.UI.CtrlPressed;
+               this.miDefault = UI.CtrlPressed;
             }
          }
          else if (phase == 2)
          {
-            this.miDefault = this.UI.CtrlPressed;
+            this.miDefault = UI.CtrlPressed;
          }
 
          if (this.miDefault)

@@ -20,8 +20,8 @@ class DimArcMaker : DimensionMaker
       }
 
       var s = this.mSeg.Value;
-      var kind = this.UI.CtrlPressed ? E2DimRad.EKind.Diameter : E2DimRad.EKind.Radius;
-      var rdim = new E2DimRad(s.Center, s.Radius, this.GLMouse.Pos2D, kind, this.Text, this.iCenterPoint);
+      var kind = UI.CtrlPressed ? E2DimRad.EKind.Diameter : E2DimRad.EKind.Radius;
+      var rdim = new E2DimRad(s.Center, s.Radius, GLMouse.Pos2D, kind, this.Text, this.iCenterPoint);
 
       rdim.SetDwg(this.Dwg);
       return rdim;

@@ -15,7 +15,7 @@ class DimOrdHorzMaker : DimensionMaker
       var pt1 = this.P1;
       E2DimOrd dim;
 
-      if (!this.UI.CtrlPressed)
+      if (!UI.CtrlPressed)
       {
          pt1 = pt1.RadialMove(ds.DimExtend + ds.DimOffset, Math.PI/2);
       }
@@ -48,7 +48,7 @@ class DimOrdVertMaker : DimensionMaker
          var pt1 = this.P1;
          E2DimOrd dim;
 
-         if (!this.UI.CtrlPressed)
+         if (!UI.CtrlPressed)
          {
             pt1 = pt1.RadialMove(ds.DimExtend + ds.DimOffset, 0);
          }

@@ -9,7 +9,7 @@ class DimSegmentMaker : DimensionMaker
    public DimSegmentMaker(Drawing2 dwg) : base(dwg, EMode.DSegment, 2, 3585, 3587) => this.CtrlClickFinish = true;
    protected override void Completed()
    {
-      if (this.UI.CtrlPressed || this.UI.ShiftPressed)
+      if (UI.CtrlPressed || UI.ShiftPressed)
       {
          if (this.Snap.Entity is not E2Pline pe)
          {
@@ -22,7 +22,7 @@ class DimSegmentMaker : DimensionMaker
 
          this.mLeft = this.mSeg.Value.GetLie(this.P0) > 0.5;
 
-         if (this.UI.CtrlPressed)
+         if (UI.CtrlPressed)
          {
             this.mDist = ext + off;
 
@@ -80,7 +80,7 @@ class DimSegmentMaker : DimensionMaker
             {
                this.RejectClick = true;
             }
-            else if (this.UI.ShiftPressed)
+            else if (UI.ShiftPressed)
             {
                ++this.Phase;
             }

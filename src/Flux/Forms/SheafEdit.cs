@@ -857,7 +857,7 @@ namespace Flux
 
 		private static Button MakeImgButton(string icon, short size, Action onclick, int tooltip, VerticalAlignment? align = null)
 		{
-			Image img = UI.GetUIIcon(icon, size, UI.EIconStyle.Normal).ToImage(0, 0);
+			Image img = UI.GetUIIcon(icon, size, UI.EIconStyle.Normal).ToImage();
 			Button button = new() { BorderThickness = Geo.Thk(0), Content = img };
 			button.Click += (_, _) => onclick();
 			button.SetTooltip(tooltip);

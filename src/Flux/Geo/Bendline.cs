@@ -124,7 +124,7 @@ sealed class BendlineMaker : DwgWidget
          case 0:
             {
                // Transfer bend from existing pline segment:
-               if (this.UI.CtrlPressed)
+               if (UI.CtrlPressed)
                {
                   if (FX.BoostSession)
                   {

@@ -11,9 +11,9 @@ sealed class Circle2PMaker : Curve2PMaker
    {
       if (phase == 1)
       {
-         if (!this.UI.CtrlPressed)
+         if (!UI.CtrlPressed)
          {
-            this.CCW = !this.UI.ShiftPressed;
+            this.CCW = !UI.ShiftPressed;
             this.Minor = this.Arg[0] >= 0;
          }
 

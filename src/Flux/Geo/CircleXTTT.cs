@@ -35,7 +35,7 @@ sealed class CircleTTTMaker(Drawing2 dwg) : OnePlineMaker(dwg, EMode.Circle3T, 3
 
       if (click)
       {
-         this.RejectClick = phase == 0 ? seg == null : seg == null && !this.UI.CtrlPressed;
+         this.RejectClick = phase == 0 ? seg == null : seg == null && !UI.CtrlPressed;
       }
 
       switch (phase)
@@ -51,7 +51,7 @@ sealed class CircleTTTMaker(Drawing2 dwg) : OnePlineMaker(dwg, EMode.Circle3T, 3
          case 1:
             if (click && !this.RejectClick)
             {
-               if (this.UI.CtrlPressed)
+               if (UI.CtrlPressed)
                {
                   this.mSegs[1] = Pline.MakeCircle(this.P1, 0).Segs[0];
                   this.miPassThruFeedbackDrawn = Lux.UIScene != null;
@@ -65,7 +65,7 @@ sealed class CircleTTTMaker(Drawing2 dwg) : OnePlineMaker(dwg, EMode.Circle3T, 3
             break;
 
          case 2:
-            this.mSegs[2] = this.UI.CtrlPressed ? Pline.MakeCircle(this.P2, 0).Segs[0] : seg;
+            this.mSegs[2] = UI.CtrlPressed ? Pline.MakeCircle(this.P2, 0).Segs[0] : seg;
             break;
       }
    }

@@ -28,7 +28,7 @@ sealed class CircleTTRMaker : OnePlineMaker
       {
          var r = this.Arg[0];
          var c =
-            this.UI.CtrlPressed ? Geo.GetTRCircle(s0, this.P0, this.P1, r) :
+            UI.CtrlPressed ? Geo.GetTRCircle(s0, this.P0, this.P1, r) :
             this.mSegs[1] is Segment s1 ? Geo.GetTTRCircle(s0, s1, this.P0, this.P1, r) : Point2.Nil;
 
          if (!c.IsNil)
@@ -46,14 +46,14 @@ sealed class CircleTTRMaker : OnePlineMaker
 
       if (click)
       {
-         this.RejectClick = phase == 0 ? seg == null : seg == null && !this.UI.CtrlPressed;
+         this.RejectClick = phase == 0 ? seg == null : seg == null && !UI.CtrlPressed;
       }
       if (phase == 0 && click && !this.RejectClick)
       {
          this.mSegs.Clear();
          this.mSegs[0] = seg;
       }
-      else if (!this.UI.CtrlPressed)
+      else if (!UI.CtrlPressed)
       {
          this.mSegs[1] = seg;
       }

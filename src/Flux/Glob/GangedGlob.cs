@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Lux;
-using Flux.MC;
 namespace Flux;
 
 public class GangedGlob(IEnumerable<Glob> globs) :CompositeGlob(globs) {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Flux.MC;
 using Flux.OpenGL;
 using Lux;
 namespace Flux;
@@ -10,6 +9,7 @@ namespace Flux;
 public sealed class GlobAttribute:Attribute {
   public bool Draw,RedrawOnZoom;
   public EMouse Mouse;
+  public GlobAttribute(bool draw=false,bool redrawOnZoom=false,EMouse overrides=0) { Draw=draw; RedrawOnZoom=redrawOnZoom; Mouse=overrides; }
 }
 public class GlobActors:VModel {
   public static GlobActors It=>sIt??=new();

@@ -9,7 +9,7 @@ internal class GlobDlg:FXWindow {
     Init(null,EFlag.Resizeable | EFlag.SizeToContent | EFlag.CloseOnEsc | EFlag.Modal | EFlag.NoCloseBtn,null,null);
     AddTitle(caption);
     Panel.Add(new PanelMaker(glob).Make(true),Dock.Top);
-    CloseOnClickOutside();
+    this.CloseOnClickOutside();
   }
   void AddTitle(string caption) {
     var row=new DockPanel() { Background=Theme.TabBgrd.ToBrush() };

@@ -4,7 +4,6 @@ using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Controls;
 using Lux;
-using Flux.MC;
 namespace Flux;
 
 [PStatic] public class GlobHost:Window {
@@ -62,7 +61,7 @@ namespace Flux;
   public static void SetRange(EGTag tag,double min,double max) => sMaker?.SetRange(tag,min,max);
   public static void ChoicesChanged(EGTag tag) => sMaker?.ChoicesChanged(tag);
   public static void LockUpdates(EGTag tag) => sMaker?.LockUpdates(tag);
-  public static void ShowPrompt(string message) {
+  public static void ShowPrompt(string message=null) {
     if(sMaker==null || sHost==null) return;
     sHost.SetPrompt(message);
   }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Base;
 using Geo;
 using Geo3D;
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using static Flux.Root;
 
 internal abstract class TrimExtendBase : DwgWidget
 {

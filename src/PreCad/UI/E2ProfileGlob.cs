@@ -11,9 +11,6 @@ using static System.Math;
 
 using static Flux.Theme;
 using static Flux.Hub;
-using static Flux.Glob.EGKind;
-using static Flux.Glob.ESubKind;
-using static Flux.Glob.EPropUse;
 using static Flux.Lux;
 
 namespace Flux

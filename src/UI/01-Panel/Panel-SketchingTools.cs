@@ -147,7 +147,7 @@ namespace Flux
 					Padding = Geo.Thk(4, 12, 4, 4),
 				};
 
-				Init(Title: 605.XL(), Flags: EFlag.PosMemo | EFlag.SizeMemo | EFlag.Resizeable | EFlag.SizeToContent | EFlag.CloseOnEsc | EFlag.Modal);
+				Init(605.XL(), EFlag.PosMemo | EFlag.SizeMemo | EFlag.Resizeable | EFlag.SizeToContent | EFlag.CloseOnEsc | EFlag.Modal);
 
 				var fopts = Fonts.SystemFontFamilies.OrderBy(a => a.ToString()).ToArray();
 				mFont.ItemsSource = fopts;

@@ -104,16 +104,16 @@ namespace Flux
     internal static event EventHandler ToolTipGlobChanged;
 
     #region Creating elements
-    protected GButton Button(EGTag tag, System.Action action, int tooltip = 0, bool disabled = false, bool rightHalf = false)
+    protected GButton Button(EGTag tag, System.Action action, int tooltip = 0, bool disabled = false, bool rightHalf = false, bool selectAfter = true)
       {
-      var e = new GButton(tag, action) { ToolTip = tooltip, Disabled = disabled, RightHalf=rightHalf };
+      var e = new GButton(tag, action) { ToolTip = tooltip, Disabled = disabled, RightHalf=rightHalf, SelectAfter = selectAfter };
       TempSet.Add(e);
       return e;
       }
 
-    protected void Button(EGTag tag, System.Action action, object tooltip)
+    protected void Button(EGTag tag, System.Action action, object tooltip, bool disabled = false, bool rightHalf = false)
       {
-      TempSet.Add(new GButton(tag, action) { ToolTip = tooltip });
+      TempSet.Add(new GButton(tag, action) { ToolTip = tooltip, Disabled = disabled, RightHalf = rightHalf });
       }
 
     protected void Button(string name, System.Action action)
@@ -122,9 +122,9 @@ namespace Flux
         TempSet.Add(new GButton(name, action) { Developer = true });
       }
 
-    protected GCheckBox CheckBox(EGTag tag, string field, int tooltip = 0, object target = null)
+    protected GCheckBox CheckBox(EGTag tag, string field, int tip = 0, object target = null)
       {
-      var e = new GCheckBox(tag, target ?? this, field) { ToolTip = tooltip };
+      var e = new GCheckBox(tag, target ?? this, field) { ToolTip = tip };
       TempSet.Add(e);
       return e;
       }
@@ -139,9 +139,14 @@ namespace Flux
       TempSet.Add(new GCheckBox(tag.XL(), value, setter));
       }
 
-    protected GChoices Choices(EGTag tag, string field, string choices, bool wide = false, bool disabled = false, int tooltip = 0, bool boldLabel = false)
+    // exp: the combo spans the panel under its label; row: text number of the label; reborder: the panel is rebuilt after a change
+    protected GChoices Choices(EGTag tag, string nameVar, string optVar, bool exp = false, bool disabled = false, int tooltip = 0, bool boldLabel = false,
+      bool searchable = false, bool boldValue = false, int row = 0, bool reborder = false)
       {
-      var e = new GChoices(tag, this, field, choices) { WideCombo = wide, Disabled = disabled, ToolTip = tooltip, BoldLabel = boldLabel };
+      var e = new GChoices(tag, this, nameVar, optVar) { WideCombo = exp, Disabled = disabled, ToolTip = tooltip, BoldLabel = boldLabel,
+        Searchable = searchable, BoldValue = boldValue, Reborder = reborder };
+      if (row != 0)
+        e.Name = row.XL();
       TempSet.Add(e);
       return e;
       }
@@ -215,19 +220,19 @@ namespace Flux
         }
       }
 
-    protected void Label(EGTag tag, string field, object target = null, bool tiny = false)
+    protected void Label(EGTag tag, string field, object target = null, bool tiny = false, bool reborder = false)
       {
-      TempSet.Add(new GLabel(tag, target ?? this, field) { Tiny = tiny });
+      TempSet.Add(new GLabel(tag, target ?? this, field) { Tiny = tiny, Reborder = reborder });
       }
 
-    protected void Navigate(GNavigate.EDir dir, EGTag tag, object destination, int tooltip = 0)
+    protected void Navigate(GNavigate.EDir dir, EGTag tag, object destination, object tip = null)
       {
-      TempSet.Add(new GNavigate(dir, tag, destination) { ToolTip = tooltip });
+      TempSet.Add(new GNavigate(dir, tag, destination) { ToolTip = tip });
       }
 
-    protected void Navigate(GNavigate.EDir dir, EGTag tag, System.Action action, int tooltip = 0)
+    protected void Navigate(GNavigate.EDir dir, EGTag tag, System.Action action, object tip = null)
       {
-      TempSet.Add(new GNavigate(dir, tag, action) { ToolTip = tooltip });
+      TempSet.Add(new GNavigate(dir, tag, action) { ToolTip = tip });
       }
 
     protected void Tabs(EGTag tag, string field, string choices, bool nolabel = true)
@@ -255,21 +260,31 @@ namespace Flux
       TempSet.Add(new GSeparator(name));
       }
 
-    protected GTextBox Number(EGTag tag, string field, double min, double max, double step, int decimals = -1, int tooltip = 0, bool disabled = false, object target = null)
+    // readOnly/roTest show the value without editing; obj/tool name the target; prec is decimals, increment the step;
+    // differ a tooltip text; visible: false leaves the box out
+    protected GTextBox Number(EGTag tag, string field, double minValue, double maxValue, double step = 1, int decimals = -1, int tooltip = 0, bool disabled = false,
+      object target = null, bool readOnly = false, bool roTest = false, bool enabled = true, bool visible = true, object obj = null, object tool = null,
+      int prec = -1, int differ = 0, double increment = double.NaN)
       {
-      var e = new GTextBox(tag, target ?? this, field, min, max, step) { ToolTip = tooltip, Disabled = disabled };
+      var e = new GTextBox(tag, target ?? obj ?? tool ?? this, field, minValue, maxValue, double.IsNaN(increment) ? step : increment)
+        { ToolTip = tooltip != 0 ? tooltip : differ, Disabled = disabled || !enabled || readOnly || roTest, ReadOnly = readOnly || roTest };
+      if (prec > -1)
+        decimals = prec;
+      if (!visible)
+        return e;
       if (decimals > -1)
         e.Decimals = decimals;
       TempSet.Add(e);
       return e;
       }
 
-    protected void NumberPair(EGTag tag1, string field1, double min1, double max1, double step1, string separator, EGTag tag2, string field2, double min2, double max2, double step2, int tooltip = 0, int decimals = -1, bool disabled = false)
+    protected void NumberPair(EGTag tag1, string field1, double min1, double max1, double step1, string separator, EGTag tag2, string field2, double min2, double max2, double step2, int tip = 0, int decimals = -1, bool disabled = false,
+      bool readOnly = false, bool enable = true)
       {
-      NumberPair(tag1, field1, min1, max1, step1, tooltip, separator, tag2, field2, min2, max2, step2, tooltip, decimals, disabled);
+      NumberPair(tag1, field1, min1, max1, step1, tip, separator, tag2, field2, min2, max2, step2, tip, decimals, disabled || readOnly || !enable);
       }
 
-    protected void NumberPair(EGTag tag1, string field1, double min1, double max1, double step1, int tooltip1, string separator, EGTag tag2, string field2, double min2, double max2, double step2, int tooltip2, int decimals = -1, bool disabled = false)
+    protected void NumberPair(EGTag tag1, string field1, double min1, double max1, double step1, int tooltip1, string separator, EGTag tag2, string field2, double min2, double max2, double step2, int tooltip2 = 0, int decimals = -1, bool disabled = false)
       {
       Number(tag1, field1, min1, max1, step1, decimals, tooltip1, disabled);
       var e = new GTextBox(separator, tag2, this, field2, min2, max2, step2) { ToolTip = tooltip2, RightHalf = true, Disabled = disabled };
@@ -285,9 +300,9 @@ namespace Flux
       return e;
       }
 
-    protected GTextBox Text(EGTag tag, string field, int tooltip = 0, object target = null, bool narrow = false, bool readOnly = false)
+    protected GTextBox Text(EGTag tag, string field, int tooltip = 0, object target = null, bool narrow = false, bool readOnly = false, bool Markdown = false)
       {
-      var e = new GTextBox(tag, target ?? this, field) { NarrowEdit = narrow, ToolTip = tooltip, ReadOnly=readOnly };
+      var e = new GTextBox(tag, target ?? this, field) { NarrowEdit = narrow, ToolTip = tooltip, ReadOnly = readOnly || Markdown, IsMarkdown = Markdown };
       TempSet.Add(e);
       return e;
       }
@@ -298,6 +313,10 @@ namespace Flux
         {
         mGlob = glob;
         mGlob.TempSet.Add(new GExpander(mTag = tag, null) { IsExpanded = expanded, Key = key, Rank = mRank = rank });
+        }
+
+      public Expander(Glob glob, EGTag name, string tag, bool startClosed = true) : this(glob, name, !startClosed, tag)
+        {
         }
 
       public Expander(Glob glob, EGTag tag1, EGTag tag2, System.Action action)

@@ -40,7 +40,7 @@ namespace Flux
 
 		public static CutNavigator? Display( IStepCollection tech )
 		{
-			if ( App == null ) return null;
+			if ( UI.App == null ) return null;
 
 			if ( It != null )
 			{

@@ -7,28 +7,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using VelreLio.KW.PartLibrary;
 
 using Geo;
-using Geo.Geo3d;
-using Geo.Gui;
-using Geo.Merged;
-using Geo.Sheafs;
 
-using Keystone.Appearance;
-using Keystone.Cameras;
-using Keystone.CAMs;
-using Keystone.Commands;
-using Keystone.Elements;
-using Keystone.IRender;
-using Keystone.Painters;
-using Keystone.Selection;
-using Keystone.Types;
-using Keystone.Zones;
 
-using Dorralor.DXF;
 
-using VelreLio.KW.Repo;
 
 namespace Flux
 {
@@ -152,7 +135,7 @@ namespace Flux
 
 				if(Layout.Diagnostic) {
 					StopDiagnostic();
-					MConsole.CtxChanged(EMode.Layout);
+					MConsole.CtxChanged(1030);
 				}
 			}
 		}
@@ -669,5 +652,6 @@ namespace Flux
 		//============================
 
 		private Layout mLayout;
+		private readonly LayoutAgent mAgentImp;
 	}
 }

@@ -2,21 +2,9 @@ using System;
 using System.Windows;
 
 using Geo;
-using Geo.Geo2d;
-using Geo.Gui;
 
-using Keystone.Appearance;
-using Keystone.Cameras;
-using Keystone.Commands;
-using Keystone.CPlane;
-using Keystone.Elements;
-using Keystone.Events;
-using Keystone.Selection;
-using Keystone.Types;
 
-using Dorralor.Wpf;
 
-using VelreLio.KW.Repo;
 
 namespace Flux
 {

@@ -1,4 +1,3 @@
-using Flux.API;
 using System;
 using System.Windows;
 using System.Windows.Controls;

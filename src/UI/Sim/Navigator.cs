@@ -1,4 +1,3 @@
-using FluxCore;
 using static System.Math;
 using System;
 using System.Linq;

@@ -1072,7 +1072,7 @@ namespace Flux
          try
          {
             mCollapseWdg.IsDisabled = true;
-            if (!FX.GetOpenFilenames(null, FileDialog.EPath.Sheets, ref files, OpenFileThumbnails.Render)) { return; }
+            if (!FX.GetOpenFilenames(null, FileDialog.EPath.Sheets, out files, OpenFileThumbnails.Render)) { return; }
          }
          finally { mCollapseWdg.IsDisabled = false; }
          bool imported = false;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using Flux.API;
 using static Flux.SheafEdit;
 using static Flux.Sheaf;
 

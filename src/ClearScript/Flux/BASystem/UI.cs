@@ -227,7 +227,7 @@ namespace Flux
         }
 
         private static Dictionary<string, BitmapSource> sIcons;
-        public static BitmapSource GetUIIcon(string name, int size, EIconStyle style = EIconStyle.Normal)
+        public static BitmapSource GetUIIcon(string name, int size = 16, EIconStyle style = EIconStyle.Normal)
         {
             if (name.IsBlank())  return null;
             string key = name + size + style;
@@ -546,7 +546,7 @@ namespace Flux
         [PStatic]
         static Dictionary<string, double> sGridSplits = new();
         /// <summary>Create a grid that has a user-controlled splitter. The split ratio is remembered per tag after the user has dragged it.</summary>
-        public static Grid MakeGridWithSplitter(FrameworkElement left, FrameworkElement right, string tag, double ratio, bool vertical = false)
+        public static Grid MakeGridWithSplitter(FrameworkElement left, FrameworkElement right, string tag, double ratio = 0.5, bool vertical = false)
         {
             if (sGridSplits.ContainsKey(tag))
                 ratio = sGridSplits[tag];

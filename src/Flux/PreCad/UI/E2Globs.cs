@@ -13,9 +13,6 @@ using WDoc = System.Windows.Documents.FlowDocument;
 using static System.Math;
 using static System.Reflection.BindingFlags;
 
-using static Flux.Glob.EGKind;
-using static Flux.Glob.ESubKind;
-using static Flux.Glob.EPropUse;
 
 namespace Flux
 {

@@ -255,6 +255,7 @@ namespace Flux
 					break;
 
 				case E2Bendline EBL:
+				{
 					if (EBL.Kind != E2Bendline.EKind.Bend)
             Text(0, 477, EBL.Kind.XL());
 
@@ -291,6 +292,7 @@ namespace Flux
             Text(2, 479, bL);
           }
           break;
+				}
       }
 		}
 

@@ -249,6 +249,8 @@ class ManualStepsGlob : FoldGlob {
         });
     }
 
+    List<GChoiceItem> AxisNames => Enum.GetValues<FZCode.EAxis>().Select(AxisChoice).ToList();
+
     GChoiceItem AxisChoice(FZCode.EAxis a)
     {
         object name = a.XL();

@@ -19,20 +19,20 @@ public class GChoiceItem
 	public bool Enabled;
 	public object Tooltip;
 
-	public GChoiceItem(object text, object value, bool enabled, object tooltip = null)
+	public GChoiceItem(object text, object value, bool enable = true, object Tooltip = null)
 		{
 		Text = MiscExtensions.XL(text ?? value);
 		Value = value;
-		Enabled = enabled;
+		Enabled = enable;
 
 		// textual tips need translating
-		if(tooltip != null && !(tooltip is FrameworkElement || tooltip is Delegate))
-			tooltip = MiscExtensions.XL(tooltip);
+		if(Tooltip != null && !(Tooltip is FrameworkElement || Tooltip is Delegate))
+			Tooltip = MiscExtensions.XL(Tooltip);
 
-		Tooltip = tooltip;		// possibly an action to be called for dynamically creating the tooltip
+		this.Tooltip = Tooltip;		// possibly an action to be called for dynamically creating the tooltip
 		}
 
-	public GChoiceItem(object value, bool enabled, object tooltip = null) : this(value, value, enabled, tooltip)
+	public GChoiceItem(object value, bool enable, object tooltip = null) : this(value, value, enable, tooltip)
 		{}
 
 	public GChoiceItem(object value ) : this(value, true, value.XL())
@@ -54,6 +54,8 @@ public class GChoices : GElement
 	public bool NoLabel;
 	public bool WideCombo;
 	public bool BoldLabel;
+	public bool Searchable;		// the user may type to find a choice
+	public bool BoldValue;		// the chosen value shows in bold
 
 	// the passed field should be an enumerated type, the normal kind would be used to make a set
 	// of combobox choices

@@ -15,6 +15,7 @@ public class GElement
 	public int Cardinal;
 	public bool NoGang;
 	public bool GangIfSame;
+	public bool Reborder;		// the panel is rebuilt after the user changes the value
 	public string Name;
 	public readonly EGTag Tag;
 	public readonly object Target;
@@ -114,6 +115,9 @@ public class GElement
 
 			if(UseHubModify)
 				Hub.Modified(Target);
+
+			if(Reborder)
+				BA.UIPostOnce(Glob.Refresh);
 
 			if(!(this is GTabs) && !(this is GSlider))
 				Undo.Mark(undo);

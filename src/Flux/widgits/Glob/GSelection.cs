@@ -49,6 +49,7 @@ public class GButton : GElement
 	readonly Action mAction;
 	public bool RightHalf;
 	public bool NoUndo;
+	public bool SelectAfter = true;		// the panel is rebuilt after the action if the selection stayed
 
 	public GButton(EGTag tag, Action act) : base(tag)
 		{
@@ -90,10 +91,13 @@ public class GButton : GElement
 
 	public void Action()
 		{
+		var current = Glob.Current;
 		using(new Undo.Frame(Tag.XL()))
 			{
 			mAction();
 			}
+		if(SelectAfter && current != null && Glob.Current == current)
+			BA.UIPostOnce(Glob.Refresh);
 		}
 	}
 

@@ -1,7 +1,3 @@
-using Nano.Graphics;
-using Nano.Loading;
-using Nano.Storage;
-using Nano.Transform;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,7 +7,6 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Controls;
 using static Flux.ToolTipper;
-using static Nano.StringExtensions;
 
 namespace Flux;
 

@@ -1,8 +1,8 @@
-using MarkdownSharp;
 using Flux.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
+using Path = System.Windows.Shapes.Path;
 using System.Windows.Media;
 using static System.Windows.Media.Brushes;
 using WP = System.Windows.Point;
@@ -11,11 +11,7 @@ using System.Windows.Input;
 using static Flux.Theme;
 using static Flux.UI;
 using static Flux.Geo;
-using static Flux.TF;
-using static Flux.Tag;
 using static Flux.XL;
-using static Flux.PlineEditor;
-using static Flux.DebugSwitch;
 using static Flux.FBrush;
 
 namespace Flux;
@@ -63,8 +59,8 @@ public class StdShapeEditor : FXWindow
         Panel.Add(mMainPanel);
         for (int i = 0; i < 2; ++i)
             mBottomGrid.ColumnDefinitions.Add(new());
-        mMainPanel.Add(mBottomGrid, iRow: 1);
-        mBottomGrid.Add(mCanvas, iCol: 1);
+        mMainPanel.Add(mBottomGrid, 1);
+        mBottomGrid.Add(mCanvas, 0, 1);
         AddShapeImages();
         AddPatternCtl();
         Closing += (a, b) => ClearAndSaveOnClose();
@@ -82,7 +78,7 @@ public class StdShapeEditor : FXWindow
                     Margin = Geo.Thk(1), Tag = sh, ToolTip = Markdown.Render(sh.XL()),
                     VerticalContentAlignment = VerticalAlignment.Center,
                     HorizontalContentAlignment = HorizontalAlignment.Center };
-                var tb = UI.GetShapeImage(sh, isTiny: true) as VecdrawPanel;
+                var tb = UI.GetShapeImage(sh, iIcon: true) as VecdrawPanel;
                 tb.RenderTransform = new ScaleTransform(ICON_SCALING_F, ICON_SCALING_F);
                 var irect = tb.GeoBounds;
                 var fbdr = new Border { Margin = new W.Thickness(2),
@@ -425,7 +421,7 @@ public class StdShapeEditor : FXWindow
         RefreshHoldingPtsControl(ShapeMaker.Make(mSelShape, ShapeParamValsOnly));
         if (sShapeParamValues.ContainsKey(mSelShape))
             (mShapeParamVals, mShapeParamTypes) = sShapeParamValues[mSelShape];
-        var tb = UI.GetShapeImage(mSelShape, isTiny: false) as VecdrawPanel;
+        var tb = UI.GetShapeImage(mSelShape, iIcon: false) as VecdrawPanel;
         tb.RenderTransform = new ScaleTransform(DESC_IMAGE_SCALING_F, DESC_IMAGE_SCALING_F);
         var rb = tb.DrawBounds;
         mShapeDescBdr.Width = rb.Width * DESC_IMAGE_SCALING_F;
@@ -454,7 +450,7 @@ public class StdShapeEditor : FXWindow
                 mShapeParamVals[ind] = cntl.Value / GetScale(mShapeParamTypes[ind]);
                 mShapes = null;
             };
-            mShapeParamsPanel.Add(lbl, iRow: i, iCol: 0).Add(control, iRow: i, iCol: 1);
+            mShapeParamsPanel.Add(lbl, i, 0).Add(control, i, 1);
         }
     }
 
@@ -517,7 +513,7 @@ public class StdShapeEditor : FXWindow
                 mPatternParamVals[ind] = cntl.Value / GetScale(mPatternParamTypes[ind]);
                 mShapes = null;
             };
-            mPatternParamsPanel.Add(lbl, iRow: i, iCol: 0).Add(control, iRow: i, iCol: 1);
+            mPatternParamsPanel.Add(lbl, i, 0).Add(control, i, 1);
         }
     }
 

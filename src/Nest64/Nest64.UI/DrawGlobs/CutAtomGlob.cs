@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Flux.Forms;
 
 namespace Flux
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Flux.Forms;
-using Psi;
 
 namespace Flux
 {

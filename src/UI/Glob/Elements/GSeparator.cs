@@ -2,7 +2,7 @@ namespace Flux
 {
   public class GSeparator : GElement
   {
-    public GSeparator(EGTag tag)
+    public GSeparator(EGTag tag = EGTag.None)
       : base(tag)
     {
       if (tag == EGTag.Navigation)

@@ -11,7 +11,7 @@ namespace Flux
       : base(name, tag, target, field)
     {
     }
-    public GTextBox(string name, EGTag tag, object target, string field, double min, double max, double step)
+    public GTextBox(string name, EGTag tag, object target, string field, double min, double max, double step = 1)
       : base(name, tag, target, field)
     {
       Min = min;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SysCADView;
 
 namespace Flux
 {
@@ -363,7 +362,7 @@ namespace Flux
 		List<string> CenteringThetas
 			=> mThetas.Select(GetAngleName).ToList();
 		void EditKB40()
-			=> PartEditor.Current.Skin = WindowsUI.EPartView.KB40;
+			=> PartEditor.Current.Skin = EPartView.KB40;
 		int ErgoSide
 		{
 			get => mErgo == null ? 0 : (int)mErgo.Side;

@@ -1,5 +1,4 @@
 using Geo;
-using PS.UI;
 
 using System;
 using System.Collections.Generic;

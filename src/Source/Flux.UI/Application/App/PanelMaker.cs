@@ -586,6 +586,9 @@ internal class PanelMaker
         }
 
         cb.Background = FBrush.CtrlBgrd;
+        cb.IsEditable = gc.Searchable;
+        if (gc.BoldValue)
+            cb.FontWeight = FontWeights.Bold;
         MungFrameworkElement(cb, gc);
         mUIMap[gc] = cb;
 

@@ -1,6 +1,7 @@
 namespace Flux;
 
 using static KB40Pallet.Data;
+using Data = KB40Pallet.Data;
 using static Flux.Glob;
 
 

@@ -1,0 +1,66 @@
+using System.Windows;
+
+namespace Flux;
+
+/// <summary>The program's start: loads the settings, creates the main window with its satellites, registers the
+/// document editors and opens the file named on the command line (else a new empty part)</summary>
+public class App : Application
+{
+    [STAThread]
+    public static void Main(string[] args)
+    {
+        var app = new App();
+        UI.App = app;
+        FX.LoadSettings();
+        FX.AddCmdHandler(Undo.HandleCmd);
+        var main = new MainWindow();
+        UI.Init(main);
+        FX.OutHook = MConsole.Print;
+        RegisterEditors();
+        app.Exit += (_, _) => FX.SaveSettings();
+        main.Loaded += (_, _) => { main.ShowSatellites(); Hub.Edit(OpenStart(args)); };
+        app.Run(main);
+    }
+
+    /// <summary>An editor for each kind of document the program opens through Hub.Edit; its tab is added and activated</summary>
+    static void RegisterEditors()
+        => Hub.RegisterEditor(doc => AddTab(doc switch
+           {   Part part       => new PartEditor(part),
+               Drawing2 dwg    => new PartEditor(new Part { Dwg = dwg }),
+               Model3 model    => new PartEditor(new Part { Model = model }),
+               NestJob job     => new JobEditor(job),
+               Layout lay      => new LayEditor(lay),
+               KB40Pallet pal  => new KB40Editor(pal),
+               _               => null
+           }));
+
+    static bool AddTab(IFluxDocEditor editor)
+    {   if (editor == null)
+            return false;
+        DocumentTab.It.Add(editor);
+        return true;
+    }
+
+    /// <summary>The document of the file named on the command line, by its kind; else a new part with an empty
+    /// drawing on the layers set as default</summary>
+    static object OpenStart(string[] args)
+    {   var file = args.FirstOrDefault();
+        object doc = file == null ? null : Path.GetExtension(file).ToLowerInvariant() switch
+        {   ".fxjob" or ".fxjobdiag" => NestJob.LoadFX(file),
+            ".fxlyt" or ".fxlytdiag" => Layout.Load(file),
+            _        => FX.LoadPart(file),
+        };
+        return doc ?? NewPart();
+    }
+
+    static Part NewPart()
+    {   var dwg = new Drawing2();
+        if (FX.Settings.Dwg.Layers.DwgLayers is { Length: > 0 } layers)
+        {   dwg.Layers.Clear();
+            foreach (var layer in layers)
+                dwg.Layers.Add(BA.Clone(layer));
+            dwg.CurrentLayer = dwg.Layers[0];
+        }
+        return new Part { Dwg = dwg };
+    }
+}

@@ -1,0 +1,74 @@
+namespace Flux
+{
+	/// <summary>The robot picks the blank: from above the blank on its shelf (a pallet, a dispenser, or the light box
+	/// when the camera must find it) down onto it, the gripper closes, it lifts and carries it to the brake.</summary>
+	public class BCPickup : BCStage, IGripSource
+	{
+		public BCPickup(BCellTech cell, BCComponent shelf) : base(cell)
+		{
+			Shelf = shelf;
+			GripperHoldXfm = cell.DefaultHold();
+		}
+
+		public override string NavTag => "P";
+		/// <summary>Where the blank lies</summary>
+		public BCComponent	Shelf		{ get; set; }
+		/// <summary>The blank on the shelf: from the flat part's frame to the shelf's floor corner</summary>
+		public Matrix3		PartRestXfm	{ get; set; } = Matrix3.Identity;
+		/// <summary>The light box the blank is laid on to be seen by the camera (null: none)</summary>
+		public BCComponent	BackLight	{ get; set; }
+		public bool			UseLightTable => BackLight != null;
+		/// <summary>The blank on the light box (from the flat part's frame to the box's glass)</summary>
+		public Matrix3		PartLightXfm { get; set; } = Matrix3.Identity;
+		/// <summary>The blank lies upside down (its bent side down)</summary>
+		public bool			PartFlipped	{ get; set; }
+		/// <summary>The dispenser turns the blank over before presenting it; its shift along its slide (mm)</summary>
+		public bool			DispenseFlip { get; set; }
+		public double		DispenserShift { get; set; }
+		/// <summary>Grip the blank from its other face</summary>
+		public bool			GripOtherSide { get => GripperPlane < 0; set { GripperPlane = value ? -1 : 1; NormalizeGripPlane(); Dirty(); } }
+		/// <summary>The second gripper of a changer used (null: the cell's)</summary>
+		public BGripper		AltGripper	{ get; set; }
+
+		public Matrix3		GripperHoldXfm	{ get; set; }
+		public BGripConfig	GripConfig		{ get; set; }
+		public int			GripperPlane	{ get; set; } = 1;
+		public void NormalizeGripPlane() => GripperHoldXfm = BCellUtil.FaceHold(GripperHoldXfm, GripperPlane, Tech.Thickness);
+
+		protected override IEnumerable<EBPhase> BasePhases => [EBPhase.Pick, EBPhase.Pickup, EBPhase.PkpClosing, EBPhase.PkpFinish, EBPhase.PickupLeaveReady];
+
+		/// <summary>The blank's frame in the cell</summary>
+		public Matrix3 PartXfm => Shelf == null ? PartRestXfm : PartRestXfm * Matrix3.Translation(Vector3.ZAxis * Shelf.FloorHeight) * Shelf.Xfm;
+
+		protected override BRobotPose PoseFor(EBPhase phase, BRobotPose before)
+		{
+			var grip = (GripperHoldXfm * PartXfm).ToCS();
+			return phase switch {
+				EBPhase.Pick or EBPhase.PkpFinish	=> before.WithTipCS(grip.WithOrg(grip.Org - grip.VecZ * 300)),
+				EBPhase.PickupLeaveReady			=> before.WithTipCS(Cell.LoadCS),
+				_									=> before.WithTipCS(grip) };
+		}
+
+		/// <summary>The step of a phase (null if none)</summary>
+		public IBSimStep GetStep(EBPhase phase) => Steps.FirstOrDefault(a => a.Phase == phase);
+
+		/// <summary>The direction on the shelf's floor a drag of the blank moves it: the drag's, turned into the
+		/// shelf's frame, kept level</summary>
+		public Vector3 GetPartAdjustDir(Vector3 drag)
+		{
+			var v = drag * Shelf.Xfm.GetInverse();
+			v = new Vector3(v.X, v.Y, 0);
+			return v.IsZero ? Vector3.Zero : v.Normalized();
+		}
+
+		protected override EBCStatus Check()
+		{
+			EBCStatus s = 0;
+			if (Shelf == null) s |= EBCStatus.NoPallet;
+			if (Cell.Gripper == null) s |= EBCStatus.NoGripper;
+			else s |= Cell.Gripper.CheckHold(this, Tech);
+			if (BackLight?.Item is BLightBox box && Tech.Dwg != null && !box.Fits(new Bound2(Tech.OutlinePts))) s |= EBCStatus.LightBox;
+			return s;
+		}
+	}
+}

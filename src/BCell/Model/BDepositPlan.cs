@@ -1,0 +1,121 @@
+namespace Flux
+{
+	/// <summary>How the bent parts are stacked on the deposit pallet: Qty parts along X, along Y and in layers, with
+	/// gaps between them (XYGap), every other layer shifted by StackShift; each deposit part (two for the alternating
+	/// patterns) starts at its corner of the pallet's floor and fills rows along X (or Y first).</summary>
+	public class BDepositPlan
+	{
+		/// <summary>A part of the plan: its start corner and order, how it is turned and dropped</summary>
+		public class Part
+		{
+			public Part(BDepositPlan plan, CoordSystem canonicalDropCS)
+			{
+				Plan = plan;
+				CanonicalDropCS = canonicalDropCS;
+			}
+
+			public BDepositPlan	Plan		{ get; }
+			public ECorner		StartCorner	{ get; set; }
+			/// <summary>Fill columns along Y first</summary>
+			public bool			YFirst		{ get; set; }
+			/// <summary>Offset of every other row (mm)</summary>
+			public double		Stagger		{ get; set; }
+			/// <summary>The part is regripped before it is deposited</summary>
+			public bool			UseRegrip	{ get; set; }
+			/// <summary>Turn of the part about the vertical (radians)</summary>
+			public double		DYaw		{ get; set; }
+			/// <summary>Tilt of an inclined part (radians)</summary>
+			public double		Pitch		{ get; set; }
+			/// <summary>The part's frame on the stack before pitch and yaw; DropCS with them</summary>
+			public CoordSystem	CanonicalDropCS { get; set; }
+			public CoordSystem	DropCS		=> CanonicalDropCS * Matrix3.Rotation(CanonicalDropCS.Org, Vector3.ZAxis, DYaw) * Matrix3.Rotation(CanonicalDropCS.Org, CanonicalDropCS.VecX, Pitch);
+			/// <summary>Where the part comes to rest after the drop (level)</summary>
+			public CoordSystem	RestCS		=> CanonicalDropCS * Matrix3.Rotation(CanonicalDropCS.Org, Vector3.ZAxis, DYaw);
+
+			/// <summary>Lowers the pitch of an inclined part to the gentlest drop its expert allows; false when it was already</summary>
+			public bool AutoPitch()
+			{
+				double p = BDepositExpert.PitchForGentlerDrop(Pitch);
+				if (p.EQ(Pitch)) return false;
+				Pitch = p;
+				return true;
+			}
+		}
+
+		public BDepositPlan() => Parts.Add(new Part(this, CoordSystem.World));
+
+		public List<Part>	Parts		{ get; } = [];
+		public EBDeposit	Pattern		{ get; set; }
+		public NPoint3		Qty			{ get; set; } = new(1, 1, 10);
+		public Vector2		XYGap		{ get; set; } = new(20, 20);
+		public Vector2		StackShift	{ get; set; }
+		/// <summary>Stack each part on its own pile (else both parts share the rows)</summary>
+		public bool			ByPile		{ get; set; }
+		public int			WeaveN		{ get; set; } = 1;
+		public double		WeaveGap	{ get; set; }
+		/// <summary>Separator sheets between layers</summary>
+		public bool			UsesSeparator { get; set; }
+		/// <summary>The outline of the stack's floor print (updated by the deposit expert)</summary>
+		public Pline		Hull		{ get; set; }
+
+		public bool TwoParts		=> Pattern.TwoParts();
+		public bool IsSimple		=> Pattern == EBDeposit.Simple;
+		public bool IsAlternating	=> Pattern == EBDeposit.Alternating;
+		public bool IsAlternatingBatch => Pattern == EBDeposit.AlternatingBatch;
+		public bool IsWeave			=> Pattern == EBDeposit.Weave;
+		public bool IsInclined		=> Pattern is EBDeposit.Inclined or EBDeposit.InclinedPair;
+		public bool IsInclinedPair	=> Pattern == EBDeposit.InclinedPair;
+		public bool IsBasket		=> Pattern == EBDeposit.Basket;
+		public bool IsManual		=> Pattern == EBDeposit.Manual;
+
+		int PerLayer => Math.Max(Qty.X, 1) * Math.Max(Qty.Y, 1);
+		int Total => PerLayer * Math.Max(Qty.Z, 1);
+
+		/// <summary>How many parts of deposit part n the stack takes (two parts share it, the first taking the odd one)</summary>
+		public int CParts(int n) => !TwoParts ? Total : (Total + (n == 0 ? 1 : 0)) / 2;
+
+		/// <summary>The parts in the order they are laid: which deposit part, its count among that part's, and overall</summary>
+		public IEnumerable<(int NDeposit, int NSpecific, int NOverall)> Enum()
+		{
+			int[] count = new int[2];
+			for (int i = 0; i < Total; i++)
+			{
+				int nd = !TwoParts ? 0 : IsAlternatingBatch ? (i / PerLayer) % 2 : i % 2;
+				yield return (nd, count[nd]++, i);
+			}
+		}
+
+		/// <summary>The k-th part of deposit part n on the floor (the floor's frame, its surface at Z 0): placed by its
+		/// box (the bent part as held) from the part's start corner, row by row (or column by column), layer on layer
+		/// with every other layer shifted by StackShift</summary>
+		public Matrix3 PartXfm(int n, int k, Bound3 box, Bound2 floor)
+		{
+			var part = Parts[Math.Clamp(n, 0, Parts.Count - 1)];
+			int overall = TwoParts && !ByPile ? Enum().First(a => a.NDeposit == n && a.NSpecific == Math.Min(k, CParts(n) - 1)).NOverall : k;
+			int nx = Math.Max(Qty.X, 1), ny = Math.Max(Qty.Y, 1);
+			int layer = overall / PerLayer, idx = overall % PerLayer;
+			int ix = part.YFirst ? idx / ny : idx % nx, iy = part.YFirst ? idx % ny : idx / nx;
+			var size = box.Size;
+			double sx = size.X + XYGap.X, sy = size.Y + XYGap.Y;
+			double stagger = iy % 2 == 1 ? part.Stagger : 0;
+			bool right = part.StartCorner is ECorner.BR or ECorner.TR, top = part.StartCorner is ECorner.TR or ECorner.TL;
+			double x = right ? floor.XMax - size.X - ix * sx - stagger : floor.XMin + ix * sx + stagger;
+			double y = top ? floor.YMax - size.Y - iy * sy : floor.YMin + iy * sy;
+			if (layer % 2 == 1) { x += StackShift.X; y += StackShift.Y; }
+			double z = layer * size.Z;
+			return Matrix3.Translation(new Vector3(x - box.XMin, y - box.YMin, z - box.ZMin));
+		}
+
+		/// <summary>Do all the parts of deposit part n lie within the floor?</summary>
+		public bool Fits(int n, Bound3 box, Bound2 floor)
+		{
+			for (int k = 0; k < CParts(n); k++)
+			{
+				var m = PartXfm(n, k, box, floor);
+				Point3 a = new Point3(box.XMin, box.YMin, 0) * m, b = new Point3(box.XMax, box.YMax, 0) * m;
+				if (a.X < floor.XMin - 1e-6 || a.Y < floor.YMin - 1e-6 || b.X > floor.XMax + 1e-6 || b.Y > floor.YMax + 1e-6) return false;
+			}
+			return true;
+		}
+	}
+}

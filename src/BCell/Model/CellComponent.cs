@@ -1,0 +1,32 @@
+namespace Flux
+{
+	/// <summary>An item placed in a cell: the item and where it stands (Xfm: from the item's frame, its corner at the
+	/// origin, to the cell's), with the mechanism that shows it.</summary>
+	public class CellComponent
+	{
+		public CellComponent(BCellItem item, Matrix3 xfm)
+		{
+			mItem = item;
+			Xfm = xfm ?? Matrix3.Identity;
+		}
+
+		public BCellItem Item { get => mItem; set { mItem = value; mMech = null; } }
+		BCellItem mItem;
+		public Matrix3 Xfm { get; set; }
+		public CoordSystem CS { get => Xfm.ToCS(); set => Xfm = Matrix3.To(value); }
+
+		/// <summary>The item's box as a mechanism placed by Xfm</summary>
+		public Mechanism Mech => mMech ??= new Mechanism(Item.Name) { Xfm = Xfm };
+		Mechanism mMech;
+
+		/// <summary>The item's floor print in the cell</summary>
+		public Bound2 FloorBound
+		{
+			get
+			{
+				var s = Item.Size;
+				return new Bound2(new[] { new Point2(0, 0), new(s.X, 0), new(s.X, s.Y), new(0, s.Y) }.Select(p => (Point2)(p * Xfm)));
+			}
+		}
+	}
+}

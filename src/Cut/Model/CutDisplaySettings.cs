@@ -1,0 +1,11 @@
+namespace Flux
+{
+    /// <summary>How the cutting view shows a technology (kept with the technology).</summary>
+    public class CutDisplaySettings : Sheaf
+    {
+        public CutDisplaySettings() : base(new SheafHolder("Display", null)) { }
+
+        /// <summary>Show the traverse lines between the cuts</summary>
+        public bool ShowSequenceLines { get => GetB(SH.ShowSequenceLines); set => Set(SH.ShowSequenceLines, value); }
+    }
+}

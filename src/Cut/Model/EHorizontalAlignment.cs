@@ -1,0 +1,10 @@
+namespace Flux
+{
+    /// <summary>Where a text stands across its anchor</summary>
+    public enum EHorizontalAlignment
+    {
+        Left,
+        Center,
+        Right,
+    }
+}

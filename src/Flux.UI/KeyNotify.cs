@@ -1,0 +1,32 @@
+using System.Windows.Input;
+
+namespace Flux
+{
+    /// <summary>Hands the keys pressed in the main window (and the windows that pass theirs on) to the parts of the UI
+    /// that listen. Listeners are asked by the rank of their client, then the latest first, until one takes the key.</summary>
+    public static class KeyNotify
+    {
+        /// <summary>Who listens; a lower value is asked first (a drag in progress before its window, panels before the document)</summary>
+        public enum EClient { Drag, Window, Glob, Navigator, CutNavigator, KeyTech, Cmds, ModelView, Drawing, Editor, LayEditor, DocumentCenter, CmdBar, Main }
+
+        /// <summary>Adds a listener: it returns true when it has taken the key</summary>
+        public static void Listen(EClient client, Func<Key, bool> watcher)
+        {
+            StopListening(watcher);
+            sListeners.Add((client, watcher));
+        }
+
+        public static void StopListening(Func<Key, bool> watcher) => sListeners.RemoveAll(a => a.Watcher == watcher);
+
+        /// <summary>Offers the key to the listeners; true if one took it (the main window's PreviewKeyDown then marks it handled)</summary>
+        public static bool Inject(Key key)
+        {
+            var order = sListeners.Select((a, i) => (a.Client, a.Watcher, i)).OrderBy(a => a.Client).ThenByDescending(a => a.i).ToList();
+            foreach (var (_, watcher, _) in order)
+                if (watcher(key)) return true;
+            return false;
+        }
+
+        static readonly List<(EClient Client, Func<Key, bool> Watcher)> sListeners = new();
+    }
+}

@@ -1,0 +1,73 @@
+namespace Flux;
+
+/// <summary>A flat face of the sheet: its shape in its own plane (outline first, then holes) and the transform
+/// placing that plane in the model (local z = 0 is the face the sheet stands on, the sheet fills z from 0 to the
+/// thickness), with the formings pressed into it.</summary>
+public class E3Plane : E3Thick
+{
+    public E3Plane(IEnumerable<Pline> shape, Matrix3 xfm, double thickness)
+    {
+        mShape = [.. shape];
+        mXfm = xfm;
+        Thickness = thickness;
+    }
+
+    /// <summary>Outline (counter-clockwise) then holes, in the plane's coordinates.</summary>
+    public Pline[] TrueShape
+    {
+        get => mShape;
+        set { mShape = value; ShapeChanged(); }
+    }
+
+    /// <summary>From the plane's coordinates to the model's.</summary>
+    public Matrix3 Xfm
+    {
+        get => mXfm;
+        set { mXfm = value; ShapeChanged(); }
+    }
+
+    /// <summary>From the model's coordinates to the plane's.</summary>
+    public Matrix3 InvXfm => mXfm.GetInverse();
+
+    /// <summary>The plane's frame in the model (origin, axes; Z toward the thickness).</summary>
+    public CoordSystem HandleCS => CoordSystem.World * mXfm;
+    public Matrix3 ToHandleCS => mXfm;
+
+    /// <summary>The thickness as a model vector: from the face the sheet stands on to the other face.</summary>
+    public Vector3 ThickVector => (Vector3.ZAxis * mXfm).Normalized() * Thickness;
+
+    /// <summary>True if the plane was turned over (its thickness points against its leeward bend's).</summary>
+    public bool IsFlipped { get; set; }
+
+    /// <summary>The area of the outline less the holes.</summary>
+    public double Area => OuterArea - mShape.Skip(1).Sum(a => a.Area);
+
+    /// <summary>The area inside the outline.</summary>
+    public double OuterArea => mShape.Length == 0 ? 0 : mShape[0].Area;
+
+    public List<Forming> Formings { get; } = [];
+
+    /// <summary>The slab of the outline with the holes filled (for collision checks).</summary>
+    public Mesh3 ThickMeshNoHoles => MeshMaker.MakeSlab(mShape.Take(1).ToList(), Thickness, mXfm);
+
+    /// <summary>The plane's slab as a separate mesh (what an STL export of the plane holds).</summary>
+    public Mesh3 GetSTLModel() => MeshMaker.MakeSlab(mShape, Thickness, mXfm);
+
+    public void DeleteForming(Forming f)
+    {
+        if (Formings.Remove(f)) ShapeChanged();
+    }
+
+    /// <summary>Takes a forming out and cuts its footprint's outline as a hole.</summary>
+    public void ConvertToHole(Forming f)
+    {
+        if (!Formings.Remove(f)) return;
+        var loop = f.Footprint.MaxBy(a => a.Area);
+        if (loop != null) TrueShape = [.. mShape, loop.Clone()];
+    }
+
+    protected override Mesh3 MakeMesh() => MeshMaker.MakeSlab(mShape, Thickness, mXfm);
+
+    Pline[] mShape;
+    Matrix3 mXfm;
+}

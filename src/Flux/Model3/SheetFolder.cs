@@ -1,0 +1,103 @@
+namespace Flux;
+
+/// <summary>Folds a flat drawing with straight bend lines into a sheet-metal model: the outline is cut along each
+/// bend line into flanges (planes) and bend zones as wide as the bend's allowance (BendRule, from its radius and
+/// K-factor), then, from the biggest flange, each bend turns the flange beyond it about the bend axis. Each plane
+/// keeps its flat region as its shape, so its transform maps flat coordinates into the model. Holes go with the
+/// flange that holds them whole.</summary>
+public static class SheetFolder
+{
+    public static Model3 Fold(Drawing2 dwg, double thickness)
+    {
+        var closed = dwg.E2PlinesStd.Select(a => a.Pline).Where(a => a.IsClosed && a.Area > 0).OrderByDescending(a => a.Area).ToList();
+        if (closed.Count == 0 || !(thickness > 0)) return null;
+        var outer = closed[0];
+        var holes = closed.Skip(1).Where(h => h.Nodes.All(p => outer.Contains(p, 1e-6) != EContainment.No)).ToList();
+        double big = 4 * (outer.Bound.Diagonal + 1);
+
+        var flanges = new List<Pline> { outer };
+        var bends = new List<Zone>();
+        foreach (var bl in dwg.Bendlines.Where(a => a.Pts.Length >= 2 && Math.Abs(a.Angle) > 1e-9))
+        {
+            Point2 p0 = bl.Pts[0], p1 = bl.Pts[^1], mid = new((p0.X + p1.X) / 2, (p0.Y + p1.Y) / 2);
+            var d = (p1 - p0).Normalized();
+            var n = new Vector2(-d.Y, d.X);
+            double w = BendRule.Allowance(bl.Angle, bl.Radius, thickness, bl.KFactor);
+            var region = flanges.FirstOrDefault(a => a.Contains(mid, 1e-6) != EContainment.No);
+            if (region == null) continue;
+            flanges.Remove(region);
+            flanges.AddRange(Cut(region, mid, d, n, w / 2, big));
+            flanges.AddRange(Cut(region, mid, d, -n, w / 2, big));
+            var strip = Clip(region, Band(mid, d, n, -w / 2, w / 2, big)).MaxBy(a => a.Area);
+            if (strip != null) bends.Add(new Zone(bl, mid, d, n, w, strip));
+        }
+
+        var model = new Model3();
+        var placed = new Dictionary<Pline, E3Plane>();
+        var baseShape = flanges.MaxBy(a => a.Area);
+        var todo = new Queue<Pline>([baseShape]);
+        placed[baseShape] = Plane(baseShape, holes, Matrix3.Identity, thickness, model);
+        var used = new HashSet<Zone>();
+        while (todo.Count > 0)
+        {
+            var f = todo.Dequeue();
+            var lee = placed[f];
+            foreach (var z in bends.Where(a => !used.Contains(a)))
+            {
+                int side = Touches(f, z, 1) ? 1 : Touches(f, z, -1) ? -1 : 0;
+                if (side == 0) continue;
+                var far = flanges.FirstOrDefault(a => a != f && Touches(a, z, -side));
+                if (far != null && placed.ContainsKey(far)) continue;
+                used.Add(z);
+                var y2 = z.N * -side;                      // across the bend, away from the leeward flange
+                var d2 = new Vector2(y2.Y, -y2.X);         // so that d2 x y2 is +Z
+                var b = z.Mid + z.N * (side * z.W / 2);
+                var us = z.Strip.Nodes.Select(p => (p - b).Dot(d2)).ToList();
+                var o2 = b + d2 * us.Min();
+                var m = lee.Xfm;
+                var socket = new CoordSystem((Point3) o2 * m, d2.ToVector3() * m, y2.ToVector3() * m);
+                var flex = new E3Flex(socket, us.Max() - us.Min(), z.Line.Radius, z.Line.Angle, z.Line.Angle > 0, thickness, z.Line.KFactor)
+                    { BendlineUID = z.Line.UID, IsPreBent = z.Line.IsPreBent, IsPostBent = z.Line.IsPostBent, IsCoining = z.Line.IsCoining };
+                model.Add(flex);
+                flex.LinkTo(lee);
+                if (far == null) continue;
+                var flatW = new CoordSystem((Point3) (o2 + y2 * z.W), d2.ToVector3(), y2.ToVector3());
+                var wind = Plane(far, holes, Matrix3.To(flatW).GetInverse() * Matrix3.To(flex.GetTailCS()), thickness, model);
+                wind.LinkTo(flex);
+                placed[far] = wind;
+                todo.Enqueue(far);
+            }
+        }
+        return model;
+    }
+
+    record Zone(E2Bendline Line, Point2 Mid, Vector2 D, Vector2 N, double W, Pline Strip);
+
+    static E3Plane Plane(Pline shape, List<Pline> holes, Matrix3 xfm, double t, Model3 model)
+    {
+        var inside = holes.Where(h => h.Nodes.All(p => shape.Contains(p, 1e-6) == EContainment.Yes));
+        var plane = new E3Plane([shape, .. inside], xfm, t);
+        model.Add(plane);
+        return plane;
+    }
+
+    /// <summary>True if flange <paramref name="f"/> has an edge on the side <paramref name="side"/> border of the bend zone, along it.</summary>
+    static bool Touches(Pline f, Zone z, int side)
+    {
+        double at = side * z.W / 2, tol = 1e-4;
+        var (lo, hi) = (z.Strip.Nodes.Min(p => (p - z.Mid).Dot(z.D)), z.Strip.Nodes.Max(p => (p - z.Mid).Dot(z.D)));
+        return f.Segs.Any(s => Math.Abs((s.A - z.Mid).Dot(z.N) - at) < tol && Math.Abs((s.B - z.Mid).Dot(z.N) - at) < tol
+            && Math.Min(hi, Math.Max((s.A - z.Mid).Dot(z.D), (s.B - z.Mid).Dot(z.D))) - Math.Max(lo, Math.Min((s.A - z.Mid).Dot(z.D), (s.B - z.Mid).Dot(z.D))) > tol);
+    }
+
+    /// <summary>The pieces of the region beyond the offset line on the side of normal n.</summary>
+    static IEnumerable<Pline> Cut(Pline region, Point2 mid, Vector2 d, Vector2 n, double off, double big)
+        => Clip(region, Band(mid, d, n, off, big, big));
+
+    static IEnumerable<Pline> Clip(Pline region, Pline band)
+        => PlineBoolean.DoOperation(PlineBoolean.EOp.Intersection, [region, band]).Where(a => a.Area > 1e-6);
+
+    /// <summary>The rectangle between the offsets a and b from the line through mid along d (normal n), long enough to cross everything.</summary>
+    static Pline Band(Point2 mid, Vector2 d, Vector2 n, double a, double b, double big)
+        => new Pline([mid + n * a - d * big, mid + n * a + d * big, mid + n * b + d * big, mid + n * b - d * big]).Close();
+}

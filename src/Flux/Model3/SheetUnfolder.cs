@@ -1,0 +1,56 @@
+namespace Flux;
+
+/// <summary>Lays a sheet-metal model flat: from the base plane, each bend's windward plane is placed beyond a bend
+/// zone as wide as the bend's flat length (its allowance by <see cref="BendRule"/>), with a bend line in the middle
+/// of the zone carrying the bend's angle, radius and K-factor. The flat outline is the union of the planes and the
+/// bend zones; the planes' holes are kept.</summary>
+public static class SheetUnfolder
+{
+    public static Drawing2 Unfold(Model3 model)
+    {
+        var root = model.Baseplane;
+        if (root == null) return null;
+        var outlines = new List<Pline>();
+        var holes = new List<Pline>();
+        var bendlines = new List<E2Bendline>();
+        var todo = new Queue<(E3Plane plane, Matrix2 toFlat)>([(root, Matrix2.Identity)]);
+        var seen = new HashSet<E3Plane> { root };
+        while (todo.Count > 0)
+        {
+            var (plane, g) = todo.Dequeue();
+            outlines.Add(plane.TrueShape[0].Xformed(g));
+            holes.AddRange(plane.TrueShape.Skip(1).Select(a => a.Xformed(g)));
+            var inv = plane.InvXfm;
+            foreach (var flex in plane.Windward.OfType<E3Flex>())
+            {
+                var s = flex.Socket * inv;                                  // the socket in the plane's coordinates
+                var o = ((Point2) s.Org) * g;
+                var d = new Vector2(s.VecX.X, s.VecX.Y).Normalized() * g;
+                var y = new Vector2(-d.Y, d.X);
+                double w = flex.FlatLength, len = flex.Length;
+                outlines.Add(new Pline([o, o + d * len, o + d * len + y * w, o + y * w]).Close());
+                var mid = o + y * (w / 2);
+                bendlines.Add(new E2Bendline([mid, mid + d * len], (flex.IsUp ? 1 : -1) * flex.Spine.Angle, flex.Thickness, flex.Radius)
+                    { KFactor = flex.KFactor, IsPreBent = flex.IsPreBent, IsPostBent = flex.IsPostBent, IsCoining = flex.IsCoining });
+                foreach (var wind in flex.Windward.OfType<E3Plane>().Where(seen.Add))
+                {
+                    var t = flex.GetTailCS() * wind.InvXfm;                 // the tail in the windward plane's coordinates
+                    var ot = (Point2) t.Org;
+                    var dt = new Vector2(t.VecX.X, t.VecX.Y);
+                    var toFlat = Matrix2.Translation(-(Vector2) ot) * Matrix2.Rotation(d.Slope - dt.Slope) * Matrix2.Translation((Vector2) (o + y * w));
+                    todo.Enqueue((wind, toFlat));
+                }
+            }
+        }
+        var dwg = new Drawing2();
+        foreach (var p in PlineBoolean.DoOperation(PlineBoolean.EOp.Union, outlines)) dwg.Add(p);
+        foreach (var h in holes) dwg.Add(h);
+        foreach (var b in bendlines) dwg.Entities.Add(b);
+        if (model.MirrorAfterUnfold)
+        {
+            dwg.XForm(Matrix2.HMirror);
+            foreach (var b in bendlines) b.Angle = -b.Angle;
+        }
+        return dwg;
+    }
+}

@@ -1,0 +1,4 @@
+namespace Geo;
+
+/// <summary>Direction in which a closed pline runs round its inside.</summary>
+public enum EWinding { None, CCW, CW }

@@ -1,0 +1,266 @@
+using System.Collections.Immutable;
+using System.Globalization;
+
+namespace Flux
+{
+    /// <summary>A sheet with parts placed on it (a nested layout): sheet size, margin, grain and clamps, the placements,
+    /// measure points, the cut sequence and NC output of the whole sheet, saved as .fxlyt.</summary>
+    public partial class Layout : FlatArranger
+    {
+        public Layout(CutConfig config) : base(config)
+        {
+            var s = config.Settings.Layout.Sheet;
+            mSheetSize = s.SheetSize;
+            mSheetMargin = s.SheetMargin;
+            SheetGrain = s.SheetGrain;
+        }
+
+        /// <summary>The layout shown in the active editor</summary>
+        public static Layout Current { get; set; }
+
+        public string Name { get; set; }
+        public string Author { get; set; }
+        public string Filename { get; set; }
+        /// <summary>How many sheets are cut with this layout</summary>
+        public int Copies { get; set; } = 1;
+        public bool Modified { get; set; }
+        public bool CodeDirty { get; set; } = true;
+        public bool Diagnostic => Filename?.EndsWith("diag", StringComparison.OrdinalIgnoreCase) == true;
+        /// <summary>The part whose layout view this is (null for a layout of its own)</summary>
+        public Part Owner { get; set; }
+        /// <summary>The job pattern this layout is the sheet of (null outside jobs)</summary>
+        public NestPattern Pattern { get; set; }
+        public object AgentState { get; set; }
+        /// <summary>Is the sheet sheared to the part's outline (so there is nothing to nest)?</summary>
+        public bool ShearedPart => Config.Settings.ShearedSheet;
+        public LayoutCAMSettings Settings => Config.Settings.Layout;
+        public LaserSeqSettings SettingsLaserSeq => Config.SettingsLaserSeq;
+        /// <summary>Are the parts cut one after the other (rather than the contours of all parts by kind)?</summary>
+        public bool IsPartWiseSequencing => true;
+
+        #region Sheet
+        public Size2 SheetSize
+        {
+            get => mSheetSize;
+            set { mSheetSize = value; SheetChanged(); }
+        }
+        Size2 mSheetSize;
+
+        public Margin2 SheetMargin
+        {
+            get => mSheetMargin;
+            set { mSheetMargin = value; SheetChanged(); }
+        }
+        Margin2 mSheetMargin;
+
+        public EGrain SheetGrain { get; set; }
+        /// <summary>Positions of the clamps along the sheet's bottom edge</summary>
+        public float[] Clamps { get; set; } = [];
+
+        /// <summary>The sheet's contours when it is not a plain rectangle (a remnant), else empty</summary>
+        public List<Pline> SheetContours { get; } = [];
+        public bool IsRectangleSheet => SheetContours.Count == 0;
+        public Pline SheetOutline => IsRectangleSheet ? Pline.MakeRectangle(0, 0, SheetSize.X, SheetSize.Y) : SheetContours[0];
+
+        /// <summary>Where parts may go: the sheet less its margin (and less the holes of a remnant sheet)</summary>
+        public IEnumerable<Pline> SheetNestRegion
+        {
+            get
+            {   var inner = Pline.MakeRectangle(SheetMargin.Left, SheetMargin.Bottom, SheetSize.X - SheetMargin.Right, SheetSize.Y - SheetMargin.Top);
+                return IsRectangleSheet ? [inner] : PlineBoolean.DoOperation(PlineBoolean.EOp.Intersection, [inner, SheetContours[0]]);
+            }
+        }
+
+        void SheetChanged()
+        {
+            CodeDirty = true;
+            Modified = true;
+            PFire(EProp.Bound);
+        }
+        #endregion
+
+        #region Content
+        /// <summary>Extent of the placed parts with their tooling</summary>
+        public Bound2 ContentBound => Bound;
+        /// <summary>Extent of the placed parts' drawings</summary>
+        public Bound2 ContentBoundExact => new(Children.Select(a => a.GetBoundSansTooling()));
+
+        /// <summary>Moves all placements by v</summary>
+        public void MoveContent(Vector2 v)
+        {
+            foreach (var c in Children)
+                c.Pt += v;
+            SequenceDirty();
+            PFire(EProp.Move);
+        }
+
+        /// <summary>Moves all placements together into the corner of the nest region</summary>
+        public void AlignContentsToCorner(ECorner corner)
+        {
+            if (Children.Count == 0)
+                return;
+            var region = new Bound2(SheetNestRegion);
+            var cb = new Bound2(Children.Select(a => a.GetNestBound()));
+            MoveContent(region.GetCorner(corner) - cb.GetCorner(corner));
+        }
+
+        /// <summary>Places the parts' technologies one by one where they fit first (see Nester); false if one did not fit</summary>
+        public bool ComputePosAndAddParts(IEnumerable<IStepCollection> parts)
+        {
+            var nester = new Nester(this);
+            bool all = true;
+            foreach (var t in parts)
+            {   var p = nester.Place(t, Nester.AnyAngle, EGrain.None);
+                if (p == null) all = false;
+                else Children.Add(p);
+            }
+            RecomputeCollisions();
+            return all;
+        }
+        #endregion
+
+        #region Checks and output
+        /// <summary>What is wrong: placements colliding, reaching out of the nest region, across the grain</summary>
+        public ECutStatus GetWarnings()
+        {
+            RecomputeCollisions();
+            var s = ECutStatus.None;
+            var region = new Bound2(SheetNestRegion).InflatedL(1e-6);
+            if (Children.Any(a => a.IsColliding)) s |= ECutStatus.Collisions;
+            if (Children.Any(a => !region.Contains(a.GetNestBound()))) s |= ECutStatus.OutsideSheet;
+            if (Children.Any(a => a.GrainMismatch)) s |= ECutStatus.GrainMismatch;
+            if (Children.Any(a => !a.Tech.AllSteps.Any())) s |= ECutStatus.NoTooling;
+            return s;
+        }
+
+        public List<ProgOutput> Outputs { get; } = [];
+
+        /// <summary>Writes the NC program of the sheet's sequence beside the layout's file (or in the temp folder)</summary>
+        public void GenAllOutputs()
+        {
+            Outputs.Clear();
+            var name = Filename is { Length: > 0 } f ? f : Path.Combine(Path.GetTempPath(), (Name ?? "layout") + ".fxlyt");
+            var po = new ProgOutput(ProgOutput.EKind.Code, Path.ChangeExtension(name, Config.Machine?.NCExtension ?? ".nc"));
+            try
+            {   po.Text = CutNC.Write(Sequence, Name ?? "");
+                File.WriteAllText(po.OutputFile, po.Text);
+                po.Status = ProgOutput.EStatus.Success;
+                CodeDirty = false;
+            }
+            catch (IOException e)
+            {   po.Status = ProgOutput.EStatus.Failure;
+                po.Message = e.Message;
+            }
+            Outputs.Add(po);
+        }
+        #endregion
+
+        #region Measure points
+        /// <summary>Points the machine measures the sheet at</summary>
+        public ImmutableArray<SheetMeasurePt> MeasurePts { get; set; } = [];
+        /// <summary>The corners of the sheet</summary>
+        public IEnumerable<SheetMeasurePt> PossibleMeasurePts => Enum.GetValues<ECorner>().Select(c => new SheetMeasurePt(new Bound2(SheetSize).GetCorner(c)));
+        public void AddMeasurePt(SheetMeasurePt pt) { if (!MeasurePts.Contains(pt)) MeasurePts = MeasurePts.Add(pt); }
+        public void ClearMeasurePts() => MeasurePts = [];
+        #endregion
+
+        #region Save and load
+        /// <summary>Writes the layout as text: sheet, then one line per placement (part file, point, angle, mirrored)</summary>
+        public bool SaveFX(ESaveFX flags) => Filename is { Length: > 0 } f && SaveFX(f);
+
+        public bool SaveFX(string file)
+        {
+            try
+            {   using var w = new StreamWriter(file);
+                Write(w);
+                w.Close();
+                Filename = file;
+                Modified = false;
+                CheckinToRepo(file);
+                return true;
+            }
+            catch (IOException) { return false; }
+            catch (UnauthorizedAccessException) { return false; }
+        }
+
+        internal void Write(TextWriter w)
+        {
+            w.WriteLine("FXLYT 1");
+            w.WriteLine($"Name {Name}");
+            w.WriteLine($"Config {Config.Machine?.Id}|{Config.MaterialName}|{F(Config.Thickness)}");
+            w.WriteLine($"Sheet {F(SheetSize.X)} {F(SheetSize.Y)} {F(SheetMargin.Left)} {F(SheetMargin.Bottom)} {F(SheetMargin.Right)} {F(SheetMargin.Top)} {SheetGrain} {Copies}");
+            foreach (var c in SheetContours)
+                w.WriteLine($"Contour {string.Join(" ", c.Nodes.Select(p => $"{F(p.X)},{F(p.Y)}"))}");
+            foreach (var p in MeasurePts)
+                w.WriteLine($"Measure {F(p.Pt.X)} {F(p.Pt.Y)}");
+            foreach (var c in Children.Where(a => a.IsPartPlacement))
+                w.WriteLine($"Place {F(c.Pt.X)} {F(c.Pt.Y)} {F(c.Angle)} {(c.Mirrored ? 1 : 0)} {c.Grain} {c.OriginalTech.Dwg.Owner?.Info.FileName}");
+        }
+
+        /// <summary>Reads a layout saved by SaveFX; its parts are loaded from their files (tooled when they have no
+        /// cutting technology). Null if the file is not a layout.</summary>
+        public static Layout Load(string file)
+        {
+            using var r = new StreamReader(file);
+            var lay = Read(r, new Dictionary<string, Part>(StringComparer.OrdinalIgnoreCase));
+            if (lay != null) lay.Filename = file;
+            return lay;
+        }
+
+        internal static Layout Read(TextReader r, Dictionary<string, Part> parts)
+        {
+            if (r.ReadLine()?.StartsWith("FXLYT") != true)
+                return null;
+            Layout lay = null;
+            string name = null;
+            for (string line; (line = r.ReadLine()) != null && line != "EndLayout";)
+            {   int sp = line.IndexOf(' ');
+                string key = sp < 0 ? line : line[..sp], rest = sp < 0 ? "" : line[(sp + 1)..];
+                var v = rest.Split(' ');
+                switch (key)
+                {   case "Name": name = rest; break;
+                    case "Config":
+                        var c = rest.Split('|');
+                        lay = new Layout(new CutConfig(c[0].Length > 0 ? Machine.Get(c[0], silent: true) as CutMachine : null, c[1], D(c[2]))) { Name = name };
+                        break;
+                    case "Sheet":
+                        lay.mSheetSize = new Size2(D(v[0]), D(v[1]));
+                        lay.mSheetMargin = new Margin2(D(v[2]), D(v[3]), D(v[4]), D(v[5]));
+                        lay.SheetGrain = Enum.Parse<EGrain>(v[6]);
+                        lay.Copies = int.Parse(v[7], CultureInfo.InvariantCulture);
+                        break;
+                    case "Contour":
+                        lay.SheetContours.Add(new Pline(v.Select(a => a.Split(',')).Select(a => new Point2(D(a[0]), D(a[1])))).Close());
+                        break;
+                    case "Measure": lay.AddMeasurePt(new SheetMeasurePt(new Point2(D(v[0]), D(v[1])))); break;
+                    case "Place":
+                        var path = string.Join(' ', v.Skip(5));
+                        if (!parts.TryGetValue(path, out var part))
+                            parts[path] = part = NestPart.LoadPart(path, lay.Config);
+                        if (part?.CutTech == null && part?.Dwg != null)
+                        {   part.CutTech = new FlatTech(part.Dwg, lay.Config);
+                            part.CutTech.DoTooling(true);
+                        }
+                        if (part?.CutTech != null)
+                            lay.Children.Add(new Placement(part.CutTech, new Point2(D(v[0]), D(v[1])), D(v[2]), v[3] == "1") { Grain = Enum.Parse<EGrain>(v[4]) });
+                        break;
+                }
+            }
+            lay?.ProcessAdapters();
+            if (lay != null) lay.Modified = false;
+            return lay;
+        }
+
+        /// <summary>Ties the placements to this layout after loading</summary>
+        public void ProcessAdapters()
+        {
+            foreach (var c in Children)
+                c.Owner = this;
+            SequenceDirty();
+        }
+
+        static string F(double d) => d.ToString("R", CultureInfo.InvariantCulture);
+        static double D(string s) => double.Parse(s, CultureInfo.InvariantCulture);
+        #endregion
+    }
+}

@@ -1,0 +1,61 @@
+namespace Flux
+{
+    /// <summary>The part's 3D views and the switches between its flat drawing and its sheet-metal model.</summary>
+    public partial class Part
+    {
+        /// <summary>The 3D model (for sheet metal: planes joined by bends); setting it makes this part its owner.</summary>
+        public Model3 Model
+        {
+            get => mModel;
+            set { mModel = value; if (value != null) value.Owner = this; }
+        }
+
+        /// <summary>The solid (surface) model the part was read from, if any.</summary>
+        public Model3 SurfaceModel
+        {
+            get => mSurfaceModel;
+            set { mSurfaceModel = value; if (value != null) value.Owner = this; }
+        }
+
+        /// <summary>The part's mechanism (an assembly read with its joints), if any.</summary>
+        public Mechanism RawMech { get; set; }
+
+        /// <summary>Lays the sheet-metal model flat into the drawing, with a bend line per bend; false (the drawing
+        /// unchanged) if there is no model with planes.</summary>
+        public bool DoUnfold(EDoFlags flags = EDoFlags.None)
+        {
+            if (mModel == null || !mModel.Planes.Any())
+            {
+                if (!flags.HasFlag(EDoFlags.Silent)) FX.Out(EOut.Warning, "There is no sheet-metal model to unfold.");
+                return false;
+            }
+            var dwg = SheetUnfolder.Unfold(mModel);
+            if (dwg == null) return false;
+            Dwg = dwg;
+            IsDirty = true;
+            return true;
+        }
+
+        /// <summary>Folds the drawing along its bend lines into the model; false (the model unchanged) if the drawing
+        /// has no closed outline.</summary>
+        public bool DoFoldTo3D(EDoFlags flags = EDoFlags.None)
+        {
+            var model = mDwg == null ? null : SheetFolder.Fold(mDwg, Thickness);
+            if (model == null)
+            {
+                if (!flags.HasFlag(EDoFlags.Silent)) FX.Out(EOut.Warning, "The drawing has no closed outline to fold.");
+                return false;
+            }
+            Model = model;
+            return true;
+        }
+
+        /// <summary>Makes the 3D model from the drawing unless there is one already.</summary>
+        public void DoSwitchTo3D()
+        {
+            if (mModel == null) DoFoldTo3D();
+        }
+
+        Model3 mModel, mSurfaceModel;
+    }
+}

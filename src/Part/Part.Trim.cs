@@ -1,0 +1,15 @@
+namespace Flux
+{
+    /// <summary>The part's 3D laser trimming: its trim job (components of the surface model) and technology.</summary>
+    public partial class Part
+    {
+        /// <summary>The components of the surface model to trim (made when first asked)</summary>
+        public TrimJob TrimJob => mTrimJob ??= new TrimJob(this);
+
+        /// <summary>The trimming technology (made when first asked)</summary>
+        public TrimTech TrimTech => mTrimTech ??= new TrimTech(this);
+
+        TrimJob mTrimJob;
+        TrimTech mTrimTech;
+    }
+}

@@ -1,0 +1,101 @@
+namespace Flux.Tests;
+
+public class BCellTests
+{
+    static readonly BRobotArm Arm = BRobotArm.Default;
+
+    [Theory]
+    [InlineData(0, 90, 45, -135, 0)]
+    [InlineData(-800, 60, 20, -60, 30)]
+    [InlineData(500, 120, -30, 80, -45)]
+    public void Kinematics_RoundTrip_KeepsAnchorBranch(double x, double a, double b, double c, double d)
+    {
+        var pose = new BRobotPose(Arm, x, a, b, c, d);
+        var back = pose.WithTipCS(pose.TipCS);     // the pose is its own anchor
+        Assert.False(back.IsIKBroken());
+        for (int i = 0; i < 5; i++) Assert.Equal(pose.Axes[i], back.Axes[i], 6);
+        // a frame 100 mm further along X is reached by the rail alone, on the same branch
+        var moved = pose.WithWCS(pose.WristCS.WithOrg(pose.WristPt + Vector3.XAxis * 100));
+        Assert.Equal(x + 100, moved.Axes[0], 6);
+        for (int i = 1; i < 5; i++) Assert.Equal(pose.Axes[i], moved.Axes[i], 6);
+    }
+
+    [Fact]
+    public void Kinematics_OvertravelAndOutOfReach()
+    {
+        var home = new BRobotPose(Arm, 0, 90, 45, -135, 0);
+        Assert.False(home.AnyOvertravel);
+        Assert.True(home.WithAxes([3000, 90, 45, -135, 0]).AnyOvertravel);    // past the rail's end
+        var far = home.WristCS.WithOrg(home.WristPt + Vector3.ZAxis * 5000);
+        Assert.True(home.WithWCS(far).IsIKBroken());
+        // joint interpolation halves every axis; the ends are the poses themselves
+        var to = home.WithAxes([1000, 60, 30, -90, 20]);
+        to.Kinematic = EKinematic.Joint;
+        var into = home.Clone();
+        var mid = home.Interpolate(to, 0.5, ref into);
+        Assert.Equal([500, 75, 37.5, -112.5, 10], mid.Axes.Select(v => Math.Round(v, 6)));
+    }
+
+    [Fact]
+    public void DepositPlan_RowsLayersGapsAndCorner()
+    {
+        var plan = new BDepositPlan { Qty = new NPoint3(2, 2, 2), XYGap = new Vector2(10, 20) };
+        plan.Parts[0].StartCorner = ECorner.TR;
+        var box = new Bound3(-50, -25, 0, 50, 25, 30);    // 100 x 50 x 30
+        var floor = new Bound2(0, 0, 400, 300);
+        Point3 Corner(int k) => new Point3(box.XMin, box.YMin, box.ZMin) * plan.PartXfm(0, k, box, floor);
+        Assert.Equal(8, plan.CParts(0));
+        Assert.Equal(new Point3(300, 250, 0), Corner(0));     // top right
+        Assert.Equal(new Point3(190, 250, 0), Corner(1));     // along X, 100 + 10 gap
+        Assert.Equal(new Point3(300, 180, 0), Corner(2));     // next row, 50 + 20 gap
+        Assert.Equal(new Point3(300, 250, 30), Corner(4));    // second layer
+        plan.Parts[0].YFirst = true;
+        Assert.Equal(new Point3(300, 180, 0), Corner(1));
+        Assert.True(plan.Fits(0, box, floor));
+        plan.Qty = new NPoint3(4, 1, 1);
+        Assert.False(plan.Fits(0, box, floor));              // 4 x 100 + 3 x 10 > 400
+    }
+
+    [Fact]
+    public void CupGrip_CupsOnlyInsideOutlineAndOffHoles()
+    {
+        var grip = BCupGrip.MakeGrid("G", 1, 3, 100, 1);     // cups of 60 at x -100, 0, 100
+        var outline = new Pline([new(0, 0), new(250, 0), new(250, 100), new(0, 100)]) { IsClosed = true };
+        var hold = Matrix3.Translation(new Vector3(100, 50, 0));   // cups at x 0, 100, 200
+        Assert.Equal([1, 2], grip.CupsOnPart(hold, outline));       // the cup at x 0 hangs over the edge
+        var hole = new Pline([new(190, 40), new(210, 40), new(210, 60), new(190, 60)]) { IsClosed = true };
+        Assert.Equal([1], grip.CupsOnPart(hold, outline, [hole]));
+        Assert.Equal([0, 2], grip.GetLeakyCups(hold, outline, [hole], null));
+        var off = grip.DefaultConfig.WithCupState([false, true, false]);
+        Assert.Equal(BSuctionCup.All[1].HoldForce / 9.81 / 2, grip.GetPayload(off), 9);
+    }
+
+    [Fact]
+    public void RegripStation_FitsWidthThenNearestSled()
+    {
+        BRegripStn a = new("A", new(-1500, -900, 0), new(-500, 500), new(20, 400)),
+                   b = new("B", new(1000, -900, 0), new(-500, 500), new(20, 400)),
+                   wide = new("W", new(2000, -900, 0), new(-500, 500), new(300, 1500));
+        Assert.Same(b, BRegripStn.Choose([a, b, wide], 200, 600));
+        Assert.Same(a, BRegripStn.Choose([a, b, wide], 200, -600));
+        Assert.Same(wide, BRegripStn.Choose([a, b, wide], 800, -600));
+        Assert.Null(BRegripStn.Choose([a, b], 800, 0));
+    }
+
+    [Fact]
+    public void Waypoints_InsertRemoveKeepAnchorOrder()
+    {
+        var pose = new BRobotPose(Arm, 0, 90, 45, -135, 0);
+        var set = new BWaypoints();
+        var w1 = set.Insert(EBPhase.Pick, new BWaypoint(EBPhase.Pick, pose));
+        var w2 = set.Insert(EBPhase.Pick, new BWaypoint(EBPhase.Pick, pose));      // right after Pick: before w1
+        var w3 = set.Insert(w1.Phase, new BWaypoint(EBPhase.Pick, pose));          // after w1
+        var w4 = set.Insert(EBPhase.Pickup, new BWaypoint(EBPhase.Pickup, pose));
+        EBPhase[] bases = [EBPhase.Pick, EBPhase.Pickup, EBPhase.PkpFinish];
+        Assert.Equal([EBPhase.Pick, w2.Phase, w1.Phase, w3.Phase, EBPhase.Pickup, w4.Phase, EBPhase.PkpFinish], set.Order(bases));
+        Assert.All([w1, w2, w3], w => Assert.Equal(EBPhase.Pick, w.Anchor));
+        Assert.True(set.RemoveWaypoint(w2.Phase));
+        Assert.Equal([1, 2], new[] { w1.Delta, w3.Delta });
+        Assert.Equal([EBPhase.Pick, w1.Phase, w3.Phase, EBPhase.Pickup, w4.Phase, EBPhase.PkpFinish], set.Order(bases));
+    }
+}

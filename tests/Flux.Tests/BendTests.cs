@@ -1,0 +1,132 @@
+namespace Flux.Tests;
+
+public class BendTests
+{
+    const string Tools = "punch P88 height=120 angle=88 radius=1 width=26 maxload=1000 pieces=100x2,50x1,20x2,10x1\n"
+                       + "die V12 height=60 angle=88 v=12 radius=1.5 maxload=800 pieces=100x2,50x1,20x2,10x1";
+
+    static BendMachine Brake() => new() { SHDict = new() { [SH.TableLength] = 1000f },
+                                          Inventory = BToolLibrary.Parse(Tools.Split('\n')) };
+
+    // a flat of 200 along the bends, bend lines (90°, r 2, t 2, k 0.4) at the given distances across
+    static Part MakePart(double width, params (double Y, double Angle, bool Hem)[] bends)
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 200, width));
+        foreach (var (y, a, hem) in bends)
+        {
+            var l = new E2Bendline([new Point2(0, y), new Point2(200, y)], a, 2, 2) { KFactor = 0.4 };
+            if (hem) l.IsFlatBend = true;
+            dwg.Entities.Add(l);
+        }
+        var part = new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));
+        return part;
+    }
+
+    // U-channel 30 / 100 / 30 outside: setback 4, allowance pi/2 * 2.8, deduction 3.602
+    const double Ded = 3.6018, Edge = 30 - 4 + 2.1991, Flat = 160 - 2 * Ded;
+    static BendTech UChannel() => MakePart(Flat, (Edge, Math.PI / 2, false), (Flat - Edge, Math.PI / 2, false)).BendTech;
+
+    [Fact]
+    public void UChannel_DeductionFlatLengthToolsAndOrder()
+    {
+        var tech = UChannel();
+        Assert.Equal(2, tech.Ops.Count);
+        Assert.All(tech.Ops, op => Assert.Equal(Ded, op.Deduction, 3));
+        Assert.Equal(Flat, 30 + 100 + 30 - tech.Ops.Sum(a => a.Deduction), 3);
+        Assert.All(tech.Ops, op => { Assert.Equal("P88", op.UsedPunch?.Name); Assert.Equal("V12", op.UsedDie?.Name); });
+        Assert.Equal(0, tech.ErrorCount);
+        Assert.True(tech.SetSequence([tech.Ops[1], tech.Ops[0]], true));
+        Assert.Equal(200, tech.Ops[0].BendLength, 6);
+        Assert.True(tech.Ops[0].BendingForce > 0);
+    }
+
+    [Fact]
+    public void Backgauge_FlatEdgeFirstThenTheBentFlangesOuterFace()
+    {
+        var tech = UChannel();
+        var first = tech.Ops[0].Gauges;
+        Assert.Equal(2, first.Length);
+        Assert.Equal(Flat - Edge, first[0].X, 3);                           // flat: to the far edge
+        Assert.Equal(-50, first[0].R, 3);                                    // fingers at 1/4 and 3/4 of the span (table centre 0)
+        Assert.Equal(50, first[1].R, 3);
+        Assert.Equal(100 - 4 + 2.1991, tech.Ops[1].Gauges[0].X, 3);         // to the outside of the first flange
+    }
+
+    [Fact]
+    public void Sequence_HemPrebendMustComeBeforeItsFlattening()
+    {
+        var tech = MakePart(100, (20, 0, true)).BendTech;
+        var pre = tech.Ops.Single(a => a.PrebendOf != null);
+        var hem = tech.Ops.Single(a => a.Kind == EBendKind.Flat);
+        Assert.Equal([pre, hem], tech.Ops);
+        Assert.False(tech.SetSequence([hem, pre], true));
+        Assert.False(tech.SetSequence([pre], false));
+        Assert.Equal(0, hem.Springback);
+    }
+
+    [Fact]
+    public void Mounts_ComposedFromFreeStockWithFewestPieces()
+    {
+        var tech = UChannel();
+        var punch = tech.Inventory.Punches.Single();
+        var setup = new BendSetup(tech);
+        var m = BendMount.Compose(punch, setup, null, 165);
+        Assert.Equal([100.0, 50, 20], m.Pieces.Select(a => a.Length));      // exact 165 impossible: 170 in 3 pieces
+        setup.Mounts.Add(m);
+        Assert.Null(BendMount.Compose(punch, setup, null, 140));           // 130 left in stock
+        Assert.Equal(130, BendMount.Compose(punch, setup, null, 125).Length);
+    }
+
+    [Fact]
+    public void Simulation_PosesThroughTheStepsOfAStage()
+    {
+        var tech = UChannel();
+        var op = tech.Ops[0];
+        Assert.True(tech.SimulateTo(EBPhase.BGMotion, 0.5));
+        Assert.Equal(op.Gauges[0].X / 2, tech.PoseAt(tech.Frame).BGX, 6);
+        Assert.True(tech.SimulateTo(EBPhase.Bend, 1));
+        var bent = tech.PoseAt(tech.Frame);
+        Assert.Equal(op.Angle + op.Springback, bent.Angles[0], 9);
+        Assert.True(op.Springback > 0);
+        Assert.True(tech.SimulateTo(EBPhase.Release, 1));
+        Assert.Equal(op.Angle, tech.PoseAt(tech.Frame).Angles[0], 9);
+        tech.Frame = new SFrame(1, 0, 0);
+        Assert.Equal([op.Angle, 0], tech.PoseAt(tech.Frame).Angles);
+        Assert.False(tech.SimulateTo(EBPhase.Pickup));
+    }
+
+    [Fact]
+    public void Output_WritesThePlainProgramOfTheSequence()
+    {
+        var tech = UChannel();
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        tech.Settings.Outputs.BendCodeDestination = dir;
+        tech.GenAllOutputs(true);
+        var output = tech.Outputs.Single();
+        Assert.Equal(ProgOutput.EStatus.Success, output.Status);
+        var nc = new BNCReader(output.OutputFile);
+        Assert.Equal(2, nc.Tools.Count);
+        Assert.Equal(["1", "2"], nc.Bends.Select(a => a.Tag));
+        Assert.Equal((Flat - Edge).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture), nc.Bends[0].Values["X"]);
+        Directory.Delete(dir, true);
+    }
+    [Fact]
+    public void AcbLasersAndBackgaugeRetract()
+    {
+        var op = UChannel().Ops[0];                                          // span -100..100 on a 1000 table
+        op.SetMappingX(300);
+        Assert.Equal(300 - 50, op.ACB.GetPosition(ELCBPhase.Measure, ELCBWhich.Front), 6);    // a quarter in from each end
+        Assert.Equal(300 + 50, op.ACB.GetPosition(ELCBPhase.Measure, ELCBWhich.Back), 6);
+        op.ACB.SetPosition(ELCBPhase.Measure, ELCBWhich.Back, 600, LCBPos.ECoord.Extern);       // NC X from the left end
+        Assert.Equal(100, op.ACB.GetPosition(ELCBPhase.Measure, ELCBWhich.Back), 6);
+        var g = op.Gauges[0];
+        Assert.Equal(250, g.R, 6);                                          // the fingers moved with the part
+        Assert.True(op.SetBGRetractStr(0, 1, "0,5,2") && op.SetBGRetractStr(0, 0, "3"));
+        Assert.False(op.SetBGRetractStr(0, 2, "1,x"));
+        Assert.Equal((2, 8f, 2f), (op.BGTrajectorySteps, g.Pullback.Y, g.Pullback.Z));
+        g.SetPullback(g.Pullback, false);                                   // one move of the whole retraction
+        Assert.Equal((1, "0,8,2"), (op.BGTrajectorySteps, op.GetBGRetractStr(0, 0)));
+    }
+}

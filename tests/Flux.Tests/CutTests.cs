@@ -1,0 +1,263 @@
+namespace Flux.Tests;
+
+public class CutTests
+{
+    const string Book = """
+        [Book]
+        $AppLength = 3
+        [Field Speed Float]
+        Min = 0
+        [Field Power Float]
+        [Page 1]
+        Name = ST-2-O2
+        Material = Steel
+        Thickness = 2
+        Gas = O2
+        $OuterCCW = true
+        [Condition Cut Small]
+        GeomSize = 1000
+        Speed = 1200
+        [Condition Cut Std]
+        Speed = 3000
+        Power = 2000
+        [Page 2]
+        Name = ST-5-N2
+        Material = Steel
+        Thickness = 5
+        Gas = N2
+        [Page 3]
+        Name = AL-2-N2
+        Material = Aluminium
+        Thickness = 2
+        Gas = N2
+        """;
+
+    static LaserDBBook MakeBook(CutMachine mc = null)
+    {
+        var book = new LaserDBBook(mc ?? new CutMachine());
+        book.Read(new StringReader(Book));
+        return book;
+    }
+
+    // a 200 x 100 plate with a round hole (r 10) and a rectangular hole
+    static FlatTech MakeTech(float rapid = 6000)
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 200, 100));
+        dwg.Add(Pline.MakeCircle(new Point2(40, 50), 10));
+        dwg.Add(Pline.MakeRectangle(120, 30, 160, 70));
+        var mc = new CutMachine { SHDict = new() { [SH.RapidFeed] = rapid, [SH.WirejointSpacing] = 250f } };
+        var tech = new FlatTech(dwg, new CutConfig(mc, "Steel", 2, MakeBook(mc).Pages[0]));
+        tech.DoTooling(true);
+        return tech;
+    }
+
+    [Fact]
+    public void AutoTooling_CutsHolesInsideOutWithLeadsOnTheScrapSide()
+    {
+        var tech = MakeTech();
+        var cuts = tech.AllSteps.OfType<PlineCut>().ToList();
+        Assert.Equal(3, cuts.Count);
+        var outer = Assert.Single(cuts, a => !a.IsInner);
+        foreach (var c in cuts)
+        {   var lead = c.LeadIn;
+            Assert.Equal(3, lead.Perimeter, 6);                                     // AppLength from the book
+            var inside = c.Contour.Contains(lead.P1) == EContainment.Yes;
+            Assert.Equal(c.IsInner, inside);                                        // pierce in the hole, outside the part
+            Assert.True(lead.P2.EQ(c.TracesReal[0].Segs[1].A, 1e-9));
+        }
+        // the pierce-point rule: middle of the longest straight segment; none on a circle
+        Assert.True(outer.ApproachBase.EQ(new Point2(100, 0)) || outer.ApproachBase.EQ(new Point2(100, 100)));
+        Assert.Equal(0, cuts.Single(a => a.Contour.IsCircle).StartLie);
+        // the page runs the outer contour CCW, holes CW (InnerCCW unset)
+        Assert.Equal(EWinding.CCW, outer.Trace.Winding);
+        Assert.All(cuts.Where(a => a.IsInner), a => Assert.Equal(EWinding.CW, a.Trace.Winding));
+        // wire joints: 600 mm outline / 250 spacing = 2 gaps of 0.3 mm
+        Assert.Equal(2, outer.Wirejoints.Count);
+        Assert.Equal(3, outer.TracesReal.Count);
+        Assert.Equal(603 - 0.6, outer.CutLength, 6);
+        // the small hole gets the condition for its size
+        Assert.Equal("Small", cuts.Single(a => a.Contour.IsCircle).CC.Name);
+        Assert.Equal("Std", outer.CC.Name);
+    }
+
+    [Fact]
+    public void Sequence_HolesBeforeOutline_NearestFirst_WithTraverseTime()
+    {
+        var tech = MakeTech(rapid: 6000);
+        var atoms = tech.Sequence.Atoms;
+        Assert.Equal(3, atoms.Count);
+        Assert.True(((TraceCut)atoms[0].Step).Contour.IsCircle);                   // nearest the origin
+        Assert.True(atoms[1].IsInner);
+        Assert.False(atoms[2].IsInner);
+        Assert.True(atoms[2].IsFinal);
+        double traverse = atoms.Sum(a => a.TraverseLength) + 2 * 0.3;                  // plus the moves over the joints
+        Assert.Equal(traverse, tech.Sequence.TraverseLength, 6);
+        Assert.Equal(traverse / 6000 * 60, tech.Sequence.TraverseTime, 6);
+        // moving the outline first: the traverses follow, Reset restores the rule
+        var outline = atoms[2];
+        outline.IsSelected = true;
+        var r = tech.Sequence.MoveSelectionTo(0, false);
+        Assert.Equal((0, 3), (r.From, r.ToExcluding));
+        Assert.Same(outline, tech.Sequence[0]);
+        Assert.Equal(outline.End, tech.Sequence[1].TraverseFrom);
+        Assert.True(tech.Sequence.Reset());
+        Assert.Same(outline, tech.Sequence[2]);
+        // a hole added later is still cut before the outline, and the sequence follows
+        tech.Dwg.Add(Pline.MakeCircle(new Point2(190, 90), 3));
+        tech.DoTooling(false);
+        Assert.Equal(4, tech.AllSteps.Count());
+        Assert.False(tech.Sequence.Atoms[3].IsInner);
+    }
+
+    [Fact]
+    public void LaserBook_FindsPagesByMaterialAndThickness_AndSavesWhatItReads()
+    {
+        var book = MakeBook();
+        var steel = new Material("Steel", 0.4, "St37");
+        Assert.Equal("ST-5-N2", book.FindPage(steel, 4).PageName);
+        Assert.Equal("ST-2-O2", book.FindPage(steel, 2.5).PageName);
+        Assert.Equal("AL-2-N2", book.FindPage(new Material("Aluminium", 0.4), 3).PageName);
+        // no page of the material: the nearest thickness of all
+        Assert.Equal(2, book.FindPage(new Material("Copper", 0.4), 1).Thickness);
+        // settings inherit book -> page -> condition
+        var std = book.Pages[0].Conditions[1];
+        Assert.Equal(3f, new LaserCAMSettings(std).AppLength);
+        Assert.True(new Sheaf(std).GetB(SH.OuterCCW));
+        var w = new StringWriter();
+        book.Write(w);
+        var again = new LaserDBBook(new CutMachine());
+        again.Read(new StringReader(w.ToString()));
+        var w2 = new StringWriter();
+        again.Write(w2);
+        Assert.Equal(w.ToString(), w2.ToString());
+        Assert.Equal(2000, again.Pages[0].Conditions[1].GetF("Power"));
+    }
+
+    [Fact]
+    public void NCProgram_RapidsToEachPierce_ThenCutsAtTheConditionSpeed()
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 20, 10));
+        var mc = new CutMachine { SHDict = [] };
+        var tech = new FlatTech(dwg, new CutConfig(mc, "Steel", 2, MakeBook(mc).Pages[0]));
+        tech.DoTooling(true);
+        var nc = CutNC.Write(tech.Sequence, "P1").Split('\n').Select(a => a.Trim()).ToList();
+        // pierce 3 mm below the bottom edge's middle, lead up to it, then CCW round
+        Assert.Contains("N1 G00 X10 Y-3", nc);
+        Assert.Contains("N2 G01 X10 Y0 F1200", nc);                                  // the condition for small contours
+        Assert.Contains("N3 G01 X20 Y0", nc);
+        Assert.Equal(["M03", "M05", "M30"], nc.Where(a => a.StartsWith('M')).ToList());
+        Assert.Equal(7, nc.Count(a => a.StartsWith('N')));                          // rapid, lead, 5 pieces of the outline
+    }
+    [Fact]
+    public void StepEdits_PierceDrag_Joints_Scrap()
+    {
+        var tech = MakeTech();
+        IStepCollection col = tech;
+        var rect = tech.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle);
+        var ep = rect.EntityPline;
+        // dragging the pierce point fixes the start; dropping the fix goes back to the rule
+        col.MoveApproach(rect, 1.25);
+        Assert.True(rect.ApproachBase.EQ(rect.Contour.GetPointAt(1.25)));
+        Assert.True(col.IsMarkedAsCovered(ep));
+        Assert.False(tech.IsSequenceReady);
+        // a condition change at lie 2.5 holds from there on round to the start (the hole runs against the drawn rectangle)
+        rect.AddCCChange(new PlineCut.CCChange(2.5, 0));
+        Assert.Equal(0, rect.GetCCAt(2));
+        Assert.Equal(rect.CC.Id, rect.GetCCAt(3));
+        rect.FixedApproachLie = float.NaN;
+        Assert.Equal(TraceCut.DefaultStartLie(rect.Contour), rect.StartLie);
+        // joints: one more, one less, an end joint shortens the cut by the joint width
+        double len = rect.CutLength;
+        col.IncreaseWirejoints(ep, false);
+        col.IncreaseWirejoints(ep, false);
+        Assert.Equal(3, rect.TracesReal.Count);
+        Assert.Equal(len - 0.6, rect.CutLength, 6);
+        col.IncreaseWirejoints(ep, true);
+        Assert.Single(rect.Wirejoints);
+        col.RemoveWirejoints(ep);
+        rect.EndJoint = true;
+        Assert.Equal(len - 0.3, rect.CutLength, 6);
+        // scrap: none under the grid unless forced; lines stay clear of the contour
+        Assert.Null(col.Scrap(ep, false));
+        var scrap = col.Scrap(ep, true);
+        Assert.Contains(scrap, tech.AllSteps);
+        Assert.All(scrap.Toolpaths, p => Assert.Equal(EContainment.Yes, rect.Contour.Contains(p.GetPointAt(0.5))));
+        Assert.True(tech.Sequence.Atoms.IndexOf(tech.Sequence.Atoms.Single(a => a.Step == scrap))
+                  < tech.Sequence.Atoms.IndexOf(tech.Sequence.Atoms.Single(a => a.Step == rect)));
+        col.Unscrap(ep);
+        Assert.DoesNotContain(scrap, tech.AllSteps);
+    }
+
+    [Fact]
+    public void SequenceMoves_KeepHolesFirst_PlacedAtoms_TimeEstimate()
+    {
+        var tech = MakeTech();
+        var seq = tech.Sequence;
+        seq[2].IsSelected = true;                                                   // the outline may not go before the holes
+        Assert.Empty(seq.CanMoveSelection(0, 0));
+        Assert.Empty(seq.CanMoveSelection(0, 3));                                   // nor stay where it is
+        seq[2].IsSelected = false;
+        seq[0].IsSelected = true;                                                   // a hole may go after the other hole
+        Assert.Equal([IStepCollection.CutSeqManager.EFrameAction.Move], seq.CanMoveSelection(0, 2));
+        seq[0].NFrame = 1;
+        Assert.Equal([IStepCollection.CutSeqManager.EFrameAction.CreateNewFrame], seq.CanMoveSelection(0, 2));
+        // a step placed on a sheet: the atom gives the part's step, cut where the placement puts it
+        var pcmt = new FlatArranger.Placement(tech, new Point2(1000, 500), 0, false);
+        var atom = new CutAtom(new PlacedStep(seq[2].Step, pcmt));
+        Assert.Same(seq[2].Step, atom.Step);
+        Assert.Same(pcmt, atom.Entity.Pcmt);
+        Assert.True(atom.Start.EQ(seq[2].Start + new Vector2(1000, 500), 1e-9));
+        Assert.True((atom.End * atom.InvXfm).EQ(seq[2].End, 1e-9));
+        // on slats 30 apart the outline is held by joints, the round slug (20) falls, the square one (40) sticks up
+        tech.Config.Machine.SHDict[SH.ScrapGridSize] = 30f;
+        Assert.Equal(CutEntity.EFreedomStates.None, seq.Atoms.Single(a => !a.IsInner).Entity.FreedomState);
+        var slugs = seq.Atoms.Where(a => a.IsInner).Select(a => a.Entity).ToList();
+        Assert.All(slugs, a => Assert.True(a.IsCutFree));
+        Assert.Equal(CutEntity.EFreedomStates.SlidingOutOnSlats, slugs.Single(a => ((TraceCut)a.Step).Contour.IsCircle).FreedomState);
+        Assert.Equal(CutEntity.EFreedomStates.TiltingPartCannotDrop, slugs.Single(a => !((TraceCut)a.Step).Contour.IsCircle).FreedomState);
+        // the estimate splits the total (ms) into traverses, pierces and cutting
+        var est = tech.EstimateTimes();
+        Assert.Equal(seq.TotalTime * 1000, est[EST.AllElements], 6);
+        Assert.Equal(est[EST.AllElements], est[EST.Traverse] + est[EST.Piercing] + est[EST.Cutting], 6);
+        Assert.Equal(seq.Atoms.Sum(a => a.Step.PierceCount) * tech.Config.Settings.PierceTime * 1000, est[EST.Piercing], 6);
+    }
+
+    [Fact]
+    public void MarkingAndFinishRules_Match()
+    {
+        Assert.Equal("B-12", new TextMarkRule { TextExp = "^.*?, (.*)$0" }.Match("Order 7, B-12"));
+        Assert.Equal("Order 7, B-12", new TextMarkRule().Match("Order 7, B-12"));       // empty: the whole note
+        Assert.Null(new TextMarkRule { TextExp = "^X" }.Match("Order 7"));
+        Assert.Null(new TextMarkRule { Disabled = true }.Match("Order 7"));
+        var hole = Pline.MakeCircle(new Point2(0, 0), 10);
+        var outline = Pline.MakeRectangle(0, 0, 80, 30);
+        outline.IsOuter = true;
+        FinishRule[] rules = [
+            new() { ContFlags = FinishRule.EContourFlags.Inner, Size = new Size2(25, 25), Action = EAfterCut.LowZTravel },
+            new() { Size = new Size2(30, 100), Action = EAfterCut.MachineStop },        // either way round
+        ];
+        Assert.Equal(EAfterCut.LowZTravel, FinishRule.ActionFor(rules, hole));
+        Assert.Equal(EAfterCut.MachineStop, FinishRule.ActionFor(rules, outline));
+        rules[1].Disabled = true;
+        Assert.Equal(EAfterCut.None, FinishRule.ActionFor(rules, outline));
+    }
+
+    [Fact]
+    public void PrepareForCAM_JoinsLooseLinesIntoContours()
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeLine(new Point2(0, 0), new Point2(50, 0)));
+        dwg.Add(Pline.MakeLine(new Point2(50, 50), new Point2(50, 0)));                // turned the other way
+        dwg.Add(Pline.MakeLine(new Point2(50, 50), new Point2(0, 50)));
+        dwg.Add(Pline.MakeLine(new Point2(0, 50.02), new Point2(0, 0.03)));            // small gaps at both ends
+        dwg.Add(Pline.MakeLine(new Point2(100, 0), new Point2(120, 0)));               // stays apart
+        Assert.Equal(2, dwg.PrepareForCAM(false));                                      // two joins, no gap bridged
+        Assert.Equal(3, dwg.E2Plines.Count());
+        Assert.Equal(2, dwg.PrepareForCAM());                                           // the gaps: a join and the closing
+        var c = Assert.Single(dwg.E2Plines, a => a.Pline.IsClosed).Pline;
+        Assert.Equal(2500, Math.Abs(c.Area), 0);
+        Assert.Equal(2, dwg.E2Plines.Count());
+    }
+}

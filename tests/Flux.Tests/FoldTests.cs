@@ -1,0 +1,208 @@
+using System.IO.Compression;
+using Flux.Internal;
+
+namespace Flux.Tests;
+
+public class FoldTests
+{
+    const double T = 1, F = 30;
+
+    /// <summary>A 200 x 100 tray: a cross-shaped flat with a 30 mm flange (5 mm short of the corners) folded up on each side.</summary>
+    static FoldTech Tray(bool rotor = true, FoldMachine mc = null)
+    {
+        var dwg = new Drawing2();
+        dwg.Add(new Pline([new(5, 0), new(5, -F), new(195, -F), new(195, 0), new(200, 0), new(200, 5), new(200 + F, 5), new(200 + F, 95),
+                           new(200, 95), new(200, 100), new(195, 100), new(195, 100 + F), new(5, 100 + F), new(5, 100), new(0, 100),
+                           new(0, 95), new(-F, 95), new(-F, 5), new(0, 5), new(0, 0)]) { IsClosed = true });
+        foreach (var (a, b) in new (Point2, Point2)[] { (new(0, 0), new(200, 0)), (new(200, 0), new(200, 100)),
+                                                         (new(200, 100), new(0, 100)), (new(0, 100), new(0, 0)) })
+            dwg.Entities.Add(new E2Bendline([a, b], Math.PI / 2, T, 1) { KFactor = 0.4 });
+        var part = new Part { Dwg = dwg, Thickness = T };
+        mc ??= new FoldMachine { SHDict = [] };
+        mc.Settings.FoldHasRotor = rotor;
+        Assert.Equal(EResult.OK, part.DoSwitchToFolding(EDoFlags.None, mc));
+        return part.FoldTech;
+    }
+
+    [Fact]
+    public void Tray_SidesStagesAndRetool()
+    {
+        var tech = Tray();
+        Assert.Equal(["A", "B", "C", "D"], tech.Sections.Select(a => a.Name));
+        Assert.Equal([0, 1, 2, 3], tech.Sections.Select(a => a.CardinalDir));
+        Assert.All(tech.Sections, s => Assert.Single(s.Ops));
+        Assert.Equal("L1R2R3R4U", string.Concat(tech.Stages.Select(a => a.NavTag)));
+        Assert.All(tech.Ops, o => Assert.False(o.IsDownFold));
+        Assert.Equal(0, tech.ErrorCount);
+
+        // C first, turned over, then A; B and D keep their order after them
+        var req = new FoldSeqRequest();
+        req.Sides.Add(new FoldSeqRequest.Side(tech.Sections[2]) { Flipped = true });
+        req.Sides.Add(new FoldSeqRequest.Side(tech.Sections[0]));
+        FTooler.Retool(tech, req);
+        Assert.Equal(["C", "A", "B", "D"], tech.Sections.Select(a => a.Name));
+        Assert.Equal([true, false, false, false], tech.Ops.Select(a => a.IsDownFold));
+        Assert.Equal(3, tech.Rotations.Count);
+        Assert.Equal(Math.PI, Math.Abs(tech.Rotations[0].Angle), 6);
+
+        // dragging in the navigator: a side's folds must stay together, loading first
+        Assert.False(tech.SetSequence([.. tech.Stages.Reverse()], true));
+        Assert.True(tech.SetSequence([tech.Stages[0], .. tech.Stages.OfType<FoldOp>().Reverse(), tech.Stages[^1]], false));
+        Assert.Equal(["D", "B", "A", "C"], tech.Sections.Select(a => a.Name));
+    }
+
+    [Fact]
+    public void FrameOfAStageAtALie()
+    {
+        var tech = Tray();
+        var op = tech.Ops[0];
+        tech.Frame = new SFrame(Array.IndexOf(tech.Stages, op), op.Steps.IndexOf(op[EFPhase.Bending]), 0.5);
+        var f = tech.SimFrame;
+        Assert.Equal(EFPhase.Bending, f.Step.Phase);
+        Assert.Equal(0.5, f.Step.FoldLie(f.Lie), 9);
+        Assert.Equal(1, op[EFPhase.Release].FoldLie(0));
+
+        // the flange of side A (at the blade, y < 0) flat at the start, at 45° half way, standing when done
+        var flange = op.Flex.Windward.Single();
+        double MaxZ(double lie) => flange.EnumMeshes().SelectMany(m => m.Pts).Max(p => (p * op.GetPoseSheet(lie)[flange].XfmToMC).Z);
+        double MinY(double lie) => flange.EnumMeshes().SelectMany(m => m.Pts).Min(p => (p * op.GetPoseSheet(lie)[flange].XfmToMC).Y);
+        Assert.Equal(T, MaxZ(0), 6);
+        Assert.True(MinY(0) < -F + 1);
+        Assert.InRange(MaxZ(0.5), F * 0.6, F * 0.8);
+        Assert.InRange(MaxZ(1), F, F + 3);
+        Assert.True(MinY(1) > -5);
+        // the base stays on the table, behind the blade line
+        var bb = tech.Model.Baseplane.EnumMeshes().SelectMany(m => m.Pts).Select(p => p * op.GetPoseSheet(1)[tech.Model.Baseplane].XfmToMC).ToList();
+        Assert.Equal(0, bb.Min(p => p.Z), 6);
+        Assert.True(bb.Min(p => p.Y) > -3);
+    }
+
+    [Fact]
+    public void CycleTimeAndOvertravel()
+    {
+        // load 4.5 s, four folds of 0.5 + 90° + 45° back at 90°/s + 0.5, three quarter turns of 0.5 + 3 + 0.5, unload 3 s
+        Assert.Equal(4.5 + 4 * 2.5 + 3 * 4 + 3, FTimeComputer.GetTotal(Tray()), 6);
+        var hand = Tray(rotor: false);
+        Assert.Equal(4.5 + 4 * 2.5 + 3 * 7 + 3, FTimeComputer.GetTotal(hand), 6);
+        Assert.Equal(3 * 3, FTimeComputer.GetSummary(hand)[EFPhase.Rotate] / 2, 6);
+
+        hand.FMachine.Settings.FoldMaxHeight = 20;
+        hand.Redraw(full: true);
+        Assert.Equal(4, hand.ErrorCount);
+        Assert.True(hand.Ops.All(a => a.State.HasFlag(EFStatus.OvertravelZ)));
+        hand.Ops[0].MaskErrors(true);
+        Assert.Equal(3, hand.ErrorCount);
+    }
+
+    [Fact]
+    public void KB40_StationsAndPartDataSaveLoad()
+    {
+        var pallet = new KB40Pallet();
+        pallet.SetDefaultPallets(4);
+        var frame = KB40Pallet.FrameDwg.Bound;
+        Assert.Equal(4, pallet.Stations.Length);
+        Assert.All(pallet.Stations, s => Assert.True(frame.Contains(s.Bound)));
+        Assert.DoesNotContain(pallet.Stations.SelectMany((a, i) => pallet.Stations.Skip(i + 1), (a, b) => (a, b)), p => p.a.Bound.Intersects(p.b.Bound));
+
+        var d = new KB40Pallet.Data { Pallet = pallet, Outer = Pline.MakeRectangle(0, 0, 300, 200), Pos = pallet.Stations[1].Position + new Vector2(150, 10),
+                                      StackTheta = 0.5, StackQuantity = 12, IsFlipped = true, CenteringMode = KB40Pallet.Data.ECenterMode.Corner };
+        pallet.Parts.Add(d);
+        Assert.Equal(KB40Pallet.EState.Ready, d.Check());
+        d.Pos = new Point2(-500, 0);
+        Assert.Equal(KB40Pallet.EState.NoStation, d.Check());
+        d.Pos = new Point2(110, 80);
+
+        var file = Path.GetTempFileName();
+        pallet.Save(file);
+        var back = KB40Pallet.Load(file);
+        File.Delete(file);
+        Assert.Equal(pallet.Stations, back.Stations);
+        var e = Assert.Single(back.Parts);
+        Assert.Equal((110.0, 80.0, 0.5, 12, true), (e.Pos.X, e.Pos.Y, e.StackTheta, e.StackQuantity, e.IsFlipped));
+        Assert.Equal(KB40Pallet.Data.ECenterMode.Corner, e.CenteringMode);
+    }
+
+    [Fact]
+    public void ToolInventory_QuantitiesPerLength()
+    {
+        var old = FX.DataDir;
+        FX.DataDir = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(FX.DataDir, "mc")).FullName, "manifest.txt"), "foldtest|Fold|PB 2500\n");
+            using (var z = new ZipArchive(BA.OpenWrite("ftool:ENW-A.tdata"), ZipArchiveMode.Create))
+            using (var w = new StreamWriter(z.CreateEntry("data.ini").Open()))
+                w.Write("[Data]\nClass=Fold-ENW\nHeight=120\nLengths=20, 50, 100, 200\n");
+            MCIndex.Reload();
+            var mc = (FoldMachine)Machine.Get("foldtest");
+            Assert.Equal([20, 50, 100, 200], mc.GetToolInventory("ENW-A", "ENW").Select(a => a.Item1));
+            Assert.All(mc.GetToolInventory("ENW-A", "ENW"), a => Assert.Equal(0, a.Item2));
+            List<Tuple<int, int>> qty = [Tuple.Create(20, 2), Tuple.Create(50, 1), Tuple.Create(100, 1), Tuple.Create(200, 1)];
+            mc.SetToolInventory("ENW-A", qty);
+            mc.SaveToolInventory();
+            var fresh = (FoldMachine)Machine.Get("foldtest", justDescribe: true);
+            Assert.Equal(qty, fresh.GetToolInventory("ENW-A", "ENW"));
+            Assert.Equal(390, mc.GetComposableLength("ENW-A", "ENW", 750));
+            Assert.Equal(170, mc.GetComposableLength("ENW-A", "ENW", 175));
+            Assert.Equal(120, ENWTool.Get("ENW-A").Height);
+
+            // a jaw of ENW-A made up for each side within 20 mm of each end; with only two 100s, only the 200 mm side is
+            mc.MCConfig.FENWTools = ["ENW-A"];
+            var tech = Tray(mc: mc);
+            Assert.Equal(0, tech.ErrorCount);
+            mc.SetToolInventory("ENW-A", [Tuple.Create(100, 2)]);
+            tech.InventoryChanged();
+            Assert.Equal(["B", "C", "D"], tech.Ops.Where(a => a.State.HasFlag(EFStatus.NoTool)).Select(a => a.Section.Name));
+        }
+        finally
+        {
+            Directory.Delete(FX.DataDir, true);
+            FX.DataDir = old;
+            MCIndex.Reload();
+        }
+    }
+    [Fact]
+    public void Unloading_TurnAndFinalPosition()
+    {
+        var tech = Tray();
+        var u = tech.UnloadInfo;
+        Assert.Equal([EFPhase.UnloadA, EFPhase.UnloadHorizontal, EFPhase.UnloadComplete], tech.Unloading.Steps.Select(a => a.Phase));
+        u.RotAngle = Math.PI / 2;
+        Assert.Equal(EFPhase.UnloadRotate, tech.Unloading.Steps[1].Phase);
+        Assert.False(u.Plan.Double);
+        // a half turn about a moved centre is made in two
+        u.FinalCenterShift = new Vector2(50, 0);
+        u.RotAngle = Math.PI;
+        Assert.Equal(2, ((FSRotateEx) tech.Unloading[EFPhase.UnloadRotate]).RotateLies.Count());
+        // automatic: 5 mm short of the least Y; manual: the user's Y kept within reach
+        Assert.Equal(u.HubYMin + 5, u.HubThree.Org.Y, 6);
+        u.ManualMode = true;
+        u.HubYTarget = u.HubYMin - 100;
+        Assert.Equal(u.HubYMin + 5, u.HubThree.Org.Y, 6);
+        u.HubYTarget = u.HubTwo.Org.Y - 10;
+        Assert.Equal(u.HubTwo.Org.Y - 10, u.HubThree.Org.Y, 6);
+    }
+
+    [Fact]
+    public void SetupFile_RestoresOrderHandlingAndTurns()
+    {
+        var tech = Tray();
+        var c = tech.Sections[2];
+        c.GripType = FZCode.EGrip.Handling;
+        c.CenterShift = new Vector2(20, -10);
+        FTooler.Retool(tech, new FoldSeqRequest { Sides = { new(c) { Flipped = true } } });
+        var file = Path.GetTempFileName();
+        FoldSetupData.Save(file, tech.Ops[0]);
+        var other = Tray();
+        FoldSetupData.Load(file, other.Ops[0]);
+        File.Delete(file);
+        Assert.Equal(["C", "A", "B", "D"], other.Sections.Select(a => a.Name));
+        var s = other.Sections[0];
+        Assert.True(s.Flipped && s.HoldWithRotor);
+        Assert.Equal((20.0, -10.0), (s.CenterShift.X, s.CenterShift.Y));
+        // C to A is a half turn and A's centre differs from C's: two turns; A to B a quarter turn: one
+        Assert.True(other.Sections[1].NeedsTwoRotations);
+        Assert.True(other.Rotations[0].Plan.Double);
+        Assert.False(other.Rotations[1].Plan.Double);
+    }
+}

@@ -1,0 +1,98 @@
+using Geo3D;
+
+namespace Flux.Tests;
+
+public class Model3Tests
+{
+    const double T = 2, R = 2, K = 0.4;
+    static readonly double W = BendRule.Allowance(Math.PI / 2, R, T, K);
+
+    /// <summary>A 200 x 120 flat with two 90° bend lines along X at y = 30 and y = 90 (up, or the second one down).</summary>
+    static Part UChannel(bool secondDown = false)
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 200, 120));
+        dwg.Entities.Add(new E2Bendline([new(0, 30), new(200, 30)], Math.PI / 2, T, R) { KFactor = K });
+        dwg.Entities.Add(new E2Bendline([new(0, 90), new(200, 90)], (secondDown ? -1 : 1) * Math.PI / 2, T, R) { KFactor = K });
+        var part = new Part { Dwg = dwg, Thickness = T };
+        Assert.True(part.DoFoldTo3D());
+        return part;
+    }
+
+    [Fact]
+    public void Fold_TurnsTheFlangesAboutTheBendLines()
+    {
+        var m = UChannel().Model;
+        Assert.Equal(3, m.Planes.Count());
+        Assert.Equal(2, m.Flexes.Count());
+        var web = m.Baseplane;
+        Assert.Equal(200 * (60 - W), web.Area, 2);   // the cut keeps 6 decimals
+        Assert.Equal(2, web.Windward.Count());
+        // both legs stand up: normals along ∓Y, far edges at the bend's outer setback plus the flat leg length
+        var legs = m.Planes.Where(a => a != web).ToList();
+        Assert.All(legs, a => Assert.Equal(0, a.ThickVector.Z, 9));
+        Assert.Equal(-1, legs[0].ThickVector.Normalized().Dot(legs[1].ThickVector.Normalized()), 9);
+        var b = m.Bound;
+        Assert.Equal(R + T + 30 - W / 2, b.ZMax, 6);
+        Assert.Equal(0, b.ZMin, 6);
+        Assert.Equal(60 - W + 2 * (R + T), b.YMax - b.YMin, 6);
+        // a down bend puts its leg below the web
+        var z = UChannel(secondDown: true).Model.Bound;
+        Assert.Equal(-(R + 30 - W / 2), z.ZMin, 6);
+    }
+
+    [Fact]
+    public void Unfold_GivesBackTheFlatAndItsBendLines()
+    {
+        var part = UChannel(secondDown: true);
+        part.Dwg = null;
+        Assert.True(part.DoUnfold());
+        var dwg = part.Dwg;
+        var outline = Assert.Single(dwg.E2Plines).Pline;
+        Assert.Equal(200 * 120, outline.Area, 3);
+        Assert.Equal(0, dwg.Bound.XMin, 6);
+        Assert.Equal(120, dwg.Bound.YMax - dwg.Bound.YMin, 6);
+        var lines = dwg.Bendlines.OrderBy(a => a.Pts[0].Y).ToList();
+        Assert.Equal([30.0, 90.0], lines.Select(a => Math.Round(a.Pts[0].Y - dwg.Bound.YMin, 6)));
+        Assert.Equal(Math.PI / 2, lines[0].Angle, 9);
+        Assert.Equal(-Math.PI / 2, lines[1].Angle, 9);
+        Assert.All(lines, a => { Assert.Equal(K, a.KFactor, 9); Assert.Equal(R, a.Radius, 9); Assert.Equal(200, a.Pts[0].DistTo(a.Pts[^1]), 6); });
+        // no model, no unfolding
+        Assert.False(new Part().DoUnfold(EDoFlags.Silent));
+    }
+
+    [Fact]
+    public void Flex_KeepsRadiusKFactorAndDeductionConsistent()
+    {
+        var m = UChannel().Model;
+        var flex = m.Flexes.First();
+        var leg = (E3Plane) flex.Windward.Single();
+        Assert.Equal(BendRule.Deduction(Math.PI / 2, R, T, K), flex.Deduction, 9);
+        Assert.Equal(W, flex.FlatLength, 9);
+        flex.Deduction = 5;
+        Assert.Equal(BendRule.KFromDeduction(5, Math.PI / 2, R, T), flex.KFactor, 9);
+        Assert.Equal(5, flex.Deduction, 9);
+        // a bigger radius moves the leg out with the bend
+        double top = leg.Xfm.DZ;
+        flex.Radius = 5;
+        Assert.Equal(top + 3, leg.Xfm.DZ, 6);
+        Assert.Equal(BendRule.KFromDeduction(5, Math.PI / 2, R, T) * T + 5, flex.FlatLength / (Math.PI / 2), 9);
+    }
+
+    [Fact]
+    public void Measures_BetweenPlanes_FromTheirFrames()
+    {
+        var m = UChannel().Model;
+        var web = m.Baseplane;
+        var legs = m.Planes.Where(a => a != web).ToList();
+        // parallel legs: the distance of one frame's origin from the other's plane (Measure3D's parallel case)
+        var (a, b) = (legs[0].HandleCS, legs[1].HandleCS);
+        Assert.Equal(1, Math.Abs(a.VecZ.CosineToAlreadyNormalized(b.VecZ)), 9);
+        Assert.Equal(60 - W + 2 * (R + T), b.Org.DistTo(b.Org.SnapToPlane(a.PlaneDef)), 6);
+        // web and leg meet at a right angle along their line of intersection
+        var c = web.HandleCS;
+        Assert.NotNull(c.PlaneDef.Intersect(a.PlaneDef));
+        Assert.Equal(Math.PI / 2, c.VecZ.AngleTo(a.VecZ), 9);
+        Assert.Equal(200 * (60 - W), web.OuterArea, 2);
+    }
+}

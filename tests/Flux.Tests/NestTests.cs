@@ -1,0 +1,231 @@
+namespace Flux.Tests;
+
+public class NestTests
+{
+    readonly CutConfig Config = new(null, "Steel", 2);
+
+    static Part MakePart(string name, params double[] xy)
+    {
+        var pl = new Pline(Enumerable.Range(0, xy.Length / 2).Select(i => new Point2(xy[2 * i], xy[2 * i + 1]))).Close();
+        var dwg = new Drawing2();
+        dwg.Entities.Add(new E2Pline(pl));
+        var part = new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
+        part.Info.Name = name;
+        return part;
+    }
+
+    static Part Rect(string name, double w, double h) => MakePart(name, 0, 0, w, 0, w, h, 0, h);
+
+    static NestPart Add(NestJob job, Part part, int min, int max)
+    {
+        var np = new NestPart(job, part, part.Info.Name);
+        np.Quantity.Min = min;
+        np.Quantity.Max = max;
+        job.Parts.Add(np);
+        return np;
+    }
+
+    NestJob Job(double w, double h, double margin, int sheets = 10)
+    {
+        var job = new NestJob(Config) { Name = "T", Bridge = 4 };
+        job.Sheets.Add(new NestSheet { Size = new Size2(w, h), Margin = new Margin2(margin, margin, margin, margin), Qty = sheets });
+        return job;
+    }
+
+    [Fact]
+    public void NestingKeepsMarginAndGapAndMeetsQuantities()
+    {
+        var job = Job(500, 300, 10);
+        Add(job, Rect("A", 100, 50), 4, 4);
+        Add(job, Rect("B", 80, 80), 2, 3);
+        Add(job, MakePart("L", 0, 0, 120, 0, 120, 30, 30, 30, 30, 100, 0, 100), 3, 3);
+        Add(job, Rect("Huge", 900, 50), 1, 1);
+        job.DoNesting(false, null);
+
+        var parts = job.Parts.ToList();
+        Assert.All(parts.Take(3), p => Assert.True(p.Quantity.Nested >= p.Quantity.Min && p.Quantity.Nested <= p.Quantity.Max));
+        Assert.Equal(0, parts[3].Quantity.Nested);                          // reported: still required
+        Assert.Equal(1, parts[3].Quantity.Required);
+        var region = new Bound2(10, 10, 490, 290).InflatedL(1e-6);
+        foreach (var pat in job.Patterns)
+        {   var pcs = pat.Layout.Children.ToList();
+            Assert.All(pcs, p => Assert.True(region.Contains(p.GetNestBound())));
+            var grown = pcs.Select(p => new Outline(p.PartOutlines).Inflated(1.99)).ToList();
+            for (int i = 0; i < grown.Count; i++)
+                for (int j = i + 1; j < grown.Count; j++)
+                    Assert.False(grown[i].Overlaps(grown[j]));
+            Assert.Equal(ECutStatus.None, pat.Layout.GetWarnings() & ~ECutStatus.NoTooling);
+        }
+        Assert.Equal(job.Parts.Sum(p => p.Quantity.Nested), job.Patterns.Sum(p => p.PartsOnSheet * p.Qty));
+    }
+
+    [Theory]
+    [InlineData(NestPart.ERotationConstraints.A360, false)]
+    [InlineData(NestPart.ERotationConstraints.A90E360, true)]
+    public void RotationLimitsAndPartsThatFitNowhere(NestPart.ERotationConstraints rot, bool fits)
+    {
+        var job = Job(100, 300, 0);
+        var np = Add(job, Rect("Long", 250, 40), 1, 1);
+        np.Rotate = rot;
+        np.PrepTooling();
+        var lay = job.Sheets[0].MakeLayout(Config);
+        var ins = new PartInserter(lay, job);
+        var s = ins.SuggestInsert(np);
+        Assert.Equal(fits, s != null);
+        if (fits)
+        {   Assert.Equal(Math.PI / 2, s.Insert.Angle, 6);
+            Assert.True(ins.Insert(np));
+            Assert.True(new Bound2(0, 0, 100, 300).InflatedL(1e-6).Contains(lay.Children[0].GetNestBound()));
+        }
+    }
+
+    [Fact]
+    public void GrainKeepsPartAlongSheet()
+    {
+        var job = Job(400, 400, 0);
+        job.Sheets[0].Grain = EGrain.Horizontal;
+        var np = Add(job, Rect("G", 300, 20), 1, 1);
+        np.Grain = EGrain.Vertical;                                          // only 90/270 keep it along the sheet
+        np.PrepTooling();
+        var p = new PartInserter(job.Sheets[0].MakeLayout(Config), job).SuggestInsert(np);
+        Assert.Equal(Math.PI / 2, p.Insert.Angle % Math.PI, 6);
+    }
+
+    [Fact]
+    public void IdenticalSheetsAreOnePatternWithACount()
+    {
+        var job = Job(210, 100, 0, sheets: 5);
+        Add(job, Rect("H", 100, 100), 6, 6);
+        job.DoNesting(false, null);
+        var pat = Assert.Single(job.Patterns);
+        Assert.Equal(3, pat.Qty);
+        Assert.Equal(2, pat.PartsOnSheet);
+        Assert.Equal(6, job.Parts[0].Quantity.Nested);
+    }
+
+    [Fact]
+    public void MovingAndRotatingAPlacement()
+    {
+        var lay = new Layout(Config) { SheetSize = new Size2(1000, 1000) };
+        var part = Rect("R", 100, 50);
+        part.DoSwitchToCutting(EDoFlags.Silent, null, null);
+        var tech = new FlatTech(part.Dwg, Config);
+        var pc = new FlatArranger.Placement(tech, new Point2(200, 100), 0, false);
+        lay.Children.Add(pc);
+        Assert.Same(lay, pc.Owner);
+        pc.RotateAbout(new Point2(200, 100), Math.PI / 2);
+        var b = pc.GetNestBound();
+        Assert.Equal(150, b.XMin, 6); Assert.Equal(200, b.XMax, 6); Assert.Equal(100, b.YMin, 6); Assert.Equal(200, b.YMax, 6);
+        pc.Mirror();
+        Assert.True(pc.Mirrored);
+        Assert.Equal(175, pc.GetNestBound().Midpoint.X, 6);
+        var p2 = new FlatArranger.Placement(tech, new Point2(10, 0), 0, false).Prepend(pc);
+        Assert.True(p2.Xfm.Apply(new Point2(3, 4)).EQ(pc.Xfm.Apply(new Point2(13, 4)), 1e-9));
+        lay.MoveContent(new Vector2(5, 0));
+        Assert.Equal(180, pc.GetNestBound().Midpoint.X, 6);
+    }
+
+    [Fact]
+    public void LayoutSaveLoadRoundTripAndCsvImport()
+    {
+        var dir = Directory.CreateTempSubdirectory("nest").FullName;
+        var a = Path.Combine(dir, "a.fx");
+        Assert.True(Rect("a", 60, 40).SaveFX(a));
+        // the part list as JobBar reads it: path, min-max, priority, rotation
+        var job = Job(300, 200, 5);
+        foreach (var line in new[] { "a.fx,2-3,1,d0", "a.fx,1,2,free" })
+        {   var c = line.SplitCSV(',');
+            Assert.True(c[1].TryParseRange(out int min, out int max));
+            var (np, dup) = job.CheckAndAddPart(Path.GetFullPath(c[0], dir), true);
+            if (dup) continue;
+            (np.Quantity.Min, np.Quantity.Max) = (min, max);
+        }
+        var only = Assert.Single(job.Parts);
+        Assert.Equal(ENestPartState.Valid, only.State);
+        Assert.Equal((2, 3), (only.Quantity.Min, only.Quantity.Max));
+
+        job.DoNesting(false, null);
+        var lay = job.Patterns[0].Layout;
+        lay.Children[0].Mirror();
+        lay.AddMeasurePt(new SheetMeasurePt(new Point2(0, 0)));
+        var file = Path.Combine(dir, "l.fxlyt");
+        Assert.True(lay.SaveFX(file));
+        var back = Layout.Load(file);
+        Assert.Equal(lay.SheetSize, back.SheetSize);
+        Assert.Equal(lay.SheetMargin, back.SheetMargin);
+        Assert.True(back.MeasurePts.Single().Pt.EQ(new Point2(0, 0), 1e-9));
+        Assert.Equal(lay.Children.Count, back.Children.Count);
+        for (int i = 0; i < lay.Children.Count; i++)
+        {   Assert.Equal(lay.Children[i].Mirrored, back.Children[i].Mirrored);
+            Assert.True(lay.Children[i].GetNestBound().Midpoint.EQ(back.Children[i].GetNestBound().Midpoint, 1e-9));
+        }
+        job.Filename = Path.Combine(dir, "j.fxjob");
+        Assert.True(job.SaveFX(ESaveFX.None));
+        var job2 = NestJob.LoadFX(job.Filename);
+        Assert.Equal(job.Patterns.Sum(a => a.Qty), job2.Patterns.Sum(a => a.Qty));
+        Assert.Equal(only.Quantity.Nested, job2.Parts[0].Quantity.Nested);
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void NestedDxfExportReadsBack()
+    {
+        var job = Job(400, 300, 0, sheets: 1);
+        var dwg = new Drawing2();
+        dwg.Entities.Add(new E2Pline(new Pline().Add(new Point2(0, 0)).Add(new Point2(100, 0), new Point2(100, 50), true).Add(new Point2(100, 100)).Add(new Point2(0, 100)).Close()));
+        var part = new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
+        Add(job, part, 2, 2);
+        job.DoNesting(false, null);
+        var file = Path.Combine(Directory.CreateTempSubdirectory("dxf").FullName, "n.dxf");
+        job.ExportNestedDXFs(file);
+        var back = new DXFReader(file, null).Load();
+        var lay = job.Patterns[0].Layout;
+        var want = lay.GetExportPlines().ToList();
+        Assert.Equal(want.Count, back.E2Plines.Count());
+        Assert.Equal(want.Sum(a => a.Pline.Area), back.E2Plines.Sum(a => a.Pline.Area), 6);     // the bulges keep the arcs
+        Assert.Contains(back.Layers, l => l.Name == "Sheet");
+        Assert.True(new Bound2(want.Select(a => a.Pline)).InflatedL(1e-6).Contains(back.Bound));
+    }
+
+    [Fact]
+    public void UndoDiffsRestoreTheLayout()
+    {
+        byte[][] states = [[1, 2, 3, 4, 5], [1, 2, 9, 4, 5], [1, 2, 9, 4, 5, 6, 7], [7], []];
+        var chain = new List<DiffStream>();
+        foreach (var s in Enumerable.Repeat(states, 6).SelectMany(a => a))      // past the full copy every 16th
+            chain.Add(DiffStream.Create(s, chain.LastOrDefault() ?? DiffStream.Empty));
+        for (int i = 0; i < chain.Count; i++)
+            Assert.Equal(states[i % states.Length], chain[i].Data);
+
+        var job = Job(300, 200, 5, sheets: 1);
+        Add(job, Rect("u", 60, 40), 3, 3);
+        job.DoNesting(false, null);
+        var lay = job.Patterns[0].Layout;
+        var snap = DiffStream.Create(new AuWriter(new LayPackage(lay)).Save().Data, DiffStream.Empty);
+        double angle = lay.Children[0].Angle;
+        lay.Children[0].RotateAbout(Point2.Zero, 1);
+        var pack = (LayPackage)new AuReader(new ByteStm(snap.Data)).Load();
+        Assert.Single(pack.Parts);
+        Assert.Equal(3, pack.Lay.Children.Count);
+        Assert.Equal(angle, pack.Lay.Children[0].Angle, 9);
+        Assert.NotSame(lay.Children[0].Tech, pack.Lay.Children[0].Tech);
+    }
+
+    [Fact]
+    public void RewinderKeepsTheBestAndChangesTheJobOnlyWhenApplied()
+    {
+        var job = Job(300, 200, 0, sheets: 20);
+        Add(job, Rect("a", 130, 70), 5, 5);
+        Add(job, MakePart("L", 0, 0, 120, 0, 120, 30, 30, 30, 30, 100, 0, 100), 4, 4);
+        using var rw = new NestJob.AutoRewinder(job, job.Sheets[0]);
+        rw.Start(false);
+        Assert.Equal(NestJob.AutoRewinder.EState.Done, rw.State);
+        Assert.Empty(job.Patterns);
+        Assert.All(job.Parts, p => Assert.Equal(0, p.Quantity.Nested));
+        job.DoNesting(false, null);
+        double plain = job.Patterns.Sum(a => a.Qty) - (1 - job.Patterns[^1].LengthUtilization);
+        Assert.True(rw.SheetUsage <= plain + 1e-9);
+        rw.ApplyResult(null);
+        Assert.All(job.Parts, p => Assert.False(p.Quantity.NestedCountOutOfRange));
+    }
+}

@@ -1,0 +1,145 @@
+namespace Flux.Tests;
+
+public class ReportTests
+{
+    public class Hole
+    {
+        [Rep("Dia")] public double Diameter { get; set; }
+        [Rep] public string Kind { get; set; }
+        [Rep(AutoInclude = false)] public string Note { get; set; }
+        [Rep] public List<Hole> Inner { get; set; }
+    }
+
+    /// <summary>Records the texts drawn: page, text, rectangle on the page</summary>
+    class Recorder : IPageDevice
+    {
+        public List<(int Page, string Text, Bound2 Rect)> Texts = [];
+        readonly Stack<Matrix2> mStack = new();
+        Matrix2 mXfm = Matrix2.Identity;
+        public Bound2 UsableRect { get; set; }
+        public int PageNo { get; set; } = 1;
+        public Color32 FillColor { set { } }
+        public Color32 StrokeColor { set { } }
+        public Color32 TextColor { set { } }
+        public float StrokeWidth { set { } }
+        public ELType LineType { set { } }
+        public EImgInterp ImgInterp { set { } }
+        public ETextAlign Alignment { set { } }
+        public string FontFamily { set { } }
+        public float FontSize { set { } }
+        public bool Bold { set { } }
+        public bool Italic { set { } }
+        public void DrawShape(Pline pline) { }
+        public void DrawShapes(IEnumerable<Pline> plines) { }
+        public void DrawRectangle(Bound2 b) { }
+        public void DrawText(string text, Bound2 rect) => Texts.Add((PageNo, text, rect * mXfm));
+        public void DrawFigure(Figure figure, Bound2 rect) { }
+        public void PushMatrix(Matrix2 mat) { mStack.Push(mXfm); mXfm = mat * mXfm; }
+        public void PopMatrix() => mXfm = mStack.Pop();
+        public void StartItem(object item) { }
+        public void EndItem() { }
+        public void StartDoc(string signature, string fontFamily, float fontSize) { }
+        public void StartPage(float xPage, float yPage) => PageNo++;
+        public void EndPage() { }
+        public void EndDoc() { }
+        public Bound2 Find(string text) => Texts.Single(a => a.Text == text).Rect;
+    }
+
+    static Report MakeReport(int holes)
+    {
+        var part = new Part { Thickness = 2, MatlName = "Steel" };
+        part.Info.Name = "Bracket";
+        var rep = new Report();
+        rep.Source = new() { ["Part"] = part, ["Holes"] = Enumerable.Range(0, holes).Select(i => new Hole { Diameter = 5 + i, Kind = "K" + i }).ToList() };
+        return rep;
+    }
+
+    [Fact]
+    public void Run_GrowsTable_PushesItemsBelow_BreaksPages_NumbersPages()
+    {
+        var rep = MakeReport(30);
+        rep.Items.AddM(new RILabel(rep, "Name:") { Bound = new(36, 36, 100, 50) },
+            new RIField(rep, "Part.Thickness") { Bound = new(100, 36, 200, 50), Decimals = 2 },
+            new RITable(rep, "Holes") { Bound = new(36, 60, 300, 90) },
+            new RILabel(rep, "After") { Bound = new(36, 100, 100, 114) },
+            new RILabel(rep, "Notes") { Bound = new(36, 120, 100, 134), PageBreakBefore = true },
+            new RILabel(rep, "Page <Page>") { Bound = new(36, 810, 200, 824), IsPageNo = true });
+        var tab = (RITable)rep.Items[2];
+        double row = rep.Settings.RItemDefault.GetTextLineHeight() + 2;
+        Assert.Equal(tab.HeaderHeight + 30 * row, tab.GetActualHeight());
+        var dev = new Recorder();
+        Assert.Equal(2, rep.Run(dev));
+        Assert.Equal((1, new Bound2(100, 36, 200, 50)), (dev.Texts.Single(a => a.Text == "2.00").Page, dev.Find("2.00")));
+        Assert.Equal(2, dev.Texts.Count(a => a.Text == "Dia" || a.Text == "Kind"));
+        Assert.Equal(60 + tab.HeaderHeight + 29 * row, dev.Find("34").YMin, 6);
+        Assert.Equal(100 + tab.GetActualHeight() - 30, dev.Find("After").YMin, 6);
+        Assert.Equal((2, 36.0), (dev.Texts.Single(a => a.Text == "Notes").Page, dev.Find("Notes").YMin));
+        Assert.Equal(810, dev.Find("Page 1").YMin);
+        Assert.Equal(810, dev.Find("Page 2").YMin);
+        tab.FixedHeight = true;
+        Assert.Equal(30, tab.GetActualHeight());
+    }
+
+    [Fact]
+    public void TableColumns_FromRepMembers()
+    {
+        var cols = RITable.MakeColumns(typeof(Hole));
+        Assert.Equal(["Diameter", "Kind"], cols.Select(a => a.Field));
+        Assert.Equal(["Dia", "Kind"], cols.Select(a => a.Name));
+        var rep = MakeReport(2);
+        var tab = new RITable(rep, "Holes") { Bound = new(0, 0, 200, 50) };
+        tab.Cols.Add(new RITable.Column { Field = "Kind", Width = 50 });
+        tab.Cols.Add(new RITable.Column { Field = "Diameter" });
+        Assert.Equal(new Bound2(50, 0, 200, tab.HeaderHeight), tab.GetCellRect(0, 1));
+    }
+
+    [Fact]
+    public void Subreport_CopiesBandPerRow_InColumns()
+    {
+        var rep = MakeReport(3);
+        var sub = new RISubreport(rep, "Holes") { Bound = new(0, 100, 200, 120), Columns = 2 };
+        rep.Items.Add(sub);
+        var f = new RIField(rep, "Holes[0].Kind") { Bound = new(10, 100, 90, 115) };
+        sub.Items.Add(f);
+        Assert.Same(sub, f.Envelope);
+        Assert.Equal(40, sub.GetActualHeight());
+        var dev = new Recorder();
+        Assert.Equal(140, sub.Render(dev, Report.EView.Flats));
+        Assert.Equal(new Bound2(110, 100, 190, 115), dev.Find("K1"));
+        Assert.Equal(new Bound2(10, 120, 90, 135), dev.Find("K2"));
+        Assert.Equal("K0", f.GetText(Report.EView.Mini));
+    }
+
+    [Fact]
+    public void Template_LoadsShipped_AndRoundTrips()
+    {
+        var rep = Report.Load(Flux.Resources.ReportTemplates.Part);
+        rep.Source = MakeReport(0).Source;
+        var dev = new Recorder();
+        Assert.Equal(1, rep.Run(dev));
+        Assert.Contains(dev.Texts, a => a.Text == "Bracket");
+        Assert.Contains(dev.Texts, a => a.Text == "Page 1");
+
+        var file = Path.GetTempFileName();
+        var sub = new RISubreport(rep, "Holes") { Bound = new(0, 0, 100, 20), Columns = 3 };
+        sub.Items.Add(new RILabel(rep, "x") { TextXL = new() { [ELanguage.German] = "y" } });
+        rep.Items.AddM(sub, new RIShape(rep) { Kind = RIShape.EKind.Custom, Plines = [Pline.MakeCircle(new(1, 1), 1)] });
+        rep.Save(file);
+        var back = Report.Load(file);
+        File.Delete(file);
+        Assert.Equal(rep.Items.Count, back.Items.Count);
+        Assert.Equal(2, ((RIField)back.Items[6]).Decimals);
+        var bsub = (RISubreport)back.Items[^2];
+        Assert.Equal(3, bsub.Columns);
+        Assert.Equal("y", ((RILabel)bsub.Items[0]).TextXL[ELanguage.German]);
+        Assert.Equal(Math.PI, ((RIShape)back.Items[^1]).Plines[0].Area, 6);
+    }
+
+    [Fact]
+    public void Barcode_SymbolsAreElevenModules()
+    {
+        var w = Code128.GetWidths("Ab 1~");
+        Assert.Equal(11 * (5 + 3) + 2, w.Sum());
+        Assert.Equal([104, 33, 66, 0, 17, 94, (104 + 33 + 2 * 66 + 0 + 4 * 17 + 5 * 94) % 103, 106], Code128.GetSymbols("Ab 1~"));
+    }
+}

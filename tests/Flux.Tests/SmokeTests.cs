@@ -1,0 +1,7 @@
+namespace Flux.Tests;
+
+public class SmokeTests
+{
+    [Fact]
+    public void Runs() => Assert.True(true);
+}
