@@ -1,4 +1,3 @@
-using Flux.Fm;
 using System;
 
 namespace Flux

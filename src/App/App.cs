@@ -22,9 +22,11 @@ public class App : Application
         app.Run(main);
     }
 
-    /// <summary>An editor for each kind of document the program opens through Hub.Edit; its tab is added and activated</summary>
+    /// <summary>An editor for each kind of document the program opens through Hub.Edit (a document's tab is added and
+    /// activated; an NC program opens in the text editor)</summary>
     static void RegisterEditors()
-        => Hub.RegisterEditor(doc => AddTab(doc switch
+    {   Hub.RegisterEditor(doc => doc is ProgOutput { Kind: ProgOutput.EKind.Code or ProgOutput.EKind.BNCCode, OutputFile: not null } po && EditCode(po));
+        Hub.RegisterEditor(doc => AddTab(doc switch
            {   Part part       => new PartEditor(part),
                Drawing2 dwg    => new PartEditor(new Part { Dwg = dwg }),
                Model3 model    => new PartEditor(new Part { Model = model }),
@@ -33,6 +35,12 @@ public class App : Application
                KB40Pallet pal  => new KB40Editor(pal),
                _               => null
            }));
+    }
+
+    static bool EditCode(ProgOutput po)
+    {   FTextEditor.Open(po.OutputFile, new FTPanel(), "NC Code|*" + Path.GetExtension(po.OutputFile));
+        return true;
+    }
 
     static bool AddTab(IFluxDocEditor editor)
     {   if (editor == null)

@@ -1,6 +1,5 @@
 #nullable enable
 
-using Flux.UI;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -65,6 +65,9 @@ public sealed class Matrix3
     /// <summary>Translation taking point a to point b.</summary>
     public static Matrix3 Between(Point3 a, Point3 b) => Translation(b - a);
 
+    /// <summary>The move taking frame a onto frame b (a * Between(a, b) is b).</summary>
+    public static Matrix3 Between(CoordSystem a, CoordSystem b) => To(ref a).GetInverse() * To(ref b);
+
     /// <summary>Maps coordinates local to cs into the coordinates cs is expressed in.</summary>
     public static Matrix3 To(CoordSystem cs) => To(ref cs);
 

@@ -20,11 +20,11 @@ namespace Flux
 		/// <summary>May parts be stacked on it in the pattern? A basket needs walls (a stack height of 300 mm and over)</summary>
 		public bool CanUseForDeposit(EBDeposit pattern) => pattern != EBDeposit.Basket || StackHeight >= 300;
 
-		/// <summary>The pallets of the library: a Euro pallet, an industrial pallet, a table</summary>
+		/// <summary>The pallets of the library: a Euro pallet, an industrial pallet, a table (catalogue numbers 2001, 2002, 2009)</summary>
 		public static List<BPallet> All { get; } = [
-			new("Euro pallet 1200x800", 1200, 800, 144, 1000),
-			new("Industrial pallet 1200x1000", 1200, 1000, 144, 1000),
-			new("Table 3000x1500", 3000, 1500, 900, 300, EFlags.Immovable),
+			new("Euro pallet 1200x800", 1200, 800, 144, 1000) { Imp = 2001 },
+			new("Industrial pallet 1200x1000", 1200, 1000, 144, 1000) { Imp = 2002 },
+			new("Table 3000x1500", 3000, 1500, 900, 300, EFlags.Immovable) { Imp = 2009 },
 		];
 	}
 }

@@ -37,7 +37,7 @@ namespace Flux
 	}
 
 	/// <summary>A pair of angle sensors (ACB) set in a punch: its name and the distance between the two disks.</summary>
-	public sealed class BSensorPair(string name, double spacing)
+	public sealed partial class BSensorPair(string name, double spacing)
 	{
 		public string	Name	=> name;
 		public double	Spacing	=> spacing;

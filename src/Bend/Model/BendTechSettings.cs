@@ -24,6 +24,9 @@ namespace Flux
 			if (b.ACB2SensorLength > b.ACB3SensorLength)
 				(b.ACB2SensorLength, b.ACB3SensorLength) = (b.ACB3SensorLength, b.ACB2SensorLength);
 		}
+
+		/// <summary>Where the brake's settings are wanted, a part's bending settings give their brake page</summary>
+		public static implicit operator BendCAMSettings(BendTechSettings s) => s.Brake;
 	}
 
 	/// <summary>Destinations of the bend program and report (relative folders start at the part's folder; {0} is the

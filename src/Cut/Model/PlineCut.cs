@@ -1,7 +1,7 @@
 namespace Flux
 {
     /// <summary>The cut of a drawing polyline: a closed contour (part outline or hole) or an open line.</summary>
-    public class PlineCut : LaserPathCut
+    public partial class PlineCut : LaserPathCut
     {
         public PlineCut(E2Pline entity, CutConfig config) : base(entity, config) { }
 
@@ -57,6 +57,9 @@ namespace Flux
             };
             c.Wirejoints.AddRange(Wirejoints);
             c.CCChanges = CCChanges;
+            c.CornerOverrules = CornerOverrules == null ? null : new(CornerOverrules);
+            c.BD = BD?.Clone();
+            c.BevelChangePoints = BevelChangePoints == null ? null : [.. BevelChangePoints];
             return c;
         }
     }

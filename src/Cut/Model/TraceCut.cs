@@ -2,7 +2,7 @@ namespace Flux
 {
     /// <summary>A cut along a contour: the head pierces on the scrap side of the contour, runs a straight lead-in to
     /// the start point and follows the contour once in its cutting direction, leaving gaps at the wire joints.</summary>
-    public abstract class TraceCut : LaserStep
+    public abstract partial class TraceCut : LaserStep
     {
         protected TraceCut(Entity2 entity, CutConfig config) : base(entity, config) { }
 
@@ -135,8 +135,8 @@ namespace Flux
         /// <summary>Does the cut run over node i of the contour?</summary>
         public bool ContainsNode(int i) => ContainsLie(i, true);
 
-        /// <summary>Bevel cutting: the laser heads here cut square only</summary>
-        public bool HasBevel => false;
+        /// <summary>Is the contour cut with a chamfer (BD)?</summary>
+        public bool HasBevel => BD?.IsBevel == true;
 
         /// <summary>The first path cut (lead-in and trace up to the first joint)</summary>
         public Pline Trace0 => TracesReal[0];

@@ -9,7 +9,7 @@ namespace Flux
 		public FSimFrame() { }
 
 		/// <summary>The start of the stage</summary>
-		public FSimFrame(FSimStage stage) => (Stage, Step) = (stage, stage == null || stage.Steps.Length == 0 ? null : stage.Steps[0]);
+		public FSimFrame(FSimStage stage) => (Stage, Step) = (stage, stage == null || stage.Steps.Count == 0 ? null : stage.Steps[0]);
 
 		/// <summary>The step at the given lie</summary>
 		public FSimFrame(FoldStep step, double lie = 0) => (Stage, Step, Lie) = (step?.Stage, step, Math.Clamp(lie, 0, 1));

@@ -15,8 +15,8 @@ namespace Flux
 		public abstract FoldOp Op { get; }
 
 		/// <summary>The steps of the stage in the order they play</summary>
-		public ImmutableArray<FoldStep> Steps => mSteps ??= [.. MakeSteps()];
-		ImmutableArray<FoldStep>? mSteps;
+		public IReadOnlyList<FoldStep> Steps => mSteps ??= [.. MakeSteps()];
+		FoldStep[] mSteps;
 
 		/// <summary>The first step of the given phase (null if the stage has none)</summary>
 		public FoldStep this[EFPhase phase] => Steps.FirstOrDefault(a => a.Phase == phase);

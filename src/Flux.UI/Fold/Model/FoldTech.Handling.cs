@@ -29,8 +29,8 @@ namespace Flux
 			set
 			{
 				var st = SimStage;
-				if (st == null || st.Steps.Length == 0) return;
-				int i = Math.Clamp((int) Math.Floor(value), 0, st.Steps.Length - 1);
+				if (st == null || st.Steps.Count == 0) return;
+				int i = Math.Clamp((int) Math.Floor(value), 0, st.Steps.Count - 1);
 				SimFrame = new FSimFrame(st.Steps[i], value - i);
 			}
 		}

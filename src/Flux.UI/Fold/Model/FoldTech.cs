@@ -110,7 +110,7 @@ namespace Flux
 			{
 				if (value.Stage < 0 || value.Stage >= Stages.Length) { SimFrame = new FSimFrame((FSimStage) null); return; }
 				var steps = Stages[value.Stage].Steps;
-				SimFrame = steps.Length == 0 ? new FSimFrame(Stages[value.Stage]) : new FSimFrame(steps[Math.Clamp(value.Step, 0, steps.Length - 1)], value.Lie);
+				SimFrame = steps.Count == 0 ? new FSimFrame(Stages[value.Stage]) : new FSimFrame(steps[Math.Clamp(value.Step, 0, steps.Count - 1)], value.Lie);
 			}
 		}
 
@@ -169,10 +169,12 @@ namespace Flux
 			CodeDirty = true;
 		}
 
-		/// <summary>Shows the frame anew; full (or rev) checks the stages again first, after a change of the setup</summary>
-		public void Redraw(bool full = false, bool rev = false)
+		/// <summary>Shows the frame anew; full (or rev) checks the stages again first, after a change of the setup;
+		/// rPick makes the unloading steps again first (after its pick changed)</summary>
+		public void Redraw(bool full = false, bool rev = false, bool rPick = false)
 		{
-			if (full || rev) Simulate();
+			if (rPick) Unloading?.ResetSteps();
+			if (full || rev || rPick) Simulate();
 			PFire(EProp.SimFrame);
 		}
 

@@ -1,4 +1,3 @@
-using Flux.UI;
 using System.Collections.Generic;
 
 namespace Flux {

@@ -66,7 +66,7 @@ namespace Flux
 			var rows = GridRows;
 			int xMargin = 0;
 			if (rows != null)
-				xMargin = rows.MaxOrDefault(a => UI.MakeTextBlock(a.XL()).Measure().Width).Round() + 8;
+				xMargin = (int)rows.MaxOrDefault(a => UI.MakeTextBlock(a.XL()).Measure().Width).Round() + 8;
 			mCells  = new NavigateNumbers(cCells, vsplits)	{ Margin = Geo.Thk(xMargin, 0, xMargin, 0), MakeTooltip = GetOpTooltip, SelectedCell = nSelCell };
 			mCells.PWatch(OnPropChanged);
 			mPanel.Children.Add(mCells);

@@ -1,0 +1,5 @@
+namespace Flux
+{
+	/// <summary>The severity a panel shows a finding with (its name is the text shown)</summary>
+	public enum ES { Warning }
+}
