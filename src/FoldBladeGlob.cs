@@ -47,7 +47,7 @@ internal class FoldBladeGlob : FoldGlob
 	{
 		if(mOp.IsSkipped) return;
 
-		if(mTargetFrame.Stage != null)
+		if(mTargetFrame?.Stage != null)
 		{
 			mTech.SimFrame = mTargetFrame;
 			mTargetFrame = default;
@@ -118,7 +118,7 @@ internal class FoldBladeGlob : FoldGlob
 			{
 				EGTag.ZBWInsertClear => EFPhase.StartZBWEngage,
 				EGTag.ZBWExtractClear => EFPhase.StartZBWRelease,
-				_ => 0
+				_ => EFPhase.None
 			};
 		if(phase != EFPhase.None)
 		{

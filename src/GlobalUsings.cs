@@ -6,3 +6,7 @@ global using static Flux.MathExtensions;
 // EShape is the older name of the standard shapes (EntityTooling compares a ShapeDesc's Id with EShape.Undef).
 global using EShape = Flux.ShapeId;
 global using Flux.Composites;
+// Bound2d is the nesting views' older name of Bound2.
+global using Bound2d = Geo.Bound2;
+// ESnapEvent is the nesting views' name of the snap kinds (ESnap).
+global using ESnapEvent = Flux.ESnap;

@@ -64,7 +64,7 @@ namespace Flux
 				() => mTech.GotoStage( +1 ) ){ ToolTip = 4435 } );	// "Selects the next stage in the simulation or editor"
 		}
 
-		public static void AddNavCurrentStage( ISimStage stage, List<GElement> set, GNavigate.EDir dir )
+		public static void AddNavCurrentStage( ISimStage stage, List<GElement> set, GNavigate.EDir dir = GNavigate.EDir.Down )
 		{
 			var (tag, ttip, name) = stage switch
 			{

@@ -8,7 +8,7 @@ namespace Flux {
 	//		Point3[]		mOldPt
 	// Current:
 	//		X-only
-	class BendMountDragger : BMountDragOpSnap {
+	partial class BendMountDragger : BMountDragOpSnap {
 		private double			mdxGood;
 		private readonly		Point3[]		mOldPts;
 		private readonly		BendMountVM[]	mVMs;

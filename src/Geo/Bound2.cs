@@ -17,7 +17,8 @@ public partial struct Bound2
     /// <summary>The rectangle from the origin to the size.</summary>
     public Bound2(Size2 size) : this(0, 0, size.X, size.Y) { }
 
-    public Bound2(Bound2d b) { XMin = b.XMin; YMin = b.YMin; XMax = b.XMax; YMax = b.YMax; }
+    /// <summary>A copy (of a Bound2d, the older name).</summary>
+    public Bound2(Bound2 b) { this = b; }
 
     public Bound2(IEnumerable<Point2> pts) { this = Empty; foreach (var p in pts) Union(p); }
 

@@ -57,5 +57,8 @@ public struct CoordSystem
     public static CoordSystem operator *(CoordSystem cs, Matrix3 m)
         => new(cs.Org * m, cs.mVecX * m, cs.mVecY * m);
 
+    /// <summary>The frame moved by a vector (same axes).</summary>
+    public static CoordSystem operator +(CoordSystem cs, Vector3 v) => cs.WithOrg(cs.Org + v);
+
     public override readonly string ToString() => $"{Org} X{mVecX} Y{mVecY}";
 }

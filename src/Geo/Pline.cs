@@ -197,6 +197,7 @@ public partial class Pline
     // ---- factories ----
 
     public static Pline MakeLine(Point2 a, Point2 b) => new Pline().Add(a).Add(b);
+    public static Pline MakeLine(double x0, double y0, double x1, double y1) => MakeLine(new Point2(x0, y0), new Point2(x1, y1));
 
     /// <summary>The arc from a about center to b.</summary>
     public static Pline MakeArc(Point2 a, Point2 center, Point2 b, bool ccw) => new Pline().Add(a, center, ccw).Add(b);

@@ -10,8 +10,9 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 
 namespace Flux {
+   using Path = System.Windows.Shapes.Path;
    [PStatic]
-   public class BToolPanel : ScrollViewer, INotifyPropChanged {
+   public partial class BToolPanel : ScrollViewer, INotifyPropChanged {
       public class Item {
          public Item(BTool tool) => Tool = tool;
          public BTool Tool;

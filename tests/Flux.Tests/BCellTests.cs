@@ -98,4 +98,49 @@ public class BCellTests
         Assert.Equal([1, 2], new[] { w1.Delta, w3.Delta });
         Assert.Equal([EBPhase.Pick, w1.Phase, w3.Phase, EBPhase.Pickup, w4.Phase, EBPhase.PkpFinish], set.Order(bases));
     }
+    [Fact]
+    public void SensorPair_FlangeAndRangeByStrength()
+    {
+        var sp = new BSensorPair("S", 40);
+        Assert.Equal(20 / Math.Sin(Math.PI / 4) + 10, sp.GetFlange(90), 9);   // touches 20 out, disk sits whole
+        Assert.Equal(30, sp.GetFlange(180), 6);                               // flat: 20 + the disk's radius
+        Assert.Equal(2, sp.GetRange(Material.Find("Steel", true)).Thickness.Max, 9);
+        Assert.Equal(2 * 400.0 / 600, sp.GetRange(Material.Find("Stainless", true)).Thickness.Max, 9);
+    }
+
+    [Fact]
+    public void Conveyors_AlignedPairCarryPalletInTheMiddle()
+    {
+        var item = BPalletConveyor.All[0];   // 3000 x 1300 x 400
+        BCComponent At(double x, double y) => new(null, item, new CoordSystem(new Point3(x, y, 0)));
+        var (ok, lane) = BPalletConveyor.CheckAlignment([At(0, 0), At(0, 1400)]);
+        Assert.True(ok);
+        Assert.Equal(2700, lane);                                             // across both
+        Assert.False(BPalletConveyor.CheckAlignment([At(0, 0), At(50, 1400)]).aligned);
+        Assert.Equal(["Euro pallet 1200x800", "Industrial pallet 1200x1000"], BPalletConveyor.GetPossiblePallets(1000).Select(a => a.Name));
+        var (_, nw) = BPalletConveyor.CreatePalletOnTop([At(0, 0), At(0, 1400)], BPallet.All[0]);
+        Assert.Equal(new Point3(900, 950, 400), nw.CS.Org);                   // centred on 3000 x 2700, on top
+    }
+
+    [Fact]
+    public void AdjustVector_InItemFrameKeptInPartPlane()
+    {
+        var box = Matrix3.To(new CoordSystem(new Point3(500, 0, 0), Vector3.YAxis, -Vector3.XAxis));   // turned 90°
+        var v = BCellUtil.GetAdjustVector(Matrix3.Identity, box, new Vector3(10, 0, 5));
+        Assert.Equal(0, v.X, 9);
+        Assert.Equal(-10, v.Y, 9);
+        Assert.Equal(0, v.Z, 9);                                              // the lift is dropped
+    }
+    [Fact]
+    public void DepositPlan_BatchAlternationAndStagger()
+    {
+        var plan = new BDepositPlan { Pattern = EBDeposit.AlternatingBatch, Qty = new NPoint3(2, 2, 1) };
+        plan.Parts.Add(new BDepositPlan.Part(plan, CoordSystem.World));
+        plan.Parts[0].Batch = 3;
+        Assert.Equal([0, 0, 0, 1], plan.Enum().Select(a => a.NDeposit));     // three of part 1, then part 2
+        plan.Pattern = EBDeposit.Simple;
+        plan.Parts[0].Stagger = new Vector2(15, 5);
+        var box = new Bound3(0, 0, 0, 100, 50, 30);
+        Assert.Equal(new Point3(15, 75, 0), Point3.Zero * plan.PartXfm(0, 2, box, new Bound2(0, 0, 400, 300)));   // odd row (50 + 20 gap) shifted
+    }
 }

@@ -129,4 +129,124 @@ public class BendTests
         g.SetPullback(g.Pullback, false);                                   // one move of the whole retraction
         Assert.Equal((1, "0,8,2"), (op.BGTrajectorySteps, op.GetBGRetractStr(0, 0)));
     }
+
+    [Fact]
+    public void Setups_MergeShiftedWithinStockAndUnusedStationsRemoved()
+    {
+        var tech = UChannel();
+        var a = tech.Ops[0].Setup;
+        BendSetup Short(int len)
+        {
+            var s = new BendSetup(tech);
+            s.Mounts.Add(BendMount.Compose(tech.Inventory.Punches.Single(), s, null, len));
+            s.Mounts.Add(BendMount.Compose(tech.Inventory.Dies.Single(), s, null, len));
+            return s;
+        }
+        var b = Short(70);
+        tech.Ops[1].DoAssignSetup(b, 0);
+        var tooler = new BendTooler(tech);
+        Assert.Null(tooler.TryMergeSetups(a, b, false, out var r));         // b's mounts overlap a's at the centre
+        Assert.Equal(EResult.Failed, r);
+        Assert.Null(tooler.TryMergeSetups(a, Short(100), true, out _));     // three 100 pieces, two in stock
+        Assert.Same(a, tooler.TryMergeSetups(a, b, true, out r));
+        Assert.Equal(100 + BendSetup.StationGap + 35, a.Mounts.Last().MountPt.X, 6);
+        Assert.Equal((a, 1, 185.0), (tech.Ops[1].Setup, tech.Ops[1].NStation, tech.Ops[1].MappingX));
+        Assert.False(tech.Ops[1].TrySetup(a, 0, false, false));            // moved with its station: out of the first
+        tech.Ops[1].SetMappingX(0);
+        Assert.True(tech.Ops[1].TrySetup(a, 0, false, false));
+        a.RemoveUnusedMounts();
+        Assert.Equal(2, a.Mounts.Count);
+        Assert.All(tech.Ops, op => Assert.Equal(0, op.NStation));
+    }
+
+    [Fact]
+    public void BGPlacer_SidesSurfacesFlipAndFingerCrashes()
+    {
+        var tech = UChannel();
+        var op = tech.Ops[0];
+        var p = new BGPlacer(tech, false);
+        (int, double, double) At() => (op.Gauges[0].NSurface, Math.Round(op.Gauges[0].X, 3), op.Gauges[0].Z);
+        Assert.True(p.AutoPlace(op));
+        Assert.Equal((0, Math.Round(Flat - Edge, 3), 0), At());                            // deeper edge first, lowest surface
+        Assert.True(p.AutoPlace());
+        Assert.Equal((1, Math.Round(Flat - Edge - 15, 3), -10), At());                     // the step: 15 back, 10 up
+        Assert.True(p.AutoPlace() && p.AutoPlace());
+        Assert.Equal((1, Math.Round(Edge - 15, 3), -10), At());
+        Assert.False(p.AutoPlace());
+        op.IsFlipped = true;
+        Assert.True(p.AutoPlace(op));
+        Assert.Equal(Edge, op.Gauges[0].X, 6);                              // turned over: the other edge first
+        var test = () => tech.Crasher.TestFrameSpecific(new SFrame(op, EBPhase.BGMotion, 0), tech.CrashState, NBendCrash.ETest.Gauges);
+        test();
+        Assert.Equal([false, false], tech.CrashState.Gauges);
+        op.Gauges[0].Set(new Vector3(op.Gauges[0].Vec.X, 12, 0), double.NaN);  // die safety 6 + 1.5 + 5
+        op.Gauges[1].Set(op.Gauges[0].Vec + new Vector3(29, 50, 0), double.NaN); // closer than a finger's width
+        test();
+        Assert.Equal([true, true], tech.CrashState.Gauges);
+    }
+
+    [Fact]
+    public void BendAidsShareTheSpanAndClampsStayBetweenNeighbours()
+    {
+        var tech = UChannel();                                              // span -100..100 on a 1000 table
+        var bm = tech.BMachine;
+        bm.BendAids = [new() { XExtent = new(-40, 40) }, new() { XExtent = new(-150, 150) }, new() { Kind = BendAidDef.EKind.Follow }];
+        var op = tech.Ops[0];
+        op.BAPlacer.DoPlace();
+        var p = op.BAPos;
+        Assert.Equal((-50.0, true, 0.0), (p[0].X, p[0].Enabled, p[0].Z));  // the middle of its half of the span
+        Assert.Equal((50.0, false, -100.0), (p[1].X, p[1].Enabled, p[1].Z)); // sticks out of the span: lowered, off
+        Assert.True(p[2].Enabled);
+        bm.ClampCount = 3;                                                  // 100 wide, 450 apart on the short table
+        var setup = op.Setup;
+        Assert.Equal([-500f, -50f, 400f], setup.ClampPos);
+        var c = setup.ClampProxies[1];
+        Assert.Equal((-400.0, 300.0), (c.MinPosition, c.MaxPosition));
+        c.Move(-50, 1000);
+        Assert.Equal(300f, setup.ClampPos[1]);
+    }
+
+    [Fact]
+    public void ZBend_OnlyOppositeParallelBendsMakeOneStroke()
+    {
+        var u = UChannel();
+        Assert.Null(u.Group(u.Ops, true));                                  // both bent up: no Z-bend
+        var tech = MakePart(100, (40, Math.PI / 2, false), (50, -Math.PI / 2, false)).BendTech;
+        var z = tech.Group([.. tech.Ops], true);
+        Assert.Equal(EBendKind.ZBend, z.Kind);
+        Assert.True(Assert.Single(tech.Ops).IsZBend);
+        Assert.Equal(2, tech.Ungroup(z).Count);
+        Assert.Equal(EBendKind.Bend, z.Kind);
+    }
+
+    [Fact]
+    public void ACB_CombinedLaserSetTraceLengthAndSensorRange()
+    {
+        var op = UChannel().Ops[0];
+        var acb = op.ACB;
+        acb.SetPosition(ELCBPhase.Measure01, ELCBWhich.SwitchFront_RetractBack, -30, LCBPos.ECoord.Intern);
+        Assert.Equal(op.MappingX - 30, acb.GetPosition(ELCBPhase.Measure, ELCBWhich.ExtractFront), 6);
+        acb.SetPosition(ELCBPhase.Measure, ELCBWhich.Front, -60, LCBPos.ECoord.Intern);
+        acb.SetPosition(ELCBPhase.Measure, ELCBWhich.Back, 500, LCBPos.ECoord.Intern);
+        Assert.Equal(160, acb.GetTraceLength(1), 6);                        // -60 to the bend's end at 100
+        Assert.False(new BSensorPair("S40", 40).CheckThicknessAndAngle(op).over);   // t 2 within 40/20
+        var (_, over, minAngle) = new BSensorPair("S20", 20).CheckThicknessAndAngle(op);
+        Assert.True(over && !minAngle);
+    }
+
+    [Fact]
+    public void DeferTechNotify_SendsEachNoticeOnceAtTheOutermostEnd()
+    {
+        var tech = UChannel();
+        var got = new List<EProp>();
+        tech.PWatch((_, p) => got.Add(p));
+        using (new DeferTechNotify(tech))
+        {
+            using (new DeferTechNotify(tech)) tech.PFire(EProp.Shape);
+            tech.PFire(EProp.Shape);
+            Assert.Empty(got);
+        }
+        Assert.Single(got, EProp.Shape);
+        Assert.Contains(EProp.Validate, got);
+    }
 }

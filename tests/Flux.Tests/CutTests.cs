@@ -260,4 +260,71 @@ public class CutTests
         Assert.Equal(2500, Math.Abs(c.Area), 0);
         Assert.Equal(2, dwg.E2Plines.Count());
     }
+
+    [Fact]
+    public void Corners_RoundWithinTolerance_OverrideWins_BevelRunsRound()
+    {
+        var tech = MakeTech();
+        var rect = tech.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle);
+        rect.SHDict = new() { [SH.CornerRoundingRadius] = new DRange(0, 5), [SH.CornerRoundingTolerance] = 0.1f, [SH.NoCornerProcAngle] = 30f };
+        // a square corner: r / sin45 - r = 0.1
+        Assert.Equal(4, rect.Corners.Count());
+        Assert.Equal(0.1 * Math.Sqrt(0.5) / (1 - Math.Sqrt(0.5)), rect.GetCorner(1).Radius, 4);
+        rect.SHDict[SH.NoCornerProcAngle] = 95f;
+        Assert.Empty(rect.Corners);
+        var ci = new CornerInstance(rect, 2, tech, null);
+        rect.AddCornerData(new CornerTreatmentOverride(ci.CD, rect.Settings) { Treatment = ECornerTreatment.DutyCycle, DwellTime = 0.5f });
+        Assert.Equal(0.5f, rect.GetCorner(2).Param);
+        rect.RemoveCornerOverride(2);
+        ci.Refresh();
+        Assert.Null(rect.CornerOverrules);
+        Assert.Equal(ECornerTreatment.Standard, ci.CD.Treatment);
+        // a chamfer change holds from its lie on and, on a closed contour, round past the start
+        rect.AddBevelChangePoint(new PlineCut.BevelChangePoint(2.5, 0.3f, false));
+        Assert.Equal(0.3f, rect.GetBevelChangeAngleAt(1));
+        rect.AddBevelChangePoint(new PlineCut.BevelChangePoint(0.5, -0.2f, false));
+        Assert.Equal(-0.2f, rect.GetBevelChangeAngleAt(1));
+    }
+
+    [Fact]
+    public void CommonLineGroup_OnePieceAndJointEdits()
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeLine(new Point2(0, 0), new Point2(0, 100)));
+        dwg.Add(Pline.MakeRectangle(-100, 0, 100, 100));
+        var cfg = new CutConfig(new CutMachine { SHDict = [] }, "Steel", 2);
+        var g = new CLGroup(dwg, cfg);
+        var twin = new CLLaserCut(dwg.E2Plines.First(), cfg, CLLaserCut.EType.CommonLine);
+        var island = new CLLaserCut(dwg.E2Plines.Last(), cfg, CLLaserCut.EType.Island);
+        g.Add(twin);
+        g.Add(island);
+        island.Wirejoints.Add(1.5);
+        g.MakeOnePiece(forceMakeContiguous: false);                 // the twin line holds, the piece falls free
+        Assert.True(Assert.Single(g.GetTwinlineMicrojointPoints()).EQ(new Point2(0, 50)));
+        Assert.Empty(island.Wirejoints);
+        g.RemoveMicrojointAt(new Point2(1, 49));
+        g.AddMicrojointAt(new Point2(2, 80));
+        Assert.True(Assert.Single(g.GetTwinlineMicrojointPoints()).EQ(new Point2(0, 80)));
+        g.MicrojointAllIslands();
+        Assert.Single(island.Wirejoints);
+    }
+
+    [Fact]
+    public void TraceData_LeadThenContour_NeutralFromNodeZero_AndCloneOntoSimilar()
+    {
+        var tech = MakeTech();
+        var rect = tech.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle);
+        var td = rect.TD0;
+        Assert.True(td.AppProfile.P2.EQ(rect.ApproachBase) && td.Profile.P1.EQ(rect.Start));
+        Assert.Equal(td.AppProfile.Count + rect.Trace.Count, td.Profile.Count);
+        var tdn = rect.TDNeutral;
+        Assert.True(tdn.Profile.GetPointAt(tdn.AppProfile.Count + 1.5).EQ(rect.Contour.GetPointAt(1.5)));
+        Assert.True(rect.Contour.Contains(tdn.AppProfile.P1) == EContainment.Yes);    // pierce in the hole's slug
+        Assert.False(rect.IsMacroShape);
+        Assert.True(tech.AllSteps.OfType<PlineCut>().Single(a => a.Contour.IsCircle).IsMacroShape);
+        var other = new E2Pline(Pline.MakeRectangle(10, 10, 50, 50));
+        var copy = rect.Clone(other);
+        Assert.Same(other, copy.Entity);
+        Assert.Same(rect.EntityPline, rect.Entity);
+    }
 }

@@ -205,4 +205,93 @@ public class FoldTests
         Assert.True(other.Rotations[0].Plan.Double);
         Assert.False(other.Rotations[1].Plan.Double);
     }
+
+    [Fact]
+    public void JawComposition_AdjustmentsAndCentring()
+    {
+        // 5 mm steps, longest pieces first, halves either side of the split, horns at the ends asked
+        var comp = JawMinder.Compose(1003, true, false);
+        Assert.Equal([-199, -200, -200, 200, 200], comp);
+        JawMinder.GetJawLandRSizes(comp, out int l, out int r);
+        Assert.Equal((599, 400), (l, r));
+
+        var tech = Tray();
+        var op = tech.Ops[0];
+        tech.JawComposition = [-50, -50, 50, 25];
+        List<int> la = null, ra = null;
+        int li = 0, ri = 0;
+        JawMinder.GetAdjustments(op, ref la, ref ra, ref li, ref ri);
+        Assert.Equal([-150, -100, -50, 0, 200, 300], la[..6]);
+        Assert.Equal((3, ra.IndexOf(0)), (li, ri));
+
+        // one left piece taken off, 200 added on the right: found again as the fold's adjustments
+        op.JawComposition = JawMinder.Adjust(op.CoreComposition, la, 2, ra, ra.IndexOf(200));
+        Assert.Equal([-50, 50, 25, 200], op.JawComposition);
+        JawMinder.GetAdjustments(op, ref la, ref ra, ref li, ref ri);
+        Assert.Equal((2, 200), (li, ra[ri]));
+        Assert.True(op.IsJawCompDifferent(tech.Ops[1]));
+
+        // the side is centred on its jaw: the packs meet at x = 0
+        op.Section.TryAdjustCenterX(false);
+        Assert.Equal((275 - 50) / 2.0, op.Section.CenterX);
+    }
+
+    [Fact]
+    public void AirGapFromBlade_AndZBWBladesOnCarriers()
+    {
+        var old = FX.DataDir;
+        FX.DataDir = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(FX.DataDir, "mc")).FullName, "manifest.txt"), "zbw|Fold|PB\n");
+            foreach (var (name, data) in new[] { ("BL", "Blade\nAirGap=1.5"), ("Z1", "ZBW\nLengths=50,100,200"), ("Z2", "ZBW\nLengths=50") })
+                using (var z = new ZipArchive(BA.OpenWrite($"ftool:{name}.tdata"), ZipArchiveMode.Create))
+                using (var w = new StreamWriter(z.CreateEntry("data.ini").Open()))
+                    w.Write("[Data]\nClass=Fold-" + data + "\n");
+            MCIndex.Reload();
+            var mc = (FoldMachine)Machine.Get("zbw");
+            mc.Settings.ZBWConfig = new FZBWConfig { ZBWInstalled = true, ZBWCarriers = 4 };
+            var op = Tray(mc: mc).Ops[0];
+            Assert.Equal(T, op.AirGap); // no blade file: the sheet's
+            mc.MCConfig.FUpperBlade = mc.MCConfig.FLowerBlade = "BL";
+            Assert.Equal(1.5, op.AirGap);
+
+            // one carrier: what the inventory makes up of the 200 mm bend; both split it in the middle, sharing the pieces
+            mc.MCConfig.FZBWBlades = ["Z1"];
+            mc.SetToolInventory("Z1", [Tuple.Create(100, 1), Tuple.Create(50, 1)]);
+            op.TryUseZBWBlade(-1);
+            Assert.Equal(EZBWCode.Left, op.ZBWCode);
+            Assert.Equal(150, op.ZBWMounts.Single().Length);
+            op.ZBWBladeSide = 2;
+            Assert.Equal((float)op.XSpans[0].Mid, op.ZBWRight);
+            Assert.Equal([100.0, 50.0], op.ZBWMounts.Select(a => a.Length));
+
+            // 50 mm a carrier: too short for side C
+            mc.MCConfig.FZBWBlades = ["Z2"];
+            var op2 = op.Tech.Ops[2];
+            op2.TryUseZBWBlade(-1);
+            Assert.True(op2.TooLongForZBW && !op2.UsesZBWTool);
+        }
+        finally
+        {
+            Directory.Delete(FX.DataDir, true);
+            FX.DataDir = old;
+            MCIndex.Reload();
+        }
+    }
+
+    [Fact]
+    public void PreBend_TwoFoldsShareTheBend()
+    {
+        var tech = Tray();
+        var op = tech.Ops[0];
+        var post = tech.AddPreBend(op);
+        op.PrebendAngle = Math.PI * 5 / 6; // a third of the 90°
+        Assert.True(post.IsPostBend && !post.IsSkipped && op.IsPreBend && op[EFPhase.Bending] == null);
+        Assert.Equal(1 / 3.0, op[EFPhase.Release].FoldLie(0), 9);
+        Assert.Equal(1 / 3.0, post[EFPhase.Closed].FoldLie(0), 9);
+        Assert.Equal(1, post[EFPhase.Release].FoldLie(0), 9);
+        Assert.Same(op, tech.RemovePreBend(post));
+        Assert.DoesNotContain(post, tech.Ops);
+    }
 }

@@ -228,4 +228,42 @@ public class NestTests
         rw.ApplyResult(null);
         Assert.All(job.Parts, p => Assert.False(p.Quantity.NestedCountOutOfRange));
     }
+
+    [Fact]
+    public void SliceLine_RunsAcrossTheSheet()
+    {
+        var lay = new Layout(Config) { SheetSize = new Size2(1000, 500) };
+        var sc = lay.AddSliceLine(new Point2(300, 200), Math.PI / 2, -1);
+        Assert.True(sc.A.EQ(new Point2(300, 0)) && sc.B.EQ(new Point2(300, 500)));
+        Assert.Null(lay.AddSliceLine(new Point2(300, 600), 0, -1));
+        Assert.Same(sc, Assert.Single(lay.Steps));
+    }
+
+    [Fact]
+    public void SliceLineSegments_StopShortOfParts_AndFlip()
+    {
+        var lay = new Layout(Config) { SheetSize = new Size2(1000, 500) };
+        var part = Rect("R", 100, 50);
+        part.DoSwitchToCutting(EDoFlags.Silent, null, null);
+        lay.Children.Add(new FlatArranger.Placement(new FlatTech(part.Dwg, Config), new Point2(400, 100), 0));
+        new SkeletonSettings(Config).SliceJointGapPart = 2;
+        var line = new SheetSliceAdapter.SliceLine(lay, new Point2(450, 300), Math.PI / 2);
+        var cuts = line.SegmentTooling;
+        Assert.Equal(2, cuts.Count);
+        Assert.True(cuts[0].A.EQ(new Point2(450, 0)) && cuts[0].B.EQ(new Point2(450, 98)));
+        Assert.True(cuts[0].StartsOnSheetEdge && !cuts[0].EndsOnSheetEdge && cuts[0].Owner == line);
+        Assert.True(cuts[1].A.EQ(new Point2(450, 152)) && cuts[1].EndsOnSheetEdge);
+        line.FlipDirection();
+        Assert.True(line.SegmentTooling[0].A.EQ(new Point2(450, 152)) && line.SegmentTooling[0].Reversed);
+        Assert.False(line.IsFinalCut);
+    }
+
+    [Fact]
+    public void Convexify_CutsARingIntoConvexPieces()
+    {
+        var ring = new[] { Pline.MakeRectangle(0, 0, 100, 100), Pline.MakeRectangle(20, 30, 80, 70) };
+        var pieces = Convexifier.Convexify(ring);
+        Assert.Equal(100 * 100 - 60 * 40, pieces.Sum(a => a.Area), 6);
+        Assert.All(pieces, a => Assert.True(a.Count <= 4 && a.Winding == EWinding.CCW));
+    }
 }

@@ -2,7 +2,7 @@ namespace Flux
 {
 	/// <summary>An item placed in a bend cell: its heading (quarter turns, or half turns for items turned only by
 	/// 180°), its height on the floor, the corner parts are stacked from, what the cell uses it for.</summary>
-	public class BCComponent : CellComponent
+	public partial class BCComponent : CellComponent
 	{
 		public BCComponent(BCellTech owner, BCellItem item, CoordSystem cs) : base(item, Matrix3.To(cs)) => Owner = owner;
 
@@ -41,9 +41,20 @@ namespace Flux
 		/// <summary>Height of the floor parts lie on above the item's base</summary>
 		public double FloorHeight => (Item as IBPallet)?.FloorHeight ?? Item.Size.Z;
 
-		/// <summary>Blanks are picked from it / parts deposited on it</summary>
-		public bool ForPickup	=> Owner?.Pickup?.Shelf == this;
-		public bool ForDeposit	=> Owner?.Deposits.Any(a => a.Shelf == this) == true;
+		/// <summary>Blanks are picked from it / parts deposited on it (setting it makes it the pickup's or every
+		/// deposit's shelf; clearing it leaves them without one)</summary>
+		public bool ForPickup
+		{
+			get => Owner?.Pickup?.Shelf == this;
+			set { if (Owner?.Pickup is { } p && value != ForPickup) p.Shelf = value ? this : null; }
+		}
+		public bool ForDeposit
+		{
+			get => Owner?.Deposits.Any(a => a.Shelf == this) == true;
+			set { foreach (var d in Owner?.Deposits ?? []) if (value || d.Shelf == this) d.Shelf = value ? this : null; }
+		}
+		/// <summary>It comes from the machine's saved layout (the user does not swap its item)</summary>
+		public bool IsFromConfig { get; set; }
 		public bool IsInUse		=> ForPickup || ForDeposit;
 		/// <summary>A light box used to find the blank's place</summary>
 		public bool IsBacklight	=> Item is BLightBox && Owner?.Pickup?.BackLight == this;
@@ -64,9 +75,9 @@ namespace Flux
 					double y = y0 - ring * 200;
 					var b = new Bound2(x, y, x + s.X, y + s.Y);
 					if (!taken.Any(t => t.XMin < b.XMax && b.XMin < t.XMax && t.YMin < b.YMax && b.YMin < t.YMax))
-						return new BCComponent(cell, item, new CoordSystem(new Point3(x, y, 0) + (Vector3)cell.CellOrigin));
+						return new BCComponent(cell, item, new CoordSystem(new Point3(x, y, 0) + cell.CellOrigin));
 				}
-			return new BCComponent(cell, item, new CoordSystem(cell.CellOrigin));
+			return new BCComponent(cell, item, new CoordSystem(Point3.Zero + cell.CellOrigin));
 		}
 
 		public void PFire(EProp prop) => Owner?.Tech.PFire(prop);

@@ -2,7 +2,7 @@ namespace Flux
 {
 	/// <summary>The robot lays the bent part on the stack: above its place in the deposit plan, down onto it, the
 	/// gripper lets go and lifts away. NDeposit: which of the plan's parts (the plan may alternate parts).</summary>
-	public class BCDeposit : BCStage
+	public partial class BCDeposit : BCStage
 	{
 		public BCDeposit(BCellTech cell, BCComponent shelf, int nDeposit) : base(cell)
 		{
@@ -16,9 +16,11 @@ namespace Flux
 		/// <summary>Which part of the stack is shown (int.MaxValue: the last)</summary>
 		public int			SimIndex	{ get; set; } = int.MaxValue;
 		/// <summary>The regrip that comes just before the deposit (null: none)</summary>
-		public BCRegrip		Regrip		=> Cell.Regrips.LastOrDefault(a => a.PreDeposit);
-		public int			RegripId	=> Regrip?.UID ?? 0;
-		public BGripper		AltGripper	{ get; set; }
+		public BCRegrip		Regrip		=> RegripId == -1 ? null : Cell.Regrips.FirstOrDefault(a => a.PreDeposit && a.UID == RegripId) ?? Cell.Regrips.LastOrDefault(a => a.PreDeposit);
+		/// <summary>The UID of the regrip chosen before the deposit (-1: none; no such: the last one before it)</summary>
+		public int			RegripId	{ get; set; }
+		/// <summary>The part is laid with the changer's second gripper</summary>
+		public bool			AltGripper	{ get; set; }
 		/// <summary>The hold the part arrives in (the last regrip's, else the pickup's)</summary>
 		public Matrix3		GripperHoldXfm => (Cell.Regrips.LastOrDefault() as IGripSource ?? Cell.Pickup as IGripSource)?.GripperHoldXfm ?? Cell.DefaultHold();
 

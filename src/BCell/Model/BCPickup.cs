@@ -2,7 +2,7 @@ namespace Flux
 {
 	/// <summary>The robot picks the blank: from above the blank on its shelf (a pallet, a dispenser, or the light box
 	/// when the camera must find it) down onto it, the gripper closes, it lifts and carries it to the brake.</summary>
-	public class BCPickup : BCStage, IGripSource
+	public partial class BCPickup : BCStage, IGripSource
 	{
 		public BCPickup(BCellTech cell, BCComponent shelf) : base(cell)
 		{
@@ -17,7 +17,6 @@ namespace Flux
 		public Matrix3		PartRestXfm	{ get; set; } = Matrix3.Identity;
 		/// <summary>The light box the blank is laid on to be seen by the camera (null: none)</summary>
 		public BCComponent	BackLight	{ get; set; }
-		public bool			UseLightTable => BackLight != null;
 		/// <summary>The blank on the light box (from the flat part's frame to the box's glass)</summary>
 		public Matrix3		PartLightXfm { get; set; } = Matrix3.Identity;
 		/// <summary>The blank lies upside down (its bent side down)</summary>
@@ -25,8 +24,8 @@ namespace Flux
 		/// <summary>The dispenser turns the blank over before presenting it; its shift along its slide (mm)</summary>
 		public bool			DispenseFlip { get; set; }
 		public double		DispenserShift { get; set; }
-		/// <summary>Grip the blank from its other face</summary>
-		public bool			GripOtherSide { get => GripperPlane < 0; set { GripperPlane = value ? -1 : 1; NormalizeGripPlane(); Dirty(); } }
+		/// <summary>Grips the blank from its other face</summary>
+		public void			GripOtherSide() { GripperPlane = -GripperPlane; NormalizeGripPlane(); Dirty(); }
 		/// <summary>The second gripper of a changer used (null: the cell's)</summary>
 		public BGripper		AltGripper	{ get; set; }
 

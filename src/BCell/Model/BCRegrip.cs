@@ -5,7 +5,7 @@ namespace Flux
 	/// AtPostBend). DuringBend: the part stays clamped in the brake while the gripper moves instead.</summary>
 	public class BCRegrip : BCStage, IGripSource
 	{
-		public enum EFlavor { Station, Clamp, Brake }
+		public enum EFlavor { Station, Clamp, Brake, DuringBend = Brake, PostBend }
 		public enum ESwivel { None, Left, Right }
 
 		public BCRegrip(BCellTech cell, BendOp op) : base(cell)

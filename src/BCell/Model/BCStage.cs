@@ -76,6 +76,8 @@ namespace Flux
 			Cell.Tech.CodeDirty = true;
 		}
 		public void Dirty() => IDirty(EBInput.All);
+		/// <summary>A bend input changed: a new pickup pose moves the placements, anything else rebuilds all</summary>
+		public void Dirty(EBDirty what) => IDirty(what == EBDirty.PickupPose ? EBInput.Placement : EBInput.All);
 
 		#region Checks
 		public EBStatus State => 0;

@@ -70,5 +70,5 @@ namespace Flux
 
 	/// <summary>What a stage must recompute after an input of it changed.</summary>
 	[Flags]
-	public enum EBInput { None = 0, Waypoint = 1, Trim = 2, StagesDirty = 4, Gripper = 8, Placement = 16, All = 31 }
+	public enum EBInput { None = 0, Waypoint = 1, Trim = 2, StagesDirty = 4, Gripper = 8, Placement = 16, All = 31, LowerPunchHeight = 32 }
 }

@@ -37,12 +37,15 @@ namespace Flux
 			return items.Where(a => a.IsFloorItem && !a.IsLoadmaster && (a is not BDispenser || cell.UsingJawGripper));
 		}
 
+		/// <summary>The settings a component of the item starts with (its Args; none for most items)</summary>
+		public virtual double[] DefaultArgs => [];
+
 		/// <summary>The item's catalogue number (0: none)</summary>
 		public int Imp { get; init; }
 
 		/// <summary>Every item of the libraries: floor items, pallets first, then the suction cups</summary>
 		public static IEnumerable<BCellItem> AllItems
-			=> [.. BPallet.All, .. BDispenser.All, .. BStorage.All, .. BFurniture.All, .. BLightBox.All, .. BSeparator.All, .. BSuctionCup.All];
+			=> [.. BPallet.All, .. BDispenser.All, .. BStorage.All, .. BFurniture.All, .. BLightBox.All, .. BSeparator.All, .. BPalletConveyor.All, .. BSuctionCup.All];
 
 		/// <summary>The library item of that catalogue number</summary>
 		public static BCellItem GetImp(int imp)

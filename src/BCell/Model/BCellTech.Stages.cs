@@ -5,9 +5,10 @@ namespace Flux
 	{
 		public BCPickup			Pickup		{ get; set; }
 		public List<BCRegrip>	Regrips		{ get; } = [];
-		public List<BCDeposit>	Deposits	{ get; } = [];
+		public AList<BCDeposit>	Deposits	{ get; } = [];
 		public BGripper			Gripper		{ get; set; }
-		public BDepositPlan		DPlan		{ get; } = new();
+		public BDepositPlan		DPlan		=> mDPlan ??= new() { Cell = this };
+		BDepositPlan mDPlan;
 		public BDepositExpert	DepositExpert => mDepositExpert ??= new(this);
 		BDepositExpert mDepositExpert;
 		public List<BRegripStn>	RegripStns	{ get; } = [];
@@ -70,15 +71,15 @@ namespace Flux
 					var item = BCellItem.GetPlaceable(this).FirstOrDefault(a => a.Name == f[1]);
 					if (f[0] == "G") { Gripper = BCupGrip.MakeGrid(f[1], (int)x, (int)y, z, h); continue; }
 					if (item == null) continue;
-					var c = new BCComponent(this, item, new CoordSystem(new Point3(x, y, z))) { NHeading = h };
+					var c = new BCComponent(this, item, new CoordSystem(new Point3(x, y, z))) { NHeading = h, IsFromConfig = true };
 					Components.Add(c);
 					if (f[0] == "P") Pickup = new BCPickup(this, c);
 					else if (f[0] == "D") Deposits.Add(new BCDeposit(this, c, Deposits.Count));
 				}
 			if (Components.Count == 0)
 			{
-				var pick = new BCComponent(this, BPallet.All[0], new CoordSystem(new Point3(-2500, -2600, 0) + (CellOrigin - Point3.Zero)));
-				var drop = new BCComponent(this, BPallet.All[0], new CoordSystem(new Point3(1300, -2600, 0) + (CellOrigin - Point3.Zero)));
+				var pick = new BCComponent(this, BPallet.All[0], new CoordSystem(new Point3(-2500, -2600, 0) + CellOrigin));
+				var drop = new BCComponent(this, BPallet.All[0], new CoordSystem(new Point3(1300, -2600, 0) + CellOrigin));
 				Components.AddRange([pick, drop]);
 				Pickup = new BCPickup(this, pick);
 				Deposits.Add(new BCDeposit(this, drop, 0));

@@ -17,7 +17,7 @@ namespace Flux
 		public BRobotArm	Arm			{ get; set; }
 		public List<BCComponent> Components { get; } = [];
 		/// <summary>Where the cell's datum lies from the brake's (the floor below the die centre)</summary>
-		public Point3		CellOrigin	{ get; set; } = new(0, 0, -900);
+		public Vector3		CellOrigin	{ get; set; } = new(0, 0, -900);
 
 		/// <summary>The robot's rest pose: at the rail's middle, facing the brake, the tool pointing down</summary>
 		public BRobotPose	HomePose	=> new(Arm, 0, 90, 45, -135, 0);
@@ -27,7 +27,8 @@ namespace Flux
 		/// <summary>How far the regrip station's left and right jaws travel along the brake (mm)</summary>
 		public DRange[]		RegripLimits { get; set; } = [new(-1500, 0), new(0, 1500)];
 
-		public bool			CodeDirty	{ get => Tech.CodeDirty; set => Tech.CodeDirty = value; }
+		/// <summary>The robot's program must be written anew</summary>
+		public void			CodeDirty()	{ Tech.CodeDirty = true; Tech.PFire(EProp.CodeDirty); }
 		public void			Redraw()	=> Tech.PFire(EProp.Shape);
 
 		#region Waypoint editing

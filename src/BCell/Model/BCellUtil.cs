@@ -3,7 +3,7 @@ using System.Numerics;
 namespace Flux
 {
 	/// <summary>Helpers of the robot cell: the part's outline, holes and weight, holds, error tips.</summary>
-	public static class BCellUtil
+	public static partial class BCellUtil
 	{
 		/// <summary>Density of the sheet (kg/mm³) by material</summary>
 		static double Density(string matl) => BendTech.Strength(matl).E switch { 70000 => 2.7e-6, 117000 => 8.9e-6, 100000 => 8.5e-6, _ => 7.85e-6 };

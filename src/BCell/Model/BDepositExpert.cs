@@ -2,25 +2,39 @@ namespace Flux
 {
 	/// <summary>Plans the stacking of the bent parts: the patterns the part allows, the gentlest pitch of an inclined
 	/// drop, the plan's start for the deposit pallet.</summary>
-	public class BDepositExpert
+	public partial class BDepositExpert
 	{
 		public BDepositExpert(BCellTech cell) => Cell = cell;
 
 		public BCellTech Cell { get; }
 
-		/// <summary>The patterns for the part: inclined ones only for parts longer than twice their width, two-part
-		/// ones only when the pallet takes two piles side by side</summary>
-		public List<EBDeposit> Patterns
+		/// <summary>A stacking pattern offered, whether the part allows it, and the text telling why not (0: none)</summary>
+		public readonly record struct Choice(EBDeposit Pattern, bool Available, int XId);
+
+		/// <summary>The patterns: inclined ones only for parts longer than twice their width, two-part ones only when
+		/// the pallet takes two piles side by side</summary>
+		public List<Choice> Patterns
 		{
 			get
 			{
 				var s = Cell.PartBox.Size;
 				var floor = (Cell.Deposits.FirstOrDefault()?.Shelf?.Item as IBPallet)?.Floor ?? new Bound2(0, 0, 1200, 800);
-				var list = new List<EBDeposit> { EBDeposit.Simple, EBDeposit.Weave, EBDeposit.Basket, EBDeposit.Manual };
-				if (2 * s.X <= floor.Width || 2 * s.Y <= floor.Height) list.InsertRange(1, [EBDeposit.Alternating, EBDeposit.AlternatingBatch]);
-				if (Math.Max(s.X, s.Y) > 2 * Math.Min(s.X, s.Y)) list.AddRange([EBDeposit.Inclined, EBDeposit.InclinedPair]);
-				return list;
+				bool twoPiles = 2 * s.X <= floor.Width || 2 * s.Y <= floor.Height;
+				bool slender = Math.Max(s.X, s.Y) > 2 * Math.Min(s.X, s.Y);
+				return [.. new[] { EBDeposit.Simple, EBDeposit.Alternating, EBDeposit.AlternatingBatch, EBDeposit.Weave, EBDeposit.Basket,
+									EBDeposit.Manual, EBDeposit.Inclined, EBDeposit.InclinedPair }
+					.Select(p => new Choice(p, p switch {
+						EBDeposit.Alternating or EBDeposit.AlternatingBatch => twoPiles,
+						EBDeposit.Inclined or EBDeposit.InclinedPair => slender,
+						_ => true }, 0))];
 			}
+		}
+
+		/// <summary>Lowers the pitch of every part of the plan to the gentlest drop allowed</summary>
+		public void PitchForGentlerDrop()
+		{
+			foreach (var part in Cell.DPlan.Parts)
+				while (part.AutoPitch()) { }
 		}
 
 		/// <summary>The next gentler pitch (radians) for an inclined drop: 5° steps down to 10°</summary>

@@ -18,8 +18,40 @@ namespace Flux
 			public ECorner		StartCorner	{ get; set; }
 			/// <summary>Fill columns along Y first</summary>
 			public bool			YFirst		{ get; set; }
-			/// <summary>Offset of every other row (mm)</summary>
-			public double		Stagger		{ get; set; }
+			/// <summary>Offset of every other row (mm, along X and Y)</summary>
+			public Vector2		Stagger		{ get; set; }
+			/// <summary>Offset of all of this part's places (mm): shifts it against the plan's other part</summary>
+			public Vector2		IntraStagger { get; set; }
+			/// <summary>How many of this part are laid before the other part takes over (alternating batch; 0: a layer)</summary>
+			public int			Batch		{ get; set; }
+			/// <summary>The part keeps the pose it is dropped in (not laid level when it comes to rest)</summary>
+			public bool			FreezeRest	{ get; set; }
+			/// <summary>How high above its place the gripper lets the part go (mm)</summary>
+			public double		Height		{ get; set; } = 5;
+			/// <summary>Pitch in degrees</summary>
+			public double		DPitch		{ get => Pitch * 180 / Math.PI; set => Pitch = value * Math.PI / 180; }
+			/// <summary>Index of the part in its plan</summary>
+			public int			Index		=> Plan.Parts.IndexOf(this);
+			/// <summary>The cell's deposit stage that lays this part (null: none yet)</summary>
+			public BCDeposit	Deposit		=> Plan.Cell?.Deposits.FirstOrDefault(a => a.NDeposit == Index);
+			/// <summary>A separator sheet is laid on each layer of this part (setting it gives its deposit the cell's
+			/// stack of sheets, placing one when the cell has none)</summary>
+			public bool			Separator
+			{
+				get => Deposit?.SeparatorInfo != null;
+				set
+				{
+					if (Deposit is not { } d || value == Separator) return;
+					if (!value) { d.SeparatorInfo = null; return; }
+					var cell = Plan.Cell;
+					var stack = cell.Components.FirstOrDefault(a => a.Item is BSeparator);
+					if (stack == null) cell.Components.Add(stack = BCComponent.AutoPlace(cell, BSeparator.All[0]));
+					d.SeparatorInfo = new BSeparatorInfo(d, stack);
+				}
+			}
+
+			/// <summary>The deposit stage for this part, on the shelf of the plan's first deposit</summary>
+			public BCDeposit MakeDeposit() => new(Plan.Cell, Plan.Cell.Deposits.FirstOrDefault()?.Shelf, Index);
 			/// <summary>The part is regripped before it is deposited</summary>
 			public bool			UseRegrip	{ get; set; }
 			/// <summary>Turn of the part about the vertical (radians)</summary>
@@ -43,6 +75,9 @@ namespace Flux
 		}
 
 		public BDepositPlan() => Parts.Add(new Part(this, CoordSystem.World));
+
+		/// <summary>The cell the plan stacks for (null: a plan on its own)</summary>
+		public BCellTech	Cell		{ get; init; }
 
 		public List<Part>	Parts		{ get; } = [];
 		public EBDeposit	Pattern		{ get; set; }
@@ -80,7 +115,8 @@ namespace Flux
 			int[] count = new int[2];
 			for (int i = 0; i < Total; i++)
 			{
-				int nd = !TwoParts ? 0 : IsAlternatingBatch ? (i / PerLayer) % 2 : i % 2;
+				int batch = Parts[0].Batch > 0 ? Parts[0].Batch : PerLayer;
+				int nd = !TwoParts ? 0 : IsAlternatingBatch ? (i / batch) % 2 : i % 2;
 				yield return (nd, count[nd]++, i);
 			}
 		}
@@ -97,10 +133,10 @@ namespace Flux
 			int ix = part.YFirst ? idx / ny : idx % nx, iy = part.YFirst ? idx % ny : idx / nx;
 			var size = box.Size;
 			double sx = size.X + XYGap.X, sy = size.Y + XYGap.Y;
-			double stagger = iy % 2 == 1 ? part.Stagger : 0;
+			var stagger = (iy % 2 == 1 ? part.Stagger : Vector2.Zero) + part.IntraStagger;
 			bool right = part.StartCorner is ECorner.BR or ECorner.TR, top = part.StartCorner is ECorner.TR or ECorner.TL;
-			double x = right ? floor.XMax - size.X - ix * sx - stagger : floor.XMin + ix * sx + stagger;
-			double y = top ? floor.YMax - size.Y - iy * sy : floor.YMin + iy * sy;
+			double x = right ? floor.XMax - size.X - ix * sx - stagger.X : floor.XMin + ix * sx + stagger.X;
+			double y = top ? floor.YMax - size.Y - iy * sy - stagger.Y : floor.YMin + iy * sy + stagger.Y;
 			if (layer % 2 == 1) { x += StackShift.X; y += StackShift.Y; }
 			double z = layer * size.Z;
 			return Matrix3.Translation(new Vector3(x - box.XMin, y - box.YMin, z - box.ZMin));

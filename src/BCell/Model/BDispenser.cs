@@ -7,6 +7,10 @@ namespace Flux
 
 		public int Id { get; }
 
+		/// <summary>Args of a dispenser: [0] its shuttle's slide (mm), [1..4] the angles of its 4 suction arms (°),
+		/// [5..8] their extensions (mm)</summary>
+		public override double[] DefaultArgs => [0, 0, 0, 0, 0, 120, 120, 120, 120];
+
 		public static List<BDispenser> All { get; } = [new("Blank dispenser", 1, new(1500, 800, 1000))];
 	}
 }

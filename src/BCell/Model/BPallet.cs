@@ -14,11 +14,16 @@ namespace Flux
 		public double	FloorHeight	{ get; }
 		/// <summary>The highest a stack may rise above the floor</summary>
 		public double	StackHeight	{ get; }
+		/// <summary>Tilt of a basket's back wall from the vertical (°; 0: upright)</summary>
+		public double	BackWallTilt { get; init; }
 		/// <summary>May blanks be picked from it (a pallet with a stack height)</summary>
 		public bool		CouldPickup	=> StackHeight > 0;
 
 		/// <summary>May parts be stacked on it in the pattern? A basket needs walls (a stack height of 300 mm and over)</summary>
 		public bool CanUseForDeposit(EBDeposit pattern) => pattern != EBDeposit.Basket || StackHeight >= 300;
+
+		/// <summary>The library's pallet of that name (null: none)</summary>
+		public static BPallet Get(string name) => All.FirstOrDefault(a => a.Name == name);
 
 		/// <summary>The pallets of the library: a Euro pallet, an industrial pallet, a table (catalogue numbers 2001, 2002, 2009)</summary>
 		public static List<BPallet> All { get; } = [

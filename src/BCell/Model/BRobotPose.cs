@@ -49,6 +49,8 @@ namespace Flux
 		public Point3	WristPt		=> WristCS.Org;
 		public Vector3	WristVec	=> WristCS.VecZ;
 		public Point3	TipPt		=> TipCS.Org;
+		/// <summary>The gripper faces up (the wrist's Z points above level)</summary>
+		public bool		WristUp		=> WristVec.Z > 1e-9;
 		#endregion
 
 		#region Inverse kinematics

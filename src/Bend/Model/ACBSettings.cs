@@ -8,10 +8,14 @@ namespace Flux
 	public enum EACBSystem { Off, Low, Disk, Tasc, Tasc6000 }
 
 	/// <summary>A laser of the angle control, or where it goes when it leaves the bend.</summary>
-	public enum ELCBWhich { Front, Back, FrontTandem, BackTandem, ExtractFront, ExtractBack, ExtractGap, RetractFront, RetractBack, SwitchFront }
+	public enum ELCBWhich { Front, Back, FrontTandem, BackTandem, ExtractFront, ExtractBack, ExtractGap, RetractFront, RetractBack, SwitchFront,
+		/// <summary>Set only: the front laser to the place (read back as ExtractFront), the back one retracting there</summary>
+		SwitchFront_RetractBack,
+		/// <summary>Set only: the gap (tandem) laser to the place (read back as ExtractGap), the back one switching there</summary>
+		ExtractGap_SwitchBack }
 
 	/// <summary>The phases the lasers take positions for: before the bend, each measure (1, 2), before measuring, standby.</summary>
-	public enum ELCBPhase : byte { Prebend = 0, Measure = 1, Measure2 = 2, PreMeasure = 3, Standby = 4 }
+	public enum ELCBPhase : byte { Prebend = 0, Measure = 1, Measure01 = Measure, Measure2 = 2, PreMeasure = 3, Standby = 4 }
 
 	/// <summary>Laser positions' coordinates: Intern from the op's mapping point along the part, Machine from it along the
 	/// table, Extern the NC X (from the table's left end).</summary>
@@ -23,12 +27,14 @@ namespace Flux
 	/// <summary>The angle control (ACB) of a bend: its mode and system, and where the front and back lasers stand
 	/// along the table in each phase. Positions are kept from the op's mapping point; by default each laser measures a
 	/// quarter of the bend's span in from its end, at least the machine's edge margin from the end and on the table.</summary>
-	public class ACBSettings
+	public partial class ACBSettings
 	{
 		public ACBSettings(BendOp op) => Op = op;
 
 		/// <summary>The lasers as the older dragger names them</summary>
-		public enum ELasers { Front, Back, Both, FrontLaser, RearLaser, FrontX, BackX }
+		public enum ELasers { Front, Back, Both, FrontLaser, RearLaser, FrontX, BackX,
+			/// <summary>Both lasers, each at its own place (FrontX, BackX) / both at one place (PositionX)</summary>
+			Front_Back, Back_Front }
 		public enum EPrepStrategy { User, MeasurePosition, FixedPosition }
 		public enum EPrepSchedule { SteeringAngle, Standstill, OnMove, BeforeBearing }
 		public enum ERmvStrategy { Auto, UserPos }
@@ -42,7 +48,7 @@ namespace Flux
 
 		/// <summary>Why a mode cannot be used (BendOp.BadACModes): the brake has no angle control, the flange is shorter
 		/// than the sensors need, no earlier bend of the same angle to refer to</summary>
-		public const int ReasonNoACB = 1, ReasonFlangeShort = 2, ReasonNoReference = 3;
+		public const int ReasonNoACB = 9631, ReasonFlangeShort = 9632, ReasonNoReference = 9633;	// text entries
 
 		/// <summary>The earlier bend (index in the ops) whose measured springback a Reference bend takes (-1: none)</summary>
 		public int			RefBend			{ get; set; } = -1;
@@ -112,7 +118,12 @@ namespace Flux
 		/// <summary>Sets the laser's place in the phase: x in the coordinates given</summary>
 		public void SetPosition(ELCBPhase phase, ELCBWhich which, double x, LCBPos.ECoord coord)
 		{
-			mPos[(phase, which)] = coord == LCBPos.ECoord.Extern ? x - (Op.Tech.BMachine?.NCXCenter ?? 0) - Op.MappingX : x;
+			x = coord == LCBPos.ECoord.Extern ? x - (Op.Tech.BMachine?.NCXCenter ?? 0) - Op.MappingX : x;
+			ELCBWhich[] set = which switch {
+				ELCBWhich.SwitchFront_RetractBack	=> [ELCBWhich.ExtractFront, ELCBWhich.SwitchFront, ELCBWhich.RetractBack],
+				ELCBWhich.ExtractGap_SwitchBack		=> [ELCBWhich.ExtractGap, ELCBWhich.ExtractBack],
+				_									=> [which] };
+			foreach (var w in set) mPos[(phase, w)] = x;
 			Op.Tech.CodeDirty = true;
 		}
 
@@ -130,7 +141,7 @@ namespace Flux
 	public partial class BendOp
 	{
 		/// <summary>The bend's angle control</summary>
-		public ACBSettings ACB => mACB ??= new ACBSettings(this);
+		public ACBSettings ACB { get => mACB ??= new ACBSettings(this); set => mACB = value; }
 		ACBSettings mACB;
 	}
 }

@@ -30,7 +30,7 @@ namespace Flux
 		/// angle from the vertical, the disk touches it Spacing / 2 out from the bend line, and must sit on it whole</summary>
 		public double GetFlange(double includedDeg)
 		{
-			double half = Math.Clamp(includedDeg, 1, 179) * Math.PI / 360;
+			double half = Math.Clamp(includedDeg, 1, 180) * Math.PI / 360;
 			return spacing / 2 / Math.Sin(half) + DiskDiameter / 2;
 		}
 	}

@@ -37,14 +37,14 @@ namespace Flux
 
 	public sealed partial class BPunch
 	{
-		public override bool IsCoining => Angle >= Math.PI / 2 - 1e-6 && Radius > 0;
+		public override bool IsCoining => Angle >= 90 - 1e-4 && Radius > 0;
 
 		public override Pline[] Shape
 		{
 			get
 			{
 				double w = Width > 0 ? Width : 26, h = Height > 0 ? Height : 100;
-				double tip = Math.Min(w / 2 / Math.Tan(Math.Max(Angle, 0.1) / 2), h);
+				double tip = Math.Min(w / 2 / Math.Tan(Math.Max(Angle.D2R(), 0.1) / 2), h);
 				return [new Pline([new(-w / 2, 0), new(w / 2, 0), new(w / 2, -h + tip), new(0, -h), new(-w / 2, -h + tip)]) { IsClosed = true }];
 			}
 		}
@@ -62,9 +62,9 @@ namespace Flux
 		/// <summary>The V's offset from the die's axis</summary>
 		public double	YShift		{ get; set; }
 		/// <summary>The V opening between the shoulders' sharp corners (the tangent width plus the radii's share)</summary>
-		public double	VWidthBase	=> VWidthType == EVWidthType.Sharp ? VWidth : VWidth + 2 * Radius * Math.Tan(Math.Max(Math.PI - Angle, 0) / 4);
+		public double	VWidthBase	=> VWidthType == EVWidthType.Sharp ? VWidth : VWidth + 2 * Radius * Math.Tan(Math.Max(Math.PI - Angle.D2R(), 0) / 4);
 		/// <summary>The centre of the right shoulder's radius, from the die's top on its axis</summary>
-		public Point2	ShoulderCenter => new(VWidthBase / 2 + Radius * Math.Tan(Math.Max(Math.PI - Angle, 0) / 4), -Radius);
+		public Point2	ShoulderCenter => new(VWidthBase / 2 + Radius * Math.Tan(Math.Max(Math.PI - Angle.D2R(), 0) / 4), -Radius);
 		public override bool IsCoining => SplFlavor == ESplFlavor.Radius;
 
 		public override Pline[] Shape
@@ -72,7 +72,7 @@ namespace Flux
 			get
 			{
 				double v = VWidthBase, h = Height > 0 ? Height : 60, b = Math.Max(2 * v, 40);
-				double depth = Math.Min(v / 2 / Math.Tan(Math.Max(Angle, 0.1) / 2), h * 0.8);
+				double depth = Math.Min(v / 2 / Math.Tan(Math.Max(Angle.D2R(), 0.1) / 2), h * 0.8);
 				return [new Pline([new(-b / 2, 0), new(b / 2, 0), new(b / 2, h), new(YShift + v / 2, h), new(YShift, h - depth), new(YShift - v / 2, h), new(-b / 2, h)]) { IsClosed = true }];
 			}
 		}

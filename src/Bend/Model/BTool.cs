@@ -41,7 +41,7 @@ namespace Flux
 		public bool		IsUpper		=> Kind == EKind.Punch;
 
 		/// <summary>Working height (mm)</summary>
-		public double	Height		{ get; set; }
+		public float	Height		{ get; set; }
 
 		/// <summary>The most force the tool takes (kN per metre of length)</summary>
 		public double	MaxLoad		{ get; set; }
@@ -61,8 +61,8 @@ namespace Flux
 		public BPunch(string name) : base(name) { }
 		public override EKind Kind => EKind.Punch;
 
-		/// <summary>Tip angle (radians)</summary>
-		public double	Angle		{ get; set; }
+		/// <summary>Tip angle (degrees)</summary>
+		public float	Angle		{ get; set; }
 		public double	Radius		{ get; set; }
 		/// <summary>Width of the punch body (mm)</summary>
 		public double	Width		{ get; set; }
@@ -76,7 +76,7 @@ namespace Flux
 
 		/// <summary>The V opening between the shoulders' tangent points (mm)</summary>
 		public double	VWidth		{ get; set; }
-		/// <summary>V angle (radians)</summary>
+		/// <summary>V angle (degrees)</summary>
 		public double	Angle		{ get; set; }
 		/// <summary>Shoulder radius</summary>
 		public double	Radius		{ get; set; }
@@ -87,6 +87,5 @@ namespace Flux
 	{
 		public BAdapter(string name) : base(name) { }
 		public override EKind Kind => EKind.Adapter;
-		public bool IsExtender { get; set; }
 	}
 }

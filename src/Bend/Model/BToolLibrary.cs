@@ -13,6 +13,12 @@ namespace Flux
 		public string Name { get; set; }
 
 		public IEnumerable<BPunch>	Punches	=> Tools.OfType<BPunch>();
+
+		/// <summary>The lengths of the pieces of the tool this library has in stock (a piece once per count; empty when
+		/// the library has no such tool)</summary>
+		public IEnumerable<int> this[BTool tool]
+			=> Tools.FirstOrDefault(a => a == tool || a.Kind == tool.Kind && a.Name == tool.Name) is { } t
+				? t.Stock.Where(a => a.Key > 0).SelectMany(a => Enumerable.Repeat(a.Key, Math.Max(a.Value, 0))) : [];
 		public IEnumerable<BDie>	Dies	=> Tools.OfType<BDie>();
 
 		/// <summary>The largest inner radius the tools can coin (bottom with the punch tip): the largest punch radius
@@ -53,15 +59,16 @@ namespace Flux
 					double v = double.Parse(kv[1], CultureInfo.InvariantCulture);
 					switch (tool, kv[0])
 					{
-					case (_, "height"):				tool.Height = v; break;
+					case (_, "height"):				tool.Height = (float)v; break;
 					case (_, "maxload"):			tool.MaxLoad = v; break;
-					case (BPunch p, "angle"):		p.Angle = v * Math.PI / 180; break;
+					case (BPunch p, "angle"):		p.Angle = (float)v; break;
 					case (BPunch p, "radius"):		p.Radius = v; break;
 					case (BPunch p, "width"):		p.Width = v; break;
-					case (BDie d, "angle"):			d.Angle = v * Math.PI / 180; break;
+					case (BDie d, "angle"):			d.Angle = v; break;
 					case (BDie d, "radius"):		d.Radius = v; break;
 					case (BDie d, "v"):				d.VWidth = v; break;
 					case (BAdapter a, "extender"):	a.IsExtender = v != 0; break;
+					case (BAdapter a, "dvholder"):	a.IsDVHolder = v != 0; break;
 					}
 				}
 				tool.Owner = lib;

@@ -73,6 +73,10 @@ namespace Flux
 		public bool		AlwaysBoth	{ get; set; }
 		public bool		AllowSkew	{ get; set; } = true;
 		public int		MaxMeasures	{ get; set; } = 2;
+		public int		MaxLaserMeasures => MaxMeasures;
+		/// <summary>The room of a laser head around its place along the table (X from the place; Y across the table, front
+		/// negative; Z over the table top)</summary>
+		public Bound3	Bound		{ get; set; } = new(-40, -300, 40, 40, 300, 160);
 		/// <summary>The least distance (mm) from a laser's trace to the end of the flange it measures</summary>
 		public double	EdgeMargin	{ get; set; } = 20;
 	}

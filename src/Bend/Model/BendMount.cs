@@ -33,7 +33,7 @@ namespace Flux
 		public double		Length	=> Pieces.Sum(a => a.Length);
 
 		/// <summary>The span the mount covers along the table (left, right)</summary>
-		public (double Min, double Max) XSpan => (MountPt.X - Length / 2, MountPt.X + Length / 2);
+		public DRange		XSpan	=> new(MountPt.X - Length / 2, MountPt.X + Length / 2);
 
 		/// <summary>Does the mount cover the span [min, max] along the table?</summary>
 		public bool Covers(double min, double max) => XSpan.Min <= min + 1e-6 && XSpan.Max >= max - 1e-6;

@@ -161,6 +161,9 @@ namespace Flux
 		public bool		IsRamOpeningSet => mRamOpening != null;
 		double? mRamOpening;
 
+		/// <summary>The extraction, as the panel shows it: the ram opening the part is taken out with (set or the bend's)</summary>
+		public string	Out			=> $"{RamOpening:0.#} mm" + (IsRamOpeningSet ? " (set)" : "");
+
 		/// <summary>Sets the opening from the table, within the brake's free opening</summary>
 		public void SetRamOpeningUI(double v)
 		{

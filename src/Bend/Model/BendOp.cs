@@ -117,7 +117,7 @@ namespace Flux
 					.Select(a => (Math.Min(a.Item1, a.Item2), Math.Max(a.Item1, a.Item2))).OrderBy(a => a.Item1).ToList();
 
 		/// <summary>From the left end of the first span to the right end of the last</summary>
-		public (double Min, double Max) XFullSpan { get { var s = XSpans; return (s[0].Min, s.Max(a => a.Max)); } }
+		public DRange XFullSpan { get { var s = XSpans; return new(s[0].Min, s.Max(a => a.Max)); } }
 		#endregion
 
 		#region Tools
@@ -127,8 +127,8 @@ namespace Flux
 		public int			NStation { get; set; }
 
 		List<BendMount> Station => Setup == null || NStation < 0 || NStation >= Setup.StationGroups.Count ? [] : Setup.StationGroups[NStation];
-		public IEnumerable<BendMount> PunchMounts => Station.Where(a => a.Tool is BPunch);
-		public IEnumerable<BendMount> DieMounts	  => Station.Where(a => a.Tool is BDie);
+		public BendMount[] PunchMounts => Station.Where(a => a.Tool is BPunch).ToArray();
+		public BendMount[] DieMounts	  => Station.Where(a => a.Tool is BDie).ToArray();
 		public BPunch		UsedPunch => PunchMounts.Select(a => a.Tool).OfType<BPunch>().FirstOrDefault();
 		public BDie			UsedDie   => DieMounts.Select(a => a.Tool).OfType<BDie>().FirstOrDefault();
 

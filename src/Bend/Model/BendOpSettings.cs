@@ -4,8 +4,11 @@ namespace Flux
 	/// the ram's speeds (mm/s), heights (mm) and dwells (s), the safety method, the backgauge's speeds and moves. The
 	/// values with a settings key are set at the site (a bend, else inherited from its technology and brake); the others
 	/// are the bend's own, from the standard cycle (a brake's are its defaults, BendCAMSettings.OpDefault).</summary>
-	public sealed class BendOpSettings(ISheafSite site) : Sheaf(site)
+	public sealed partial class BendOpSettings(ISheafSite site) : Sheaf(site)
 	{
+		/// <summary>How much shorter than the bend the tools may be (mm; the bend may overhang them by half on each end)</summary>
+		public double	BendToolShorterBy	{ get => Get<double>(SH.BendToolShorterBy); set => Set(SH.BendToolShorterBy, value); }
+
 		/// <summary>Correction added to the programmed angle (degrees)</summary>
 		public float	AngleCorrection		{ get; set; }
 		public EBendSafety BendSafetyMethod { get => Get<EBendSafety>(SH.BendSafetyMethod); set => Set(SH.BendSafetyMethod, value); }

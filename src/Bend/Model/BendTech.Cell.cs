@@ -7,7 +7,7 @@ namespace Flux
 		/// afresh from the machine's saved layout.</summary>
 		public BCellTech Cell
 		{
-			get => mCell ??= Robotic ? new BCellTech(this) : null;
+			get => mCell ??= Robotic ? new BM5000Tech(this) : null;
 			set => mCell = value;
 		}
 		BCellTech mCell;

@@ -6,7 +6,7 @@ namespace Flux
 	public partial class BendTech
 	{
 		/// <summary>The stages in order (the ops)</summary>
-		public List<IBSimStage> Stages => [.. Ops];
+		public IBSimStage[] Stages => [.. Ops];
 		public ImmutableArray<ISimStage> IStages => mStages ??= [.. Stages];
 		ImmutableArray<ISimStage>? mStages;
 
@@ -191,29 +191,35 @@ namespace Flux
 		}
 
 		/// <summary>Splits an op of several bend lines into one op per line, in a row at its place</summary>
-		public void Ungroup(BendOp op)
+		public List<BendOp> Ungroup(BendOp op)
 		{
-			if (op.Lines.Count < 2) return;
+			if (op.Lines.Count < 2) return [];
 			int at = Ops.IndexOf(op);
 			var rest = op.Lines.Skip(1).ToList();
 			op.Lines.RemoveRange(1, rest.Count);
-			Ops.InsertRange(at + 1, rest.Select(l => new BendOp(this, [l]) { Setup = op.Setup, NStation = op.NStation }));
+			if (op.Kind == EBendKind.ZBend) op.Kind = EBendKind.Bend;
+			var split = rest.Select(l => new BendOp(this, [l]) { Setup = op.Setup, NStation = op.NStation }).ToList();
+			Ops.InsertRange(at + 1, split);
 			Changed();
+			return [op, .. split];
 		}
 
 		/// <summary>Adds the pre-bend stroke of a hem just before the first op (hems are pre-bent before the other bends)</summary>
-		public BendOp AddPreBend(BendOp hem)
+		public List<BendOp> AddPreBend(BendOp hem)
 		{
-			if (hem.Kind != EBendKind.Flat || Ops.Any(a => a.PrebendOf == hem)) return null;
+			if (hem.Kind != EBendKind.Flat || Ops.Any(a => a.PrebendOf == hem)) return Ops.Where(a => a.PrebendOf == hem).ToList();
 			var pre = new BendOp(this, hem.Lines) { Kind = EBendKind.Bend, PrebendOf = hem, Setup = hem.Setup, NStation = hem.NStation };
 			Ops.Insert(Math.Min(Ops.IndexOf(hem), Ops.Count), pre);
 			Changed();
-			return pre;
+			return [pre];
 		}
 
-		public void RemovePreBend(BendOp hem)
+		/// <summary>Removes the hem's pre-bend strokes (given the hem or one of them); returns the hem</summary>
+		public BendOp RemovePreBend(BendOp hem)
 		{
+			hem = hem.PrebendOf ?? hem;
 			if (Ops.RemoveAll(a => a.PrebendOf == hem) > 0) Changed();
+			return hem;
 		}
 
 		void Changed()

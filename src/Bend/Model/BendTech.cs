@@ -19,7 +19,7 @@ namespace Flux
 		/// <summary>The ops in bending order</summary>
 		public List<BendOp>	Ops			{ get; } = [];
 		public IEnumerable<BendOp> ValidOps	=> Ops.Where(a => !a.IsSkipped);
-		public IEnumerable<BendOp> UnskippedOps => ValidOps;
+		public List<BendOp> UnskippedOps => ValidOps.ToList();
 		public List<BendSetup> Setups	=> Ops.Select(a => a.Setup).Where(a => a != null).Distinct().ToList();
 
 		/// <summary>A robot cell loads and unloads the brake (the machine has a robot)</summary>
@@ -85,7 +85,7 @@ namespace Flux
 		public void PWatch(PropChangedHandler handler, [System.Runtime.CompilerServices.CallerFilePath] string file = "",
 						   [System.Runtime.CompilerServices.CallerLineNumber] int line = 0) => BA.PWatch(ref mPCHandler, handler, file, line);
 		public void PUnwatch(PropChangedHandler handler) => BA.PUnwatch(ref mPCHandler, handler);
-		public void PFire(EProp prop) => mPCHandler.Fire(this, prop);
+		public void PFire(EProp prop) { if (NotifyDeferred > 0) DeferredProps.Add(prop); else mPCHandler.Fire(this, prop); }
 		PropChangedHandler mPCHandler;
 
 		/// <summary>Tensile strength Rm, yield Y (MPa) and Young's modulus E (MPa) of a material, by its name (mild steel

@@ -3,11 +3,19 @@ namespace Flux
 	/// <summary>The settings of a part's bending (over its press brake's), and at the top of the tree the program's
 	/// bending defaults (FX.Settings.Bend): how bends are calculated, the brake's settings, where the outputs go and
 	/// what the bending view shows.</summary>
-	public class BendTechSettings(ISheafSite site) : Sheaf(site)
+	public partial class BendTechSettings(ISheafSite site) : Sheaf(site)
 	{
 		/// <summary>How bends are calculated (the brake page shows it)</summary>
 		[Skip]
 		public EBendCalc BendCalc { get => Get<EBendCalc>(SH.BendCalc); set => Set(SH.BendCalc, value); }
+
+		/// <summary>What the bend gap (deduction, radius shown) follows for parts drawn flat (2D) and from a model (3D)</summary>
+		public Sheaf.EGAPStrategy BendGAP2D { get => Get<Sheaf.EGAPStrategy>(SH.BendGAP2D); set => Set(SH.BendGAP2D, value); }
+		public Sheaf.EGAPStrategy BendGAP3D { get => Get<Sheaf.EGAPStrategy>(SH.BendGAP3D); set => Set(SH.BendGAP3D, value); }
+
+		/// <summary>The least bend length measured with two (three) angle sensors (the brake's)</summary>
+		public float ACB2SensorLength => Brake.ACB2SensorLength;
+		public float ACB3SensorLength => Brake.ACB3SensorLength;
 
 		/// <summary>The press brake (".Brake")</summary>
 		public BendCAMSettings Brake => new(Site);
@@ -39,7 +47,7 @@ namespace Flux
 	}
 
 	/// <summary>What the bending view shows.</summary>
-	public class BendViewSettings(ISheafSite site) : Sheaf(site)
+	public partial class BendViewSettings(ISheafSite site) : Sheaf(site)
 	{
 		public EShading	ShowBACBLaser	{ get => Or(SH.ShowBACBLaser, EShading.Realistic); set => Set(SH.ShowBACBLaser, value); }
 		public bool		ShowBRobot		{ get => Or(SH.ShowBRobot, true); set => Set(SH.ShowBRobot, value); }

@@ -1,7 +1,7 @@
 namespace Flux
 {
 	/// <summary>A clamp of a setup, as the view selects it.</summary>
-	public sealed class ClampProxy(BendSetup setup, int id)
+	public sealed partial class ClampProxy(BendSetup setup, int id)
 	{
 		public BendSetup	Setup	=> setup;
 		public int			Id		=> id;
@@ -13,7 +13,7 @@ namespace Flux
 	public partial class BendSetup
 	{
 		/// <summary>The clamps the setup places on the beam (the brake's)</summary>
-		public int ClampCount => BMachine?.ClampCount ?? 0;
+		public int ClampCount => ClampPos.Length;
 		public List<ClampProxy> ClampProxies => Enumerable.Range(0, ClampCount).Select(i => new ClampProxy(this, i)).ToList();
 	}
 }

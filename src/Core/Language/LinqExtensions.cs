@@ -170,6 +170,7 @@ public static class LinqExtensions
 
     /// <summary>The items' texts joined by the separator</summary>
     public static string JoinStrings<T>(this IEnumerable<T> items, string separator) => string.Join(separator, items);
+    public static string Join<T>(this IEnumerable<T> items, string separator) => string.Join(separator, items);
 
     /// <summary>The items as an immutable array</summary>
     public static ImmutableArray<T> ToIArray<T>(this IEnumerable<T> items) => [.. items];

@@ -19,6 +19,18 @@ namespace Flux
         /// <summary>The one chamfer angle of a single-sided bevel: the top angle, or minus the bottom angle</summary>
         public float SignedAngle => HTop > 0 ? AngleTop : -AngleBottom;
 
+        /// <summary>Is it cut straight (no chamfer)?</summary>
+        public bool IsStraightCut => !IsBevel;
+
+        /// <summary>Does it chamfer on one side only (top or bottom)?</summary>
+        public bool HasOnlyOneChamfer => (HTop > 0 && AngleTop != 0) != (HBottom > 0 && AngleBottom != 0);
+
+        /// <summary>The angle of the one chamfer (SignedAngle)</summary>
+        public float OneBevelAngle => SignedAngle;
+
+        /// <summary>The beam offset of an open contour: half the kerf, on the other side when FlipBeamOffset</summary>
+        public double GetBeamOffsetForOpenContour(double kerfWidth) => (FlipBeamOffset ? -0.5 : 0.5) * kerfWidth;
+
         public BevelData Clone() => (BevelData)MemberwiseClone();
     }
 }

@@ -24,7 +24,7 @@ namespace Flux
         public EMicrojointType MicrojointType { get => Get<EMicrojointType>(SH.MicrojointType); set => Set(SH.MicrojointType, value); }
 
         [Range(0, 1, 0.05)]
-        public float NanoJointStability { get => GetF(SH.NanoJointStability); set => Set(SH.NanoJointStability, value); }
+        public int NanoJointStability { get => Get<int>(SH.NanoJointStability); set => Set(SH.NanoJointStability, value); }
 
         /// <summary>The kind of wire joint used: the set one, or for Auto nano joints where the page cuts with
         /// nitrogen or air (no oxide bridge), normal joints otherwise</summary>

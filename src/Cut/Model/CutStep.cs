@@ -97,6 +97,14 @@ namespace Flux
 
         public abstract CutStep Clone();
 
+        /// <summary>The same step with its settings, made on another entity (a similar contour)</summary>
+        public CutStep Clone(Entity2 entity)
+        {
+            var c = Clone();
+            c.Entity = entity;
+            return c;
+        }
+
         // ISheafSite
         public Dictionary<SH, object> SHDict { get; set; }
         public ISheafSite SHParent => Config;

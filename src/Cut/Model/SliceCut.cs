@@ -16,6 +16,9 @@ namespace Flux
         public bool StartsOnSheetEdge { get; set; } = true;
         public bool EndsOnSheetEdge { get; set; } = true;
 
+        /// <summary>The slice line this cut is a segment of (null for a cut of its own)</summary>
+        public SheetSliceAdapter.SliceLine Owner { get; set; }
+
         /// <summary>Cut from B to A</summary>
         public bool Reversed { get; set; }
 
@@ -41,7 +44,7 @@ namespace Flux
         }
 
         public override CutStep Clone() => new SliceCut(A, B, Config) {
-            Reversed = Reversed, StartsOnSheetEdge = StartsOnSheetEdge, EndsOnSheetEdge = EndsOnSheetEdge,
+            Reversed = Reversed, StartsOnSheetEdge = StartsOnSheetEdge, EndsOnSheetEdge = EndsOnSheetEdge, Owner = Owner,
             SHDict = SHDict == null ? null : new(SHDict) };
     }
 }

@@ -26,7 +26,7 @@ public class FoldTechVM : VModel
 			}
 
 		// the blade line and the jaw (its length as made up for the side)
-		double half = mTech.FMachine.TableLength / 2, jaw = mTech.ENWLength(op.Section) / 2;
+		double half = mTech.FMachine.TableLength / 2, jaw = mTech.ENWLengthOf(op.Section) / 2;
 		Lux.Color = Color32.Gray(90);
 		Lux.Draw(EDraw.Lines, new Point3(-half, 0, 0), new Point3(half, 0, 0));
 		Lux.Color = mTech.HasENWComposition(op.Section) ? Color32.Blue : Color32.Red;

@@ -6,7 +6,7 @@ namespace Flux
         /// Angle about it), mirrored about the drawing's Y axis first when Mirrored.</summary>
         public class Placement
         {
-            public Placement(IStepCollection tech, Point2 pt, double angle, bool mirrored)
+            public Placement(IStepCollection tech, Point2 pt, double angle, bool mirrored = false)
             {
                 Tech = OriginalTech = tech;
                 Pt = pt;
@@ -81,13 +81,22 @@ namespace Flux
             }
 
             /// <summary>Mirrors the placement in place (about the vertical line through the middle of its extent)</summary>
-            public void Mirror()
+            public void Mirror() => Mirror(false);
+
+            /// <summary>Mirrors the placement in place about the vertical line through the middle of its extent, or
+            /// about the horizontal one (the same mirror turned half round)</summary>
+            public void Mirror(bool aboutHorizontal)
             {
                 var c = GetNestBound().Midpoint;
                 Mirrored = !Mirrored;
+                if (aboutHorizontal)
+                    Angle = (Angle + Math.PI).NormalizeAngle();
                 Pt += c - GetNestBound().Midpoint;
                 Owner?.SequenceDirty();
             }
+
+            /// <summary>Takes the placement off its arranger</summary>
+            public void Remove() => Owner?.Children.Remove(this);
 
             /// <summary>Same technology, same mirroring, same angle</summary>
             public bool Similar(Placement other)

@@ -13,9 +13,6 @@ namespace Flux
     [Flags]
     public enum ECutStatus { None = 0, Collisions = 1, OutsideSheet = 2, GrainMismatch = 4, NoTooling = 8 }
 
-    /// <summary>What a moved placement snapped to</summary>
-    public enum ESnapEvent { None, Edge, Corner, Part }
-
     /// <summary>Why a layout was not saved to the repository</summary>
     public enum EWhyNot { None, DirtyKids }
 

@@ -54,7 +54,7 @@ namespace Flux
         public NestOutline Rotated(double angle) => Xformed(Matrix2.Rotation(angle));
 
         /// <summary>The no-fit polygon of a moving nest outline round this one (both grown by half the gap)</summary>
-        public IEnumerable<Pline> ComputeNFP(NestOutline moving) => HalfBridgeOutline.ComputeNFP(moving.HalfBridgeOutline);
+        public List<Pline> ComputeNFP(NestOutline moving) => HalfBridgeOutline.ComputeNFP(moving.HalfBridgeOutline);
     }
 
     public partial interface IStepCollection

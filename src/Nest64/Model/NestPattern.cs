@@ -1,7 +1,7 @@
 namespace Flux
 {
     /// <summary>A nested layout of a job's sheet and how many sheets are cut with it</summary>
-    public class NestPattern
+    public partial class NestPattern
     {
         /// <summary>A placement of a job part on the layout</summary>
         public record Element(NestPart Part, FlatArranger.Placement Pcmt);

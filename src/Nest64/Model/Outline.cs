@@ -25,7 +25,7 @@ namespace Flux
 
         /// <summary>The no-fit polygon of a moving outline round this one: the places of the moving outline's origin
         /// where the two overlap (this region grown by the moving one turned half round)</summary>
-        public IEnumerable<Pline> ComputeNFP(Outline moving)
+        public List<Pline> ComputeNFP(Outline moving)
         {
             var res = new PathsD();
             foreach (var a in Paths)

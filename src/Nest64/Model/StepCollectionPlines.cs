@@ -2,8 +2,14 @@ namespace Flux
 {
     public partial interface IStepCollection
     {
+        /// <summary>A polyline of the technology's drawing (it converts to its Pline)</summary>
+        public record PlineItem(Pline Pline)
+        {
+            public static implicit operator Pline(PlineItem a) => a.Pline;
+        }
+
         /// <summary>The polylines of the technology's drawing (of its geometry layers)</summary>
-        IEnumerable<Pline> Plines => Dwg?.E2PlinesStd.Select(a => a.Pline) ?? [];
+        IEnumerable<PlineItem> Plines => Dwg?.E2PlinesStd.Select(a => new PlineItem(a.Pline)) ?? [];
     }
 
     public static class CutStepSnapExtensions

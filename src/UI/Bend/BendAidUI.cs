@@ -1,4 +1,4 @@
-using Flux.UI;
+using static System.Math;
 
 namespace Flux;
 

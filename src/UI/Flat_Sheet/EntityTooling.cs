@@ -1,4 +1,3 @@
-using static Flux.Base.GlobalFunctions;
 
 namespace Flux
 {

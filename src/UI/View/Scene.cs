@@ -141,7 +141,8 @@ public class Scene : INotifyPropChanged
         return Root != null && FindPath(Root, vm, path) ? path.OfType<T>().LastOrDefault(a => a != vm) : null;
     }
 
-    private static bool FindPath(VModel at, VModel target, List<VModel> path)
+    /// <summary>Finds the path of VModels from at down to target, filling path; false if target is not below at.</summary>
+    internal static bool FindPath(VModel at, VModel target, List<VModel> path)
     {
         if (path.Contains(at)) return false;
         path.Add(at);

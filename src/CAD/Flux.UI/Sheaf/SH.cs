@@ -260,5 +260,20 @@ namespace Flux
         // Nesting
         SpreadOutLastLayout,
         LongPartsAcrossSlats,
+
+        // Contour cut step
+        BeamOffset,
+        Acceleration,
+        Dynamics,
+        TryDimpleApp,
+
+        // Folding: air gap and ZBW carriers
+        FoldMaxAirGap,
+        ZBWMinGapUp,
+        ZBWMinGapDown,
+        FoldTwoStrokeAngle,
+        FoldBumpStep,
+        ACBMinFlange,
+        FoldLowPressure,
     }
 }

@@ -2,7 +2,7 @@ namespace Flux
 {
 	/// <summary>The folding settings of a panel bender or of a part's fold technology (which inherits from its machine):
 	/// the machine's reach and speeds, its blade holder, the KB40 loader and where programs go.</summary>
-	public class FoldCAMSettings : Sheaf
+	public partial class FoldCAMSettings : Sheaf
 	{
 		public FoldCAMSettings(ISheafSite site) : base(site) { }
 

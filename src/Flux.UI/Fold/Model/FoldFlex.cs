@@ -2,7 +2,7 @@ namespace Flux
 {
 	/// <summary>A bend of the model as a fold makes it: the bend and the shares of its angle at which the fold stops
 	/// between strokes (null: one stroke).</summary>
-	public class FoldFlex(E3Flex flex)
+	public partial class FoldFlex(E3Flex flex)
 	{
 		public E3Flex Flex { get; } = flex;
 

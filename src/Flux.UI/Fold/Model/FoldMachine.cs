@@ -51,7 +51,7 @@ namespace Flux
 		public IEnumerable<ENWTool> ENWTools => MCConfig.FENWTools.Select(ENWTool.Get).Where(a => a != null);
 
 		/// <summary>The ZBW blades in use, in order of preference (those with a tool file)</summary>
-		public IEnumerable<ZBWBlade> ZBWBlades => MCConfig.FZBWBlades.Select(ZBWBlade.Get).Where(a => a != null);
+		public IReadOnlyList<ZBWBlade> ZBWBlades => MCConfig.FZBWBlades.Select(ZBWBlade.Get).Where(a => a != null).ToList();
 
 		/// <summary>The inventory file of the machine</summary>
 		public string InventoryFile => $"mc:{Id}/ftools.inv";
@@ -103,6 +103,7 @@ namespace Flux
 		{
 			ENWTool.FlushCache();
 			ZBWBlade.FlushCache();
+			FoldBlade.FlushCache();
 		}
 
 		Dictionary<string, List<Tuple<int, int>>> Inventory => mInventory ??= ReadInventory();

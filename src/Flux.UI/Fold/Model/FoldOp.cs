@@ -22,8 +22,9 @@ namespace Flux
 		/// <summary>The place of the fold in the sequence, from 0</summary>
 		public int SeqNo => Tech.Ops.IndexOf(this);
 
-		/// <summary>The bend angle in degrees: positive folds up, negative down (as the part lies on the machine)</summary>
-		public double Angle => Flex.Spine.Angle * 180 / Math.PI * (IsDownFold ? -1 : 1);
+		/// <summary>The bend angle (radians, as the panels read it): positive folds up, negative down (as the part lies
+		/// on the machine)</summary>
+		public double Angle => Flex.Spine.Angle * (IsDownFold ? -1 : 1);
 
 		/// <summary>Does the blade fold the flange down (the bend turns away from the side the part lies with up)?</summary>
 		public bool IsDownFold => Flex.IsUp == Section.Flipped;
@@ -33,16 +34,18 @@ namespace Flux
 		/// <summary>A large radius made by bumping (the radius well above the sheet thickness)</summary>
 		public bool IsRadiusBend => Flex.Radius > 4 * Flex.Thickness + 1e-9;
 
-		/// <summary>The bend was started before loading and is finished here</summary>
-		public bool IsPreBend => Flex.IsPreBent;
+		/// <summary>The bend was started before loading and is finished here, or is pre-bent by this fold and
+		/// finished by its PostBend</summary>
+		public bool IsPreBend => Flex.IsPreBent || PostBend != null;
 
-		/// <summary>The bend is left to be made after the panel bender (on a press brake)</summary>
-		public bool IsPostBend => Flex.IsPostBent;
+		/// <summary>The fold finishes a bend pre-bent earlier on its side (its PreBend), or the bend is left to be made
+		/// after the panel bender (on a press brake)</summary>
+		public bool IsPostBend => PreBend != null || Flex.IsPostBent;
 
-		/// <summary>The fold is not made here (a post-bend always; others when the user says so)</summary>
+		/// <summary>The fold is not made here (a bend left for the press brake always; others when the user says so)</summary>
 		public bool IsSkipped
 		{
-			get => mSkipped || IsPostBend;
+			get => mSkipped || (Flex.IsPostBent && PreBend == null);
 			set { if (mSkipped != value) { mSkipped = value; Tech.Rebuild(); } }
 		}
 		bool mSkipped;
@@ -70,19 +73,29 @@ namespace Flux
 
 		public override string NavTag => (SeqNo + 1).ToString();
 		public override string RightIcon => IsDownFold ? "down" : "up";
-		public override object Tooltip => $"{Section.Name}: {Angle:0.#}° R{Radius:0.##} L{Length:0.#}";
+		public override object Tooltip => $"{Section.Name}: {Angle.R2D():0.#}° R{Radius:0.##} L{Length:0.#}";
 
 		protected override IEnumerable<FoldStep> MakeSteps()
 		{
 			// the blade turns by the angle (three times over for a bumped radius) and goes half way back
-			double deg = Math.Abs(Angle);
+			if (UsesManualSteps)
+			{
+				foreach (var st in MakeManualSteps()) yield return st;
+				yield break;
+			}
+			double deg = Math.Abs(Angle.R2D());
 			if (IsSectionStart)
 				yield return new FoldStep(this, EFPhase.GripperDescend);
 			yield return new FoldStep(this, EFPhase.Closed);
-			if (PreBendShare > 0)
+			if (UsesZBWTool)
+				yield return new FoldStep(this, EFPhase.StartZBWEngage);
+			if (PreBendShare > 0 && PreBend == null)
 				yield return new FoldStep(this, EFPhase.PreBend, deg * PreBendShare, "Degree");
-			yield return new FoldStep(this, EFPhase.Bending, deg * (1 - PreBendShare) * (IsRadiusBend ? 3 : 1), "Degree");
+			if (PostBend == null)
+				yield return new FoldStep(this, EFPhase.Bending, deg * (1 - PreBendShare) * (IsRadiusBend ? 3 : 1), "Degree");
 			yield return new FoldStep(this, EFPhase.OpenBend, deg / 2, "Degree");
+			if (UsesZBWTool)
+				yield return new FoldStep(this, EFPhase.StartZBWRelease);
 			yield return new FoldStep(this, EFPhase.Release);
 		}
 

@@ -27,10 +27,10 @@ namespace Flux
 					FoldOp op => new XElement("Fold",
 						new XAttribute("Seq", op.SeqNo + 1),
 						new XAttribute("Side", op.Section.Name),
-						new XAttribute("Angle", N(op.Angle)),
+						new XAttribute("Angle", N(op.Angle.R2D())),
 						new XAttribute("Radius", N(op.Radius)),
 						new XAttribute("Length", N(op.Length)),
-						new XAttribute("Jaw", N(tech.ENWLength(op.Section))),
+						new XAttribute("Jaw", N(tech.ENWLengthOf(op.Section))),
 						new XAttribute("PreBend", N(op.PreBendShare))),
 					_ => new XElement("Unload"),
 				});

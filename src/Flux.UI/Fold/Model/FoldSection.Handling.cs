@@ -50,7 +50,7 @@ namespace Flux
 		}
 
 		/// <summary>A fold of the side closes past the vertical: the part cannot slide off the gripper and is taken out by hand</summary>
-		public bool NeedsManualExtract => Ops.Any(a => !a.IsSkipped && Math.Abs(a.Angle) > 90 + 1e-6);
+		public bool NeedsManualExtract => Ops.Any(a => !a.IsSkipped && Math.Abs(a.Angle) > Math.PI / 2 + 1e-6);
 
 		/// <summary>The side has down folds: the gripper lifts the part before it is turned or unloaded</summary>
 		public bool NeedsGripperLift => Ops.Any(a => !a.IsSkipped && a.IsDownFold);

@@ -37,8 +37,9 @@ namespace Flux
 			}
 		}
 
-		/// <summary>The folds of the side in the order they are made</summary>
-		public List<FoldOp> Ops { get; } = [];
+		/// <summary>The folds of the side in the order they are made (setting them makes the stages again)</summary>
+		public List<FoldOp> Ops { get => mOps; set { mOps = value ?? []; FTech.Rebuild(); } }
+		List<FoldOp> mOps = [];
 
 		/// <summary>True when every fold of the side is skipped</summary>
 		public bool IsSkipped => Ops.All(a => a.IsSkipped);

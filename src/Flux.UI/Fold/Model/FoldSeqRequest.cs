@@ -8,6 +8,9 @@ namespace Flux.Internal
 		{
 			public FoldSection Section { get; } = section;
 			public bool Flipped { get; set; } = section.Flipped;
+
+			/// <summary>The side's folds (their Skipped flags are what the request asks)</summary>
+			public List<FoldOp> Ops => Section.Ops;
 		}
 
 		/// <summary>An empty request (the sides are added in the order wanted)</summary>
@@ -17,5 +20,8 @@ namespace Flux.Internal
 		public FoldSeqRequest(FoldTech tech) => Sides.AddRange(tech.Sections.Select(a => new Side(a)));
 
 		public List<Side> Sides { get; } = [];
+
+		/// <summary>The order of sides to use, as FoldTech.SolutionName names it (null: the sides as listed)</summary>
+		public string UseThisSolution { get; set; }
 	}
 }

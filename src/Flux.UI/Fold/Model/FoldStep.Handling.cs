@@ -6,7 +6,7 @@ namespace Flux.Internal
 		public const double GripperLift = 50;
 
 		/// <summary>The part's hub on the machine at the lie of this step</summary>
-		public CoordSystem HubPosition(double lie)
+		public virtual CoordSystem HubPosition(double lie)
 		{
 			var op = Op ?? Stage.Tech.Ops.FirstOrDefault();
 			return op == null ? CoordSystem.World : op.HubAt(FoldLie(lie)) * PartShiftEx(lie);

@@ -26,11 +26,11 @@ namespace Flux.Internal
 		public EXferFn XferFn => Phase is EFPhase.Bending or EFPhase.PreBend or EFPhase.Rotate ? EXferFn.Ease : EXferFn.Linear;
 
 		public string Describe(double lie) => Phase == EFPhase.Bending && Stage is FoldOp op
-			? $"{Phase} {op.Angle * FoldLie(lie):0.#}°" : Phase.ToString();
+			? $"{Phase} {op.Angle.R2D() * FoldLie(lie):0.#}°" : Phase.ToString();
 
 		/// <summary>How far the stage's fold is made (0 flat, 1 done) at the lie of this step: before the bending
 		/// flat, during it by the lie, after it done (a pre-bend stops at its share)</summary>
-		public double FoldLie(double lie)
+		public virtual double FoldLie(double lie)
 		{
 			if (Stage is not FoldOp op) return 0;
 			int i = op.Steps.IndexOf(this);
@@ -39,7 +39,8 @@ namespace Flux.Internal
 			if (i == bend) return share + (1 - share) * lie;
 			if (i == pre) return share * lie;
 			if (pre >= 0 && i > pre && i < bend) return share;
-			return i > bend ? 1 : 0;
+			if (bend < 0) return pre >= 0 && i > pre ? share : 0;
+			return i > bend ? 1 : op.PreBend != null ? share : 0;
 		}
 
 		/// <summary>The part's move on the table at the lie of this step (applied after its placement on the machine):

@@ -104,6 +104,7 @@ namespace Flux
 		/// turn-overs asked, and makes the stages again</summary>
 		public void Retool(FoldSeqRequest req)
 		{
+			if (req.UseThisSolution != null) ApplySolution(req, req.UseThisSolution);
 			var order = req.Sides.Select(a => a.Section).Where(Sections.Contains).Distinct().ToList();
 			foreach (var side in req.Sides.Where(a => Sections.Contains(a.Section)))
 				side.Section.Flipped = side.Flipped;
@@ -119,11 +120,11 @@ namespace Flux
 		public string ENWToolName => FMachine.MCConfig.FENWTools.FirstOrDefault();
 
 		/// <summary>The length of jaw the inventory makes up for the side (the longest not over the side's length)</summary>
-		public double ENWLength(FoldSection s) => ENWToolName is { } n ? FMachine.GetComposableLength(n, "ENW", s.Length) : s.Length;
+		public double ENWLengthOf(FoldSection s) => ENWToolName is { } n ? FMachine.GetComposableLength(n, "ENW", s.Length) : s.Length;
 
 		/// <summary>Can the jaw be made up for the side, leaving no more than JawEndGap at each end? (always, for a
 		/// machine with a fixed jaw)</summary>
-		public bool HasENWComposition(FoldSection s) => ENWToolName == null || ENWLength(s) >= s.Length - 2 * JawEndGap - 1e-6;
+		public bool HasENWComposition(FoldSection s) => ENWToolName == null || ENWLengthOf(s) >= s.Length - 2 * JawEndGap - 1e-6;
 		#endregion
 
 		#region Poses
@@ -136,7 +137,12 @@ namespace Flux
 			int at = Ops.IndexOf(op);
 			var frac = new Dictionary<E3Flex, double>();
 			for (int i = 0; i < Ops.Count; i++)
-				frac[Ops[i].Flex] = Ops[i] == op ? lie : i < at && !Ops[i].IsSkipped ? 1 : 0;
+			{
+				// a bend pre-bent by one fold and finished by another: the furthest it got
+				var o = Ops[i];
+				double v = o == op ? (o.PreBend != null ? Math.Max(lie, o.PreBendShare) : lie) : i < at && !o.IsSkipped ? (o.PostBend != null ? o.PreBendShare : 1) : 0;
+				if (o == op || !frac.TryGetValue(o.Flex, out var had) || v > had) frac[o.Flex] = v;
+			}
 			var xfm = new Dictionary<Entity3, Matrix3>();
 			void Walk(E3Thick t, Matrix3 m)
 			{

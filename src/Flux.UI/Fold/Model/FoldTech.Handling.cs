@@ -61,6 +61,9 @@ namespace Flux
 		public FoldSection FindSection(double theta)
 			=> UnskippedSections.FirstOrDefault(a => Math.Abs(Geo.NormalizeAngle(a.Centering.Theta - theta)) < 1e-3);
 
+		/// <summary>Where the rotor can hold the part's hub (Y on the machine, mm): from the blade line to the table's back</summary>
+		public DRange RotorYStroke => FMachine is FoldMachine7K k ? k.RotorY : new DRange(0, FMachine.TableLength);
+
 		/// <summary>The turn between the part as drawn and as loaded (radians)</summary>
 		public double GetRotazioneOffset() => Centering.Theta;
 	}

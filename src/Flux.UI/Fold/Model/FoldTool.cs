@@ -13,6 +13,7 @@ namespace Flux
 			Height = D(ini, "Height");
 			Radius = D(ini, "Radius");
 			Tonnage = D(ini, "Tonnage");
+			AirGap = D(ini, "AirGap");
 			Lengths = ini.GetS("Lengths").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
 						 .Select(a => int.TryParse(a, NumberStyles.Integer, CultureInfo.InvariantCulture, out int n) ? n : 0)
 						 .Where(a => a > 0).ToArray();
@@ -22,6 +23,9 @@ namespace Flux
 		public double Height { get; }
 		public double Radius { get; }
 		public double Tonnage { get; }
+
+		/// <summary>The air gap the tool leaves over the sheet when it folds (mm; 0: not given)</summary>
+		public double AirGap { get; }
 
 		/// <summary>The lengths of the segments the tool is made of (as its file lists them)</summary>
 		public int[] Lengths { get; }

@@ -70,6 +70,12 @@ public class GChoices : GElement
 		mChoicesField = choicesField;
 		}
 
+	// wide: the combo spans the panel under its label
+	public GChoices(EGTag tag, object target, string field, string choicesField, bool wide) : this(tag, target, field, choicesField)
+		{
+		WideCombo = wide;
+		}
+
 	// ctor for gang
 
 	public GChoices(GChoices[] gang) : base(gang)

@@ -1,7 +1,7 @@
 namespace Flux;
 
 [Glob(Draw=true,Mouse=EMouse.Edit)]
-public class BendOpGlob : Glob
+public partial class BendOpGlob : Glob
 {
   ////////////////////////////////////////////////////////////////////////////////
   //                                  Methods                                  //

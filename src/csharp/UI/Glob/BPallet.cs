@@ -46,7 +46,7 @@ namespace Flux
       {
          GInfo.Multiple(set,
             EGTag.Name, mPallet.Name,
-            Size2, $"{mPallet.Floor.Width.ToS(0)} x {mPallet.Floor.Height.ToS(0)}",
+            EGTag.Size2, $"{mPallet.Floor.Width.ToS(0)} x {mPallet.Floor.Height.ToS(0)}",
             Height, mPallet.FloorHeight.ToS(0),
             FromConfig, (mComp.IsFromConfig ? L._130 : L._131).XL());
       }
@@ -229,7 +229,7 @@ namespace Flux
          var str = ($"{EGTag.Name.XL()}|{item.Name}");
          if (item is BStorage s)
          {
-            str += ($"\n{Size2.XL()}|{s.Floor.Width.ToS(0)} x {s.Floor.Height.ToS(0)}");
+            str += ($"\n{EGTag.Size2.XL()}|{s.Floor.Width.ToS(0)} x {s.Floor.Height.ToS(0)}");
             str += ($"\n{Height.XL()}|{s.FloorHeight.ToS(0)}");
          }
 
@@ -238,7 +238,7 @@ namespace Flux
          var dpi = (int)(BA.DPIScale * 1.5);
          var img = new Image
          {
-            Width = 160, Height = 120, Margin = Geo.Thk(4), Stretch = Stretch.Uniform,
+            Width = 160, Height = 120, Margin = Geo.Thk(4), Stretch = System.Windows.Media.Stretch.Uniform,
             Source = item.RenderThumbnail(160 * dpi, 120 * dpi, new Viewpoint(-60, 45)).Bitmap!
          };
 

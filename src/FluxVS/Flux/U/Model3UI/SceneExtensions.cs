@@ -7,7 +7,7 @@ public static class SceneExtensions
     public static List<VModel> GetAncestors(this Scene scene, VModel vm)
     {
         var path = new List<VModel>();
-        return scene?.Root != null && FindPath(scene.Root, vm, path) ? path : [];
+        return scene?.Root != null && Scene.FindPath(scene.Root, vm, path) ? path : [];
     }
 
     /// <summary>The nearest object of type <typeparamref name="T"/> drawn by a VModel above <paramref name="vm"/>, or a
@@ -21,16 +21,5 @@ public static class SceneExtensions
             if (path[i].Obj is Model3 { Owner: T owner }) return owner;
         }
         return null;
-    }
-
-    static bool FindPath(VModel at, VModel target, List<VModel> path)
-    {
-        if (path.Contains(at)) return false;
-        path.Add(at);
-        if (at == target) return true;
-        foreach (var child in at.Children)
-            if (FindPath(child, target, path)) return true;
-        path.RemoveAt(path.Count - 1);
-        return false;
     }
 }

@@ -1,6 +1,7 @@
 namespace Flux;
 
 using static System.Math;
+using static Flux.Geo;
 
 [Glob(Draw = true)]
 class BWaypointGlob : Glob
@@ -387,7 +388,7 @@ class BWaypointGlob : Glob
             else mTech.Frame = mFrame = PrevFrame(mFrame, 1);
         }
         //init other stuff
-        mStage = mTech.IStages[mFrame.Stage];
+        mStage = (IBSimStage)mTech.IStages[mFrame.Stage];
         if (mStage is BCDeposit dep) 
         {
             mCell.EditingWaypoint = true; //so the wait times are correctly calculated

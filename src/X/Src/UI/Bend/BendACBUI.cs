@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using static Global.Constants;
-using static Flux.GEditV;
-using static Flux.GInfoV;
-using static Flux.GUIV;
 
 //================================================================================================================
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using static Flux.EGTag;
+using static Flux.GNavigate;
 
 namespace Flux
 {
@@ -67,7 +68,7 @@ namespace Flux
          {
             var backLightCorner = mPickup.BackLight.Corner;
             var t1 = Point3.Zero * mPickup.PartLightXfm * mPickup.BackLight.Xfm - mCell.CellOrigin - backLightCorner;
-            return t1.Round(1);
+            return ((Point3)t1).Round(1);
          }
          set
          {

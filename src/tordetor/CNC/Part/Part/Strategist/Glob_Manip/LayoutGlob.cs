@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using P = Flux;
 
 namespace Flux
 {
@@ -28,7 +29,7 @@ namespace Flux
 
     #region Layout Interface
 
-    private float SheetWidth {
+    private double SheetWidth {
       get => mLay.SheetSize.X;
       set {
         if (mLay.SheetSize.X.EQ(value))
@@ -40,7 +41,7 @@ namespace Flux
       }
     }
 
-    private float SheetHeight {
+    private double SheetHeight {
       get => mLay.SheetSize.Y;
       set {
         if (mLay.SheetSize.Y.EQ(value))
@@ -299,7 +300,7 @@ namespace Flux
         var x = (float)pt.X;
         var y = (float)pt.Y;
         var bnd = Owner.MinSheetBound;
-        float xMin, xMax, yMax, yMin;
+        double xMin, xMax, yMax, yMin;
         switch (Lay.Settings.Nest.NestStartCorner) {
           case ECorner.BL: (xMin, xMax, yMax, yMin) = (bnd.XMin, Math.Max(x, bnd.XMax), bnd.YMax, Math.Min(y, bnd.YMin)); break;
           case ECorner.BR: (xMin, xMax, yMax, yMin) = (Math.Min(x, bnd.XMin), bnd.XMax, bnd.YMax, Math.Min(y, bnd.YMin)); break;

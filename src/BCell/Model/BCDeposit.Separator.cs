@@ -1,0 +1,8 @@
+namespace Flux
+{
+	public partial class BCDeposit
+	{
+		/// <summary>The separator sheets laid between the stack's layers (null: none)</summary>
+		public BSeparatorInfo SeparatorInfo { get; set; }
+	}
+}

@@ -1,0 +1,21 @@
+namespace Flux
+{
+	public partial class BCellTech
+	{
+		/// <summary>Adds a regrip before op (PostBend: right after it, at the brake): at the station, at the clamp or
+		/// during the bend (the flavor); align puts the part's grip centre on the station's centre. The stages are rebuilt.</summary>
+		public BCRegrip AddRegrip(BendOp op, BCRegrip.EFlavor flavor, bool align)
+		{
+			var rg = new BCRegrip(this, op)
+			{
+				Flavor = flavor == BCRegrip.EFlavor.PostBend ? BCRegrip.EFlavor.Clamp : flavor,
+				AtPostBend = flavor == BCRegrip.EFlavor.PostBend,
+				PartOnStnCenter = align,
+			};
+			Regrips.Add(rg);
+			Tech.CodeDirty = true;
+			Tech.PFire(EProp.SimRebuild);
+			return rg;
+		}
+	}
+}

@@ -1,0 +1,165 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace Flux.Tests;
+
+/// <summary>Jobs of the core through the first-commit code, where it runs without WPF
+/// (the tools and panels are internal: they are reached by name).</summary>
+public class CoreJobTests
+{
+    static readonly Assembly Flux = typeof(Part).Assembly;
+    const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+    static object New(string name, params object[] args) => Activator.CreateInstance(Flux.GetType("Flux." + name, true), Any, null, args, null);
+
+    static object Call(object o, string name, params object[] args)
+    {
+        for (var t = o.GetType(); t != null; t = t.BaseType)
+            foreach (var m in t.GetMethods(Any | BindingFlags.DeclaredOnly))
+                if (m.Name == name && m.GetParameters().Select(p => p.ParameterType).SequenceEqual(args.Select(a => a.GetType())))
+                    return m.Invoke(o, args);
+        throw new MissingMethodException(name);
+    }
+
+    static void SetField(object o, string name, object value)
+    {
+        var t = o.GetType();
+        while (t.GetField(name, Any) == null) t = t.BaseType;
+        t.GetField(name, Any).SetValue(o, value);
+    }
+
+    static List<GElement> Panel(Glob glob)
+    {
+        var set = new List<GElement>();
+        glob.GetUI(glob.TempSet = set);
+        return set;
+    }
+
+    // ---- Drawing tools: typed values, then the commit (Enter) ----
+
+    /// <summary>A tool as DwgAgent.SetMode makes it. Its constructor cannot run here (Widget sets Phase, whose
+    /// setter reaches the ModeBar window), so the test sets what Widget/DwgWidget's constructors set.</summary>
+    static object Tool(string name, Drawing2 dwg, int phases, int boxes)
+    {
+        var w = RuntimeHelpers.GetUninitializedObject(Flux.GetType("Flux." + name, true));
+        SetField(w, "Dwg", dwg);
+        SetField(w, "Snap", New("DwgSnap", dwg));
+        SetField(w, "CPhases", phases);
+        SetField(w, "Arg", new double[boxes]);
+        SetField(w, "IType", Array.CreateInstance(Flux.GetType("Flux.EWidgetInput", true), boxes));
+        return w;
+    }
+
+    /// <summary>What the mode bar does when a value is typed into box n (Widget.PanelTypedIn).</summary>
+    static void Type(object tool, params double[] values)
+    {
+        var arg = (double[])tool.GetType().GetField("Arg").GetValue(tool);
+        for (int n = 0; n < values.Length; n++)
+        {
+            arg[n] = values[n];
+            Call(tool, "TypedIn", n, values[n]);
+        }
+    }
+
+    [Fact]
+    public void Tools_TypedValuesAddTheirEntity_DegenerateOnesAreDropped()
+    {
+        var dwg = new Drawing2();
+        var rect = Tool("RectMaker", dwg, 2, 4);
+        Type(rect, 1, 2, 30, 20);                   // X, Y, width, height
+        Call(rect, "RunCompleted");
+        var pl = dwg.E2Plines.Single().Pline;
+        Assert.True(pl.IsClosed);
+        Assert.Equal(600, pl.Area, 9);
+        Assert.Equal(new Bound2(new Point2(1, 2), new Point2(31, 22)).ToString(), pl.Bound.ToString());
+
+        rect = Tool("RectMaker", dwg, 2, 4);
+        Type(rect, 5, 5, 30, 0);                    // no height: nothing to add
+        Call(rect, "RunCompleted");
+        Assert.Single(dwg.Entities);
+
+        var point = Tool("PointMaker", dwg, 1, 2);
+        Type(point, -4, 7);
+        Call(point, "RunCompleted");
+        Assert.Equal(2, dwg.Entities.Count);
+        Assert.Equal(-4, dwg.Bound.XMin, 9);
+    }
+
+    // ---- Panels: the values a panel reads and writes into the model ----
+
+    static E2Bendline Bend(double y, double angle) => new([new(0, y), new(200, y)], angle, 2, 2) { KFactor = 0.4 };
+
+    [Fact]
+    public void BendlinePanel_ShowsTheChosenAngleAndWritesItBack()
+    {
+        var bend = Bend(30, Math.PI / 3);
+        var angle = Panel((Glob)New("E2BendlineGlob", bend)).Single(e => e.Tag == EGTag.BendAngle);
+        using (new PropMemo(FX.Env, nameof(FX.Env.UseExteriorAngle), false))
+        {
+            Assert.Equal(2 * Math.PI / 3, (double)angle.Value, 9);    // interior angle shown
+            angle.Value = 1.0;
+            Assert.Equal(Math.PI - 1, bend.Angle, 9);
+        }
+        using (new PropMemo(FX.Env, nameof(FX.Env.UseExteriorAngle), true))
+        {
+            angle.Value = 0.5;
+            Assert.Equal(0.5, bend.Angle, 9);
+        }
+        var k = Panel((Glob)New("E2BendlineGlob", bend)).Single(e => e.Tag == EGTag.KFactor);
+        double deduction = bend.Deduction;
+        k.Value = 0.3;
+        Assert.Equal(0.3, bend.KFactor, 9);
+        Assert.NotEqual(deduction, bend.Deduction, 6);
+    }
+
+    [Fact]
+    public void BendlinePanel_BendProcessesExcludeEachOther()
+    {
+        var bend = Bend(30, Math.PI / 2);
+        var proc = Panel((Glob)New("E2BendlineGlob", bend)).Single(e => e.Tag == EGTag.BendProcess);
+        Assert.Equal(0, proc.Value);
+        proc.Value = 1;
+        Assert.True(bend.IsPreBent);
+        proc.Value = 2;
+        Assert.False(bend.IsPreBent);
+        Assert.True(bend.IsPostBent);
+        Assert.Equal(2, proc.Value);
+    }
+
+    [Fact]
+    public void DrawingPanel_ScalesTheDrawingOnOk_RefusesAbsurdFactors()
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 200, 120));
+        var set = Panel((Glob)New("DrawingGlob", dwg));
+        var factor = set.Single(e => e.Tag == EGTag.ScaleFactor);
+        var ok = set.OfType<GEndExpander>().Single();
+        factor.Value = 0.0001;
+        ok.Action();
+        Assert.Equal(200, dwg.Bound.XMax, 9);
+        factor.Value = 2.0;
+        ok.Action();
+        Assert.Equal(400, dwg.Bound.XMax, 9);
+        Assert.Equal(240, dwg.Bound.YMax, 9);
+        factor.Value = 1.0;
+    }
+
+    // ---- Ganged panel for several selected objects ----
+
+    [Fact]
+    public void GangedPanel_ShowsTheSharedValues_AndWhichOnesDiffer()
+    {
+        var up = Bend(30, Math.PI / 2);
+        var down = Bend(90, -Math.PI / 3);
+        var set = new List<GElement>();
+        new GangedGlob([(Glob)New("E2BendlineGlob", up), (Glob)New("E2BendlineGlob", down)]).GetUI(set);
+        // selection helpers have no gang form and stay out
+        Assert.Equal([EGTag.BendAngle, EGTag.BendRadius, EGTag.KFactor, EGTag.BendProcess, EGTag.Sequencing], set.Select(e => e.Tag));
+        Assert.True(set.Single(e => e.Tag == EGTag.BendAngle).Varying);
+        var radius = set.Single(e => e.Tag == EGTag.BendRadius);
+        Assert.False(radius.Varying);
+        Assert.Equal(2.0, radius.Value);
+        down.Radius = 3;
+        Assert.True(radius.Varying);
+    }
+}
