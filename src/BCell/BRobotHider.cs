@@ -9,7 +9,7 @@ namespace Flux
 			mTech = tech;
 			KeepGripper = keepGripper;
 			mWasShown = tech.Settings.View.ShowBRobot;
-			tech.Settings.View.ShowBRobot = false;
+			tech.Settings.View.ShowBRobot = EShading.Off;
 			tech.PFire(EProp.Shape);
 		}
 
@@ -24,6 +24,6 @@ namespace Flux
 		}
 
 		BendTech mTech;
-		readonly bool mWasShown;
+		readonly EShading mWasShown;
 	}
 }

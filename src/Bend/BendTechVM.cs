@@ -7,6 +7,9 @@ namespace Flux
 	{
 		public BendTechVM(BendTech tech) : base(tech) => mTech = tech;
 
+		/// <summary>Where the ram (the punches' beam) is over the dies at the frame shown (mm)</summary>
+		public double RamPosition => mTech.PoseAt(mTech.Frame).Opening;
+
 		protected override void OnShow() => mTech.PWatch(OnTechPropChanged);
 		protected override void OnHide() => mTech.PUnwatch(OnTechPropChanged);
 

@@ -8,6 +8,21 @@ public static class CollectionExtensions
         foreach (var item in items) action(item);
     }
 
+    /// <summary>A copy of the array with the item at index replaced by value.</summary>
+    public static T[] SetItem<T>(this T[] items, int index, T value)
+    {
+        var copy = (T[])items.Clone();
+        copy[index] = value;
+        return copy;
+    }
+
+    /// <summary>Calls action with each item and its index.</summary>
+    public static void ForEach<T>(this IEnumerable<T> items, Action<T, int> action)
+    {
+        int i = 0;
+        foreach (var item in items) action(item, i++);
+    }
+
     /// <summary>The items in reverse order (a copy, so the source may change while it is walked).</summary>
     public static IEnumerable<T> Reversed<T>(this IEnumerable<T> items)
     {

@@ -58,4 +58,7 @@ public static class FloatExtensions
     }
 
     public static string ToS(this float a, int decimals = 3) => ((double)a).ToS(decimals);
+
+    /// <summary>A size as short text: "XxY" (each as ToS does).</summary>
+    public static string ToS(this Vector2 v, int decimals = 3) => $"{v.X.ToS(decimals)}x{v.Y.ToS(decimals)}";
 }

@@ -766,7 +766,7 @@ namespace Flux {
 											List<DRange> valid = [new DRange(double.NegativeInfinity, double.PositiveInfinity)];
 											mSetup.GetBlockZones([mMount]).ForEach(a=>DRange.Subtract(valid, a));
 											lrange = valid.FirstOrDefault(a=>a.Overlaps(mMount.XSpan));
-											float max = (float)(mMount.Setup.BMachine.TableLength/2) + mMount.Pieces[mMountVM.Segment].Length / 2;
+											float max = (float)(mMount.Setup.BMachine.TableLength/2 + mMount.Pieces[mMountVM.Segment].Length / 2);
 											if (lrange.Min < -max)
 												lrange.Min = -max;
 											if (lrange.Max > max)

@@ -66,7 +66,7 @@ public class BCellTests
         var hole = new Pline([new(190, 40), new(210, 40), new(210, 60), new(190, 60)]) { IsClosed = true };
         Assert.Equal([1], grip.CupsOnPart(hold, outline, [hole]));
         Assert.Equal([0, 2], grip.GetLeakyCups(hold, outline, [hole], null));
-        var off = grip.DefaultConfig.WithCupState([false, true, false]);
+        var off = grip.DefaultConfig.WithCupState([0, 1, 0]);
         Assert.Equal(BSuctionCup.All[1].HoldForce / 9.81 / 2, grip.GetPayload(off), 9);
     }
 

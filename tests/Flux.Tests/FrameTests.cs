@@ -27,7 +27,7 @@ public class FrameTests
         var tech = new BendTech(new Part(), brake);
         Assert.IsType<TBSBendCalc>(brake.BendCalc);
         Assert.Equal(Sheaf.EBendCalc.TechBilibin, tech.Settings.BendCalc);
-        Assert.True(tech.Settings.View.ShowBRobot);                                    // unset: its default
+        Assert.Equal(EShading.Realistic, tech.Settings.View.ShowBRobot);              // unset: its default
 
         tech.Settings.Normalize();                                                      // warning above error: swapped
         Assert.Equal((1f, 2f), (tech.Settings.Brake.ACBWarnTolerance, tech.Settings.Brake.ACBErrorTolerance));

@@ -21,13 +21,15 @@ namespace Flux
 		public Matrix3		PartLightXfm { get; set; } = Matrix3.Identity;
 		/// <summary>The blank lies upside down (its bent side down)</summary>
 		public bool			PartFlipped	{ get; set; }
-		/// <summary>The dispenser turns the blank over before presenting it; its shift along its slide (mm)</summary>
-		public bool			DispenseFlip { get; set; }
-		public double		DispenserShift { get; set; }
+		/// <summary>The dispenser turns the blank over before presenting it (null: not chosen yet); the blank's shift on
+		/// the shelf from where it was laid (mm, X and Y of the shelf)</summary>
+		public bool?		DispenseFlip { get; set; }
+		public Vector2		DispenserShift { get => mShift; set { mShift = value; Dirty(); } }
+		Vector2 mShift;
 		/// <summary>Grips the blank from its other face</summary>
 		public void			GripOtherSide() { GripperPlane = -GripperPlane; NormalizeGripPlane(); Dirty(); }
-		/// <summary>The second gripper of a changer used (null: the cell's)</summary>
-		public BGripper		AltGripper	{ get; set; }
+		/// <summary>The part is picked with the changer's second gripper</summary>
+		public bool			AltGripper	{ get; set; }
 
 		public Matrix3		GripperHoldXfm	{ get; set; }
 		public BGripConfig	GripConfig		{ get; set; }
@@ -37,7 +39,7 @@ namespace Flux
 		protected override IEnumerable<EBPhase> BasePhases => [EBPhase.Pick, EBPhase.Pickup, EBPhase.PkpClosing, EBPhase.PkpFinish, EBPhase.PickupLeaveReady];
 
 		/// <summary>The blank's frame in the cell</summary>
-		public Matrix3 PartXfm => Shelf == null ? PartRestXfm : PartRestXfm * Matrix3.Translation(Vector3.ZAxis * Shelf.FloorHeight) * Shelf.Xfm;
+		public Matrix3 PartXfm => Shelf == null ? PartRestXfm : PartRestXfm * Matrix3.Translation(new Vector3(DispenserShift.X, DispenserShift.Y, Shelf.FloorHeight)) * Shelf.Xfm;
 
 		protected override BRobotPose PoseFor(EBPhase phase, BRobotPose before)
 		{

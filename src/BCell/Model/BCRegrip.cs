@@ -39,9 +39,9 @@ namespace Flux
 		public int			PartOnStnRotate	{ get; set; }
 		/// <summary>The part's grip centre lies on the station's centre</summary>
 		public bool			PartOnStnCenter	{ get; set; } = true;
-		/// <summary>The gripper's second head used after the regrip (null: the same)</summary>
-		public BGripper		AltGripper		{ get; set; }
-		public BGripper		AltGripperAfter	{ get; set; }
+		/// <summary>The changer's second gripper holds the part before / after the regrip</summary>
+		public bool			AltGripper		{ get; set; }
+		public bool			AltGripperAfter	{ get; set; }
 
 		/// <summary>The hold before the regrip (the new one is GripperHoldXfm)</summary>
 		public Matrix3		GripperHoldXfmBefore { get; set; }

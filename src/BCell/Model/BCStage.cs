@@ -6,7 +6,7 @@ namespace Flux
 	/// ends in (PoseFor), and the user's waypoints, which replace a phase's pose or add steps after it. The steps are
 	/// rebuilt when an input changes (IDirty). Its checks: the robot reaching every pose within its axis limits, and
 	/// what the stage itself checks.</summary>
-	public abstract class BCStage : IBSimStage
+	public abstract partial class BCStage : IBSimStage
 	{
 		protected BCStage(BCellTech cell) => Cell = cell;
 
@@ -64,6 +64,7 @@ namespace Flux
 			foreach (var phase in Waypoints.Order(bases))
 			{
 				var target = Waypoints.TryGetValue(phase, out var w) ? w.ToPose() : PoseFor(phase, pose);
+				target.GripperArgs = [SledShift()];
 				steps.Add(new BCStep(this, phase, target, pose));
 				pose = target;
 			}

@@ -3,33 +3,32 @@ namespace Flux
 	/// <summary>A vacuum gripper: cups at points of its frame (the tip frame; Z points into the part), each of a
 	/// type, in groups switched together. A cup holds only when it lies wholly on the part: inside its outline and
 	/// clear of its holes (CupsOnPart); the payload sums the cups that hold.</summary>
-	public class BCupGrip : BGripper
+	public partial class BCupGrip : BGripper
 	{
 		/// <summary>A cup: its centre in the gripper's frame, type (index into BSuctionCup.All) and group</summary>
 		public sealed record Cup(Point2 Pos, int Type, int Group);
-		/// <summary>A group of cups switched together</summary>
-		public sealed record CupGroup(int Id, string Name);
 
 		public BCupGrip(string name, Vector3 size, IEnumerable<Cup> cups) : base(name, size) => Cups = [.. cups];
 
 		public List<Cup>		Cups		{ get; }
 		public int				NCups		=> Cups.Count;
-		public List<CupGroup>	CupGroups	=> Cups.Select(a => a.Group).Distinct().Order().Select(g => new CupGroup(g, $"G{g + 1}")).ToList();
+		/// <summary>The group of each cup (cups of a group are switched together)</summary>
+		public int[]			CupGroup	=> [.. Cups.Select(a => a.Group)];
 		public bool				HasCupGroups => Cups.Select(a => a.Group).Distinct().Count() > 1;
 		public IEnumerable<BSuctionCup> PossibleCups => BSuctionCup.All;
 
 		/// <summary>All cups on, each of its type</summary>
-		public BCupGripConfig DefaultConfig => new("Default", [.. Cups.Select(_ => true)], [.. Cups.Select(a => a.Type)]);
+		public BCupGripConfig DefaultConfig => new("Default", [.. Cups.Select(_ => 1)], [.. Cups.Select(a => BSuctionCup.All[a.Type].Name)]);
 
 		/// <summary>Replaces the cups (after the user edited them)</summary>
 		public void UpdateCups(IEnumerable<Cup> cups) { var l = cups.ToList(); Cups.Clear(); Cups.AddRange(l); }
 
 		BSuctionCup TypeOf(int cup, BCupGripConfig config)
 		{
-			int t = config?.CupType is { } types && cup < types.Length ? types[cup] : Cups[cup].Type;
-			return BSuctionCup.All[Math.Clamp(t, 0, BSuctionCup.All.Count - 1)];
+			if (config?.CupType is { } types && cup < types.Length) return BSuctionCup.SafeGet(types[cup]);
+			return BSuctionCup.All[Math.Clamp(Cups[cup].Type, 0, BSuctionCup.All.Count - 1)];
 		}
-		bool IsOn(int cup, BCupGripConfig config) => config?.CupState is not { } st || cup >= st.Length || st[cup];
+		bool IsOn(int cup, BCupGripConfig config) => config?.CupState is not { } st || cup >= st.Length || st[cup] != 0;
 
 		/// <summary>The cups (indices) that lie wholly on the flat part held by hold (the gripper's frame in the part's):
 		/// the cup's rim inside the outer outline and outside every hole</summary>
@@ -55,9 +54,9 @@ namespace Flux
 			return Enumerable.Range(0, Cups.Count).Where(i => IsOn(i, config) && !on.Contains(i));
 		}
 
-		/// <summary>The groups with a cup on</summary>
-		public IEnumerable<CupGroup> GetActiveGroups(BCupGripConfig config)
-			=> CupGroups.Where(g => Enumerable.Range(0, Cups.Count).Any(i => Cups[i].Group == g.Id && IsOn(i, config)));
+		/// <summary>The groups (ascending) with a cup on (every group with a cup when no config is given)</summary>
+		public int[] GetActiveGroups(BCupGripConfig config = null)
+			=> [.. CupGroup.Distinct().Order().Where(g => Enumerable.Range(0, Cups.Count).Any(i => Cups[i].Group == g && IsOn(i, config)))];
 
 		/// <summary>The weight (kg) the cups switched on hold, with a safety factor of 2</summary>
 		public override double GetPayload(BCupGripConfig config = null)
@@ -84,7 +83,8 @@ namespace Flux
 			for (int r = 0; r < rows; r++)
 				for (int c = 0; c < cols; c++)
 					cups.Add(new Cup(new Point2((c - (cols - 1) / 2.0) * pitch, (r - (rows - 1) / 2.0) * pitch), type, r));
-			return new BCupGrip(name, new(cols * pitch, rows * pitch, 150), cups);
+			// an aluminium plate 10 mm thick under the cups, 0.25 kg a cup
+			return new BCupGrip(name, new(cols * pitch, rows * pitch, 150), cups) { Weight = Math.Round(cols * pitch * rows * pitch * 10 * 2.7e-6 + rows * cols * 0.25, 1) };
 		}
 	}
 }

@@ -1,18 +1,18 @@
 namespace Flux
 {
-	/// <summary>A vacuum gripper setting: each cup on or off and its cup type (by index into BSuctionCup.All).</summary>
+	/// <summary>A vacuum gripper setting: each cup on (1) or off (0) and its cup type (a name of BSuctionCup.All).</summary>
 	public class BCupGripConfig : BGripConfig
 	{
-		public BCupGripConfig(string name, bool[] cupState, int[] cupType) : base(name)
+		public BCupGripConfig(string name, int[] cupState, string[] cupType) : base(name)
 		{
 			CupState = cupState;
 			CupType = cupType;
 		}
 
-		public bool[]	CupState	{ get; }
-		public int[]	CupType		{ get; }
+		public int[]	CupState	{ get; }
+		public string[]	CupType		{ get; }
 
-		public BCupGripConfig WithCupState(bool[] state) => new(Name, state, CupType);
-		public BCupGripConfig WithCupTypes(int[] types) => new(Name, CupState, types);
+		public BCupGripConfig WithCupState(int[] state) => new(Name, state, CupType);
+		public BCupGripConfig WithCupTypes(string[] types) => new(Name, CupState, types);
 	}
 }

@@ -1,7 +1,7 @@
 namespace Flux
 {
 	/// <summary>Sets up the pickup from a dispenser: where the blank is presented on it.</summary>
-	public class BDispenserExpert(BCellTech cell)
+	public partial class BDispenserExpert(BCellTech cell)
 	{
 		public BCellTech Cell { get; } = cell;
 

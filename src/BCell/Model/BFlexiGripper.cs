@@ -4,5 +4,16 @@ namespace Flux
 	/// arms' cups.</summary>
 	public abstract class BFlexiGripper(string name, Vector3 size, IEnumerable<BCupGrip.Cup> cups) : BCupGrip(name, size, cups)
 	{
+		/// <summary>What is selected to edit the arms of a flexible gripper: its component in the cell</summary>
+		public sealed record Proxy(BCComponent Comp);
+
+		/// <summary>The gripper's arms as a mechanism with its joints at zero: the arms' names and their travel limits</summary>
+		public Mechanism ProtoMech => mProtoMech ??= MakeMech();
+		Mechanism mProtoMech;
+		protected abstract Mechanism MakeMech();
+
+		/// <summary>A joint node of the arms' mechanism</summary>
+		protected static Mechanism Joint(string name, Mechanism.EJoint joint, Vector3 axis, double min, double max)
+			=> new(name) { Joint = joint, JAxis = axis, JMin = min, JMax = max };
 	}
 }

@@ -11,8 +11,14 @@ namespace Flux
 		public Bound2 FPBound => new(-Size.X / 2, -Size.Y / 2, Size.X / 2, Size.Y / 2);
 		public Vector2 FPSize => new(Size.X, Size.Y);
 
+		/// <summary>The gripper's own weight (kg)</summary>
+		public double Weight { get; set; }
+
 		/// <summary>The most the gripper holds (kg)</summary>
 		public abstract double GetPayload(BCupGripConfig config = null);
+		/// <summary>The most the gripper holds (kg) with the cell's safety factor (GetPayload's is 2)</summary>
+		public double GetPayload(BendCellSettings settings, BCupGripConfig config = null)
+			=> GetPayload(config) * 2 / (settings?.PayloadSafety ?? 2);
 
 		/// <summary>Checks a hold: the gripper must rest on the part and hold its weight</summary>
 		public virtual EBCStatus CheckHold(IGripSource src, BendTech tech)

@@ -5,5 +5,30 @@ namespace Flux
 	public class BGripperS(string name, Vector3 size, IEnumerable<BCupGrip.Cup> cups) : BFlexiGripper(name, size, cups)
 	{
 		public override double[] DefaultArgs => [0, 0, 0, 0, 0, 0, 0, 0, 0];
+
+		/// <summary>Arm settings by preset name: the turns of arms A-D (degrees from their middle angles, within ±40),
+		/// then their cups' pushes (mm, within ±130)</summary>
+		public static Dictionary<string, int[]> Presets { get; } = new()
+		{
+			["Small"]		= [0, 0, 0, 0, -100, -100, -100, -100],
+			["Large"]		= [0, 0, 0, 0, 130, 130, 130, 130],
+			["Wide"]		= [-35, 35, -35, 35, 100, 100, 100, 100],
+			["HRow"]		= [-40, 40, -40, 40, 0, 0, 0, 0],
+			["Separator"]	= [0, 0, 0, 0, -50, -50, -50, -50],
+		};
+
+		/// <summary>Arms A-D turning about Z by ±40° from their middle angles, each with its cup sliding ±130 mm along it (A1...)</summary>
+		protected override Mechanism MakeMech()
+		{
+			var root = new Mechanism(Name);
+			for (int n = 0; n < 4; n++)
+			{
+				var name = ((char)('A' + n)).ToString();
+				double a = (45 + 90 * n) * Math.PI / 180;
+				var arm = root.Add(Joint(name, Mechanism.EJoint.Rotary, Vector3.ZAxis, -40 * Math.PI / 180, 40 * Math.PI / 180));
+				arm.Add(Joint(name + "1", Mechanism.EJoint.Linear, new Vector3(Math.Cos(a), Math.Sin(a), 0), -130, 130));
+			}
+			return root;
+		}
 	}
 }

@@ -1,7 +1,7 @@
 namespace Flux
 {
 	/// <summary>A jaw gripper: two jaws closing on the blank's edge; it takes blanks from a dispenser.</summary>
-	public class BJawGrip : BGripper
+	public partial class BJawGrip : BGripper
 	{
 		public BJawGrip(string name, Vector3 size, double maxOpening, double force) : base(name, size)
 		{

@@ -22,8 +22,11 @@ namespace Flux
 		/// <summary>How the robot moved to this pose (from the waypoint that set it)</summary>
 		public EKinematic Kinematic { get; set; }
 
-		public BRobotPose Clone() => new(Arm, mAxes) { Kinematic = Kinematic, mBroken = mBroken };
-		public BRobotPose WithAxes(IReadOnlyList<double> axes) => new(Arm, [.. axes]) { Kinematic = Kinematic };
+		/// <summary>The gripper's own axes at the pose: [0] the jaw sled's shift along the gripper's X (mm, negative: left)</summary>
+		public double[] GripperArgs { get; set; } = [0];
+
+		public BRobotPose Clone() => new(Arm, mAxes) { Kinematic = Kinematic, mBroken = mBroken, GripperArgs = GripperArgs };
+		public BRobotPose WithAxes(IReadOnlyList<double> axes) => new(Arm, [.. axes]) { Kinematic = Kinematic, GripperArgs = GripperArgs };
 
 		#region Forward kinematics
 		/// <summary>The wrist frame: at the forearm's end, Z along the forearm</summary>
@@ -120,13 +123,13 @@ namespace Flux
 				{
 					var ax = solved.mAxes.ToArray();
 					ax[4] = d;
-					into = new BRobotPose(Arm, ax) { Kinematic = b.Kinematic };
+					into = new BRobotPose(Arm, ax) { Kinematic = b.Kinematic, GripperArgs = lie < 1 ? GripperArgs : b.GripperArgs };
 					return into;
 				}
 			}
 			var axes = new double[5];
 			for (int i = 0; i < 5; i++) axes[i] = mAxes[i] + (b.mAxes[i] - mAxes[i]) * lie;
-			into = new BRobotPose(Arm, axes) { Kinematic = b.Kinematic };
+			into = new BRobotPose(Arm, axes) { Kinematic = b.Kinematic, GripperArgs = lie < 1 ? GripperArgs : b.GripperArgs };
 			return into;
 		}
 

@@ -8,7 +8,11 @@ namespace Flux
 
 		public double Diameter	{ get; }
 		public double HoldForce	{ get; }
+		public double Height	=> Size.Z;
 		public override bool IsFloorItem => false;
+
+		/// <summary>The cup type of a name (any case); the first type when none has it</summary>
+		public static BSuctionCup SafeGet(string name) => All.FirstOrDefault(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase)) ?? All[0];
 
 		public static List<BSuctionCup> All { get; } = [new("Cup 40", 40, 60), new("Cup 60", 60, 140), new("Cup 80", 80, 250), new("Cup 100", 100, 400)];
 	}

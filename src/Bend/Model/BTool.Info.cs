@@ -14,7 +14,7 @@ namespace Flux
 	public abstract partial class BTool
 	{
 		/// <summary>Special kinds of tool (a die whose angle is set by a travelling bunter...)</summary>
-		public enum ESplFlavor { None, AngleTB, Radius, Hemming }
+		public enum ESplFlavor { None, AngleTB, Radius, Hemming, HemBlock }
 
 		/// <summary>The library the tool is listed in</summary>
 		public BToolLibrary	Owner		{ get; set; }

@@ -13,11 +13,16 @@ namespace Flux
 
 		public enum EFinish { None, Hardened, Coated }
 
-		/// <summary>One piece of a mount: its length and kind ("R50" is a right horn of 50 mm)</summary>
-		public sealed class Piece
+		/// <summary>One piece of a mount: its length and kind ("R50" is a right horn of 50 mm), its catalogue article
+		/// (WZGArt), and whether it is mounted turned round</summary>
+		public struct Piece : IComparable<Piece>
 		{
 			public Piece(double length, EPiece kind = EPiece.Std, EFinish finish = EFinish.None)
 				=> (Length, Kind, Finish) = (length, kind, finish);
+
+			/// <summary>A piece of a catalogue article: 17 and 18 are the left and right horns</summary>
+			public Piece(double length, int wzgArt, EFinish finish)
+				: this(length, wzgArt switch { 17 => EPiece.L, 18 => EPiece.R, _ => EPiece.Std }, finish) => WZGArt = wzgArt;
 
 			/// <summary>From a code: an optional kind letter (L, R, B) then the length</summary>
 			public Piece(string code)
@@ -25,11 +30,23 @@ namespace Flux
 				var kind = code.Length > 0 && char.IsLetter(code[0]) ? code[..1] : "";
 				Kind = kind switch { "L" => EPiece.L, "R" => EPiece.R, "B" => EPiece.B, _ => EPiece.Std };
 				Length = double.Parse(code[kind.Length..], CultureInfo.InvariantCulture);
+				Finish = EFinish.None;
 			}
 
 			public double	Length	{ get; }
 			public EPiece	Kind	{ get; }
 			public EFinish	Finish	{ get; }
+
+			/// <summary>The catalogue's article kind of the piece (0: not given)</summary>
+			public int		WZGArt	{ get; }
+
+			/// <summary>The piece is mounted turned round</summary>
+			public bool		IsFlipped { get; set; }
+
+			/// <summary>Tells apart custom pieces of one length and article (0: a catalogue piece)</summary>
+			internal int	mCustomCounter;
+
+			public readonly int CompareTo(Piece other) => Length.CompareTo(other.Length);
 
 			public override string ToString() => (Kind is EPiece.L or EPiece.R or EPiece.B ? Kind.ToString() : "") + Length.ToString(CultureInfo.InvariantCulture);
 		}

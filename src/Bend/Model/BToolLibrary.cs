@@ -16,9 +16,9 @@ namespace Flux
 
 		/// <summary>The lengths of the pieces of the tool this library has in stock (a piece once per count; empty when
 		/// the library has no such tool)</summary>
-		public IEnumerable<int> this[BTool tool]
+		public IEnumerable<BTool.Piece> this[BTool tool]
 			=> Tools.FirstOrDefault(a => a == tool || a.Kind == tool.Kind && a.Name == tool.Name) is { } t
-				? t.Stock.Where(a => a.Key > 0).SelectMany(a => Enumerable.Repeat(a.Key, Math.Max(a.Value, 0))) : [];
+				? t.Stock.Where(a => a.Key > 0).SelectMany(a => Enumerable.Repeat(new BTool.Piece(a.Key), Math.Max(a.Value, 0))) : [];
 		public IEnumerable<BDie>	Dies	=> Tools.OfType<BDie>();
 
 		/// <summary>The largest inner radius the tools can coin (bottom with the punch tip): the largest punch radius

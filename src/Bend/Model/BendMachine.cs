@@ -67,7 +67,7 @@ namespace Flux
 		{
 			if (bm == null) return;
 			if (!bm.HasACBLaser) view.ShowBACBLaser = EShading.Off;
-			view.ShowBRobot &= cell != null && bm.HasRobot;
+			if (cell == null || !bm.HasRobot) view.ShowBRobot = EShading.Off;
 		}
 	}
 }

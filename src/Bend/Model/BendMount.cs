@@ -25,7 +25,7 @@ namespace Flux
 		public bool			IsUpper	=> Tool.IsUpper;
 
 		/// <summary>The pieces, left to right</summary>
-		public IReadOnlyList<BTool.Piece> Pieces { get; set; }
+		public List<BTool.Piece> Pieces { get; set; }
 
 		/// <summary>Centre of the mount along the table</summary>
 		public Point3		MountPt	{ get; set; }
@@ -46,6 +46,8 @@ namespace Flux
 		{
 			if (length <= 0) return null;
 			var free = new Dictionary<int, int>(tool.Stock);
+			if (setup?.Owner?.Settings.InfiniteBInventory == true)		// endless stock: enough of each length
+				foreach (var k in free.Keys.Where(k => k > 0).ToList()) free[k] = length / k + 1;
 			foreach (var m in setup?.Mounts ?? [])
 				if (m != like && m.Tool == tool)
 					foreach (var p in m.Pieces)

@@ -13,6 +13,9 @@ namespace Flux
 		public Sheaf.EGAPStrategy BendGAP2D { get => Get<Sheaf.EGAPStrategy>(SH.BendGAP2D); set => Set(SH.BendGAP2D, value); }
 		public Sheaf.EGAPStrategy BendGAP3D { get => Get<Sheaf.EGAPStrategy>(SH.BendGAP3D); set => Set(SH.BendGAP3D, value); }
 
+		/// <summary>The tool inventory is taken as endless (no check of the pieces in stock)</summary>
+		public bool InfiniteBInventory { get => GetB(SH.InfiniteBInventory); set => Set(SH.InfiniteBInventory, value); }
+
 		/// <summary>The least bend length measured with two (three) angle sensors (the brake's)</summary>
 		public float ACB2SensorLength => Brake.ACB2SensorLength;
 		public float ACB3SensorLength => Brake.ACB3SensorLength;
@@ -50,7 +53,7 @@ namespace Flux
 	public partial class BendViewSettings(ISheafSite site) : Sheaf(site)
 	{
 		public EShading	ShowBACBLaser	{ get => Or(SH.ShowBACBLaser, EShading.Realistic); set => Set(SH.ShowBACBLaser, value); }
-		public bool		ShowBRobot		{ get => Or(SH.ShowBRobot, true); set => Set(SH.ShowBRobot, value); }
+		public EShading	ShowBRobot		{ get => Or(SH.ShowBRobot, EShading.Realistic); set => Set(SH.ShowBRobot, value); }
 
 		T Or<T>(SH key, T def) => GetSource(key) == null ? def : Get<T>(key);
 	}

@@ -126,9 +126,17 @@ public static class LinqExtensions
         return i > 0 ? list[i - 1] : default;
     }
 
+    /// <summary>The items that come before item in the sequence (all of them if item is absent)</summary>
+    public static IEnumerable<T> Before<T>(this IEnumerable<T> items, T item) =>
+        items.TakeWhile(a => !EqualityComparer<T>.Default.Equals(a, item));
+
     /// <summary>The items that follow item in the sequence (empty if item is absent)</summary>
     public static IEnumerable<T> After<T>(this IEnumerable<T> items, T item) =>
         items.SkipWhile(a => !EqualityComparer<T>.Default.Equals(a, item)).Skip(1);
+
+    /// <summary>The items that follow item (one of them seen as another type) in the sequence (empty if item is absent)</summary>
+    public static IEnumerable<T> After<T>(this IEnumerable<T> items, object item) =>
+        items.SkipWhile(a => !Equals(a, item)).Skip(1);
 
     /// <summary>Removes the items that match; returns how many were removed</summary>
     public static int RemoveIf<T>(this IList<T> list, Func<T, bool> match)

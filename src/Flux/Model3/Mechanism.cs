@@ -36,6 +36,9 @@ public class Mechanism(string name, Model3 model = null)
     /// <summary>What the node stands for when picked (a tool, a backgauge finger...).</summary>
     public object SelectionProxy { get; set; }
 
+    /// <summary>How the node is drawn (Off: hidden, Mask: see-through).</summary>
+    public EShading Shading { get => mShading; set { mShading = value; Changed?.Invoke(); } }
+
     public bool IsColliding { get => mColliding; set { mColliding = value; Changed?.Invoke(); } }
 
     /// <summary>True while the node is shown selected.</summary>
@@ -97,9 +100,13 @@ public class Mechanism(string name, Model3 model = null)
     /// <summary>The extent of the tree in the root's coordinates.</summary>
     public Bound3 Bound => new(EnumTree.Select(a => a.Collider).Where(c => c != null).SelectMany(c => c.ToMesh().Pts));
 
+    /// <summary>The first node of the tree (unused variants too) with the name; null if none.</summary>
+    public Mechanism FindChild(string name) => DeepEnumTree.FirstOrDefault(a => a.Name == name);
+
     public override string ToString() => Name;
 
     double mValue;
     int mVariant;
     bool mColliding, mSelected;
+    EShading mShading = EShading.Realistic;
 }

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using static Flux.FX;
 
 namespace Flux;
 
@@ -22,7 +23,7 @@ class BFlexiGripperGlob : Glob
 	}
 	protected void DoImport()
 	{
-		if (!GetOpenFilename(null, FileDialog.EPath.MappingBend, out var path)) return;
+		if (!GetOpenFilename(null, FileDialog.EPath.MappingBend, out var path, null)) return;
 		var ok = false;
 		try
 		{

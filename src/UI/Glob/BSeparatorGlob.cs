@@ -1,4 +1,6 @@
 using System.Windows.Controls;
+using static Flux.FX;
+using static System.Math;
 
 namespace Flux;
 
@@ -57,7 +59,7 @@ class BSeparatorGlob : BCellGlob
 				string path;
 				if (!BA.Testing)
 				{
-					if (!GetOpenFilename(null, FileDialog.EPath.MappingDWG, out path)) return;
+					if (!GetOpenFilename(null, FileDialog.EPath.MappingDWG, out path, null)) return;
 				}
 				else path = BA.TestPrePick;
 				var (sep, err) = BSeparator.ImportFromDWG(path);

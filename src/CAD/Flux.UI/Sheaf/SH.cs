@@ -275,5 +275,8 @@ namespace Flux
         FoldBumpStep,
         ACBMinFlange,
         FoldLowPressure,
+
+        // Bend cell
+        CellPayloadSafety,
     }
 }

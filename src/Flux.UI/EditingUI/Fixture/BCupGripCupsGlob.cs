@@ -1,4 +1,3 @@
-using Flux.V;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,7 @@ using Flux.Internal;
 namespace Flux
 {
 	/// <summary>Loading: the part is placed on the table, centred against the gauges, gripped and measured.</summary>
-	public class FLoadStage(FoldTech tech) : FSimStage(tech)
+	public partial class FLoadStage(FoldTech tech) : FSimStage(tech)
 	{
 		public override FoldOp Op => Tech.Ops.FirstOrDefault(a => !a.IsSkipped) ?? Tech.Ops.FirstOrDefault();
 		public override string NavTag => "L";

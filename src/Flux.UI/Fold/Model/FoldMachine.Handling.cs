@@ -13,7 +13,7 @@ namespace Flux
 	}
 
 	/// <summary>A panel bender with a C-type rotor (7K): the rotor's reach in Y limits where the part can be turned.</summary>
-	public class FoldMachine7K : FoldMachine
+	public partial class FoldMachine7K : FoldMachine
 	{
 		/// <summary>The rotor's Y stroke (mm from the blade line): from the table's edge to its length</summary>
 		public DRange RotorY => new(0, TableLength);

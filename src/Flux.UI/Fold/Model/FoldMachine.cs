@@ -48,7 +48,7 @@ namespace Flux
 		}
 
 		/// <summary>The ENW tools in use, in order of preference (those with a tool file)</summary>
-		public IEnumerable<ENWTool> ENWTools => MCConfig.FENWTools.Select(ENWTool.Get).Where(a => a != null);
+		public IReadOnlyList<ENWTool> ENWTools => MCConfig.FENWTools.Select(ENWTool.Get).Where(a => a != null).ToList();
 
 		/// <summary>The ZBW blades in use, in order of preference (those with a tool file)</summary>
 		public IReadOnlyList<ZBWBlade> ZBWBlades => MCConfig.FZBWBlades.Select(ZBWBlade.Get).Where(a => a != null).ToList();

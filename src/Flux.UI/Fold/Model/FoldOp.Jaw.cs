@@ -3,7 +3,7 @@ namespace Flux
 	public partial class FoldOp
 	{
 		/// <summary>The jaw composition of the side's core (see JawMinder): the technology's</summary>
-		public int[] CoreComposition => Tech.JawComposition;
+		public int[] CoreComposition => Tech.Ops.TakeWhile(a => a != this).Append(this).LastOrDefault(a => a.NewCore)?.mJaw ?? Tech.JawComposition;
 
 		/// <summary>The jaw the fold is made with: its core trimmed or lengthened at the ends</summary>
 		public int[] JawComposition
@@ -14,7 +14,12 @@ namespace Flux
 		int[] mJaw;
 
 		/// <summary>The jaw is made of the ENW tool (a jaw the inventory makes up for the whole side)</summary>
-		public bool UsesENWTool => Tech.ENWToolName != null && Tech.HasENWComposition(Section);
+		public bool UsesENWTool
+		{
+			get => mUsesENW ?? (Tech.ENWToolName != null && Tech.HasENWComposition(Section));
+			set { mUsesENW = value; JawChanged(); }
+		}
+		bool? mUsesENW;
 
 		/// <summary>Can the fold's jaw be split once more at either end (a composed jaw of a fold that is made)?</summary>
 		public bool CanHaveExtraSplit => !UsesENWTool && !IsSkipped;
@@ -55,7 +60,7 @@ namespace Flux
 		}
 
 		/// <summary>The split of the upper blade holder (mm): the widest gap between the jaw's packs</summary>
-		public float UpperBHSplit => 210;
+		public float UpperBHSplit => Tech.UpperJawSplit;
 
 		void JawChanged()
 		{

@@ -116,9 +116,6 @@ namespace Flux
 		#endregion
 
 		#region Tooling
-		/// <summary>The ENW tool the jaw is made of (the first in use on the machine; null if it uses none)</summary>
-		public string ENWToolName => FMachine.MCConfig.FENWTools.FirstOrDefault();
-
 		/// <summary>The length of jaw the inventory makes up for the side (the longest not over the side's length)</summary>
 		public double ENWLengthOf(FoldSection s) => ENWToolName is { } n ? FMachine.GetComposableLength(n, "ENW", s.Length) : s.Length;
 

@@ -177,7 +177,7 @@ namespace Flux
 				if (mMode == EMode.Ergo)
 					GotoFrame(EGTag.ErgoSide1);
 				else
-					GotoFrame(mStage is Internal.FoldOp ? EGTag.RotorXY : EGTag.FGLeftX);
+					GotoFrame(mStage is FoldOp ? EGTag.RotorXY : EGTag.FGLeftX);
 			}
 
 		}
