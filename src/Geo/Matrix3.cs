@@ -97,6 +97,9 @@ public sealed class Matrix3
     /// <summary>The world frame moved by this matrix (so To(cs).ToCS() gives cs back).</summary>
     public CoordSystem ToCS() => CoordSystem.World * this;
 
+    /// <summary>Where the matrix takes the origin (its translation).</summary>
+    public Point3 Org => new(DX, DY, DZ);
+
     /// <summary>Transforms every point of the list in place.</summary>
     public void Transform(IList<Point3> pts)
     {

@@ -34,6 +34,8 @@ namespace Flux
         public bool CannotSave { get; set; }
         /// <summary>The response file a calling program waits on (blank: none).</summary>
         public string BoostResp { get; set; }
+        /// <summary>Named settings kept with the part (e.g. "GRIPPER": the robot gripper chosen for it).</summary>
+        public Dictionary<string, string> Dict { get; set; } = [];
 
         /// <summary>Reads the linked attachments' data from their files (all of them if force, else those not read yet).</summary>
         public void LoadAttachments(bool force)

@@ -27,14 +27,14 @@ namespace Flux
 		public Vector2		DispenserShift { get => mShift; set { mShift = value; Dirty(); } }
 		Vector2 mShift;
 		/// <summary>Grips the blank from its other face</summary>
-		public void			GripOtherSide() { GripperPlane = -GripperPlane; NormalizeGripPlane(); Dirty(); }
+		public void			GripOtherSide() { GripperHoldXfm = BCellUtil.FaceHold(GripperHoldXfm, -BCellUtil.HoldFace(GripperHoldXfm), Tech.Thickness); Dirty(); }
 		/// <summary>The part is picked with the changer's second gripper</summary>
 		public bool			AltGripper	{ get; set; }
 
 		public Matrix3		GripperHoldXfm	{ get; set; }
 		public BGripConfig	GripConfig		{ get; set; }
-		public int			GripperPlane	{ get; set; } = 1;
-		public void NormalizeGripPlane() => GripperHoldXfm = BCellUtil.FaceHold(GripperHoldXfm, GripperPlane, Tech.Thickness);
+		public E3Plane		GripperPlane	{ get; set; }
+		public bool NormalizeGripPlane(BRobotPose pose) => BCellUtil.NormalizeGripPlane(this, Tech);
 
 		protected override IEnumerable<EBPhase> BasePhases => [EBPhase.Pick, EBPhase.Pickup, EBPhase.PkpClosing, EBPhase.PkpFinish, EBPhase.PickupLeaveReady];
 

@@ -47,8 +47,8 @@ namespace Flux
 		public Matrix3		GripperHoldXfmBefore { get; set; }
 		public Matrix3		GripperHoldXfm	{ get; set; }
 		public BGripConfig	GripConfig		{ get; set; }
-		public int			GripperPlane	{ get; set; } = 1;
-		public void NormalizeGripPlane() => GripperHoldXfm = BCellUtil.FaceHold(GripperHoldXfm, GripperPlane, Tech.Thickness);
+		public E3Plane		GripperPlane	{ get; set; }
+		public bool NormalizeGripPlane(BRobotPose pose) => BCellUtil.NormalizeGripPlane(this, Tech);
 
 		/// <summary>The part on the station: its grip centre over the station's jaws at RegripStnPos, turned and flipped</summary>
 		public Matrix3 PartOnRegripStnXfm

@@ -140,6 +140,13 @@ namespace Flux
 			var flat = new Vector3(z.X, z.Y, 0);
 			return flat.IsZero ? TipCS.VecX : flat.Normalized();
 		}
+
+		/// <summary>A direction of the cell (dir) as seen from the gripper's tip frame</summary>
+		public Vector3 GetGripperAdjustDir(Vector3 dir)
+		{
+			var t = TipCS;
+			return new Vector3(dir.Dot(t.VecX), dir.Dot(t.VecY), dir.Dot(t.VecZ));
+		}
 		#endregion
 
 		public override string ToString() => string.Join(", ", mAxes.Select(a => a.ToS(1)));

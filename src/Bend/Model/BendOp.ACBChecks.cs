@@ -60,7 +60,7 @@ namespace Flux
 		/// room in front of the die: the robot's wrist (over the laser height) or the gripper's jaws (below it) meet a laser</summary>
 		public bool ErrRobotACBLaserCrash => GripInLaserRoom && GripperHoldXfm.DZ > Laser.Bound.ZMax;
 		public bool ErrGripperACBLaserCrash => GripInLaserRoom && GripperHoldXfm.DZ <= Laser.Bound.ZMax;
-		bool GripInLaserRoom => UsingACBLaser && Tech.Robotic && GripperPlane >= 0 && GripperHoldXfm.DY < 0 && -GripperHoldXfm.DY < -Laser.Bound.YMin;
+		bool GripInLaserRoom => UsingACBLaser && Tech.Robotic && GripperPlane != null && BCellUtil.HoldFace(GripperHoldXfm) > 0 && GripperHoldXfm.DY < 0 && -GripperHoldXfm.DY < -Laser.Bound.YMin;
 
 		/// <summary>The measures (1-based) where a flange of the part hides the laser (the flange rises over the laser's
 		/// height at its place)</summary>

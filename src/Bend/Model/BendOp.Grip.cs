@@ -11,5 +11,21 @@ namespace Flux
 
 		/// <summary>The stage whose hold the gripper keeps in this bend: the last pickup or regrip before it</summary>
 		public IBSimStage GripSource => ((IBSimStage)this).GetGripSource(EBPhase.None) as IBSimStage;
+
+		/// <summary>The pieces posed at the start of the bend (the earlier bends made)</summary>
+		public FPoseSheet ZeroPoseSheet => GetPoseSheet(0);
+
+		/// <summary>The gripper's frame in the gripped plane's own frame (from the hold on the flat; the hold itself if
+		/// no plane is gripped)</summary>
+		public Matrix3 GripperXfmAtInsert
+			=> GripperPlane == null ? GripperHoldXfm : GripperHoldXfm * BCellUtil.PlaneToFlat(Tech, GripperPlane).GetInverse();
+
+		/// <summary>Turns the part over for the bend and the punches with it (unless the flip is locked)</summary>
+		public void DoFlipWithPunch()
+		{
+			if (FlipLocked) return;
+			IsFlipped = !IsFlipped;
+			foreach (var m in PunchMounts.Where(a => a.CanFlip)) m.DoFlip();
+		}
 	}
 }

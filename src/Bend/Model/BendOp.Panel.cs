@@ -143,8 +143,8 @@ namespace Flux
 		}
 
 		#region Robot grip
-		/// <summary>The model's face the gripper holds in this bend (-1: none)</summary>
-		public int GripperPlane { get; set; } = -1;
+		/// <summary>The plane of the model the gripper holds in this bend (null: none)</summary>
+		public E3Plane GripperPlane { get; set; }
 		/// <summary>Where the gripper holds the part (in the part's frame)</summary>
 		public Matrix3 GripperHoldXfm { get; set; } = Matrix3.Identity;
 		/// <summary>The gripper's axes for this bend</summary>

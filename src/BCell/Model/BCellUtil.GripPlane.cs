@@ -1,0 +1,36 @@
+namespace Flux
+{
+	/// <summary>The face and the plane of the part a hold grips.</summary>
+	public static partial class BCellUtil
+	{
+		/// <summary>The face of the flat part a hold grips: +1 the top (the gripper's Z points down into it), -1 the bottom</summary>
+		public static int HoldFace(Matrix3 hold) => hold.ToCS().VecZ.Z < 0 ? 1 : -1;
+
+		/// <summary>The placement of a plane of the part in the flat (from the plane's coordinates to the flat part's)</summary>
+		public static Matrix3 PlaneToFlat(BendTech tech, E3Plane plane)
+			=> tech.Ops.Count > 0 ? plane.Xfm * tech.Ops[0].GetPoseSheet(0)[plane].Xfm : plane.Xfm;
+
+		/// <summary>The plane of the part under a hold's origin in the flat (null if it stands on none)</summary>
+		public static E3Plane PlaneUnder(BendTech tech, Matrix3 hold)
+		{
+			var org = hold.ToCS().Org;
+			foreach (var plane in tech.Model?.Planes ?? [])
+			{
+				if (plane.TrueShape.Length == 0) continue;
+				var p = org * PlaneToFlat(tech, plane).GetInverse();
+				if (plane.TrueShape[0].QContains(new Point2(p.X, p.Y))) return plane;
+			}
+			return null;
+		}
+
+		/// <summary>Sets the hold on its face's level and takes the plane it now stands on; true if the plane changed</summary>
+		public static bool NormalizeGripPlane(IGripSource src, BendTech tech)
+		{
+			src.GripperHoldXfm = FaceHold(src.GripperHoldXfm, HoldFace(src.GripperHoldXfm), tech.Thickness);
+			var plane = PlaneUnder(tech, src.GripperHoldXfm);
+			if (plane == null || plane == src.GripperPlane) return false;
+			src.GripperPlane = plane;
+			return true;
+		}
+	}
+}
