@@ -10,3 +10,5 @@ global using Flux.Composites;
 global using Bound2d = Geo.Bound2;
 // ESnapEvent is the nesting views' name of the snap kinds (ESnap).
 global using ESnapEvent = Flux.ESnap;
+// EDir is the panels' short name of the navigation link's direction.
+global using EDir = Flux.GNavigate.EDir;

@@ -62,6 +62,7 @@ namespace Flux
 					double pitch = dia * 2;
 					int cols = Math.Max(1, (int)((b.Width * 0.8 - dia) / pitch) + 1), rows = Math.Max(1, (int)((b.Height * 0.8 - dia) / pitch) + 1);
 					Gripper = BCupGrip.MakeGrid($"{tempName ?? "Designed"} {cupFamily} {rows}x{cols}", rows, cols, pitch, cup);
+					BCellComputer.AddDesigned(Gripper);
 					break;
 				case EBGripperType.MultiGripperS:
 					double push = Math.Clamp(Math.Min(b.Width, b.Height) / 2 - dia - 150, -130, 130);

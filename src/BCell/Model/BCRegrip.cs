@@ -5,8 +5,13 @@ namespace Flux
 	/// AtPostBend). DuringBend: the part stays clamped in the brake while the gripper moves instead.</summary>
 	public class BCRegrip : BCStage, IGripSource
 	{
-		public enum EFlavor { Station, Clamp, Brake, DuringBend = Brake, PostBend }
-		public enum ESwivel { None, Left, Right }
+		/// <summary>How the part is gripped anew: at the station (laid sideways or over the station's top; after the pickup
+		/// or before the deposit), at the clamp, at the brake while it bends (or standing in the die: half or full), by the
+		/// jaws, or not at all (NoRegrip: the stage keeps its place but the robot holds on)</summary>
+		public enum EFlavor { Station, Clamp, Brake, DuringBend = Brake, PostBend, NoRegrip, Over_top, HalfStand, FullStand, Jaws,
+			GripperSideways, Over_top_Pickup, Over_top_Deposit, Sideways_Deposit, Sideways = Station }
+		/// <summary>The gripper swivels 180° to win stroke: along X (left, or right: StrokeXR) or along Y; Off: no swivel</summary>
+		public enum ESwivel { None, Left, Right, StrokeY, Off = None, StroekX = Left, StrokeXR = Right }
 
 		public BCRegrip(BCellTech cell, BendOp op) : base(cell)
 		{
@@ -21,9 +26,10 @@ namespace Flux
 		public BendOp		Op0			=> Tech.Ops.TakeWhile(a => a != Op).LastOrDefault();
 		public bool			AtPostBend	{ get; set; }
 		public EFlavor		Flavor		{ get; set; } = EFlavor.Station;
-		public bool			DuringBend	=> Flavor == EFlavor.Brake;
+		public bool			DuringBend	=> Flavor is EFlavor.Brake or EFlavor.HalfStand or EFlavor.FullStand;
 		public bool			AtClamping	=> Flavor == EFlavor.Clamp;
-		public bool			UsesStation	=> Flavor == EFlavor.Station;
+		public bool			UsesStation	=> Flavor is EFlavor.Station or EFlavor.Over_top or EFlavor.GripperSideways or EFlavor.Over_top_Pickup
+																or EFlavor.Over_top_Deposit or EFlavor.Sideways_Deposit;
 		public bool			AtStation	=> UsesStation;
 		public bool			PostPickup	=> Op0 == null && !AtPostBend;
 		public bool			PreDeposit	=> AtPostBend && Op == Tech.Ops.LastOrDefault();
@@ -32,13 +38,16 @@ namespace Flux
 		public bool			OtherSide	{ get; set; }
 		/// <summary>The station used</summary>
 		public BRegripStn	Station		{ get; set; }
-		/// <summary>Where the part lies on the station along its jaws (mm from the station's centre)</summary>
-		public double		RegripStnPos { get; set; }
-		public bool			PartOnStnFlipped { get; set; }
-		/// <summary>Quarter turns of the part on the station</summary>
-		public int			PartOnStnRotate	{ get; set; }
-		/// <summary>The part's grip centre lies on the station's centre</summary>
-		public bool			PartOnStnCenter	{ get; set; } = true;
+		/// <summary>Where the station's jaws are set along X for this regrip (mm from the station's centre, one per jaw)</summary>
+		public System.Collections.Immutable.ImmutableArray<float> RegripStnPos { get; set; } = [];
+		/// <summary>1: the part lies on the station turned over (0: as held)</summary>
+		public int			PartOnStnFlipped { get; set; }
+		/// <summary>The turn of the part on the station about Z (radians)</summary>
+		public double		PartOnStnRotate	{ get; set; }
+		/// <summary>Where the part's grip centre lies from the station's centre (zero: on it)</summary>
+		public Point3		PartOnStnCenter	{ get; set; }
+		/// <summary>The part's face laid on the station (null: the face the gripper holds is up)</summary>
+		public E3Plane		RegripStnPlane	{ get; set; }
 		/// <summary>The changer's second gripper holds the part before / after the regrip</summary>
 		public bool			AltGripper		{ get; set; }
 		public bool			AltGripperAfter	{ get; set; }
@@ -56,17 +65,19 @@ namespace Flux
 			get
 			{
 				var stn = Station ?? Cell.RegripStns.FirstOrDefault();
-				var org = (stn?.Pos ?? Cell.RegripStnHome) + Vector3.XAxis * RegripStnPos;
+				var org = (stn?.Pos ?? Cell.RegripStnHome) + (PartOnStnCenter - Point3.Zero);
 				var centre = GripperHoldXfmBefore.ToCS().Org;
-				var m = Matrix3.Translation(Point3.Zero - centre) * Matrix3.Rotation(EAxis.Z, PartOnStnRotate * Math.PI / 2);
-				if (PartOnStnFlipped) m *= Matrix3.Rotation(EAxis.X, Math.PI);
+				// the chosen face down on the station: the part is laid in that plane's frame, turned face down; then
+				// the grip centre is brought to the station's origin
+				var m = RegripStnPlane != null ? RegripStnPlane.InvXfm * Matrix3.Rotation(EAxis.X, Math.PI) : Matrix3.Identity;
+				m *= Matrix3.Translation(Point3.Zero - centre * m);
+				m *= Matrix3.Rotation(EAxis.Z, PartOnStnRotate);
+				if (PartOnStnFlipped != 0) m *= Matrix3.Rotation(EAxis.X, Math.PI);
 				return m * Matrix3.Translation(org - Point3.Zero);
 			}
 		}
-		/// <summary>The station's jaw plane (its frame)</summary>
-		public CoordSystem RegripStnPlane => new((Station ?? Cell.RegripStns.FirstOrDefault())?.Pos ?? Cell.RegripStnHome);
-
-		protected override IEnumerable<EBPhase> BasePhases => UsesStation
+		protected override IEnumerable<EBPhase> BasePhases => Flavor == EFlavor.NoRegrip ? []
+			: UsesStation
 			? [EBPhase.StationLeaveReady, EBPhase.Regrip, EBPhase.Opened, EBPhase.Flip, EBPhase.ClosedC, EBPhase.RgpRating]
 			: [EBPhase.Regrip, EBPhase.Opened, EBPhase.ClosedC];
 
@@ -86,19 +97,25 @@ namespace Flux
 
 		/// <summary>The cups that hold the part after the regrip</summary>
 		public IEnumerable<int> GetRegripCupsEngaged()
-			=> Cell.Gripper is BCupGrip g && BCellUtil.Outline(Tech) is { } o ? g.CupsOnPart(GripperHoldXfm, o, BCellUtil.Holes(Tech), GripConfig as BCupGripConfig) : [];
+			=> GetRegripCupsEngaged(true);
+		/// <summary>The cups on the part with the hold after the regrip (false: the hold before it)</summary>
+		public IEnumerable<int> GetRegripCupsEngaged(bool after)
+			=> Cell.Gripper is BCupGrip g && BCellUtil.Outline(Tech) is { } o
+				? g.CupsOnPart(after ? GripperHoldXfm : GripperHoldXfmBefore, o, BCellUtil.Holes(Tech), GripConfig as BCupGripConfig) : [];
 
 		public bool ErrGripperPart	=> (CRawState & EBCStatus.GripperPart) != 0;
 		public bool ErrRobotStroke	=> (CRawState & (EBCStatus.RobotStroke | EBCStatus.RegripStroke)) != 0;
 
 		/// <summary>Drops the poses and the station choice: both are found again</summary>
 		public void Invalidate() { Station = null; Dirty(); }
+		/// <summary>The same, for a change that makes the status (why) be computed again: the checks run on the new poses</summary>
+		public void Invalidate(EBStatus why) => Invalidate();
 
 		protected override EBCStatus Check()
 		{
 			EBCStatus s = 0;
 			if (UsesStation && Cell.RegripStns.Count == 0) s |= EBCStatus.NoRegripStn;
-			if (UsesStation && (Station ?? Cell.RegripStns.FirstOrDefault()) is { } stn && !stn.Travel.Contains(RegripStnPos)) s |= EBCStatus.RegripStroke;
+			if (UsesStation && (Station ?? Cell.RegripStns.FirstOrDefault()) is { } stn && (!stn.Travel.Contains(PartOnStnCenter.X) || RegripStnPos.Any(a => !stn.Travel.Contains(a)))) s |= EBCStatus.RegripStroke;
 			if (Cell.Gripper != null) s |= Cell.Gripper.CheckHold(this, Tech);
 			return s;
 		}

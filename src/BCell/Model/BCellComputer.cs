@@ -5,8 +5,27 @@ namespace Flux
 	{
 		public BCellTech Cell { get; } = cell;
 
-		/// <summary>The grippers the cell can take: cup grids and jaw grippers</summary>
-		public List<BGripper> GetGrippers() => [.. sLibrary];
+		/// <summary>The grippers the cell can take: cup grids and jaw grippers, then those the gripper-design service made</summary>
+		public List<BGripper> GetGrippers() => [.. sLibrary, .. sDesigned];
+
+		/// <summary>Adds a gripper the gripper-design service made (replacing one of the same name)</summary>
+		public static void AddDesigned(BGripper g) { sDesigned.RemoveAll(a => a.Name == g.Name); sDesigned.Add(g); }
+		static readonly List<BGripper> sDesigned = [];
+
+		/// <summary>The grippers the cell can take; filtered: only those that hold the part's weight and whose footprint
+		/// fits on its flat; changed: the filter left some out</summary>
+		public List<BGripper> GetGrippers(bool filtered, out bool changed)
+		{
+			var all = GetGrippers();
+			changed = false;
+			if (!filtered) return all;
+			double weight = BCellUtil.PartWeight(Cell.Tech);
+			var flat = FlatSize;
+			var fit = all.Where(a => a.GetPayload() >= weight && Math.Min(a.FPSize.X, a.FPSize.Y) <= Math.Min(flat.X, flat.Y)
+				&& Math.Max(a.FPSize.X, a.FPSize.Y) <= Math.Max(flat.X, flat.Y)).ToList();
+			changed = fit.Count != all.Count;
+			return fit;
+		}
 
 		static readonly BGripper[] sLibrary = [BCupGrip.MakeGrid("Cup gripper 2x2", 2, 2, 120, 1),
 			BCupGrip.MakeGrid("Cup gripper 3x4", 3, 4, 120, 2), BCupGrip.MakeGrid("Cup gripper 4x6", 4, 6, 150, 3),
@@ -26,9 +45,11 @@ namespace Flux
 
 		/// <summary>Tools the cell for the part: unless keepGripper, takes the gripper the part names (its "GRIPPER" entry),
 		/// else the lightest-payload one that carries the part (jaw grippers only if ForceJawGrip, cup grippers only if
-		/// ForceVacuumGrip); if resetHolds, puts every hold back on the centre of the flat</summary>
+		/// ForceVacuumGrip); if resetHolds, puts every hold back on the centre of the flat. A locked gripper
+		/// (GripperLocked) and its holds are kept.</summary>
 		public void AutoTool(bool keepGripper, bool resetHolds)
 		{
+			if (Cell.GripperLocked && Cell.Gripper != null) return;
 			if (!keepGripper || Cell.Gripper == null)
 			{
 				var choices = GetGrippers().Where(a => Cell.ForceJawGrip ? a is BJawGrip : !Cell.ForceVacuumGrip || a is BCupGrip).ToList();

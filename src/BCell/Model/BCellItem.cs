@@ -6,7 +6,7 @@ namespace Flux
 	public abstract class BCellItem
 	{
 		[Flags]
-		public enum EFlags { None = 0, Immovable = 1, UserImported = 2, RotateBy180 = 4, Loadmaster = 8 }
+		public enum EFlags { None = 0, Immovable = 1, UserImported = 2, RotateBy180 = 4, Loadmaster = 8, Published = 16 }
 
 		protected BCellItem(string name, Vector3 size, EFlags flags = 0)
 		{

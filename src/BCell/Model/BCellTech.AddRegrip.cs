@@ -10,7 +10,8 @@ namespace Flux
 			{
 				Flavor = flavor == BCRegrip.EFlavor.PostBend ? BCRegrip.EFlavor.Clamp : flavor,
 				AtPostBend = flavor == BCRegrip.EFlavor.PostBend,
-				PartOnStnCenter = align,
+				// not aligned: the part's grip centre stays at the brake's centre (X 0), off the station's centre
+				PartOnStnCenter = align || RegripStns.FirstOrDefault() is not { } stn ? Point3.Zero : new Point3(-stn.Pos.X, 0, 0),
 			};
 			Regrips.Add(rg);
 			Tech.CodeDirty = true;

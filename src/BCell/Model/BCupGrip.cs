@@ -6,22 +6,24 @@ namespace Flux
 	public partial class BCupGrip : BGripper
 	{
 		/// <summary>A cup: its centre in the gripper's frame, type (index into BSuctionCup.All) and group</summary>
-		public sealed record Cup(Point2 Pos, int Type, int Group);
+		public sealed record CupPos(Point2 Pos, int Type, int Group);
 
-		public BCupGrip(string name, Vector3 size, IEnumerable<Cup> cups) : base(name, size) => Cups = [.. cups];
+		public BCupGrip(string name, Vector3 size, IEnumerable<CupPos> cups) : base(name, size) => Cups = [.. cups];
 
-		public List<Cup>		Cups		{ get; }
+		public List<CupPos>		Cups		{ get; }
 		public int				NCups		=> Cups.Count;
 		/// <summary>The group of each cup (cups of a group are switched together)</summary>
 		public int[]			CupGroup	=> [.. Cups.Select(a => a.Group)];
 		public bool				HasCupGroups => Cups.Select(a => a.Group).Distinct().Count() > 1;
 		public IEnumerable<BSuctionCup> PossibleCups => BSuctionCup.All;
+		/// <summary>The cup type most of its cups are</summary>
+		public BSuctionCup		Cup			=> BSuctionCup.All[Math.Clamp(Cups.GroupBy(a => a.Type).MaxBy(a => a.Count())?.Key ?? 0, 0, BSuctionCup.All.Count - 1)];
 
 		/// <summary>All cups on, each of its type</summary>
-		public BCupGripConfig DefaultConfig => new("Default", [.. Cups.Select(_ => 1)], [.. Cups.Select(a => BSuctionCup.All[a.Type].Name)]);
+		public BCupGripConfig DefaultConfig => new("Default", [.. Cups.Select(_ => 1)], [.. Cups.Select(a => BSuctionCup.All[a.Type].Name)]) { Gripper = this };
 
 		/// <summary>Replaces the cups (after the user edited them)</summary>
-		public void UpdateCups(IEnumerable<Cup> cups) { var l = cups.ToList(); Cups.Clear(); Cups.AddRange(l); }
+		public void UpdateCups(IEnumerable<CupPos> cups) { var l = cups.ToList(); Cups.Clear(); Cups.AddRange(l); }
 
 		BSuctionCup TypeOf(int cup, BCupGripConfig config)
 		{
@@ -79,10 +81,10 @@ namespace Flux
 		/// <summary>A gripper of rows x cols cups of a type on a pitch, in one group per row</summary>
 		public static BCupGrip MakeGrid(string name, int rows, int cols, double pitch, int type)
 		{
-			var cups = new List<Cup>();
+			var cups = new List<CupPos>();
 			for (int r = 0; r < rows; r++)
 				for (int c = 0; c < cols; c++)
-					cups.Add(new Cup(new Point2((c - (cols - 1) / 2.0) * pitch, (r - (rows - 1) / 2.0) * pitch), type, r));
+					cups.Add(new CupPos(new Point2((c - (cols - 1) / 2.0) * pitch, (r - (rows - 1) / 2.0) * pitch), type, r));
 			// an aluminium plate 10 mm thick under the cups, 0.25 kg a cup
 			return new BCupGrip(name, new(cols * pitch, rows * pitch, 150), cups) { Weight = Math.Round(cols * pitch * rows * pitch * 10 * 2.7e-6 + rows * cols * 0.25, 1) };
 		}

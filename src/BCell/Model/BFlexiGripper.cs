@@ -2,10 +2,13 @@ namespace Flux
 {
 	/// <summary>A cup gripper whose arms are set per part: the settings of its component (BCComponent.Args) place the
 	/// arms' cups.</summary>
-	public abstract class BFlexiGripper(string name, Vector3 size, IEnumerable<BCupGrip.Cup> cups) : BCupGrip(name, size, cups)
+	public abstract class BFlexiGripper(string name, Vector3 size, IEnumerable<BCupGrip.CupPos> cups) : BCupGrip(name, size, cups)
 	{
 		/// <summary>What is selected to edit the arms of a flexible gripper: its component in the cell</summary>
 		public sealed record Proxy(BCComponent Comp);
+
+		/// <summary>The prefixes the names of its saved configurations must start with (none: any name)</summary>
+		public string[] Prefixes { get; set; } = [];
 
 		/// <summary>The gripper's arms as a mechanism with its joints at zero: the arms' names and their travel limits</summary>
 		public Mechanism ProtoMech => mProtoMech ??= MakeMech();

@@ -3,7 +3,7 @@ namespace Flux
 	/// <summary>A flexible gripper with four arms A-D sliding along its X (Args [0..3], mm from its centre; arms B and C
 	/// kept 80 mm apart), each carrying two cups pushed out along Y, one each way: Args [4 + 2n] (up to +A1's limit)
 	/// and Args [5 + 2n] (down to A2's).</summary>
-	public class BGripperM(string name, Vector3 size, IEnumerable<BCupGrip.Cup> cups) : BFlexiGripper(name, size, cups)
+	public class BGripperM(string name, Vector3 size, IEnumerable<BCupGrip.CupPos> cups) : BFlexiGripper(name, size, cups)
 	{
 		public override double[] DefaultArgs => [-350, -100, 100, 350, 150, -150, 150, -150, 150, -150, 150, -150];
 

@@ -17,6 +17,11 @@ namespace Flux
 		public DRange	Travel	{ get; }
 		public DRange	Opening	{ get; }
 
+		/// <summary>The station's item (the station is its own item and placement, as a component's Item is for others)</summary>
+		public object	Item	=> this;
+		/// <summary>The height of the jaws' top with the station placed at: the part lies there (its Pos is the jaws' top)</summary>
+		public double GetZTop(BRegripStn at) => at.Pos.Z;
+
 		/// <summary>The station for a regrip: of those whose jaws close on the part's width across the hold, the one
 		/// nearest to where the robot's sled stands (the least rail travel); null if none fits</summary>
 		public static BRegripStn Choose(IEnumerable<BRegripStn> stations, double partWidth, double sledX)

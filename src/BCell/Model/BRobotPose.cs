@@ -25,7 +25,9 @@ namespace Flux
 		/// <summary>The gripper's own axes at the pose: [0] the jaw sled's shift along the gripper's X (mm, negative: left)</summary>
 		public double[] GripperArgs { get; set; } = [0];
 
-		public BRobotPose Clone() => new(Arm, mAxes) { Kinematic = Kinematic, mBroken = mBroken, GripperArgs = GripperArgs };
+		public BRobotPose Clone() => new(Arm, mAxes) { Kinematic = Kinematic, mBroken = mBroken, GripperArgs = GripperArgs, PartXfm = PartXfm };
+		/// <summary>Where the held part is moved from its pose in the press (identity: the part lies in the press)</summary>
+		public Matrix3 PartXfm { get; set; } = Matrix3.Identity;
 		public BRobotPose WithAxes(IReadOnlyList<double> axes) => new(Arm, [.. axes]) { Kinematic = Kinematic, GripperArgs = GripperArgs };
 
 		#region Forward kinematics

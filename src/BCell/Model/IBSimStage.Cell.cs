@@ -40,8 +40,10 @@ namespace Flux
 	{
 		/// <summary>The robot's pose at a lie of the step (null when no robot moves)</summary>
 		BRobotPose RobotPose(double lie) => null;
-		/// <summary>How far the bend has gone at the end of the step (0 flat, 1 bent)</summary>
-		double BendLie => 0;
+		/// <summary>The robot's pose at the end of the step</summary>
+		BRobotPose RobotPose() => RobotPose(1);
+		/// <summary>How far the bend has gone at a lie of the step (0 flat, 1 bent)</summary>
+		double BendLie(double lie) => 0;
 		/// <summary>The bend the step belongs to (null for a cell stage's step)</summary>
 		BendOp Op => null;
 		/// <summary>May the user set the robot's pose at this step?</summary>

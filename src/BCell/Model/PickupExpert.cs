@@ -2,7 +2,7 @@ namespace Flux
 {
 	/// <summary>Sets up the pickup: the pallets blanks may be picked from, the shelf, the blank's place on it and the
 	/// camera's pictures.</summary>
-	public class PickupExpert(BCellTech cell)
+	public partial class PickupExpert(BCellTech cell)
 	{
 		public BCellTech Cell { get; } = cell;
 

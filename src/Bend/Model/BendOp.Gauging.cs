@@ -7,13 +7,15 @@ namespace Flux
 		/// <summary>The next bend made after this one (null: this is the last)</summary>
 		public BendOp NextOp => Tech.Ops.Skip(Math.Max(SeqNo, 0) + 1).FirstOrDefault(a => !a.IsSkipped);
 		public bool IsLastOp => NextOp == null;
+		/// <summary>The bend made before this one (null: this is the first)</summary>
+		public BendOp PrevOp => Tech.Ops.Take(Math.Max(SeqNo, 0)).LastOrDefault(a => !a.IsSkipped);
 
 		/// <summary>The fingers were placed by hand (dragged or typed)</summary>
 		public bool BGAdjusted { get; set; }
 
 		/// <summary>The robot lays the sheet in before the fingers move to their places</summary>
 		public bool InsertBeforeBG { get; private set; }
-		public void SetInsertBeforeBG(bool value, bool fire)
+		public void SetInsertBeforeBG(bool value, bool fire = true)
 		{
 			if (InsertBeforeBG == value) return;
 			InsertBeforeBG = value;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
 using static System.Math;
-using static Flux.Base.Glb;
 using Image = System.Windows.Controls.Image;
 
 namespace Flux

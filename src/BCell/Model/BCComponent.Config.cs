@@ -1,0 +1,8 @@
+namespace Flux
+{
+	public partial class BCComponent
+	{
+		/// <summary>The name of the gripper configuration loaded on the item (blank: its default)</summary>
+		public string Config { get; set; } = "";
+	}
+}
