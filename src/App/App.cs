@@ -11,6 +11,7 @@ public class App : Application
     {
         var app = new App();
         UI.App = app;
+        app.Resources.MergedDictionaries.Add((ResourceDictionary)LoadComponent(new Uri("/Flux;component/App/SliderTemplates.xaml", UriKind.Relative)));
         FX.LoadSettings();
         FX.AddCmdHandler(Undo.HandleCmd);
         var main = new MainWindow();

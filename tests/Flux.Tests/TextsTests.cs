@@ -78,3 +78,37 @@ public class TextsTests
 		Assert.Null(EGTag.Width.TT());
 	}
 }
+
+public class ShippedTextsAndArtTests
+{
+	[Fact]
+	public void TextsThePanelsAndMessagesAskForAreShipped()
+	{
+		Assert.Equal(["Yes", "No"], new[] { 130.XL(), 131.XL() });   // MsgBox's Yes/No buttons
+		// JobBar's BigChooser on removing a nested part: three choices, each a title and its description
+		var choices = Enumerable.Range(0, 6).Select(a => MiscExtensions.XL(a + 6230)).ToList();
+		Assert.Equal(["Delete the patterns", "Remove the part from the patterns", "Cancel"], new[] { choices[0], choices[2], choices[4] });
+		int[] ids = [175, 363, 399, 475, 476, 477, 480, 481, 482, 483, 484, 630, 739, 798, 820, 1052, 1159, 2579, 2580, 2581,
+			4403, 4899, 4900, 4901, 4902, 6004, 6006, 6015, 6016, 6057, 6065, 6402, 6406];
+		Assert.All(ids, id => Assert.False(id.XL().StartsWith("XL"), $"entry {id} is missing"));
+		Assert.Equal("Add a clamp", "XLBend.1.ClampAdd".XL());
+		Assert.Equal("The thickness cannot be changed to 3", 484.XL(3));
+	}
+
+	[Fact]
+	public void PicturesIconsAndTemplatesThePanelsLoadAreShipped()
+	{
+		foreach (var shape in Enum.GetValues<ShapeId>().Where(s => s != ShapeId.None))
+			Assert.True(BA.ExistsRead($"wad:ui/shapes/{(int)shape}.vdwg"), $"shape {shape}");   // UI.GetShapeImage
+		foreach (var pattern in Enum.GetValues<EPattern>())
+			Assert.True(BA.ExistsRead($"wad:ui/patterns/{pattern}.vdwg"), $"pattern {pattern}");  // UI.GetPatternImage
+		string[] art = ["info/ApproachLen.vdwg", "info/EscAng.vdwg", "icons/12/white-pin-in.png", "icons/12/white-pin-out.png",
+			"icons/16/bold.png", "icons/16/italic.png", "icons/16/centeralign.png", "icons/16/expand-up-gray.png",
+			"icons/16/error.png", "icons/16/warning.png", "icons/16/prebend.png", "icons/16/coin.png", "icons/24/circle-plus.png",
+			"icons/32/link.png", "icons/32/viewdetails.png", "icons/doc/2dpart.png"];
+		Assert.All(art, name => Assert.True(BA.ExistsRead(UI.ImageRoot + name), name));
+		// the navigators' slider templates, which App.Main merges into the application's resources
+		using var res = new System.Resources.ResourceReader(typeof(ShapeMaker).Assembly.GetManifestResourceStream("Flux.g.resources")!);
+		Assert.Contains("app/slidertemplates.baml", res.Cast<System.Collections.DictionaryEntry>().Select(e => (string)e.Key));
+	}
+}

@@ -38,11 +38,11 @@ public class StdShapeEditor : FXWindow
     EWidgetInput[] mShapeParamTypes;
     EWidgetInput[] mPatternParamTypes;
     List<Pline> mShapes;
-    static ShapeId[] sShapes;
-    static EPattern[] sPatterns;
-    static Dictionary<ShapeId, (double[], EWidgetInput[])> sShapeParamValues;
-    static Dictionary<EPattern, (double[], EWidgetInput[])> sPatternValues;
-    static ShapeId sPrevShape;
+    static ShapeId[] sShapes = [.. Enum.GetValues<ShapeId>().Where(s => s != ShapeId.None).Distinct()];
+    static EPattern[] sPatterns = Enum.GetValues<EPattern>();
+    static Dictionary<ShapeId, (double[], EWidgetInput[])> sShapeParamValues = [];
+    static Dictionary<EPattern, (double[], EWidgetInput[])> sPatternValues = [];
+    static ShapeId sPrevShape = ShapeId.Circle;
     static EPattern sPRevPattern;
     const double DESC_IMAGE_SCALING_F = 1.5;
     const double ICON_SCALING_F = 0.3;
