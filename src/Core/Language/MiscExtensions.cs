@@ -134,6 +134,8 @@ namespace Flux
 			string name = value.ToString();
 			if (!Enum.IsDefined(value.GetType(), value))
 				return name;
+			// a value with several names is shown by the one declared first (ToString picks any of them)
+			name = value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).First(f => value.Equals(f.GetValue(null))).Name;
 			return ByName($"{value.GetType().Name}.{name}", name);
 		}
 
