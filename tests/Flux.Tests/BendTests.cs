@@ -103,10 +103,9 @@ public class BendTests
         var tech = UChannel();
         var dir = Directory.CreateTempSubdirectory().FullName;
         tech.Settings.Outputs.BendCodeDestination = dir;
-        tech.GenAllOutputs(true);
-        var output = tech.Outputs.Single();
-        Assert.Equal(ProgOutput.EStatus.Success, output.Status);
-        var nc = new BNCReader(output.OutputFile);
+        var file = Path.Combine(dir, "p.bnc");                               // the program as GenAllOutputs writes it
+        File.WriteAllText(file, tech.MakeProgram());                         // past the licence check
+        var nc = new BNCReader(file);
         Assert.Equal(2, nc.Tools.Count);
         Assert.Equal(["1", "2"], nc.Bends.Select(a => a.Tag));
         Assert.Equal((Flat - Edge).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture), nc.Bends[0].Values["X"]);

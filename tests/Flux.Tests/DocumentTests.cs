@@ -57,4 +57,27 @@ public class DocumentTests
         }
         finally { typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null); }
     }
+
+    // ---- Licence: no NC while the machine may not have it ----
+
+    [Fact]
+    public void NC_TheWritersWriteNoProgramWhileTheMachineMayNotHaveIt()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var mc = new CutMachine { SHDict = [] };
+        var config = new CutConfig(mc, "Steel", 2, new LaserDBPage(new LaserDBBook(mc), 1));
+        Assert.False(mc.IsNCAllowed);                                                   // the licence stand-in refuses
+        var part = Channel();
+        part.Info.FileName = Path.Combine(dir, "p.fx");
+        var cut = part.CutTech = new FlatTech(part.Dwg, config);
+        cut.GenAllOutputs();
+        var lay = new Layout(config) { Filename = Path.Combine(dir, "l.fxlyt") };
+        lay.GenAllOutputs();                                                            // the layout view's Generate Code
+        var bend = new BendTech(part, new BendMachine());
+        bend.Settings.Outputs.BendCodeDestination = dir;
+        bend.GenAllOutputs(false);                                                      // PartEditor.ShowBending
+        Assert.Empty(cut.Outputs.Concat(lay.Outputs).Concat(bend.Outputs));
+        Assert.Empty(Directory.GetFiles(dir));
+        Directory.Delete(dir, true);
+    }
 }

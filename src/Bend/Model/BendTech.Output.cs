@@ -36,10 +36,14 @@ namespace Flux
 
 		/// <summary>Writes the program to the code destination (a relative one from the part's folder, the temp folder
 		/// when the part has no file) as the part's name with the machine's NC extension; asking before replacing a file
-		/// unless overwrite</summary>
+		/// unless overwrite. None when the machine may not have NC (licence).</summary>
 		public void GenAllOutputs(bool overwrite)
 		{
 			Outputs.Clear();
+			if (BMachine?.IsNCAllowed != true)
+			{	FX.Out(EOut.Code | EOut.Err, 1074);
+				return;
+			}
 			string name = Owner?.DisplayName ?? "part";
 			var folder = FX.ExpandPath(Settings.Outputs.BendCodeDestination, BMachine?.Id, name);
 			var partDir = Owner?.Info.FileName is { Length: > 0 } f ? Path.GetDirectoryName(Path.GetFullPath(f)) : Path.GetTempPath();

@@ -175,10 +175,15 @@ namespace Flux
         public List<ProgOutput> Outputs { get; } = [];
 
         /// <summary>Writes the NC program of the sequence beside the part's file (or in the temp folder when the part
-        /// has none). askOverwrite, when given, is asked before an existing file is replaced.</summary>
+        /// has none). askOverwrite, when given, is asked before an existing file is replaced. None when the machine may
+        /// not have NC (licence).</summary>
         public void GenAllOutputs(Func<string, bool> askOverwrite = null)
         {
             Outputs.Clear();
+            if (Config.Machine?.IsNCAllowed != true)
+            {   FX.Out(EOut.Code | EOut.Err, 1074);
+                return;
+            }
             var part = Dwg.Owner;
             var name = part?.Info.FileName is { Length: > 0 } f ? f : Path.Combine(Path.GetTempPath(), (part?.DisplayName ?? "part") + ".fx");
             var file = Path.ChangeExtension(name, Config.Machine?.NCExtension ?? ".nc");

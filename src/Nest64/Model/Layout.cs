@@ -135,10 +135,15 @@ namespace Flux
 
         public List<ProgOutput> Outputs { get; } = [];
 
-        /// <summary>Writes the NC program of the sheet's sequence beside the layout's file (or in the temp folder)</summary>
+        /// <summary>Writes the NC program of the sheet's sequence beside the layout's file (or in the temp folder); none
+        /// when the machine may not have NC (licence)</summary>
         public void GenAllOutputs()
         {
             Outputs.Clear();
+            if (Config.Machine?.IsNCAllowed != true)
+            {   FX.Out(EOut.Code | EOut.Err, 1074);
+                return;
+            }
             var name = Filename is { Length: > 0 } f ? f : Path.Combine(Path.GetTempPath(), (Name ?? "layout") + ".fxlyt");
             var po = new ProgOutput(ProgOutput.EKind.Code, Path.ChangeExtension(name, Config.Machine?.NCExtension ?? ".nc"));
             try
