@@ -13,12 +13,14 @@ public class App : Application
         UI.App = app;
         FX.LoadSettings();
         FX.AddCmdHandler(Undo.HandleCmd);
+        FX.AddCmdHandler(DocCmds.HandleCmd);
+        KeyNotify.Listen(KeyNotify.EClient.Cmds, DocCmds.KeyWatch);
         var main = new MainWindow();
         UI.Init(main);
         FX.OutHook = MConsole.Print;
         RegisterEditors();
         app.Exit += (_, _) => FX.SaveSettings();
-        main.Loaded += (_, _) => { main.ShowSatellites(); Hub.Edit(OpenStart(args)); };
+        main.Loaded += (_, _) => { main.ShowSatellites(); Hub.Edit(DocCmds.OpenStart(args)); };
         app.Run(main);
     }
 
@@ -47,28 +49,5 @@ public class App : Application
             return false;
         DocumentTab.It.Add(editor);
         return true;
-    }
-
-    /// <summary>The document of the file named on the command line, by its kind; else a new part with an empty
-    /// drawing on the layers set as default</summary>
-    static object OpenStart(string[] args)
-    {   var file = args.FirstOrDefault();
-        object doc = file == null ? null : Path.GetExtension(file).ToLowerInvariant() switch
-        {   ".fxjob" or ".fxjobdiag" => NestJob.LoadFX(file),
-            ".fxlyt" or ".fxlytdiag" => Layout.Load(file),
-            _        => FX.LoadPart(file),
-        };
-        return doc ?? NewPart();
-    }
-
-    static Part NewPart()
-    {   var dwg = new Drawing2();
-        if (FX.Settings.Dwg.Layers.DwgLayers is { Length: > 0 } layers)
-        {   dwg.Layers.Clear();
-            foreach (var layer in layers)
-                dwg.Layers.Add(BA.Clone(layer));
-            dwg.CurrentLayer = dwg.Layers[0];
-        }
-        return new Part { Dwg = dwg };
     }
 }

@@ -24,6 +24,7 @@ public class MainWindow : Window
         LocationChanged += (_, _) => Moved();
         SizeChanged += (_, _) => Moved();
         StateChanged += (_, _) => Moved();
+        Closing += (_, e) => e.Cancel = !DocumentTab.It.AllEditors.All(a => a.Closing());
     }
 
     /// <summary>Shows the windows placed from the main window</summary>

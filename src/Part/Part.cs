@@ -67,9 +67,10 @@ namespace Flux
             if (keys.TryGetValue("Thickness", out var t)) mThickness = Convert.ToDouble(t, System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        /// <summary>Saves to the part's file; false if it has none or cannot be saved.</summary>
+        /// <summary>Saves to the part's file, else (a new part, a drawing) under a name the user picks; false if it
+        /// cannot be saved or the user cancelled.</summary>
         public bool Save()
-            => !string.IsNullOrWhiteSpace(Info.FileName) && !Info.CannotSave && SaveFX(Info.FileName);
+            => string.IsNullOrWhiteSpace(Info.FileName) ? SaveAs() != null : !Info.CannotSave && SaveFX(Info.FileName);
 
         /// <summary>Writes the part in the program's own format to file; the part then belongs to that file.</summary>
         public bool SaveFX(string file, ESaveFX flags = ESaveFX.None)

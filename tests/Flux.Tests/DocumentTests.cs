@@ -80,4 +80,71 @@ public class DocumentTests
         Assert.Empty(Directory.GetFiles(dir));
         Directory.Delete(dir, true);
     }
+
+    // ---- Commands and keys: the start's handler after the editors' and agents' own ----
+
+    [Fact]
+    public void StripCommands_GoToTheMethodsThatDoThem()
+    {
+        var seen = new List<ECmd>();
+        bool Agent(ECmd cmd, object[] data) { seen.Add(cmd); return cmd is ECmd.GenerateCode or ECmd.ViewCode or ECmd.Settings; }
+        FX.AddCmdHandler(DocCmds.HandleCmd);                                            // as App.Main adds it
+        FX.AddCmdHandler(Agent);                                                        // as an agent adds its own
+        try
+        {
+            Assert.True(FX.IssueCmd(ECmd.WriteCode));                                   // the part layout view's strip
+            Assert.True(FX.IssueCmd(ECmd.SaveCode));
+            Assert.True(FX.IssueCmd(ECmd.Properties));
+            Assert.Equal([ECmd.WriteCode, ECmd.GenerateCode, ECmd.SaveCode, ECmd.ViewCode, ECmd.Properties, ECmd.Settings], seen);
+
+            Editing(Channel(), EPartView.Model);                                        // ModelAgent's ZoomExtents
+            var scene = Lux.UIScene = new Scene(new GroupVModel("part", []), new Bound2(0, 0, 200, 100));
+            scene.ZoomFactor = 5;
+            Assert.True(FX.IssueCmd(ECmd.ZoomExtents));                                 // PartEditAgent.ZoomExtents
+            Assert.Equal(1, scene.ZoomFactor, 6);
+            Assert.False(FX.IssueCmd(ECmd.Alloc));                                      // nothing in the program does it
+        }
+        finally
+        {   FX.RemoveCmdHandler(Agent);
+            FX.RemoveCmdHandler(DocCmds.HandleCmd);
+            Lux.UIScene = null;
+            typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null);
+        }
+    }
+
+    // ---- Start, open and save ----
+
+    [Fact]
+    public void Start_AMissingOrUnreadableJobOrLayoutIsReported_AndANewPartOpens()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var bad = Path.Combine(dir, "bad.fxlyt");
+        File.WriteAllText(bad, "FXLYT 1\nSheet 1 x\n");
+        var said = new List<string>();
+        FX.OutHook = (kind, text, args) => said.Add(text);
+        try
+        {
+            foreach (var file in new[] { Path.Combine(dir, "gone.fxjob"), bad })
+            {   var doc = Assert.IsType<Part>(DocCmds.OpenStart([file]));
+                Assert.NotNull(doc.Dwg);
+                Assert.StartsWith(file, said[^1]);
+            }
+            Assert.Equal(2, said.Count);
+        }
+        finally { FX.OutHook = null; Directory.Delete(dir, true); }
+    }
+
+    [Fact]
+    public void PartSave_ANamedPartSavesToItsFileWithoutAsking_AReadOnlyOneRefuses()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var part = Channel();
+        part.Info.FileName = Path.Combine(dir, "p.fx");
+        Assert.True(part.Save());                                                       // PartEditor.Closing's "Yes"
+        Assert.False(part.IsDirty);
+        Assert.Equal(2, FX.LoadPart(part.Info.FileName).Thickness);
+        part.Info.CannotSave = true;
+        Assert.False(part.Save());
+        Directory.Delete(dir, true);
+    }
 }

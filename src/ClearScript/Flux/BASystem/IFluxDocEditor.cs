@@ -36,5 +36,7 @@ namespace Flux
         void EditProps(int idx);
         /// <summary>Switches to the document's n-th sub-view</summary>
         void Switch(int n);
+        /// <summary>Does an edit command (Select all) if execute, else only tells whether it can</summary>
+        bool HandleEditCmd(EEditCmd cmd, bool execute) => false;
     }
 }
