@@ -82,7 +82,7 @@ public static class OpenFileThumbnails {
 		return null;
 	}
 
-	static Drawing2? GetDwgFromTData(string file, Dictionary<string, object> keys) {
+	internal static Drawing2? GetDwgFromTData(string file, Dictionary<string, object> keys) {
 		try {
 			var stream = File.OpenRead(file); using ZipArchive za = new(stream, ZipArchiveMode.Read);
 			using var se = za.Open("profile.dxf"); return new DXFReader(se, keys).Load();

@@ -147,4 +147,27 @@ public class DocumentTests
         Assert.False(part.Save());
         Directory.Delete(dir, true);
     }
+
+    [Fact]
+    public void Open_AnOBJIsReadIntoAModel_AKernelFormatWithoutTheKernelIsReportedUnread()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var obj = Path.Combine(dir, "roof.obj");
+        File.WriteAllText(obj, "v 0 0 0\nv 100 0 0\nv 100 50 20\nv 0 50 20\nf 1 2 3 4\n");
+        var said = new List<string>();
+        FX.OutHook = (kind, text, args) => said.Add(text);
+        try
+        {
+            var part = Assert.IsType<Part>(DocCmds.Load(obj));                             // the open dialog's choice
+            var mesh = Assert.IsType<E3Mesh>(Assert.Single(part.Model.Entities)).Mesh;
+            Assert.Equal(4, mesh.Pts.Count);
+            Assert.Equal(6, mesh.Tris.Count);                                                // the quad in two triangles
+            Assert.Equal(("roof", obj, false), (part.DisplayName, part.Info.SrcFilename, part.IsDirty));
+            Assert.Empty(said);
+
+            Assert.Null(FX.LoadPart(Path.Combine(dir, "box.stp")));                         // the CAD kernel's stand-in reads nothing
+            Assert.StartsWith(Path.Combine(dir, "box.stp"), Assert.Single(said));
+        }
+        finally { FX.OutHook = null; Directory.Delete(dir, true); }
+    }
 }
