@@ -1,0 +1,173 @@
+using System.Reflection;
+
+namespace Flux.Tests;
+
+/// <summary>The frame's document jobs: views of a part, commands of the strips, new/open/save, loading, thumbnails and
+/// the NC licence check, through the first-commit code where it runs without WPF</summary>
+public class DocumentTests
+{
+    static readonly Assembly Flux = typeof(Part).Assembly;
+    const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+    static object New(string name, params object[] args) => Activator.CreateInstance(Flux.GetType("Flux." + name, true), Any, null, args, null);
+
+    static List<GElement> Panel(Glob glob)
+    {
+        var set = new List<GElement>();
+        glob.GetUI(glob.TempSet = set);
+        return set;
+    }
+
+    /// <summary>An editor of the part made current in the view, as PartEditor.Activate and the Skin setter leave it
+    /// (their agents reach the viewport, so the test sets what they set)</summary>
+    static PartEditor Editing(Part part, EPartView view)
+    {
+        var editor = new PartEditor(part);
+        typeof(PartEditor).GetField("mSkin", Any).SetValue(editor, view);
+        typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
+        return editor;
+    }
+
+    static Part Channel()
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 200, 152.8));
+        foreach (var y in new[] { 28.2, 124.6 })
+            dwg.Entities.Add(new E2Bendline([new Point2(0, y), new Point2(200, y)], Math.PI / 2, 2, 2) { KFactor = 0.4 });
+        return new Part { Dwg = dwg, Thickness = 2, Model = SheetFolder.Fold(dwg, 2) };
+    }
+
+    // ---- Views: the names other parts of the program give a view are the view they run in ----
+
+    [Fact]
+    public void ViewNames_TheModelViewShowsTheUnfoldRows_AndEachNameMakesItsViewsAgent()
+    {
+        var part = Channel();
+        var editor = Editing(part, EPartView.Model);
+        try
+        {
+            var rows = Panel((Glob)New("E3FlexGlob", part.Model.Flexes.First()));         // gated on Skin == Unfold
+            Assert.Contains(rows, e => e.Tag == EGTag.KFactor);
+
+            var make = typeof(PartEditor).GetMethod("MakeAgent", Any);
+            Assert.Equal("ModelAgent", make.Invoke(editor, [EPartView.Unfold]).GetType().Name);     // E3PlaneGlob's TmpSkin
+            Assert.Equal("ModelAgent", make.Invoke(editor, [EPartView.SOLIDZ]).GetType().Name);     // FToolInventoryDlg
+            Assert.Equal("DwgAgent", make.Invoke(editor, [EPartView.DXF]).GetType().Name);
+            Assert.Equal(["Model", "Drawing"], editor.DocSkins);                                     // shown by their own names
+        }
+        finally { typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null); }
+    }
+
+    // ---- Licence: no NC while the machine may not have it ----
+
+    [Fact]
+    public void NC_TheWritersWriteNoProgramWhileTheMachineMayNotHaveIt()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var mc = new CutMachine { SHDict = [] };
+        var config = new CutConfig(mc, "Steel", 2, new LaserDBPage(new LaserDBBook(mc), 1));
+        Assert.False(mc.IsNCAllowed);                                                   // the licence stand-in refuses
+        var part = Channel();
+        part.Info.FileName = Path.Combine(dir, "p.fx");
+        var cut = part.CutTech = new FlatTech(part.Dwg, config);
+        cut.GenAllOutputs();
+        var lay = new Layout(config) { Filename = Path.Combine(dir, "l.fxlyt") };
+        lay.GenAllOutputs();                                                            // the layout view's Generate Code
+        var bend = new BendTech(part, new BendMachine());
+        bend.Settings.Outputs.BendCodeDestination = dir;
+        bend.GenAllOutputs(false);                                                      // PartEditor.ShowBending
+        Assert.Empty(cut.Outputs.Concat(lay.Outputs).Concat(bend.Outputs));
+        Assert.Empty(Directory.GetFiles(dir));
+        Directory.Delete(dir, true);
+    }
+
+    // ---- Commands and keys: the start's handler after the editors' and agents' own ----
+
+    [Fact]
+    public void StripCommands_GoToTheMethodsThatDoThem()
+    {
+        var seen = new List<ECmd>();
+        bool Agent(ECmd cmd, object[] data) { seen.Add(cmd); return cmd is ECmd.GenerateCode or ECmd.ViewCode or ECmd.Settings; }
+        FX.AddCmdHandler(DocCmds.HandleCmd);                                            // as App.Main adds it
+        FX.AddCmdHandler(Agent);                                                        // as an agent adds its own
+        try
+        {
+            Assert.True(FX.IssueCmd(ECmd.WriteCode));                                   // the part layout view's strip
+            Assert.True(FX.IssueCmd(ECmd.SaveCode));
+            Assert.True(FX.IssueCmd(ECmd.Properties));
+            Assert.Equal([ECmd.WriteCode, ECmd.GenerateCode, ECmd.SaveCode, ECmd.ViewCode, ECmd.Properties, ECmd.Settings], seen);
+
+            Editing(Channel(), EPartView.Model);                                        // ModelAgent's ZoomExtents
+            var scene = Lux.UIScene = new Scene(new GroupVModel("part", []), new Bound2(0, 0, 200, 100));
+            scene.ZoomFactor = 5;
+            Assert.True(FX.IssueCmd(ECmd.ZoomExtents));                                 // PartEditAgent.ZoomExtents
+            Assert.Equal(1, scene.ZoomFactor, 6);
+            Assert.False(FX.IssueCmd(ECmd.Alloc));                                      // nothing in the program does it
+        }
+        finally
+        {   FX.RemoveCmdHandler(Agent);
+            FX.RemoveCmdHandler(DocCmds.HandleCmd);
+            Lux.UIScene = null;
+            typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null);
+        }
+    }
+
+    // ---- Start, open and save ----
+
+    [Fact]
+    public void Start_AMissingOrUnreadableJobOrLayoutIsReported_AndANewPartOpens()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var bad = Path.Combine(dir, "bad.fxlyt");
+        File.WriteAllText(bad, "FXLYT 1\nSheet 1 x\n");
+        var said = new List<string>();
+        FX.OutHook = (kind, text, args) => said.Add(text);
+        try
+        {
+            foreach (var file in new[] { Path.Combine(dir, "gone.fxjob"), bad })
+            {   var doc = Assert.IsType<Part>(DocCmds.OpenStart([file]));
+                Assert.NotNull(doc.Dwg);
+                Assert.StartsWith(file, said[^1]);
+            }
+            Assert.Equal(2, said.Count);
+        }
+        finally { FX.OutHook = null; Directory.Delete(dir, true); }
+    }
+
+    [Fact]
+    public void PartSave_ANamedPartSavesToItsFileWithoutAsking_AReadOnlyOneRefuses()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var part = Channel();
+        part.Info.FileName = Path.Combine(dir, "p.fx");
+        Assert.True(part.Save());                                                       // PartEditor.Closing's "Yes"
+        Assert.False(part.IsDirty);
+        Assert.Equal(2, FX.LoadPart(part.Info.FileName).Thickness);
+        part.Info.CannotSave = true;
+        Assert.False(part.Save());
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void Open_AnOBJIsReadIntoAModel_AKernelFormatWithoutTheKernelIsReportedUnread()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var obj = Path.Combine(dir, "roof.obj");
+        File.WriteAllText(obj, "v 0 0 0\nv 100 0 0\nv 100 50 20\nv 0 50 20\nf 1 2 3 4\n");
+        var said = new List<string>();
+        FX.OutHook = (kind, text, args) => said.Add(text);
+        try
+        {
+            var part = Assert.IsType<Part>(DocCmds.Load(obj));                             // the open dialog's choice
+            var mesh = Assert.IsType<E3Mesh>(Assert.Single(part.Model.Entities)).Mesh;
+            Assert.Equal(4, mesh.Pts.Count);
+            Assert.Equal(6, mesh.Tris.Count);                                                // the quad in two triangles
+            Assert.Equal(("roof", obj, false), (part.DisplayName, part.Info.SrcFilename, part.IsDirty));
+            Assert.Empty(said);
+
+            Assert.Null(FX.LoadPart(Path.Combine(dir, "box.stp")));                         // the CAD kernel's stand-in reads nothing
+            Assert.StartsWith(Path.Combine(dir, "box.stp"), Assert.Single(said));
+        }
+        finally { FX.OutHook = null; Directory.Delete(dir, true); }
+    }
+}
