@@ -65,13 +65,14 @@ namespace Flux
         public string GetDescription() => $"{PageName}: {Material} {Thickness.ToString(System.Globalization.CultureInfo.InvariantCulture)} {GasType}";
 
         /// <summary>The cutting condition for a contour of the given area (mm²) on the given layer: the one of the
-        /// layer, else the smallest whose GeomSize holds the area, else the one for any size (GeomSize 0)</summary>
+        /// layer, else the smallest whose GeomSize holds the area, else the one for any size (GeomSize 0); an area of 0
+        /// (an open line, a point) has no size and gets the one for any size</summary>
         public LaserCondition GetCondition(ELaserConditionKind kind, double area, string layer = null)
         {
             var all = Conditions.Where(a => a.Kind == kind).ToList();
             if (!string.IsNullOrEmpty(layer) && all.FirstOrDefault(a => a.Layer == layer) is { } byLayer)
                 return byLayer;
-            return all.Where(a => a.GeomSize > 0 && area <= a.GeomSize).OrderBy(a => a.GeomSize).FirstOrDefault()
+            return all.Where(a => a.GeomSize > 0 && area > 0 && area <= a.GeomSize).OrderBy(a => a.GeomSize).FirstOrDefault()
                 ?? all.FirstOrDefault(a => a.GeomSize <= 0) ?? all.LastOrDefault();
         }
 

@@ -52,6 +52,89 @@ public class CutTests
         return tech;
     }
 
+    // the plate: 200 x 100, Steel 2 mm, machine 1 with its laser book, two holes of 20 and a 40 x 20 slot
+    static FlatTech Plate()
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 200, 100));
+        dwg.Add(Pline.MakeCircle(new Point2(30, 50), 10));
+        dwg.Add(Pline.MakeCircle(new Point2(170, 50), 10));
+        dwg.Add(new Pline().Add(new Point2(90, 40)).Add(new Point2(110, 40), new Point2(110, 50), true)
+                           .Add(new Point2(110, 60)).Add(new Point2(90, 60), new Point2(90, 50), true).Close());
+        var tech = new FlatTech(dwg, new CutConfig((CutMachine)Machine.Get("1"), "Steel", 2));
+        tech.DoTooling(true);
+        return tech;
+    }
+
+    static object Panel(string name, params object[] args) => CoreJobTests.New(name, args);
+
+    [Fact]
+    public void SequenceTable_IsThePartsSequence_OnThePlateAndOnASheet()
+    {
+        var tech = Plate();
+        var table = new IStepCollection.CutSeqManager(tech);                        // as CutNavigator opens the table
+        Assert.Equal(4, table.Count);
+        // moving the first hole after the slot in the table reorders the part's sequence and its NC
+        var hole = table[0];
+        hole.IsSelected = true;
+        table.MoveSelectionTo(2, false);
+        Assert.True(table.Modified);
+        Assert.Same(hole, tech.Sequence[1]);
+        var nc = CutNC.Write(tech.Sequence, "P");
+        Assert.True(nc.IndexOf("X100 Y43") < nc.IndexOf("X37 Y50"));                 // the slot's pierce before the hole's
+        // on a sheet: the placed plate's 4 atoms after the sheet's own slice cut
+        var lay = new Layout(tech.Config) { SheetSize = new Size2(1000, 500) };
+        lay.Children.Add(new FlatArranger.Placement(tech, new Point2(100, 100), 0, false));
+        lay.AddSliceLine(new Point2(600, 0), Math.PI / 2, -1);
+        Assert.Equal(5, new IStepCollection.CutSeqManager(lay).Count);
+    }
+
+    [Fact]
+    public void DeletedScrap_IsGoneFromTheStepsAndTheNC()
+    {
+        var tech = Plate();
+        var slot = tech.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle);
+        var scrap = ((IStepCollection)tech).Scrap(slot.EntityPline, true);          // the contour panel's Scrap button
+        Assert.Equal(5, tech.Sequence.Count);
+        CoreJobTests.Call(Panel("ScrapCutGlob", scrap, tech, null), "Delete");
+        Assert.Null(slot.Scrap);
+        Assert.DoesNotContain(scrap, tech.AllSteps);
+        Assert.Equal(4, tech.Sequence.Count);
+        Assert.DoesNotContain("ScrapCut", CutNC.Write(tech.Sequence, "P"));
+    }
+
+    [Fact]
+    public void SmallJoins_PickedStep_SequenceEvent_RetainedSequence_OpenLine()
+    {
+        var tech = Plate();
+        // a picked step (its instance selected) shows its corners to pick
+        var slot = tech.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle);
+        var vm = new CutTechVM(tech);
+        Assert.Null(vm.PickCorner(new Point2(110, 40)));
+        new CutStepInstance(slot, tech, null).IsSelected = true;
+        Assert.True(slot.IsSelected);
+        Assert.Equal(1, vm.PickCorner(new Point2(110, 40)).Node);
+        // the navigator hears of sequence changes
+        var heard = new List<EProp>();
+        tech.PWatch((_, p) => heard.Add(p));
+        tech.SequenceDirty();
+        Assert.Contains(EProp.Sequence, heard);
+        // an open line is cut with the standard condition, not that of small holes
+        tech.Dwg.Add(Pline.MakeLine(new Point2(10, 10), new Point2(60, 10)));
+        tech.DoTooling(false);
+        Assert.Equal("Standard", tech.AllSteps.OfType<PlineCut>().Single(a => !a.Contour.IsClosed).CC.Name);
+        // on a sheet the part's own order holds unless it does not retain it: then the nearest hole to the head first
+        var hole = tech.Sequence.Atoms.Single(a => a.Start.X > 150);
+        hole.IsSelected = true;
+        tech.Sequence.MoveSelectionTo(0, false);
+        var lay = new Layout(tech.Config) { SheetSize = new Size2(1000, 500) };
+        lay.Children.Add(new FlatArranger.Placement(tech, new Point2(0, 0), 0, false));
+        Assert.Same(hole.Step, lay.Sequence[0].Step);
+        tech.RetainNativeSeq = false;
+        lay.SequenceDirty();
+        Assert.NotSame(hole.Step, lay.Sequence[0].Step);
+    }
+
     [Fact]
     public void AutoTooling_CutsHolesInsideOutWithLeadsOnTheScrapSide()
     {

@@ -7,7 +7,20 @@ namespace Flux
         /// order from where the head is; the scrap cuts of a hole just before it. Times are in seconds.</summary>
         public partial class CutSeqManager : IEnumerable<CutAtom>
         {
-            public CutSeqManager(IStepCollection tech) => Tech = tech;
+            /// <summary>The sequence of the technology (computed when not ready), as the sequence table edits it: its
+            /// atoms and its original traverse time</summary>
+            public CutSeqManager(IStepCollection tech) : this(tech, tech.Sequence) { }
+
+            /// <summary>A new sequence of the technology, empty (Compute fills it) or sharing the atoms of from</summary>
+            internal CutSeqManager(IStepCollection tech, CutSeqManager from)
+            {
+                Tech = tech;
+                if (from == null)
+                    return;
+                Atoms = from.Atoms;
+                Home = from.Home;
+                TraverseTimeOriginal = from.TraverseTimeOriginal;
+            }
 
             public IStepCollection Tech { get; }
             public List<CutAtom> Atoms { get; } = [];

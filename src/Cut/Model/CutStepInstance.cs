@@ -14,6 +14,8 @@ namespace Flux
         public CutStep Step { get; }
         public IStepCollection Tech { get; }
         public FlatArranger.Placement TechPcmt { get; }
+        /// <summary>Selecting the instance selects its step (drawn highlighted, its corners pickable)</summary>
+        public bool IsSelected { get => Step.IsSelected; set => Step.IsSelected = value; }
 
         public override bool Equals(object obj) => obj is CutStepInstance o && o.Step == Step && o.Tech == Tech && o.TechPcmt == TechPcmt;
         public override int GetHashCode() => HashCode.Combine(Step, Tech, TechPcmt);

@@ -26,7 +26,8 @@ namespace Flux
         public Drawing2 Dwg { get; }
         public CutConfig Config { get; }
         public List<CutStep> Steps { get; } = [];
-        public IEnumerable<CutStep> AllSteps => Steps;
+        /// <summary>The steps cut: a scrap cut only while its hole keeps it (its panel's Delete drops it there)</summary>
+        public IEnumerable<CutStep> AllSteps => Steps.Where(a => a is not ScrapCut sc || sc.Owner.Scrap == sc);
 
         /// <summary>The extent of the drawing and of the steps (leads stick out of the part)</summary>
         public Bound2 Bound
@@ -42,6 +43,8 @@ namespace Flux
         /// <summary>The view state of the cutting agent kept with the technology</summary>
         public object AgentState { get; set; }
         public CutDisplaySettings DisplaySettings { get; } = new();
+        /// <summary>On a sheet, the part's steps are cut in the part's own sequence (else the sheet orders them afresh)</summary>
+        public bool RetainNativeSeq { get; set; } = true;
         /// <summary>Set when the technology changed since it was saved</summary>
         public bool Modified { get; set; }
 
@@ -113,11 +116,12 @@ namespace Flux
         #endregion
 
         #region Sequence
-        /// <summary>The cut sequence, computed when asked after a change</summary>
+        /// <summary>The cut sequence, computed when asked after a change (or when the steps cut are no longer those
+        /// sequenced)</summary>
         public IStepCollection.CutSeqManager Sequence
         {
             get
-            {   if (!IsSequenceReady)
+            {   if (!IsSequenceReady || mSeq.Count != AllSteps.Count())
                     ComputeSequenceNow();
                 return mSeq;
             }
@@ -130,7 +134,7 @@ namespace Flux
         public void SequenceDirty()
         {
             mSeq = null;
-            PFire(EProp.Seq);
+            PFire(EProp.Sequence);
         }
 
         /// <summary>The paths changed: the traverses are computed again (here with the sequence)</summary>
@@ -140,7 +144,7 @@ namespace Flux
 
         public void ComputeSequenceNow()
         {
-            var seq = new IStepCollection.CutSeqManager(this);
+            var seq = new IStepCollection.CutSeqManager(this, null);
             seq.Compute();
             mSeq = seq;
         }
@@ -163,7 +167,7 @@ namespace Flux
         }
         #endregion
 
-        // INotifyPropChanged (Seq when the steps or the sequence changed)
+        // INotifyPropChanged (Sequence when the steps or the sequence changed)
         public void PWatch(PropChangedHandler handler, [System.Runtime.CompilerServices.CallerFilePath] string file = "",
                            [System.Runtime.CompilerServices.CallerLineNumber] int line = 0) => BA.PWatch(ref mPCHandler, handler, file, line);
         public void PUnwatch(PropChangedHandler handler) => BA.PUnwatch(ref mPCHandler, handler);

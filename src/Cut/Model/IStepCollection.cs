@@ -105,7 +105,7 @@ namespace Flux
         void RecomputeSeqWithPath(Pline path)
         {
             Sequence.ComputeAlong(path);
-            PFire(EProp.Seq);
+            PFire(EProp.Sequence);
         }
 
         /// <summary>Puts n wire joints on the contour of cut at equal distances, the first half a distance from the start</summary>

@@ -77,11 +77,12 @@ namespace Flux
         public void RoutingDirty() => mSeq = null;
 
         /// <summary>The arranger's own steps first, then the placements from the nearest to where the head is, each
-        /// in its own technology's order with its steps moved to the placement</summary>
+        /// in its own technology's order (ordered afresh from where the head is when the part does not retain its
+        /// sequence) with its steps moved to the placement</summary>
         public void ComputeSequenceNow()
         {
-            var seq = new IStepCollection.CutSeqManager(this);
-            var own = new IStepCollection.CutSeqManager(this);
+            var seq = new IStepCollection.CutSeqManager(this, null);
+            var own = new IStepCollection.CutSeqManager(this, null);
             own.Compute();
             var at = seq.Home;
             void Append(CutStep step)
@@ -94,7 +95,12 @@ namespace Flux
             while (left.Count > 0)
             {   var next = left.OrderBy(p => p.GetBound().Midpoint.DistTo(at)).First();
                 left.Remove(next);
-                foreach (var a in next.Tech.Sequence.Atoms)
+                var order = next.Tech.Sequence;
+                if (next.Tech is FlatTech { RetainNativeSeq: false })
+                {   order = new IStepCollection.CutSeqManager(next.Tech, null) { Home = at * next.InvXfm };
+                    order.Compute();
+                }
+                foreach (var a in order.Atoms)
                     Append(new PlacedStep(a.Step, next));
             }
             if (seq.Atoms.Count > 0)
