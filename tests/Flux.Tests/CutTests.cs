@@ -69,6 +69,31 @@ public class CutTests
     static object Panel(string name, params object[] args) => CoreJobTests.New(name, args);
 
     [Fact]
+    public void SettingsEdits_ReachThePaths_TheTimeAndTheNC()
+    {
+        var tech = Plate();
+        var outline = tech.AllSteps.OfType<PlineCut>().Single(a => !a.IsInner);
+        double time = tech.TotalTime;
+        Assert.Contains("G00 X100 Y-3", CutNC.Write(tech.Sequence, "P"));
+        // the part's cutting settings (SheafEdit, EPreset.CutTech): AppLength 3 -> 6, then the dialog's onDone
+        new FluxSettings(tech.Config).Cut.Laser.AppLength = 6;
+        tech.Modified = true;
+        Assert.Equal(6, outline.LeadIn.Perimeter, 6);
+        Assert.Contains("G00 X100 Y-6", CutNC.Write(tech.Sequence, "P"));
+        Assert.True(tech.TotalTime > time);
+        // the contour panel's joint width box: 0.3 -> 2 on the outline's 4 joints
+        double len = outline.CutLength;
+        BA.SetField(Panel("TraceCutGlob", outline, tech, null), "WirejointWidth", 2f);
+        Assert.Equal(len - 4 * 1.7, outline.CutLength, 6);
+        // the scrap panel's grid box: a finer grid, more lines
+        var slot = tech.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle);
+        var scrap = ((IStepCollection)tech).Scrap(slot.EntityPline, true);
+        int lines = scrap.Paths.Count;
+        BA.SetField(scrap.Settings, "ScrapGridSize", 10f);
+        Assert.True(scrap.Paths.Count > lines);
+    }
+
+    [Fact]
     public void SequenceTable_IsThePartsSequence_OnThePlateAndOnASheet()
     {
         var tech = Plate();

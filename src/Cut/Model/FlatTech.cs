@@ -45,8 +45,14 @@ namespace Flux
         public CutDisplaySettings DisplaySettings { get; } = new();
         /// <summary>On a sheet, the part's steps are cut in the part's own sequence (else the sheet orders them afresh)</summary>
         public bool RetainNativeSeq { get; set; } = true;
-        /// <summary>Set when the technology changed since it was saved</summary>
-        public bool Modified { get; set; }
+        /// <summary>Set when the technology changed since it was saved; setting it (after a settings edit) makes the
+        /// paths and the sequence again</summary>
+        public bool Modified
+        {
+            get => mModified;
+            set { if (mModified = value) OnConfigChanged(this, EProp.Config); }
+        }
+        bool mModified;
 
         #region Steps
         public void Add(CutStep step)
@@ -123,10 +129,14 @@ namespace Flux
             get
             {   if (!IsSequenceReady || mSeq.Count != AllSteps.Count())
                     ComputeSequenceNow();
+                else if (mSeqGen != Sheaf.Generation)
+                    mSeq.Reroute();                                                 // the paths were made again
+                mSeqGen = Sheaf.Generation;
                 return mSeq;
             }
         }
         IStepCollection.CutSeqManager mSeq;
+        int mSeqGen;
 
         public bool IsSequenceReady => mSeq != null;
 

@@ -19,9 +19,17 @@ namespace Flux
         /// <summary>The hole cut whose slug this breaks</summary>
         public PlineCut Owner { get; }
 
-        /// <summary>The lines, each kept a lead length inside the hole</summary>
-        public List<CutPath> Paths => mPaths ??= MakePaths();
+        /// <summary>The lines, each kept a lead length inside the hole (made again after a settings edit)</summary>
+        public List<CutPath> Paths
+        {
+            get
+            {   if (mPathsGen != Sheaf.Generation)
+                    (mPaths, mPathsGen) = (null, Sheaf.Generation);
+                return mPaths ??= MakePaths();
+            }
+        }
         List<CutPath> mPaths;
+        int mPathsGen;
 
         public void Dirty() => mPaths = null;
 

@@ -117,9 +117,18 @@ namespace Flux
         /// <summary>The pierce point</summary>
         public Point2 Start => LeadIn?.P1 ?? Trace.P1;
 
-        /// <summary>What the head cuts: the lead-in joined to the trace, split at the wire joints</summary>
-        public List<Pline> TracesReal => mTraces ??= MakeTraces();
+        /// <summary>What the head cuts: the lead-in joined to the trace, split at the wire joints (made again after a
+        /// settings edit)</summary>
+        public List<Pline> TracesReal
+        {
+            get
+            {   if (mTracesGen != Sheaf.Generation)
+                    (mTraces, mTracesGen) = (null, Sheaf.Generation);
+                return mTraces ??= MakeTraces();
+            }
+        }
         List<Pline> mTraces;
+        int mTracesGen;
 
         /// <summary>Where the head leaves the contour at the end of the cut</summary>
         public Point2 EscapeBase => TracesReal[^1].P2;

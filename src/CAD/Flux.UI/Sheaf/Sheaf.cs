@@ -78,9 +78,14 @@ namespace Flux
 
         public string GetS(SH key) => Get<string>(key);
 
+        /// <summary>Counts the values set and loaded: what is made from settings (cut paths...) is made again when it
+        /// changed since.</summary>
+        public static int Generation { get; private set; }
+
         /// <summary>Sets the value at this sheaf's site (it then overrides the inherited one).</summary>
         public void Set(SH key, object value)
         {
+            Generation++;
             var dict = Site.SHDict;
             if (dict == null)
                 Site.SHDict = dict = [];
@@ -105,6 +110,7 @@ namespace Flux
         /// and unknown keys are skipped. The values are converted when first read.</summary>
         public static void Load(Stream stream, Dictionary<SH, object> dict)
         {
+            Generation++;
             using var reader = new StreamReader(stream, leaveOpen: true);
             for (string line; (line = reader.ReadLine()) != null;) {
                 int eq = line.IndexOf('=');
