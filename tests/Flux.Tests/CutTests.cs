@@ -94,6 +94,22 @@ public class CutTests
     }
 
     [Fact]
+    public void ConditionSettings_AreInheritedBetweenThePartsAndThePages()
+    {
+        var tech = Plate();
+        var small = tech.Config.LaserPage.Conditions.Single(a => a.Name == "Small holes");
+        try
+        {   Panel("LaserConditionSettings", small, tech.Config.LaserPage).SetField("AppLength", 1f);    // the condition's Settings button
+            var cuts = tech.AllSteps.OfType<PlineCut>().ToList();
+            Assert.All(cuts.Where(a => a.Contour.IsCircle), a => Assert.Equal(1, a.LeadIn.Perimeter, 6));
+            Assert.All(cuts.Where(a => !a.Contour.IsCircle), a => Assert.Equal(3, a.LeadIn.Perimeter, 6));  // the page's
+            new FluxSettings(tech.Config).Cut.Laser.AppLength = 4;                                            // the part's own win
+            Assert.All(cuts, a => Assert.Equal(4, a.LeadIn.Perimeter, 6));
+        }
+        finally { small.SHDict = null; }
+    }
+
+    [Fact]
     public void SequenceTable_IsThePartsSequence_OnThePlateAndOnASheet()
     {
         var tech = Plate();

@@ -1,7 +1,8 @@
 namespace Flux
 {
     /// <summary>A step of a cutting technology: something the machine does on one drawing entity (cut a contour,
-    /// mark a point or a text, cut scrap...). Its settings are inherited from its cut configuration.</summary>
+    /// mark a point or a text, cut scrap...). Its settings are inherited from its cut configuration, then from its
+    /// cutting condition's own settings, then from the laser page (and on up).</summary>
     public abstract class CutStep : ISheafSite
     {
         protected CutStep(Entity2 entity, CutConfig config)
@@ -107,7 +108,7 @@ namespace Flux
 
         // ISheafSite
         public Dictionary<SH, object> SHDict { get; set; }
-        public ISheafSite SHParent => Config;
+        public ISheafSite SHParent => this is LaserStep { CC: { } cc } ? new SheafHolder(Config.SHName, Config.SHDict, cc) : Config;
         public virtual string SHName => GetType().Name;
     }
 
