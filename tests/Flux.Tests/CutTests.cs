@@ -110,6 +110,22 @@ public class CutTests
     }
 
     [Fact]
+    public void SequenceLinesCommand_DrawsTheTraversesInTheCutView()
+    {
+        var tech = Plate();
+        int Traverses()
+        {   Lux.UIScene = null;
+            Lux.UIScene = new Scene(new CutTechVM(tech), tech.Bound);
+            int n = Lux.Frame.Prims.Count(a => a.Layer == ELayer.Approach && a.Linetype == ELType.Dashed);
+            Lux.UIScene = null;
+            return n;
+        }
+        Assert.Equal(0, Traverses());
+        tech.DisplaySettings.ShowSequenceLines = true;                              // the "Sequence lines" command (CutAgent)
+        Assert.Equal(4, Traverses());                                              // from the home point to each pierce
+    }
+
+    [Fact]
     public void SequenceTable_IsThePartsSequence_OnThePlateAndOnASheet()
     {
         var tech = Plate();

@@ -58,19 +58,34 @@ public class CutSeqVM : VModel
                     Lux.DrawPline(p);
             if (playing && atom.Index > mCurrent)
                 continue;
-            if (!atom.SuppressApproach)
-            {   Lux.Layer = ELayer.Approach;
-                Lux.Color = UILayers.GetColor(ELayer.Approach, mood, Color32.Gray(120));
-                Lux.Linetype = ELType.Dashed;
-                Lux.Draw(EDraw.LineStrip, atom.TraversePath);
-                Lux.Linetype = ELType.Solid;
-            }
+            DrawTraverse(atom, mood);
             if (mAids)
             {   Lux.Layer = ELayer.Annotation;
                 Lux.Color = Color32.Black;
                 Lux.DrawBillboardText(atom.Label, atom.Start, 11);
             }
         }
+    }
+
+    /// <summary>Draws the traverse to the atom dashed, from where the head comes through the waypoints (none when the
+    /// head is there already)</summary>
+    public static void DrawTraverse(CutAtom atom, EMood mood)
+    {
+        if (atom.SuppressApproach)
+            return;
+        Lux.Layer = ELayer.Approach;
+        Lux.Color = UILayers.GetColor(ELayer.Approach, mood, Color32.Gray(120));
+        Lux.Linetype = ELType.Dashed;
+        Lux.Draw(EDraw.LineStrip, atom.TraversePath);
+        Lux.Linetype = ELType.Solid;
+    }
+
+    /// <summary>Draws all the traverses of the technology's sequence when its "Sequence lines" are on</summary>
+    public static void DrawSequenceLines(IStepCollection tech)
+    {
+        if (tech.DisplaySettings.ShowSequenceLines)
+            foreach (var atom in tech.Sequence.Atoms)
+                DrawTraverse(atom, EMood.Normal);
     }
 
     /// <summary>A VModel of the step of the atom whose paths pass nearest to pt, within the pick distance; null if none</summary>

@@ -57,6 +57,8 @@ public class CutTechVM : VModel
 
     public override Matrix3 GetXFM() => Pcmt?.Xfm.ToMatrix3();
 
+    public override void Draw() => CutSeqVM.DrawSequenceLines(Tech);
+
     protected override void OnShow() => Tech.PWatch(OnTechChanged);
     protected override void OnHide() => Tech.PUnwatch(OnTechChanged);
 

@@ -5,7 +5,7 @@ namespace Flux
     {
         public CutDisplaySettings() : base(new SheafHolder("Display", null)) { }
 
-        /// <summary>Show the traverse lines between the cuts</summary>
-        public bool ShowSequenceLines { get => GetB(SH.ShowSequenceLines); set => Set(SH.ShowSequenceLines, value); }
+        /// <summary>Show the traverse lines between the cuts (the view is drawn again)</summary>
+        public bool ShowSequenceLines { get => GetB(SH.ShowSequenceLines); set { Set(SH.ShowSequenceLines, value); Lux.Invalidate(); } }
     }
 }

@@ -14,6 +14,8 @@ namespace Flux
         IEnumerable<CutStep> AllSteps { get; }
         /// <summary>The cut sequence (computed when first asked after a change)</summary>
         CutSeqManager Sequence { get; }
+        /// <summary>How the cutting view shows the technology</summary>
+        CutDisplaySettings DisplaySettings { get; }
 
         void Add(CutStep step);
         void Remove(CutStep step);

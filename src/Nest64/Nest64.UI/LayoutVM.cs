@@ -17,6 +17,7 @@ namespace Flux
 
         public override void Draw()
         {
+            CutSeqVM.DrawSequenceLines(Lay);
             if (SuppressSlatPinsView)
                 return;
             Lux.Layer = ELayer.Model;
