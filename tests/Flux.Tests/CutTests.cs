@@ -126,6 +126,23 @@ public class CutTests
     }
 
     [Fact]
+    public void SliceLineDrawnOnASheet_StopsShortOfTheParts()
+    {
+        var tech = Plate();
+        var lay = new Layout(tech.Config) { SheetSize = new Size2(1000, 500) };
+        lay.Children.Add(new FlatArranger.Placement(tech, new Point2(100, 100), 0, false));
+        new SkeletonSettings(lay.Config).SliceJointGapPart = 2;
+        var first = lay.AddSliceLine(new Point2(200, 0), Math.PI / 2, -1);          // CutTechGlob's sheet cut, across the plate
+        var cuts = lay.Steps.OfType<SliceCut>().ToList();
+        Assert.Equal(2, cuts.Count);
+        Assert.Same(first, cuts[0]);
+        Assert.True(cuts[0].A.EQ(new Point2(200, 0)) && cuts[0].B.EQ(new Point2(200, 98)));
+        Assert.True(cuts[1].A.EQ(new Point2(200, 202)) && cuts[1].B.EQ(new Point2(200, 500)));
+        Assert.True(first.Owner.IsFinalCut);                                         // the slice line's panel (Up from a segment)
+        Assert.Same(first.Owner, cuts[1].Owner);
+    }
+
+    [Fact]
     public void SequenceTable_IsThePartsSequence_OnThePlateAndOnASheet()
     {
         var tech = Plate();

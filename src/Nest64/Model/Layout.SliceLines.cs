@@ -2,23 +2,17 @@ namespace Flux
 {
     public partial class Layout
     {
-        /// <summary>Adds a slice cut along the line through pt at angle (radians), across the whole sheet: from the
-        /// first to the last crossing of the sheet outline. It goes at index in the steps (-1: at the end); a line
-        /// missing the sheet adds nothing.</summary>
+        /// <summary>Adds the slice line through pt at angle (radians) across the sheet: its segment cuts, which run
+        /// between the parts and stop short of them (SheetSliceAdapter.SliceLine). They go at index in the steps (-1: at
+        /// the end); returns the first, or null when the line misses the sheet or runs only through parts.</summary>
         public SliceCut AddSliceLine(Point2 pt, double angle, int index)
         {
-            var dir = new Vector2(Math.Cos(angle), Math.Sin(angle));
-            var hits = SheetOutline.GetIntersections(pt, pt + dir, true).Select(a => a.Item1)
-                                   .OrderBy(a => (a - pt).Dot(dir)).ToList();
-            if (hits.Count < 2 || hits[0].EQ(hits[^1], GeoTol.Eps))
+            var cuts = new SheetSliceAdapter.SliceLine(this, pt, angle).SegmentTooling;
+            if (cuts.Count == 0)
                 return null;
-            var cut = new SliceCut(hits[0], hits[^1], Config);
-            if (index < 0 || index >= Steps.Count)
-                Steps.Add(cut);
-            else
-                Steps.Insert(index, cut);
+            Steps.InsertRange(index < 0 || index >= Steps.Count ? Steps.Count : index, cuts);
             SequenceDirty();
-            return cut;
+            return cuts[0];
         }
     }
 }
