@@ -61,9 +61,10 @@ public class CutTests
         dwg.Add(Pline.MakeCircle(new Point2(170, 50), 10));
         dwg.Add(new Pline().Add(new Point2(90, 40)).Add(new Point2(110, 40), new Point2(110, 50), true)
                            .Add(new Point2(110, 60)).Add(new Point2(90, 60), new Point2(90, 50), true).Close());
-        var tech = new FlatTech(dwg, new CutConfig((CutMachine)Machine.Get("1"), "Steel", 2));
-        tech.DoTooling(true);
-        return tech;
+        var part = new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
+        part.Info.Name = "Order 7, B-12";
+        part.DoSwitchToCutting(EDoFlags.Silent, (CutMachine)Machine.Get("1"), null);       // as PartEditor.ShowCutting
+        return part.CutTech;
     }
 
     static object Panel(string name, params object[] args) => CoreJobTests.New(name, args);
@@ -140,6 +141,31 @@ public class CutTests
         Assert.True(cuts[1].A.EQ(new Point2(200, 202)) && cuts[1].B.EQ(new Point2(200, 500)));
         Assert.True(first.Owner.IsFinalCut);                                         // the slice line's panel (Up from a segment)
         Assert.Same(first.Owner, cuts[1].Owner);
+    }
+
+    [Fact]
+    public void RulesOfTheSettings_StopAfterOutlines_TravelLowAfterSmallHoles_MarkThePartsName()
+    {
+        var tech = Plate();
+        var cut = new FluxSettings(tech.Config).Cut;                                // the tables of SheafEdit (EPreset.CutTech)
+        cut.Sequence.FinishRules = [
+            new() { ContFlags = FinishRule.EContourFlags.Inner, Size = new Size2(25, 25), Action = EAfterCut.LowZTravel },
+            new() { ContFlags = FinishRule.EContourFlags.Outer, Size = new Size2(9999, 9999), Action = EAfterCut.MachineStop }];
+        cut.MarkingRules = [new TextMarkRule { TextExp = "^.*?, (.*)$0", VAlignment = EVerticalAlignment.Bottom }];
+        tech.Modified = true;
+        var atoms = tech.Sequence.Atoms;
+        Assert.Equal(atoms.Select(a => ((TraceCut)a.Step).Contour.IsCircle), atoms.Select(a => a.LowZTravelAfter));   // the holes, not the slot
+        Assert.True(atoms[^1].MachineStop);
+        Assert.Single(CutNC.Write(tech.Sequence, "P").Split('\n'), a => a.Trim() == "M00");
+        // auto-tooling marks "B-12" near the bottom of the plate, before the cuts
+        tech.DoTooling(false);
+        var mark = Assert.Single(tech.AllSteps.OfType<LaserText>());
+        Assert.Equal("B-12", mark.Text);
+        var b = mark.Bound;
+        Assert.True(b.YMin > 4.9 && b.YMax < 20 && b.XMin > 0 && b.XMax < 200);
+        Assert.Same(mark, tech.Sequence[0].Step);
+        tech.DoTooling(false);
+        Assert.Single(tech.AllSteps.OfType<LaserText>());
     }
 
     [Fact]

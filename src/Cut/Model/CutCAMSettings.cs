@@ -56,6 +56,9 @@ namespace Flux
         [Length, Range(0, 20000, 10)]
         public float TableWidth { get => GetF(SH.TableWidth); set => Set(SH.TableWidth, value); }
 
+        /// <summary>The texts the laser marks on each part, made from the part's name</summary>
+        public TextMarkRule[] MarkingRules { get => Get<TextMarkRule[]>(SH.MarkingRules) ?? []; set => Set(SH.MarkingRules, value); }
+
         static float Positive(float v, float def) => v > 0 ? v : def;
     }
 }

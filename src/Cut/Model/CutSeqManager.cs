@@ -40,6 +40,18 @@ namespace Flux
                 Atoms.Clear();
                 Atoms.AddRange(Tech.AllSteps.Select(a => new CutAtom(a)));
                 Order(null);
+                ApplyFinishRules();
+            }
+
+            /// <summary>Stops the machine, or travels low, after each contour that a finish rule of the settings asks it for</summary>
+            public void ApplyFinishRules()
+            {
+                var rules = Tech.Config?.SettingsLaserSeq.FinishRules ?? [];
+                foreach (var a in Atoms.Where(a => a.Step is TraceCut))
+                    switch (FinishRule.ActionFor(rules, ((TraceCut)a.Step).Contour))
+                    {   case EAfterCut.MachineStop: a.MachineStop = true; break;
+                        case EAfterCut.LowZTravel: a.LowZTravelAfter = true; break;
+                    }
             }
 
             /// <summary>Orders the steps by levels as Compute does, each level along the path the user drew (by where

@@ -89,7 +89,7 @@ namespace Flux
         #region Auto-tooling
         /// <summary>Tools the drawing: a contour cut for each polyline without steps (for every polyline when
         /// dropTooling), marking which closed polylines are outer contours; wire joints on the outer contours and
-        /// scrap cuts in the holes larger than the scrap grid.</summary>
+        /// scrap cuts in the holes larger than the scrap grid; the markings of the marking rules.</summary>
         public void DoTooling(bool dropTooling)
         {
             if (dropTooling)
@@ -108,6 +108,9 @@ namespace Flux
                 else if (cut.Contour.IsClosed)
                     ((IStepCollection)this).Scrap(ep, false);
             }
+            foreach (var rule in Config.Settings.MarkingRules)
+                if (Dwg.Owner != null && rule.Match(Dwg.Owner.DisplayName) is { Length: > 0 } text && !Steps.Any(a => a is LaserText lt && lt.Text == text))
+                    Steps.Add(rule.MakeMarking(text, Dwg.Bound, Config));
             SequenceDirty();
             Modified = true;
         }

@@ -14,6 +14,9 @@ namespace Flux
         [Length, Range(0, 100, 0.5)]
         public float HoleRouteClearance { get => GetF(SH.HoleRouteClearance); set => Set(SH.HoleRouteClearance, value); }
 
+        /// <summary>What the machine does after the contours (the first rule that fits a contour applies)</summary>
+        public FinishRule[] FinishRules { get => Get<FinishRule[]>(SH.FinishRules) ?? []; set => Set(SH.FinishRules, value); }
+
         /// <summary>Height of the head over the sheet while traversing</summary>
         [Length, Range(0, 200, 0.5)]
         public float OvershootHeight { get => GetF(SH.OvershootHeight); set => Set(SH.OvershootHeight, value); }

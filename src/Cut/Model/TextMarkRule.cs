@@ -47,5 +47,24 @@ namespace Flux
                 return null;
             return group >= 0 && group + 1 < m.Groups.Count ? m.Groups[group + 1].Value : m.Value;
         }
+
+        /// <summary>The marking of the text, aligned in the part's extent as the rule says (one letter height in from
+        /// its edges). Its point is not a drawing entity: tooling makes it again.</summary>
+        public LaserText MakeMarking(string text, Bound2 extent, CutConfig config)
+        {
+            var lt = new LaserText(new E2Point(Point2.Zero), config) {
+                Text = text, FontHeight = Height, Angle = Orientation == ETextMarkOrientation.Vertical ? Math.PI / 2 : 0 };
+            var b = new Bound2(lt.Toolpaths);
+            double x = HAlignment switch {
+                EHorizontalAlignment.Left => extent.XMin + Height - b.XMin,
+                EHorizontalAlignment.Right => extent.XMax - Height - b.XMax,
+                _ => extent.Midpoint.X - b.Midpoint.X };
+            double y = VAlignment switch {
+                EVerticalAlignment.Bottom => extent.YMin + Height - b.YMin,
+                EVerticalAlignment.Top => extent.YMax - Height - b.YMax,
+                _ => extent.Midpoint.Y - b.Midpoint.Y };
+            lt.Position = new Point2(x, y);
+            return lt;
+        }
     }
 }

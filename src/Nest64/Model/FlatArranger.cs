@@ -105,6 +105,7 @@ namespace Flux
             }
             if (seq.Atoms.Count > 0)
                 seq.Atoms[^1].IsFinal = true;
+            seq.ApplyFinishRules();
             mSeq = seq;
         }
         #endregion

@@ -267,6 +267,10 @@ namespace Flux
         Dynamics,
         TryDimpleApp,
 
+        // Rules of the cut: what follows a contour, what is marked
+        FinishRules,
+        MarkingRules,
+
         // Folding: air gap and ZBW carriers
         FoldMaxAirGap,
         ZBWMinGapUp,
