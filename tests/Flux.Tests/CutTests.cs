@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+
 namespace Flux.Tests;
 
 public class CutTests
@@ -169,6 +171,57 @@ public class CutTests
     }
 
     [Fact]
+    public void NCProgram_RapidsThroughWaypoints_LiftsToTheTraverseHeight()
+    {
+        var tech = Plate();
+        List<string> Nc() => CutNC.Write(tech.Sequence, "P").Split('\n').Select(a => Regex.Replace(a.Trim(), @"^N\d+ ", "")).ToList();
+        var table = new IStepCollection.CutSeqManager(tech);
+        double time = tech.TotalTime;
+        table[0].Waypoints = [new Point2f(60, 80)];                                 // the table's waypoint widget
+        var nc = Nc();
+        int via = nc.IndexOf("G00 X60 Y80");
+        Assert.Equal("G00 X100 Y43", nc[via + 1]);                                   // then to the slot's pierce
+        Assert.True(tech.TotalTime > time);
+        // machine 1 lifts the head 5 mm for each traverse; not after an atom travelling low, higher where an atom asks
+        Assert.Equal(4, nc.Count(a => a == "G00 Z5"));
+        table[1].LowZTravelAfter = true;
+        table[2].SafeTraverseHeight = 20;
+        nc = Nc();
+        Assert.Equal(["G00 Z5", "G00 Z5", "G00 Z20"], nc.Where(a => a.StartsWith("G00 Z")));
+    }
+
+    [Fact]
+    public void NCProgram_AppliesTheBeamOffset_Pierce_LeadOut_AndCornerOverrides()
+    {
+        var tech = Plate();
+        var cuts = tech.AllSteps.OfType<PlineCut>().ToList();
+        var outline = cuts.Single(a => !a.IsInner);
+        var slot = cuts.Single(a => a.IsInner && !a.Contour.IsCircle);
+        List<string> Nc() => CutNC.Write(tech.Sequence, "P").Split('\n').Select(a => Regex.Replace(a.Trim(), @"^N\d+ ", "")).ToList();
+        var nc = Nc();
+        Assert.Equal(8, nc.Count(a => a.StartsWith("G42 G01")));                      // every piece offset to the scrap side
+        Assert.Equal(8, nc.Count(a => a == "G40"));
+        // the contour panel: the slot's beam offset to the left, pulse piercing; the outline's lead-out of 2 mm
+        var panel = Panel("TraceCutGlob", slot, tech, null);
+        panel.SetField("BeamOffset", PlineCut.EBeamOffset.Left);
+        panel.SetField("PierceType", Array.IndexOf(tech.Config.Machine.Cut.Pierces, EPierce.Pulse));
+        outline.Settings.EscapeOn = true;
+        outline.Settings.EscLength = 2;
+        // a dwell of 0.5 s set on the outline's corner at (200, 100) (CornerInstanceGlob)
+        var ci = new CornerInstance(outline, 2, tech, null);
+        outline.AddCornerData(new CornerTreatmentOverride(ci.CD, outline.Settings) { Treatment = ECornerTreatment.DutyCycle });
+        Panel("CornerInstanceGlob", ci).SetField("CornerDwell", 0.5f);
+        nc = Nc();
+        int slotCut = nc.IndexOf("G41 G01 X100 Y40 F4000");
+        Assert.Equal("M03 ( PIERCE Pulse )", nc[slotCut - 1]);
+        Assert.Equal("G04 P0.5", nc[nc.IndexOf("G01 X200 Y100") + 1]);
+        int last = nc.IndexOf("G40 G01 X100 Y-2");                                  // out of the part, ending the offset
+        Assert.Equal(["G42 G01 X100 Y0 F4000", "G40 G01 X100 Y-2", "M05", "M30"], nc.Skip(last - 1).Take(4));
+        panel.SetField("BeamOffset", PlineCut.EBeamOffset.None);
+        Assert.Equal("G01 X100 Y40 F4000", Nc()[slotCut]);
+    }
+
+    [Fact]
     public void SequenceTable_IsThePartsSequence_OnThePlateAndOnASheet()
     {
         var tech = Plate();
@@ -326,11 +379,11 @@ public class CutTests
         var tech = new FlatTech(dwg, new CutConfig(mc, "Steel", 2, MakeBook(mc).Pages[0]));
         tech.DoTooling(true);
         var nc = CutNC.Write(tech.Sequence, "P1").Split('\n').Select(a => a.Trim()).ToList();
-        // pierce 3 mm below the bottom edge's middle, lead up to it, then CCW round
+        // pierce 3 mm below the bottom edge's middle, lead up to it with the beam offset to the scrap side, then CCW round
         Assert.Contains("N1 G00 X10 Y-3", nc);
-        Assert.Contains("N2 G01 X10 Y0 F1200", nc);                                  // the condition for small contours
+        Assert.Contains("N2 G42 G01 X10 Y0 F1200", nc);                              // the condition for small contours
         Assert.Contains("N3 G01 X20 Y0", nc);
-        Assert.Equal(["M03", "M05", "M30"], nc.Where(a => a.StartsWith('M')).ToList());
+        Assert.Equal(["M03 ( PIERCE POINT )", "M05", "M30"], nc.Where(a => a.StartsWith('M')).ToList());
         Assert.Equal(7, nc.Count(a => a.StartsWith('N')));                          // rapid, lead, 5 pieces of the outline
     }
     [Fact]

@@ -51,8 +51,9 @@ namespace Flux
         /// <summary>Points the traverse after this atom passes through on its way to the next (null: straight)</summary>
         public Point2f[] Waypoints { get; set; }
 
-        /// <summary>The waypoints of the traverse to this atom (those of the atom before it)</summary>
-        public Point2f[] TraverseVia { get; internal set; }
+        /// <summary>The waypoints of the traverse to this atom (those of the atom before it, as they are now)</summary>
+        public Point2f[] TraverseVia => Previous?.Waypoints;
+        internal CutAtom Previous { get; set; }
 
         /// <summary>The traverse to this atom's pierce point: from TraverseFrom through the waypoints</summary>
         public IEnumerable<Point2> TraversePath => [TraverseFrom, .. (TraverseVia ?? []).Select(a => (Point2)a), Start];

@@ -161,7 +161,7 @@ namespace Flux
                 {   var a = Atoms[i];
                     a.Index = i;
                     a.TraverseFrom = at;
-                    a.TraverseVia = i > 0 ? Atoms[i - 1].Waypoints : null;
+                    a.Previous = i > 0 ? Atoms[i - 1] : null;
                     a.IsFinal = i == Atoms.Count - 1;
                     at = a.End;
                 }

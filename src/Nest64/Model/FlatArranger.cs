@@ -86,7 +86,7 @@ namespace Flux
             own.Compute();
             var at = seq.Home;
             void Append(CutStep step)
-            {   seq.Atoms.Add(new CutAtom(step) { Index = seq.Atoms.Count, TraverseFrom = at });
+            {   seq.Atoms.Add(new CutAtom(step) { Index = seq.Atoms.Count, TraverseFrom = at, Previous = seq.Atoms.LastOrDefault() });
                 at = step.EndPt.IsNil ? at : step.EndPt;
             }
             foreach (var a in own.Atoms)
