@@ -222,6 +222,30 @@ public class CutTests
     }
 
     [Fact]
+    public void StitchCutDist_StitchesTheHolesTooNarrowToPierceIn_PickedWithTheirPanel()
+    {
+        var tech = Plate();
+        var page = tech.Config.LaserPage;
+        var saved = page.SHDict;
+        try
+        {   page.SHDict = saved == null ? null : new(saved);
+            Panel("LaserDBPageSettings", page).SetField("StitchCutDist", 10.5f);          // the laser page's setting
+            tech.DoTooling(true);
+            var stitches = tech.AllSteps.OfType<StitchCut>().ToList();
+            Assert.Equal(3, stitches.Count);                                            // the holes and the slot (10 from their middle)
+            var slot = stitches.Single(a => !a.Contour.IsCircle);
+            Assert.Equal(4, slot.ContourCount);
+            Assert.Equal(1 + 1 + 4 + 5, Regex.Matches(CutNC.Write(tech.Sequence, "P"), "M03").Count);   // a pierce a stitch
+            var make = typeof(Part).Assembly.GetType("Flux.CutStepInstanceGlob").GetMethod("Make");
+            Assert.Equal("StitchCutGlob", make.Invoke(null, [new CutStepInstance(slot, tech, null)]).GetType().Name);
+            Panel("LaserDBPageSettings", page).SetField("StitchCutDist", 9.5f);
+            tech.DoTooling(true);
+            Assert.Empty(tech.AllSteps.OfType<StitchCut>());
+        }
+        finally { page.SHDict = saved; }
+    }
+
+    [Fact]
     public void SequenceTable_IsThePartsSequence_OnThePlateAndOnASheet()
     {
         var tech = Plate();

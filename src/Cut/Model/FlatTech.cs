@@ -89,7 +89,8 @@ namespace Flux
         #region Auto-tooling
         /// <summary>Tools the drawing: a contour cut for each polyline without steps (for every polyline when
         /// dropTooling), marking which closed polylines are outer contours; wire joints on the outer contours and
-        /// scrap cuts in the holes larger than the scrap grid; the markings of the marking rules.</summary>
+        /// scrap cuts in the holes larger than the scrap grid; the markings of the marking rules. A hole too narrow to
+        /// pierce inside at the page's StitchCutDist from the part (half its smaller width below it) is stitch cut.</summary>
         public void DoTooling(bool dropTooling)
         {
             if (dropTooling)
@@ -97,11 +98,14 @@ namespace Flux
             else
                 Steps.RemoveAll(a => a.Entity != null && !Dwg.Entities.Contains(a.Entity));  // entities deleted since
             var outer = Dwg.OuterPlinesStd.ToHashSet();
+            double stitch = new Sheaf(Config).GetF(SH.StitchCutDist);
             foreach (var ep in ((IStepCollection)this).ToolableEntities)
             {   ep.Pline.IsOuter = outer.Contains(ep.Pline);
                 if (HasSteps(ep))
                     continue;
-                var cut = new PlineCut(ep, Config);
+                var b = ep.Pline.Bound;
+                TraceCut cut = ep.Pline.IsClosed && !ep.Pline.IsOuter && Math.Min(b.Width, b.Height) / 2 < stitch
+                             ? new StitchCut(ep, Config) : new PlineCut(ep, Config);
                 Steps.Add(cut);
                 if (cut.Contour.IsOuter)
                     AddWirejoints(cut);

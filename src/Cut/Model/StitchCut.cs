@@ -4,7 +4,8 @@ namespace Flux
     /// plate where a long continuous cut would overheat).</summary>
     public class StitchCut : TraceCut
     {
-        public StitchCut(E2Pline entity, CutConfig config) : base(entity, config) { }
+        /// <summary>The stitches start at a node (the contour's first), so none is split by the start</summary>
+        public StitchCut(E2Pline entity, CutConfig config) : base(entity, config) => FixedApproachLie = 0;
 
         public override Pline Contour => EntityPline.Pline;
 

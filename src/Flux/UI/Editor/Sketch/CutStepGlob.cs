@@ -65,6 +65,7 @@ namespace Flux
     {
         public static Glob Make(CutStepInstance csi) => csi.Step switch
         {
+            StitchCut st => new StitchCutGlob(st, csi.Tech, csi.TechPcmt),
             TraceCut tc => new TraceCutGlob(tc, csi.Tech, csi.TechPcmt),
             PointCut pc => new PointCutGlob(pc, csi.Tech, csi.TechPcmt),
             ScrapCut sc => new ScrapCutGlob(sc, csi.Tech, csi.TechPcmt),
