@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+
 namespace Flux.Tests;
 
 public class CutTests
@@ -50,6 +52,264 @@ public class CutTests
         var tech = new FlatTech(dwg, new CutConfig(mc, "Steel", 2, MakeBook(mc).Pages[0]));
         tech.DoTooling(true);
         return tech;
+    }
+
+    // the issue's plate: 200 x 100, Steel 2 mm, machine 1 with its laser book, two holes of 20 and a 40 x 20 slot
+    static FlatTech Plate()
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 200, 100));
+        dwg.Add(Pline.MakeCircle(new Point2(30, 50), 10));
+        dwg.Add(Pline.MakeCircle(new Point2(170, 50), 10));
+        dwg.Add(new Pline().Add(new Point2(90, 40)).Add(new Point2(110, 40), new Point2(110, 50), true)
+                           .Add(new Point2(110, 60)).Add(new Point2(90, 60), new Point2(90, 50), true).Close());
+        var part = new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
+        part.Info.Name = "Order 7, B-12";
+        part.DoSwitchToCutting(EDoFlags.Silent, (CutMachine)Machine.Get("1"), null);       // as PartEditor.ShowCutting
+        return part.CutTech;
+    }
+
+    static object Panel(string name, params object[] args) => CoreJobTests.New(name, args);
+
+    [Fact]
+    public void SettingsEdits_ReachThePaths_TheTimeAndTheNC()
+    {
+        var tech = Plate();
+        var outline = tech.AllSteps.OfType<PlineCut>().Single(a => !a.IsInner);
+        double time = tech.TotalTime;
+        Assert.Contains("G00 X100 Y-3", CutNC.Write(tech.Sequence, "P"));
+        // the part's cutting settings (SheafEdit, EPreset.CutTech): AppLength 3 -> 6, then the dialog's onDone
+        new FluxSettings(tech.Config).Cut.Laser.AppLength = 6;
+        tech.Modified = true;
+        Assert.Equal(6, outline.LeadIn.Perimeter, 6);
+        Assert.Contains("G00 X100 Y-6", CutNC.Write(tech.Sequence, "P"));
+        Assert.True(tech.TotalTime > time);
+        // the contour panel's joint width box: 0.3 -> 2 on the outline's 4 joints
+        double len = outline.CutLength;
+        BA.SetField(Panel("TraceCutGlob", outline, tech, null), "WirejointWidth", 2f);
+        Assert.Equal(len - 4 * 1.7, outline.CutLength, 6);
+        // the scrap panel's grid box: a finer grid, more lines
+        var slot = tech.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle);
+        var scrap = ((IStepCollection)tech).Scrap(slot.EntityPline, true);
+        int lines = scrap.Paths.Count;
+        BA.SetField(scrap.Settings, "ScrapGridSize", 10f);
+        Assert.True(scrap.Paths.Count > lines);
+    }
+
+    [Fact]
+    public void ConditionSettings_AreInheritedBetweenThePartsAndThePages()
+    {
+        var tech = Plate();
+        var small = tech.Config.LaserPage.Conditions.Single(a => a.Name == "Small holes");
+        try
+        {   Panel("LaserConditionSettings", small, tech.Config.LaserPage).SetField("AppLength", 1f);    // the condition's Settings button
+            var cuts = tech.AllSteps.OfType<PlineCut>().ToList();
+            Assert.All(cuts.Where(a => a.Contour.IsCircle), a => Assert.Equal(1, a.LeadIn.Perimeter, 6));
+            Assert.All(cuts.Where(a => !a.Contour.IsCircle), a => Assert.Equal(3, a.LeadIn.Perimeter, 6));  // the page's
+            new FluxSettings(tech.Config).Cut.Laser.AppLength = 4;                                            // the part's own win
+            Assert.All(cuts, a => Assert.Equal(4, a.LeadIn.Perimeter, 6));
+        }
+        finally { small.SHDict = null; }
+    }
+
+    [Fact]
+    public void SequenceLinesCommand_DrawsTheTraversesInTheCutView()
+    {
+        var tech = Plate();
+        int Traverses()
+        {   Lux.UIScene = null;
+            Lux.UIScene = new Scene(new CutTechVM(tech), tech.Bound);
+            int n = Lux.Frame.Prims.Count(a => a.Layer == ELayer.Approach && a.Linetype == ELType.Dashed);
+            Lux.UIScene = null;
+            return n;
+        }
+        Assert.Equal(0, Traverses());
+        tech.DisplaySettings.ShowSequenceLines = true;                              // the "Sequence lines" command (CutAgent)
+        Assert.Equal(4, Traverses());                                              // from the home point to each pierce
+    }
+
+    [Fact]
+    public void SliceLineDrawnOnASheet_StopsShortOfTheParts()
+    {
+        var tech = Plate();
+        var lay = new Layout(tech.Config) { SheetSize = new Size2(1000, 500) };
+        lay.Children.Add(new FlatArranger.Placement(tech, new Point2(100, 100), 0, false));
+        new SkeletonSettings(lay.Config).SliceJointGapPart = 2;
+        var first = lay.AddSliceLine(new Point2(200, 0), Math.PI / 2, -1);          // CutTechGlob's sheet cut, across the plate
+        var cuts = lay.Steps.OfType<SliceCut>().ToList();
+        Assert.Equal(2, cuts.Count);
+        Assert.Same(first, cuts[0]);
+        Assert.True(cuts[0].A.EQ(new Point2(200, 0)) && cuts[0].B.EQ(new Point2(200, 98)));
+        Assert.True(cuts[1].A.EQ(new Point2(200, 202)) && cuts[1].B.EQ(new Point2(200, 500)));
+        Assert.True(first.Owner.IsFinalCut);                                         // the slice line's panel (Up from a segment)
+        Assert.Same(first.Owner, cuts[1].Owner);
+    }
+
+    [Fact]
+    public void RulesOfTheSettings_StopAfterOutlines_TravelLowAfterSmallHoles_MarkThePartsName()
+    {
+        var tech = Plate();
+        var cut = new FluxSettings(tech.Config).Cut;                                // the tables of SheafEdit (EPreset.CutTech)
+        cut.Sequence.FinishRules = [
+            new() { ContFlags = FinishRule.EContourFlags.Inner, Size = new Size2(25, 25), Action = EAfterCut.LowZTravel },
+            new() { ContFlags = FinishRule.EContourFlags.Outer, Size = new Size2(9999, 9999), Action = EAfterCut.MachineStop }];
+        cut.MarkingRules = [new TextMarkRule { TextExp = "^.*?, (.*)$0", VAlignment = EVerticalAlignment.Bottom }];
+        tech.Modified = true;
+        var atoms = tech.Sequence.Atoms;
+        Assert.Equal(atoms.Select(a => ((TraceCut)a.Step).Contour.IsCircle), atoms.Select(a => a.LowZTravelAfter));   // the holes, not the slot
+        Assert.True(atoms[^1].MachineStop);
+        Assert.Single(CutNC.Write(tech.Sequence, "P").Split('\n'), a => a.Trim() == "M00");
+        // auto-tooling marks "B-12" near the bottom of the plate, before the cuts
+        tech.DoTooling(false);
+        var mark = Assert.Single(tech.AllSteps.OfType<LaserText>());
+        Assert.Equal("B-12", mark.Text);
+        var b = mark.Bound;
+        Assert.True(b.YMin > 4.9 && b.YMax < 20 && b.XMin > 0 && b.XMax < 200);
+        Assert.Same(mark, tech.Sequence[0].Step);
+        tech.DoTooling(false);
+        Assert.Single(tech.AllSteps.OfType<LaserText>());
+    }
+
+    [Fact]
+    public void NCProgram_RapidsThroughWaypoints_LiftsToTheTraverseHeight()
+    {
+        var tech = Plate();
+        List<string> Nc() => CutNC.Write(tech.Sequence, "P").Split('\n').Select(a => Regex.Replace(a.Trim(), @"^N\d+ ", "")).ToList();
+        var table = new IStepCollection.CutSeqManager(tech);
+        double time = tech.TotalTime;
+        table[0].Waypoints = [new Point2f(60, 80)];                                 // the table's waypoint widget
+        var nc = Nc();
+        int via = nc.IndexOf("G00 X60 Y80");
+        Assert.Equal("G00 X100 Y43", nc[via + 1]);                                   // then to the slot's pierce
+        Assert.True(tech.TotalTime > time);
+        // machine 1 lifts the head 5 mm for each traverse; not after an atom travelling low, higher where an atom asks
+        Assert.Equal(4, nc.Count(a => a == "G00 Z5"));
+        table[1].LowZTravelAfter = true;
+        table[2].SafeTraverseHeight = 20;
+        nc = Nc();
+        Assert.Equal(["G00 Z5", "G00 Z5", "G00 Z20"], nc.Where(a => a.StartsWith("G00 Z")));
+    }
+
+    [Fact]
+    public void NCProgram_AppliesTheBeamOffset_Pierce_LeadOut_AndCornerOverrides()
+    {
+        var tech = Plate();
+        var cuts = tech.AllSteps.OfType<PlineCut>().ToList();
+        var outline = cuts.Single(a => !a.IsInner);
+        var slot = cuts.Single(a => a.IsInner && !a.Contour.IsCircle);
+        List<string> Nc() => CutNC.Write(tech.Sequence, "P").Split('\n').Select(a => Regex.Replace(a.Trim(), @"^N\d+ ", "")).ToList();
+        var nc = Nc();
+        Assert.Equal(8, nc.Count(a => a.StartsWith("G42 G01")));                      // every piece offset to the scrap side
+        Assert.Equal(8, nc.Count(a => a == "G40"));
+        // the contour panel: the slot's beam offset to the left, pulse piercing; the outline's lead-out of 2 mm
+        var panel = Panel("TraceCutGlob", slot, tech, null);
+        panel.SetField("BeamOffset", PlineCut.EBeamOffset.Left);
+        panel.SetField("PierceType", Array.IndexOf(tech.Config.Machine.Cut.Pierces, EPierce.Pulse));
+        outline.Settings.EscapeOn = true;
+        outline.Settings.EscLength = 2;
+        // a dwell of 0.5 s set on the outline's corner at (200, 100) (CornerInstanceGlob)
+        var ci = new CornerInstance(outline, 2, tech, null);
+        outline.AddCornerData(new CornerTreatmentOverride(ci.CD, outline.Settings) { Treatment = ECornerTreatment.DutyCycle });
+        Panel("CornerInstanceGlob", ci).SetField("CornerDwell", 0.5f);
+        nc = Nc();
+        int slotCut = nc.IndexOf("G41 G01 X100 Y40 F4000");
+        Assert.Equal("M03 ( PIERCE Pulse )", nc[slotCut - 1]);
+        Assert.Equal("G04 P0.5", nc[nc.IndexOf("G01 X200 Y100") + 1]);
+        int last = nc.IndexOf("G40 G01 X100 Y-2");                                  // out of the part, ending the offset
+        Assert.Equal(["G42 G01 X100 Y0 F4000", "G40 G01 X100 Y-2", "M05", "M30"], nc.Skip(last - 1).Take(4));
+        panel.SetField("BeamOffset", PlineCut.EBeamOffset.None);
+        Assert.Equal("G01 X100 Y40 F4000", Nc()[slotCut]);
+    }
+
+    [Fact]
+    public void StitchCutDist_StitchesTheHolesTooNarrowToPierceIn_PickedWithTheirPanel()
+    {
+        var tech = Plate();
+        var page = tech.Config.LaserPage;
+        var saved = page.SHDict;
+        try
+        {   page.SHDict = saved == null ? null : new(saved);
+            Panel("LaserDBPageSettings", page).SetField("StitchCutDist", 10.5f);          // the laser page's setting
+            tech.DoTooling(true);
+            var stitches = tech.AllSteps.OfType<StitchCut>().ToList();
+            Assert.Equal(3, stitches.Count);                                            // the holes and the slot (10 from their middle)
+            var slot = stitches.Single(a => !a.Contour.IsCircle);
+            Assert.Equal(4, slot.ContourCount);
+            Assert.Equal(1 + 1 + 4 + 5, Regex.Matches(CutNC.Write(tech.Sequence, "P"), "M03").Count);   // a pierce a stitch
+            var make = typeof(Part).Assembly.GetType("Flux.CutStepInstanceGlob").GetMethod("Make");
+            Assert.Equal("StitchCutGlob", make.Invoke(null, [new CutStepInstance(slot, tech, null)]).GetType().Name);
+            Panel("LaserDBPageSettings", page).SetField("StitchCutDist", 9.5f);
+            tech.DoTooling(true);
+            Assert.Empty(tech.AllSteps.OfType<StitchCut>());
+        }
+        finally { page.SHDict = saved; }
+    }
+
+    [Fact]
+    public void SequenceTable_IsThePartsSequence_OnThePlateAndOnASheet()
+    {
+        var tech = Plate();
+        var table = new IStepCollection.CutSeqManager(tech);                        // as CutNavigator opens the table
+        Assert.Equal(4, table.Count);
+        // moving the first hole after the slot in the table reorders the part's sequence and its NC
+        var hole = table[0];
+        hole.IsSelected = true;
+        table.MoveSelectionTo(2, false);
+        Assert.True(table.Modified);
+        Assert.Same(hole, tech.Sequence[1]);
+        var nc = CutNC.Write(tech.Sequence, "P");
+        Assert.True(nc.IndexOf("X100 Y43") < nc.IndexOf("X37 Y50"));                 // the slot's pierce before the hole's
+        // on a sheet: the placed plate's 4 atoms after the sheet's own slice cut
+        var lay = new Layout(tech.Config) { SheetSize = new Size2(1000, 500) };
+        lay.Children.Add(new FlatArranger.Placement(tech, new Point2(100, 100), 0, false));
+        lay.AddSliceLine(new Point2(600, 0), Math.PI / 2, -1);
+        Assert.Equal(5, new IStepCollection.CutSeqManager(lay).Count);
+    }
+
+    [Fact]
+    public void DeletedScrap_IsGoneFromTheStepsAndTheNC()
+    {
+        var tech = Plate();
+        var slot = tech.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle);
+        var scrap = ((IStepCollection)tech).Scrap(slot.EntityPline, true);          // the contour panel's Scrap button
+        Assert.Equal(5, tech.Sequence.Count);
+        CoreJobTests.Call(Panel("ScrapCutGlob", scrap, tech, null), "Delete");
+        Assert.Null(slot.Scrap);
+        Assert.DoesNotContain(scrap, tech.AllSteps);
+        Assert.Equal(4, tech.Sequence.Count);
+        Assert.DoesNotContain("ScrapCut", CutNC.Write(tech.Sequence, "P"));
+    }
+
+    [Fact]
+    public void SmallJoins_PickedStep_SequenceEvent_RetainedSequence_OpenLine()
+    {
+        var tech = Plate();
+        // a picked step (its instance selected) shows its corners to pick
+        var slot = tech.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle);
+        var vm = new CutTechVM(tech);
+        Assert.Null(vm.PickCorner(new Point2(110, 40)));
+        new CutStepInstance(slot, tech, null).IsSelected = true;
+        Assert.True(slot.IsSelected);
+        Assert.Equal(1, vm.PickCorner(new Point2(110, 40)).Node);
+        // the navigator hears of sequence changes
+        var heard = new List<EProp>();
+        tech.PWatch((_, p) => heard.Add(p));
+        tech.SequenceDirty();
+        Assert.Contains(EProp.Sequence, heard);
+        // an open line is cut with the standard condition, not that of small holes
+        tech.Dwg.Add(Pline.MakeLine(new Point2(10, 10), new Point2(60, 10)));
+        tech.DoTooling(false);
+        Assert.Equal("Standard", tech.AllSteps.OfType<PlineCut>().Single(a => !a.Contour.IsClosed).CC.Name);
+        // on a sheet the part's own order holds unless it does not retain it: then the nearest hole to the head first
+        var hole = tech.Sequence.Atoms.Single(a => a.Start.X > 150);
+        hole.IsSelected = true;
+        tech.Sequence.MoveSelectionTo(0, false);
+        var lay = new Layout(tech.Config) { SheetSize = new Size2(1000, 500) };
+        lay.Children.Add(new FlatArranger.Placement(tech, new Point2(0, 0), 0, false));
+        Assert.Same(hole.Step, lay.Sequence[0].Step);
+        tech.RetainNativeSeq = false;
+        lay.SequenceDirty();
+        Assert.NotSame(hole.Step, lay.Sequence[0].Step);
     }
 
     [Fact]
@@ -143,11 +403,11 @@ public class CutTests
         var tech = new FlatTech(dwg, new CutConfig(mc, "Steel", 2, MakeBook(mc).Pages[0]));
         tech.DoTooling(true);
         var nc = CutNC.Write(tech.Sequence, "P1").Split('\n').Select(a => a.Trim()).ToList();
-        // pierce 3 mm below the bottom edge's middle, lead up to it, then CCW round
+        // pierce 3 mm below the bottom edge's middle, lead up to it with the beam offset to the scrap side, then CCW round
         Assert.Contains("N1 G00 X10 Y-3", nc);
-        Assert.Contains("N2 G01 X10 Y0 F1200", nc);                                  // the condition for small contours
+        Assert.Contains("N2 G42 G01 X10 Y0 F1200", nc);                              // the condition for small contours
         Assert.Contains("N3 G01 X20 Y0", nc);
-        Assert.Equal(["M03", "M05", "M30"], nc.Where(a => a.StartsWith('M')).ToList());
+        Assert.Equal(["M03 ( PIERCE POINT )", "M05", "M30"], nc.Where(a => a.StartsWith('M')).ToList());
         Assert.Equal(7, nc.Count(a => a.StartsWith('N')));                          // rapid, lead, 5 pieces of the outline
     }
     [Fact]

@@ -7,7 +7,20 @@ namespace Flux
         /// order from where the head is; the scrap cuts of a hole just before it. Times are in seconds.</summary>
         public partial class CutSeqManager : IEnumerable<CutAtom>
         {
-            public CutSeqManager(IStepCollection tech) => Tech = tech;
+            /// <summary>The sequence of the technology (computed when not ready), as the sequence table edits it: its
+            /// atoms and its original traverse time</summary>
+            public CutSeqManager(IStepCollection tech) : this(tech, tech.Sequence) { }
+
+            /// <summary>A new sequence of the technology, empty (Compute fills it) or sharing the atoms of from</summary>
+            internal CutSeqManager(IStepCollection tech, CutSeqManager from)
+            {
+                Tech = tech;
+                if (from == null)
+                    return;
+                Atoms = from.Atoms;
+                Home = from.Home;
+                TraverseTimeOriginal = from.TraverseTimeOriginal;
+            }
 
             public IStepCollection Tech { get; }
             public List<CutAtom> Atoms { get; } = [];
@@ -27,6 +40,18 @@ namespace Flux
                 Atoms.Clear();
                 Atoms.AddRange(Tech.AllSteps.Select(a => new CutAtom(a)));
                 Order(null);
+                ApplyFinishRules();
+            }
+
+            /// <summary>Stops the machine, or travels low, after each contour that a finish rule of the settings asks it for</summary>
+            public void ApplyFinishRules()
+            {
+                var rules = Tech.Config?.SettingsLaserSeq.FinishRules ?? [];
+                foreach (var a in Atoms.Where(a => a.Step is TraceCut))
+                    switch (FinishRule.ActionFor(rules, ((TraceCut)a.Step).Contour))
+                    {   case EAfterCut.MachineStop: a.MachineStop = true; break;
+                        case EAfterCut.LowZTravel: a.LowZTravelAfter = true; break;
+                    }
             }
 
             /// <summary>Orders the steps by levels as Compute does, each level along the path the user drew (by where
@@ -136,7 +161,7 @@ namespace Flux
                 {   var a = Atoms[i];
                     a.Index = i;
                     a.TraverseFrom = at;
-                    a.TraverseVia = i > 0 ? Atoms[i - 1].Waypoints : null;
+                    a.Previous = i > 0 ? Atoms[i - 1] : null;
                     a.IsFinal = i == Atoms.Count - 1;
                     at = a.End;
                 }

@@ -26,7 +26,8 @@ namespace Flux
         public Drawing2 Dwg { get; }
         public CutConfig Config { get; }
         public List<CutStep> Steps { get; } = [];
-        public IEnumerable<CutStep> AllSteps => Steps;
+        /// <summary>The steps cut: a scrap cut only while its hole keeps it (its panel's Delete drops it there)</summary>
+        public IEnumerable<CutStep> AllSteps => Steps.Where(a => a is not ScrapCut sc || sc.Owner.Scrap == sc);
 
         /// <summary>The extent of the drawing and of the steps (leads stick out of the part)</summary>
         public Bound2 Bound
@@ -42,8 +43,16 @@ namespace Flux
         /// <summary>The view state of the cutting agent kept with the technology</summary>
         public object AgentState { get; set; }
         public CutDisplaySettings DisplaySettings { get; } = new();
-        /// <summary>Set when the technology changed since it was saved</summary>
-        public bool Modified { get; set; }
+        /// <summary>On a sheet, the part's steps are cut in the part's own sequence (else the sheet orders them afresh)</summary>
+        public bool RetainNativeSeq { get; set; } = true;
+        /// <summary>Set when the technology changed since it was saved; setting it (after a settings edit) makes the
+        /// paths and the sequence again</summary>
+        public bool Modified
+        {
+            get => mModified;
+            set { if (mModified = value) OnConfigChanged(this, EProp.Config); }
+        }
+        bool mModified;
 
         #region Steps
         public void Add(CutStep step)
@@ -80,7 +89,8 @@ namespace Flux
         #region Auto-tooling
         /// <summary>Tools the drawing: a contour cut for each polyline without steps (for every polyline when
         /// dropTooling), marking which closed polylines are outer contours; wire joints on the outer contours and
-        /// scrap cuts in the holes larger than the scrap grid.</summary>
+        /// scrap cuts in the holes larger than the scrap grid; the markings of the marking rules. A hole too narrow to
+        /// pierce inside at the page's StitchCutDist from the part (half its smaller width below it) is stitch cut.</summary>
         public void DoTooling(bool dropTooling)
         {
             if (dropTooling)
@@ -88,17 +98,23 @@ namespace Flux
             else
                 Steps.RemoveAll(a => a.Entity != null && !Dwg.Entities.Contains(a.Entity));  // entities deleted since
             var outer = Dwg.OuterPlinesStd.ToHashSet();
+            double stitch = new Sheaf(Config).GetF(SH.StitchCutDist);
             foreach (var ep in ((IStepCollection)this).ToolableEntities)
             {   ep.Pline.IsOuter = outer.Contains(ep.Pline);
                 if (HasSteps(ep))
                     continue;
-                var cut = new PlineCut(ep, Config);
+                var b = ep.Pline.Bound;
+                TraceCut cut = ep.Pline.IsClosed && !ep.Pline.IsOuter && Math.Min(b.Width, b.Height) / 2 < stitch
+                             ? new StitchCut(ep, Config) : new PlineCut(ep, Config);
                 Steps.Add(cut);
                 if (cut.Contour.IsOuter)
                     AddWirejoints(cut);
                 else if (cut.Contour.IsClosed)
                     ((IStepCollection)this).Scrap(ep, false);
             }
+            foreach (var rule in Config.Settings.MarkingRules)
+                if (Dwg.Owner != null && rule.Match(Dwg.Owner.DisplayName) is { Length: > 0 } text && !Steps.Any(a => a is LaserText lt && lt.Text == text))
+                    Steps.Add(rule.MakeMarking(text, Dwg.Bound, Config));
             SequenceDirty();
             Modified = true;
         }
@@ -113,16 +129,21 @@ namespace Flux
         #endregion
 
         #region Sequence
-        /// <summary>The cut sequence, computed when asked after a change</summary>
+        /// <summary>The cut sequence, computed when asked after a change (or when the steps cut are no longer those
+        /// sequenced)</summary>
         public IStepCollection.CutSeqManager Sequence
         {
             get
-            {   if (!IsSequenceReady)
+            {   if (!IsSequenceReady || mSeq.Count != AllSteps.Count())
                     ComputeSequenceNow();
+                else if (mSeqGen != Sheaf.Generation)
+                    mSeq.Reroute();                                                 // the paths were made again
+                mSeqGen = Sheaf.Generation;
                 return mSeq;
             }
         }
         IStepCollection.CutSeqManager mSeq;
+        int mSeqGen;
 
         public bool IsSequenceReady => mSeq != null;
 
@@ -130,7 +151,7 @@ namespace Flux
         public void SequenceDirty()
         {
             mSeq = null;
-            PFire(EProp.Seq);
+            PFire(EProp.Sequence);
         }
 
         /// <summary>The paths changed: the traverses are computed again (here with the sequence)</summary>
@@ -140,7 +161,7 @@ namespace Flux
 
         public void ComputeSequenceNow()
         {
-            var seq = new IStepCollection.CutSeqManager(this);
+            var seq = new IStepCollection.CutSeqManager(this, null);
             seq.Compute();
             mSeq = seq;
         }
@@ -163,7 +184,7 @@ namespace Flux
         }
         #endregion
 
-        // INotifyPropChanged (Seq when the steps or the sequence changed)
+        // INotifyPropChanged (Sequence when the steps or the sequence changed)
         public void PWatch(PropChangedHandler handler, [System.Runtime.CompilerServices.CallerFilePath] string file = "",
                            [System.Runtime.CompilerServices.CallerLineNumber] int line = 0) => BA.PWatch(ref mPCHandler, handler, file, line);
         public void PUnwatch(PropChangedHandler handler) => BA.PUnwatch(ref mPCHandler, handler);

@@ -14,6 +14,8 @@ namespace Flux
         IEnumerable<CutStep> AllSteps { get; }
         /// <summary>The cut sequence (computed when first asked after a change)</summary>
         CutSeqManager Sequence { get; }
+        /// <summary>How the cutting view shows the technology</summary>
+        CutDisplaySettings DisplaySettings { get; }
 
         void Add(CutStep step);
         void Remove(CutStep step);
@@ -105,7 +107,7 @@ namespace Flux
         void RecomputeSeqWithPath(Pline path)
         {
             Sequence.ComputeAlong(path);
-            PFire(EProp.Seq);
+            PFire(EProp.Sequence);
         }
 
         /// <summary>Puts n wire joints on the contour of cut at equal distances, the first half a distance from the start</summary>
