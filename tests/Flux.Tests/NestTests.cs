@@ -32,6 +32,65 @@ public class NestTests
         return job;
     }
 
+    /// <summary>The issue's job: 100x50 x4, 80x80 x3, an L x3 and a 900x50 on a 500x300 sheet, margin 10, gap 4</summary>
+    NestJob IssueJob(int sheets = 10)
+    {
+        var job = Job(500, 300, 10, sheets);
+        Add(job, Rect("A", 100, 50), 4, 4);
+        Add(job, Rect("B", 80, 80), 3, 3);
+        Add(job, MakePart("L", 0, 0, 120, 0, 120, 30, 30, 30, 30, 100, 0, 100), 3, 3);
+        Add(job, Rect("Huge", 900, 50), 1, 1);
+        return job;
+    }
+
+    static readonly System.Reflection.Assembly Flux = typeof(Part).Assembly;
+    const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+    static object New(string name, params object[] args) => Activator.CreateInstance(Flux.GetType("Flux." + name, true), Any, null, args, null);
+    static object Call(object o, string name, params object[] args)
+        => o.GetType().GetMethods(Any).Concat(o.GetType().BaseType.GetMethods(Any)).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
+    static List<GElement> Panel(Glob glob)
+    {
+        var set = new List<GElement>();
+        glob.GetUI(glob.TempSet = set);
+        return set;
+    }
+
+    [Fact]
+    public void PlacementPanel_FollowsMovesOfItsPlacements()
+    {
+        var job = IssueJob();
+        job.DoNesting(false, null);
+        var lay = job.Patterns[0].Layout;
+        var glob = (Glob)New("PlacementsGlob", (object)lay.Children.Take(2).ToArray());
+        Call(glob, "DoAttach", false);
+        var bound = glob.GetType().GetProperty("SelectionBound", Any);
+        double x = ((Bound2)bound.GetValue(glob)).XMin;                 // the panel keeps the selection's extent
+        lay.MoveContent(new Vector2(50, 0));
+        Assert.Equal(x + 50, ((Bound2)bound.GetValue(glob)).XMin, 6);
+        lay.Children[0].RotateAbout(Point2.Zero, Math.PI);
+        Assert.Equal(new Bound2(lay.Children.Take(2).SelectMany(a => a.PartOutlines)).XMin, ((Bound2)bound.GetValue(glob)).XMin, 6);
+        Call(glob, "DoDetach", false);
+    }
+
+    [Fact]
+    public void NestedCountsFollowDeleteInsertCopiesAndRemovedPatterns()
+    {
+        var job = IssueJob();
+        job.DoNesting(false, null);
+        var a = job.Parts[0];
+        var pat = job.Patterns.First(p => p.Elements.Any(e => e.Part == a));
+        int n = pat.Elements.Count(e => e.Part == a), nested = a.Quantity.Nested;
+        pat.Elements.First(e => e.Part == a).Pcmt.Remove();                   // the placement panel's Delete
+        Assert.Equal(nested - pat.Qty, a.Quantity.Nested);
+        Assert.True(new PartInserter(pat.Layout, job).Insert(a));             // the job editor's insert
+        Assert.Equal(nested, a.Quantity.Nested);
+        pat.Qty += 1;                                                         // JobBar.UpdateCopies
+        Assert.Equal(nested + n, a.Quantity.Nested);
+        job.Patterns.Remove(pat);                                             // JobBar.OnRemovePattern
+        Assert.Equal(job.Patterns.Sum(p => p.Qty * p.Elements.Count(e => e.Part == a)), a.Quantity.Nested);
+        Assert.True(a.Quantity.Nested < nested);
+    }
+
     [Fact]
     public void NestingKeepsMarginAndGapAndMeetsQuantities()
     {

@@ -4,7 +4,7 @@ namespace Flux
     {
         /// <summary>A cutting technology placed at a point and angle (its drawing's origin moved to Pt after turning by
         /// Angle about it), mirrored about the drawing's Y axis first when Mirrored.</summary>
-        public class Placement
+        public class Placement : INotifyPropChanged
         {
             public Placement(IStepCollection tech, Point2 pt, double angle, bool mirrored = false)
             {
@@ -26,9 +26,12 @@ namespace Flux
             /// <summary>The technology as it was placed (the part's, or the group's)</summary>
             public IStepCollection OriginalTech { get; }
             public FlatArranger Owner { get; internal set; }
-            public Point2 Pt { get; set; }
-            public double Angle { get; set; }
-            public bool Mirrored { get; set; }
+            public Point2 Pt { get => mPt; set { mPt = value; PFire(EProp.Edited); } }
+            public double Angle { get => mAngle; set { mAngle = value; PFire(EProp.Edited); } }
+            public bool Mirrored { get => mMirrored; set { mMirrored = value; PFire(EProp.Edited); } }
+            Point2 mPt;
+            double mAngle;
+            bool mMirrored;
             /// <summary>The grain of the part's drawing (None when it has none)</summary>
             public EGrain Grain { get; set; }
             public bool IsColliding { get; set; }
@@ -110,6 +113,12 @@ namespace Flux
                 p.Grain = Grain;
                 return p;
             }
+
+            public void PWatch(PropChangedHandler handler, [System.Runtime.CompilerServices.CallerFilePath] string file = "", [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+                => BA.PWatch(ref mPCHandler, handler, file, line);
+            public void PUnwatch(PropChangedHandler handler) => BA.PUnwatch(ref mPCHandler, handler);
+            public void PFire(EProp prop) => mPCHandler.Fire(this, prop);
+            PropChangedHandler mPCHandler;
 
             public override string ToString() => $"{PartName} at {Pt} {Angle.R2D().ToS(1)}°{(Mirrored ? " mirrored" : "")}";
         }

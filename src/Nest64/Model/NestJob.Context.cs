@@ -116,8 +116,7 @@ namespace Flux
                 {   mJob.Patterns.Add(p);
                     added?.Invoke(p);
                 }
-                foreach (var p in mJob.Parts)
-                    p.Quantity.Nested = mJob.Patterns.Sum(a => a.Qty * a.Layout.Children.Count(c => c.PartID == p.UID));
+                mJob.CountNested();
                 mJob.Modified = true;
             }
 

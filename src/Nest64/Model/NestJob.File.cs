@@ -96,8 +96,7 @@ namespace Flux
             }
             if (job == null) return null;
             job.UpdatePartIndex();
-            foreach (var p in job.Parts)
-                p.Quantity.Nested = job.Patterns.Sum(a => a.Qty * a.Layout.Children.Count(c => c.PartID == p.UID));
+            job.CountNested();
             job.Modified = false;
             return job;
         }

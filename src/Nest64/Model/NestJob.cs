@@ -8,7 +8,18 @@ namespace Flux
     {
         public enum EProgress { Preparing, Nesting, Grouping, Done }
 
-        public NestJob(CutConfig config) => Config = config;
+        public NestJob(CutConfig config)
+        {
+            Config = config;
+            Patterns.Changed += (_, e) => CountNested(e.Action == AListAction.Remove ? Patterns[e.Index] : null);
+        }
+
+        /// <summary>Counts each part's placements on the patterns (times their sheets), leaving out gone</summary>
+        public void CountNested(NestPattern gone = null)
+        {
+            foreach (var p in Parts)
+                p.Quantity.Nested = Patterns.Where(a => a != gone).Sum(a => a.Qty * a.Layout.Children.Count(c => c.PartID == p.UID));
+        }
 
         public CutConfig Config { get; }
         public string Name { get; set; }

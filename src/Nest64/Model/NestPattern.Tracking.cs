@@ -9,8 +9,7 @@ namespace Flux
             UnTrackLayout();
             Layout.Children.Changed += OnLayoutChanged;
             if (recount)
-                foreach (var p in Job.Parts)
-                    p.Quantity.Nested = Job.Patterns.Sum(a => a.Qty * a.Layout.Children.Count(c => c.PartID == p.UID));
+                Job.CountNested();
         }
 
         /// <summary>Stops following the layout (while placements are changed in bulk)</summary>

@@ -13,6 +13,7 @@ namespace Flux
             UID = ++sLastUID;
             Layout = lay ?? sheet.MakeLayout(job.Config);
             Layout.Pattern = this;
+            TrackLayout(false);
         }
         static int sLastUID;
 
@@ -20,8 +21,9 @@ namespace Flux
         public NestSheet Sheet { get; }
         public int UID { get; }
         public Layout Layout { get; private set; }
-        /// <summary>Number of sheets cut with the layout</summary>
-        public int Qty { get; set; } = 1;
+        /// <summary>Number of sheets cut with the layout (the job's nested counts follow)</summary>
+        public int Qty { get => mQty; set { mQty = value; if (Job.Patterns.Contains(this)) Job.CountNested(); } }
+        int mQty = 1;
         public int Group { get; set; }
 
         public IEnumerable<Element> Elements => Layout.Children.Select(a => new Element(Job.GetPart(a.PartID), a)).Where(a => a.Part != null);

@@ -31,7 +31,7 @@ namespace Flux
             if (s == null)
                 return false;
             mLay.Children.Add(new FlatArranger.Placement(np.Part.CutTech, s.Insert.Pts[0], s.Insert.Angle, false) { Grain = np.Grain });
-            np.Quantity.Nested += mLay.Pattern?.Qty ?? 1;
+            if (mLay.Pattern == null) np.Quantity.Nested++;                    // a job's pattern counts its placements itself
             mLay.Modified = true;
             return true;
         }
