@@ -92,6 +92,36 @@ public class NestTests
     }
 
     [Fact]
+    public void APartsOwnGapIsNoCollision()
+    {
+        var job = IssueJob();
+        job.Parts[0].PartGap = 1;                                             // the CSV's gap column
+        job.DoNesting(false, null);
+        var lay = job.Patterns[0].Layout;
+        var a = lay.Children.Where(c => c.PartID == job.Parts[0].UID).ToList();
+        Assert.Equal(1, a[1].GetNestBound().YMin - a[0].GetNestBound().YMax, 6);    // nested 1 apart
+        Assert.Equal(ECutStatus.None, lay.GetWarnings() & ECutStatus.Collisions);
+        a[1].Pt += new Vector2(0, -0.5);                                      // closer than its own gap
+
+        Assert.NotEqual(ECutStatus.None, lay.GetWarnings() & ECutStatus.Collisions);
+    }
+
+    [Fact]
+    public void StepperStepsByThePartAndGap_WhereverItIs()
+    {
+        var job = IssueJob();
+        job.DoNesting(false, null);
+        foreach (var pc in new[] { job.Patterns[0].Layout.Children.First(c => c.PartID == job.Parts[0].UID),
+                                   new FlatArranger.Placement(job.Parts[0].Part.CutTech, new Point2(500, 500), 0) })
+        {   // as PlacementStepper.InIt
+            var sel = new NestOutline([pc.Tech.NestOutline.Xformed(pc.Xfm)]);
+            Outline.GetStepValues(sel.ComputeNFP(sel), out double x0, out double y0, out double x1, out double y1);
+            Assert.Equal((104, 54), (Math.Round(x0, 3), Math.Round(y0, 3)));
+            Assert.Equal((104, 54), (Math.Round(x1, 3), Math.Round(y1, 3)));
+        }
+    }
+
+    [Fact]
     public void NestingKeepsMarginAndGapAndMeetsQuantities()
     {
         var job = Job(500, 300, 10);

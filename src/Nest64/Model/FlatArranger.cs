@@ -38,7 +38,7 @@ namespace Flux
         /// <summary>Marks each placement that overlaps another (outlines grown by half the part gap each)</summary>
         public void RecomputeCollisions()
         {
-            var outs = Children.Select(a => a.Tech.NestOutline.HalfBridgeOutline.Xform(a.Xfm)).ToList();
+            var outs = Children.Select(a => a.HalfGapOutline.Xform(a.Xfm)).ToList();
             var bounds = outs.Select(a => a.ExactBound).ToList();
             foreach (var c in Children)
                 c.IsColliding = false;

@@ -158,8 +158,8 @@ namespace Flux
                 used[sheet] = used.GetValueOrDefault(sheet) + qty;
                 lay.Copies = qty;
                 lay.Name = $"{Name} {patterns.Count + 1}";
-                lay.RecomputeCollisions();
                 patterns.Add(new NestPattern(this, sheet, lay) { Qty = qty });
+                lay.RecomputeCollisions();
                 stopped = step();
             }
         }

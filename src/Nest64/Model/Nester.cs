@@ -15,7 +15,7 @@ namespace Flux
             mRegion = new Bound2(lay.SheetNestRegion);
             mRegionPaths = lay.IsRectangleSheet ? null : PlineBoolean.ToPaths(lay.SheetNestRegion);
             foreach (var c in lay.Children)
-                AddObstacle(c.Tech.NestOutline.HalfBridgeOutline.Xform(c.Xfm));
+                AddObstacle(c.HalfGapOutline.Xform(c.Xfm));
         }
 
         /// <summary>The four right angles</summary>

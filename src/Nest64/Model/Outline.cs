@@ -32,7 +32,7 @@ namespace Flux
                 foreach (var b in moving.Paths)
                 {   var neg = new PathD(b.Select(p => new PointD(-p.x, -p.y)));
                     res.AddRange(Clipper.MinkowskiSum(neg, a, true));
-                    res.Add(a);
+                    res.Add(Clipper.TranslatePath(a, neg[0].x, neg[0].y));
                 }
             return PlineBoolean.FromPaths(Clipper.Union(res, new PathsD(), FillRule.NonZero, 6)).ToList();
         }
