@@ -33,13 +33,18 @@ public class NestTests
     }
 
     /// <summary>The issue's job: 100x50 x4, 80x80 x3, an L x3 and a 900x50 on a 500x300 sheet, margin 10, gap 4</summary>
-    NestJob IssueJob(int sheets = 10)
+    NestJob IssueJob(string dir = null)
     {
-        var job = Job(500, 300, 10, sheets);
-        Add(job, Rect("A", 100, 50), 4, 4);
-        Add(job, Rect("B", 80, 80), 3, 3);
-        Add(job, MakePart("L", 0, 0, 120, 0, 120, 30, 30, 30, 30, 100, 0, 100), 3, 3);
-        Add(job, Rect("Huge", 900, 50), 1, 1);
+        var job = Job(500, 300, 10);
+        foreach (var (part, n) in new[] { (Rect("A", 100, 50), 4), (Rect("B", 80, 80), 3), (MakePart("L", 0, 0, 120, 0, 120, 30, 30, 30, 30, 100, 0, 100), 3), (Rect("Huge", 900, 50), 1) })
+            if (dir == null)
+                Add(job, part, n, n);
+            else
+            {   var file = Path.Combine(dir, part.Info.Name + ".fx");              // parts from files, as the job editor adds them
+                Assert.True(part.SaveFX(file));
+                var np = job.CheckAndAddPart(file, false).part;
+                (np.Quantity.Min, np.Quantity.Max) = (n, n);
+            }
         return job;
     }
 
@@ -119,6 +124,64 @@ public class NestTests
             Assert.Equal((104, 54), (Math.Round(x0, 3), Math.Round(y0, 3)));
             Assert.Equal((104, 54), (Math.Round(x1, 3), Math.Round(y1, 3)));
         }
+    }
+
+    [Fact]
+    public void LayoutFileAndUndoKeepGapPageGroupsAndFileName()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory("lyt").FullName, "l.fxlyt");
+        var job = IssueJob(Path.GetDirectoryName(file));
+        job.DoNesting(false, null);
+        var lay = job.Patterns[0].Layout;
+        var mc = Machine.Get("1") as CutMachine;
+        try
+        {   lay.Config.Machine = mc;
+            var page = LaserDBBook.Get(mc.Id).Pages.First(p => p != lay.Config.LaserPage);
+            lay.Config.LaserPage = page;
+            lay.Config.SettingsNest.PartGap = 2;
+            var b = lay.Children.Where(c => c.PartID == job.Parts[1].UID).ToList();
+            b[1].Pt += new Vector2(0, 2 - (b[1].GetNestBound().YMin - b[0].GetNestBound().YMax));   // 2 apart
+            Call(New("PlacementsGlob", (object)lay.Children.Take(2).ToArray()), "Group");          // the panel's Group
+            int parts = lay.PartCount;
+            Assert.True(lay.SaveFX(file));
+            var back = Layout.Load(file);
+            Assert.Equal(2, back.Config.SettingsNest.PartGap);
+            Assert.Same(page, back.Config.LaserPage);
+            Assert.Equal(parts, back.PartCount);
+            Assert.Equal(ECutStatus.None, back.GetWarnings() & ECutStatus.Collisions);
+            var undone = new LayoutUndoSnapshot(null, lay, null, "x").Lay;                          // LayEditor.Capture, then Apply
+            Assert.Equal(file, undone.Filename);
+            Assert.Equal(parts, undone.PartCount);
+        }
+        finally { Directory.Delete(Path.GetDirectoryName(file), true); }
+    }
+
+    [Fact]
+    public void JobFileKeepsNestSettingsPageAndPartsFromOneFile()
+    {
+        var dir = Directory.CreateTempSubdirectory("job").FullName;
+        try
+        {   var a = Path.Combine(dir, "a.fx");
+            Assert.True(Rect("a", 100, 50).SaveFX(a));
+            var job = new NestJob(new CutConfig(Machine.Get("1") as CutMachine, "Steel", 2)) { Name = "T", Bridge = 4, Filename = Path.Combine(dir, "j.fxjob") };
+            job.Sheets.Add(new NestSheet { Size = new Size2(500, 300), Margin = new Margin2(10, 10, 10, 10), Qty = 10 });
+            var (first, _) = job.CheckAndAddPart(a, false);
+            var (second, dup) = job.CheckAndAddPart(a, false);                 // the same file again, another order
+            Assert.True(dup);
+            (first.Quantity.Min, first.Quantity.Max, second.Quantity.Min, second.Quantity.Max) = (4, 4, 2, 2);
+            job.Config.SettingsNest.SpreadOutLastLayout = true;
+            job.Config.SettingsNest.LongPartsAcrossSlats = true;
+            var page = LaserDBBook.Get("1").Pages.First(p => p != job.Config.LaserPage);
+            job.Config.LaserPage = page;
+            job.DoNesting(false, null);
+            Assert.True(job.SaveFX(ESaveFX.None));
+            var back = NestJob.LoadFX(job.Filename);
+            Assert.True(back.Config.SettingsNest.SpreadOutLastLayout);
+            Assert.True(back.Config.SettingsNest.LongPartsAcrossSlats);
+            Assert.Same(page, back.Config.LaserPage);
+            Assert.Equal([4, 2], back.Parts.Select(p => p.Quantity.Nested));
+        }
+        finally { Directory.Delete(dir, true); }
     }
 
     [Fact]

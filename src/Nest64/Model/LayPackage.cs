@@ -20,6 +20,7 @@ namespace Flux
         internal void Write(TextWriter w)
         {
             w.WriteLine(Header);
+            w.WriteLine($"File {Lay.Filename}");
             foreach (var p in Parts)
             {   w.WriteLine($"Part {p.Info.FileName}");
                 PartFile.Write(p, w);
@@ -33,6 +34,7 @@ namespace Flux
         internal static LayPackage Read(TextReader r)
         {
             var parts = new Dictionary<string, Part>(StringComparer.OrdinalIgnoreCase);
+            var file = r.ReadLine()?[5..];
             string line;
             while ((line = r.ReadLine()) != null && line.StartsWith("Part "))
             {   var text = new StringWriter();
@@ -45,6 +47,7 @@ namespace Flux
             }
             // line is the layout's header
             var lay = line == null ? null : Layout.Read(new StringReader(line + "\n" + r.ReadToEnd()), parts);
+            if (lay != null) lay.Filename = file is { Length: > 0 } ? file : null;
             return lay == null ? null : new LayPackage(lay, [.. parts.Values]);
         }
     }

@@ -188,13 +188,43 @@ namespace Flux
             w.WriteLine("FXLYT 1");
             w.WriteLine($"Name {Name}");
             w.WriteLine($"Config {Config.Machine?.Id}|{Config.MaterialName}|{F(Config.Thickness)}");
+            WriteSettings(w, Config);
             w.WriteLine($"Sheet {F(SheetSize.X)} {F(SheetSize.Y)} {F(SheetMargin.Left)} {F(SheetMargin.Bottom)} {F(SheetMargin.Right)} {F(SheetMargin.Top)} {SheetGrain} {Copies}");
             foreach (var c in SheetContours)
                 w.WriteLine($"Contour {string.Join(" ", c.Nodes.Select(p => $"{F(p.X)},{F(p.Y)}"))}");
             foreach (var p in MeasurePts)
                 w.WriteLine($"Measure {F(p.Pt.X)} {F(p.Pt.Y)}");
-            foreach (var c in Children.Where(a => a.IsPartPlacement))
-                w.WriteLine($"Place {F(c.Pt.X)} {F(c.Pt.Y)} {F(c.Angle)} {(c.Mirrored ? 1 : 0)} {c.Grain} {c.OriginalTech.Dwg.Owner?.Info.FileName}");
+            void Put(FlatArranger fa)
+            {   foreach (var c in fa.Children)
+                    if (c.IsPartPlacement)
+                        w.WriteLine($"Place {F(c.Pt.X)} {F(c.Pt.Y)} {F(c.Angle)} {(c.Mirrored ? 1 : 0)} {c.Grain} {c.PartID} {c.OriginalTech.Dwg.Owner?.Info.FileName}");
+                    else
+                    {   w.WriteLine($"Group {F(c.Pt.X)} {F(c.Pt.Y)} {F(c.Angle)} {(c.Mirrored ? 1 : 0)}");
+                        Put((FlatArranger)c.Tech);
+                        w.WriteLine("EndGroup");
+                    }
+            }
+            Put(this);
+        }
+
+        /// <summary>Writes the configuration's own settings (gap, nesting options...) and its laser page</summary>
+        internal static void WriteSettings(TextWriter w, CutConfig config)
+        {
+            var s = new StringWriter();
+            config.Settings.Save(s, true);
+            foreach (var line in s.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                w.WriteLine($"Setting {line}");
+            if (config.LaserPage != null)
+                w.WriteLine($"Page {config.LaserPage.Id}");
+        }
+
+        /// <summary>Reads a line written by WriteSettings into the configuration</summary>
+        internal static void ReadSetting(CutConfig config, string key, string rest)
+        {
+            if (key == "Setting")
+                Sheaf.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(rest)), config.SHDict ??= []);
+            else if (key == "Page" && config.Machine != null)
+                config.LaserPage = LaserDBBook.Get(config.Machine.Id).Pages.FirstOrDefault(a => a.Id == int.Parse(rest, CultureInfo.InvariantCulture)) ?? config.LaserPage;
         }
 
         /// <summary>Reads a layout saved by SaveFX; its parts are loaded from their files (tooled when they have no
@@ -213,6 +243,7 @@ namespace Flux
                 return null;
             Layout lay = null;
             string name = null;
+            var into = new Stack<FlatArranger>();
             for (string line; (line = r.ReadLine()) != null && line != "EndLayout";)
             {   int sp = line.IndexOf(' ');
                 string key = sp < 0 ? line : line[..sp], rest = sp < 0 ? "" : line[(sp + 1)..];
@@ -222,7 +253,9 @@ namespace Flux
                     case "Config":
                         var c = rest.Split('|');
                         lay = new Layout(new CutConfig(c[0].Length > 0 ? Machine.Get(c[0], silent: true) as CutMachine : null, c[1], D(c[2]))) { Name = name };
+                        into.Push(lay);
                         break;
+                    case "Setting" or "Page": ReadSetting(lay.Config, key, rest); break;
                     case "Sheet":
                         lay.mSheetSize = new Size2(D(v[0]), D(v[1]));
                         lay.mSheetMargin = new Margin2(D(v[2]), D(v[3]), D(v[4]), D(v[5]));
@@ -234,16 +267,22 @@ namespace Flux
                         break;
                     case "Measure": lay.AddMeasurePt(new SheetMeasurePt(new Point2(D(v[0]), D(v[1])))); break;
                     case "Place":
-                        var path = string.Join(' ', v.Skip(5));
-                        if (!parts.TryGetValue(path, out var part))
+                        var path = string.Join(' ', v.Skip(6));
+                        if (!parts.TryGetValue("#" + v[5], out var part) && !parts.TryGetValue(path, out part))     // a job's part by its id
                             parts[path] = part = NestPart.LoadPart(path, lay.Config);
                         if (part?.CutTech == null && part?.Dwg != null)
                         {   part.CutTech = new FlatTech(part.Dwg, lay.Config);
                             part.CutTech.DoTooling(true);
                         }
                         if (part?.CutTech != null)
-                            lay.Children.Add(new Placement(part.CutTech, new Point2(D(v[0]), D(v[1])), D(v[2]), v[3] == "1") { Grain = Enum.Parse<EGrain>(v[4]) });
+                            into.Peek().Children.Add(new Placement(part.CutTech, new Point2(D(v[0]), D(v[1])), D(v[2]), v[3] == "1") { Grain = Enum.Parse<EGrain>(v[4]) });
                         break;
+                    case "Group":
+                        var g = new FlatArranger(lay.Config);
+                        into.Peek().Children.Add(new Placement(g, new Point2(D(v[0]), D(v[1])), D(v[2]), v[3] == "1"));
+                        into.Push(g);
+                        break;
+                    case "EndGroup": into.Pop(); break;
                 }
             }
             lay?.ProcessAdapters();

@@ -22,6 +22,7 @@ namespace Flux
         {
             w.WriteLine("FXJOB 1");
             w.WriteLine($"Job {Config.Machine?.Id}|{Config.MaterialName}|{F(Config.Thickness)}|{F(Bridge)}|{StartCorner}|{NestInHoles}|{LessNestPatterns}|{Name}");
+            Layout.WriteSettings(w, Config);
             foreach (var s in Sheets)
             {   w.WriteLine($"Sheet {F(s.Size.X)} {F(s.Size.Y)} {F(s.Margin.Left)} {F(s.Margin.Bottom)} {F(s.Margin.Right)} {F(s.Margin.Top)} {s.Grain} {s.Qty} {s.Priority}");
                 foreach (var c in s.SheetContours)
@@ -66,6 +67,7 @@ namespace Flux
                         job = new NestJob(new CutConfig(j[0].Length > 0 ? Machine.Get(j[0], silent: true) as CutMachine : null, j[1], D(j[2])))
                         { Bridge = (float)D(j[3]), StartCorner = Enum.Parse<ECorner>(j[4]), NestInHoles = bool.Parse(j[5]), LessNestPatterns = bool.Parse(j[6]), Name = j[7] };
                         break;
+                    case "Setting" or "Page": Layout.ReadSetting(job.Config, key, rest); break;
                     case "Sheet":
                         job.Sheets.Add(new NestSheet { Size = new Size2(D(v[0]), D(v[1])), Margin = new Margin2(D(v[2]), D(v[3]), D(v[4]), D(v[5])),
                                                        Grain = Enum.Parse<EGrain>(v[6]), Qty = int.Parse(v[7]), Priority = int.Parse(v[8]) });
@@ -75,7 +77,7 @@ namespace Flux
                         break;
                     case "Part":
                         var f = rest.Split('|', 12);
-                        var part = parts[f[11]] = NestPart.LoadPart(f[11], job.Config);
+                        var part = parts["#" + f[0]] = NestPart.LoadPart(f[11], job.Config);
                         var np = new NestPart(job, part, f[11]) { Priority = int.Parse(f[3]), Rotate = Enum.Parse<NestPart.ERotationConstraints>(f[4]),
                             Grain = Enum.Parse<EGrain>(f[5]), Group = int.Parse(f[6]), Commonline = bool.Parse(f[7]), PartGap = (float)D(f[8]),
                             OrderName = f[9].Length > 0 ? f[9] : null, CSVPath = f[10].Length > 0 ? f[10] : null };
