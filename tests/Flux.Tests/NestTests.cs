@@ -32,6 +32,158 @@ public class NestTests
         return job;
     }
 
+    /// <summary>The issue's job: 100x50 x4, 80x80 x3, an L x3 and a 900x50 on a 500x300 sheet, margin 10, gap 4</summary>
+    NestJob IssueJob(string dir = null)
+    {
+        var job = Job(500, 300, 10);
+        foreach (var (part, n) in new[] { (Rect("A", 100, 50), 4), (Rect("B", 80, 80), 3), (MakePart("L", 0, 0, 120, 0, 120, 30, 30, 30, 30, 100, 0, 100), 3), (Rect("Huge", 900, 50), 1) })
+            if (dir == null)
+                Add(job, part, n, n);
+            else
+            {   var file = Path.Combine(dir, part.Info.Name + ".fx");              // parts from files, as the job editor adds them
+                Assert.True(part.SaveFX(file));
+                var np = job.CheckAndAddPart(file, false).part;
+                (np.Quantity.Min, np.Quantity.Max) = (n, n);
+            }
+        return job;
+    }
+
+    static readonly System.Reflection.Assembly Flux = typeof(Part).Assembly;
+    const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+    static object New(string name, params object[] args) => Activator.CreateInstance(Flux.GetType("Flux." + name, true), Any, null, args, null);
+    static object Call(object o, string name, params object[] args)
+        => o.GetType().GetMethods(Any).Concat(o.GetType().BaseType.GetMethods(Any)).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
+    static List<GElement> Panel(Glob glob)
+    {
+        var set = new List<GElement>();
+        glob.GetUI(glob.TempSet = set);
+        return set;
+    }
+
+    [Fact]
+    public void PlacementPanel_FollowsMovesOfItsPlacements()
+    {
+        var job = IssueJob();
+        job.DoNesting(false, null);
+        var lay = job.Patterns[0].Layout;
+        var glob = (Glob)New("PlacementsGlob", (object)lay.Children.Take(2).ToArray());
+        Call(glob, "DoAttach", false);
+        var bound = glob.GetType().GetProperty("SelectionBound", Any);
+        double x = ((Bound2)bound.GetValue(glob)).XMin;                 // the panel keeps the selection's extent
+        lay.MoveContent(new Vector2(50, 0));
+        Assert.Equal(x + 50, ((Bound2)bound.GetValue(glob)).XMin, 6);
+        lay.Children[0].RotateAbout(Point2.Zero, Math.PI);
+        Assert.Equal(new Bound2(lay.Children.Take(2).SelectMany(a => a.PartOutlines)).XMin, ((Bound2)bound.GetValue(glob)).XMin, 6);
+        Call(glob, "DoDetach", false);
+    }
+
+    [Fact]
+    public void NestedCountsFollowDeleteInsertCopiesAndRemovedPatterns()
+    {
+        var job = IssueJob();
+        job.DoNesting(false, null);
+        var a = job.Parts[0];
+        var pat = job.Patterns.First(p => p.Elements.Any(e => e.Part == a));
+        int n = pat.Elements.Count(e => e.Part == a), nested = a.Quantity.Nested;
+        pat.Elements.First(e => e.Part == a).Pcmt.Remove();                   // the placement panel's Delete
+        Assert.Equal(nested - pat.Qty, a.Quantity.Nested);
+        Assert.True(new PartInserter(pat.Layout, job).Insert(a));             // the job editor's insert
+        Assert.Equal(nested, a.Quantity.Nested);
+        pat.Qty += 1;                                                         // JobBar.UpdateCopies
+        Assert.Equal(nested + n, a.Quantity.Nested);
+        job.Patterns.Remove(pat);                                             // JobBar.OnRemovePattern
+        Assert.Equal(job.Patterns.Sum(p => p.Qty * p.Elements.Count(e => e.Part == a)), a.Quantity.Nested);
+        Assert.True(a.Quantity.Nested < nested);
+    }
+
+    [Fact]
+    public void APartsOwnGapIsNoCollision()
+    {
+        var job = IssueJob();
+        job.Parts[0].PartGap = 1;                                             // the CSV's gap column
+        job.DoNesting(false, null);
+        var lay = job.Patterns[0].Layout;
+        var a = lay.Children.Where(c => c.PartID == job.Parts[0].UID).ToList();
+        Assert.Equal(1, a[1].GetNestBound().YMin - a[0].GetNestBound().YMax, 6);    // nested 1 apart
+        Assert.Equal(ECutStatus.None, lay.GetWarnings() & ECutStatus.Collisions);
+        a[1].Pt += new Vector2(0, -0.5);                                      // closer than its own gap
+
+        Assert.NotEqual(ECutStatus.None, lay.GetWarnings() & ECutStatus.Collisions);
+    }
+
+    [Fact]
+    public void StepperStepsByThePartAndGap_WhereverItIs()
+    {
+        var job = IssueJob();
+        job.DoNesting(false, null);
+        foreach (var pc in new[] { job.Patterns[0].Layout.Children.First(c => c.PartID == job.Parts[0].UID),
+                                   new FlatArranger.Placement(job.Parts[0].Part.CutTech, new Point2(500, 500), 0) })
+        {   // as PlacementStepper.InIt
+            var sel = new NestOutline([pc.Tech.NestOutline.Xformed(pc.Xfm)]);
+            Outline.GetStepValues(sel.ComputeNFP(sel), out double x0, out double y0, out double x1, out double y1);
+            Assert.Equal((104, 54), (Math.Round(x0, 3), Math.Round(y0, 3)));
+            Assert.Equal((104, 54), (Math.Round(x1, 3), Math.Round(y1, 3)));
+        }
+    }
+
+    [Fact]
+    public void LayoutFileAndUndoKeepGapPageGroupsAndFileName()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory("lyt").FullName, "l.fxlyt");
+        var job = IssueJob(Path.GetDirectoryName(file));
+        job.DoNesting(false, null);
+        var lay = job.Patterns[0].Layout;
+        var mc = Machine.Get("1") as CutMachine;
+        try
+        {   lay.Config.Machine = mc;
+            var page = LaserDBBook.Get(mc.Id).Pages.First(p => p != lay.Config.LaserPage);
+            lay.Config.LaserPage = page;
+            lay.Config.SettingsNest.PartGap = 2;
+            var b = lay.Children.Where(c => c.PartID == job.Parts[1].UID).ToList();
+            b[1].Pt += new Vector2(0, 2 - (b[1].GetNestBound().YMin - b[0].GetNestBound().YMax));   // 2 apart
+            Call(New("PlacementsGlob", (object)lay.Children.Take(2).ToArray()), "Group");          // the panel's Group
+            int parts = lay.PartCount;
+            Assert.True(lay.SaveFX(file));
+            var back = Layout.Load(file);
+            Assert.Equal(2, back.Config.SettingsNest.PartGap);
+            Assert.Same(page, back.Config.LaserPage);
+            Assert.Equal(parts, back.PartCount);
+            Assert.Equal(ECutStatus.None, back.GetWarnings() & ECutStatus.Collisions);
+            var undone = new LayoutUndoSnapshot(null, lay, null, "x").Lay;                          // LayEditor.Capture, then Apply
+            Assert.Equal(file, undone.Filename);
+            Assert.Equal(parts, undone.PartCount);
+        }
+        finally { Directory.Delete(Path.GetDirectoryName(file), true); }
+    }
+
+    [Fact]
+    public void JobFileKeepsNestSettingsPageAndPartsFromOneFile()
+    {
+        var dir = Directory.CreateTempSubdirectory("job").FullName;
+        try
+        {   var a = Path.Combine(dir, "a.fx");
+            Assert.True(Rect("a", 100, 50).SaveFX(a));
+            var job = new NestJob(new CutConfig(Machine.Get("1") as CutMachine, "Steel", 2)) { Name = "T", Bridge = 4, Filename = Path.Combine(dir, "j.fxjob") };
+            job.Sheets.Add(new NestSheet { Size = new Size2(500, 300), Margin = new Margin2(10, 10, 10, 10), Qty = 10 });
+            var (first, _) = job.CheckAndAddPart(a, false);
+            var (second, dup) = job.CheckAndAddPart(a, false);                 // the same file again, another order
+            Assert.True(dup);
+            (first.Quantity.Min, first.Quantity.Max, second.Quantity.Min, second.Quantity.Max) = (4, 4, 2, 2);
+            job.Config.SettingsNest.SpreadOutLastLayout = true;
+            job.Config.SettingsNest.LongPartsAcrossSlats = true;
+            var page = LaserDBBook.Get("1").Pages.First(p => p != job.Config.LaserPage);
+            job.Config.LaserPage = page;
+            job.DoNesting(false, null);
+            Assert.True(job.SaveFX(ESaveFX.None));
+            var back = NestJob.LoadFX(job.Filename);
+            Assert.True(back.Config.SettingsNest.SpreadOutLastLayout);
+            Assert.True(back.Config.SettingsNest.LongPartsAcrossSlats);
+            Assert.Same(page, back.Config.LaserPage);
+            Assert.Equal([4, 2], back.Parts.Select(p => p.Quantity.Nested));
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
     [Fact]
     public void NestingKeepsMarginAndGapAndMeetsQuantities()
     {
