@@ -1,3 +1,5 @@
+using System.Reflection;
+
 namespace Flux.Tests;
 
 public class BendTests
@@ -9,7 +11,8 @@ public class BendTests
                                           Inventory = BToolLibrary.Parse(Tools.Split('\n')) };
 
     // a flat of 200 along the bends, bend lines (90°, r 2, t 2, k 0.4) at the given distances across
-    static Part MakePart(double width, params (double Y, double Angle, bool Hem)[] bends)
+    static Part MakePart(double width, params (double Y, double Angle, bool Hem)[] bends) => MakePart(Brake(), width, bends);
+    static Part MakePart(BendMachine brake, double width, params (double Y, double Angle, bool Hem)[] bends)
     {
         var dwg = new Drawing2();
         dwg.Add(Pline.MakeRectangle(0, 0, 200, width));
@@ -20,13 +23,18 @@ public class BendTests
             dwg.Entities.Add(l);
         }
         var part = new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
-        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, brake));
         return part;
     }
 
     // U-channel 30 / 100 / 30 outside: setback 4, allowance pi/2 * 2.8, deduction 3.602
     const double Ded = 3.6018, Edge = 30 - 4 + 2.1991, Flat = 160 - 2 * Ded;
-    static BendTech UChannel() => MakePart(Flat, (Edge, Math.PI / 2, false), (Flat - Edge, Math.PI / 2, false)).BendTech;
+    static BendTech UChannel() => UChannel(Brake());
+    static BendTech UChannel(BendMachine brake) => MakePart(brake, Flat, (Edge, Math.PI / 2, false), (Flat - Edge, Math.PI / 2, false)).BendTech;
+
+    // the program's internal panels and tables, reached by name
+    static object New(string name, params object[] args)
+        => Activator.CreateInstance(typeof(Part).Assembly.GetType("Flux." + name, true), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null);
 
     [Fact]
     public void UChannel_DeductionFlatLengthToolsAndOrder()
@@ -248,5 +256,22 @@ public class BendTests
         }
         Assert.Single(got, EProp.Shape);
         Assert.Contains(EProp.Validate, got);
+    }
+
+    [Fact]
+    public void ShippedBrakes_CapabilitiesReadFromTheirSettings()
+    {
+        MCIndex.Reload();
+        static List<string> Groups(BendTech tech) => [.. ((FXRotTableData)New("BSheet", tech)).Groups.Select(a => a.ToString())];
+        var plain = UChannel((BendMachine)Machine.Get("2"));
+        Assert.False(plain.Robotic);
+        Assert.DoesNotContain("ACB", Groups(plain));
+        var bm = (BendMachine)Machine.Get("3");
+        var tech = UChannel(bm);
+        Assert.True(tech.Robotic && tech.Cell != null && tech.CanEditClamps);
+        Assert.Equal([BendAidDef.EKind.Bend, BendAidDef.EKind.Bend, BendAidDef.EKind.Follow], bm.BendAids.Select(a => a.Kind));
+        Assert.Contains("ACB", Groups(tech));                               // the per-bend sheet's angle-control and guard rows
+        Assert.Contains("Safety", Groups(tech));
+        Assert.Equal(BendMachine.EBGSystem.Combi, bm.BGSystem);
     }
 }

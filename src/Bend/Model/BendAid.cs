@@ -92,8 +92,14 @@ namespace Flux
 
 	public partial class BendMachine
 	{
-		/// <summary>The bending aids on the rail in front of the die (none: the brake has none)</summary>
-		public BendAidDef[] BendAids { get; set; } = [];
+		/// <summary>The bending aids on the rail in front of the die (none: the brake has none): until set, one of each
+		/// kind the settings list</summary>
+		public BendAidDef[] BendAids
+		{
+			get => mBendAids ??= [.. Settings.BendAids.Select(a => new BendAidDef { Kind = a })];
+			set => mBendAids = value;
+		}
+		BendAidDef[] mBendAids;
 		public int		BACount		=> BendAids.Length;
 		public bool		HasBendAids	=> BendAids.Length > 0;
 	}

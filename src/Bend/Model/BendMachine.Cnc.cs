@@ -37,14 +37,14 @@ namespace Flux
 		public bool		IsTasc6000		=> NCName.ContainsIC("Tasc");
 
 		/// <summary>A light guard protects the operator (its mode and box set per bend); it is a DSP system</summary>
-		public bool		HasBendGuard		{ get; set; }
+		public bool		HasBendGuard		{ get => Settings.HasBendGuard; set => Settings.HasBendGuard = value; }
 		public bool		HasDSPSafetySystem	{ get; set; }
 		/// <summary>The kind of the guard's I axis (0: none)</summary>
 		public int		IAxisType			{ get; set; }
 
 		/// <summary>Angle control by classic (cabled) or wireless sensors in the tools</summary>
-		public bool		HasACBClassic		{ get; set; }
-		public bool		HasACBWireless		{ get; set; }
+		public bool		HasACBClassic		{ get => Settings.HasACBClassic; set => Settings.HasACBClassic = value; }
+		public bool		HasACBWireless		{ get => Settings.HasACBWireless; set => Settings.HasACBWireless = value; }
 		public bool		HasAnyACB			=> HasACBLaser || HasACBClassic || HasACBWireless;
 
 		/// <summary>The backgauge retracts diagonally (in X, Y and Z at once); its fingers retract by one value; its Z axes

@@ -16,7 +16,7 @@ namespace Flux
 		/// apart), LockedCombi (always together), Modular (independent modules with multi-stage retraction), Zero6 (six
 		/// axes: each finger's X, Y and Z on its own), Tasc6000 (the Tasc 6000's, a second depth axis Y5)</summary>
 		public enum EBGSystem { Independent, Combi, LockedCombi, Modular, Zero6, Tasc6000 }
-		public EBGSystem BGSystem	{ get; set; } = EBGSystem.Combi;
+		public EBGSystem BGSystem	{ get => Settings.BGSystem; set => Settings.BGSystem = value; }
 
 		/// <summary>Both fingers retract alike (one pull back for both)</summary>
 		public bool		BGYTogether	=> BGSystem is EBGSystem.Combi or EBGSystem.LockedCombi;
@@ -47,7 +47,7 @@ namespace Flux
 					BGXMax, 300), ["Front", "Step"])).ToArray();
 
 		/// <summary>The clamps on the beam a setup places (0: the tools are clamped along the whole beam)</summary>
-		public int		ClampCount	{ get; set; }
+		public int		ClampCount	{ get => Settings.ClampCount; set => Settings.ClampCount = value; }
 
 		/// <summary>The angle lasers (ACB)</summary>
 		public ACBLaserDef ACBLaser => mACBLaser ??= new ACBLaserDef();

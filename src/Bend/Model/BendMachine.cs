@@ -33,11 +33,11 @@ namespace Flux
 		public bool	IsNCAllowed		=> !Permit.Trial && !Permit.Viewer;
 		public bool	IsTrumpf		=> Name?.Contains("Trumpf", StringComparison.OrdinalIgnoreCase) == true;
 		/// <summary>A robot cell serves the brake</summary>
-		public bool	HasRobot		{ get; set; }
+		public bool	HasRobot		{ get => Settings.HasRobot; set => Settings.HasRobot = value; }
 		/// <summary>The cell's layout may not be changed</summary>
 		public bool	IsConfigLocked	{ get; set; }
 		/// <summary>The brake measures angles with lasers (ACB)</summary>
-		public bool	HasACBLaser		{ get; set; }
+		public bool	HasACBLaser		{ get => Settings.HasACBLaser; set => Settings.HasACBLaser = value; }
 		public string NCExtension	=> Settings.NCExtension is { Length: > 0 } ext ? ext : ".bnc";
 
 		/// <summary>The tools in stock</summary>

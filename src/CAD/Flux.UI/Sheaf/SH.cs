@@ -278,5 +278,15 @@ namespace Flux
 
         // Bend cell
         CellPayloadSafety,
+
+        // Press brake: what the machine has
+        HasRobot,
+        HasACBLaser,
+        HasACBClassic,
+        HasACBWireless,
+        HasBendGuard,
+        ClampCount,
+        BendAids,
+        BGSystem,
     }
 }
