@@ -274,4 +274,22 @@ public class BendTests
         Assert.Contains("Safety", Groups(tech));
         Assert.Equal(BendMachine.EBGSystem.Combi, bm.BGSystem);
     }
+
+    [Fact]
+    public void BendLineOffTheBlank_FingersRestAndTheSimulationPlays()
+    {
+        var part = MakePart(100, (50, Math.PI / 2, false));
+        var off = new E2Bendline([new Point2(100, 150), new Point2(100, 250)], Math.PI / 2, 2, 2) { KFactor = 0.4 };
+        part.Dwg.Entities.Add(off);
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.ForceRetool, Brake()));
+        var tech = part.BendTech;
+        var op = tech.Ops.Single(a => a.Lines.Contains(off));
+        tech.SimOp = op;
+        Assert.True(op.ErrBGMissing);
+        Assert.All(op.Gauges, g => Assert.False(g.IsEngaged));
+        Assert.True(tech.SimulateTo(EBPhase.BGMotion, 0.5) && tech.SimulateTo(EBPhase.Release, 1));
+        var sheet = (FXRotTableData)New("BSheet", tech);
+        var x2 = Enum.Parse(typeof(Part).Assembly.GetType("Flux.BSheet+E", true), "X2");
+        Assert.Equal(op.Gauges[1].R + tech.BMachine.NCXCenter, (double)sheet.GetData(x2, op.SeqNo), 6);
+    }
 }

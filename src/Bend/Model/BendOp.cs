@@ -154,7 +154,7 @@ namespace Flux
 		#endregion
 
 		#region Backgauge
-		/// <summary>The finger positions of this bend (empty: no edge to gauge against)</summary>
+		/// <summary>The finger positions of this bend (at rest, against no surface: no edge to gauge against)</summary>
 		public BGPos[] Gauges { get; private set; } = [];
 
 		/// <summary>Side of the bend line the backgauge is on (+1 left of the line's direction, -1 right)</summary>
@@ -192,8 +192,7 @@ namespace Flux
 			var sides = new[] { 1, -1 }.Select(s => (Side: s, X: GaugeDepth(s, before))).Where(a => a.X < 99999).ToList();
 			var pick = sides.Where(a => a.X >= min && a.X <= max).OrderByDescending(a => a.X).Cast<(int Side, double X)?>().FirstOrDefault()
 					?? sides.OrderByDescending(a => a.X).Cast<(int Side, double X)?>().FirstOrDefault();
-			Gauges = [];
-			if (pick == null) return;
+			if (pick == null) { RestGauges(); return; }
 			GaugeSide = pick.Value.Side;
 			var (a0, a1) = XFullSpan;
 			double[] rs = (bm?.BGCount ?? 2) < 2 ? [(a0 + a1) / 2] : [a0 + (a1 - a0) / 4, a0 + 3 * (a1 - a0) / 4];
@@ -250,7 +249,7 @@ namespace Flux
 			else if (ErrDieSpan) s |= EBStatus.DieSpan;
 			var (a0, a1) = XFullSpan;
 			if (bm != null && (a0 < -bm.TableLength / 2 - 1e-6 || a1 > bm.TableLength / 2 + 1e-6)) s |= EBStatus.Table;
-			if (Gauges.Length == 0) s |= EBStatus.NoGauge;
+			if (!Gauges.Any(a => a.IsEngaged)) s |= EBStatus.NoGauge;
 			else if (bm != null && Gauges.Any(g => g.X < bm.BGXMin || g.X > bm.BGXMax)) s |= EBStatus.BGUnreachable;
 			double force = BendingForce, limit = Math.Min(bm?.MaxForce ?? double.MaxValue,
 				new[] { UsedPunch?.MaxLoad ?? 0, UsedDie?.MaxLoad ?? 0 }.Where(a => a > 0).Select(a => a * BendLength / 1000).DefaultIfEmpty(double.MaxValue).Min());
