@@ -54,12 +54,12 @@ namespace Flux
 		public int			RefBend			{ get; set; } = -1;
 
 		/// <summary>The springback (degrees) the bend is over-bent by: the computed one until set</summary>
-		public double		SpringbackD
+		public float		SpringbackD
 		{
-			get => mSpringbackD ?? Op.Springback * 180 / Math.PI;
+			get => mSpringbackD ?? (float)(Op.Springback * 180 / Math.PI);
 			set => mSpringbackD = value;
 		}
-		double? mSpringbackD;
+		float? mSpringbackD;
 
 		/// <summary>The Tasc 6000's sensor channels the bend measures with (null on other systems): until set, the angle-sensor
 		/// pieces of the setup's mounts numbered from 1 left to right, those under the bend's spans</summary>

@@ -23,8 +23,8 @@ namespace Flux
 
 		/// <summary>The most force the ram gives (kN)</summary>
 		public double MaxForce		{ get; set; } = 1000;
-		/// <summary>Opening of the ram above the die when up (mm)</summary>
-		public double OpenHeight	{ get; set; } = 200;
+		/// <summary>Opening of the ram above the table when up (mm; the tools stand in it)</summary>
+		public double OpenHeight	{ get; set; } = 500;
 		/// <summary>The backgauge's reach from the die centre (mm) and its number of fingers</summary>
 		public double BGXMin		{ get; set; } = 5;
 		public double BGXMax		{ get; set; } = 600;
@@ -38,7 +38,7 @@ namespace Flux
 		public bool	IsConfigLocked	{ get; set; }
 		/// <summary>The brake measures angles with lasers (ACB)</summary>
 		public bool	HasACBLaser		{ get => Settings.HasACBLaser; set => Settings.HasACBLaser = value; }
-		public string NCExtension	=> Settings.NCExtension is { Length: > 0 } ext ? ext : ".bnc";
+		public string NCExtension	=> Settings.NCExtension is { Length: > 0 } ext ? ext : "bnc";
 
 		/// <summary>The tools in stock</summary>
 		public BToolLibrary Inventory

@@ -36,18 +36,18 @@ namespace Flux
 
 		/// <summary>The mute point of a hem's flattening (mm over the die top): until set, over the pre-bent flange's top
 		/// (its length times the sine of the pre-bend angle, plus the thickness), 16 to 50 mm, not under the hem punch's least</summary>
-		public double HemMutePoint
+		public float HemMutePoint
 		{
 			get
 			{
-				if (mHemMutePoint is double v) return v;
+				if (mHemMutePoint is float v) return v;
 				double rise = FlangeSizes.Short * Math.Abs(Math.Sin(Lines[0].PrebendAngle)) + Thickness;
 				double min = PunchMounts.Select(a => a.Tool).Where(a => a.IsHemPunch).OfType<BPunch>().Select(a => a.MinHemMutePoint).DefaultIfEmpty(16).Max();
-				return Math.Clamp(rise, Math.Max(16, min), Math.Max(50, min));
+				return (float)Math.Clamp(rise, Math.Max(16, min), Math.Max(50, min));
 			}
 			set => mHemMutePoint = value;
 		}
-		double? mHemMutePoint;
+		float? mHemMutePoint;
 
 		/// <summary>The mute point: the height over the sheet where the ram slows from closing to pinching</summary>
 		public double MutePosition
@@ -81,28 +81,28 @@ namespace Flux
 		public Sheaf.EBGTransition BGTransition { get; set; }
 
 		/// <summary>The ram's bending speed (mm/s): until set, 10 mm/s or the brake's most for the die's V if less</summary>
-		public double BendSpeed
+		public float BendSpeed
 		{
-			get => mBendSpeed ?? Math.Min(10, Tech.BMachine?.GetMaxBendSpeed(UsedDie?.VWidth ?? 10) ?? 10);
+			get => mBendSpeed ?? (float)Math.Min(10, Tech.BMachine?.GetMaxBendSpeed(UsedDie?.VWidth ?? 10) ?? 10);
 			set => mBendSpeed = value;
 		}
-		double? mBendSpeed;
+		float? mBendSpeed;
 
 		/// <summary>The most the ram opens over the sheet: the brake's opening less the tools' heights</summary>
 		public double MaxOpenStroke => (Tech.BMachine?.OpenHeight ?? 0) - PunchHeight - DieHeight;
 
 		/// <summary>How far the ram opens over the sheet after the bend (mm): the most until set. OpenStrokeTr is the same
 		/// opening as a Trumpf controller counts it, from the mute point.</summary>
-		public double OpenStroke
+		public float OpenStroke
 		{
-			get => mOpenStroke ?? MaxOpenStroke;
+			get => mOpenStroke ?? (float)MaxOpenStroke;
 			set => mOpenStroke = value;
 		}
-		double? mOpenStroke;
-		public double OpenStrokeTr
+		float? mOpenStroke;
+		public float OpenStrokeTr
 		{
-			get => OpenStroke - MutePosition;
-			set => OpenStroke = value + MutePosition;
+			get => (float)(OpenStroke - MutePosition);
+			set => OpenStroke = (float)(value + MutePosition);
 		}
 
 		/// <summary>The opening was set by hand (the cell's planning keeps it)</summary>

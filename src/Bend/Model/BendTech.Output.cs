@@ -44,7 +44,7 @@ namespace Flux
 			var folder = FX.ExpandPath(Settings.Outputs.BendCodeDestination, BMachine?.Id, name);
 			var partDir = Owner?.Info.FileName is { Length: > 0 } f ? Path.GetDirectoryName(Path.GetFullPath(f)) : Path.GetTempPath();
 			folder = Path.IsPathRooted(folder) ? folder : Path.GetFullPath(Path.Combine(partDir, folder));
-			var file = Path.Combine(folder, FX.SanitizeFilename(Path.GetFileNameWithoutExtension(name)) + (BMachine?.NCExtension ?? ".bnc"));
+			var file = Path.Combine(folder, FX.SanitizeFilename(Path.GetFileNameWithoutExtension(name)) + "." + (BMachine?.NCExtension ?? "bnc"));
 			var output = new ProgOutput(ProgOutput.EKind.BNCCode, file) { Part = Owner, Text = MakeProgram() };
 			Outputs.Add(output);
 			try

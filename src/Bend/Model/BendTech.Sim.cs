@@ -63,7 +63,7 @@ namespace Flux
 			var op = Ops[f.Stage];
 			var step = (IBSimStep)op.ISteps[Math.Max(f.Step, 0)];
 			var phase = step.Phase;
-			double open = BMachine?.OpenHeight ?? 200, touch = Thickness;
+			double open = op.OpenStroke, touch = Thickness;
 			double bgTo = op.Gauges.FirstOrDefault().X;
 			double bgFrom = Ops.Take(f.Stage).LastOrDefault(a => a.Gauges.Length > 0)?.Gauges[0].X ?? 0;
 			double lie = f.Lie;
