@@ -27,7 +27,7 @@ namespace Flux
 									  : new Bound3(x0, -w / 2, -m.Tool.Height, x1, w / 2, 0));
 			}
 			var section = Section(op, pose.Angles);
-			var xs = mTech.OutlinePts.Select(op.ToTableX).DefaultIfEmpty(0).ToList();
+			var xs = mTech.OutlinePts.Select(a => op.MappingX + op.ToTableX(a)).DefaultIfEmpty(0).ToList();
 			Lux.Color = Color32.Blue;
 			foreach (var x in new[] { xs.Min(), xs.Max() })
 				Lux.Draw(EDraw.LineStrip, section.Select(a => new Point3(x, a.X, a.Y)));

@@ -292,4 +292,19 @@ public class BendTests
         var x2 = Enum.Parse(typeof(Part).Assembly.GetType("Flux.BSheet+E", true), "X2");
         Assert.Equal(op.Gauges[1].R + tech.BMachine.NCXCenter, (double)sheet.GetData(x2, op.SeqNo), 6);
     }
+
+    [Fact]
+    public void OpPanel_PositionTypedIsThePositionShown()
+    {
+        var tech = UChannel();                                              // span -100..100 about the part's middle
+        var op = tech.Ops[0];
+        var pos = typeof(BendOpGlob).GetProperty("OpPosition", BindingFlags.Instance | BindingFlags.NonPublic);
+        var glob = new BendOpGlob(op);
+        Assert.Equal(500 - 100, (double)pos.GetValue(glob), 6);           // NC X of the bend's left end on the 1000 table
+        pos.SetValue(glob, 450.0);
+        Assert.Equal(450, (double)pos.GetValue(glob), 6);
+        Assert.Equal(50, op.MappingX, 6);
+        Assert.Equal(50 - 50, op.Gauges[0].R, 6);                           // the fingers a quarter in from the span's ends
+        Assert.False(op.State.HasFlag(EBStatus.Table));
+    }
 }

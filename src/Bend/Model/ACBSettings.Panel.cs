@@ -27,7 +27,7 @@ namespace Flux
 		public double GetTraceLength(int n)
 		{
 			if (n < 1) return Enumerable.Range(1, Measurements).Select(GetTraceLength).Min();
-			var span = Op.XFullSpan;
+			var span = Op.XFullSpan.Translated(Op.MappingX);
 			var phase = (ELCBPhase)Math.Clamp(n, 1, 2);
 			double margin = Op.Tech.BMachine?.ACBLaser.EdgeMargin ?? 20;
 			double f = GetPosition(phase, ELCBWhich.Front), b = GetPosition(phase, ELCBWhich.Back);
@@ -55,9 +55,9 @@ namespace Flux
 		public bool IsOnlyPrepPossible => Op.Tech.BMachine?.HasACBLaser == true && Mode is EACBMode.Springback or EACBMode.Reference;
 
 		/// <summary>On a tandem brake: the left machine's laser measures (the bend reaches the left half of the table)</summary>
-		public bool IsLeftLaserUsed => IsLaserActive && Op.XFullSpan.Min < 0;
+		public bool IsLeftLaserUsed => IsLaserActive && Op.MappingX + Op.XFullSpan.Min < 0;
 		/// <summary>On a tandem brake: the right machine's laser measures (the bend reaches the right half)</summary>
-		public bool IsRightLaserUsed => IsLaserActive && Op.XFullSpan.Max > 0;
+		public bool IsRightLaserUsed => IsLaserActive && Op.MappingX + Op.XFullSpan.Max > 0;
 
 		/// <summary>The triangle a laser sweeps in measure n: from the laser (at its place along the table, at the front
 		/// or back of the laser's room, mid height) to the bend line, over the trace length around its place</summary>

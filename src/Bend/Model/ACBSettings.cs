@@ -78,7 +78,7 @@ namespace Flux
 						double x0 = x, x1 = x += p.Length;
 						if (p.Kind != BTool.EPiece.ACB) continue;
 						ch++;
-						if (Op.XSpans.Any(s => s.Min < x1 && s.Max > x0)) list.Add(ch);
+						if (Op.XSpans.Any(s => s.Min + Op.MappingX < x1 && s.Max + Op.MappingX > x0)) list.Add(ch);
 					}
 				}
 				return [.. list];
@@ -107,8 +107,8 @@ namespace Flux
 			bool left = which is ELCBWhich.Front or ELCBWhich.FrontTandem;
 			double x = left ? a0 + Math.Max(q, margin) : a1 - Math.Max(q, margin);
 			if ((a1 - a0) < 2 * margin) x = (a0 + a1) / 2;
-			if (bm != null) x = Math.Clamp(x, -bm.TableLength / 2, bm.TableLength / 2);
-			return x - Op.MappingX;
+			if (bm != null) x = Math.Clamp(x, -bm.TableLength / 2 - Op.MappingX, bm.TableLength / 2 - Op.MappingX);
+			return x;
 		}
 
 		/// <summary>The laser's place in the phase along the table (from the table's centre)</summary>

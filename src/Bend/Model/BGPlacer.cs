@@ -72,9 +72,9 @@ namespace Flux
 			double depth = Depth(side);
 			var (a0, a1) = Op.XFullSpan;
 			int n = tech.BMachine?.BGCount ?? 2;
-			double[] rs = bRover && Op.Gauges.Length == n ? [.. Op.Gauges.Select(g => g.R)]
+			double[] rs = bRover && Op.Gauges.Length == n ? [.. Op.Gauges.Select(g => g.Vec.X)]
 						: n < 2 ? [(a0 + a1) / 2] : ends ? [a0, a1] : [a0 + (a1 - a0) / 4, a0 + 3 * (a1 - a0) / 4];
-			var vecs = rs.Select((r, i) => tech.BGSurfaces[i][surf].PlaceFor(new Point3(r - Op.MappingX, depth, 0))).ToList();
+			var vecs = rs.Select((r, i) => tech.BGSurfaces[i][surf].PlaceFor(new Point3(r, depth, 0))).ToList();
 			return vecs.Select((v, i) => Fits(i, v)).All(a => a) ? vecs : null;
 		}
 
@@ -104,7 +104,7 @@ namespace Flux
 				var (a0, a1) = Op.XFullSpan;
 				double z = Op.MappingPt.Z + Op.Thickness / 2;
 				return [.. new[] { 1, -1 }.Select(Depth).Where(d => d < 99999 && (AllSharpSites || d <= (tech.BMachine?.BGXMax ?? d)))
-							.SelectMany(d => new[] { new Point3(a0, d, z), new Point3(a1, d, z) })];
+							.SelectMany(d => new[] { new Point3(Op.MappingX + a0, d, z), new Point3(Op.MappingX + a1, d, z) })];
 			}
 		}
 

@@ -73,7 +73,7 @@ namespace Flux
 			var defs = op.Tech.BMachine.BendAids;
 			var pos = op.BAPos;
 			var movable = Enumerable.Range(0, defs.Length).Where(i => defs[i].Kind == BendAidDef.EKind.Bend).ToList();
-			double min = op.XFullSpan.Min, max = op.XFullSpan.Max;
+			double min = op.MappingX + op.XFullSpan.Min, max = op.MappingX + op.XFullSpan.Max;
 			double share = (max - min) / Math.Max(movable.Count, 1);
 			for (int k = 0; k < movable.Count; k++) {
 				int i = movable[k];

@@ -70,7 +70,7 @@ namespace Flux
 				var dies = DieMounts.Select(a => a.XSpan).ToList();
 				if (punches.Count == 0 || dies.Count == 0) return BendLength;
 				return XSpans.Sum(s => punches.Sum(p => dies.Sum(d =>
-					Math.Max(0, Math.Min(s.Max, Math.Min(p.Max, d.Max)) - Math.Max(s.Min, Math.Max(p.Min, d.Min))))));
+					Math.Max(0, Math.Min(s.Max + MappingX, Math.Min(p.Max, d.Max)) - Math.Max(s.Min + MappingX, Math.Max(p.Min, d.Min))))));
 			}
 		}
 

@@ -120,7 +120,7 @@ namespace Flux
 		{
 			get
 			{
-				var span = XFullSpan;
+				var span = XFullSpan.Translated(MappingX);
 				double half = (Tech.BMachine?.TableLength ?? 3100) / 2;
 				var station = PunchMounts.Concat(DieMounts).Select(a => a.XSpan).ToList();
 				double lo = station.Count == 0 ? -half : Math.Max(-half, station.Max(a => a.Min));
@@ -138,7 +138,7 @@ namespace Flux
 			if (Math.Abs(Dir.Dot(other.Dir)) < 0.999 || Math.Sign(Angle) == Math.Sign(other.Angle)) return false;
 			var normal = new Vector2(-Dir.Y, Dir.X);
 			double gap = Math.Abs((other.Lines[0].Pts[0] - Lines[0].Pts[0]).Dot(normal));
-			var a = XFullSpan; var b = other.XFullSpan;
+			var a = XFullSpan.Translated(MappingX); var b = other.XFullSpan.Translated(other.MappingX);
 			return gap > 1e-6 && gap < 10 * Thickness && a.Overlaps(b);
 		}
 

@@ -9,8 +9,8 @@ namespace Flux
 		public bool TrySetup(BendSetup setup, int station, bool testOnly, bool addMounts)
 		{
 			if (setup == null) return false;
-			bool fits(List<BendMount> g) => XSpans.All(s => g.Any(m => m.Tool is BPunch && m.Covers(s.Min, s.Max))
-														 && g.Any(m => m.Tool is BDie && m.Covers(s.Min, s.Max)));
+			bool fits(List<BendMount> g) => XSpans.All(s => g.Any(m => m.Tool is BPunch && m.Covers(s.Min + MappingX, s.Max + MappingX))
+														 && g.Any(m => m.Tool is BDie && m.Covers(s.Min + MappingX, s.Max + MappingX)));
 			var groups = setup.StationGroups;
 			int found = station >= 0 ? (station < groups.Count && fits(groups[station]) ? station : -1) : groups.FindIndex(fits);
 			if (found < 0 && addMounts)

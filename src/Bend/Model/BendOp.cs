@@ -85,14 +85,14 @@ namespace Flux
 		/// <summary>Unit direction of the bend line in the flat</summary>
 		public Vector2 Dir { get { var l = Lines[0]; return (l.Pts[^1] - l.Pts[0]).Normalized(); } }
 
-		/// <summary>Where a flat point comes to lie along the table (the part centred on the table)</summary>
+		/// <summary>Where a flat point comes to lie along the table, from the mapping point (the part's middle)</summary>
 		public double ToTableX(Point2 p)
 		{
 			var o = Lines[0].Pts[0];
 			double d(Point2 q) => (q - o).Dot(Dir);
 			var pts = Tech.OutlinePts;
 			double mid = pts.Count == 0 ? 0 : (pts.Min(d) + pts.Max(d)) / 2;
-			return d(p) - mid + MappingX;
+			return d(p) - mid;
 		}
 
 		/// <summary>Where the middle of the part's extent along the bend comes to lie along the table (0: the table's centre)</summary>
@@ -111,7 +111,7 @@ namespace Flux
 		/// <summary>The height of the die's top over the beam</summary>
 		public double DieHeight => DieMounts.Select(a => a.Tool.Height).DefaultIfEmpty(0).Max();
 
-		/// <summary>The pieces of the bend lines along the table (left, right), left to right</summary>
+		/// <summary>The pieces of the bend lines along the table (left, right, from the mapping point), left to right</summary>
 		public List<(double Min, double Max)> XSpans
 			=> Lines.SelectMany(l => Enumerable.Range(0, l.Pts.Length / 2).Select(i => (ToTableX(l.Pts[2 * i]), ToTableX(l.Pts[2 * i + 1]))))
 					.Select(a => (Math.Min(a.Item1, a.Item2), Math.Max(a.Item1, a.Item2))).OrderBy(a => a.Item1).ToList();
@@ -133,7 +133,7 @@ namespace Flux
 		public BDie			UsedDie   => DieMounts.Select(a => a.Tool).OfType<BDie>().FirstOrDefault();
 
 		/// <summary>Do the mounts of the kind leave some span of the bend uncovered?</summary>
-		bool SpanOpen(IEnumerable<BendMount> mounts) => XSpans.Any(s => !mounts.Any(m => m.Covers(s.Min, s.Max)));
+		bool SpanOpen(IEnumerable<BendMount> mounts) => XSpans.Any(s => !mounts.Any(m => m.Covers(s.Min + MappingX, s.Max + MappingX)));
 		public bool ErrPunchSpan => SpanOpen(PunchMounts);
 		public bool ErrDieSpan	 => SpanOpen(DieMounts);
 
@@ -145,8 +145,8 @@ namespace Flux
 			if (setup != null && station < 0)
 			{
 				var groups = setup.StationGroups;
-				NStation = groups.FindIndex(g => XSpans.All(s => g.Any(m => m.Tool is BPunch && m.Covers(s.Min, s.Max))
-															  && g.Any(m => m.Tool is BDie && m.Covers(s.Min, s.Max))));
+				NStation = groups.FindIndex(g => XSpans.All(s => g.Any(m => m.Tool is BPunch && m.Covers(s.Min + MappingX, s.Max + MappingX))
+															  && g.Any(m => m.Tool is BDie && m.Covers(s.Min + MappingX, s.Max + MappingX))));
 				if (NStation < 0) NStation = 0;
 			}
 			Dirty(EBDirty.Op);
@@ -196,7 +196,7 @@ namespace Flux
 			GaugeSide = pick.Value.Side;
 			var (a0, a1) = XFullSpan;
 			double[] rs = (bm?.BGCount ?? 2) < 2 ? [(a0 + a1) / 2] : [a0 + (a1 - a0) / 4, a0 + 3 * (a1 - a0) / 4];
-			Gauges = rs.Select((r, i) => new BGPos(this, i, new Vector3(r - MappingX, pick.Value.X, 0))).ToArray();
+			Gauges = rs.Select((r, i) => new BGPos(this, i, new Vector3(r, pick.Value.X, 0))).ToArray();
 		}
 
 		/// <summary>Puts the fingers at rest: fully back, at their places, against no surface</summary>
@@ -206,7 +206,7 @@ namespace Flux
 			double back = bm?.BGXMax ?? 0;
 			var (a0, a1) = XFullSpan;
 			int n = Math.Max(bm?.BGCount ?? 2, 1);
-			Gauges = Enumerable.Range(0, n).Select(i => new BGPos(this, i, new Vector3(a0 + (a1 - a0) * (2 * i + 1) / (2 * n) - MappingX, back, 0), -1)).ToArray();
+			Gauges = Enumerable.Range(0, n).Select(i => new BGPos(this, i, new Vector3(a0 + (a1 - a0) * (2 * i + 1) / (2 * n), back, 0), -1)).ToArray();
 			Dirty(EBDirty.None);
 		}
 
@@ -248,7 +248,7 @@ namespace Flux
 			if (!DieMounts.Any()) s |= EBStatus.NoDie;
 			else if (ErrDieSpan) s |= EBStatus.DieSpan;
 			var (a0, a1) = XFullSpan;
-			if (bm != null && (a0 < -bm.TableLength / 2 - 1e-6 || a1 > bm.TableLength / 2 + 1e-6)) s |= EBStatus.Table;
+			if (bm != null && (a0 + MappingX < -bm.TableLength / 2 - 1e-6 || a1 + MappingX > bm.TableLength / 2 + 1e-6)) s |= EBStatus.Table;
 			if (!Gauges.Any(a => a.IsEngaged)) s |= EBStatus.NoGauge;
 			else if (bm != null && Gauges.Any(g => g.X < bm.BGXMin || g.X > bm.BGXMax)) s |= EBStatus.BGUnreachable;
 			double force = BendingForce, limit = Math.Min(bm?.MaxForce ?? double.MaxValue,

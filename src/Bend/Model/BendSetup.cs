@@ -64,7 +64,7 @@ namespace Flux
 			if (mount == null) { err = 2; return null; }
 			double len = mount.Length, table = BMachine?.TableLength ?? double.MaxValue;
 			var same = Mounts.Where(a => a.Tool.Kind == kind).ToList();
-			double center = (min + max) / 2;
+			double center = op.MappingX + (min + max) / 2;
 			bool free(double c) => c - len / 2 >= -table / 2 && c + len / 2 <= table / 2
 				&& same.All(a => c + len / 2 + StationGap <= a.XSpan.Min || c - len / 2 - StationGap >= a.XSpan.Max);
 			if (!free(center))

@@ -67,7 +67,7 @@ namespace Flux
 			if (flex == null || !xfm.TryGetValue(flex, out var m)) return Matrix3.Identity;
 			var flip = flex.IsUp ? Matrix3.Identity : Matrix3.Rotation(EAxis.X, Math.PI);
 			var tilt = Matrix3.Rotation(EAxis.X, (flex.IsUp ? -1 : 1) * turn / 2);
-			return Matrix3.To(flex.Socket * m).GetInverse() * flip * tilt * Matrix3.Translation(new Vector3(op.XFullSpan.Min, 0, 0));
+			return Matrix3.To(flex.Socket * m).GetInverse() * flip * tilt * Matrix3.Translation(new Vector3(op.MappingX + op.XFullSpan.Min, 0, 0));
 		}
 	}
 }
