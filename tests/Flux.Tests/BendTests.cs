@@ -307,4 +307,24 @@ public class BendTests
         Assert.Equal(50 - 50, op.Gauges[0].R, 6);                           // the fingers a quarter in from the span's ends
         Assert.False(op.State.HasFlag(EBStatus.Table));
     }
+
+    [Fact]
+    public void AngleControlPanel_ComesForItsSettingsNotForEveryBend()
+    {
+        var op = UChannel().Ops[0];                                         // a brake without angle control
+        var acbGlob = typeof(Part).Assembly.GetType("Flux.ACBSettingsGlob", true);
+        const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
+        var all = typeof(Glob).GetField("sAllGlobTypes", Static);
+        var cache = (System.Collections.IDictionary)typeof(Glob).GetField("sGlobTypes", Static).GetValue(null);
+        var panelsFor = typeof(Glob).GetMethod("GetGlobTypes", Static);
+        all.SetValue(null, new List<Type> { typeof(BendOpGlob), acbGlob });   // Assembly.GetTypes cannot run here
+        cache.Clear();
+        try
+        {
+            Assert.Equal([typeof(BendOpGlob)], (List<Type>)panelsFor.Invoke(null, [op]));
+            Assert.Equal([acbGlob], (List<Type>)panelsFor.Invoke(null, [op.ACB]));
+            Assert.Equal([acbGlob], (List<Type>)panelsFor.Invoke(null, [new ACBSelectProxy(op.Tech)]));
+        }
+        finally { all.SetValue(null, null); cache.Clear(); }
+    }
 }

@@ -3,8 +3,9 @@ namespace Flux
 	partial class ACBSettingsGlob
 	{
 		/// <summary>The panel of op's angle control: its settings, the mount carrying its sensor disks, the bends before
-		/// it it may refer to (same angle)</summary>
-		public ACBSettingsGlob(BendOp op) : base(op.ACB)
+		/// it it may refer to (same angle). Not public: the panel comes for the angle control or a picked laser, not for
+		/// every selected bend</summary>
+		ACBSettingsGlob(BendOp op) : base(op.ACB)
 		{
 			mOp			= op;
 			mACB		= op.ACB;
