@@ -1,3 +1,5 @@
+using System.Reflection;
+
 namespace Flux.Tests;
 
 public class BendTests
@@ -9,7 +11,8 @@ public class BendTests
                                           Inventory = BToolLibrary.Parse(Tools.Split('\n')) };
 
     // a flat of 200 along the bends, bend lines (90°, r 2, t 2, k 0.4) at the given distances across
-    static Part MakePart(double width, params (double Y, double Angle, bool Hem)[] bends)
+    static Part MakePart(double width, params (double Y, double Angle, bool Hem)[] bends) => MakePart(Brake(), width, bends);
+    static Part MakePart(BendMachine brake, double width, params (double Y, double Angle, bool Hem)[] bends)
     {
         var dwg = new Drawing2();
         dwg.Add(Pline.MakeRectangle(0, 0, 200, width));
@@ -20,13 +23,18 @@ public class BendTests
             dwg.Entities.Add(l);
         }
         var part = new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
-        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, brake));
         return part;
     }
 
     // U-channel 30 / 100 / 30 outside: setback 4, allowance pi/2 * 2.8, deduction 3.602
     const double Ded = 3.6018, Edge = 30 - 4 + 2.1991, Flat = 160 - 2 * Ded;
-    static BendTech UChannel() => MakePart(Flat, (Edge, Math.PI / 2, false), (Flat - Edge, Math.PI / 2, false)).BendTech;
+    static BendTech UChannel() => UChannel(Brake());
+    static BendTech UChannel(BendMachine brake) => MakePart(brake, Flat, (Edge, Math.PI / 2, false), (Flat - Edge, Math.PI / 2, false)).BendTech;
+
+    // the program's internal panels and tables, reached by name
+    static object New(string name, params object[] args)
+        => Activator.CreateInstance(typeof(Part).Assembly.GetType("Flux." + name, true), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null);
 
     [Fact]
     public void UChannel_DeductionFlatLengthToolsAndOrder()
@@ -247,5 +255,75 @@ public class BendTests
         }
         Assert.Single(got, EProp.Shape);
         Assert.Contains(EProp.Validate, got);
+    }
+
+    [Fact]
+    public void ShippedBrakes_CapabilitiesReadFromTheirSettings()
+    {
+        MCIndex.Reload();
+        static List<string> Groups(BendTech tech) => [.. ((FXRotTableData)New("BSheet", tech)).Groups.Select(a => a.ToString())];
+        var plain = UChannel((BendMachine)Machine.Get("2"));
+        Assert.False(plain.Robotic);
+        Assert.DoesNotContain("ACB", Groups(plain));
+        var bm = (BendMachine)Machine.Get("3");
+        var tech = UChannel(bm);
+        Assert.True(tech.Robotic && tech.Cell != null && tech.CanEditClamps);
+        Assert.Equal([BendAidDef.EKind.Bend, BendAidDef.EKind.Bend, BendAidDef.EKind.Follow], bm.BendAids.Select(a => a.Kind));
+        Assert.Contains("ACB", Groups(tech));                               // the per-bend sheet's angle-control and guard rows
+        Assert.Contains("Safety", Groups(tech));
+        Assert.Equal(BendMachine.EBGSystem.Combi, bm.BGSystem);
+    }
+
+    [Fact]
+    public void BendLineOffTheBlank_FingersRestAndTheSimulationPlays()
+    {
+        var part = MakePart(100, (50, Math.PI / 2, false));
+        var off = new E2Bendline([new Point2(100, 150), new Point2(100, 250)], Math.PI / 2, 2, 2) { KFactor = 0.4 };
+        part.Dwg.Entities.Add(off);
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.ForceRetool, Brake()));
+        var tech = part.BendTech;
+        var op = tech.Ops.Single(a => a.Lines.Contains(off));
+        tech.SimOp = op;
+        Assert.True(op.ErrBGMissing);
+        Assert.All(op.Gauges, g => Assert.False(g.IsEngaged));
+        Assert.True(tech.SimulateTo(EBPhase.BGMotion, 0.5) && tech.SimulateTo(EBPhase.Release, 1));
+        var sheet = (FXRotTableData)New("BSheet", tech);
+        var x2 = Enum.Parse(typeof(Part).Assembly.GetType("Flux.BSheet+E", true), "X2");
+        Assert.Equal(op.Gauges[1].R + tech.BMachine.NCXCenter, (double)sheet.GetData(x2, op.SeqNo), 6);
+    }
+
+    [Fact]
+    public void OpPanel_PositionTypedIsThePositionShown()
+    {
+        var tech = UChannel();                                              // span -100..100 about the part's middle
+        var op = tech.Ops[0];
+        var pos = typeof(BendOpGlob).GetProperty("OpPosition", BindingFlags.Instance | BindingFlags.NonPublic);
+        var glob = new BendOpGlob(op);
+        Assert.Equal(500 - 100, (double)pos.GetValue(glob), 6);           // NC X of the bend's left end on the 1000 table
+        pos.SetValue(glob, 450.0);
+        Assert.Equal(450, (double)pos.GetValue(glob), 6);
+        Assert.Equal(50, op.MappingX, 6);
+        Assert.Equal(50 - 50, op.Gauges[0].R, 6);                           // the fingers a quarter in from the span's ends
+        Assert.False(op.State.HasFlag(EBStatus.Table));
+    }
+
+    [Fact]
+    public void AngleControlPanel_ComesForItsSettingsNotForEveryBend()
+    {
+        var op = UChannel().Ops[0];                                         // a brake without angle control
+        var acbGlob = typeof(Part).Assembly.GetType("Flux.ACBSettingsGlob", true);
+        const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
+        var all = typeof(Glob).GetField("sAllGlobTypes", Static);
+        var cache = (System.Collections.IDictionary)typeof(Glob).GetField("sGlobTypes", Static).GetValue(null);
+        var panelsFor = typeof(Glob).GetMethod("GetGlobTypes", Static);
+        all.SetValue(null, new List<Type> { typeof(BendOpGlob), acbGlob });   // Assembly.GetTypes cannot run here
+        cache.Clear();
+        try
+        {
+            Assert.Equal([typeof(BendOpGlob)], (List<Type>)panelsFor.Invoke(null, [op]));
+            Assert.Equal([acbGlob], (List<Type>)panelsFor.Invoke(null, [op.ACB]));
+            Assert.Equal([acbGlob], (List<Type>)panelsFor.Invoke(null, [new ACBSelectProxy(op.Tech)]));
+        }
+        finally { all.SetValue(null, null); cache.Clear(); }
     }
 }

@@ -73,7 +73,7 @@ namespace Flux
 			var defs = op.Tech.BMachine.BendAids;
 			var pos = op.BAPos;
 			var movable = Enumerable.Range(0, defs.Length).Where(i => defs[i].Kind == BendAidDef.EKind.Bend).ToList();
-			double min = op.XFullSpan.Min, max = op.XFullSpan.Max;
+			double min = op.MappingX + op.XFullSpan.Min, max = op.MappingX + op.XFullSpan.Max;
 			double share = (max - min) / Math.Max(movable.Count, 1);
 			for (int k = 0; k < movable.Count; k++) {
 				int i = movable[k];
@@ -92,8 +92,14 @@ namespace Flux
 
 	public partial class BendMachine
 	{
-		/// <summary>The bending aids on the rail in front of the die (none: the brake has none)</summary>
-		public BendAidDef[] BendAids { get; set; } = [];
+		/// <summary>The bending aids on the rail in front of the die (none: the brake has none): until set, one of each
+		/// kind the settings list</summary>
+		public BendAidDef[] BendAids
+		{
+			get => mBendAids ??= [.. Settings.BendAids.Select(a => new BendAidDef { Kind = a })];
+			set => mBendAids = value;
+		}
+		BendAidDef[] mBendAids;
 		public int		BACount		=> BendAids.Length;
 		public bool		HasBendAids	=> BendAids.Length > 0;
 	}
