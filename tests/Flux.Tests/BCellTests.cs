@@ -4,6 +4,97 @@ public class BCellTests
 {
     static readonly BRobotArm Arm = BRobotArm.Default;
 
+    // the U channel from a 200x100x2 blank (bends up 90° at 30 and 70) on a brake served by a robot (HasRobot set
+    // here; the shipped robotic brake reads it from its settings)
+    static BendTech RoboticU(double x = 200, double y = 100, double t = 2, params double[] bends)
+    {
+        var bm = new BendMachine { SHDict = new() { [SH.TableLength] = 3000f }, HasRobot = true,
+            Inventory = BToolLibrary.Parse(["punch P88 height=120 angle=88 radius=1 width=26 maxload=1000 pieces=100x2,50x1,20x2,10x1",
+                                            "die V12 height=60 angle=88 v=12 radius=1.5 maxload=800 pieces=100x2,50x1,20x2,10x1"]) };
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, x, y));
+        foreach (var b in bends.Length == 0 && y == 100 ? [30.0, 70] : bends)
+            dwg.Entities.Add(new E2Bendline([new Point2(0, b), new Point2(x, b)], Math.PI / 2, 2, t) { KFactor = 0.4 });
+        var part = new Part { Dwg = dwg, Thickness = t, MatlName = "Steel" };
+        part.DoFoldTo3D();
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, bm));
+        return part.BendTech;
+    }
+
+    [Fact]
+    public void Cell_StagesPlayAroundTheBends()
+    {
+        var tech = RoboticU();
+        var cell = tech.Cell;
+        Assert.Equal(["P", "1", "2", "D"], tech.Stages.Select(a => a.NavTag));
+        tech.SimOp = tech.Ops[1];                                             // the bend's place among the stages
+        Assert.Equal(2, tech.Frame.Stage);
+        Assert.True(tech.SimulateTo(tech.SimStage, EBPhase.Bend, 1));
+        var pose = tech.PoseAt(tech.Frame);
+        Assert.Equal(Math.PI / 2, pose.Angles[0], 9);                         // the first bend made, the second bending
+        Assert.Equal(tech.Ops[1].Angle + tech.Ops[1].Springback, pose.Angles[1], 9);
+        var rg = cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Station, true);   // the stages follow the cell's
+        Assert.Equal(["P", "1", "R1", "2", "D"], tech.IStages.Cast<IBSimStage>().Select(a => a.NavTag));
+        tech.Frame = new SFrame(rg);
+        Assert.Equal([Math.PI / 2, 0], tech.PoseAt(tech.Frame).Angles);        // at the regrip: the first bend made
+        Assert.Equal(tech.BMachine.OpenHeight, tech.PoseAt(tech.Frame).Opening);
+    }
+
+    [Fact]
+    public void Cell_BendStepHoldsThePartAtTheGripperTip()
+    {
+        var tech = RoboticU();
+        var op = tech.Ops[0];
+        Assert.True(tech.SimulateTo(op, EBPhase.Bend, 1));
+        var pose = tech.SimStep.RobotPose(1);
+        Assert.NotNull(pose);
+        Assert.False(pose.IsIKBroken());
+        // the hold (the flat's centre, on the web's top face) posed with the web as the bend has gone
+        var web = tech.Model.Planes.First(a => a.TrueShape[0].QContains(new Point2(100, 50)));
+        var xfm = tech.SimPoseSheet[web].XfmToMC;
+        var tip = new Point3(100, 50, 2) * xfm;
+        var into = -Vector3.ZAxis * xfm;                                      // the gripper points into the top face
+        Assert.True((tip - into * Arm.ToolLength).DistTo(pose.WristPt) < 1e-6);
+        // the part's frame as held: the gripper sits at the flat's centre, 100 and 50 from its corner
+        var hold = pose.TipCS.Org - pose.HoldingCS.Org;
+        Assert.Equal(Math.Sqrt(100 * 100 + 50 * 50 + 2 * 2), hold.Length, 6);
+    }
+
+    [Fact]
+    public void Pickup_ReleasesFromTheStackWithinTheRail()
+    {
+        var tech = RoboticU();
+        var pickup = tech.Cell.Pickup;
+        // the pickup panel offers to grip the other face only while the wrist points up at the release
+        Assert.False(pickup.GetStep(EBPhase.Release).RobotPose(1).WristUp);
+        // from the home pose the arm turns to the pallet's side: every pickup pose within the rail and the axes
+        Assert.All(pickup.Steps, s => Assert.False(s.RobotPose(1).AnyOvertravel));
+        Assert.Equal((EBCStatus)0, pickup.CState & EBCStatus.Overtravel);
+        // the gripper panel's X/Y: the tip from the blank's corner as held (the hold at the flat's centre)
+        var p = pickup.GetStep(EBPhase.PkpClosing).RobotPose(1);
+        Assert.Equal(100, (p.TipCS.Org - p.HoldingCS.Org).X, 6);
+        Assert.Equal(50, (p.TipCS.Org - p.HoldingCS.Org).Y, 6);
+    }
+
+    [Fact]
+    public void GripConfig_StartsAtTheGrippersAndFollowsANewOne()
+    {
+        var tech = RoboticU();
+        var cell = tech.Cell;
+        var pickup = tech.Cell.Pickup;
+        var g = (BCupGrip)cell.Gripper;
+        var cfg = (BCupGripConfig)pickup.GripConfig;
+        Assert.Equal(g.NCups, cfg.CupState.Length);
+        Assert.Equal(180 + 40, cfg.FPBound.XMax, 6);                          // the rims of its 4 columns of cups 80 on 120
+        pickup.GripConfig = cfg.WithCupState([.. cfg.CupState.Select((_, i) => i % 2)]);   // a setting chosen stays
+        Assert.Equal(1, ((BCupGripConfig)pickup.GripConfig).CupState[1]);
+        Assert.Equal(0, ((BCupGripConfig)pickup.GripConfig).CupState[0]);
+        cell.Gripper = BCupGrip.MakeGrid("G", 1, 2, 100, 1);                 // a new gripper: its own setting
+        Assert.Equal([1, 1], ((BCupGripConfig)pickup.GripConfig).CupState);
+        var rg = cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Station, true);
+        Assert.Same(cell.Gripper, ((BCupGripConfig)rg.GripConfig).Gripper);
+    }
+
     [Theory]
     [InlineData(0, 90, 45, -135, 0)]
     [InlineData(-800, 60, 20, -60, 30)]

@@ -18,7 +18,7 @@ namespace Flux
 		/// <summary>The regrip that comes just before the deposit (null: none)</summary>
 		public BCRegrip		Regrip		=> RegripId == -1 ? null : Cell.Regrips.FirstOrDefault(a => a.PreDeposit && a.UID == RegripId) ?? Cell.Regrips.LastOrDefault(a => a.PreDeposit);
 		/// <summary>The UID of the regrip chosen before the deposit (-1: none; no such: the last one before it)</summary>
-		public int			RegripId	{ get; set; }
+		public int			RegripId	{ get; set; } = -1;
 		/// <summary>The part is laid with the changer's second gripper</summary>
 		public bool			AltGripper	{ get; set; }
 		/// <summary>The hold the part arrives in (the last regrip's, else the pickup's)</summary>

@@ -32,11 +32,12 @@ namespace Flux
 		public bool			AltGripper	{ get; set; }
 
 		public Matrix3		GripperHoldXfm	{ get; set; }
-		public BGripConfig	GripConfig		{ get; set; }
+		public BGripConfig	GripConfig		{ get => GripperConfig(ref mGripConfig); set => mGripConfig = value; }
+		BGripConfig mGripConfig;
 		public E3Plane		GripperPlane	{ get; set; }
 		public bool NormalizeGripPlane(BRobotPose pose) => BCellUtil.NormalizeGripPlane(this, Tech);
 
-		protected override IEnumerable<EBPhase> BasePhases => [EBPhase.Pick, EBPhase.Pickup, EBPhase.PkpClosing, EBPhase.PkpFinish, EBPhase.PickupLeaveReady];
+		protected override IEnumerable<EBPhase> BasePhases => [EBPhase.Pick, EBPhase.Pickup, EBPhase.PkpClosing, EBPhase.PkpFinish, EBPhase.Release, EBPhase.PickupLeaveReady];
 
 		/// <summary>The blank's frame in the cell</summary>
 		public Matrix3 PartXfm => Shelf == null ? PartRestXfm : PartRestXfm * Matrix3.Translation(new Vector3(DispenserShift.X, DispenserShift.Y, Shelf.FloorHeight)) * Shelf.Xfm;
@@ -45,7 +46,7 @@ namespace Flux
 		{
 			var grip = (GripperHoldXfm * PartXfm).ToCS();
 			return phase switch {
-				EBPhase.Pick or EBPhase.PkpFinish	=> before.WithTipCS(grip.WithOrg(grip.Org - grip.VecZ * 300)),
+				EBPhase.Pick or EBPhase.PkpFinish or EBPhase.Release => before.WithTipCS(grip.WithOrg(grip.Org - grip.VecZ * 300)),
 				EBPhase.PickupLeaveReady			=> before.WithTipCS(Cell.LoadCS),
 				_									=> before.WithTipCS(grip) };
 		}

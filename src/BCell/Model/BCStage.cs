@@ -65,10 +65,21 @@ namespace Flux
 			{
 				var target = Waypoints.TryGetValue(phase, out var w) ? w.ToPose() : PoseFor(phase, pose);
 				target.GripperArgs = [SledShift()];
+				target.Hold = ((IBSimStage)this).GetGripSource(phase)?.GripperHoldXfm;
 				steps.Add(new BCStep(this, phase, target, pose));
 				pose = target;
 			}
 			return steps;
+		}
+
+		/// <summary>The gripper setting a hold uses: the gripper's own until another is chosen, and again the gripper's
+		/// own once the gripper is swapped for another (a setting of another gripper is dropped)</summary>
+		protected BGripConfig GripperConfig(ref BGripConfig config)
+		{
+			var g = Cell.Gripper as BCupGrip;
+			if (config == null || config is BCupGripConfig { Gripper: { } of } && of != g || config.GripperName is { } n && n != g?.Name)
+				config = g?.DefaultConfig;
+			return config;
 		}
 
 		public void IDirty(EBInput what)

@@ -25,7 +25,7 @@ namespace Flux
 		/// <summary>The gripper's own axes at the pose: [0] the jaw sled's shift along the gripper's X (mm, negative: left)</summary>
 		public double[] GripperArgs { get; set; } = [0];
 
-		public BRobotPose Clone() => new(Arm, mAxes) { Kinematic = Kinematic, mBroken = mBroken, GripperArgs = GripperArgs, PartXfm = PartXfm };
+		public BRobotPose Clone() => new(Arm, mAxes) { Kinematic = Kinematic, mBroken = mBroken, GripperArgs = GripperArgs, PartXfm = PartXfm, Hold = Hold };
 		/// <summary>Where the held part is moved from its pose in the press (identity: the part lies in the press)</summary>
 		public Matrix3 PartXfm { get; set; } = Matrix3.Identity;
 		public BRobotPose WithAxes(IReadOnlyList<double> axes) => new(Arm, [.. axes]) { Kinematic = Kinematic, GripperArgs = GripperArgs };
@@ -49,8 +49,10 @@ namespace Flux
 		}
 		/// <summary>The gripper's tip frame: ToolLength beyond the wrist</summary>
 		public CoordSystem TipCS { get { var w = WristCS; return w.WithOrg(w.Org + w.VecZ * Arm.ToolLength); } }
-		/// <summary>The frame the part is held in (the tip frame)</summary>
-		public CoordSystem HoldingCS => TipCS;
+		/// <summary>The gripper's hold on the part at the pose (its tip frame in the flat part's frame; null: none)</summary>
+		public Matrix3 Hold { get; set; }
+		/// <summary>The frame the part is held in: the flat part's frame at the pose (the tip frame without a hold)</summary>
+		public CoordSystem HoldingCS => Hold == null ? TipCS : (Hold.GetInverse() * Matrix3.To(TipCS)).ToCS();
 		public Point3	WristPt		=> WristCS.Org;
 		public Vector3	WristVec	=> WristCS.VecZ;
 		public Point3	TipPt		=> TipCS.Org;
@@ -77,10 +79,12 @@ namespace Flux
 			double er = up ? Sqrt(disc) : -Sqrt(disc);
 			double r = er + l2 * Cos(phi);
 			if (Abs(r) < 1e-9 || Abs(dy) > Abs(r)) return Broken();
-			// Heading: dy = r sin A; keep the side the arm faces (sign of cos A)
-			double a = Asin(dy / r);
-			if (Cos(mAxes[1].D2R()) < 0) a = PI - a;
-			a = Wrap(a.R2D(), mAxes[1]);
+			// Heading: dy = r sin A; keep the side the arm faces (sign of cos A; an anchor facing straight across the
+			// rail takes the side the wrist lies on), the other side when the kept one is past an axis limit
+			double s = Asin(dy / r).R2D(), cosA = Cos(mAxes[1].D2R());
+			bool plusX = Abs(cosA) < 1e-9 ? wcs.Org.X >= mAxes[0] : cosA > 0;
+			var sides = new[] { plusX ? s : 180 - s, plusX ? 180 - s : s }.Select(Heading).ToArray();
+			double a = sides.FirstOrDefault(h => Fits(1, h) && Fits(0, wcs.Org.X - r * Cos(h.D2R())), sides[0]);
 			double x = wcs.Org.X - r * Cos(a.D2R());
 			double b = Atan2(eh, er).R2D();
 			double c = phi.R2D() - b;
@@ -92,6 +96,9 @@ namespace Flux
 			return new BRobotPose(Arm, x, a, b, Wrap(c, mAxes[3]), d) { Kinematic = Kinematic };
 
 			BRobotPose Broken() { var p = Clone(); p.mBroken = true; return p; }
+			// the heading nearest the anchor's, by whole turns within A's limits when it can be
+			double Heading(double h) { h = Wrap(h, mAxes[1]); return Fits(1, h) ? h : Fits(1, h - 360) ? h - 360 : Fits(1, h + 360) ? h + 360 : h; }
+			bool Fits(int axis, double v) => Arm.Limits is not { Length: 5 } l || l[axis].Contains(v);
 		}
 
 		/// <summary>The angle (degrees) turned by whole turns nearest to the reference (so axes do not jump by 360°)</summary>
@@ -125,13 +132,13 @@ namespace Flux
 				{
 					var ax = solved.mAxes.ToArray();
 					ax[4] = d;
-					into = new BRobotPose(Arm, ax) { Kinematic = b.Kinematic, GripperArgs = lie < 1 ? GripperArgs : b.GripperArgs };
+					into = new BRobotPose(Arm, ax) { Kinematic = b.Kinematic, GripperArgs = lie < 1 ? GripperArgs : b.GripperArgs, Hold = lie < 1 ? Hold : b.Hold };
 					return into;
 				}
 			}
 			var axes = new double[5];
 			for (int i = 0; i < 5; i++) axes[i] = mAxes[i] + (b.mAxes[i] - mAxes[i]) * lie;
-			into = new BRobotPose(Arm, axes) { Kinematic = b.Kinematic, GripperArgs = lie < 1 ? GripperArgs : b.GripperArgs };
+			into = new BRobotPose(Arm, axes) { Kinematic = b.Kinematic, GripperArgs = lie < 1 ? GripperArgs : b.GripperArgs, Hold = lie < 1 ? Hold : b.Hold };
 			return into;
 		}
 

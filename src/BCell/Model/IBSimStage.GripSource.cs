@@ -6,11 +6,14 @@ namespace Flux
 		/// <summary>What the gripper holds the part by at a phase of the stage: a pickup's or regrip's own hold once
 		/// it has closed on the part (from ClosedC on; None asks for the stage's own hold), else the hold of the last
 		/// pickup or regrip before the stage</summary>
-		IGripSource GetGripSource(EBPhase phase)
+		IGripSource GetGripSource(EBPhase phase) => GripSourceAt(this, phase);
+
+		/// <summary>What the gripper holds the part by at a phase of a stage (see GetGripSource)</summary>
+		static IGripSource GripSourceAt(IBSimStage stage, EBPhase phase)
 		{
-			if (this is IGripSource own && (phase == EBPhase.None || phase >= EBPhase.ClosedC)) return own;
-			if ((Root as BendTech)?.Cell is not { } cell) return null;
-			double at = GripOrder(this);
+			if (stage is IGripSource own && (phase == EBPhase.None || phase >= EBPhase.ClosedC)) return own;
+			if ((stage.Root as BendTech)?.Cell is not { } cell) return null;
+			double at = GripOrder(stage);
 			return cell.Regrips.Where(a => GripOrder(a) < at).OrderBy(GripOrder).LastOrDefault() as IGripSource ?? cell.Pickup;
 		}
 

@@ -302,6 +302,9 @@ namespace Flux
 
 			/// <summary>How far the bend has gone at lie (0 flat, 1 bent), as the pose sheet takes it</summary>
 			public double BendLie(double lie) => TurnAngle(lie).LieOn(op.StartTurnAngle, op.EndTurnAngle);
+
+			/// <summary>The robot's pose at lie, holding the part through the bend (null without a robot)</summary>
+			public BRobotPose RobotPose(double lie) => op.HeldPose(this, lie);
 		}
 
 		/// <summary>The steps: the backgauge moves (0.3 s + at 500 mm/s), the sheet is laid in, the ram bends (at 10 mm/s

@@ -5,9 +5,11 @@ namespace Flux
 	/// <summary>The bending simulation: stages, the frame, poses at a frame, selection, sequencing and its rules.</summary>
 	public partial class BendTech
 	{
-		/// <summary>The stages in order (the ops)</summary>
-		public IBSimStage[] Stages => [.. Ops];
-		public ImmutableArray<ISimStage> IStages => mStages ??= [.. Stages];
+		/// <summary>The stages in order (the ops, with the robot cell's stages around them)</summary>
+		public IBSimStage[] Stages => Cell is { } cell ? [.. cell.Arrange(Ops)] : [.. Ops];
+		/// <summary>The stages as the simulation shows them (kept while they stay the same stages)</summary>
+		public ImmutableArray<ISimStage> IStages
+			=> mStages is { } s && s.SequenceEqual(Stages) ? s : (mStages = [.. Stages]).Value;
 		ImmutableArray<ISimStage>? mStages;
 
 		/// <summary>The frame shown; setting it poses the machine (SimMechanism) and fires SimFrame</summary>
@@ -57,21 +59,21 @@ namespace Flux
 		public Pose PoseAt(SFrame f)
 		{
 			var angles = new double[Ops.Count];
-			for (int i = 0; i < Ops.Count && i < f.Stage; i++)
+			int n = IStages.Take(Math.Max(f.Stage, 0)).OfType<BendOp>().Count();	// the ops before the stage
+			for (int i = 0; i < Ops.Count && i < n; i++)
 				angles[i] = Ops[i].IsSkipped ? 0 : Ops[i].Angle;
-			if (f.Stage < 0 || f.Stage >= Ops.Count) return new(angles, BMachine?.OpenHeight ?? 0, 0);
-			var op = Ops[f.Stage];
+			if (f.Stage < 0 || f.Stage >= IStages.Length || IStages[f.Stage] is not BendOp op) return new(angles, BMachine?.OpenHeight ?? 0, 0);
 			var step = (IBSimStep)op.ISteps[Math.Max(f.Step, 0)];
 			var phase = step.Phase;
 			double open = BMachine?.OpenHeight ?? 200, touch = Thickness;
 			double bgTo = op.Gauges.FirstOrDefault().X;
-			double bgFrom = Ops.Take(f.Stage).LastOrDefault(a => a.Gauges.Length > 0)?.Gauges[0].X ?? 0;
+			double bgFrom = Ops.Take(n).LastOrDefault(a => a.Gauges.Length > 0)?.Gauges[0].X ?? 0;
 			double lie = f.Lie;
 			return phase switch {
 				EBPhase.BGMotion	=> new(angles, open, bgFrom + (bgTo - bgFrom) * lie),
 				EBPhase.ThickSideIn	=> new(angles, open + (touch - open) * lie, bgTo),
-				EBPhase.Bend		=> new(Set(angles, f.Stage, step.TurnAngle(lie)), touch - op.StrokeDepth * lie, bgTo),
-				_					=> new(Set(angles, f.Stage, step.TurnAngle(lie)), touch - op.StrokeDepth + (open - touch + op.StrokeDepth) * lie, bgTo) };
+				EBPhase.Bend		=> new(Set(angles, n, step.TurnAngle(lie)), touch - op.StrokeDepth * lie, bgTo),
+				_					=> new(Set(angles, n, step.TurnAngle(lie)), touch - op.StrokeDepth + (open - touch + op.StrokeDepth) * lie, bgTo) };
 
 			static double[] Set(double[] a, int i, double v) { a[i] = v; return a; }
 		}

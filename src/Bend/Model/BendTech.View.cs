@@ -7,7 +7,7 @@ namespace Flux
 		public BendOp SimOp
 		{
 			get => SimStage as BendOp;
-			set { if (value != null && Ops.Contains(value)) Frame = new SFrame(Ops.IndexOf(value)); }
+			set { if (value != null && Ops.Contains(value)) Frame = new SFrame(value); }
 		}
 
 		/// <summary>The ops selected together (null when fewer than two are)</summary>
