@@ -52,7 +52,8 @@ namespace Flux
 			var b = outline.Bound;
 			var c = new Point2((b.XMin + b.XMax) / 2, (b.YMin + b.YMax) / 2);
 			var cups = BSuctionCup.All;
-			int cup = cupDiameter is { } d ? cups.FindLastIndex(a => a.Diameter <= d) : cups.FindLastIndex(a => a.Diameter * 3 <= Math.Min(b.Width, b.Height));
+			bool Family(BSuctionCup a) => cupFamily == null || a.Name.StartsWith(cupFamily);
+			int cup = cupDiameter is { } d ? cups.FindLastIndex(a => Family(a) && a.Diameter <= d) : cups.FindLastIndex(a => Family(a) && a.Diameter * 3 <= Math.Min(b.Width, b.Height));
 			cup = Math.Max(cup, 0);
 			CupName = cups[cup].Name;
 			double dia = cups[cup].Diameter;

@@ -44,6 +44,24 @@ namespace Flux
 			}
 		}
 
+		/// <summary>The sensor disks of the mount's pair, picked to open their panel (none without a pair)</summary>
+		public override VModel GetChildVM(int n) => n == 0 && mMount.SensorPair != null ? mDisks ??= new DisksVM(new SensorDiskProxy(mMount)) : null;
+		VModel mDisks;
+
+		/// <summary>The two disks of a punch's sensor pair: at the middle of its span, Spacing / 2 either side of its tip
+		/// line, standing on the sheet</summary>
+		sealed class DisksVM(SensorDiskProxy proxy) : VModel(proxy)
+		{
+			public override void Draw()
+			{
+				if (proxy.Mount.SensorPair is not { } sp) return;
+				double x = proxy.Mount.XSpan.Mid, r = BSensorPair.DiskDiameter / 2;
+				Lux.Color = Color32.Orange;
+				foreach (double y in new[] { -sp.Spacing / 2, sp.Spacing / 2 })
+					Lux.DrawBox(new Bound3(x - r, y - 2, 0, x + r, y + 2, 2 * r));
+			}
+		}
+
 		/// <summary>The tool's box over a span: its width across the table (the punch's, twice the die's V), its height</summary>
 		Bound3 Box(DRange span, double opening)
 		{

@@ -234,4 +234,87 @@ public class BCellTests
         var box = new Bound3(0, 0, 0, 100, 50, 30);
         Assert.Equal(new Point3(15, 75, 0), Point3.Zero * plan.PartXfm(0, 2, box, new Bound2(0, 0, 400, 300)));   // odd row (50 + 20 gap) shifted
     }
+
+    [Fact]
+    public void Deposit_RegripPatternPartsAndSeparatorSheets()
+    {
+        var tech = RoboticU();
+        var cell = tech.Cell;
+        var plan = cell.DPlan;
+        cell.AddRegrip(tech.Ops[^1], BCRegrip.EFlavor.PostBend, true);        // a regrip before the deposit, not chosen
+        Assert.Equal(-1, cell.Deposits[0].RegripId);
+        Assert.Null(cell.Deposits[0].Regrip);
+        plan.Pattern = EBDeposit.Alternating;                                 // the second part and its deposit
+        Assert.Equal(2, plan.Parts.Count);
+        Assert.Equal(["P", "1", "2", "R1", "D1", "D2"], tech.Stages.Select(a => a.NavTag));
+        plan.Pattern = plan.Pattern;
+        Assert.Equal(2, cell.Deposits.Count);
+        plan.Pattern = EBDeposit.Simple;
+        Assert.Equal(["P", "1", "2", "R1", "D"], tech.Stages.Select(a => a.NavTag));
+        // separator sheets: after the part, a sheet picked from its stack and laid on the part
+        var d = cell.Deposits[0];
+        plan.Parts[0].Separator = true;
+        var info = d.SeparatorInfo;
+        info.Pallet.Corner = new Point3(-400, -2600, 0);
+        info.PickPos = new CoordSystem(new Point3(600, 400, 0));
+        Assert.Equal([EBPhase.Pre, EBPhase.OnDock, EBPhase.Opened, EBPhase.End, EBPhase.Stock, EBPhase.Rotate3], d.Steps.Select(a => a.Phase));
+        var stock = d.Steps[4].RobotPose(1);
+        Assert.False(stock.IsIKBroken());
+        Assert.True(stock.TipPt.DistTo(new Point3(200, -2200, -900 + info.Pallet.FloorHeight)) < 1e-6);
+        Assert.True(d.Steps[5].RobotPose(1).TipPt.Z > d.Steps[2].RobotPose(1).TipPt.Z);   // the sheet on top of the part
+        info.Mode = BSeparatorInfo.EMode.Off;
+        Assert.Equal(4, d.Steps.Count);
+    }
+
+    [Fact]
+    public void FloorComponent_MovingCarriesTheStagesOnIt()
+    {
+        var tech = RoboticU();
+        var pickup = tech.Cell.Pickup;
+        var pallet = pickup.Shelf;
+        Assert.Equal(new Point3(-2500, -2600, 0), pallet.Corner);            // from the cell's datum
+        var tip = pickup.GetStep(EBPhase.Pickup).RobotPose(1).TipPt;
+        pallet.Corner += new Vector3(300, 100, 0);
+        Assert.Equal(new Point3(-2200, -2500, -900), pallet.CS.Org);
+        Assert.Equal(pallet.CS.Org, pallet.Mech.Xfm.ToCS().Org);
+        Assert.True((tip + new Vector3(300, 100, 0)).DistTo(pickup.GetStep(EBPhase.Pickup).RobotPose(1).TipPt) < 1e-6);
+    }
+
+    [Fact]
+    public void Gripper_ChosenByFootprintDesignedOrFlexible()
+    {
+        // the 200x100 blank: no cup grid fits on it, a jaw gripper does
+        var small = RoboticU();
+        small.Cell.Computer.AutoTool(false, true);
+        Assert.IsType<BJawGrip>(small.Cell.Gripper);
+        // the 1000x600x10 blank: the designed grid is named for the part, and the cell takes it
+        var tech = RoboticU(1000, 600, 10, 100, 500);
+        var gt = new GripperTool(tech.Owner, EBGripperType.Auto, "SAXM", null, true, "Designed", false, "");
+        gt.Get();
+        tech.Owner.Info.Dict["GRIPPER"] = tech.Cell.GripperBC.Config ?? gt.Gripper.Name;     // as the gripper-tool panel
+        tech.Cell = null;
+        BendTooler.Process(tech);
+        Assert.Equal("Designed SAXM 2x4", tech.Cell.Gripper.Name);
+        Assert.Equal((EBCStatus)0, tech.Cell.Pickup.CState);
+        Assert.Equal(["SAXM", "SAB", "SAF"], BSuctionCup.All.Select(a => new string([.. a.Name.TakeWhile(char.IsLetter)])).Distinct());
+        // a flexible gripper: its cups follow the arms' settings
+        var cell = tech.Cell;
+        cell.Gripper = cell.Computer.GetGrippers().OfType<BGripperM>().Single();
+        var args = cell.GripperBC.Args.ToArray();
+        args[0] = -500;
+        args[4] = 250;
+        cell.GripperBC.Args = args;
+        Assert.Equal(new Point2(-500, 250), ((BCupGrip)cell.Gripper).Cups[0].Pos);
+        Assert.Equal(new Point3(-500, 250, 0), cell.GripperBC.Mech.FindChild("CUP:0").Xfm.ToCS().Org);
+    }
+
+    [Fact]
+    public void SensorDisks_PickedAsTheirMountsProxy()
+    {
+        var tech = RoboticU();
+        var mount = tech.Ops[0].PunchMounts[0];
+        Assert.Null(new BendMountVM(mount).GetChildVM(0));
+        mount.SensorPair = new BSensorPair("S", 40);
+        Assert.Equal(new SensorDiskProxy(mount), new BendMountVM(mount).GetChildVM(0).Obj);
+    }
 }

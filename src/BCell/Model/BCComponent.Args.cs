@@ -9,7 +9,13 @@ namespace Flux
 		public double[] Args
 		{
 			get => mArgs ??= [.. Item.DefaultArgs];
-			set { mArgs = value; Owner?.CodeDirty(); PFire(EProp.Shape); }
+			set
+			{
+				mArgs = value;
+				if (Item is BFlexiGripper f) { f.UpdateCups(f.CupsAt(value)); BCupGrip.UpdateCups(this, Mech, Owner?.Pickup?.GripConfig, -1); }
+				Owner?.CodeDirty();
+				PFire(EProp.Shape);
+			}
 		}
 		double[] mArgs;
 

@@ -2,7 +2,7 @@ namespace Flux
 {
 	public partial class BCComponent
 	{
-		/// <summary>The name of the gripper configuration loaded on the item (blank: its default)</summary>
-		public string Config { get; set; } = "";
+		/// <summary>The name of the gripper configuration loaded on the item (null: its default)</summary>
+		public string Config { get; set; }
 	}
 }

@@ -31,13 +31,18 @@ namespace Flux
 		public bool CanChangeFloorZ => Item is BFurniture;
 		public bool IsOnFloor => Item.IsFloorItem;
 
-		/// <summary>The corner of the item's floor the parts are stacked from (in the cell)</summary>
+		/// <summary>The item's corner the parts are stacked from (its frame's origin) from the cell's datum; setting it
+		/// moves the item, and the stages that use it are posed anew</summary>
 		public Point3 Corner
 		{
-			get => mCorner ?? new Point3(0, 0, FloorHeight) * Xfm;
-			set { mCorner = value; PFire(EProp.Shape); }
+			get => CS.Org - (Owner?.CellOrigin ?? Vector3.Zero);
+			set
+			{
+				CS = CS.WithOrg(value + (Owner?.CellOrigin ?? Vector3.Zero));
+				foreach (var s in Owner?.Tech.Stages.OfType<BCStage>() ?? []) s.Dirty();
+				PFire(EProp.Shape);
+			}
 		}
-		Point3? mCorner;
 		/// <summary>Height of the floor parts lie on above the item's base</summary>
 		public double FloorHeight => (Item as IBPallet)?.FloorHeight ?? Item.Size.Z;
 

@@ -37,10 +37,22 @@ namespace Flux
 			}
 		}
 
-		protected override IEnumerable<EBPhase> BasePhases => [EBPhase.Pre, EBPhase.OnDock, EBPhase.Opened, EBPhase.End];
+		/// <summary>The part laid; then, with separator sheets, a sheet picked from its stack (Stock) and laid on the part (Rotate3)</summary>
+		protected override IEnumerable<EBPhase> BasePhases => SeparatorInfo is { Mode: not BSeparatorInfo.EMode.Off }
+			? [EBPhase.Pre, EBPhase.OnDock, EBPhase.Opened, EBPhase.End, EBPhase.Stock, EBPhase.Rotate3] : [EBPhase.Pre, EBPhase.OnDock, EBPhase.Opened, EBPhase.End];
 
 		protected override BRobotPose PoseFor(EBPhase phase, BRobotPose before)
 		{
+			if (phase is EBPhase.Stock or EBPhase.Rotate3)
+			{
+				// the gripper (pointing down) at its place on the sheet, the sheet at its place on a stack's top
+				var info = SeparatorInfo;
+				var hold = Matrix3.To(new CoordSystem(Point3.Zero, Vector3.XAxis, -Vector3.YAxis)) * Matrix3.To(info.GripperCS);
+				if (phase == EBPhase.Stock)
+					return before.WithTipCS((hold * Matrix3.To(info.PickPos) * Matrix3.Translation(Vector3.ZAxis * info.Pallet.FloorHeight) * info.Pallet.Xfm).ToCS());
+				var drop = (hold * Matrix3.To(info.DropPos) * (Shelf?.Xfm ?? Matrix3.Identity)).ToCS();
+				return before.WithTipCS(drop.WithOrg(drop.Org with { Z = (new Point3(0, 0, Cell.PartBox.ZMax) * PartXfm).Z }));
+			}
 			var grip = (GripperHoldXfm * PartXfm).ToCS();
 			return phase is EBPhase.Pre or EBPhase.End ? before.WithTipCS(grip.WithOrg(grip.Org - grip.VecZ * 300)) : before.WithTipCS(grip);
 		}

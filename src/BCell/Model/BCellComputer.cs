@@ -29,7 +29,8 @@ namespace Flux
 
 		static readonly BGripper[] sLibrary = [BCupGrip.MakeGrid("Cup gripper 2x2", 2, 2, 120, 1),
 			BCupGrip.MakeGrid("Cup gripper 3x4", 3, 4, 120, 2), BCupGrip.MakeGrid("Cup gripper 4x6", 4, 6, 150, 3),
-			new BJawGrip("Jaw gripper 60", new Vector3(120, 80, 160), 60, 4000), new BJawGrip("Jaw gripper 120", new Vector3(180, 100, 200), 120, 8000)];
+			new BJawGrip("Jaw gripper 60", new Vector3(120, 80, 160), 60, 4000), new BJawGrip("Jaw gripper 120", new Vector3(180, 100, 200), 120, 8000),
+			new BGripperM("MultigripperM", new Vector3(1200, 600, 200)), new BGripperS("MultigripperS", new Vector3(600, 600, 200))];
 
 		/// <summary>The size of the part's flat (mm, the box of its outline)</summary>
 		public Vector2 FlatSize
@@ -44,7 +45,7 @@ namespace Flux
 		}
 
 		/// <summary>Tools the cell for the part: unless keepGripper, takes the gripper the part names (its "GRIPPER" entry),
-		/// else the lightest-payload one that carries the part (jaw grippers only if ForceJawGrip, cup grippers only if
+		/// else the lightest-payload one that carries the part and fits on its flat (else the lightest that carries it; jaw grippers only if ForceJawGrip, cup grippers only if
 		/// ForceVacuumGrip); if resetHolds, puts every hold back on the centre of the flat. A locked gripper
 		/// (GripperLocked) and its holds are kept.</summary>
 		public void AutoTool(bool keepGripper, bool resetHolds)
@@ -55,7 +56,9 @@ namespace Flux
 				var choices = GetGrippers().Where(a => Cell.ForceJawGrip ? a is BJawGrip : !Cell.ForceVacuumGrip || a is BCupGrip).ToList();
 				string named = Cell.Tech.Owner?.Info?.Dict.GetValueOrDefault("GRIPPER");
 				double weight = BCellUtil.PartWeight(Cell.Tech);
+				var fit = GetGrippers(true, out _);
 				var g = choices.FirstOrDefault(a => a.Name == named)
+					?? choices.Where(fit.Contains).MinBy(a => a.GetPayload())
 					?? choices.Where(a => a.GetPayload() >= weight).MinBy(a => a.GetPayload())
 					?? choices.MaxBy(a => a.GetPayload());
 				if (g != null) Cell.Gripper = g;

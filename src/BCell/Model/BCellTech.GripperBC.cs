@@ -13,6 +13,7 @@ namespace Flux
 				if (mGripperBC?.Item != Gripper)
 				{
 					mGripperBC = new BCComponent(this, Gripper, new CoordSystem(Point3.Zero));
+					if (Gripper is BFlexiGripper f) f.UpdateCups(f.CupsAt(mGripperBC.Args));
 					BCupGrip.UpdateCups(mGripperBC, mGripperBC.Mech, Pickup?.GripConfig, -1);
 				}
 				return mGripperBC;

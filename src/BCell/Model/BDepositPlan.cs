@@ -80,7 +80,20 @@ namespace Flux
 		public BCellTech	Cell		{ get; init; }
 
 		public List<Part>	Parts		{ get; } = [];
-		public EBDeposit	Pattern		{ get; set; }
+		/// <summary>The pattern; a two-part pattern adds the second part (a one-part one but Manual drops the others),
+		/// and the cell's deposits follow the parts</summary>
+		public EBDeposit	Pattern
+		{
+			get => mPattern;
+			set
+			{
+				mPattern = value;
+				if (value.TwoParts() && Parts.Count < 2) Parts.Add(new Part(this, Parts[0].CanonicalDropCS));
+				else if (!value.TwoParts() && value != EBDeposit.Manual && Parts.Count > 1) Parts.RemoveRange(1, Parts.Count - 1);
+				Cell?.SanityCheckDeposits(true);
+			}
+		}
+		EBDeposit mPattern;
 		public NPoint3		Qty			{ get; set; } = new(1, 1, 10);
 		public Vector2		XYGap		{ get; set; } = new(20, 20);
 		public Vector2		StackShift	{ get; set; }

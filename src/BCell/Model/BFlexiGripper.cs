@@ -15,6 +15,9 @@ namespace Flux
 		Mechanism mProtoMech;
 		protected abstract Mechanism MakeMech();
 
+		/// <summary>The cups where the arm settings (a component's Args) put them</summary>
+		public abstract IEnumerable<CupPos> CupsAt(double[] args);
+
 		/// <summary>A joint node of the arms' mechanism</summary>
 		protected static Mechanism Joint(string name, Mechanism.EJoint joint, Vector3 axis, double min, double max)
 			=> new(name) { Joint = joint, JAxis = axis, JMin = min, JMax = max };

@@ -4,7 +4,15 @@ namespace Flux
 	/// from its middle angle (45° + 90° n), Args [5..8] push its cup out along it (mm); [0] is unused.</summary>
 	public class BGripperS(string name, Vector3 size, IEnumerable<BCupGrip.CupPos> cups) : BFlexiGripper(name, size, cups)
 	{
+		/// <summary>The gripper with its cups (60 mm) at the default settings</summary>
+		public BGripperS(string name, Vector3 size) : this(name, size, []) => UpdateCups(CupsAt(DefaultArgs));
+
 		public override double[] DefaultArgs => [0, 0, 0, 0, 0, 0, 0, 0, 0];
+
+		/// <summary>The cup of arm n 150 mm out from the centre plus its push, along the arm turned from its middle angle</summary>
+		public override IEnumerable<CupPos> CupsAt(double[] args)
+			=> Enumerable.Range(0, 4).Select(n => ((45 + 90 * n + args[1 + n]) * Math.PI / 180, 150 + args[5 + n]))
+				.Select((a, n) => new CupPos(new Point2(a.Item2 * Math.Cos(a.Item1), a.Item2 * Math.Sin(a.Item1)), 1, n));
 
 		/// <summary>Arm settings by preset name: the turns of arms A-D (degrees from their middle angles, within ±40),
 		/// then their cups' pushes (mm, within ±130)</summary>

@@ -18,10 +18,13 @@ namespace Flux
 		/// <summary>The component holding the stack of sheets</summary>
 		public BCComponent	Pallet		{ get; set; } = pallet;
 		public BSeparator	Sheet		{ get; set; } = BSeparator.All[0];
-		public EMode		Mode		{ get; set; } = EMode.Place;
-		public CoordSystem	PickPos		{ get; set; } = CoordSystem.World;
-		public CoordSystem	DropPos		{ get; set; } = CoordSystem.World;
-		public CoordSystem	GripperCS	{ get; set; } = CoordSystem.World;
+		/// <summary>(setting these poses the deposit's sheet steps anew)</summary>
+		public EMode		Mode		{ get => mMode; set { mMode = value; Deposit.Dirty(); } }
+		public CoordSystem	PickPos		{ get => mPick; set { mPick = value; Deposit.Dirty(); } }
+		public CoordSystem	DropPos		{ get => mDrop; set { mDrop = value; Deposit.Dirty(); } }
+		public CoordSystem	GripperCS	{ get => mGrip; set { mGrip = value; Deposit.Dirty(); } }
+		EMode mMode = EMode.Place;
+		CoordSystem mPick = CoordSystem.World, mDrop = CoordSystem.World, mGrip = CoordSystem.World;
 		/// <summary>Its panel is open (the sheets are drawn highlighted)</summary>
 		public bool			IsSelected	{ get; set; }
 	}

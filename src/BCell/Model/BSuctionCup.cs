@@ -14,6 +14,8 @@ namespace Flux
 		/// <summary>The cup type of a name (any case); the first type when none has it</summary>
 		public static BSuctionCup SafeGet(string name) => All.FirstOrDefault(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase)) ?? All[0];
 
-		public static List<BSuctionCup> All { get; } = [new("Cup 40", 40, 60), new("Cup 60", 60, 140), new("Cup 80", 80, 250), new("Cup 100", 100, 400)];
+		/// <summary>The cups by family (SAXM flat, SAB bellows, SAF flat for oily sheet) and diameter</summary>
+		public static List<BSuctionCup> All { get; } = [new("SAXM40", 40, 60), new("SAXM60", 60, 140), new("SAXM80", 80, 250), new("SAXM100", 100, 400),
+			new("SAB60", 60, 120), new("SAB80", 80, 220), new("SAF60", 60, 150), new("SAF100", 100, 420)];
 	}
 }

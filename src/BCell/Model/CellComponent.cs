@@ -12,7 +12,8 @@ namespace Flux
 
 		public BCellItem Item { get => mItem; set { mItem = value; mMech = null; } }
 		BCellItem mItem;
-		public Matrix3 Xfm { get; set; }
+		public Matrix3 Xfm { get => mXfm; set { mXfm = value; if (mMech != null) mMech.Xfm = value; } }
+		Matrix3 mXfm;
 		public CoordSystem CS { get => Xfm.ToCS(); set => Xfm = Matrix3.To(value); }
 
 		/// <summary>The item's box as a mechanism placed by Xfm</summary>
