@@ -52,6 +52,28 @@ public class TrimTests
         Assert.False(mc.IsWithinLimits(mc.Home, new WristPose(0, 140.0.D2R())));
     }
 
+    [Fact]
+    public void TrimView_PicksTheCutAndThePegsOfEachContour()
+    {
+        var tech = SquarePart().TrimTech;     // a part given its surface model (Teach, a 3D import) has the trim views
+        var contour = tech.TrimJobTech.Subparts[0].Contours[0];
+        var vm = new TrimTechVM(tech);
+        var objs = Enumerable.Range(0, 99).Select(vm.GetChildVM).TakeWhile(a => a != null).Select(a => a.Obj).ToList();
+        Assert.Contains(contour.Cut, objs);                                   // the cut's panel (approach, entry, jog)
+        Assert.Equal(400 + contour.Cut.ApproachLength, tech.OffsetWristToolpath.ComputeLength(contour.Cut), 6);
+        var pegs = objs.OfType<StancePeg>().ToList();                         // the stance pegs' panels, one at each corner
+        Assert.Equal([0, 0.25, 0.5, 0.75], pegs.Select(a => Math.Round(a.Lie, 9)));
+        pegs[1].Tilt = 10.0.D2R();                                            // the panel's tilt: the cut's stances lean there
+        Assert.Equal(10.0.D2R(), contour.CreateStancePath().ComputeStanceAtLie(0.25).Vector.AngleTo(Vector3.ZAxis), 6);
+        tech.UpdateMountXfm(0, 0, Math.PI / 2);                               // the peg stays on the contour as mounted anew
+        Assert.True(pegs[1].CS.Org.EQ(contour.CreateBasePath().ComputeStanceAtLie(0.25).Point));
+        contour.IsSkipped = true;
+        vm = new TrimTechVM(tech);
+        objs = Enumerable.Range(0, 99).Select(vm.GetChildVM).TakeWhile(a => a != null).Select(a => a.Obj).ToList();
+        Assert.Contains(contour, objs);                                       // a skipped contour, to take it back
+        Assert.Empty(objs.OfType<StancePeg>());
+    }
+
     [Theory]
     [InlineData(0.3, -0.4, 0.866, 0)]
     [InlineData(-0.5, 0.1, 0.2, 3)]

@@ -8,19 +8,24 @@ public class StancePeg
     {
         Contour = contour;
         Lie = lie;
-        var path = contour.CreateBasePath();
-        var st = path.ComputeStanceAtLie(lie);
-        var tan = path.ComputeTangentAtLie(lie);
-        var x = tan - st.Vector * tan.Dot(st.Vector);
-        if (x.IsZero) x = Math.Abs(st.Vector.X) < 0.9 ? Vector3.XAxis * st.Vector * st.Vector : Vector3.YAxis * st.Vector * st.Vector;
-        CS = new CoordSystem(st.Point, x.Normalized(), st.Vector * x.Normalized());
     }
 
     public TrimContourCAM Contour { get; }
     public double Lie { get; }
 
-    /// <summary>The untilted frame at the peg (in the contour's mounted coordinates)</summary>
-    public CoordSystem CS { get; }
+    /// <summary>The untilted frame at the peg (in the contour's mounted coordinates, as mounted now)</summary>
+    public CoordSystem CS
+    {
+        get
+        {
+            var path = Contour.CreateBasePath();
+            var st = path.ComputeStanceAtLie(Lie);
+            var tan = path.ComputeTangentAtLie(Lie);
+            var x = tan - st.Vector * tan.Dot(st.Vector);
+            if (x.IsZero) x = Math.Abs(st.Vector.X) < 0.9 ? Vector3.XAxis * st.Vector * st.Vector : Vector3.YAxis * st.Vector * st.Vector;
+            return new CoordSystem(st.Point, x.Normalized(), st.Vector * x.Normalized());
+        }
+    }
 
     /// <summary>The tilt, kept within ±TrimTech.MaxStanceTilt</summary>
     public double Tilt
@@ -39,8 +44,9 @@ public class StancePeg
     /// <summary>The stance at the peg with its tilt applied</summary>
     public Stance ReconstructStance()
     {
-        var dir = CS.VecX * Math.Cos(mTiltDir) + CS.VecY * Math.Sin(mTiltDir);
-        return new Stance(CS.Org, CS.VecZ * Math.Cos(mTilt) + dir * Math.Sin(mTilt));
+        var cs = CS;
+        var dir = cs.VecX * Math.Cos(mTiltDir) + cs.VecY * Math.Sin(mTiltDir);
+        return new Stance(cs.Org, cs.VecZ * Math.Cos(mTilt) + dir * Math.Sin(mTilt));
     }
 
     double mTilt, mTiltDir;

@@ -11,6 +11,8 @@ public class TrimContourCAM
         Normals = normals;
         IsOuter = isOuter;
         Cut = new TrimCutCAM(this);
+        var lies = StancePath.ComputeLies([.. pts, pts[0]]);
+        Pegs.AddRange(lies.SkipLast(1).Select(a => new StancePeg(this, a)));
     }
 
     public TrimPartCAM TrimPart { get; }
@@ -20,7 +22,7 @@ public class TrimContourCAM
     public bool IsOuter { get; }
     public TrimCutCAM Cut { get; }
 
-    /// <summary>The places where the user tilted the nozzle</summary>
+    /// <summary>The places where the user tilts the nozzle (a peg at each point of the contour to start with)</summary>
     public List<StancePeg> Pegs { get; } = [];
 
     public bool IsSkipped

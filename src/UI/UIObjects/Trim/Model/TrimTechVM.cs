@@ -62,7 +62,10 @@ public class TrimTechVM(TrimTech tech) : VModel(tech)
         foreach (var contour in Tech.TrimJobTech.Subparts.SelectMany(a => a.Contours))
         {
             var pts = contour.CreateBasePath().Stances.Select(a => a.Point).ToList();
-            kids.Add(new TrimObjVM(contour, () => { Lux.Color = contour.IsSkipped ? Color32.Gray(110) : Color32.Green; Lux.Draw(EDraw.Line, pts); }));
+            // a contour cut is picked as its cut (a skipped one as the contour, to take it back)
+            kids.Add(new TrimObjVM(contour.IsSkipped ? contour : contour.Cut, () => { Lux.Color = contour.IsSkipped ? Color32.Gray(110) : Color32.Green; Lux.Draw(EDraw.Line, pts); }));
+            if (!contour.IsSkipped)
+                kids.AddRange(contour.Pegs.Select(peg => new TrimObjVM(peg, () => { Lux.Color = peg.Tilt != 0 ? Color32.Magenta : Color32.Green; Lux.DrawPointMarker(peg.CS.Org, 8); })));
         }
         foreach (var cut in Tech.Cuts)
         {
