@@ -74,6 +74,10 @@ public class BCellTests
         var p = pickup.GetStep(EBPhase.PkpClosing).RobotPose(1);
         Assert.Equal(100, (p.TipCS.Org - p.HoldingCS.Org).X, 6);
         Assert.Equal(50, (p.TipCS.Org - p.HoldingCS.Org).Y, 6);
+        pickup.GripperHoldXfm *= Matrix3.Translation(p.GetGripperAdjustDir(Vector3.YAxis) * 10);   // Y set to 60, as the panel
+        pickup.Dirty();
+        p = pickup.GetStep(EBPhase.PkpClosing).RobotPose(1);
+        Assert.Equal(60, (p.TipCS.Org - p.HoldingCS.Org).Y, 6);
     }
 
     [Fact]

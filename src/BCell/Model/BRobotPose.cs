@@ -150,10 +150,10 @@ namespace Flux
 			return flat.IsZero ? TipCS.VecX : flat.Normalized();
 		}
 
-		/// <summary>A direction of the cell (dir) as seen from the gripper's tip frame</summary>
+		/// <summary>A direction of the cell (dir) as seen from the frame the part is held in (the hold moves in it)</summary>
 		public Vector3 GetGripperAdjustDir(Vector3 dir)
 		{
-			var t = TipCS;
+			var t = HoldingCS;
 			return new Vector3(dir.Dot(t.VecX), dir.Dot(t.VecY), dir.Dot(t.VecZ));
 		}
 		#endregion
