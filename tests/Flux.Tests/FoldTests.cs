@@ -7,21 +7,46 @@ public class FoldTests
 {
     const double T = 1, F = 30;
 
-    /// <summary>A 200 x 100 tray: a cross-shaped flat with a 30 mm flange (5 mm short of the corners) folded up on each side.</summary>
-    static FoldTech Tray(bool rotor = true, FoldMachine mc = null)
+    /// <summary>A w x h tray (200 x 100 unless given): a cross-shaped flat with an f mm flange (30 unless given, 5 mm short
+    /// of the corners) folded up on each side by the angle, side A (at y = 0) with a lip of that length at its edge.</summary>
+    static FoldTech Tray(bool rotor = true, FoldMachine mc = null, double w = 200, double h = 100, double f = F, double angle = Math.PI / 2, double lip = 0)
     {
         var dwg = new Drawing2();
-        dwg.Add(new Pline([new(5, 0), new(5, -F), new(195, -F), new(195, 0), new(200, 0), new(200, 5), new(200 + F, 5), new(200 + F, 95),
-                           new(200, 95), new(200, 100), new(195, 100), new(195, 100 + F), new(5, 100 + F), new(5, 100), new(0, 100),
-                           new(0, 95), new(-F, 95), new(-F, 5), new(0, 5), new(0, 0)]) { IsClosed = true });
-        foreach (var (a, b) in new (Point2, Point2)[] { (new(0, 0), new(200, 0)), (new(200, 0), new(200, 100)),
-                                                         (new(200, 100), new(0, 100)), (new(0, 100), new(0, 0)) })
-            dwg.Entities.Add(new E2Bendline([a, b], Math.PI / 2, T, 1) { KFactor = 0.4 });
+        double fa = f + lip;
+        dwg.Add(new Pline([new(5, 0), new(5, -fa), new(w - 5, -fa), new(w - 5, 0), new(w, 0), new(w, 5), new(w + f, 5), new(w + f, h - 5),
+                           new(w, h - 5), new(w, h), new(w - 5, h), new(w - 5, h + f), new(5, h + f), new(5, h), new(0, h),
+                           new(0, h - 5), new(-f, h - 5), new(-f, 5), new(0, 5), new(0, 0)]) { IsClosed = true });
+        foreach (var (a, b) in new (Point2, Point2)[] { (new(0, 0), new(w, 0)), (new(w, 0), new(w, h)),
+                                                         (new(w, h), new(0, h)), (new(0, h), new(0, 0)) })
+            dwg.Entities.Add(new E2Bendline([a, b], angle, T, 1) { KFactor = 0.4 });
+        if (lip > 0)
+            dwg.Entities.Add(new E2Bendline([new(5, -f), new(w - 5, -f)], Math.PI / 2, T, 1) { KFactor = 0.4 });
         var part = new Part { Dwg = dwg, Thickness = T };
         mc ??= new FoldMachine { SHDict = [] };
         mc.Settings.FoldHasRotor = rotor;
         Assert.Equal(EResult.OK, part.DoSwitchToFolding(EDoFlags.None, mc));
         return part.FoldTech;
+    }
+
+    /// <summary>The folder shipped in src/Data, as key F finds it (FoldMachine.Default)</summary>
+    static FoldMachine Shipped()
+    {
+        MCIndex.Reload();
+        FoldMachine.Default = null;
+        return FoldMachine.Default;
+    }
+
+    [Fact]
+    public void ShippedFolder_FoldsTheTrayWithItsTools()
+    {
+        var mc = Shipped();
+        Assert.True(mc.HasRotor);
+        var tech = Tray(mc: mc, w: 300, h: 200, f: 40);
+        Assert.Equal(0, tech.ErrorCount);
+        Assert.Equal(1.2, tech.Ops[0].AirGap);
+        Assert.Equal("ENW-Standard", tech.ENWToolName);
+        Assert.All(tech.Ops, o => Assert.True(o.UsesENWTool));
+        Assert.Equal(300, mc.GetComposableLength("ENW-Standard", "ENW", 300));
     }
 
     [Fact]
