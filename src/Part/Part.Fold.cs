@@ -8,7 +8,7 @@ namespace Flux
 
 		/// <summary>Makes the fold technology on the machine fm (else the default fold machine) unless there is one
 		/// (always with ForceRetool): the model is made from the drawing if need be. Failed (no technology) if there
-		/// is no fold machine or no sheet-metal model; Cancel if there is no model and the drawing cannot be folded.</summary>
+		/// is no fold machine, no sheet-metal model or no bend to fold; Cancel if there is no model and the drawing cannot be folded.</summary>
 		public EResult DoSwitchToFolding(EDoFlags flags = EDoFlags.None, FoldMachine fm = null)
 		{
 			if (FoldTech != null && !flags.HasFlag(EDoFlags.ForceRetool))
@@ -21,9 +21,10 @@ namespace Flux
 			}
 			if (Model == null && !DoFoldTo3D(flags | EDoFlags.Silent))
 				return EResult.Cancel;
-			if (Model.Baseplane == null)
+			bool flat = Model.Baseplane != null && !Model.Baseplane.Windward.OfType<E3Flex>().Any();
+			if (Model.Baseplane == null || flat)
 			{
-				if (!flags.HasFlag(EDoFlags.Silent)) FX.Out(EOut.Warning, "The model has no sheet to fold.");
+				if (!flags.HasFlag(EDoFlags.Silent)) FX.Out(EOut.Warning, flat ? "The part has no bends." : "The model has no sheet to fold.");
 				return EResult.Failed;
 			}
 			FoldTech = new FoldTech(this, fm);

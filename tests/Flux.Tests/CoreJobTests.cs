@@ -10,9 +10,9 @@ public class CoreJobTests
     static readonly Assembly Flux = typeof(Part).Assembly;
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-    static object New(string name, params object[] args) => Activator.CreateInstance(Flux.GetType("Flux." + name, true), Any, null, args, null);
+    internal static object New(string name, params object[] args) => Activator.CreateInstance(Flux.GetType("Flux." + name, true), Any, null, args, null);
 
-    static object Call(object o, string name, params object[] args)
+    internal static object Call(object o, string name, params object[] args)
     {
         for (var t = o.GetType(); t != null; t = t.BaseType)
             foreach (var m in t.GetMethods(Any | BindingFlags.DeclaredOnly))
@@ -28,7 +28,7 @@ public class CoreJobTests
         t.GetField(name, Any).SetValue(o, value);
     }
 
-    static List<GElement> Panel(Glob glob)
+    internal static List<GElement> Panel(Glob glob)
     {
         var set = new List<GElement>();
         glob.GetUI(glob.TempSet = set);

@@ -178,6 +178,14 @@ public class FoldTests
             mc.SetToolInventory("ENW-A", [Tuple.Create(100, 2)]);
             tech.InventoryChanged();
             Assert.Equal(["B", "C", "D"], tech.Ops.Where(a => a.State.HasFlag(EFStatus.NoTool)).Select(a => a.Section.Name));
+
+            // a blade pressing harder than the ENW tool is rated for (ENW-A: no rating)
+            using (var z = new ZipArchive(BA.OpenWrite("ftool:BLF.tdata"), ZipArchiveMode.Create))
+            using (var w = new StreamWriter(z.CreateEntry("data.ini").Open()))
+                w.Write("[Data]\nClass=Fold-Blade\nTonnage=400000\n");
+            mc.MCConfig.FUpperBlade = mc.MCConfig.FLowerBlade = "BLF";
+            tech.Redraw(full: true);
+            Assert.Equal(["A"], tech.Ops.Where(a => a.State.HasFlag(EFStatus.Force)).Select(a => a.Section.Name));
         }
         finally
         {
@@ -318,5 +326,108 @@ public class FoldTests
         Assert.Equal(1, post[EFPhase.Release].FoldLie(0), 9);
         Assert.Same(op, tech.RemovePreBend(post));
         Assert.DoesNotContain(post, tech.Ops);
+    }
+
+    static List<GElement> Panel(string glob, params object[] args) => CoreJobTests.Panel((Glob)CoreJobTests.New(glob, args));
+
+    [Fact]
+    public void FoldPanel_PreBendAngleShowsThePreFold_StrokeChoiceOver90()
+    {
+        var tech = Tray(w: 300, h: 200, f: 40);
+        var op = tech.Ops[0];
+        tech.AddPreBend(op);
+        Panel("FoldOpGlob", op).Single(a => a.Tag == EGTag.PrebendAngle).Value = 150.0;
+        Assert.Equal(150.0.D2R(), op.PrebendAngle, 9);
+        Assert.Same(op[EFPhase.PreBend], tech.SimFrame.Step);
+        Assert.Equal(1, tech.SimFrame.Lie);
+
+        // the two-stroke strategy is offered over 90° only (the setting in degrees, the angle in radians)
+        Assert.DoesNotContain(Panel("FoldOpGlob", tech.Ops[1]), a => a.Tag == EGTag.FoldStrokeStrategy);
+        var steep = Tray(w: 400, h: 150, f: 40, angle: Math.PI * 2 / 3);
+        Assert.Contains(Panel("FoldOpGlob", steep.Ops[0]), a => a.Tag == EGTag.FoldStrokeStrategy);
+    }
+
+    [Fact]
+    public void JawSplitPanel_ShowsTheJawAssembled_StageChangeIsTold()
+    {
+        var tech = Tray(w: 300, h: 200, f: 40, lip: 15);
+        var op = tech.Ops[1];
+        tech.SimFrame = new FSimFrame(op);
+        var set = Panel("FoldJawSplitGlob", new FoldJawSplitProxy(op, null));
+        Assert.Contains(set, a => a.Tag == EGTag.LeftJawGap);
+        Assert.Equal(EFPhase.Assemble, tech.SimFrame.Step.Phase);
+        Assert.Same(op, tech.SimStage);
+
+        var heard = new List<EProp>();
+        tech.PWatch((_, p) => heard.Add(p));
+        tech.SimFrame = new FSimFrame(tech.Ops[2]);
+        Assert.Contains(EProp.SimStage, heard);
+    }
+
+    [Fact]
+    public void ManualStepsPanel_OpensOnTheFoldsOwnSteps()
+    {
+        var tech = Tray(w: 300, h: 200, f: 40);
+        var post = tech.AddPreBend(tech.Ops[0]);
+        Assert.Contains(Panel("FoldOpGlob", post), a => a.Tag == EGTag.ManualSteps);   // its button opens the panel
+        var set = Panel("ManualStepsGlob", post, tech);
+        Assert.Contains(set, a => a.Tag == EGTag.MachineAxis);
+        Assert.IsType<FSGeneric>(Assert.Single(post.Steps));
+    }
+
+    [Fact]
+    public void FlatBlank_IsRefused()
+    {
+        var part = new Part { Dwg = new Drawing2(), Thickness = T };
+        part.Dwg.Add(Pline.MakeRectangle(0, 0, 300, 200));
+        Assert.Equal(EResult.Failed, part.DoSwitchToFolding(EDoFlags.None, new FoldMachine { SHDict = [] }));
+        Assert.Null(part.FoldTech);
+    }
+
+    [Fact]
+    public void AutoJaw_FollowsTheCoreJaw()
+    {
+        var tech = Tray(w: 300, h: 200, f: 40);
+        var op = tech.Ops[1];
+        op.JawComposition = tech.JawComposition;            // what the upper jaw panel sets for Auto
+        tech.JawComposition = JawMinder.Compose(250, false, false);
+        Assert.Equal(tech.JawComposition, op.JawComposition);
+    }
+
+    [Fact]
+    public void RotorSpeed_ChangesTheTurnsTime()
+    {
+        var tech = Tray(w: 300, h: 200, f: 40);
+        var r = tech.Rotations[0];
+        Assert.Equal(4, r.Duration, 6);
+        Panel("FRotateGlob", r).Single(a => a.Tag == EGTag.SpeedPercent).Value = 50.0;
+        Assert.Equal(7, r.Duration, 6);
+    }
+
+    [Fact]
+    public void Checks_BladeCrashAndGripperOutOfReach()
+    {
+        // side A's flange runs round the corners: folded first, its ends stand in front of B's and C's bend lines
+        var dwg = new Drawing2();
+        dwg.Add(new Pline([new(-F, -F), new(200 + F, -F), new(200 + F, 0), new(200, 0), new(200, 5), new(200 + F, 5), new(200 + F, 95),
+                           new(200, 95), new(200, 100), new(0, 100), new(0, 95), new(-F, 95), new(-F, 5), new(0, 5), new(0, 0), new(-F, 0)]) { IsClosed = true });
+        dwg.Entities.Add(new E2Bendline([new(0, 0), new(200, 0)], Math.PI / 2, T, 1) { KFactor = 0.4 });
+        dwg.Entities.Add(new E2Bendline([new(200, 5), new(200, 95)], Math.PI / 2, T, 1) { KFactor = 0.4 });
+        dwg.Entities.Add(new E2Bendline([new(0, 95), new(0, 5)], Math.PI / 2, T, 1) { KFactor = 0.4 });
+        var part = new Part { Dwg = dwg, Thickness = T };
+        Assert.Equal(EResult.OK, part.DoSwitchToFolding(EDoFlags.None, new FoldMachine { SHDict = [] }));
+        var tech = part.FoldTech;
+        Assert.Equal(["A", "B", "C"], tech.Sections.Select(a => a.Name));
+        Assert.Equal([false, true, true], tech.Ops.Select(a => a.ErrBladeCrash));
+        FTooler.Retool(tech, new FoldSeqRequest { Sides = { new(tech.Sections[1]), new(tech.Sections[2]) } });
+        Assert.Equal(0, tech.ErrorCount);
+
+        // the lip and 120° trays fold clear; a grip past the table's end is out of reach
+        Assert.Equal(0, Tray(w: 300, h: 200, f: 40, lip: 15).ErrorCount);
+        var steep = Tray(w: 400, h: 150, f: 40, angle: Math.PI * 2 / 3);
+        Assert.Equal(0, steep.ErrorCount);
+        steep.Sections[0].ResetGripPosition(new Point3(-1200, 0, 0), true);
+        steep.Redraw(rev: true);
+        Assert.True(steep.Sections[0].Ops[0].State.HasFlag(EFStatus.GripperOvertravel));
     }
 }

@@ -35,7 +35,7 @@ namespace Flux
 		public bool KB40Flipped { get; set; }
 		public double KB40FeedTheta { get; set; }
 
-		readonly FoldTech mTech;
-		readonly FoldSection mSection;
+		private protected readonly FoldTech mTech;
+		private protected readonly FoldSection mSection;
 	}
 }

@@ -17,7 +17,7 @@ namespace Flux
 		public int Speed
 		{
 			get => mSpeed;
-			set => mSpeed = Math.Clamp(value, 1, 100);
+			set { mSpeed = Math.Clamp(value, 1, 100); mTech.Rotations.Where(a => a.To == mSection).ForEach(a => a.ResetSteps()); }
 		}
 		int mSpeed = 100;
 	}

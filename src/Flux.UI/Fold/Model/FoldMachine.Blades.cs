@@ -9,7 +9,7 @@ namespace Flux
 		/// <summary>The widest air gap the blade may leave over the sheet (mm)</summary>
 		public double MaxAirGap => Settings.FoldMaxAirGap;
 
-		/// <summary>The fold angle (degrees) above which a fold may be made in two strokes of the blade</summary>
-		public double TwoBladeFoldAngle => Settings.FoldTwoStrokeAngle;
+		/// <summary>The fold angle (radians, as FoldOp.Angle; set in degrees) above which a fold may be made in two strokes of the blade</summary>
+		public double TwoBladeFoldAngle => Settings.FoldTwoStrokeAngle.D2R();
 	}
 }

@@ -5,11 +5,12 @@ namespace Flux
 		/// <summary>The jaw composition of the side's core (see JawMinder): the technology's</summary>
 		public int[] CoreComposition => Tech.Ops.TakeWhile(a => a != this).Append(this).LastOrDefault(a => a.NewCore)?.mJaw ?? Tech.JawComposition;
 
-		/// <summary>The jaw the fold is made with: its core trimmed or lengthened at the ends</summary>
+		/// <summary>The jaw the fold is made with: its core trimmed or lengthened at the ends (set to its core, it
+		/// follows the core's later changes)</summary>
 		public int[] JawComposition
 		{
 			get => mJaw ?? CoreComposition;
-			set { mJaw = value; JawChanged(); }
+			set { mJaw = !NewCore && value != null && value.SequenceEqual(CoreComposition) ? null : value; JawChanged(); }
 		}
 		int[] mJaw;
 

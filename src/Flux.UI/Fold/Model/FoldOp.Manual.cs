@@ -18,8 +18,15 @@ namespace Flux
 			public int WaitTime { get; set; }
 		}
 
-		/// <summary>The hand-set steps a post-bend is made with on the machine (one step, of the jaw, to start with)</summary>
-		public List<ManualStep> ManualSteps => mManualSteps ??= [new ManualStep(GetFZ31AxisX(), 0, 1)];
+		/// <summary>The hand-set steps a post-bend is made with on the machine (one step, of the jaw, to start with: the fold's steps are made from them from then on)</summary>
+		public List<ManualStep> ManualSteps
+		{
+			get
+			{
+				if (mManualSteps == null) { mManualSteps = [new ManualStep(GetFZ31AxisX(), 0, 1)]; ResetSteps(); }
+				return mManualSteps;
+			}
+		}
 		List<ManualStep> mManualSteps;
 
 		/// <summary>The fold is made by its hand-set steps</summary>

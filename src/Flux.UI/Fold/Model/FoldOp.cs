@@ -77,13 +77,14 @@ namespace Flux
 
 		protected override IEnumerable<FoldStep> MakeSteps()
 		{
-			// the blade turns by the angle (three times over for a bumped radius) and goes half way back
+			// the jaw is made up, the blade turns by the angle (three times over for a bumped radius) and goes half way back
 			if (UsesManualSteps)
 			{
 				foreach (var st in MakeManualSteps()) yield return st;
 				yield break;
 			}
 			double deg = Math.Abs(Angle.R2D());
+			yield return new FoldStep(this, EFPhase.Assemble);
 			if (IsSectionStart)
 				yield return new FoldStep(this, EFPhase.GripperDescend);
 			yield return new FoldStep(this, EFPhase.Closed);
@@ -107,7 +108,8 @@ namespace Flux
 		public FPoseSheet ZeroPoseSheet => GetPoseSheet(0);
 
 		/// <summary>Runs the checks of the fold: too long for the machine, flange too high for the blade, no tool
-		/// composition for the side</summary>
+		/// composition for the side, the blade crashing into the part, an ENW tool rated below the blade's force, the
+		/// gripper out of reach</summary>
 		internal void Check()
 		{
 			var s = EFStatus.None;
@@ -115,7 +117,23 @@ namespace Flux
 			if (Length > mc.TableLength + 1e-6) s |= EFStatus.TooLong;
 			if (FlangeHeight > mc.Settings.FoldMaxHeight + 1e-6) s |= EFStatus.OvertravelZ;
 			if (!Tech.HasENWComposition(Section)) s |= EFStatus.NoTool;
+			if (HitsBlade()) s |= EFStatus.Collision;
+			if (UsesENWTool && Tech.ENWTool is { } t && t.Tonnage < LinearForce) s |= EFStatus.Force;
+			if (Tech.DoesGripperOvertravel(this[EFPhase.Closed], 0, out _, out _, out _)) s |= EFStatus.GripperOvertravel;
 			RawState = s;
+		}
+
+		/// <summary>Does the blade, rising in front of the bend line along the table, meet a piece standing out of the
+		/// table's plane that the fold does not carry (a flange folded before)? (Beyond a bend zone's own reach.)</summary>
+		bool HitsBlade()
+		{
+			var carried = new HashSet<Entity3>();
+			void Carry(E3Thick e) { if (carried.Add(e)) foreach (var w in e.Windward) Carry(w); }
+			Carry(Flex);
+			var pose = GetPoseSheet(0);
+			double front = Flex.Radius + 2 * Flex.Thickness;
+			return pose.Entities.Where(e => !carried.Contains(e))
+					   .Any(e => e.EnumMeshes().SelectMany(m => m.Pts).Select(p => p * pose[e].XfmToMC).Any(p => p.Y < -front && Math.Abs(p.Z) > front));
 		}
 	}
 }

@@ -59,6 +59,7 @@ namespace Flux.Internal
 			};
 		}
 
-		public override string ToString() => $"{Stage.NavTag}:{Phase}";
+		/// <summary>The stage's tag and the phase, the blade's strokes named as folds ("1:PreFold", "1:Fold")</summary>
+		public override string ToString() => $"{Stage.NavTag}:{Phase switch { EFPhase.PreBend => "PreFold", EFPhase.Bending => "Fold", var p => p.ToString() }}";
 	}
 }

@@ -81,7 +81,7 @@ namespace Flux
 		KB40Pallet mPallet;
 
 		#region The frame shown
-		/// <summary>The frame shown; setting it fires SimFrame (and Stage when the stage changes)</summary>
+		/// <summary>The frame shown; setting it fires SimFrame (and Stage and SimStage when the stage changes)</summary>
 		public FSimFrame SimFrame
 		{
 			get => mFrame ??= new FSimFrame(Stages.FirstOrDefault());
@@ -90,7 +90,7 @@ namespace Flux
 				var old = mFrame?.Stage;
 				mFrame = value ?? new FSimFrame(Stages.FirstOrDefault());
 				PFire(EProp.SimFrame);
-				if (old != mFrame.Stage) PFire(EProp.Stage);
+				if (old != mFrame.Stage) { PFire(EProp.Stage); PFire(EProp.SimStage); }
 			}
 		}
 		FSimFrame mFrame;
