@@ -430,4 +430,57 @@ public class FoldTests
         steep.Redraw(rev: true);
         Assert.True(steep.Sections[0].Ops[0].State.HasFlag(EFStatus.GripperOvertravel));
     }
+
+    /// <summary>What a click at the world point selects in the fold view (GLMouse: the picked VModel's object)</summary>
+    static object Click(FoldTech tech, Point3 at)
+    {
+        Lux.SetViewport(800, 600);
+        Lux.UIScene = null;
+        var scene = new Scene(new FoldTechVM(tech), new Bound3(-1300, -300, -100, 1300, 1300, 300)) { Viewpoint = Viewpoint.Top };
+        scene.Resize(800, 600);
+        Lux.UIScene = scene;
+        return Lux.Pick(Lux.WorldToPixel(at))?.VModel.Obj;
+    }
+
+    /// <summary>The panel the selection gets (Glob.GetFor: the panel's Make for the proxy)</summary>
+    static List<GElement> PanelFor(string glob, object proxy)
+        => CoreJobTests.Panel((Glob)typeof(Part).Assembly.GetType("Flux." + glob).GetMethod("Make", [proxy.GetType()]).Invoke(null, [proxy]));
+
+    [Fact]
+    public void FoldView_ToolsPickedOpenTheirPanels()
+    {
+        var tech = Tray(mc: Shipped(), w: 300, h: 200, f: 40);
+        var op = tech.Ops[0];
+        tech.SimFrame = new FSimFrame(op[EFPhase.Closed]);
+        var hub = op[EFPhase.Closed].Rotor(0);
+        var grip = op[EFPhase.Closed].GripperPosEx(0);
+
+        var jaw = Assert.IsType<UpperJawSelectProxy>(Click(tech, new Point3(140, 30, T + 120)));
+        // the setter writes the model, then refreshes the panel's screen (WPF, absent here)
+        var wpf = Assert.Throws<System.Reflection.TargetInvocationException>(() => PanelFor("UpperJawGlob", jaw).Single(a => a.Tag == EGTag.ENWOffset).Value = 40.0);
+        Assert.IsType<FileNotFoundException>(wpf.InnerException);
+        Assert.Equal(40, tech.ENWOffset);
+
+        tech.SimFrame = new FSimFrame(op[EFPhase.Closed]);
+        var blade = Assert.IsType<FoldBladeSelectProxy>(Click(tech, new Point3(600, -20, -1)));
+        PanelFor("FoldBladeGlob", blade).Single(a => a.Tag == EGTag.AirGap).Value = 0.8;
+        Assert.Equal(0.8, op.AirGap, 9);
+
+        tech.SimFrame = new FSimFrame(op[EFPhase.Closed]);
+        var gripper = Assert.IsType<FoldGripperSelectProxy>(Click(tech, new Point3(grip.X + 200, grip.Y + 40, T + 60)));
+        PanelFor("FoldGripperGlob", gripper).Single(a => a.Tag == EGTag.PositionYZ).Value = 300.0;
+        Assert.Equal(-300, op.Section.GripPos.Y, 6);
+
+        tech.SimFrame = new FSimFrame(tech.Rotations[0][EFPhase.Rotate]);
+        var rotStep = tech.Rotations[0][EFPhase.Rotate];
+        var rotor = Assert.IsType<FoldRotorSelectProxy>(Click(tech, rotStep.Rotor(0) + new Vector3(0, 0, T + 150)));
+        PanelFor("FRotateGlob", rotor).Single(a => a.Tag == EGTag.SpeedPercent).Value = 50.0;
+        Assert.Equal(7, tech.Rotations[0].Duration, 6);
+
+        tech.SimFrame = new FSimFrame(tech.Loading);
+        Point3 bg = tech.Loading.BackGauge.Left;
+        var gauges = Assert.IsType<FoldBGSelectProxy>(Click(tech, bg + new Vector3(0, 10, 40)));
+        var load = typeof(Part).Assembly.GetType("Flux.FLoadingGlob");
+        Assert.IsType(load, load.GetMethod("Make", [gauges.GetType()]).Invoke(null, [gauges]));   // its page builds WPF controls
+    }
 }

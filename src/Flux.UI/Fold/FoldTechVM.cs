@@ -1,7 +1,10 @@
+using Flux.Internal;
+
 namespace Flux;
 
 /// <summary>Shows a fold technology at its frame: the part posed on the machine (red where the stage has errors),
-/// the blade line and the jaw made up for the side.</summary>
+/// and as children the machine's tools at that frame (the upper jaw made up for the side of a fold, the blade, the gripper,
+/// the rotor, the back gauges at loading), each holding the proxy its panel edits when it is picked.</summary>
 public class FoldTechVM : VModel
 {
 	public FoldTechVM(FoldTech tech) : base(tech) => mTech = tech;
@@ -24,13 +27,69 @@ public class FoldTechVM : VModel
 				moved.Tris.AddRange(m.Tris);
 				Lux.DrawMesh(moved);
 			}
+	}
 
-		// the blade line and the jaw (its length as made up for the side)
-		double half = mTech.FMachine.TableLength / 2, jaw = mTech.ENWLengthOf(op.Section) / 2;
-		Lux.Color = Color32.Gray(90);
-		Lux.Draw(EDraw.Lines, new Point3(-half, 0, 0), new Point3(half, 0, 0));
+	public override VModel GetChildVM(int n) => n < Tools.Count ? Tools[n] : null;
+
+	/// <summary>The tools at the frame shown (made again when the frame changes, their proxies holding it)</summary>
+	List<VModel> Tools => mTools ??= [new ToolVM(new UpperJawSelectProxy(mTech), DrawJaw), new ToolVM(new FoldBladeSelectProxy(mTech), DrawBlade),
+									  new ToolVM(new FoldGripperSelectProxy(mTech), DrawGripper),
+									  .. mTech.Rotary ? [new ToolVM(new FoldRotorSelectProxy(mTech), DrawRotor)] : new List<VModel>(),
+									  new ToolVM(new FoldBGSelectProxy(mTech), DrawBackGauges)];
+	List<VModel> mTools;
+
+	/// <summary>A tool of the machine: drawn by the technology's view, a pick on it selects its proxy</summary>
+	sealed class ToolVM(object proxy, Action draw) : VModel(proxy)
+	{
+		public override void Draw() => draw();
+	}
+
+	/// <summary>The upper jaw of a fold, its length as made up for the side (red when it cannot be)</summary>
+	void DrawJaw()
+	{
+		if (mTech.SimStage is not FoldOp op) return;
+		double jaw = mTech.ENWLengthOf(op.Section) / 2, t = op.Flex.Thickness;
 		Lux.Color = mTech.HasENWComposition(op.Section) ? Color32.Blue : Color32.Red;
-		Lux.DrawBox(new Bound3(-jaw, 0, op.Flex.Thickness, jaw, 60, op.Flex.Thickness + 120));
+		Lux.DrawBox(new Bound3(-jaw, 0, t, jaw, 60, t + 120));
+	}
+
+	/// <summary>The blade along the table, in front of the blade line under the sheet</summary>
+	void DrawBlade()
+	{
+		double half = mTech.FMachine.TableLength / 2;
+		Lux.Color = Color32.Gray(90);
+		Lux.DrawBox(new Bound3(-half, -30, -60, half, -5, -1));
+	}
+
+	/// <summary>The gripper's pad where it holds the part</summary>
+	void DrawGripper()
+	{
+		var f = mTech.SimFrame;
+		if (f.Step is not { } step || f.Op is not { } op) return;
+		var p = step.GripperPosEx(f.Lie);
+		double w = op.Section.Gripper.HalfWidth, t = op.Flex.Thickness;
+		Lux.Color = Color32.Gray(140);
+		Lux.DrawBox(new Bound3(p.X - w, p.Y, p.Z + t, p.X + w, p.Y + 80, p.Z + t + 60));
+	}
+
+	/// <summary>The rotor on the part's hub</summary>
+	void DrawRotor()
+	{
+		var f = mTech.SimFrame;
+		if (f.Step is not { } step || f.Op is not { } op) return;
+		var p = step.Rotor(f.Lie);
+		double t = op.Flex.Thickness;
+		Lux.Color = Color32.Gray(110);
+		Lux.DrawBox(new Bound3(p.X - 60, p.Y - 60, t + 5, p.X + 60, p.Y + 60, t + 150));
+	}
+
+	/// <summary>The back gauges the part is pushed against at loading</summary>
+	void DrawBackGauges()
+	{
+		if (mTech.SimStage is not FLoadStage load) return;
+		Lux.Color = Color32.Gray(60);
+		foreach (Point3 p in new[] { load.BackGauge.Left, load.BackGauge.Right }.Select(a => (Point3)a).Where(a => !a.IsNil))
+			Lux.DrawBox(new Bound3(p.X - 10, p.Y, 0, p.X + 10, p.Y + 20, 40));
 	}
 
 	protected override void OnShow() => mTech.PWatch(OnTechChanged);
@@ -38,7 +97,12 @@ public class FoldTechVM : VModel
 
 	void OnTechChanged(object sender, EProp prop)
 	{
-		if (prop is EProp.SimFrame or EProp.SimRebuild) Redraw();
+		if (prop is not (EProp.SimFrame or EProp.SimRebuild)) return;
+		var old = mTools;
+		mTools = null;
+		old?.ForEach(a => a.Removed(this));
+		ChildAdded();
+		Redraw();
 	}
 
 	readonly FoldTech mTech;
