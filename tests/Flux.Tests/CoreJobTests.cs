@@ -28,7 +28,7 @@ public class CoreJobTests
         t.GetField(name, Any).SetValue(o, value);
     }
 
-    static List<GElement> Panel(Glob glob)
+    internal static List<GElement> Panel(Glob glob)
     {
         var set = new List<GElement>();
         glob.GetUI(glob.TempSet = set);

@@ -7,21 +7,46 @@ public class FoldTests
 {
     const double T = 1, F = 30;
 
-    /// <summary>A 200 x 100 tray: a cross-shaped flat with a 30 mm flange (5 mm short of the corners) folded up on each side.</summary>
-    static FoldTech Tray(bool rotor = true, FoldMachine mc = null)
+    /// <summary>A w x h tray (200 x 100 unless given): a cross-shaped flat with an f mm flange (30 unless given, 5 mm short
+    /// of the corners) folded up on each side by the angle, side A (at y = 0) with a lip of that length at its edge.</summary>
+    static FoldTech Tray(bool rotor = true, FoldMachine mc = null, double w = 200, double h = 100, double f = F, double angle = Math.PI / 2, double lip = 0)
     {
         var dwg = new Drawing2();
-        dwg.Add(new Pline([new(5, 0), new(5, -F), new(195, -F), new(195, 0), new(200, 0), new(200, 5), new(200 + F, 5), new(200 + F, 95),
-                           new(200, 95), new(200, 100), new(195, 100), new(195, 100 + F), new(5, 100 + F), new(5, 100), new(0, 100),
-                           new(0, 95), new(-F, 95), new(-F, 5), new(0, 5), new(0, 0)]) { IsClosed = true });
-        foreach (var (a, b) in new (Point2, Point2)[] { (new(0, 0), new(200, 0)), (new(200, 0), new(200, 100)),
-                                                         (new(200, 100), new(0, 100)), (new(0, 100), new(0, 0)) })
-            dwg.Entities.Add(new E2Bendline([a, b], Math.PI / 2, T, 1) { KFactor = 0.4 });
+        double fa = f + lip;
+        dwg.Add(new Pline([new(5, 0), new(5, -fa), new(w - 5, -fa), new(w - 5, 0), new(w, 0), new(w, 5), new(w + f, 5), new(w + f, h - 5),
+                           new(w, h - 5), new(w, h), new(w - 5, h), new(w - 5, h + f), new(5, h + f), new(5, h), new(0, h),
+                           new(0, h - 5), new(-f, h - 5), new(-f, 5), new(0, 5), new(0, 0)]) { IsClosed = true });
+        foreach (var (a, b) in new (Point2, Point2)[] { (new(0, 0), new(w, 0)), (new(w, 0), new(w, h)),
+                                                         (new(w, h), new(0, h)), (new(0, h), new(0, 0)) })
+            dwg.Entities.Add(new E2Bendline([a, b], angle, T, 1) { KFactor = 0.4 });
+        if (lip > 0)
+            dwg.Entities.Add(new E2Bendline([new(5, -f), new(w - 5, -f)], Math.PI / 2, T, 1) { KFactor = 0.4 });
         var part = new Part { Dwg = dwg, Thickness = T };
         mc ??= new FoldMachine { SHDict = [] };
         mc.Settings.FoldHasRotor = rotor;
         Assert.Equal(EResult.OK, part.DoSwitchToFolding(EDoFlags.None, mc));
         return part.FoldTech;
+    }
+
+    /// <summary>The folder shipped in src/Data, as key F finds it (FoldMachine.Default)</summary>
+    static FoldMachine Shipped()
+    {
+        MCIndex.Reload();
+        FoldMachine.Default = null;
+        return FoldMachine.Default;
+    }
+
+    [Fact]
+    public void ShippedFolder_FoldsTheTrayWithItsTools()
+    {
+        var mc = Shipped();
+        Assert.True(mc.HasRotor);
+        var tech = Tray(mc: mc, w: 300, h: 200, f: 40);
+        Assert.Equal(0, tech.ErrorCount);
+        Assert.Equal(1.2, tech.Ops[0].AirGap);
+        Assert.Equal("ENW-Standard", tech.ENWToolName);
+        Assert.All(tech.Ops, o => Assert.True(o.UsesENWTool));
+        Assert.Equal(300, mc.GetComposableLength("ENW-Standard", "ENW", 300));
     }
 
     [Fact]
@@ -153,6 +178,14 @@ public class FoldTests
             mc.SetToolInventory("ENW-A", [Tuple.Create(100, 2)]);
             tech.InventoryChanged();
             Assert.Equal(["B", "C", "D"], tech.Ops.Where(a => a.State.HasFlag(EFStatus.NoTool)).Select(a => a.Section.Name));
+
+            // a blade pressing harder than the ENW tool is rated for (ENW-A: no rating)
+            using (var z = new ZipArchive(BA.OpenWrite("ftool:BLF.tdata"), ZipArchiveMode.Create))
+            using (var w = new StreamWriter(z.CreateEntry("data.ini").Open()))
+                w.Write("[Data]\nClass=Fold-Blade\nTonnage=400000\n");
+            mc.MCConfig.FUpperBlade = mc.MCConfig.FLowerBlade = "BLF";
+            tech.Redraw(full: true);
+            Assert.Equal(["A"], tech.Ops.Where(a => a.State.HasFlag(EFStatus.Force)).Select(a => a.Section.Name));
         }
         finally
         {
@@ -293,5 +326,161 @@ public class FoldTests
         Assert.Equal(1, post[EFPhase.Release].FoldLie(0), 9);
         Assert.Same(op, tech.RemovePreBend(post));
         Assert.DoesNotContain(post, tech.Ops);
+    }
+
+    static List<GElement> Panel(string glob, params object[] args) => CoreJobTests.Panel((Glob)CoreJobTests.New(glob, args));
+
+    [Fact]
+    public void FoldPanel_PreBendAngleShowsThePreFold_StrokeChoiceOver90()
+    {
+        var tech = Tray(w: 300, h: 200, f: 40);
+        var op = tech.Ops[0];
+        tech.AddPreBend(op);
+        Panel("FoldOpGlob", op).Single(a => a.Tag == EGTag.PrebendAngle).Value = 150.0;
+        Assert.Equal(150.0.D2R(), op.PrebendAngle, 9);
+        Assert.Same(op[EFPhase.PreBend], tech.SimFrame.Step);
+        Assert.Equal(1, tech.SimFrame.Lie);
+
+        // the two-stroke strategy is offered over 90° only (the setting in degrees, the angle in radians)
+        Assert.DoesNotContain(Panel("FoldOpGlob", tech.Ops[1]), a => a.Tag == EGTag.FoldStrokeStrategy);
+        var steep = Tray(w: 400, h: 150, f: 40, angle: Math.PI * 2 / 3);
+        Assert.Contains(Panel("FoldOpGlob", steep.Ops[0]), a => a.Tag == EGTag.FoldStrokeStrategy);
+    }
+
+    [Fact]
+    public void JawSplitPanel_ShowsTheJawAssembled_StageChangeIsTold()
+    {
+        var tech = Tray(w: 300, h: 200, f: 40, lip: 15);
+        var op = tech.Ops[1];
+        tech.SimFrame = new FSimFrame(op);
+        var set = Panel("FoldJawSplitGlob", new FoldJawSplitProxy(op, null));
+        Assert.Contains(set, a => a.Tag == EGTag.LeftJawGap);
+        Assert.Equal(EFPhase.Assemble, tech.SimFrame.Step.Phase);
+        Assert.Same(op, tech.SimStage);
+
+        var heard = new List<EProp>();
+        tech.PWatch((_, p) => heard.Add(p));
+        tech.SimFrame = new FSimFrame(tech.Ops[2]);
+        Assert.Contains(EProp.SimStage, heard);
+    }
+
+    [Fact]
+    public void ManualStepsPanel_OpensOnTheFoldsOwnSteps()
+    {
+        var tech = Tray(w: 300, h: 200, f: 40);
+        var post = tech.AddPreBend(tech.Ops[0]);
+        Assert.Contains(Panel("FoldOpGlob", post), a => a.Tag == EGTag.ManualSteps);   // its button opens the panel
+        var set = Panel("ManualStepsGlob", post, tech);
+        Assert.Contains(set, a => a.Tag == EGTag.MachineAxis);
+        Assert.IsType<FSGeneric>(Assert.Single(post.Steps));
+    }
+
+    [Fact]
+    public void FlatBlank_IsRefused()
+    {
+        var part = new Part { Dwg = new Drawing2(), Thickness = T };
+        part.Dwg.Add(Pline.MakeRectangle(0, 0, 300, 200));
+        Assert.Equal(EResult.Failed, part.DoSwitchToFolding(EDoFlags.None, new FoldMachine { SHDict = [] }));
+        Assert.Null(part.FoldTech);
+    }
+
+    [Fact]
+    public void AutoJaw_FollowsTheCoreJaw()
+    {
+        var tech = Tray(w: 300, h: 200, f: 40);
+        var op = tech.Ops[1];
+        op.JawComposition = tech.JawComposition;            // what the upper jaw panel sets for Auto
+        tech.JawComposition = JawMinder.Compose(250, false, false);
+        Assert.Equal(tech.JawComposition, op.JawComposition);
+    }
+
+    [Fact]
+    public void RotorSpeed_ChangesTheTurnsTime()
+    {
+        var tech = Tray(w: 300, h: 200, f: 40);
+        var r = tech.Rotations[0];
+        Assert.Equal(4, r.Duration, 6);
+        Panel("FRotateGlob", r).Single(a => a.Tag == EGTag.SpeedPercent).Value = 50.0;
+        Assert.Equal(7, r.Duration, 6);
+    }
+
+    [Fact]
+    public void Checks_BladeCrashAndGripperOutOfReach()
+    {
+        // side A's flange runs round the corners: folded first, its ends stand in front of B's and C's bend lines
+        var dwg = new Drawing2();
+        dwg.Add(new Pline([new(-F, -F), new(200 + F, -F), new(200 + F, 0), new(200, 0), new(200, 5), new(200 + F, 5), new(200 + F, 95),
+                           new(200, 95), new(200, 100), new(0, 100), new(0, 95), new(-F, 95), new(-F, 5), new(0, 5), new(0, 0), new(-F, 0)]) { IsClosed = true });
+        dwg.Entities.Add(new E2Bendline([new(0, 0), new(200, 0)], Math.PI / 2, T, 1) { KFactor = 0.4 });
+        dwg.Entities.Add(new E2Bendline([new(200, 5), new(200, 95)], Math.PI / 2, T, 1) { KFactor = 0.4 });
+        dwg.Entities.Add(new E2Bendline([new(0, 95), new(0, 5)], Math.PI / 2, T, 1) { KFactor = 0.4 });
+        var part = new Part { Dwg = dwg, Thickness = T };
+        Assert.Equal(EResult.OK, part.DoSwitchToFolding(EDoFlags.None, new FoldMachine { SHDict = [] }));
+        var tech = part.FoldTech;
+        Assert.Equal(["A", "B", "C"], tech.Sections.Select(a => a.Name));
+        Assert.Equal([false, true, true], tech.Ops.Select(a => a.ErrBladeCrash));
+        FTooler.Retool(tech, new FoldSeqRequest { Sides = { new(tech.Sections[1]), new(tech.Sections[2]) } });
+        Assert.Equal(0, tech.ErrorCount);
+
+        // the lip and 120° trays fold clear; a grip past the table's end is out of reach
+        Assert.Equal(0, Tray(w: 300, h: 200, f: 40, lip: 15).ErrorCount);
+        var steep = Tray(w: 400, h: 150, f: 40, angle: Math.PI * 2 / 3);
+        Assert.Equal(0, steep.ErrorCount);
+        steep.Sections[0].ResetGripPosition(new Point3(-1200, 0, 0), true);
+        steep.Redraw(rev: true);
+        Assert.True(steep.Sections[0].Ops[0].State.HasFlag(EFStatus.GripperOvertravel));
+    }
+
+    /// <summary>What a click at the world point selects in the fold view (GLMouse: the picked VModel's object)</summary>
+    static object Click(FoldTech tech, Point3 at)
+    {
+        Lux.SetViewport(800, 600);
+        Lux.UIScene = null;
+        var scene = new Scene(new FoldTechVM(tech), new Bound3(-1300, -300, -100, 1300, 1300, 300)) { Viewpoint = Viewpoint.Top };
+        scene.Resize(800, 600);
+        Lux.UIScene = scene;
+        return Lux.Pick(Lux.WorldToPixel(at))?.VModel.Obj;
+    }
+
+    /// <summary>The panel the selection gets (Glob.GetFor: the panel's Make for the proxy)</summary>
+    static List<GElement> PanelFor(string glob, object proxy)
+        => CoreJobTests.Panel((Glob)typeof(Part).Assembly.GetType("Flux." + glob).GetMethod("Make", [proxy.GetType()]).Invoke(null, [proxy]));
+
+    [Fact]
+    public void FoldView_ToolsPickedOpenTheirPanels()
+    {
+        var tech = Tray(mc: Shipped(), w: 300, h: 200, f: 40);
+        var op = tech.Ops[0];
+        tech.SimFrame = new FSimFrame(op[EFPhase.Closed]);
+        var hub = op[EFPhase.Closed].Rotor(0);
+        var grip = op[EFPhase.Closed].GripperPosEx(0);
+
+        var jaw = Assert.IsType<UpperJawSelectProxy>(Click(tech, new Point3(140, 30, T + 120)));
+        // the setter writes the model, then refreshes the panel's screen (WPF, absent here)
+        var wpf = Assert.Throws<System.Reflection.TargetInvocationException>(() => PanelFor("UpperJawGlob", jaw).Single(a => a.Tag == EGTag.ENWOffset).Value = 40.0);
+        Assert.IsType<FileNotFoundException>(wpf.InnerException);
+        Assert.Equal(40, tech.ENWOffset);
+
+        tech.SimFrame = new FSimFrame(op[EFPhase.Closed]);
+        var blade = Assert.IsType<FoldBladeSelectProxy>(Click(tech, new Point3(600, -20, -1)));
+        PanelFor("FoldBladeGlob", blade).Single(a => a.Tag == EGTag.AirGap).Value = 0.8;
+        Assert.Equal(0.8, op.AirGap, 9);
+
+        tech.SimFrame = new FSimFrame(op[EFPhase.Closed]);
+        var gripper = Assert.IsType<FoldGripperSelectProxy>(Click(tech, new Point3(grip.X + 200, grip.Y + 40, T + 60)));
+        PanelFor("FoldGripperGlob", gripper).Single(a => a.Tag == EGTag.PositionYZ).Value = 300.0;
+        Assert.Equal(-300, op.Section.GripPos.Y, 6);
+
+        tech.SimFrame = new FSimFrame(tech.Rotations[0][EFPhase.Rotate]);
+        var rotStep = tech.Rotations[0][EFPhase.Rotate];
+        var rotor = Assert.IsType<FoldRotorSelectProxy>(Click(tech, rotStep.Rotor(0) + new Vector3(0, 0, T + 150)));
+        PanelFor("FRotateGlob", rotor).Single(a => a.Tag == EGTag.SpeedPercent).Value = 50.0;
+        Assert.Equal(7, tech.Rotations[0].Duration, 6);
+
+        tech.SimFrame = new FSimFrame(tech.Loading);
+        Point3 bg = tech.Loading.BackGauge.Left;
+        var gauges = Assert.IsType<FoldBGSelectProxy>(Click(tech, bg + new Vector3(0, 10, 40)));
+        var load = typeof(Part).Assembly.GetType("Flux.FLoadingGlob");
+        Assert.IsType(load, load.GetMethod("Make", [gauges.GetType()]).Invoke(null, [gauges]));   // its page builds WPF controls
     }
 }
