@@ -2,12 +2,16 @@ namespace Flux
 {
     public partial class Part
     {
-        /// <summary>A picture of the part: its drawing, or without one the top view of its model</summary>
+        /// <summary>A picture of the part: its drawing, or without one the top view of its model (the planes' outlines,
+        /// the triangles of its other meshes)</summary>
         public Figure MakeThumbnail(NPoint2 size, Color32 bg)
         {
             var plines = Dwg?.Entities.OfType<E2Pline>().Select(a => a.Pline).ToList() ?? [];
             if (plines.Count == 0 && Model != null)
-                plines = Model.Planes.SelectMany(p => p.TrueShape.Select(s => TopView(s, p.Xfm))).ToList();
+                plines = Model.Planes.SelectMany(p => p.TrueShape.Select(s => TopView(s, p.Xfm)))
+                    .Concat(Model.Entities.Where(a => a is not E3Plane).SelectMany(a => a.EnumMeshes()).SelectMany(m =>
+                        Enumerable.Range(0, m.Tris.Count / 3).Select(t => new Pline(m.Tris.Skip(3 * t).Take(3).Select(i => (Point2)m.Pts[i])).Close())))
+                    .ToList();
             return Figure.Draw(plines, size, bg, Color32.Black);
         }
 

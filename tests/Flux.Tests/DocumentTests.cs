@@ -170,4 +170,38 @@ public class DocumentTests
         }
         finally { FX.OutHook = null; Directory.Delete(dir, true); }
     }
+
+    // ---- Thumbnails the open dialogs preview ----
+
+    [Fact]
+    public void Thumbnails_JobAndLayoutFilesKeepAPictureOfTheirSheet_AMeshPartIsDrawn()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var a = Path.Combine(dir, "a.fx");
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 60, 40));
+        Assert.True(new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" }.SaveFX(a));
+        var job = new NestJob(new CutConfig(null, "Steel", 2)) { Name = "T", Filename = Path.Combine(dir, "j.fxjob") };
+        job.Sheets.Add(new NestSheet { Size = new Size2(300, 200), Qty = 1 });
+        job.CheckAndAddPart(a, true).part.Quantity.Max = 4;
+        job.DoNesting(false, null);
+        var lyt = Path.Combine(dir, "l.fxlyt");
+        Assert.True(job.SaveFX(ESaveFX.None) && job.Patterns[0].Layout.SaveFX(lyt));
+
+        foreach (var file in new[] { job.Filename, lyt })
+        {   using var zip = new System.IO.Compression.ZipArchive(File.OpenRead(file));
+            var bmp = zip.GetData("Thumbnail");                                         // as OpenFileThumbnails reads it
+            Assert.Equal("BM", System.Text.Encoding.ASCII.GetString(bmp, 0, 2));
+            Assert.Equal((256, 256), (BitConverter.ToInt32(bmp, 18), BitConverter.ToInt32(bmp, 22)));
+            Assert.Contains((byte)0, bmp.Skip(54));                                     // the sheet and parts in black
+        }
+        Assert.Equal(4, NestJob.LoadFX(job.Filename).Parts[0].Quantity.Nested);        // the documents read back
+        Assert.Equal(4, Layout.Load(lyt).Children.Count);
+
+        var obj = Path.Combine(dir, "t.obj");
+        File.WriteAllText(obj, "v 0 0 0\nv 100 0 0\nv 0 50 20\nf 1 2 3\n");
+        var picture = FX.LoadPart(obj).MakeThumbnail(new NPoint2(64, 64), Color32.White);
+        Assert.Contains((byte)0, picture.Data);                                         // the triangle, not a blank
+        Directory.Delete(dir, true);
+    }
 }

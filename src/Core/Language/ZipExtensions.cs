@@ -27,5 +27,31 @@ public static class ZipExtensions
         return data == null ? null : Figure.LoadBitmap?.Invoke(new MemoryStream(data));
     }
 
+    /// <summary>Writes a document file: a zip of its text (the named entry) and the "Thumbnail" picture that the open
+    /// dialogs preview (OpenFileThumbnails)</summary>
+    public static void WriteDocument(string file, string entry, Action<TextWriter> write, Figure thumbnail)
+    {
+        using var zip = new ZipArchive(File.Create(file), ZipArchiveMode.Create);
+        using (var w = new StreamWriter(zip.CreateEntry(entry).Open()))
+            write(w);
+        if (thumbnail != null)
+            using (var s = zip.CreateEntry("Thumbnail").Open())
+                s.Write(thumbnail.ToBmp());
+    }
+
+    /// <summary>Reads the text of a document file written by WriteDocument; default if the file is not one</summary>
+    public static T ReadDocument<T>(string file, string entry, Func<TextReader, T> read)
+    {
+        using var stm = File.OpenRead(file);
+        try
+        {   using var zip = new ZipArchive(stm, ZipArchiveMode.Read);
+            if (Find(zip, entry) is not { } found)
+                return default;
+            using var r = new StreamReader(found.Open());
+            return read(r);
+        }
+        catch (InvalidDataException) { return default; }
+    }
+
     static ZipArchiveEntry Find(ZipArchive zip, string name) => zip.GetEntry(name) ?? zip.GetEntry(name.Replace('\\', '/'));
 }

@@ -15,6 +15,21 @@ public sealed partial class Figure
         return new Figure(EFmt.BGR, data, w, h, stride);
     }
 
+    /// <summary>The picture as a BMP file (24 bits a pixel, rows bottom up, each padded to 4 bytes), which the bitmap
+    /// decoders read</summary>
+    public byte[] ToBmp()
+    {
+        int row = (Width * 3 + 3) & ~3, bpp = BytesPerPixel(Fmt);
+        var bmp = new byte[54 + row * Height];
+        void Int(int at, int value) => BitConverter.TryWriteBytes(bmp.AsSpan(at), value);
+        (bmp[0], bmp[1], bmp[26], bmp[28]) = ((byte)'B', (byte)'M', 1, 24);
+        Int(2, bmp.Length); Int(10, 54); Int(14, 40); Int(18, Width); Int(22, Height); Int(34, row * Height);
+        for (int y = 0; y < Height; y++)
+            for (int x = 0; x < Width; x++)
+                Array.Copy(Data, y * Stride + x * bpp, bmp, 54 + (Height - 1 - y) * row + x * 3, 3);
+        return bmp;
+    }
+
     /// <summary>Sets pixel (x, y), counted from the top left; pixels outside are skipped</summary>
     public void SetPixel(int x, int y, Color32 c)
     {

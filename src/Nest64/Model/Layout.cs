@@ -170,15 +170,16 @@ namespace Flux
         #endregion
 
         #region Save and load
-        /// <summary>Writes the layout as text: sheet, then one line per placement (part file, point, angle, mirrored)</summary>
+        /// <summary>The picture of the sheet and its parts kept in the file for the open dialogs</summary>
+        internal Figure Thumbnail => Figure.Draw(GetExportPlines().Select(a => a.Pline), new NPoint2(256, 256), Color32.White, Color32.Black);
+
+        /// <summary>Writes the layout's file (.fxlyt, with its thumbnail): its text (Write) and picture</summary>
         public bool SaveFX(ESaveFX flags) => Filename is { Length: > 0 } f && SaveFX(f);
 
         public bool SaveFX(string file)
         {
             try
-            {   using var w = new StreamWriter(file);
-                Write(w);
-                w.Close();
+            {   ZipExtensions.WriteDocument(file, "Layout", Write, Thumbnail);
                 Filename = file;
                 Modified = false;
                 CheckinToRepo(file);
@@ -188,6 +189,7 @@ namespace Flux
             catch (UnauthorizedAccessException) { return false; }
         }
 
+        /// <summary>The layout as text: sheet, then one line per placement (part file, point, angle, mirrored)</summary>
         internal void Write(TextWriter w)
         {
             w.WriteLine("FXLYT 1");
@@ -206,8 +208,7 @@ namespace Flux
         /// cutting technology). Null if the file is not a layout.</summary>
         public static Layout Load(string file)
         {
-            using var r = new StreamReader(file);
-            var lay = Read(r, new Dictionary<string, Part>(StringComparer.OrdinalIgnoreCase));
+            var lay = ZipExtensions.ReadDocument(file, "Layout", r => Read(r, new Dictionary<string, Part>(StringComparer.OrdinalIgnoreCase)));
             if (lay != null) lay.Filename = file;
             return lay;
         }

@@ -4,14 +4,13 @@ namespace Flux
 {
     public partial class NestJob
     {
-        /// <summary>Writes the job to its file (.fxjob): settings, sheets, parts (by file) and patterns (each with its
-        /// layout)</summary>
+        /// <summary>Writes the job to its file (.fxjob, with the first pattern's picture as its thumbnail): settings,
+        /// sheets, parts (by file) and patterns (each with its layout)</summary>
         public bool SaveFX(ESaveFX flags)
         {
             if (string.IsNullOrWhiteSpace(Filename)) return false;
             try
-            {   using (var w = new StreamWriter(Filename))
-                    Write(w);
+            {   ZipExtensions.WriteDocument(Filename, "Job", Write, Patterns.FirstOrDefault()?.Layout.Thumbnail);
                 Modified = false;
                 return true;
             }
@@ -38,8 +37,7 @@ namespace Flux
 
         public static NestJob LoadFX(string file)
         {
-            using var r = new StreamReader(file);
-            var job = Read(r);
+            var job = ZipExtensions.ReadDocument(file, "Job", Read);
             if (job != null) job.Filename = file;
             return job;
         }
