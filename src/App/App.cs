@@ -11,6 +11,8 @@ public class App : Application
     {
         var app = new App();
         UI.App = app;
+        app.Activated += (_, _) => UI.AppActive = true;
+        app.Deactivated += (_, _) => UI.AppActive = false;
         FX.LoadSettings();
         FX.AddCmdHandler(Undo.HandleCmd);
         var main = new MainWindow();

@@ -1,3 +1,4 @@
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
 namespace Flux
@@ -18,9 +19,14 @@ namespace Flux
 
         public static void StopListening(Func<Key, bool> watcher) => sListeners.RemoveAll(a => a.Watcher == watcher);
 
-        /// <summary>Offers the key to the listeners; true if one took it (the main window's PreviewKeyDown then marks it handled)</summary>
+        /// <summary>Offers the key to the listeners; true if one took it (the main window's PreviewKeyDown then marks it handled).
+        /// A key typed into a focused text box goes to the box: only Escape, Enter, Tab, function keys and Ctrl or Alt chords
+        /// are offered then.</summary>
         public static bool Inject(Key key)
         {
+            if (Keyboard.FocusedElement is TextBoxBase && (Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Alt)) == 0
+                && key is not (Key.Escape or Key.Enter or Key.Tab or >= Key.F1 and <= Key.F24))
+                return false;
             var order = sListeners.Select((a, i) => (a.Client, a.Watcher, i)).OrderBy(a => a.Client).ThenByDescending(a => a.i).ToList();
             foreach (var (_, watcher, _) in order)
                 if (watcher(key)) return true;
