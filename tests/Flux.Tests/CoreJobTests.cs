@@ -162,4 +162,46 @@ public class CoreJobTests
         down.Radius = 3;
         Assert.True(radius.Varying);
     }
+
+    // ---- Selection and the tools that act on it ----
+
+    [Fact]
+    public void SelectAll_ThenDwgPicksDragMovesTheSelectedEntities()
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 10, 10));
+        dwg.Add(Pline.MakeRectangle(20, 0, 30, 5));
+        BHub.Selection = dwg.VisibleEntities.ToArray();                 // DwgAgent.HandleEditCmd(SelectAll)
+        var pick = Tool("DwgPick", dwg, 1, 2);
+        SetField(pick, "mGroupVM", new GroupVModel((string)null, new List<Entity2VM>()));
+        SetField(pick, "mPartialSel", new Dictionary<Entity2, Entity2>());
+        SetField(pick, "mVec", new Vector2(5, 2));                       // what its Drag set
+        try
+        {
+            Call(pick, "Modify");                                        // its LeftUp
+            Assert.Equal("[5, 2 .. 35, 12]", dwg.FullBound.ToString());
+            Assert.Equal(dwg.Entities, ((List<object>)BHub.Selection).Cast<Entity2>());
+            Assert.All(dwg.Entities, e => Assert.True(e.IsSelected));
+            BHub.ClearSelection();
+            Assert.All(dwg.Entities, e => Assert.False(e.IsSelected));
+        }
+        finally { BHub.ClearSelection(); BHub.ClickOnEmptySpace = null; }
+    }
+
+    [Fact]
+    public void Panels_BindStaticMembers_AndAGangedButtonHasNoValue()
+    {
+        var dwg = new Drawing2();
+        var text = new E2Text("AB", new Point2(0, 0), 6, "Std");
+        dwg.Entities.Add(text);
+        var font = (GChoices)Panel((Glob)New("E2TextGlob", text)).Single(e => e.Tag == EGTag.Font);
+        Assert.Equal(VectorFont.Names, font.Choices.Cast<string>());
+        font.Value = 0;
+        Assert.Equal(VectorFont.Names[0], text.Fontname);
+
+        var extrude = Panel((Glob)New("E2ProfileGlob", new E2Profile(new Profile("Steel", 2)))).Single(e => e.Tag == EGTag.ExtrudeLength);
+        Assert.Equal(400.0, extrude.Value);
+
+        Assert.Null(BA.GetField(null, null));                           // a GButton's value (PanelMaker asks a gang of them)
+    }
 }

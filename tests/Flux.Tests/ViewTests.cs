@@ -7,7 +7,7 @@ namespace Flux.Tests;
 public class ViewTests
 {
     /// <summary>A VModel drawing what the test gives it.</summary>
-    class TestVM(Action draw) : VModel(null)
+    class TestVM(Action draw, object obj = null) : VModel(obj)
     {
         public override void Draw() => draw();
     }
@@ -162,13 +162,13 @@ public class ViewTests
             GLMouse.ButtonDown(false, new Point2(10, 10));   // B first (last registered), then A handles it
             GLMouse.MoveTo(new Point2(12, 10));              // within the drag threshold: a plain move
             Assert.False(GLMouse.IsDragging);
-            GLMouse.MoveTo(new Point2(30, 10));              // a drag: A asked for Drag, B only for Motion
+            GLMouse.MoveTo(new Point2(30, 10));              // a drag: A asked for Drag, B for Motion: both get Drag
             Assert.True(GLMouse.IsDragging);
             GLMouse.ButtonUp(false, new Point2(30, 10));     // no click after a drag
             Assert.False(GLMouse.IsDragging);
             GLMouse.ButtonDown(false, new Point2(5, 5));
             GLMouse.ButtonUp(false, new Point2(5, 5));       // a click
-            Assert.Equal([('B', EMouse.LeftDown), ('A', EMouse.LeftDown), ('B', EMouse.Move), ('B', EMouse.Move),
+            Assert.Equal([('B', EMouse.LeftDown), ('A', EMouse.LeftDown), ('B', EMouse.Move), ('B', EMouse.Drag),
                           ('A', EMouse.Drag), ('A', EMouse.LeftUp), ('B', EMouse.LeftDown), ('A', EMouse.LeftDown),
                           ('A', EMouse.LeftUp), ('B', EMouse.LeftClick)], got);
             Assert.Equal(new Point2(5, 5), GLMouse.DownPos);
@@ -178,5 +178,84 @@ public class ViewTests
             GLMouse.Unregister(A);
             GLMouse.Unregister(B);
         }
+    }
+
+    /// <summary>A window drag as the selectors make it (RectSelector2D's own base reaches KeyNotify, WPF): what it finished with</summary>
+    class Window(List<(Window, Point3)> done) : DragInPlane(new PlaneDef(Point3.Zero, new Vector3(0, 0, 1)))
+    {
+        protected override void Action(EAct act) { if (act == EAct.Finish) done.Add((this, Pt)); }
+    }
+
+    [Fact]
+    public void MouseEndsEachDragWithItsButtonAndKeepsAClicksReleaseFromWhatTheClickStarted()
+    {
+        Show(new Scene(new TestVM(() => { }), new Bound2(0, 0, 100, 100))).ZoomExtents(0);
+        Point2 Pix(double x, double y) => Lux.WorldToPixel(new Point2(x, y));
+        var done = new List<(Window, Point3)>();
+        var windows = new List<Window>();
+        BHub.ClickOnEmptySpace = _ => windows.Add(new Window(done));    // as DwgAgent/DwgPick start a window selection
+        try
+        {
+            foreach (var (a, b) in new[] { (Pix(10, 10), Pix(40, 40)), (Pix(60, 60), Pix(90, 80)) })
+            {
+                GLMouse.ButtonDown(false, a);
+                GLMouse.MoveTo(b);
+                GLMouse.ButtonUp(false, b);
+            }
+            Assert.Equal(2, windows.Count);                                  // the second window selection is its own
+            Assert.Equal([windows[0], windows[1]], done.Select(a => a.Item1));
+            Assert.True(done[0].Item2.EQ(new Point3(40, 40, 0), 1e-6) && done[1].Item2.EQ(new Point3(90, 80, 0), 1e-6));
+        }
+        finally { BHub.ClickOnEmptySpace = null; }
+
+        // A mover started by a press (PlacementGlob.StartMoving) follows the mouse and ends on the next release, not its own
+        var got = new List<EMouse>();
+        void Mover(EMouse em) => got.Add(em);
+        void Starter(EMouse em) => GLMouse.Register(Mover, EMouse.Motion | EMouse.RLUp | EMouse.Click);
+        GLMouse.Register(Starter, EMouse.LeftDown);
+        try
+        {
+            GLMouse.ButtonDown(false, Pix(50, 50));
+            GLMouse.ButtonUp(false, Pix(50, 50));
+            GLMouse.Unregister(Starter);
+            GLMouse.MoveTo(Pix(55, 50));
+            GLMouse.ButtonDown(false, Pix(55, 50));
+            GLMouse.ButtonUp(false, Pix(55, 50));
+            Assert.Equal([EMouse.Move, EMouse.RLUp, EMouse.LeftClick], got);
+        }
+        finally { GLMouse.Unregister(Starter); GLMouse.Unregister(Mover); }
+    }
+
+    [Fact]
+    public void PressSelectsWhatIsUnder_KeepingASelectionItIsIn_AndMarksWhatIsSelected()
+    {
+        var a = new E2Pline(Pline.MakeLine(new Point2(0, 0), new Point2(40, 0)));
+        var b = new E2Pline(Pline.MakeLine(new Point2(0, 50), new Point2(40, 50)));
+        var vms = new[] { a, b }.Select(e => new TestVM(() => Lux.DrawPline(e.Pline), e)).ToList<VModel>();
+        Show(new Scene(new GroupVModel("root", vms), new Bound2(-10, -10, 50, 60))).ZoomExtents(0);
+        void Click(Entity2 e, EModifiers mods = EModifiers.None)
+        {
+            var pix = e == null ? Lux.WorldToPixel(new Point2(20, 25)) : Lux.WorldToPixel(e.Bound.Center);
+            GLMouse.Modifiers = mods;
+            GLMouse.ButtonDown(false, pix);
+            GLMouse.ButtonUp(false, pix);
+            GLMouse.Modifiers = EModifiers.None;
+        }
+        try
+        {
+            BHub.Selection = new[] { a, b };                                  // select all
+            Click(a);                                                         // a press on one of them keeps both (a drag moves both)
+            Assert.Equal(2, ((List<object>)BHub.Selection).Count);
+            Assert.True(a.IsSelected && b.IsSelected);
+            Click(b, EModifiers.Control);                                     // Control toggles it out
+            Assert.Same(a, BHub.Selection);
+            Assert.True(a.IsSelected && !b.IsSelected);
+            Click(b);
+            Assert.True(!a.IsSelected && b.IsSelected);
+            Click(null);                                                      // empty space
+            Assert.Null(BHub.Selection);
+            Assert.False(b.IsSelected);
+        }
+        finally { BHub.ClearSelection(); }
     }
 }

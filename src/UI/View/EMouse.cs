@@ -18,9 +18,9 @@ public enum EMouse
     LeftDoubleClick = 1 << 3, DoubleClick = LeftDoubleClick, _LDoubleClick = LeftDoubleClick,
     /// <summary>Mouse moved with no button held.</summary>
     Hover = 1 << 4, Over = Hover, OverGeo = Hover, Moved = Hover,
-    /// <summary>Mouse moved; a handler gets it when it did not ask for the more specific <see cref="Hover"/>, <see cref="Drag"/> or <see cref="RightDrag"/>.</summary>
+    /// <summary>Mouse moved; a handler gets it when it did not ask for the more specific <see cref="Hover"/> or <see cref="RightDrag"/> (a left drag comes as <see cref="Drag"/>).</summary>
     Move = 1 << 5, Motion = Move, _Move = Move, Moving = Move, MoveC = Move, Mouse4 = Move,
-    /// <summary>Mouse moved beyond the drag threshold with the left button held.</summary>
+    /// <summary>Mouse moved beyond the drag threshold with the left button held (to the handlers registered for it or for <see cref="Move"/>).</summary>
     Drag = 1 << 6, _LDrag = Drag, Drag1 = Drag, L_DG = Drag, L_DP = Drag,
     /// <summary>Left button released after a drag (before <see cref="LeftUp"/>).</summary>
     DragEnd = 1 << 7,

@@ -3,8 +3,10 @@ namespace Flux;
 /// <summary>
 /// Mouse input of the viewport. Handlers register for a combination of <see cref="EMouse"/> flags; each event
 /// goes to the handlers, last registered first, until one sets <see cref="Handled"/>. Each handler gets the most
-/// specific name of the event among those it registered (a drag goes as <see cref="EMouse.Drag"/>, else as
-/// <see cref="EMouse.Move"/>). The panel feeds events through <see cref="ButtonDown"/>, <see cref="MoveTo"/>...
+/// specific name of the event among those it registered (a left drag goes as <see cref="EMouse.Drag"/> to those
+/// registered for Drag or Move). A handler registered during a press does not get that press's release, except a
+/// drag operation (<see cref="DragOperation"/>): it ends with its button, which drops it.
+/// The panel feeds events through <see cref="ButtonDown"/>, <see cref="MoveTo"/>...
 /// </summary>
 public static class GLMouse
 {
@@ -13,6 +15,7 @@ public static class GLMouse
     {
         Unregister(handler);
         sHandlers.Add((handler, mask));
+        if (sButton != 0) sNewInPress.Add(handler);
     }
 
     public static void Unregister(Action<EMouse> handler) => sHandlers.RemoveAll(a => a.Handler == handler);
@@ -50,6 +53,7 @@ public static class GLMouse
     {
         Pos = DownPos = pix;
         sButton = right ? 2 : 1;
+        sNewInPress.Clear();
         IsDragging = false;
         Dispatch(right ? EMouse.RightDown : EMouse.LeftDown);
     }
@@ -68,12 +72,15 @@ public static class GLMouse
     {
         Pos = pix;
         bool dragged = IsDragging;
+        sReleasing = true;
         if (right) Dispatch(EMouse.RightUp, EMouse.RLUp);
         else if (dragged) Dispatch(EMouse.DragEnd, EMouse.LeftUp, EMouse.RLUp);
         else Dispatch(EMouse.LeftUp, EMouse.RLUp);
         sButton = 0;
         IsDragging = false;
         if (!dragged) Dispatch(right ? EMouse.RightClick : EMouse.LeftClick);
+        sReleasing = false;
+        sNewInPress.Clear();
     }
 
     public static void DoubleClick(Point2 pix)
@@ -105,12 +112,14 @@ public static class GLMouse
         for (int i = handlers.Length - 1; i >= 0 && !Handled; --i)
         {
             var (handler, mask) = handlers[i];
-            if (!sHandlers.Contains(handlers[i])) continue;
+            bool drag = handler.Target is DragOperation;
+            if (!sHandlers.Contains(handlers[i]) || sReleasing && !drag && sNewInPress.Contains(handler)) continue;
             foreach (var name in names)
             {
                 if ((mask & name) != 0)
                 {
-                    handler(name);
+                    handler(Event == EMouse.Drag ? Event : name);
+                    if (drag && name == EMouse.LeftUp) Unregister(handler);
                     break;
                 }
             }
@@ -121,8 +130,9 @@ public static class GLMouse
     /// <summary>Keys held with the mouse event (set by the panel).</summary>
     public static EModifiers Modifiers { get; set; }
 
-    /// <summary>A press that no handler took selects what is under the mouse (Shift adds, Control toggles),
-    /// or tells <see cref="BHub.ClickOnEmptySpace"/> (else clears the selection).</summary>
+    /// <summary>A press that no handler took selects what is under the mouse (Shift adds, Control toggles; one already
+    /// selected keeps the selection, which a drag then moves), or tells <see cref="BHub.ClickOnEmptySpace"/> (else clears
+    /// the selection).</summary>
     private static void Select()
     {
         var pick = Lux.Pick();
@@ -130,12 +140,15 @@ public static class GLMouse
         {
             BHub.SelectionContainer = pick.XfmSrc;
             if (Modifiers != EModifiers.None) BHub.SetSelection(obj, Modifiers);
-            else BHub.Selection = obj;
+            else BHub.Selection = BHub.SelectedObjects.Contains(obj) ? BHub.Selection : obj;
         }
         else if (BHub.ClickOnEmptySpace != null) BHub.ClickOnEmptySpace(Pos2D);
         else BHub.ClearSelection();
     }
 
     private static int sButton;
+    private static bool sReleasing;
+    /// <summary>Handlers registered during the current press</summary>
+    private static readonly List<Action<EMouse>> sNewInPress = [];
     private static readonly List<(Action<EMouse> Handler, EMouse Mask)> sHandlers = [];
 }

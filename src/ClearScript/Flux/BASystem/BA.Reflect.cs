@@ -8,9 +8,11 @@ namespace Flux
     {
         const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        /// <summary>The value at a dotted path of fields and properties ("Settings.RItemDefault.HeaderBold"), or null if a step is missing</summary>
+        /// <summary>The value at a dotted path of fields and properties ("Settings.RItemDefault.HeaderBold"), static ones
+        /// included, or null if a step is missing (or there is no object)</summary>
         public static object GetField(object obj, string path)
         {
+            if (obj == null) return null;
             foreach (var name in path.Split('.'))
             {
                 if (obj == null) return null;
@@ -60,9 +62,9 @@ namespace Flux
         {
             for (var t = type; t != null; t = t.BaseType)
             {
-                var p = t.GetProperty(name, AnyInstance | BindingFlags.DeclaredOnly);
+                var p = t.GetProperty(name, AnyInstance | BindingFlags.Static | BindingFlags.DeclaredOnly);
                 if (p != null && p.GetIndexParameters().Length == 0) return p;
-                var f = t.GetField(name, AnyInstance | BindingFlags.DeclaredOnly);
+                var f = t.GetField(name, AnyInstance | BindingFlags.Static | BindingFlags.DeclaredOnly);
                 if (f != null) return f;
             }
             return null;

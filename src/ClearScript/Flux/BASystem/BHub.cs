@@ -2,7 +2,8 @@ using System.Collections;
 
 namespace Flux
 {
-    /// <summary>The selection: one object, a list of objects, or nothing. The property panels and views follow its events.</summary>
+    /// <summary>The selection: one object, a list of objects, or nothing. The property panels and views follow its events;
+    /// the selected objects (or the objects of selected view models) have their IsSelected set while they are selected.</summary>
     public static class BHub
     {
         /// <summary>The selected object, or a List&lt;object&gt; when several are selected, or null. Setting an equal selection
@@ -17,7 +18,9 @@ namespace Flux
                 {   SelectionUnchanged?.Invoke(null, EventArgs.Empty);
                     return;
                 }
+                Mark(false);
                 sSelection = value;
+                Mark(true);
                 SelectionChanged?.Invoke(null, EventArgs.Empty);
             }
         }
@@ -32,7 +35,9 @@ namespace Flux
             bool had = list.Contains(obj);
             if (modifiers.HasFlag(EModifiers.Control) && had) list.Remove(obj);
             else if (!had) list.Add(obj);
+            Mark(false);
             sSelection = Normalize(list);
+            Mark(true);
             SelectionChanged?.Invoke(null, EventArgs.Empty);
         }
 
@@ -52,6 +57,13 @@ namespace Flux
         /// <summary>The selected objects one by one</summary>
         internal static IEnumerable<object> SelectedObjects
             => sSelection switch { null => [], List<object> list => list, var o => [o] };
+
+        static void Mark(bool value)
+        {
+            foreach (var o in SelectedObjects)
+                if (!BA.SetField(o, "IsSelected", value) && o is VModel vm)
+                    BA.SetField(vm.Obj, "IsSelected", value);
+        }
 
         static object Normalize(object sel)
         {
