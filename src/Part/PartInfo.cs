@@ -16,7 +16,8 @@ namespace Flux
         /// <summary>The material MatlName names (the first known one if none does).</summary>
         public Material Material => Material.Find(MatlName, true);
 
-        public EUnit Unit { get; set; }
+        /// <summary>The unit the part is shown in (a new part: the settings')</summary>
+        public EUnit Unit { get; set; } = FX.DefaultUnit;
         public Attachment[] Attachments { get; set; } = [];
         /// <summary>The build of the program that saved the part.</summary>
         public int FXBuildNo { get; set; }

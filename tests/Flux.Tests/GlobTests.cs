@@ -78,4 +78,18 @@ public class GlobTests
         Assert.Equal(typeof(IOException), typeof(FileNotFoundException).CommonBase(typeof(DirectoryNotFoundException)));
         Assert.Equal(typeof(object), typeof(string).CommonBase(typeof(Holder)));
     }
+
+    [Fact]
+    public void TypedLengthsGoToTheUnitTheUIShows()
+    {
+        var old = Hub.GetUIUnit;
+        Hub.GetUIUnit = () => EUnit.Inch;                               // as UI.Init joins it to UI.Unit
+        try { Assert.True(new DEval().Evaluate("25.4mm+1", out var v) == DEval.EStatus.OK && v == 2, "in inch"); }
+        finally { Hub.GetUIUnit = old; }
+
+        var unit = FX.DefaultUnit;
+        FX.DefaultUnit = EUnit.Inch;                                    // the settings' unit
+        try { Assert.Equal(EUnit.Inch, new Part().Info.Unit); }         // a new part shows it (DocumentTab.Activate)
+        finally { FX.DefaultUnit = unit; }
+    }
 }

@@ -83,4 +83,26 @@ public class SheafTests
         back.Save(again, true);
         Assert.Equal(local.ToString(), again.ToString());
     }
+
+    [Fact]
+    public void DefaultLayersKeepTheirColoursInTheSettingsFile()
+    {
+        var file = Path.GetTempFileName();
+        FX.SettingsFile = file;
+        try
+        {
+            Color32[] colours = [new(255, 128, 0), new(0x800000FF)];
+            FX.Settings.Dwg.Layers.DwgLayers = [new("Cut", colours[0]), new("Marks", colours[1], ELType.Dashed0)];   // LayersDlg.OnDefault
+            FX.SaveSettings();
+            FX.LoadSettings();                                          // the next start; App.NewPart copies them
+            Assert.Equal(colours, FX.Settings.Dwg.Layers.DwgLayers.Select(a => a.Color));
+            Assert.Equal(ELType.Dashed0, FX.Settings.Dwg.Layers.DwgLayers[1].LineType);
+        }
+        finally
+        {
+            File.Delete(file);
+            FX.SettingsFile = null;
+            FX.Settings.Site.SHDict.Remove(SH.DwgLayers);
+        }
+    }
 }

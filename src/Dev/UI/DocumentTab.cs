@@ -43,6 +43,7 @@ namespace Flux
             {   Current?.Activate(false);
                 Current = editor;
                 editor?.Activate(true);
+                UI.UnitX = editor?.Unit ?? FX.DefaultUnit;
             }
             UpdateTab();
         }

@@ -12,8 +12,8 @@ public class DEval
     /// <summary>Angles are in degrees: trig functions take and give degrees, and "rad" converts to degrees</summary>
     public bool Degrees;
 
-    /// <summary>The unit typed lengths are converted to (the unit the box shows)</summary>
-    public EUnit Unit = FX.DefaultUnit;
+    /// <summary>The unit typed lengths are converted to (the unit the box shows: UI.Unit)</summary>
+    public EUnit Unit = Hub.GetUIUnit();
 
     /// <summary>Evaluates the text; value is NaN unless the status is OK</summary>
     public EStatus Evaluate(string text, out double value)

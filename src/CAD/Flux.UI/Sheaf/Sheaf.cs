@@ -42,8 +42,15 @@ namespace Flux
             IgnoreReadOnlyProperties    = true,
             IgnoreReadOnlyFields        = true,
             NumberHandling              = JsonNumberHandling.AllowNamedFloatingPointLiterals,
-            Converters                  = { new JsonStringEnumConverter() },
+            Converters                  = { new JsonStringEnumConverter(), new Color32Json() },
         };
+
+        /// <summary>A colour as its "#AARRGGBB" text (its fields are read-only)</summary>
+        sealed class Color32Json : JsonConverter<Color32>
+        {
+            public override Color32 Read(ref Utf8JsonReader reader, Type type, JsonSerializerOptions options) => new(reader.GetString());
+            public override void Write(Utf8JsonWriter writer, Color32 value, JsonSerializerOptions options) => writer.WriteStringValue(value.ToString());
+        }
 
         /// <summary>The first declared name of each key (aliases share a value).</summary>
         static readonly Dictionary<SH, string> sNames = typeof(SH).GetFields(BindingFlags.Public | BindingFlags.Static)

@@ -343,6 +343,7 @@ namespace Flux
                 if (displayGlob)
                 {   Glob.CurrentGlobChanged += (_, _) => BA.UIPostOnce(() => GlobHost.Display(Glob.Current));
                     Glob.ToolTipGlobChanged += (_, _) => BA.UIPostOnce(() => TooltipFrame.Display(Glob.ToolTipSrc));
+                    UnitChanged += (_, _) => Glob.Refresh();
                 }
                 Hub.BigChooser                 = BigChooser.Display;
                 Hub.MakeTooltip                = TooltipPanel.MakeForObj;
