@@ -12,6 +12,8 @@ public class App : Application
         var app = new App();
         UI.App = app;
         app.Resources.MergedDictionaries.Add((ResourceDictionary)LoadComponent(new Uri("/Flux;component/App/SliderTemplates.xaml", UriKind.Relative)));
+        app.Activated += (_, _) => UI.AppActive = true;
+        app.Deactivated += (_, _) => UI.AppActive = false;
         FX.LoadSettings();
         FX.AddCmdHandler(Undo.HandleCmd);
         FX.AddCmdHandler(DocCmds.HandleCmd);
