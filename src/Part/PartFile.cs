@@ -4,7 +4,7 @@ namespace Flux
 {
     /// <summary>The program's own part file: a line-based text. A header line, "Key=value" info lines, then one line a
     /// layer, block or entity, its fields separated by '|' (texts escaped).</summary>
-    internal static class PartFile
+    internal static partial class PartFile
     {
         const string Header = "FLUXPART 1";
 
@@ -39,6 +39,7 @@ namespace Flux
                 w.WriteLine("ENDBLOCK");
             }
             foreach (var e in dwg.Entities) WriteEntity(w, dwg, e);
+            WriteCut(w, part);
         }
 
         /// <summary>Reads a part; null if the text is not a part file.</summary>
@@ -51,6 +52,7 @@ namespace Flux
             var info = part.Info;
             Block2 block = null;
             int curLayer = 0;
+            var cut = new List<string[]>();
             for (string line; (line = r.ReadLine()) != null;)
             {
                 int eq = line.IndexOf('='), bar = line.IndexOf('|');
@@ -88,6 +90,7 @@ namespace Flux
                     break;
                 case "BLOCK": dwg.Blocks.Add(block = new Block2(Unesc(f[1])) { BasePt = new Point2(D(f[2]), D(f[3])) }); break;
                 case "ENDBLOCK": block = null; break;
+                case "CUTCFG": case "CUT": cut.Add(f); break;
                 default:
                     var e = ReadEntity(f, dwg);
                     if (e == null) break;
@@ -99,6 +102,7 @@ namespace Flux
             if (dwg.Layers.Count == 0) dwg.Layers.Add(new Layer2("0", Color32.Black));
             dwg.CurrentLayer = dwg.Layers[Math.Clamp(curLayer, 0, dwg.Layers.Count - 1)];
             part.Dwg = dwg;
+            ReadCut(part, cut);
             return part;
         }
 

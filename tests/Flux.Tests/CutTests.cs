@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
 namespace Flux.Tests;
@@ -243,6 +244,52 @@ public class CutTests
             Assert.Empty(tech.AllSteps.OfType<StitchCut>());
         }
         finally { page.SHDict = saved; }
+    }
+
+    [Fact]
+    public void CutEdits_AreSavedWithThePart_AndUndoneWithIt()
+    {
+        var tech = Plate();
+        var part = tech.Dwg.Owner;
+        var cuts = tech.AllSteps.OfType<PlineCut>().ToList();
+        var slot = cuts.Single(a => a.IsInner && !a.Contour.IsCircle);
+        IStepCollection col = tech;
+        col.MoveApproach(slot, 1.25);                                               // the pierce point dragged
+        cuts[1].CCId = tech.Config.LaserPage.GetCCs(ECut.CONTOUR).Single(a => a.Name == "Standard").Id;    // a hole cut as "Standard"
+        col.Scrap(slot.EntityPline, true);
+        col.IncreaseWirejoints(cuts[0].EntityPline, false);
+        cuts[0].AddCornerData(new CornerTreatmentOverride(new CornerInstance(cuts[0], 2, tech, null).CD, cuts[0].Settings)
+            { Treatment = ECornerTreatment.DutyCycle, DwellTime = 0.5f });
+        new FluxSettings(tech.Config).Cut.Sequence.FinishRules = [new() { Size = new Size2(50, 50), Action = EAfterCut.MachineStop }];
+        tech.RetainNativeSeq = false;
+        var file = Path.Combine(Path.GetTempPath(), "flux-cut-test.fx");
+        try
+        {   Assert.True(part.SaveFX(file));
+            var again = Part.LoadFX(file, Part.EFXLoadFlags.All).CutTech;
+            Assert.Equal(CutNC.Write(tech.Sequence, "P"), CutNC.Write(again.Sequence, "P"));
+            Assert.True(again.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle).IsAppLieFixed);
+            Assert.False(again.RetainNativeSeq);
+        }
+        finally { File.Delete(file); }
+        // the part editor's undo: a cut edit taken back, then a drawing edit with the cutting that followed it
+        var editor = (PartEditor)RuntimeHelpers.GetUninitializedObject(typeof(PartEditor));
+        foreach (var (f, v) in new (string, object)[] { ("<Part>k__BackingField", part), ("mSkin", EPartView.Cutting),
+                                                        ("<Done>k__BackingField", new List<IUndoSnapshot>()), ("<Undone>k__BackingField", new List<IUndoSnapshot>()) })
+            typeof(PartEditor).GetField(f, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(editor, v);
+        Undo.Site = editor;
+        try
+        {   slot.FixedApproachLie = 2.5f;
+            Undo.Mark("pierce");
+            tech.Dwg.Add(Pline.MakeCircle(new Point2(100, 80), 5));
+            tech.DoTooling(false);
+            Undo.Mark("hole");
+            Undo.Revert();
+            Assert.Same(part.Dwg, part.CutTech.Dwg);
+            Assert.Equal(4, part.CutTech.AllSteps.OfType<PlineCut>().Count());
+            Undo.Revert();
+            Assert.Equal(1.25f, part.CutTech.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle).StartLie);
+        }
+        finally { Undo.Dispose(editor); }
     }
 
     [Fact]

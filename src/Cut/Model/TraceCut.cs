@@ -59,7 +59,7 @@ namespace Flux
             get => mReversed ?? DefaultReversed();
             set { mReversed = value; mTraces = null; }
         }
-        bool? mReversed;
+        internal bool? mReversed;
 
         /// <summary>Lies (on the contour) of the wire joints, the small bridges left uncut so the part stays in the sheet</summary>
         public List<double> Wirejoints { get; } = [];

@@ -50,6 +50,9 @@ namespace Flux
             part.Thickness = saved.Thickness;
             part.Flags = saved.Flags;
             part.Dwg = mHasDwg ? saved.Dwg : null;
+            var cut = part.CutTech;                                                 // the cutting as saved, else tooled afresh
+            if ((part.CutTech = saved.CutTech) == null && cut != null && part.Dwg != null)
+                part.DoSwitchToCutting(EDoFlags.Silent, cut.Config.Machine, cut.Config.LaserPage);
             part.IsDirty = true;
             var skin = historical?.Skin ?? Skin;
             if (mEditor.PossibleSkins.Contains(skin))
