@@ -142,8 +142,14 @@ public class CutTests
         Assert.Same(first, cuts[0]);
         Assert.True(cuts[0].A.EQ(new Point2(200, 0)) && cuts[0].B.EQ(new Point2(200, 98)));
         Assert.True(cuts[1].A.EQ(new Point2(200, 202)) && cuts[1].B.EQ(new Point2(200, 500)));
-        Assert.True(first.Owner.IsFinalCut);                                         // the slice line's panel (Up from a segment)
+        Assert.True(first.Owner.IsFinalCut);
         Assert.Same(first.Owner, cuts[1].Owner);
+        // the slice line's panel (Up from a segment): flipped, the cuts in the steps run the other way; deleted, they go
+        var line = Panel("SliceLineGlob", first.Owner);
+        first.Owner.FlipDirection();                                                // its Flip button
+        Assert.True(lay.Steps.OfType<SliceCut>().First().A.EQ(new Point2(200, 202)) && lay.Steps.OfType<SliceCut>().All(a => a.Reversed));
+        CoreJobTests.Call(line, "Supress");
+        Assert.Empty(lay.Steps.OfType<SliceCut>());
     }
 
     [Fact]

@@ -25,21 +25,40 @@ namespace Flux
             public Point2 Pt
             {
                 get => mPt;
-                set { mPt = value; mCuts = null; }
+                set { mPt = value; Remake(); }
             }
             Point2 mPt;
 
             /// <summary>The line is cut from End to Start</summary>
             public bool Reversed { get; private set; }
 
-            /// <summary>The user took the line off</summary>
-            public bool Supressed { get; set; }
+            /// <summary>The user took the line off (its cuts leave the layout's steps)</summary>
+            public bool Supressed
+            {
+                get => mSupressed;
+                set { mSupressed = value; Remake(); }
+            }
+            bool mSupressed;
 
             /// <summary>Reverses the cutting direction of the segments</summary>
             public void FlipDirection()
             {
                 Reversed = !Reversed;
+                Remake();
+            }
+
+            /// <summary>The line changed: its cuts are made again, and stand in the layout's steps where the old ones stood
+            /// (none while it is suppressed)</summary>
+            void Remake()
+            {
+                var old = mCuts;
                 mCuts = null;
+                int at = old == null ? -1 : Layout.Steps.FindIndex(a => old.Contains(a));
+                if (at < 0)
+                    return;
+                Layout.Steps.RemoveAll(a => old.Contains(a));
+                Layout.Steps.InsertRange(at, Supressed ? [] : SegmentTooling);
+                Layout.SequenceDirty();
             }
 
             /// <summary>Where the line may be moved: the sheet</summary>
