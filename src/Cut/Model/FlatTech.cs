@@ -50,7 +50,11 @@ namespace Flux
         public bool Modified
         {
             get => mModified;
-            set { if (mModified = value) OnConfigChanged(this, EProp.Config); }
+            set
+            {   mModified = value;
+                if (value)
+                    OnConfigChanged(this, EProp.Config);
+            }
         }
         bool mModified;
 
