@@ -3,7 +3,8 @@ using System.Reflection;
 namespace Flux;
 
 /// <summary>The base of the machines (BendMachine, CutMachine, FoldMachine...). Each kind adds its own members in its
-/// own file; a machine is found through the machine index (MCIndex) and made as the class "{Type}Machine".</summary>
+/// own file; a machine is found through the machine index (MCIndex) and made as the class "{Type}Machine", or
+/// "{Type}Machine{Model}" when its settings name a MachineModel that has a class of its own (a fold "7K": FoldMachine7K).</summary>
 public abstract partial class Machine
 {
     /// <summary>The machine's id, also its folder under mc:</summary>
@@ -23,9 +24,11 @@ public abstract partial class Machine
         }
         if (!justDescribe && sShared.TryGetValue(mci.Id, out var shared))
             return shared;
-        var mc = (Machine)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, [], null);
-        mc.Id = mci.Id;
-        mc.Name = mci.Name;
+        Machine Make(Type t) { var m = (Machine)Activator.CreateInstance(t, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, [], null);
+                               m.Id = mci.Id; m.Name = mci.Name; return m; }
+        var mc = Make(type);
+        if (new Sheaf(mc).GetS(SH.MachineModel) is { Length: > 0 } model && type.Assembly.GetType(type.FullName + model) is { } sub && sub.IsSubclassOf(type))
+            mc = Make(sub);
         if (!justDescribe)
             sShared[mci.Id] = mc;
         return mc;

@@ -483,4 +483,68 @@ public class FoldTests
         var load = typeof(Part).Assembly.GetType("Flux.FLoadingGlob");
         Assert.IsType(load, load.GetMethod("Make", [gauges.GetType()]).Invoke(null, [gauges]));   // its page builds WPF controls
     }
+
+    [Fact]
+    public void KB40_StationsAndStacksPicked_StacksWrittenToTheProgram()
+    {
+        var tech = Tray(mc: Shipped(), w: 300, h: 200, f: 40);
+        tech.Settings.UsingKB40 = true;
+        var pallet = tech.QPallet;
+        Lux.SetViewport(800, 600);
+        Lux.UIScene = null;
+        var scene = new Scene(new KB40PalletVM(pallet), KB40Pallet.FrameDwg.Bound.InflatedF(1.1));     // as KB40Agent shows it
+        scene.Resize(800, 600);
+        Lux.UIScene = scene;
+        object Click(double x, double y) => Lux.Pick(Lux.WorldToPixel(new Point2(x, y)))?.VModel.Obj;
+
+        var station = Click(pallet.Stations[0].Bound.XMax, 800);
+        Panel("KB40StationGlob", station).Single(a => a.Tag == EGTag.Width).Value = 1000.0;
+        Assert.Equal(1000, pallet.Stations[0].Size.Y);
+
+        var stack = pallet.Parts.Single();
+        stack.StackQuantity = 12;
+        Assert.Same(stack, Click(new Bound2(stack.Footprint()).XMax, 300));
+        var output = Panel("KB40PartGlob", stack).Single(a => a.Tag == EGTag.OutputToXML);
+        Assert.Equal(true, output.Value);                                   // a ready stack is output unless told not to
+
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            tech.Settings.Outputs.FoldCodeDestination = dir;
+            tech.GenAllOutputs();
+            var kb = System.Xml.Linq.XDocument.Load(tech.ProgramFile).Root.Element("KB40");
+            Assert.Equal("12", kb.Element("Stack").Attribute("StackQuantity").Value);
+            output.Value = false;
+            tech.GenAllOutputs();
+            Assert.Empty(System.Xml.Linq.XDocument.Load(tech.ProgramFile).Root.Element("KB40").Elements());
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
+    public void Machine7K_MadeFromItsModel_RotorReachLimitsTheTurnCentre()
+    {
+        var old = FX.DataDir;
+        FX.DataDir = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            Directory.CreateDirectory(Path.Combine(FX.DataDir, "mc", "7k"));
+            File.WriteAllText(Path.Combine(FX.DataDir, "mc", "manifest.txt"), "7k|Fold|LTU 7K\nhf|Fold|HFlex\n");
+            File.WriteAllText(Path.Combine(FX.DataDir, "mc", "7k", "settings.curl"), "MachineModel = 7K\nFoldHasRotor = true\n");
+            MCIndex.Reload();
+            Assert.IsNotType<FoldMachine7K>(Machine.Get("hf"));
+            var mc = Assert.IsType<FoldMachine7K>(Machine.Get("7k"));
+            var tech = Tray(mc: mc, w: 300, h: 200, f: 40);
+            var r = tech.Rotations[0];
+            r.To.GripType = FZCode.EGrip.EClaw;
+            var y = (GTextBox)Panel("FRotateGlob", r).Single(a => a.Tag == EGTag.YOffset);
+            Assert.Equal(Math.Round(mc.RotorY.Max - r.To.Ops[0].HubAt0.Org.Y - r.To.DYPushIn - 1), y.Max, 6);
+        }
+        finally
+        {
+            Directory.Delete(FX.DataDir, true);
+            FX.DataDir = old;
+            MCIndex.Reload();
+        }
+    }
 }

@@ -32,17 +32,11 @@ public class FoldTechVM : VModel
 	public override VModel GetChildVM(int n) => n < Tools.Count ? Tools[n] : null;
 
 	/// <summary>The tools at the frame shown (made again when the frame changes, their proxies holding it)</summary>
-	List<VModel> Tools => mTools ??= [new ToolVM(new UpperJawSelectProxy(mTech), DrawJaw), new ToolVM(new FoldBladeSelectProxy(mTech), DrawBlade),
-									  new ToolVM(new FoldGripperSelectProxy(mTech), DrawGripper),
-									  .. mTech.Rotary ? [new ToolVM(new FoldRotorSelectProxy(mTech), DrawRotor)] : new List<VModel>(),
-									  new ToolVM(new FoldBGSelectProxy(mTech), DrawBackGauges)];
+	List<VModel> Tools => mTools ??= [new TrimObjVM(new UpperJawSelectProxy(mTech), DrawJaw), new TrimObjVM(new FoldBladeSelectProxy(mTech), DrawBlade),
+									  new TrimObjVM(new FoldGripperSelectProxy(mTech), DrawGripper),
+									  .. mTech.Rotary ? [new TrimObjVM(new FoldRotorSelectProxy(mTech), DrawRotor)] : new List<VModel>(),
+									  new TrimObjVM(new FoldBGSelectProxy(mTech), DrawBackGauges)];
 	List<VModel> mTools;
-
-	/// <summary>A tool of the machine: drawn by the technology's view, a pick on it selects its proxy</summary>
-	sealed class ToolVM(object proxy, Action draw) : VModel(proxy)
-	{
-		public override void Draw() => draw();
-	}
 
 	/// <summary>The upper jaw of a fold, its length as made up for the side (red when it cannot be)</summary>
 	void DrawJaw()

@@ -226,6 +226,7 @@ namespace Flux
         FZBWBlades,
         FLowerSupports,
         FGrippers,
+        MachineModel,
 
         // Trimming fixtures
         RibGridPadding,

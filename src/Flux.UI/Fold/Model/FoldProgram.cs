@@ -4,7 +4,8 @@ using System.Xml.Linq;
 namespace Flux
 {
 	/// <summary>The fold program in its plain form: an XML document listing the part, the tools, then each stage in
-	/// order (loading, each side's turn and folds, unloading). The machine's controller reads it; nothing here talks to it.</summary>
+	/// order (loading, each side's turn and folds, unloading), the KB40 loader's stacks to output when the machine uses
+	/// it. The machine's controller reads it; nothing here talks to it.</summary>
 	public static class FoldProgram
 	{
 		public static XDocument Make(FoldTech tech)
@@ -34,6 +35,9 @@ namespace Flux
 						new XAttribute("PreBend", N(op.PreBendShare))),
 					_ => new XElement("Unload"),
 				});
+			if (tech.QPallet is { } pallet)
+				root.Add(new XElement("KB40", pallet.Parts.Where(d => d.OutputXML == -1 ? d.State == KB40Pallet.EState.Ready : d.OutputXML == 1)
+														  .Select(d => new XElement("Stack", d.Values.Select(v => new XAttribute(v.Name, v.Text))))));
 			root.Add(new XElement("CycleTime", N(FTimeComputer.GetTotal(tech))));
 			return new XDocument(root);
 		}

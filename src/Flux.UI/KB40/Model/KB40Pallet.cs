@@ -229,11 +229,15 @@ namespace Flux
 			static IEnumerable<PropertyInfo> Saved => typeof(Data).GetProperties()
 				.Where(a => a.CanWrite && a.Name is not (nameof(Pallet) or nameof(Page) or nameof(State) or nameof(Outer)));
 
+			/// <summary>The values saved and written to the fold program (name, text)</summary>
+			internal IEnumerable<(string Name, string Text)> Values
+				=> Saved.Select(p => (p.Name, p.GetValue(this) is Point2 pt ? pt.X.ToString(CultureInfo.InvariantCulture) + "," + pt.Y.ToString(CultureInfo.InvariantCulture)
+																			 : Convert.ToString(p.GetValue(this), CultureInfo.InvariantCulture)));
+
 			internal void Save(TextWriter w)
 			{
-				foreach (var p in Saved)
-					w.WriteLine(p.Name + " = " + (p.GetValue(this) is Point2 pt ? pt.X.ToString(CultureInfo.InvariantCulture) + "," + pt.Y.ToString(CultureInfo.InvariantCulture)
-												  : Convert.ToString(p.GetValue(this), CultureInfo.InvariantCulture)));
+				foreach (var (name, text) in Values)
+					w.WriteLine(name + " = " + text);
 			}
 
 			internal void Read(string line)

@@ -1,6 +1,7 @@
 namespace Flux;
 
-/// <summary>Shows one selectable object of the trim views (a contour, a cut path, a marker...) with a draw callback.</summary>
+/// <summary>Shows one selectable object of the trim views (a contour, a cut path, a marker...), of the fold view (a tool's
+/// proxy) or of the KB40 pallet (a station, a stack) with a draw callback.</summary>
 public class TrimObjVM(object obj, Action draw, IEnumerable<VModel> children = null) : VModel(obj)
 {
     public override void Draw() => draw();
