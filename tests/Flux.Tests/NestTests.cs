@@ -184,6 +184,39 @@ public class NestTests
         finally { Directory.Delete(dir, true); }
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void NestInHoles(bool on)
+    {
+        var job = IssueJob();
+        job.NestInHoles = on;                                                 // the Info tab's box
+        Add(job, MakePart("Frame", 0, 0, 200, 0, 200, 200, 0, 200), 1, 1).Part.Dwg.Add(Pline.MakeRectangle(25, 25, 175, 175));
+        job.Parts[^1].Priority = 0;                                           // the frame first
+        job.DoNesting(false, null);
+        var lay = job.Patterns[0].Layout;
+        var frame = lay.Children.Single(c => c.PartID == job.Parts[^1].UID).GetNestBound();
+        var hole = new Bound2(frame.XMin + 25, frame.YMin + 25, frame.XMax - 25, frame.YMax - 25);
+        Assert.Equal(on, lay.Children.Any(c => hole.Contains(c.GetNestBound())));
+        Assert.Equal(ECutStatus.None, lay.GetWarnings() & (ECutStatus.Collisions | ECutStatus.OutsideSheet));
+        Assert.Equal(job.Parts.Count - 1, job.Parts.Count(p => !p.Quantity.NestedCountOutOfRange));
+    }
+
+    [Fact]
+    public void LessNestPatterns()
+    {
+        int Patterns(bool less)
+        {   var job = IssueJob();
+            job.LessNestPatterns = less;                                      // the Info tab's box
+            job.Parts[0].Quantity.Min = job.Parts[0].Quantity.Max = 30;
+            job.Parts[1].Quantity.Max = job.Parts[2].Quantity.Max = 4;       // 3-4 wanted
+            job.DoNesting(false, null);
+            Assert.Equal(3, job.Parts.Count(p => !p.Quantity.NestedCountOutOfRange));
+            return job.Patterns.Count;
+        }
+        Assert.True(Patterns(true) < Patterns(false));
+    }
+
     [Fact]
     public void NestingKeepsMarginAndGapAndMeetsQuantities()
     {

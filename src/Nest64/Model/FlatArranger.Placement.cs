@@ -56,9 +56,10 @@ namespace Flux
                 }
             }
 
-            /// <summary>The outline grown by half the gap kept round it: the job part's own gap, else the configuration's</summary>
-            public Outline HalfGapOutline => (Owner as Layout)?.Pattern?.Job.GetPart(PartID)?.PartGap is > 0 and var g
-                ? new NestOutline(Tech.NestOutline.OriginalOutline.Plines, g).HalfBridgeOutline : Tech.NestOutline.HalfBridgeOutline;
+            /// <summary>The outline grown by half the gap kept round it (the job part's own gap, else the configuration's),
+            /// less its holes shrunk by as much</summary>
+            public Outline HalfGapOutline => Nester.LessHoles((Owner as Layout)?.Pattern?.Job.GetPart(PartID)?.PartGap is > 0 and var g
+                ? new NestOutline(Tech.NestOutline.OriginalOutline.Plines, g) : Tech.NestOutline, Tech);
 
             /// <summary>The part's outer contours where it is placed</summary>
             public IEnumerable<Pline> PartOutlines => Tech.NestOutline.OriginalOutline.Plines.Select(a => a.Xformed(Xfm));

@@ -140,6 +140,15 @@ namespace Flux
                 foreach (var s in sheets.OrderBy(a => a.Priority).Where(a => used.GetValueOrDefault(a) < a.Qty))
                 {   lay = s.MakeLayout(Config);
                     var counts = Fill(lay, parts, a => a.Quantity.Required);
+                    // fewer patterns: the parts spread evenly over the k sheets (by area) the layout is then cut on
+                    double Area(NestPart p) => p.Part.Dwg.Bound.Area;
+                    int k = LessNestPatterns && counts.Count > 0 ? Math.Min(s.Qty - used.GetValueOrDefault(s),
+                        (int)Math.Ceiling(needed.Sum(p => p.Quantity.Required * Area(p)) / counts.Sum(c => c.Value * Area(c.Key)) - 1e-9)) : 1;
+                    var spread = k > 1 ? s.MakeLayout(Config) : null;
+                    if (spread != null && Fill(spread, parts, a => Math.Min((a.Quantity.Required + k - 1) / k, (a.Quantity.Max - a.Quantity.Nested) / k)).Count > 0)
+                    {   (lay, sheet) = (spread, s);
+                        break;
+                    }
                     if (counts.Count > 0)
                     {   Fill(lay, parts, a => a.Quantity.Max - a.Quantity.Nested - counts.GetValueOrDefault(a));
                         sheet = s;
@@ -168,7 +177,7 @@ namespace Flux
         /// fit; the number placed per part</summary>
         Dictionary<NestPart, int> Fill(Layout lay, List<NestPart> parts, Func<NestPart, int> want)
         {
-            var nester = new Nester(lay, StartCorner);
+            var nester = new Nester(lay, StartCorner, NestInHoles);
             var counts = new Dictionary<NestPart, int>();
             foreach (var p in parts)
                 for (int n = want(p) - counts.GetValueOrDefault(p); n > 0; n--)

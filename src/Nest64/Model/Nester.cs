@@ -8,10 +8,11 @@ namespace Flux
     /// before. The places tried line the part's extent up with the region's edges and the other parts' extents.</summary>
     public class Nester
     {
-        public Nester(Layout lay, ECorner corner = ECorner.BL)
+        public Nester(Layout lay, ECorner corner = ECorner.BL, bool inHoles = false)
         {
             mLay = lay;
             mCorner = corner;
+            mInHoles = inHoles;
             mRegion = new Bound2(lay.SheetNestRegion);
             mRegionPaths = lay.IsRectangleSheet ? null : PlineBoolean.ToPaths(lay.SheetNestRegion);
             foreach (var c in lay.Children)
@@ -75,6 +76,10 @@ namespace Flux
                 {   xs.Add(b.XMax - ob.XMin); xs.Add(b.XMin - ob.XMax);
                     ys.Add(b.YMax - ob.YMin); ys.Add(b.YMin - ob.YMax);
                 }
+                foreach (var h in mHoles)                                       // inside the holes of placed parts
+                {   xs.Add(h.XMin - ob.XMin); xs.Add(h.XMax - ob.XMax);
+                    ys.Add(h.YMin - ob.YMin); ys.Add(h.YMax - ob.YMax);
+                }
                 int sx = mCorner is ECorner.BL or ECorner.TL ? 1 : -1, sy = mCorner is ECorner.BL or ECorner.BR ? 1 : -1;
                 foreach (var dx in xs.Distinct().OrderBy(a => sx * a))
                     foreach (var dy in ys.Distinct().OrderBy(a => sy * a))
@@ -96,8 +101,17 @@ namespace Flux
         {
             var p = Find(tech, angles, grain, gap);
             if (p != null)
-                AddObstacle(OutlineOf(tech, gap).HalfBridgeOutline.Xform(p.Xfm));
+                AddObstacle(LessHoles(OutlineOf(tech, gap), tech).Xform(p.Xfm));
             return p;
+        }
+
+        /// <summary>The outline grown by half the gap, less the technology's holes shrunk by half the gap</summary>
+        public static Outline LessHoles(NestOutline no, IStepCollection tech)
+        {
+            var outer = tech is FlatArranger ? [] : tech.Dwg.OuterPlinesStd.ToList();
+            var holes = tech is FlatArranger ? [] : tech.Dwg.E2PlinesStd.Select(a => a.Pline).Where(a => a.IsClosed && !outer.Contains(a)).ToList();
+            return holes.Count == 0 ? no.HalfBridgeOutline : new(no.HalfBridgeOutline.Plines,
+                PlineBoolean.FromPaths(Clipper.InflatePaths(PlineBoolean.ToPaths(holes), -no.PartGap / 2, JoinType.Round, EndType.Polygon, 2, 6)));
         }
 
         /// <summary>The technology's nest outline, with the gap given when not negative</summary>
@@ -133,11 +147,15 @@ namespace Flux
         void AddObstacle(Outline o)
         {
             mBounds.Add(o.ExactBound);
-            mPaths.Add(o.Paths);
+            mPaths.Add(mInHoles ? o.Paths : new Outline(o.Plines).Paths);
+            if (mInHoles)
+                mHoles.AddRange(o.Holes.Select(a => a.ExactBound));
         }
 
         readonly Layout mLay;
         readonly ECorner mCorner;
+        readonly bool mInHoles;
+        readonly List<Bound2> mHoles = [];
         readonly Bound2 mRegion;
         readonly PathsD mRegionPaths;
         readonly List<Bound2> mBounds = [];

@@ -6,14 +6,20 @@ namespace Flux
     /// tests nesting needs: overlap and the no-fit polygon.</summary>
     public class Outline
     {
-        public Outline(IEnumerable<Pline> plines) => Plines = plines.Where(a => a != null).ToList();
+        public Outline(IEnumerable<Pline> plines, IEnumerable<Pline> holes = null)
+        {
+            Plines = plines.Where(a => a != null).ToList();
+            Holes = holes?.ToList() ?? [];
+        }
         public Outline(Pline pline) : this([pline]) { }
 
         public List<Pline> Plines { get; }
+        /// <summary>Holes taken out of the region (where other regions may lie)</summary>
+        public List<Pline> Holes { get; }
         public Bound2 ExactBound => new(Plines);
 
         /// <summary>A transformed copy</summary>
-        public Outline Xform(Matrix2 m) => new(Plines.Select(a => a.Xformed(m)));
+        public Outline Xform(Matrix2 m) => new(Plines.Select(a => a.Xformed(m)), Holes.Select(a => a.Xformed(m)));
 
         /// <summary>The region grown by dist all round (round corners)</summary>
         public Outline Inflated(double dist)
@@ -56,7 +62,8 @@ namespace Flux
             y1 = Math.Max(y1, y0);
         }
 
-        internal PathsD Paths => mPaths ??= PlineBoolean.ToPaths(Plines.Where(a => a.IsClosed && a.Count > 0));
+        internal PathsD Paths => mPaths ??= Holes.Count == 0 ? PlineBoolean.ToPaths(Plines.Where(a => a.IsClosed && a.Count > 0))
+            : Clipper.Difference(PlineBoolean.ToPaths(Plines.Where(a => a.IsClosed && a.Count > 0)), PlineBoolean.ToPaths(Holes), FillRule.NonZero, 6);
         PathsD mPaths;
     }
 }

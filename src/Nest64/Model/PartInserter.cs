@@ -20,7 +20,7 @@ namespace Flux
         {
             if (np.Part?.CutTech == null || mJob?.XactDemand == true && np.Quantity.Nested >= np.Quantity.Max)
                 return null;
-            var p = new Nester(mLay, mJob?.StartCorner ?? ECorner.BL).Find(np.Part.CutTech, np.Angles, np.Grain, Gap(np));
+            var p = new Nester(mLay, mJob?.StartCorner ?? ECorner.BL, mJob?.NestInHoles == true).Find(np.Part.CutTech, np.Angles, np.Grain, Gap(np));
             return p == null ? null : new Suggestion(np, new InsertPlace(p.Angle, [p.Pt]));
         }
 
