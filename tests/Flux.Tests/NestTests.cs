@@ -218,6 +218,23 @@ public class NestTests
     }
 
     [Fact]
+    public void JobOutputs_IncludeTheMachinesReport_ForTheDesigner()
+    {
+        var job = IssueJob();
+        job.Config.Machine = Machine.Get("1") as CutMachine;                  // the shipped laser names the shipped template
+        job.DoNesting(false, null);
+        job.GenAllOutputs();                                                  // JobBar's NC output
+        var po = job.Patterns[0].Layout.Outputs.Single(a => a.Kind == ProgOutput.EKind.WASPExport);
+        Assert.False(File.Exists(po.OutputFile));                             // so Hub.Edit opens the designer with the template
+        var report = Report.Load(po.TemplateFile);                            // as UI.ProgOutputEditorFactory
+        report.Source = new() { ["Part"] = po.Part };
+        var dev = new ReportTests.Recorder();
+        Assert.Equal(1, report.Run(dev));
+        Assert.Contains(dev.Texts, a => a.Text == po.Part.DisplayName);
+        File.Delete(job.Patterns[0].Layout.Outputs[0].OutputFile);
+    }
+
+    [Fact]
     public void NestingKeepsMarginAndGapAndMeetsQuantities()
     {
         var job = Job(500, 300, 10);

@@ -11,7 +11,7 @@ public class ReportTests
     }
 
     /// <summary>Records the texts drawn: page, text, rectangle on the page</summary>
-    class Recorder : IPageDevice
+    internal class Recorder : IPageDevice
     {
         public List<(int Page, string Text, Bound2 Rect)> Texts = [];
         readonly Stack<Matrix2> mStack = new();

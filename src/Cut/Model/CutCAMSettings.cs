@@ -46,6 +46,9 @@ namespace Flux
 
         public string NCExtension { get => GetS(SH.NCExtension); set => Set(SH.NCExtension, value); }
 
+        /// <summary>The report template a part's outputs include a report of (none when blank)</summary>
+        public string CutRepTemplate { get => GetS(SH.CutRepTemplate); set => Set(SH.CutRepTemplate, value); }
+
         /// <summary>The NC control of the machine (its name, as the post-processor knows it)</summary>
         public string ControlType { get => GetS(SH.ControlType); set => Set(SH.ControlType, value); }
 

@@ -197,6 +197,7 @@ namespace Flux
                 }
             }
             Outputs.Add(po);
+            if (ProgOutput.ReportOf(Config.Machine, file, part) is { } rep) Outputs.Add(rep);
         }
         #endregion
     }

@@ -25,6 +25,11 @@ namespace Flux
         /// <summary>The part it was made for</summary>
         public Part Part { get; set; }
 
+        /// <summary>The report of the part beside its program file, opened in the report designer, when the machine's
+        /// settings name a report template (else null)</summary>
+        public static ProgOutput ReportOf(CutMachine machine, string programFile, Part part)
+            => machine?.Settings.CutRepTemplate is { Length: > 0 } t ? new(EKind.WASPExport, Path.ChangeExtension(programFile, ".pdf")) { TemplateFile = t, Part = part } : null;
+
         public override string ToString() => $"{Kind}: {OutputFile} ({Status})";
     }
 }

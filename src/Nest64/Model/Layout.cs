@@ -152,6 +152,7 @@ namespace Flux
                 po.Message = e.Message;
             }
             Outputs.Add(po);
+            if (ProgOutput.ReportOf(Config.Machine, po.OutputFile, Owner ?? PartPlacements.FirstOrDefault()?.OriginalTech.Dwg?.Owner) is { } rep) Outputs.Add(rep);
         }
         #endregion
 

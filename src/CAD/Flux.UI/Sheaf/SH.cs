@@ -245,6 +245,7 @@ namespace Flux
         CutFeed,
         PierceTime,
         NCExtension,
+        CutRepTemplate,
         ControlType,
         TableLength,
         TableWidth,
