@@ -4,6 +4,7 @@ namespace Flux
     public partial class Part
     {
         /// <summary>The layout of the part's cutting technology on a sheet (null until the view is first shown)</summary>
+        [Rep("Layout")]
         public Layout Layout { get; set; }
     }
 }

@@ -17,6 +17,7 @@ namespace Flux
         public EPartFlags Flags { get; set; }
 
         /// <summary>The 2D drawing (flat) view; setting it makes this part its owner.</summary>
+        [Rep("Drawing")]
         public Drawing2 Dwg
         {
             get => mDwg;
@@ -28,12 +29,14 @@ namespace Flux
             }
         }
 
+        [Rep(6224)]
         public double Thickness
         {
             get => mThickness;
             set { if (mThickness != value) { mThickness = value; IsDirty = true; mDwg?.UpdateBendAnnotations(); } }
         }
 
+        [Rep(6223)]
         public string MatlName
         {
             get => Info.MatlName;
@@ -49,6 +52,7 @@ namespace Flux
         /// <summary>A diagnostic part (saved as .fxdiag) is shown read-only with its diagnostic data.</summary>
         public bool Diagnostic => Info.FileName?.EndsWith("diag", StringComparison.OrdinalIgnoreCase) == true;
 
+        [Rep(6222)]
         public string DisplayName => !string.IsNullOrWhiteSpace(Info.Name) ? Info.Name : Info.RootFileName ?? "Untitled";
 
         /// <summary>The part being edited in the active editor.</summary>

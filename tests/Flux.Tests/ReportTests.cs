@@ -33,7 +33,8 @@ public class ReportTests
         public void DrawShapes(IEnumerable<Pline> plines) { }
         public void DrawRectangle(Bound2 b) { }
         public void DrawText(string text, Bound2 rect) => Texts.Add((PageNo, text, rect * mXfm));
-        public void DrawFigure(Figure figure, Bound2 rect) { }
+        public int Figures;
+        public void DrawFigure(Figure figure, Bound2 rect) => Figures++;
         public void PushMatrix(Matrix2 mat) { mStack.Push(mXfm); mXfm = mat * mXfm; }
         public void PopMatrix() => mXfm = mStack.Pop();
         public void StartItem(object item) { }
@@ -133,6 +134,74 @@ public class ReportTests
         Assert.Equal(3, bsub.Columns);
         Assert.Equal("y", ((RILabel)bsub.Items[0]).TextXL[ELanguage.German]);
         Assert.Equal(Math.PI, ((RIShape)back.Items[^1]).Plines[0].Area, 6);
+    }
+
+    class Sink : IModifySink
+    {
+        public List<object> Heard = [];
+        public void Modified(object obj) => Heard.Add(obj);
+    }
+
+    static Glob Panel(string name, object obj, out List<GElement> set)
+    {
+        var any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+        var glob = (Glob)Activator.CreateInstance(typeof(Part).Assembly.GetType("Flux." + name, true), any, null, [obj], null);
+        typeof(Glob).GetMethod("DoAttach", any).Invoke(glob, [false]);
+        glob.GetUI(glob.TempSet = set = []);
+        return glob;
+    }
+
+    [Fact]
+    public void Designer_OffersThePartsMembers_ItsDrawingAndLayoutAsPictures()
+    {
+        // the designer's buttons (ReportFrame): the members of a source entry that carry [Rep], named by their tag
+        static string[] Offered(Type t) => t.GetMembers(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+            .Select(m => m.GetCustomAttributes(typeof(RepAttribute), true).OfType<RepAttribute>().FirstOrDefault()).Where(a => a != null).Select(a => ((object)a.Tag).XL()).ToArray();
+        Assert.Contains(6224.XL(), Offered(typeof(Part)));
+        Assert.All(Offered(typeof(Part)).Concat(Offered(typeof(ReportSys))), n => Assert.NotEmpty(n));
+
+        var rep = MakeReport(0);
+        var part = (Part)rep.Source["Part"];
+        part.Dwg = new Drawing2();
+        part.Dwg.Add(Pline.MakeRectangle(0, 0, 100, 50));
+        var config = new CutConfig(null, "Steel", 2);
+        part.Layout = new Layout(config);
+        var tech = new FlatTech(part.Dwg, config);
+        part.Layout.Children.AddM(new FlatArranger.Placement(tech, new Point2(10, 10), 0), new FlatArranger.Placement(tech, new Point2(10, 70), 0));
+        var pic = new RIPicture(rep, "Part.Dwg") { Bound = new(36, 36, 236, 136) };
+        rep.Items.AddM(pic, new RIThumbnails(rep, "Part.Layout") { Bound = new(36, 150, 236, 200) });
+        var dev = new Recorder();
+        rep.Run(dev);
+        Assert.Equal(2, dev.Figures);                                         // the drawing, one thumbnail
+        Assert.Contains(dev.Texts, a => a.Text == "Bracket x2");
+        Assert.DoesNotContain(dev.Texts, a => a.Text.StartsWith('['));        // no placeholders
+
+        // the picture's own panel: its edits reach the picture through Hub.Modified (RIPictureGlob)
+        var sink = new Sink();
+        Hub.Watch(sink, pic);
+        Panel("RIPictureGlob", pic, out _);
+        Panel("PicturePropsGlob", pic.Props, out var set);
+        set[0].Value = 5.0;
+        set[1].Value = true;
+        Assert.Equal((5.0, true), (pic.Props.Padding, pic.Props.Frame));
+        Assert.Equal([pic, pic], sink.Heard);
+        Hub.Unwatch(sink);
+    }
+
+    [Fact]
+    public void ReportAndItemPanels_TellHubModified()
+    {
+        var rep = MakeReport(0);
+        var label = new RILabel(rep, "Name:") { Bound = new(36, 36, 100, 50) };
+        rep.Items.Add(label);
+        var sink = new Sink();
+        Hub.Watch(sink, label);
+        Panel("ReportGlob", rep, out var set);                                // the report's panel relays to its items
+        set.Single(e => e.Tag == EGTag.RIStrokeWidth).Value = 2.0;
+        Panel("RItemGlob", label, out set);
+        set.Single(e => e.Tag == EGTag.RIStrokeWidth).Value = 3.0;
+        Assert.Equal([label, label], sink.Heard);
+        Hub.Unwatch(sink);
     }
 
     [Fact]

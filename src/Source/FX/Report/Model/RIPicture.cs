@@ -8,6 +8,7 @@ public class RIPicture : RItem
     public enum ERender { None = 0, Pdf = 1, Only2D = 2, Only3D = 4 }
 
     /// <summary>The picture's own options, shown in its panel</summary>
+    [HubModify]
     public class PictureProps
     {
         /// <summary>The space kept free inside the frame</summary>

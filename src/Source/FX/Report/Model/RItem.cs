@@ -9,6 +9,7 @@ namespace Flux;
 /// table... Path names its data ("Part.Name"; "Part.Holes[0].Diameter" inside a subreport, whose current row replaces
 /// the [0]). Render draws it through a page device and returns the bottom Y it reached (more than Bound.YMax for items
 /// that grow with their data).</summary>
+[HubModify]
 public abstract class RItem : INotifyPropChanged
 {
     protected RItem(Report owner, string path)

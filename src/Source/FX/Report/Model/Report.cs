@@ -5,6 +5,7 @@ namespace Flux;
 /// <summary>A report: a page of items (labels, fields, tables...) filled from a data source, a dictionary of named
 /// objects ("Part" → the part; "Sys" → the page number, date... added by Source). Load reads a template, Save writes
 /// it, Run lays the items out over as many pages as the data needs.</summary>
+[HubModify]
 public class Report : INotifyPropChanged
 {
     /// <summary>How the designer shows the report: Design = fields show their paths; TextOnly = the same, without the

@@ -4,11 +4,11 @@ namespace Flux;
 /// bitmap, shape) that the designer offers as buttons</summary>
 public class ReportSys
 {
-    [Rep] public string Date => DateTime.Now.ToShortDateString();
-    [Rep] public string Time => DateTime.Now.ToShortTimeString();
-    [Rep] public string User => Environment.UserName;
-    [Rep] public RILabel PageNo => null;
-    [Rep] public RILabel Text => null;
-    [Rep] public RIBitmap Bitmap => null;
-    [Rep] public RIShape Shape => null;
+    [Rep("Date")] public string Date => DateTime.Now.ToShortDateString();
+    [Rep(6240)] public string Time => DateTime.Now.ToShortTimeString();
+    [Rep("User")] public string User => Environment.UserName;
+    [Rep("Page number")] public RILabel PageNo => null;
+    [Rep("Text")] public RILabel Text => null;
+    [Rep("Bitmap")] public RIBitmap Bitmap => null;
+    [Rep("Shape")] public RIShape Shape => null;
 }
