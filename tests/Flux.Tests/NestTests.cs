@@ -235,6 +235,39 @@ public class NestTests
     }
 
     [Fact]
+    public void CommonLinePartsArePairedAndCutOnceOnTheSharedEdge()
+    {
+        var dir = Directory.CreateTempSubdirectory("cl").FullName;
+        try
+        {   var job = IssueJob(dir);
+            job.Parts[0].Commonline = true;                                   // the CSV's "Twin line" column
+            job.DoNesting(false, null);
+            var lay = job.Patterns[0].Layout;
+            var twins = lay.Children.Where(c => c.Tech is CLGroup).ToList();
+            Assert.Equal(2, twins.Count);
+            Assert.Equal(4, job.Parts[0].Quantity.Nested);
+            Assert.Equal(ECutStatus.None, lay.GetWarnings());
+            var cl = (CLGroup)twins[0].Tech;
+            var common = Assert.Single(cl.Steps.OfType<CLLaserCut>(), a => a.Type == CLLaserCut.EType.CommonLine);
+            Assert.Equal(100, common.Contour.Perimeter, 6);                   // the long edge, once for both
+            Assert.Equal(2 * 100 * 50, ((IStepCollection)cl).NestOutline.OriginalOutline.Plines.Sum(a => a.Area), 6);
+            Assert.Equal(2, lay.Sequence.Atoms.Count(a => a.Step == common));      // cut once per pair
+
+            var placement = (Glob)New("PlacementsGlob", twins[0]);             // its panel leads to the twin-line tooling
+            Assert.Contains(Panel(placement), e => e.Tag == EGTag.TwinlineTooling);
+            var clPanel = (Glob)New("CLGroupGlob", New("CLGroupGlob+CLGroupPlacement", twins[0]));
+            Assert.All(Panel(clPanel).OfType<GButton>(), e => Assert.False(e.Disabled));
+            cl.MakeOnePiece();
+            Assert.Single(cl.GetTwinlineMicrojointPoints());
+
+            var file = Path.Combine(dir, "l.fxlyt");
+            Assert.True(lay.SaveFX(file));
+            Assert.Equal(2, Layout.Load(file).Children.Count(c => c.Tech is CLGroup { PartCount: 2 }));
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
     public void NestingKeepsMarginAndGapAndMeetsQuantities()
     {
         var job = Job(500, 300, 10);

@@ -42,6 +42,8 @@ namespace Flux
             public int PartID => OriginalTech.Dwg?.Owner?.Info.NestID ?? 0;
 
             public bool IsPartPlacement => Tech is not FlatArranger;
+            /// <summary>How many parts it places (a group's, or a common-line pair's)</summary>
+            public int PartCount => Tech switch { FlatArranger fa => fa.PartCount, CLGroup cl => cl.PartCount, _ => 1 };
             public string PartName => IsPartPlacement ? OriginalTech.Dwg?.Owner?.DisplayName : null;
 
             public Matrix2 Xfm => (Mirrored ? Matrix2.HMirror : Matrix2.Identity) * Matrix2.Rotation(Angle) * Matrix2.Translation(Pt);

@@ -24,7 +24,7 @@ namespace Flux
         public AList<Placement> Children { get; } = new();
         /// <summary>The placements of single parts (not of groups)</summary>
         public IEnumerable<Placement> PartPlacements => Children.Where(a => a.IsPartPlacement);
-        public int PartCount => Children.Sum(a => a.Tech is FlatArranger fa ? fa.PartCount : 1);
+        public int PartCount => Children.Sum(a => a.PartCount);
         public CutDisplaySettings DisplaySettings { get; } = new();
         /// <summary>Set while many placements change at once: collisions and sequence are left until it is cleared</summary>
         public bool IgnoreChanges { get; set; }

@@ -198,7 +198,7 @@ namespace Flux
             void Put(FlatArranger fa)
             {   foreach (var c in fa.Children)
                     if (c.IsPartPlacement)
-                        w.WriteLine($"Place {F(c.Pt.X)} {F(c.Pt.Y)} {F(c.Angle)} {(c.Mirrored ? 1 : 0)} {c.Grain} {c.PartID} {c.OriginalTech.Dwg.Owner?.Info.FileName}");
+                        w.WriteLine($"{(c.Tech is CLGroup ? "Twin" : "Place")} {F(c.Pt.X)} {F(c.Pt.Y)} {F(c.Angle)} {(c.Mirrored ? 1 : 0)} {c.Grain} {c.PartID} {c.OriginalTech.Dwg.Owner?.Info.FileName}");
                     else
                     {   w.WriteLine($"Group {F(c.Pt.X)} {F(c.Pt.Y)} {F(c.Angle)} {(c.Mirrored ? 1 : 0)}");
                         Put((FlatArranger)c.Tech);
@@ -267,7 +267,7 @@ namespace Flux
                         lay.SheetContours.Add(new Pline(v.Select(a => a.Split(',')).Select(a => new Point2(D(a[0]), D(a[1])))).Close());
                         break;
                     case "Measure": lay.AddMeasurePt(new SheetMeasurePt(new Point2(D(v[0]), D(v[1])))); break;
-                    case "Place":
+                    case "Place" or "Twin":
                         var path = string.Join(' ', v.Skip(6));
                         if (!parts.TryGetValue("#" + v[5], out var part) && !parts.TryGetValue(path, out part))     // a job's part by its id
                             parts[path] = part = NestPart.LoadPart(path, lay.Config);
@@ -275,8 +275,9 @@ namespace Flux
                         {   part.CutTech = new FlatTech(part.Dwg, lay.Config);
                             part.CutTech.DoTooling(true);
                         }
-                        if (part?.CutTech != null)
-                            into.Peek().Children.Add(new Placement(part.CutTech, new Point2(D(v[0]), D(v[1])), D(v[2]), v[3] == "1") { Grain = Enum.Parse<EGrain>(v[4]) });
+                        var tech = key == "Twin" && part != null ? CLGroup.Pair(part, lay.Config) : part?.CutTech;   // a common-line pair
+                        if (tech != null)
+                            into.Peek().Children.Add(new Placement(tech, new Point2(D(v[0]), D(v[1])), D(v[2]), v[3] == "1") { Grain = Enum.Parse<EGrain>(v[4]) });
                         break;
                     case "Group":
                         var g = new FlatArranger(lay.Config);

@@ -18,7 +18,7 @@ namespace Flux
         public void CountNested(NestPattern gone = null)
         {
             foreach (var p in Parts)
-                p.Quantity.Nested = Patterns.Where(a => a != gone).Sum(a => a.Qty * a.Layout.Children.Count(c => c.PartID == p.UID));
+                p.Quantity.Nested = Patterns.Where(a => a != gone).Sum(a => a.Qty * a.Layout.Children.Sum(c => c.PartID == p.UID ? c.PartCount : 0));
         }
 
         public CutConfig Config { get; }
@@ -156,7 +156,7 @@ namespace Flux
                     }
                 }
                 if (sheet == null) break;                                        // nothing left fits on any sheet left
-                var inLay = lay.Children.GroupBy(a => a.PartID).ToDictionary(g => GetPart(g.Key), g => g.Count());
+                var inLay = lay.Children.GroupBy(a => a.PartID).ToDictionary(g => GetPart(g.Key), g => g.Sum(a => a.PartCount));
                 int qty = 0;
                 do
                 {   qty++;
@@ -181,11 +181,13 @@ namespace Flux
             var counts = new Dictionary<NestPart, int>();
             foreach (var p in parts)
                 for (int n = want(p) - counts.GetValueOrDefault(p); n > 0; n--)
-                {   var angles = Config.SettingsNest.LongPartsAcrossSlats ? Nester.AcrossSlats(p.Part.CutTech, p.Angles) : p.Angles;
-                    var pc = nester.Place(p.Part.CutTech, angles, p.Grain, p.PartGap > 0 ? p.PartGap : -1);
+                {   FlatArranger.Placement Place(IStepCollection tech) => tech == null ? null : nester.Place(tech,
+                        Config.SettingsNest.LongPartsAcrossSlats ? Nester.AcrossSlats(tech, p.Angles) : p.Angles, p.Grain, p.PartGap > 0 ? p.PartGap : -1);
+                    var pc = Place(p.Commonline && n >= 2 ? CLGroup.Pair(p.Part, Config) : null) ?? Place(p.Part.CutTech);   // common lines: two at once
                     if (pc == null) break;
                     lay.Children.Add(pc);
-                    counts[p] = counts.GetValueOrDefault(p) + 1;
+                    counts[p] = counts.GetValueOrDefault(p) + pc.PartCount;
+                    n -= pc.PartCount - 1;
                 }
             return counts;
         }

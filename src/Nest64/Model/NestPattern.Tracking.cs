@@ -21,7 +21,7 @@ namespace Flux
                 return;
             var part = Job.GetPart(Layout.Children[e.Index].PartID);            // added: after the add; removed: before
             if (part != null)
-                part.Quantity.Nested += e.Action == AListAction.Add ? Qty : -Qty;
+                part.Quantity.Nested += (e.Action == AListAction.Add ? Qty : -Qty) * Layout.Children[e.Index].PartCount;
         }
     }
 }
