@@ -112,7 +112,7 @@ namespace Flux
             var patterns = keepPatterns ? Patterns.ToList() : [];
             foreach (var p in Parts) p.Quantity.Nested = 0;
             foreach (var pat in patterns)
-                foreach (var e in pat.Elements) e.Part.Quantity.Nested += pat.Qty;
+                foreach (var e in pat.Elements) e.Part.Quantity.Nested += pat.Qty * e.Pcmt.PartCount;
             int total = Math.Max(1, parts.Sum(a => a.Quantity.Required));
             Nest(parts, Sheets, patterns, () => progress(EProgress.Nesting, 1 - (double)parts.Sum(a => a.Quantity.Required) / total));
             progress(EProgress.Grouping, 1);
