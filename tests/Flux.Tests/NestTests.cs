@@ -184,6 +184,89 @@ public class NestTests
         finally { Directory.Delete(dir, true); }
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void NestInHoles(bool on)
+    {
+        var job = IssueJob();
+        job.NestInHoles = on;                                                 // the Info tab's box
+        Add(job, MakePart("Frame", 0, 0, 200, 0, 200, 200, 0, 200), 1, 1).Part.Dwg.Add(Pline.MakeRectangle(25, 25, 175, 175));
+        job.Parts[^1].Priority = 0;                                           // the frame first
+        job.DoNesting(false, null);
+        var lay = job.Patterns[0].Layout;
+        var frame = lay.Children.Single(c => c.PartID == job.Parts[^1].UID).GetNestBound();
+        var hole = new Bound2(frame.XMin + 25, frame.YMin + 25, frame.XMax - 25, frame.YMax - 25);
+        Assert.Equal(on, lay.Children.Any(c => hole.Contains(c.GetNestBound())));
+        Assert.Equal(ECutStatus.None, lay.GetWarnings() & (ECutStatus.Collisions | ECutStatus.OutsideSheet));
+        Assert.Equal(job.Parts.Count - 1, job.Parts.Count(p => !p.Quantity.NestedCountOutOfRange));
+    }
+
+    [Fact]
+    public void LessNestPatterns()
+    {
+        int Patterns(bool less)
+        {   var job = IssueJob();
+            job.LessNestPatterns = less;                                      // the Info tab's box
+            job.Parts[0].Quantity.Min = job.Parts[0].Quantity.Max = 30;
+            job.Parts[1].Quantity.Max = job.Parts[2].Quantity.Max = 4;       // 3-4 wanted
+            job.DoNesting(false, null);
+            Assert.Equal(3, job.Parts.Count(p => !p.Quantity.NestedCountOutOfRange));
+            return job.Patterns.Count;
+        }
+        Assert.True(Patterns(true) < Patterns(false));
+    }
+
+    [Fact]
+    public void JobOutputs_IncludeTheMachinesReport_ForTheDesigner()
+    {
+        var job = IssueJob();
+        job.Config.Machine = Machine.Get("1") as CutMachine;                  // the shipped laser names the shipped template
+        job.DoNesting(false, null);
+        job.GenAllOutputs();                                                  // JobBar's NC output
+        var po = job.Patterns[0].Layout.Outputs.Single(a => a.Kind == ProgOutput.EKind.WASPExport);
+        Assert.False(File.Exists(po.OutputFile));                             // so Hub.Edit opens the designer with the template
+        var report = Report.Load(po.TemplateFile);                            // as UI.ProgOutputEditorFactory
+        report.Source = new() { ["Part"] = po.Part };
+        var dev = new ReportTests.Recorder();
+        Assert.Equal(1, report.Run(dev));
+        Assert.Contains(dev.Texts, a => a.Text == po.Part.DisplayName);
+        File.Delete(job.Patterns[0].Layout.Outputs[0].OutputFile);
+    }
+
+    [Fact]
+    public void CommonLinePartsArePairedAndCutOnceOnTheSharedEdge()
+    {
+        var dir = Directory.CreateTempSubdirectory("cl").FullName;
+        try
+        {   var job = IssueJob(dir);
+            job.Parts[0].Commonline = true;                                   // the CSV's "Twin line" column
+            job.DoNesting(false, null);
+            var lay = job.Patterns[0].Layout;
+            var twins = lay.Children.Where(c => c.Tech is CLGroup).ToList();
+            Assert.Equal(2, twins.Count);
+            Assert.Equal(4, job.Parts[0].Quantity.Nested);
+            Assert.Equal(ECutStatus.None, lay.GetWarnings());
+            var cl = (CLGroup)twins[0].Tech;
+            var common = Assert.Single(cl.Steps.OfType<CLLaserCut>(), a => a.Type == CLLaserCut.EType.CommonLine);
+            Assert.Equal(100, common.Contour.Perimeter, 6);                   // the long edge, once for both
+            Assert.Equal(2 * 100 * 50, ((IStepCollection)cl).NestOutline.OriginalOutline.Plines.Sum(a => a.Area), 6);
+            Assert.Equal(2, lay.Sequence.Atoms.Count(a => a.Step == common));      // cut once per pair
+
+            var placement = (Glob)New("PlacementsGlob", twins[0]);             // its panel leads to the twin-line tooling
+            Assert.Contains(Panel(placement), e => e.Tag == EGTag.TwinlineTooling);
+            var clPanel = (Glob)New("CLGroupGlob", New("CLGroupGlob+CLGroupPlacement", twins[0]));
+            Assert.All(Panel(clPanel).OfType<GButton>(), e => Assert.False(e.Disabled));
+            cl.MakeOnePiece();
+            Assert.Single(cl.GetTwinlineMicrojointPoints());
+
+            var file = Path.Combine(dir, "l.fxlyt");
+            Assert.True(lay.SaveFX(file));
+            Assert.Equal(2, Layout.Load(file).Children.Count(c => c.Tech is CLGroup { PartCount: 2 }));
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
     [Fact]
     public void NestingKeepsMarginAndGapAndMeetsQuantities()
     {

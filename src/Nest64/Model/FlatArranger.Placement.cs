@@ -42,6 +42,8 @@ namespace Flux
             public int PartID => OriginalTech.Dwg?.Owner?.Info.NestID ?? 0;
 
             public bool IsPartPlacement => Tech is not FlatArranger;
+            /// <summary>How many parts it places (a group's, or a common-line pair's)</summary>
+            public int PartCount => Tech switch { FlatArranger fa => fa.PartCount, CLGroup cl => cl.PartCount, _ => 1 };
             public string PartName => IsPartPlacement ? OriginalTech.Dwg?.Owner?.DisplayName : null;
 
             public Matrix2 Xfm => (Mirrored ? Matrix2.HMirror : Matrix2.Identity) * Matrix2.Rotation(Angle) * Matrix2.Translation(Pt);
@@ -56,9 +58,10 @@ namespace Flux
                 }
             }
 
-            /// <summary>The outline grown by half the gap kept round it: the job part's own gap, else the configuration's</summary>
-            public Outline HalfGapOutline => (Owner as Layout)?.Pattern?.Job.GetPart(PartID)?.PartGap is > 0 and var g
-                ? new NestOutline(Tech.NestOutline.OriginalOutline.Plines, g).HalfBridgeOutline : Tech.NestOutline.HalfBridgeOutline;
+            /// <summary>The outline grown by half the gap kept round it (the job part's own gap, else the configuration's),
+            /// less its holes shrunk by as much</summary>
+            public Outline HalfGapOutline => Nester.LessHoles((Owner as Layout)?.Pattern?.Job.GetPart(PartID)?.PartGap is > 0 and var g
+                ? new NestOutline(Tech.NestOutline.OriginalOutline.Plines, g) : Tech.NestOutline, Tech);
 
             /// <summary>The part's outer contours where it is placed</summary>
             public IEnumerable<Pline> PartOutlines => Tech.NestOutline.OriginalOutline.Plines.Select(a => a.Xformed(Xfm));

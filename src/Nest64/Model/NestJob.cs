@@ -18,7 +18,7 @@ namespace Flux
         public void CountNested(NestPattern gone = null)
         {
             foreach (var p in Parts)
-                p.Quantity.Nested = Patterns.Where(a => a != gone).Sum(a => a.Qty * a.Layout.Children.Count(c => c.PartID == p.UID));
+                p.Quantity.Nested = Patterns.Where(a => a != gone).Sum(a => a.Qty * a.Layout.Children.Sum(c => c.PartID == p.UID ? c.PartCount : 0));
         }
 
         public CutConfig Config { get; }
@@ -112,7 +112,7 @@ namespace Flux
             var patterns = keepPatterns ? Patterns.ToList() : [];
             foreach (var p in Parts) p.Quantity.Nested = 0;
             foreach (var pat in patterns)
-                foreach (var e in pat.Elements) e.Part.Quantity.Nested += pat.Qty;
+                foreach (var e in pat.Elements) e.Part.Quantity.Nested += pat.Qty * e.Pcmt.PartCount;
             int total = Math.Max(1, parts.Sum(a => a.Quantity.Required));
             Nest(parts, Sheets, patterns, () => progress(EProgress.Nesting, 1 - (double)parts.Sum(a => a.Quantity.Required) / total));
             progress(EProgress.Grouping, 1);
@@ -140,6 +140,15 @@ namespace Flux
                 foreach (var s in sheets.OrderBy(a => a.Priority).Where(a => used.GetValueOrDefault(a) < a.Qty))
                 {   lay = s.MakeLayout(Config);
                     var counts = Fill(lay, parts, a => a.Quantity.Required);
+                    // fewer patterns: the parts spread evenly over the k sheets (by area) the layout is then cut on
+                    double Area(NestPart p) => p.Part.Dwg.Bound.Area;
+                    int k = LessNestPatterns && counts.Count > 0 ? Math.Min(s.Qty - used.GetValueOrDefault(s),
+                        (int)Math.Ceiling(needed.Sum(p => p.Quantity.Required * Area(p)) / counts.Sum(c => c.Value * Area(c.Key)) - 1e-9)) : 1;
+                    var spread = k > 1 ? s.MakeLayout(Config) : null;
+                    if (spread != null && Fill(spread, parts, a => Math.Min((a.Quantity.Required + k - 1) / k, (a.Quantity.Max - a.Quantity.Nested) / k)).Count > 0)
+                    {   (lay, sheet) = (spread, s);
+                        break;
+                    }
                     if (counts.Count > 0)
                     {   Fill(lay, parts, a => a.Quantity.Max - a.Quantity.Nested - counts.GetValueOrDefault(a));
                         sheet = s;
@@ -147,7 +156,7 @@ namespace Flux
                     }
                 }
                 if (sheet == null) break;                                        // nothing left fits on any sheet left
-                var inLay = lay.Children.GroupBy(a => a.PartID).ToDictionary(g => GetPart(g.Key), g => g.Count());
+                var inLay = lay.Children.GroupBy(a => a.PartID).ToDictionary(g => GetPart(g.Key), g => g.Sum(a => a.PartCount));
                 int qty = 0;
                 do
                 {   qty++;
@@ -168,15 +177,17 @@ namespace Flux
         /// fit; the number placed per part</summary>
         Dictionary<NestPart, int> Fill(Layout lay, List<NestPart> parts, Func<NestPart, int> want)
         {
-            var nester = new Nester(lay, StartCorner);
+            var nester = new Nester(lay, StartCorner, NestInHoles);
             var counts = new Dictionary<NestPart, int>();
             foreach (var p in parts)
                 for (int n = want(p) - counts.GetValueOrDefault(p); n > 0; n--)
-                {   var angles = Config.SettingsNest.LongPartsAcrossSlats ? Nester.AcrossSlats(p.Part.CutTech, p.Angles) : p.Angles;
-                    var pc = nester.Place(p.Part.CutTech, angles, p.Grain, p.PartGap > 0 ? p.PartGap : -1);
+                {   FlatArranger.Placement Place(IStepCollection tech) => tech == null ? null : nester.Place(tech,
+                        Config.SettingsNest.LongPartsAcrossSlats ? Nester.AcrossSlats(tech, p.Angles) : p.Angles, p.Grain, p.PartGap > 0 ? p.PartGap : -1);
+                    var pc = Place(p.Commonline && n >= 2 ? CLGroup.Pair(p.Part, Config) : null) ?? Place(p.Part.CutTech);   // common lines: two at once
                     if (pc == null) break;
                     lay.Children.Add(pc);
-                    counts[p] = counts.GetValueOrDefault(p) + 1;
+                    counts[p] = counts.GetValueOrDefault(p) + pc.PartCount;
+                    n -= pc.PartCount - 1;
                 }
             return counts;
         }

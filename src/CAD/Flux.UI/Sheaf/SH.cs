@@ -246,6 +246,7 @@ namespace Flux
         CutFeed,
         PierceTime,
         NCExtension,
+        CutRepTemplate,
         ControlType,
         TableLength,
         TableWidth,
