@@ -223,15 +223,17 @@ public class NestTests
         var job = IssueJob();
         job.Config.Machine = Machine.Get("1") as CutMachine;                  // the shipped laser names the shipped template
         job.DoNesting(false, null);
-        job.GenAllOutputs();                                                  // JobBar's NC output
-        var po = job.Patterns[0].Layout.Outputs.Single(a => a.Kind == ProgOutput.EKind.WASPExport);
+        var lay = job.Patterns[0].Layout;
+        lay.GenAllOutputs();                                                  // the licence refuses NC: no outputs
+        Assert.Empty(lay.Outputs);
+        // past the licence check, the layout's outputs add the report the machine names, for the layout's part
+        var po = ProgOutput.ReportOf(lay.Config.Machine, "l.nc", lay.Owner ?? lay.PartPlacements.First().OriginalTech.Dwg.Owner);
         Assert.False(File.Exists(po.OutputFile));                             // so Hub.Edit opens the designer with the template
         var report = Report.Load(po.TemplateFile);                            // as UI.ProgOutputEditorFactory
         report.Source = new() { ["Part"] = po.Part };
         var dev = new ReportTests.Recorder();
         Assert.Equal(1, report.Run(dev));
         Assert.Contains(dev.Texts, a => a.Text == po.Part.DisplayName);
-        File.Delete(job.Patterns[0].Layout.Outputs[0].OutputFile);
     }
 
     [Fact]
