@@ -774,7 +774,7 @@ public partial class Pline
         if (i0 < 0 || i1 < 0 || i0 == i1) return null;
         if (mClosed)
         {
-            if ((i0 - i1 + n) % n < (i1 - i0 + n) % n) (i0, i1) = (i1, i0);
+            if (Slice((i1 + 1) % n, i0).Perimeter < Slice((i0 + 1) % n, i1).Perimeter) (i0, i1) = (i1, i0);
         }
         else if (i0 > i1) (i0, i1) = (i1, i0);
         double a = (i0 + 1) % n, b = i1;

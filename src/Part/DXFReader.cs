@@ -51,6 +51,10 @@ namespace Flux
                 var layer = mDwg.GetLayer(name);
                 layer.Color = Aci(Math.Abs(aci));
                 layer.Visible = aci >= 0;
+                var use = FX.IO.LayerUses.FirstOrDefault(a => a.Color == layer.Color             // the use saved for that name (or
+                    && (System.Text.RegularExpressions.Regex.IsMatch(name, a.RegExpForWildcard)   // its part before "_colour")
+                     || System.Text.RegularExpressions.Regex.IsMatch(name.Split('_')[0], a.RegExpForWildcard)));
+                if (use != null) layer.Use = use.Use;
                 return;
             case "SECTION": mSection = S(g, 2); return;
             case "ENDSEC": mSection = null; return;

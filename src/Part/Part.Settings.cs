@@ -18,6 +18,9 @@ namespace Flux
         [Nom(630)]
         public PartInfoSettings Info => new(part);
 
+        /// <summary>How the drawing's dimensions look</summary>
+        public DimSettings Dimensions => part.Dwg?.DimSettings ?? new();
+
         /// <summary>The trimming fixture's settings</summary>
         public TrimCAMSettings Trim => new(part);
     }

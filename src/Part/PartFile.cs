@@ -110,6 +110,9 @@ namespace Flux
             case E2Pline p:
                 w.WriteLine($"PLINE|{head}|{p.Pline.IsClosed}|{Nodes(p.Pline)}");
                 break;
+            case E2Spline sp:
+                w.WriteLine($"SPLINE|{head}|{sp.Spline.IsClosed}|{string.Join(";", sp.Spline.Ctrl.Select(a => $"{N(a.X)},{N(a.Y)}"))}");
+                break;
             case E2Point p:
                 w.WriteLine($"POINT|{head}|{N(p.Pt.X)}|{N(p.Pt.Y)}");
                 break;
@@ -142,6 +145,7 @@ namespace Flux
             switch (f[0])
             {
             case "PLINE": e = new E2Pline(ParseNodes(f[4], bool.Parse(f[3]))); break;
+            case "SPLINE": e = new E2Spline(new Spline2(f[4].Split(';').Select(a => a.Split(',')).Select(a => new Point2(D(a[0]), D(a[1]))), bool.Parse(f[3]))); break;
             case "POINT": e = new E2Point(new Point2(D(f[3]), D(f[4]))); break;
             case "TEXT":
                 e = new E2Text(Unesc(f[12]), new Point2(D(f[3]), D(f[4])), D(f[5]), Unesc(f[10]), D(f[6]), bool.Parse(f[11]))

@@ -140,4 +140,20 @@ public class DimensionTests
         }
         finally { File.Delete(file); }
     }
+
+    [Fact]
+    public void DimSettings_AreAPageOfThePartSettings_AndTheirValuesRedoTheDimensions()
+    {
+        var part = new Part { Dwg = new Drawing2() };
+        var d = new E2Dim2P(P(0, 0), P(10.456, 0), P(5, -10), 0, "");
+        part.Dwg.Entities.Add(d);
+        Assert.Equal(["10.46"], Texts(d));
+        // the page SheafEdit starts the part settings at (EPreset.Part: startPage = typeof(DimSettings))
+        var page = (Sheaf) typeof(PartSettings).GetProperties().Single(p => p.PropertyType == typeof(DimSettings)).GetValue(part.Settings);
+        Assert.Same(part.Dwg.DimSettings, page);
+        var decimals = page.GetType().GetProperty(nameof(SH.DimLinDecimals));
+        Assert.All(page.GetType().GetProperties().Where(p => p.DeclaringType == typeof(DimSettings)), p => Assert.True(Enum.TryParse<SH>(p.Name, out _)));
+        decimals.SetValue(page, 1);                                         // as SheafEdit.SetValue sets it
+        Assert.Equal(["10.5"], Texts(d));
+    }
 }

@@ -131,4 +131,33 @@ public class DrawToolTests
         Assert.Equal(new Color32(255, 127, 127), UILayers.GetColor(ELayer.Drawing, EMood.Dreamy, red));
         Assert.NotEqual(UILayers.Get(ELayer.BendUp).LineType, UILayers.Get(ELayer.BendDown).LineType);
     }
+
+    [Fact]
+    public void ConnectedLines_GoOnWithATangentArc_UntilTheChainCloses()
+    {
+        // what ConnectedLinesMaker adds click by click (Ctrl: an arc leaving the last segment's slope)
+        var dwg = new Drawing2();
+        var first = new Segment(new Point2(0, 0), new Point2(100, 0));
+        Assert.False(dwg.Add(first.ToPline()));                                   // the chain goes on, its slope kept
+        var arc = Pline.MakeArc(first.B, first.GetSlopeAt(1), new Point2(100, 50))[0];
+        Assert.False(dwg.Add(arc.ToPline()));
+        Assert.False(dwg.Add(Pline.MakeLine(new Point2(100, 50), new Point2(0, 50))));
+        Assert.True(dwg.Add(Pline.MakeLine(new Point2(0, 50), new Point2(0, 0))));  // back at the start: ended
+        var pl = Assert.Single(dwg.E2Plines).Pline;
+        Assert.True(pl.IsClosed);
+        Near(100 * 50 + Math.PI * 25 * 25 / 2, pl.Area);                         // the arc bulges out tangentially
+    }
+
+    [Fact]
+    public void Notch_IsTheShorterWayRound()
+    {
+        // a 100 x 50 rectangle with a notch of 5 segments in its bottom edge, picked on either side of it
+        var pl = new Pline([new(0, 0), new(40, 0), new(40, 10), new(50, 10), new(50, 5), new(60, 5), new(60, 0),
+                            new(100, 0), new(100, 50), new(0, 50)]).Close();
+        var notch = pl.GetNotch(new Point2(20, 0), new Point2(80, 0));
+        Assert.Equal(5, notch.Count);
+        Near(40, notch.Perimeter);
+        Assert.Equal(notch.Perimeter, pl.GetNotch(new Point2(80, 0), new Point2(20, 0)).Perimeter, 9);
+        Assert.Null(pl.GetNotch(new Point2(20, 0), new Point2(40, 5)));         // neighbours
+    }
 }

@@ -10,7 +10,7 @@ public class DrawingTests
         var dwg = new Drawing2();
         var log = new List<string>();
         dwg.Entities.Changed += (s, e) => log.Add($"{e.Action}{e.Index}:{dwg.Entities[e.Index].GetType().Name}");
-        Assert.True(dwg.Add(Line(0, 0, 10, 0)));
+        Assert.False(dwg.Add(Line(0, 0, 10, 0)));             // an open line: the chain goes on
         var pt = new E2Point(new Point2(5, 5));
         dwg.Entities.Add(pt);
         Assert.Same(dwg, pt.Dwg);
@@ -118,6 +118,7 @@ public class DrawingTests
         dwg.Entities.Add(new E2Pline(pl) { Layer = dwg.GetLayer("L1") });
         dwg.Entities.Add(new E2Bendline([new Point2(0, 0), new Point2(0, 5)], -1, 2, 3) { KFactor = 0.33 });
         dwg.Entities.Add(new E2Text("A|B", new Point2(1, 1), 5, "Std") { Alignment = ETextAlign.MC });
+        dwg.Entities.Add(new E2Spline(new Spline2([new(0, 0), new(10, 5), new(20, 0)], false)));
         Assert.True(part.IsDirty);
         var file = Path.GetTempFileName();
         try
@@ -133,6 +134,7 @@ public class DrawingTests
             var b = (E2Bendline) back.Dwg.Entities[1];
             Assert.Equal((-1, 3, 0.33), (b.Angle, b.Radius, b.KFactor));
             Assert.Equal("A|B", ((E2Text) back.Dwg.Entities[2]).Text);
+            Assert.Equal(new Point2(10, 5), ((E2Spline) back.Dwg.Entities[3]).Spline.Ctrl[1]);
             Assert.Same(back, back.Dwg.Owner);
         }
         finally { File.Delete(file); }
@@ -147,5 +149,52 @@ public class DrawingTests
         Assert.Equal(steel.KFactor, steel.GetKFactor(1, 100), 9);
         Material.UserMapped(steel, "MyGrade");
         Assert.Same(steel, Material.Find("mygrade", false));
+    }
+
+    [Fact]
+    public void DXFReader_GivesLayersTheSavedUseOfTheirNameAndColour()
+    {
+        Drawing2 Read() => new DXFReader(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(Dxf)), null).Load();
+        var plain = Read();
+        Assert.Equal(Layer2.EUse.Normal, plain.GetLayer("CUT").Use);
+        var old = FX.IO.LayerUses;
+        FX.IO.LayerUses = [new LayerUse { Name = "cu*", Color = plain.GetLayer("CUT").Color, Use = Layer2.EUse.Construction },
+                           new LayerUse { Name = "OFF", Color = Color32.Black, Use = Layer2.EUse.Ignore }];
+        try
+        {
+            var dwg = Read();
+            Assert.Equal(Layer2.EUse.Construction, dwg.GetLayer("CUT").Use);
+            Assert.Equal(Layer2.EUse.Normal, dwg.GetLayer("OFF").Use);             // the same name in another colour
+        }
+        finally { FX.IO.LayerUses = old; }
+    }
+
+    /// <summary>A view that shows the part's drawing when refreshed, as DwgAgent.Refresh does.</summary>
+    class ViewSpy(PartEditor editor) : PartEditAgent(editor)
+    {
+        public Drawing2 Shown;
+        public override void Refresh(AgentState state) => Shown = mPart.Dwg;
+    }
+
+    [Fact]
+    public void Undo_ShowsTheRestoredDrawingInTheDrawingView()
+    {
+        const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        var part = new Part { Dwg = new Drawing2(), Thickness = 2 };
+        part.Dwg.Add(Pline.MakeRectangle(0, 0, 100, 50));
+        var editor = new PartEditor(part);
+        Assert.Equal(EPartView.Drawing, editor.Skin);
+        var agent = new ViewSpy(editor);                                    // the drawing view (DwgAgent needs WPF)
+        typeof(PartEditor).GetField("mAgent", Any).SetValue(editor, agent);
+        Undo.Site = editor;
+        try
+        {
+            part.Dwg.Add(Pline.MakeCircle(new Point2(30, 25), 10));
+            Undo.Mark("hole");
+            Assert.True(Undo.Revert());
+            Assert.Single(part.Dwg.Entities);
+            Assert.Same(part.Dwg, agent.Shown);                                // DwgAgent.Refresh takes the part's drawing
+        }
+        finally { Undo.Dispose(editor); Lux.UIScene = null; }
     }
 }

@@ -63,12 +63,12 @@ namespace Flux
         {
             get
             {
-                if (mBlock == null || mBlockFor != Settings)
+                if (mBlock == null || mBlockFor != Look)
                 {
                     mBlock ??= new Block2("*D" + UID);
                     mBlock.Entities.Clear();
                     Generate(mBlock.Entities);
-                    mBlockFor = Settings;
+                    mBlockFor = Look;
                 }
                 return mBlock;
             }
@@ -91,6 +91,10 @@ namespace Flux
         protected void Invalidate() { mBlockFor = null; Redraw(); }
 
         protected DimSettings Settings => Dwg?.DimSettings ?? sDefault;
+
+        /// <summary>The settings' values (the block is made again when they change).</summary>
+        (double, double, double, int, int, double) Look
+            => (Settings.DimExtend, Settings.DimOffset, Settings.DimTxtSize, Settings.DimLinDecimals, Settings.DimAngDecimals, Settings.ArrowSize);
 
         //--- Generation helpers
         protected static void Line(List<Entity2> ents, Point2 a, Point2 b) { if (!a.EQ(b)) ents.Add(new E2Pline(Pline.MakeLine(a, b))); }
@@ -149,6 +153,6 @@ namespace Flux
         double mArrow = double.NaN, mExtend = double.NaN, mOffset = double.NaN, mTxtSize = double.NaN;
         Sheaf.EDimTextPos mTxtPos;
         Block2 mBlock;
-        [NonSerialized] DimSettings mBlockFor;
+        [NonSerialized] (double, double, double, int, int, double)? mBlockFor;
     }
 }

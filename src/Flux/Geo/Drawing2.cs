@@ -67,12 +67,21 @@ namespace Flux
         public bool MultipleLayersUsed => Entities.Select(a => a.Layer).Distinct().Skip(1).Any();
         public bool MultipleColorsUsed => Entities.Select(a => a.DrawColor).Distinct().Skip(1).Any();
 
-        /// <summary>Adds a polyline on the current layer; false if it has no segments.</summary>
+        /// <summary>Adds a polyline on the current layer; an open one starting where the last entity (an open polyline on
+        /// that layer) ends continues it. True once the polyline so made is closed (the chain ended); false if it has no segments.</summary>
         public bool Add(Pline pline)
         {
             if (pline == null || pline.Count == 0) return false;
-            Entities.Add(new E2Pline(pline));
-            return true;
+            if (Entities.LastOrDefault() is not E2Pline { Pline: { IsClosed: false } last } ep || ep.Layer != CurrentLayer
+                || pline.IsClosed || !last.P2.EQ(pline.P1))
+                Entities.Add(ep = new E2Pline(pline));
+            else
+            {
+                var pl = last.Clone();
+                pl.TryAppend(pline, 0);
+                ep.Pline = pl.Count > 1 && pl.P1.EQ(pl.P2) ? pl.Close() : pl;
+            }
+            return ep.Pline.IsClosed;
         }
 
         /// <summary>Puts an entity in the place of another (same index, same layer).</summary>

@@ -256,6 +256,12 @@ namespace Flux
         Film,
         Treatment,
         DwgLayers,
+        DimExtend,
+        DimOffset,
+        DimTxtSize,
+        DimLinDecimals,
+        DimAngDecimals,
+        ArrowSize,
 
         // Nesting
         SpreadOutLastLayout,

@@ -35,6 +35,12 @@ namespace Flux
             [SH.WirejointSpacing]   = 100f,
             [SH.AppLength]          = 2f,
             [SH.ReducedApp]         = 1f,
+            [SH.DimExtend]          = 2.0,
+            [SH.DimOffset]          = 1.0,
+            [SH.DimTxtSize]         = 3.5,
+            [SH.DimLinDecimals]     = 2,
+            [SH.DimAngDecimals]     = 1,
+            [SH.ArrowSize]          = 2.5,
         };
 
         static readonly JsonSerializerOptions sJson = new() {
