@@ -22,6 +22,13 @@ public class DrawingVM : VModel
         set { mFill = value; Redraw(); }
     }
 
+    /// <summary>True while the outer outlines are filled (in the drawing fill colour); the drawing panel's check box.</summary>
+    public bool FillInterior
+    {
+        get => !mFill.IsNil;
+        set => FillColor = value ? Theme.DrawingFill : Color32.Nil;
+    }
+
     public override void Draw()
     {
         if (mFill.IsNil) return;

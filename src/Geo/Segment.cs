@@ -170,7 +170,7 @@ public partial struct Segment
     /// <summary>A pline made of this segment alone.</summary>
     public readonly Pline ToPline() => new Pline().AddSeg(this);
 
-    /// <summary>Lies (strictly inside) where the arc passes the 0, 90, 180 and 270 degree points.</summary>
+    /// <summary>Lies (strictly inside; for a full circle also its start) where the arc passes the 0, 90, 180 and 270 degree points.</summary>
     public readonly double[] GetInteriorQuadrantLies()
     {
         if (!IsCurved) return [];
@@ -179,6 +179,7 @@ public partial struct Segment
         {
             double lie = GetLie(mCenter.RadialMove(Radius, q * Math.PI / 2));
             if (lie > 1e-9 && lie < 1 - 1e-9) res.Add(lie);
+            else if (IsCircle) res.Add(0);
         }
         res.Sort();
         return [.. res];

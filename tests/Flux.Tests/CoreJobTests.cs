@@ -162,4 +162,57 @@ public class CoreJobTests
         down.Radius = 3;
         Assert.True(radius.Varying);
     }
+
+    [Fact]
+    public void Snap_FindsEachQuadrantOfACircle_ItsStartToo()
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 100, 50));
+        dwg.Add(Pline.MakeCircle(new Point2(30, 25), 10));                 // starts at its 0° quadrant
+        var snap = New("DwgSnap", dwg);
+        foreach (var q in new[] { new Point2(40, 25), new Point2(30, 35), new Point2(20, 25), new Point2(30, 15) })
+        {
+            var at = (Point2)Call(snap, "Compute", q.Move(0.3, 0.4), 2.0);
+            Assert.Equal("Quadrant", snap.GetType().GetProperty("Snap").GetValue(snap).ToString());
+            Assert.True(at.EQ(q, 1e-9), $"{q}: {at}");
+        }
+    }
+
+    [Fact]
+    public void DrawingPanel_FillsTheOutlinesOfTheDrawingOnDisplay()
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 100, 50));
+        var vm = DrawingVM.Make(dwg);
+        Lux.UIScene = new Scene(vm, dwg.Bound);                              // as DwgAgent.Refresh shows the drawing
+        try
+        {
+            var fill = Panel((Glob)New("DrawingGlob", dwg)).Single(e => e.Tag == EGTag.FillInterior);
+            Assert.Equal(false, fill.Value);                                // the check box reads a bool (PanelMaker casts it)
+            vm.FillColor = Color32.Red;
+            Assert.Equal(true, fill.Value);
+        }
+        finally { Lux.UIScene = null; }
+    }
+
+    [Fact]
+    public void ComponentPanel_OkTeachesTheModel_AsThePartsSurfaceModel()
+    {
+        var model = new Model3();
+        var part = new Part { Model = model };                              // a part opened from a 3D model
+        var comp = new Component(model) { Name = part.Info.Name };          // E3SurfaceGlob's Teach
+        var set = Panel((Glob)New("ComponentGlob", comp));
+        set.Single(e => e.Tag == EGTag.Name).Value = "Hinge";
+        Assert.Equal(Guid.Empty, comp.GUID);                                // not taught while the dialog is open
+        set.OfType<GButton>().Single(e => e.Tag == EGTag.OK).Action();
+        Assert.NotEqual(Guid.Empty, comp.GUID);
+        comp.CopyTo(part);
+        Assert.Same(model, part.SurfaceModel);
+        Assert.Equal("Hinge", part.Info.Name);
+        Assert.Equal(Model3.ECategory.Component, model.Category);
+        var skins = new PartEditor(part).PossibleSkins;
+        Assert.Contains(EPartView.Surface, skins);
+        Assert.Contains(EPartView.TrimModel, skins);
+        Assert.Contains(EPartView.Trim, skins);
+    }
 }
