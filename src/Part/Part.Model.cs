@@ -50,10 +50,10 @@ namespace Flux
             return true;
         }
 
-        /// <summary>Makes the 3D model from the drawing unless there is one already.</summary>
+        /// <summary>Makes the 3D model from the drawing unless there is one already that does not come from the drawing.</summary>
         public void DoSwitchTo3D()
         {
-            if (mModel == null) DoFoldTo3D();
+            if (mModel == null || !Info.IsSrc3D && mDwg != null) DoFoldTo3D();
         }
 
         Model3 mModel, mSurfaceModel;

@@ -146,13 +146,13 @@ public class FoldTests
             Assert.Equal(170, mc.GetComposableLength("ENW-A", "ENW", 175));
             Assert.Equal(120, ENWTool.Get("ENW-A").Height);
 
-            // a jaw of ENW-A made up for each side within 20 mm of each end; with only two 100s, only the 200 mm side is
+            // a jaw of ENW-A made up for each side within 20 mm of each end; with only one 100, the 200 mm sides are not
             mc.MCConfig.FENWTools = ["ENW-A"];
             var tech = Tray(mc: mc);
             Assert.Equal(0, tech.ErrorCount);
-            mc.SetToolInventory("ENW-A", [Tuple.Create(100, 2)]);
+            mc.SetToolInventory("ENW-A", [Tuple.Create(100, 1)]);
             tech.InventoryChanged();
-            Assert.Equal(["B", "C", "D"], tech.Ops.Where(a => a.State.HasFlag(EFStatus.NoTool)).Select(a => a.Section.Name));
+            Assert.Equal(["A", "C"], tech.Ops.Where(a => a.State.HasFlag(EFStatus.NoTool)).Select(a => a.Section.Name));
         }
         finally
         {

@@ -19,6 +19,16 @@ public class Model3Tests
         return part;
     }
 
+    /// <summary>A 200 x 100 blank with one 90° bend line along X at y = 50.</summary>
+    static (Part, E2Bendline) Blank()
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 200, 100));
+        var bend = new E2Bendline([new(0, 50), new(200, 50)], Math.PI / 2, T, R) { KFactor = K };
+        dwg.Entities.Add(bend);
+        return (new Part { Dwg = dwg, Thickness = T }, bend);
+    }
+
     [Fact]
     public void Fold_TurnsTheFlangesAboutTheBendLines()
     {
@@ -94,5 +104,54 @@ public class Model3Tests
         Assert.NotNull(c.PlaneDef.Intersect(a.PlaneDef));
         Assert.Equal(Math.PI / 2, c.VecZ.AngleTo(a.VecZ), 9);
         Assert.Equal(200 * (60 - W), web.OuterArea, 2);
+    }
+
+    [Fact]
+    public void SwitchTo3D_FoldsAgain_WhenTheModelComesFromTheDrawing()
+    {
+        var (part, bend) = Blank();
+        part.DoSwitchTo3D();                                                // key 3: PartEditor.ShowModel
+        Assert.Equal(Math.PI / 2, part.Model.Flexes.Single().Spine.Angle, 9);
+        part.Dwg.Add(Pline.MakeCircle(new Point2(100, 75), 10));
+        bend.Angle = Math.PI / 4;
+        part.DoSwitchTo3D();
+        Assert.Equal(Math.PI / 4, part.Model.Flexes.Single().Spine.Angle, 9);
+        Assert.Equal(3, part.Model.Planes.Sum(a => a.TrueShape.Length));   // two flanges and the hole
+        // a model read from a 3D file stays as it is
+        part.Info.IsSrc3D = true;
+        var model = part.Model;
+        part.DoSwitchTo3D();
+        Assert.Same(model, part.Model);
+    }
+
+    [Fact]
+    public void UpdateThickness_MovesThePiecesBeyondTheBend()
+    {
+        var (part, _) = Blank();
+        Assert.True(part.DoFoldTo3D());
+        var m = part.Model;
+        Assert.True(m.UpdateThickness(2, 3, false));                       // PartEditor.OnThicknessKeydown in the model view
+        var flex = m.Flexes.Single();
+        var leg = flex.Windward.OfType<E3Plane>().Single();
+        Assert.Equal(0, (flex.GetTailCS().Org * leg.InvXfm).Z, 9);          // the leg stands on the bend's tail
+        var flat = SheetUnfolder.Unfold(m).Bound;
+        Assert.Equal(100 + BendRule.Allowance(Math.PI / 2, R, 3, K) - W, flat.YMax - flat.YMin, 6);
+    }
+
+    [Fact]
+    public void Fold_Tray_OppositeBendsComeOutEqual()
+    {
+        // a 300 x 200 tray: a 40 mm flange on each side, 5 mm short of the corners, bent up along the base's sides
+        var dwg = new Drawing2();
+        dwg.Add(new Pline([new(0, 0), new(5, 0), new(5, -40), new(295, -40), new(295, 0), new(300, 0), new(300, 5), new(340, 5),
+                           new(340, 195), new(300, 195), new(300, 200), new(295, 200), new(295, 240), new(5, 240), new(5, 200),
+                           new(0, 200), new(0, 195), new(-40, 195), new(-40, 5), new(0, 5)]).Close());
+        foreach (var (a, b) in new (Point2, Point2)[] { (new(0, 0), new(300, 0)), (new(300, 0), new(300, 200)),
+                                                         (new(300, 200), new(0, 200)), (new(0, 200), new(0, 0)) })
+            dwg.Entities.Add(new E2Bendline([a, b], Math.PI / 2, T, R) { KFactor = K });
+        var part = new Part { Dwg = dwg, Thickness = T };
+        Assert.True(part.DoFoldTo3D());
+        Assert.Equal([300.0, 200, 300, 200], part.Model.Flexes.Select(a => Math.Round(a.Length, 6)));
+        Assert.Equal(5, part.Model.Planes.Count());
     }
 }

@@ -172,7 +172,7 @@ public class E3Flex : E3Thick
     int Steps => Math.Max(2, (int) Math.Ceiling(mSpine.Angle / (Math.PI / 18)));
 
     /// <summary>Moves the windward side from the old tail frame to the current one.</summary>
-    void MoveWindward(CoordSystem oldTail)
+    internal void MoveWindward(CoordSystem oldTail)
     {
         var m = Matrix3.To(oldTail).GetInverse() * Matrix3.To(GetTailCS());
         foreach (var w in Windward) MoveTree(w, m);

@@ -76,7 +76,12 @@ public partial class Model3
         if (Flexes.Any(f => f.Radius + (keepOuter ? oldT - newT : 0) <= 0)) return false;
         foreach (var f in Flexes)
             if (keepOuter) f.Radius += oldT - newT;
-        foreach (var t in thick) t.Thickness = newT;
+        foreach (var t in thick)
+        {
+            var tail = (t as E3Flex)?.GetTailCS();
+            t.Thickness = newT;
+            if (t is E3Flex f) f.MoveWindward(tail.Value);         // the pieces beyond the bend follow its tail
+        }
         return true;
     }
 
