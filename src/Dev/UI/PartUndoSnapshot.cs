@@ -52,9 +52,11 @@ namespace Flux
             part.Dwg = mHasDwg ? saved.Dwg : null;
             part.IsDirty = true;
             var skin = historical?.Skin ?? Skin;
-            if (mEditor.PossibleSkins.Contains(skin) && skin != mEditor.Skin)
+            var skins = mEditor.PossibleSkins;
+            if (skins.Contains(skin) && skin != mEditor.Skin)
                 mEditor.Skin = skin;
-            else mEditor.Agent?.Refresh(mEditor.Agent.State);      // the same view shows the restored part
+            else if (skins.Contains(mEditor.Skin))
+                mEditor.Agent?.Refresh(mEditor.Agent.State);        // the same view shows the restored part
         }
 
         readonly PartEditor mEditor;
