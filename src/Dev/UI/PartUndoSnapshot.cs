@@ -55,8 +55,11 @@ namespace Flux
                 part.DoSwitchToCutting(EDoFlags.Silent, cut.Config.Machine, cut.Config.LaserPage);
             part.IsDirty = true;
             var skin = historical?.Skin ?? Skin;
-            if (mEditor.PossibleSkins.Contains(skin))
+            var skins = mEditor.PossibleSkins;
+            if (skins.Contains(skin) && skin != mEditor.Skin)
                 mEditor.Skin = skin;
+            else if (skins.Contains(mEditor.Skin))
+                mEditor.Agent?.Refresh(mEditor.Agent.State);        // the same view shows the restored part
         }
 
         readonly PartEditor mEditor;

@@ -258,6 +258,12 @@ namespace Flux
         Film,
         Treatment,
         DwgLayers,
+        DimExtend,
+        DimOffset,
+        DimTxtSize,
+        DimLinDecimals,
+        DimAngDecimals,
+        ArrowSize,
 
         // Nesting
         SpreadOutLastLayout,
