@@ -7,7 +7,7 @@ namespace Flux
 		public BendTech BendTech { get; set; }
 
 		/// <summary>Makes the bending technology unless there is one (or always with ForceRetool or Rematerialized): the
-		/// bend lines of the drawing (unfolded from the model first if needed), collinear ones of the same angle and
+		/// bend lines of the drawing (unfolded from the model first if needed, folded into it if there is none), collinear ones of the same angle and
 		/// radius in one stroke, a hem with its pre-bend, tools from the machine's inventory (mc, default:
 		/// BendMachine.Default) in one setup, and a valid order. Failed, with a message unless Silent, if there are no
 		/// bend lines or no press brake.</summary>
@@ -24,6 +24,7 @@ namespace Flux
 					FX.Out(EOut.Warning, mc == null ? "There is no press brake installed." : "The part has no bends.");
 				return EResult.Failed;
 			}
+			DoSwitchTo3D();											// the view and its panels pose the folded model
 			var tech = new BendTech(this, mc);
 			foreach (var l in lines)
 			{

@@ -327,4 +327,31 @@ public class BendTests
         }
         finally { all.SetValue(null, null); cache.Clear(); }
     }
+
+    [Fact]
+    public void FlatDxfPart_EntersBendingFoldedAndItsSimulationPlays()
+    {
+        static string Line(double y) => $"0\nLINE\n8\n0\n10\n0\n20\n{y}\n11\n200\n21\n{y}\n";
+        var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "u.dxf");
+        File.WriteAllText(file, "0\nSECTION\n2\nENTITIES\n0\nLWPOLYLINE\n8\n0\n90\n4\n70\n1\n10\n0\n20\n0\n10\n200\n20\n0\n10\n200\n20\n100\n10\n0\n20\n100\n"
+                              + Line(30) + Line(70) + "0\nENDSEC\n0\nEOF\n");
+        var part = FX.LoadPart(file);
+        part.Thickness = 2;
+        foreach (var ep in part.Dwg.E2Plines.Where(a => a.Pline.IsOpen).ToList())      // the lines made bend lines (the line's panel)
+            part.Dwg.ToBendLine(ep, ep.Pline.Segs.First());
+        Assert.Null(part.Model);
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));
+        var tech = part.BendTech;
+        Assert.NotNull(part.Model);
+        tech.Model.MarkFlexShared();                                        // BendAgent.Activate
+        var angle = typeof(BendOpGlob).GetProperty("OpAngle", BindingFlags.Instance | BindingFlags.NonPublic);
+        var deg = (double)angle.GetValue(new BendOpGlob(tech.Ops[0]));      // the op panel reads its folded bend: along X
+        Assert.Equal(0, Math.Sin(deg * Math.PI / 180), 6);
+        foreach (var op in tech.Ops)
+        {
+            Assert.True(tech.SimulateTo(op, EBPhase.Bend, 1));
+            Assert.NotEqual(Matrix3.Identity, tech.PartSimXfm);
+        }
+        Directory.Delete(Path.GetDirectoryName(file), true);
+    }
 }
