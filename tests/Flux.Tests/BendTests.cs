@@ -354,4 +354,32 @@ public class BendTests
         }
         Directory.Delete(Path.GetDirectoryName(file), true);
     }
+
+    [Fact]
+    public void ManualSequence_PickedBendsTakeTheirPlaces()
+    {
+        var tech = MakePart(150, (30, Math.PI / 2, false), (75, Math.PI / 4, false), (120, Math.PI / 2, false)).BendTech;
+        var ops = tech.Ops.ToList();
+        void Pick(BendOp op) => tech.SelStages = [tech.Ops.IndexOf(op)];   // the navigator's click on a bend
+        tech.ManualSeqStage = "F0";                                         // SeqForward
+        Pick(ops[2]);
+        Assert.Equal(("F1", ops[2]), (tech.ManualSeqStage, tech.Ops[0]));
+        tech.AutoSequence();                                                // as a pre-bend added re-sequences:
+        tech.ManualSeqStage = null;                                         // setting the stage again puts the picks back
+        tech.ManualSeqStage = "F1";
+        Assert.Equal(ops[2], tech.Ops[0]);
+        Pick(ops[1]);
+        Pick(ops[0]);
+        Assert.Equal([ops[2], ops[1], ops[0]], tech.Ops);
+        Assert.Null(tech.ManualSeqStage);                                   // all placed: sequencing ends
+        tech.ManualSeqStage = "B0";                                         // SeqBackward: the first picked goes last
+        Pick(ops[2]);
+        Assert.Equal(ops[2], tech.Ops[^1]);
+
+        var hem = MakePart(100, (20, 0, true)).BendTech;
+        var pre = hem.Ops[0];
+        hem.ManualSeqStage = "B0";
+        hem.SelStages = [0];                                                // the pre-bend last, after its hem: refused
+        Assert.Equal(("B0", pre), (hem.ManualSeqStage, hem.Ops[0]));
+    }
 }

@@ -87,7 +87,12 @@ namespace Flux
 		public int[] SelStages
 		{
 			get => mSel.Where(a => a < IStages.Length).ToArray();
-			set { mSel = value ?? []; PFire(EProp.Selected); }
+			set
+			{
+				mSel = value ?? [];
+				if (mSel.Length == 1 && IStages.ElementAtOrDefault(mSel[0]) is BendOp op && PickManualSeq(op)) mSel = [Ops.IndexOf(op)];
+				PFire(EProp.Selected);
+			}
 		}
 		int[] mSel = [];
 
@@ -148,6 +153,38 @@ namespace Flux
 			double left = dists.Where(d => d > 1e-6).DefaultIfEmpty(double.MaxValue).Min();
 			double right = -dists.Where(d => d < -1e-6).DefaultIfEmpty(-double.MaxValue).Max();
 			return left < double.MaxValue && right < double.MaxValue && Math.Min(left, right) < half;
+		}
+
+		/// <summary>Manual sequencing: the bend picked (a stage selected alone) is the next one, placed after those picked
+		/// before ("F…") or before them from the end ("B…"); when every bend is placed, sequencing ends. False, the pick
+		/// dropped, when not sequencing, picked already, or the order breaks a rule</summary>
+		public bool PickManualSeq(BendOp op)
+		{
+			if (mManualSeq.IsBlank() || mSeqPicks.Contains(op)) return false;
+			mSeqPicks.Add(op);
+			mManualSeq = $"{mManualSeq[0]}{mSeqPicks.Count}";
+			if (!ApplyManualSeq())
+			{	mSeqPicks.Remove(op);
+				mManualSeq = $"{mManualSeq[0]}{mSeqPicks.Count}";
+				return false;
+			}
+			IsSequenceLocked = true;
+			Frame = new SFrame(Ops.IndexOf(op));
+			ManualSeqStage = mSeqPicks.Count < Ops.Count ? mManualSeq : null;
+			return true;
+		}
+		readonly List<BendOp> mSeqPicks = [];
+
+		/// <summary>Puts the first n bends picked (n from ManualSeqStage) first in the order picked, or last with the first
+		/// picked last; false if that order breaks a rule</summary>
+		bool ApplyManualSeq()
+		{
+			if (mManualSeq.IsBlank() || !int.TryParse(mManualSeq[1..], out int n)) return true;
+			mSeqPicks.RemoveAll(a => !Ops.Contains(a));
+			if (n < mSeqPicks.Count) mSeqPicks.RemoveRange(n, mSeqPicks.Count - n);
+			var rest = Ops.Except(mSeqPicks);
+			List<ISimStage> order = mManualSeq[0] == 'B' ? [.. rest, .. Enumerable.Reverse(mSeqPicks)] : [.. mSeqPicks, .. rest];
+			return order.SequenceEqual(Ops) || SetSequence(order, false);
 		}
 
 		/// <summary>Orders the ops: pre-bends first, then from the outside in (the bend farthest from the part's centre

@@ -32,8 +32,9 @@ namespace Flux
 		public bool			CodeDirty	{ get; set; } = true;
 		public bool			UserEdited	{ get; set; }
 		public bool			UIDisplayed	{ get; set; }
-		/// <summary>Manual sequencing under way: "F…" forward, "B…" backward, null when off</summary>
-		public string		ManualSeqStage { get => mManualSeq; set { mManualSeq = value; PFire(EProp.Cursor); } }
+		/// <summary>Manual sequencing under way: "F…" forward, "B…" backward (with the number of bends placed), null when
+		/// off; setting it puts the bends placed so far in their places again (PickManualSeq)</summary>
+		public string		ManualSeqStage { get => mManualSeq; set { mManualSeq = value; ApplyManualSeq(); PFire(EProp.Cursor); } }
 		string mManualSeq;
 		/// <summary>The view state the bending view left (restored when it comes back)</summary>
 		public object		AgentState	{ get; set; }
