@@ -65,4 +65,19 @@ public class BendCncTests
         var bg = Enum.Parse(Sheet.GetNestedType("EGrp", System.Reflection.BindingFlags.NonPublic), "BG");
         Assert.Contains(Row("RetractDir"), sheet.Rows(bg));                    // a .bnc controller: the fingers' retract direction
     }
+
+    [Fact]
+    public void Program_WritesThePerBendValuesTheSheetSets()
+    {
+        var tech = Tech(false);
+        var op = tech.Ops[1];
+        (op.Settings.AngleCorrection, op.BendSpeed, op.MutePosition, op.OpenStroke, op.Settings.RamBendDelay) = (0.5f, 4f, 12, 80f, 1.5f);
+        (op.Settings.BGXSpeed, op.Settings.BGY1Speed) = (300f, 250f);
+        Assert.True(op.SetBGRetractStr(0, 0, "0,5,2"));
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, tech.MakeProgram());                        // what GenAllOutputs writes, behind its licence check
+        var v = new BNCReader(file).Bends[1].Values;
+        Assert.Equal(["0.5", "4", "12", "80", "1.5", "300", "250", "0,5,2"], new[] { "C", "V", "M", "O", "D", "VX", "VY", "P1" }.Select(a => v[a]));
+        File.Delete(file);
+    }
 }

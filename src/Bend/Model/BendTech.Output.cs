@@ -11,7 +11,9 @@ namespace Flux
 
 		/// <summary>The program text: the tools of each setup ("T kind name centre pieces"), then one line per stroke
 		/// ("B seq A= angle to bend to with springback, R= radius, L= length, X= backgauge depth, Z=, R1=/R2= finger
-		/// places, Y= ram depth below the die top, F= force kN, S= setup")</summary>
+		/// places, Y= ram depth below the die top, F= force kN, S= setup; the values the per-bend sheet sets: C= angle
+		/// correction, V= bend speed, M= mute point (HM= a hem's), O= opening, D= dwell, VX=/VY= backgauge speeds, P1=/P2=
+		/// the fingers' retraction x,y,z")</summary>
 		public string MakeProgram()
 		{
 			var ci = CultureInfo.InvariantCulture;
@@ -29,6 +31,11 @@ namespace Flux
 				for (int g = 0; g < op.Gauges.Length; g++)
 					line.Append(string.Format(ci, g == 0 ? " X={0:0.###} Z={1:0.###} R1={2:0.###}" : " R{3}={2:0.###}", op.Gauges[g].X, op.Gauges[g].Z, op.Gauges[g].R, g + 1));
 				line.Append(string.Format(ci, " Y={0:0.###} F={1:0.#} S={2}", op.StrokeDepth, op.BendingForce, setups.IndexOf(op.Setup) + 1));
+				var set = op.Settings;
+				line.Append(string.Format(ci, " C={0:0.###} V={1:0.###} M={2:0.###}{3} O={4:0.###} D={5:0.###} VX={6:0.###} VY={7:0.###}", set.AngleCorrection,
+					op.BendSpeed, op.MutePosition, op.IsHem ? string.Format(ci, " HM={0:0.###}", op.HemMutePoint) : "", op.OpenStroke, set.RamBendDelay, set.BGXSpeed, set.BGY1Speed));
+				for (int g = 0; g < op.Gauges.Length; g++)
+					line.Append(string.Format(ci, " P{0}={1:0.###},{2:0.###},{3:0.###}", g + 1, op.Gauges[g].Pullback.X, op.Gauges[g].Pullback.Y, op.Gauges[g].Pullback.Z));
 				sb.AppendLine(line.ToString());
 			}
 			return sb.ToString();
