@@ -1,7 +1,7 @@
 namespace Flux
 {
-	/// <summary>One mounted tool of a setup drawn as BendTechVM draws it: a box over its span along the table (a punch
-	/// above the sheet at the ram's opening, a die below the table top), the picked piece (Segment) highlighted, and
+	/// <summary>One mounted tool of a setup, a child of the bending scene (BendTechVM): a box over its span along the
+	/// table (a punch hanging from the ram, a die standing on the beam), the picked piece (Segment) highlighted, and
 	/// while a drag is held back by a blocked zone, a shadow outline where the drag would have put it (DXShadow).</summary>
 	public class BendMountVM : VModel
 	{
@@ -27,7 +27,8 @@ namespace Flux
 		public override void Draw()
 		{
 			var tech = mMount.Setup?.Owner;
-			double opening = tech == null ? 0 : tech.PoseAt(tech.Frame).Opening;
+			var op = tech?.SimOp;
+			double opening = op == null ? 0 : op.DieHeight + tech.PoseAt(tech.Frame).Opening + op.PunchHeight;
 			var span = mMount.XSpan;
 			Lux.Color = mMount.IsUpper ? Color32.Gray(160) : Color32.Gray(96);
 			Lux.DrawBox(Box(span, opening));
@@ -44,13 +45,14 @@ namespace Flux
 			}
 		}
 
-		/// <summary>The tool's box over a span: its width across the table (the punch's, twice the die's V), its height</summary>
-		Bound3 Box(DRange span, double opening)
+		/// <summary>The tool's box over a span: its width across the table (the punch's, twice the die's V), its height
+		/// under the ram (at ram) or over the beam</summary>
+		Bound3 Box(DRange span, double ram)
 		{
 			var t = mMount.Tool;
 			double w = t is BPunch p && p.Width > 0 ? p.Width : t is BDie d ? Math.Max(d.VWidth * 2, 20) : 20;
-			return mMount.IsUpper ? new Bound3(span.Min, -w / 2, opening, span.Max, w / 2, opening + t.Height)
-								  : new Bound3(span.Min, -w / 2, -t.Height, span.Max, w / 2, 0);
+			return mMount.IsUpper ? new Bound3(span.Min, -w / 2, ram - t.Height, span.Max, w / 2, ram)
+								  : new Bound3(span.Min, -w / 2, 0, span.Max, w / 2, t.Height);
 		}
 
 		readonly BendMount mMount;

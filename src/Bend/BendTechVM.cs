@@ -1,36 +1,93 @@
 namespace Flux
 {
-	/// <summary>The bending scene: the mounted tools of the simulated op's setup as boxes (punches above the sheet, dies
-	/// below) and the part's cross-section through the bend being made, posed at the frame (each flange turned by the
-	/// angles of the parallel bends made so far), drawn at both ends of the part along the table.</summary>
+	/// <summary>The bending scene: the part's cross-section through the bend being made, posed at the frame (each flange
+	/// turned by the angles of the parallel bends made so far), drawn at both ends of the part along the table; as
+	/// children the mounts of the simulated op's setup, the brake (its backgauge fingers), its tables, bending aids and
+	/// angle lasers (nodes whose SelectionProxy a pick selects), and the part's pieces posed at the frame. Z is the
+	/// height over the beam (the die top at the op's DieHeight).</summary>
 	public class BendTechVM : VModel
 	{
 		public BendTechVM(BendTech tech) : base(tech) => mTech = tech;
 
-		/// <summary>Where the ram (the punches' beam) is over the dies at the frame shown (mm)</summary>
-		public double RamPosition => mTech.PoseAt(mTech.Frame).Opening;
+		/// <summary>Where the ram (the punches' beam) is over the beam at the frame shown (mm): the die top, the opening
+		/// and the punch</summary>
+		public double RamPosition => (mTech.SimOp?.DieHeight ?? 0) + mTech.PoseAt(mTech.Frame).Opening + (mTech.SimOp?.PunchHeight ?? 0);
 
-		protected override void OnShow() => mTech.PWatch(OnTechPropChanged);
-		protected override void OnHide() => mTech.PUnwatch(OnTechPropChanged);
+		protected override void OnShow()
+		{
+			mTech.PWatch(OnTechPropChanged);
+			BHub.SelectionFilter = mFilter = Select;
+		}
+		protected override void OnHide()
+		{
+			mTech.PUnwatch(OnTechPropChanged);
+			if (BHub.SelectionFilter == mFilter) BHub.SelectionFilter = null;
+		}
+
+		/// <summary>What a pick in the view selects: a machine part's panel object (its SelectionProxy), the bend a piece of
+		/// the part's bend is made by (a flat piece: the bend simulated)</summary>
+		object Select(object o) => o switch {
+			List<object> list		=> list.Select(Select).ToList(),
+			Mechanism { SelectionProxy: { } p } => p,
+			E3Flex f				=> mTech.Ops.FirstOrDefault(a => a.Flexes.Contains(f)) ?? mTech.SimOp ?? o,
+			E3Plane					=> mTech.SimOp ?? o,
+			_						=> o };
+
+		public override VModel GetChildVM(int n)
+		{
+			mKids ??= MakeKids();
+			return n < mKids.Count ? mKids[n] : null;
+		}
+
+		List<VModel> MakeKids()
+		{
+			var old = mCache;
+			mCache = [];
+			VModel Keep(object key, Func<VModel> make) => mCache[key] = old.TryGetValue(key, out var vm) ? vm : make();
+			void Part(string name, Bound3 box, object proxy, Matrix3 xfm)
+				=> ((MechanismVM)Keep(name, () => MechanismVM.Make(new Mechanism(name, BendGeometry.Box(box).ToModel()) { SelectionProxy = proxy }))).Mech.Xfm = xfm;
+
+			var op = mTech.SimOp;
+			var bm = mTech.BMachine;
+			var view = mTech.Settings.View;
+			_ = mTech.SimBGMinder;
+			if (bm == null || op == null) return [];
+			foreach (var m in op.Setup?.Mounts ?? []) Keep(m, () => new BendMountVM(m));
+			Keep(mTech.SimMechanism, () => MechanismVM.Make(mTech.SimMechanism));
+			double half = bm.TableLength / 2, die = op.DieHeight;
+			Part("Table", new Bound3(-half, -60, -100, half, 60, 0), new BendTableProxy(mTech), Matrix3.Identity);
+			if (view.ShowBendAid.On())
+			{	Part("SSTable", new Bound3(-300, -400, -30, 300, 0, 0), new SSTableProxy(mTech), Matrix3.Translation(new Vector3(0, op.SSTablePos.Y, op.SSTablePos.Z)));
+				for (int i = 0; i < bm.BACount; i++)
+				{	var t = bm.BendAids[i].Table;
+					Part($"BA{i + 1}", new Bound3(t.XMin, t.YMin, -50, t.XMax, t.YMax, 0), new BendAidProxy(mTech, i), Matrix3.Translation(new Vector3(op.BAPos[i].X, 0, die + op.BAPos[i].Z)));
+				}
+			}
+			if (bm.HasACBLaser && view.ShowBACBLaser.On())
+			{	var b = bm.ACBLaser.Bound;
+				var phase = op.ACB.IsLaserActive ? (ELCBPhase)op.ACB.ShownMeasure : ELCBPhase.PreMeasure;
+				foreach (var which in new[] { ELCBWhich.Front, ELCBWhich.Back })
+					Part($"ACB{which}", which == ELCBWhich.Front ? new Bound3(b.XMin, b.YMin, b.ZMin, b.XMax, b.YMin + 60, b.ZMax) : new Bound3(b.XMin, b.YMax - 60, b.ZMin, b.XMax, b.YMax, b.ZMax),
+						 new ACBSelectProxy(mTech, which), Matrix3.Translation(new Vector3(op.ACB.GetPosition(phase, which), 0, die)));
+			}
+			if (mTech.Model != null)
+			{	var sheet = op.GetPoseSheet((mTech.SimStep as BendOp.Step)?.BendLie(mTech.Frame.Lie) ?? 0);
+				foreach (var e in sheet.Entities)
+					((XfmVModel)Keep(e, () => new XfmVModel(e.ToString(), Matrix3.Identity, Entity3VM.Make(e)))).Xfm = sheet[e].XfmToMC * Matrix3.Translation(new Vector3(0, 0, die));
+			}
+			return [.. mCache.Values];
+		}
 
 		public override void Draw()
 		{
 			var op = mTech.SimOp;
 			if (op == null) return;
 			var pose = mTech.PoseAt(mTech.Frame);
-			foreach (var m in op.Setup?.Mounts ?? [])
-			{
-				var (x0, x1) = m.XSpan;
-				double w = m.Tool is BPunch p && p.Width > 0 ? p.Width : m.Tool is BDie d ? Math.Max(d.VWidth * 2, 20) : 20;
-				Lux.Color = m.IsUpper ? Color32.Gray(160) : Color32.Gray(96);
-				Lux.DrawBox(m.IsUpper ? new Bound3(x0, -w / 2, pose.Opening, x1, w / 2, pose.Opening + m.Tool.Height)
-									  : new Bound3(x0, -w / 2, -m.Tool.Height, x1, w / 2, 0));
-			}
 			var section = Section(op, pose.Angles);
 			var xs = mTech.OutlinePts.Select(a => op.MappingX + op.ToTableX(a)).DefaultIfEmpty(0).ToList();
 			Lux.Color = Color32.Blue;
 			foreach (var x in new[] { xs.Min(), xs.Max() })
-				Lux.Draw(EDraw.LineStrip, section.Select(a => new Point3(x, a.X, a.Y)));
+				Lux.Draw(EDraw.LineStrip, section.Select(a => new Point3(x, a.X, op.DieHeight + a.Y)));
 		}
 
 		/// <summary>The cross-section (across, up) through op's bend line at the die centre: from the line outwards on
@@ -64,9 +121,17 @@ namespace Flux
 
 		void OnTechPropChanged(object sender, EProp prop)
 		{
-			if (prop is EProp.SimFrame or EProp.SimRebuild or EProp.Validate) Redraw();
+			if (prop is not (EProp.SimFrame or EProp.SimRebuild or EProp.Validate or EProp.Positions)) return;
+			var old = mKids ?? [];
+			mKids = MakeKids();
+			foreach (var gone in old.Except(mKids)) gone.Removed(this);
+			ChildAdded();
+			Redraw();
 		}
 
 		readonly BendTech mTech;
+		List<VModel> mKids;
+		Dictionary<object, VModel> mCache = [];
+		Func<object, object> mFilter;
 	}
 }

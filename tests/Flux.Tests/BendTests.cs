@@ -382,4 +382,66 @@ public class BendTests
         hem.SelStages = [0];                                                // the pre-bend last, after its hem: refused
         Assert.Equal(("B0", pre), (hem.ManualSeqStage, hem.Ops[0]));
     }
+
+    static IEnumerable<VModel> Tree(VModel vm)
+    {
+        yield return vm;
+        for (int n = 0; vm.GetChildVM(n) is { } kid; n++)
+            foreach (var k in Tree(kid)) yield return k;
+    }
+
+    // the bending view of the U channel on the robot cell's brake (angle lasers, bending aids), as BendAgent.Refresh shows it
+    static void InScene(Action<BendTech, BendTechVM, Scene> test)
+    {
+        MCIndex.Reload();
+        var tech = UChannel((BendMachine)Machine.Get("3"));
+        tech.Settings.View.ShowBendAid = EShading.RawB;                     // as the view settings show the aids
+        var vm = new BendTechVM(tech);
+        var scene = new Scene(vm, tech.Bound);
+        Lux.SetViewport(800, 600);
+        scene.Resize(800, 600);
+        Lux.UIScene = scene;
+        try
+        {
+            tech.Frame = new SFrame(0, 1, 0);                               // the sheet laid in against the fingers
+            test(tech, vm, scene);
+        }
+        finally
+        {
+            Lux.UIScene = null;
+            BHub.ClearSelection();
+        }
+        Assert.Null(BHub.SelectionFilter);
+    }
+
+    [Fact]
+    public void Scene_EachMountHasItsViewUnderTheBendingScene()
+        => InScene((tech, vm, scene) =>
+        {
+            foreach (var m in tech.Ops[0].Setup.Mounts)                     // BendMountGlob finds the mount's view and the scene over it
+                Assert.Same(vm, scene.GetAncestorVM<BendTechVM>(Assert.IsType<BendMountVM>(Lux.FindVMByObj(m))));
+        });
+
+    [Fact]
+    public void Scene_MachinePartsAndThePartArePickedForTheirPanels()
+        => InScene((tech, vm, scene) =>
+        {
+            var op = tech.Ops[0];
+            var all = Tree(vm).ToList();
+            var picked = all.OfType<MechanismVM>().Select(a => BHub.SelectionFilter(a.Mech)).ToList();
+            Assert.Contains(new BGSelectProxy(tech, 1), picked);
+            Assert.Equal([ELCBWhich.Front, ELCBWhich.Back], picked.OfType<ACBSelectProxy>().Select(a => a.Which));
+            Assert.Equal([0, 1, 2], picked.OfType<BendAidProxy>().Select(a => a.Index));
+            Assert.Single(picked.OfType<BendTableProxy>());
+            Assert.Single(picked.OfType<SSTableProxy>());
+            var flex = all.OfType<E3FlexVM>().Select(a => (E3Flex)a.Obj).Single(f => tech.Ops[1].Flexes.Contains(f));
+            Assert.Same(tech.Ops[1], BHub.SelectionFilter(flex));           // a piece of the part selects its bend (BendOpDragger)
+            Assert.Contains(all, a => a is E3PlaneVM);
+
+            var v = op.Gauges[0].Vec;                                       // a click on the first finger's upper step
+            var at = Lux.WorldToPixel(new Point3(op.MappingX + v.X, v.Y + 22, op.DieHeight + v.Z + 2 * BGSurfDef.StepHeight));
+            GLMouse.ButtonDown(false, at);
+            GLMouse.ButtonUp(false, at);
+            Assert.Equal(new BGSelectProxy(tech, 0), BHub.SelectionFilter(BHub.Selection));
+        });
 }

@@ -30,7 +30,8 @@ namespace Flux
 				profile.Add(new(s.Cen.Y + BGSurfDef.StepDepth, s.Cen.Z + s.DZ));
 			}
 			profile.Add(new(profile[^1].X, 0));
-			Geometry = new XExtrudedGeometry(profile, BGSurfDef.Width, new Vector3(-BGSurfDef.Width / 2, 0, 0));
+			Geometry = new XExtrudedGeometry(profile, BGSurfDef.Width, new Vector3(BGSurfDef.Width / 2, 0, 0));	// the place mid-width
+			Model = Geometry.Mesh.ToModel();
 		}
 
 		public MechGeometry Geometry { get; }

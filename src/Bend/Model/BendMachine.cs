@@ -49,7 +49,7 @@ namespace Flux
 		BToolLibrary mInventory;
 
 		/// <summary>The moving parts: the table, with the ram (rising along Z, JValue its opening above the die) and the
-		/// backgauge (along -Y, JValue its depth) on it</summary>
+		/// backgauge (back along Y, JValue its depth) on it</summary>
 		public Mechanism Mechanism => mMech ??= MakeMechanism();
 		Mechanism mMech;
 		public const string RamName = "Ram", BGName = "Backgauge";
@@ -58,7 +58,7 @@ namespace Flux
 		{
 			var table = new Mechanism("Table");
 			table.Add(new Mechanism(RamName) { Joint = Mechanism.EJoint.Linear, JAxis = Vector3.ZAxis, JMin = -50, JMax = OpenHeight, JValue = OpenHeight });
-			table.Add(new Mechanism(BGName) { Joint = Mechanism.EJoint.Linear, JAxis = -Vector3.YAxis, JMin = 0, JMax = BGXMax });
+			table.Add(new Mechanism(BGName) { Joint = Mechanism.EJoint.Linear, JAxis = Vector3.YAxis, JMin = 0, JMax = BGXMax });
 			return table;
 		}
 

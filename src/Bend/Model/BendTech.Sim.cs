@@ -27,6 +27,10 @@ namespace Flux
 					foreach (var m in mech.EnumTree)
 						if (m.Name == BendMachine.RamName) m.JValue = pose.Opening;
 						else if (m.Name == BendMachine.BGName) m.JValue = pose.BGX;
+						else if (m.SelectionProxy is BGSelectProxy bg && SimStage is BendOp op && bg.NBG < op.Gauges.Length)
+						{	var v = op.Gauges[bg.NBG].Vec;			// the finger at its place, its depth from the backgauge's
+							m.Xfm = Matrix3.Translation(new Vector3(op.MappingX + v.X, v.Y - op.Gauges[0].Vec.Y, op.DieHeight + v.Z));
+						}
 				}
 				PFire(EProp.SimFrame);
 			}
