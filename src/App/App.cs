@@ -23,7 +23,8 @@ public class App : Application
     }
 
     /// <summary>An editor for each kind of document the program opens through Hub.Edit (a document's tab is added and
-    /// activated; an NC program opens in the text editor)</summary>
+    /// activated; an NC program opens in the text editor; a bend mount's inventory in the tool dialog), and the bend-tool
+    /// dialogs Hub.RunDialog opens</summary>
     static void RegisterEditors()
     {   Hub.RegisterEditor(doc => doc is ProgOutput { Kind: ProgOutput.EKind.Code or ProgOutput.EKind.BNCCode, OutputFile: not null } po && EditCode(po));
         Hub.RegisterEditor(doc => AddTab(doc switch
@@ -35,6 +36,8 @@ public class App : Application
                KB40Pallet pal  => new KB40Editor(pal),
                _               => null
            }));
+        Hub.RegisterEditor(BToolDlg.EditInventory);
+        Hub.RunDialog = BToolDlg.Runner(Hub.RunDialog);
     }
 
     static bool EditCode(ProgOutput po)

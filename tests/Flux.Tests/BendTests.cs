@@ -444,4 +444,29 @@ public class BendTests
             GLMouse.ButtonUp(false, at);
             Assert.Equal(new BGSelectProxy(tech, 0), BHub.SelectionFilter(BHub.Selection));
         });
+
+    [Fact]
+    public void ToolDialogs_ChangeToolReplacesTheSelectedMountsAndCheckFindsEachToolsIssue()
+    {
+        var tech = UChannel();
+        var p30 = BToolLibrary.Parse(["punch P30 height=150 angle=30 radius=1 width=20 maxload=100 pieces=100x2"]).Tools[0];
+        tech.Inventory.Tools.Add(p30);
+        var setup = tech.Ops[0].Setup;
+        var punch = setup.Mounts.Single(a => a.Tool is BPunch);
+        var (len, at) = (punch.Length, punch.MountPt.X);
+        BHub.Selection = punch;                                             // the mount picked, then ChangeTool's choice
+        BendSetup.ReplaceTools(tech, setup.Mounts.Where(a => a.IsSelected).ToList(), p30);
+        BHub.ClearSelection();
+        var now = setup.Mounts.Single(a => a.Tool is BPunch);
+        Assert.Equal((p30, len, at), (now.Tool, now.Length, now.MountPt.X));
+        Assert.All(tech.Ops, op => Assert.Same(p30, op.UsedPunch));
+
+        var die = tech.Ops[0].UsedDie;                                      // the setup check: each tool's issue
+        Assert.Equal(EBATIssue.None, tech.GetToolIssue(die));
+        Assert.Equal(EBATIssue.KOverweight, tech.GetToolIssue(p30));       // 100 kN a metre: 20 kN over the 200 mm bend
+        die.Stock.Clear();
+        Assert.Equal(EBATIssue.KNoRes | EBATIssue.KStockTooSmall, tech.GetToolIssue(die));
+        tech.Settings.InfiniteBInventory = true;
+        Assert.Equal(EBATIssue.None, tech.GetToolIssue(die));
+    }
 }

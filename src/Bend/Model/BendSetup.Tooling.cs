@@ -19,6 +19,16 @@ namespace Flux
 				? EAdapt.Adapter : EAdapt.Unable;
 		}
 
+		/// <summary>Replaces the mounts (of one or more setups) by mounts of tool, with the adapters the brake can use, as
+		/// the mount panel replaces a tool (the tool dialog's choice)</summary>
+		public static void ReplaceTools(BendTech tech, IEnumerable<BendMount> mounts, BTool tool)
+		{
+			var adapters = tech.Inventory.Tools.OfType<BAdapter>().Where(a => tech.BMachine.CanUse(a)).OrderBy(a => a.Height).ToList();
+			foreach (var g in mounts.GroupBy(a => a.Setup).ToList())
+				g.Key.ReplaceTools([.. g], adapters, [], [.. g.SelectMany(a => g.Key.GetAdapterMounts(a))], [], tool);
+			tech.CodeDirty = true;
+		}
+
 		/// <summary>Replaces the mounts by mounts of tool as long and in the same places (the new mounts go to mounts2).
 		/// Where tool needs an adapter, one of the adapters is put under it (its place goes to added); the adapters
 		/// under the old mounts (ext) stay when they take the new tool, else they go. Mounts that cannot be made up
