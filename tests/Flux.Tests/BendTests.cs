@@ -326,4 +326,146 @@ public class BendTests
         }
         finally { all.SetValue(null, null); cache.Clear(); }
     }
+
+    [Fact]
+    public void FlatDxfPart_EntersBendingFoldedAndItsSimulationPlays()
+    {
+        static string Line(double y) => $"0\nLINE\n8\n0\n10\n0\n20\n{y}\n11\n200\n21\n{y}\n";
+        var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "u.dxf");
+        File.WriteAllText(file, "0\nSECTION\n2\nENTITIES\n0\nLWPOLYLINE\n8\n0\n90\n4\n70\n1\n10\n0\n20\n0\n10\n200\n20\n0\n10\n200\n20\n100\n10\n0\n20\n100\n"
+                              + Line(30) + Line(70) + "0\nENDSEC\n0\nEOF\n");
+        var part = FX.LoadPart(file);
+        part.Thickness = 2;
+        foreach (var ep in part.Dwg.E2Plines.Where(a => a.Pline.IsOpen).ToList())      // the lines made bend lines (the line's panel)
+            part.Dwg.ToBendLine(ep, ep.Pline.Segs.First());
+        Assert.Null(part.Model);
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));
+        var tech = part.BendTech;
+        Assert.NotNull(part.Model);
+        tech.Model.MarkFlexShared();                                        // BendAgent.Activate
+        var angle = typeof(BendOpGlob).GetProperty("OpAngle", BindingFlags.Instance | BindingFlags.NonPublic);
+        var deg = (double)angle.GetValue(new BendOpGlob(tech.Ops[0]));      // the op panel reads its folded bend: along X
+        Assert.Equal(0, Math.Sin(deg * Math.PI / 180), 6);
+        foreach (var op in tech.Ops)
+        {
+            Assert.True(tech.SimulateTo(op, EBPhase.Bend, 1));
+            Assert.NotEqual(Matrix3.Identity, tech.PartSimXfm);
+        }
+        Directory.Delete(Path.GetDirectoryName(file), true);
+    }
+
+    [Fact]
+    public void ManualSequence_PickedBendsTakeTheirPlaces()
+    {
+        var tech = MakePart(150, (30, Math.PI / 2, false), (75, Math.PI / 4, false), (120, Math.PI / 2, false)).BendTech;
+        var ops = tech.Ops.ToList();
+        void Pick(BendOp op) => tech.SelStages = [tech.Ops.IndexOf(op)];   // the navigator's click on a bend
+        tech.ManualSeqStage = "F0";                                         // SeqForward
+        Pick(ops[2]);
+        Assert.Equal(("F1", ops[2]), (tech.ManualSeqStage, tech.Ops[0]));
+        tech.AutoSequence();                                                // as a pre-bend added re-sequences:
+        tech.ManualSeqStage = null;                                         // setting the stage again puts the picks back
+        tech.ManualSeqStage = "F1";
+        Assert.Equal(ops[2], tech.Ops[0]);
+        Pick(ops[1]);
+        Pick(ops[0]);
+        Assert.Equal([ops[2], ops[1], ops[0]], tech.Ops);
+        Assert.Null(tech.ManualSeqStage);                                   // all placed: sequencing ends
+        tech.ManualSeqStage = "B0";                                         // SeqBackward: the first picked goes last
+        Pick(ops[2]);
+        Assert.Equal(ops[2], tech.Ops[^1]);
+
+        var hem = MakePart(100, (20, 0, true)).BendTech;
+        var pre = hem.Ops[0];
+        hem.ManualSeqStage = "B0";
+        hem.SelStages = [0];                                                // the pre-bend last, after its hem: refused
+        Assert.Equal(("B0", pre), (hem.ManualSeqStage, hem.Ops[0]));
+    }
+
+    static IEnumerable<VModel> Tree(VModel vm)
+    {
+        yield return vm;
+        for (int n = 0; vm.GetChildVM(n) is { } kid; n++)
+            foreach (var k in Tree(kid)) yield return k;
+    }
+
+    // the bending view of the U channel on the robot cell's brake (angle lasers, bending aids), as BendAgent.Refresh shows it
+    static void InScene(Action<BendTech, BendTechVM, Scene> test)
+    {
+        MCIndex.Reload();
+        var tech = UChannel((BendMachine)Machine.Get("3"));
+        tech.Settings.View.ShowBendAid = EShading.RawB;                     // as the view settings show the aids
+        var vm = new BendTechVM(tech);
+        var scene = new Scene(vm, tech.Bound);
+        Lux.SetViewport(800, 600);
+        scene.Resize(800, 600);
+        Lux.UIScene = scene;
+        try
+        {
+            tech.Frame = new SFrame(tech.Ops[0], 1, 0);                     // the sheet laid in against the fingers
+            test(tech, vm, scene);
+        }
+        finally
+        {
+            Lux.UIScene = null;
+            BHub.ClearSelection();
+        }
+        Assert.Null(BHub.SelectionFilter);
+    }
+
+    [Fact]
+    public void Scene_EachMountHasItsViewUnderTheBendingScene()
+        => InScene((tech, vm, scene) =>
+        {
+            foreach (var m in tech.Ops[0].Setup.Mounts)                     // BendMountGlob finds the mount's view and the scene over it
+                Assert.Same(vm, scene.GetAncestorVM<BendTechVM>(Assert.IsType<BendMountVM>(Lux.FindVMByObj(m))));
+        });
+
+    [Fact]
+    public void Scene_MachinePartsAndThePartArePickedForTheirPanels()
+        => InScene((tech, vm, scene) =>
+        {
+            var op = tech.Ops[0];
+            var all = Tree(vm).ToList();
+            var picked = all.OfType<MechanismVM>().Select(a => BHub.SelectionFilter(a.Mech)).ToList();
+            Assert.Contains(new BGSelectProxy(tech, 1), picked);
+            Assert.Equal([ELCBWhich.Front, ELCBWhich.Back], picked.OfType<ACBSelectProxy>().Select(a => a.Which));
+            Assert.Equal([0, 1, 2], picked.OfType<BendAidProxy>().Select(a => a.Index));
+            Assert.Single(picked.OfType<BendTableProxy>());
+            Assert.Single(picked.OfType<SSTableProxy>());
+            var flex = all.OfType<E3FlexVM>().Select(a => (E3Flex)a.Obj).Single(f => tech.Ops[1].Flexes.Contains(f));
+            Assert.Same(tech.Ops[1], BHub.SelectionFilter(flex));           // a piece of the part selects its bend (BendOpDragger)
+            Assert.Contains(all, a => a is E3PlaneVM);
+
+            var v = op.Gauges[0].Vec;                                       // a click on the first finger's upper step
+            var at = Lux.WorldToPixel(new Point3(op.MappingX + v.X, v.Y + 22, op.DieHeight + v.Z + 2 * BGSurfDef.StepHeight));
+            GLMouse.ButtonDown(false, at);
+            GLMouse.ButtonUp(false, at);
+            Assert.Equal(new BGSelectProxy(tech, 0), BHub.SelectionFilter(BHub.Selection));
+        });
+
+    [Fact]
+    public void ToolDialogs_ChangeToolReplacesTheSelectedMountsAndCheckFindsEachToolsIssue()
+    {
+        var tech = UChannel();
+        var p30 = BToolLibrary.Parse(["punch P30 height=150 angle=30 radius=1 width=20 maxload=100 pieces=100x2"]).Tools[0];
+        tech.Inventory.Tools.Add(p30);
+        var setup = tech.Ops[0].Setup;
+        var punch = setup.Mounts.Single(a => a.Tool is BPunch);
+        var (len, at) = (punch.Length, punch.MountPt.X);
+        BHub.Selection = punch;                                             // the mount picked, then ChangeTool's choice
+        BendSetup.ReplaceTools(tech, setup.Mounts.Where(a => a.IsSelected).ToList(), p30);
+        BHub.ClearSelection();
+        var now = setup.Mounts.Single(a => a.Tool is BPunch);
+        Assert.Equal((p30, len, at), (now.Tool, now.Length, now.MountPt.X));
+        Assert.All(tech.Ops, op => Assert.Same(p30, op.UsedPunch));
+
+        var die = tech.Ops[0].UsedDie;                                      // the setup check: each tool's issue
+        Assert.Equal(EBATIssue.None, tech.GetToolIssue(die));
+        Assert.Equal(EBATIssue.KOverweight, tech.GetToolIssue(p30));       // 100 kN a metre: 20 kN over the 200 mm bend
+        die.Stock.Clear();
+        Assert.Equal(EBATIssue.KNoRes | EBATIssue.KStockTooSmall, tech.GetToolIssue(die));
+        tech.Settings.InfiniteBInventory = true;
+        Assert.Equal(EBATIssue.None, tech.GetToolIssue(die));
+    }
 }
