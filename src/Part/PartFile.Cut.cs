@@ -10,7 +10,11 @@ namespace Flux
         record CutRec(string Kind, int Entity, int CCId, bool UserModified, string Settings, float StartLie, bool? Reversed,
                       double[] Joints, bool EndJoint, bool StartsOnSheetEdge, bool EndsOnSheetEdge, PlineCut.CCChange[] CCChanges,
                       float[][] Corners, BevelData Bevel, PlineCut.BevelChangePoint[] BevelChanges, string Scrap, int ScrapCCId,
-                      string Text, float FontHeight, double Angle);
+                      string Text, float FontHeight, double Angle, double[] At);
+
+        /// <summary>An atom of the part's sequence as the part file keeps it: its step (its index among the steps as read
+        /// back) and what the sequence table set on it (waypoints x, y, ...)</summary>
+        record AtomRec(int Step, float[] Via, bool Stop, bool LowZ, bool PingPongOff, float Height, short Frame);
 
         static readonly JsonSerializerOptions sCutJson = new() {
             NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
@@ -18,7 +22,8 @@ namespace Flux
         };
 
         /// <summary>The part's cutting: "CUTCFG|machine|page|retain sequence|settings", then a "CUT|step" line a step on a
-        /// drawing entity (those made again by the tooling, on no entity, are left out)</summary>
+        /// drawing entity or a marking (other steps on no entity are left out), then the sequence when it is made
+        /// ("CUTSEQ|atoms")</summary>
         static void WriteCut(TextWriter w, Part part)
         {
             var tech = part.CutTech;
@@ -26,6 +31,7 @@ namespace Flux
                 return;
             var cfg = tech.Config;
             w.WriteLine($"CUTCFG|{Esc(cfg.Machine?.Id)}|{cfg.LaserPage?.Id ?? -1}|{tech.RetainNativeSeq}|{SettingsText(cfg)}");
+            var kept = new List<CutStep>();                                         // the steps in the order ReadCut makes them
             foreach (var s in tech.Steps.Where(a => a is not ScrapCut))
             {   var tc = s as TraceCut;
                 var pc = s as PlineCut;
@@ -35,10 +41,16 @@ namespace Flux
                     tc?.StartsOnSheetEdge ?? false, tc?.EndsOnSheetEdge ?? false, pc?.CCChanges.ToArray(),
                     pc?.CornerOverrules?.Values.Select(a => new[] { a.Node, (float)a.Treatment, a.Radius, a.DwellTime }).ToArray(),
                     tc?.BD, pc?.BevelChangePoints?.ToArray(), pc?.Scrap == null ? null : SettingsText(pc.Scrap), pc?.Scrap?.CCId ?? -1,
-                    lt?.Text, lt?.FontHeight ?? 0, lt?.Angle ?? 0);
-                if (rec.Entity >= 0)
-                    w.WriteLine($"CUT|{Esc(JsonSerializer.Serialize(rec, sCutJson))}");
+                    lt?.Text, lt?.FontHeight ?? 0, lt?.Angle ?? 0, lt == null ? null : [lt.Position.X, lt.Position.Y]);
+                if (rec.Entity < 0 && lt == null)
+                    continue;
+                w.WriteLine($"CUT|{Esc(JsonSerializer.Serialize(rec, sCutJson))}");
+                kept.AddRange(pc?.Scrap == null ? [s] : [s, pc.Scrap]);
             }
+            if (tech.IsSequenceReady)
+                w.WriteLine($"CUTSEQ|{Esc(JsonSerializer.Serialize(tech.Sequence.Atoms.Select(a => new AtomRec(kept.IndexOf(a.Step),
+                    a.Waypoints?.SelectMany(p => new[] { p.X, p.Y }).ToArray(), a.MachineStop, a.LowZTravelAfter, a.PingPongOff,
+                    a.SafeTraverseHeight, a.NFrame)), sCutJson))}");
         }
 
         /// <summary>Makes the part's cutting technology from the lines WriteCut wrote (none: the part has none yet)</summary>
@@ -54,12 +66,12 @@ namespace Flux
             foreach (var ep in dwg.E2Plines)
                 ep.Pline.IsOuter = outer.Contains(ep.Pline);
             foreach (var r in lines.Where(a => a[0] == "CUT").Select(a => JsonSerializer.Deserialize<CutRec>(Unesc(a[1]), sCutJson)))
-            {   var e = dwg.Entities[r.Entity];
+            {   var e = r.Entity >= 0 ? dwg.Entities[r.Entity] : null;
                 CutStep s = r.Kind switch {
                     nameof(PlineCut) => new PlineCut((E2Pline)e, cfg),
                     nameof(StitchCut) => new StitchCut((E2Pline)e, cfg),
                     nameof(PointCut) => new PointCut(e, cfg),
-                    nameof(LaserText) => new LaserText((E2Point)e, cfg) { Text = r.Text, FontHeight = r.FontHeight, Angle = r.Angle },
+                    nameof(LaserText) => new LaserText(e as E2Point ?? new E2Point(new Point2(r.At[0], r.At[1])), cfg) { Text = r.Text, FontHeight = r.FontHeight, Angle = r.Angle },
                     _ => null };
                 if (s == null)
                     continue;
@@ -88,6 +100,19 @@ namespace Flux
                         tech.Steps.Add(pc.Scrap = new ScrapCut(pc) { SHDict = Settings(r.Scrap), CCId = r.ScrapCCId });
                 }
                 s.UserModified = r.UserModified;
+            }
+            // the sequence as it was (when its atoms are those of the steps read)
+            if (lines.FirstOrDefault(a => a[0] == "CUTSEQ") is { } q && JsonSerializer.Deserialize<AtomRec[]>(Unesc(q[1]), sCutJson) is { } recs
+                && tech.Sequence is var seq && seq.Count == tech.Steps.Count && recs.Select(a => a.Step).Order().SequenceEqual(Enumerable.Range(0, seq.Count)))
+            {   var atoms = seq.Atoms.ToDictionary(a => a.Step);
+                seq.Atoms.Clear();
+                foreach (var r in recs)
+                {   var a = atoms[tech.Steps[r.Step]];
+                    a.Waypoints = r.Via?.Chunk(2).Select(p => new Point2f(p[0], p[1])).ToArray();
+                    (a.MachineStop, a.LowZTravelAfter, a.PingPongOff, a.SafeTraverseHeight, a.NFrame) = (r.Stop, r.LowZ, r.PingPongOff, r.Height, r.Frame);
+                    seq.Atoms.Add(a);
+                }
+                seq.Reroute();
             }
         }
 

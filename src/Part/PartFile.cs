@@ -90,7 +90,7 @@ namespace Flux
                     break;
                 case "BLOCK": dwg.Blocks.Add(block = new Block2(Unesc(f[1])) { BasePt = new Point2(D(f[2]), D(f[3])) }); break;
                 case "ENDBLOCK": block = null; break;
-                case "CUTCFG": case "CUT": cut.Add(f); break;
+                case "CUTCFG": case "CUT": case "CUTSEQ": cut.Add(f); break;
                 default:
                     var e = ReadEntity(f, dwg);
                     if (e == null) break;

@@ -268,6 +268,13 @@ public class CutTests
             { Treatment = ECornerTreatment.DutyCycle, DwellTime = 0.5f });
         new FluxSettings(tech.Config).Cut.Sequence.FinishRules = [new() { Size = new Size2(50, 50), Action = EAfterCut.MachineStop }];
         tech.RetainNativeSeq = false;
+        new FluxSettings(tech.Config).Cut.MarkingRules = [new TextMarkRule { TextExp = "^.*?, (.*)$0" }];
+        tech.DoTooling(false);                                                      // marks "B-12"
+        var table = new IStepCollection.CutSeqManager(tech);                        // the sequence table: the far hole first,
+        table.Atoms.Single(a => a.Start.X > 150).IsSelected = true;                 // a low travel after it, a waypoint after that
+        table.MoveSelectionTo(1, false);
+        table[1].LowZTravelAfter = true;
+        table[2].Waypoints = [new Point2f(60, 80)];
         var file = Path.Combine(Path.GetTempPath(), "flux-cut-test.fx");
         try
         {   Assert.True(part.SaveFX(file));
@@ -292,6 +299,7 @@ public class CutTests
             Undo.Revert();
             Assert.Same(part.Dwg, part.CutTech.Dwg);
             Assert.Equal(4, part.CutTech.AllSteps.OfType<PlineCut>().Count());
+            Assert.True(part.CutTech.Sequence[1].Start.X > 150 && part.CutTech.Sequence[1].LowZTravelAfter);   // the table's order too
             Undo.Revert();
             Assert.Equal(1.25f, part.CutTech.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle).StartLie);
         }
