@@ -42,8 +42,8 @@ namespace Flux
         {   if (Current != editor)
             {   Current?.Activate(false);
                 Current = editor;
-                editor?.Activate(true);
                 UI.UnitX = editor?.Unit ?? FX.DefaultUnit;
+                editor?.Activate(true);
             }
             UpdateTab();
         }
