@@ -51,9 +51,11 @@ namespace Flux
                 var layer = mDwg.GetLayer(name);
                 layer.Color = Aci(Math.Abs(aci));
                 layer.Visible = aci >= 0;
+                var split = name.Split('_');                                                  // (LayersDlg saves "Name_colour" as "Name")
+                var bare = split.Length > 1 && uint.TryParse(split[1], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out _) ? split[0] : name;
                 var use = FX.IO.LayerUses.FirstOrDefault(a => a.Color == layer.Color             // the use saved for that name (or
                     && (System.Text.RegularExpressions.Regex.IsMatch(name, a.RegExpForWildcard)   // its part before "_colour")
-                     || System.Text.RegularExpressions.Regex.IsMatch(name.Split('_')[0], a.RegExpForWildcard)));
+                     || System.Text.RegularExpressions.Regex.IsMatch(bare, a.RegExpForWildcard)));
                 if (use != null) layer.Use = use.Use;
                 return;
             case "SECTION": mSection = S(g, 2); return;

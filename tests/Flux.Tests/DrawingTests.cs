@@ -165,6 +165,12 @@ public class DrawingTests
             var dwg = Read();
             Assert.Equal(Layer2.EUse.Construction, dwg.GetLayer("CUT").Use);
             Assert.Equal(Layer2.EUse.Normal, dwg.GetLayer("OFF").Use);             // the same name in another colour
+            // LayersDlg saves "CUT_255_0_0" as "CUT" but "CUT_HELP" under its own name
+            FX.IO.LayerUses = [new LayerUse { Name = "CUT", Color = plain.GetLayer("CUT").Color, Use = Layer2.EUse.Construction }];
+            dwg = new DXFReader(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(
+                "0\nSECTION\n2\nTABLES\n0\nLAYER\n2\nCUT_255_0_0\n62\n1\n0\nLAYER\n2\nCUT_HELP\n62\n1\n0\nENDSEC\n0\nEOF\n")), null).Load();
+            Assert.Equal(Layer2.EUse.Construction, dwg.GetLayer("CUT_255_0_0").Use);
+            Assert.Equal(Layer2.EUse.Normal, dwg.GetLayer("CUT_HELP").Use);
         }
         finally { FX.IO.LayerUses = old; }
     }
