@@ -139,7 +139,7 @@ public class Model3Tests
     }
 
     [Fact]
-    public void Fold_Tray_OppositeBendsComeOutEqual()
+    public void Fold_EachBendIsTheOutlineAlongItsLine()
     {
         // a 300 x 200 tray: a 40 mm flange on each side, 5 mm short of the corners, bent up along the base's sides
         var dwg = new Drawing2();
@@ -153,5 +153,12 @@ public class Model3Tests
         Assert.True(part.DoFoldTo3D());
         Assert.Equal([300.0, 200, 300, 200], part.Model.Flexes.Select(a => Math.Round(a.Length, 6)));
         Assert.Equal(5, part.Model.Planes.Count());
+        // a 40 mm tab on the 200 mm edge of a plate bends along its own bend line only
+        dwg = new Drawing2();
+        dwg.Add(new Pline([new(0, 0), new(200, 0), new(200, 100), new(60, 100), new(60, 140), new(20, 140), new(20, 100), new(0, 100)]).Close());
+        dwg.Entities.Add(new E2Bendline([new(20, 100), new(60, 100)], Math.PI / 2, T, R) { KFactor = K });
+        part = new Part { Dwg = dwg, Thickness = T };
+        Assert.True(part.DoFoldTo3D());
+        Assert.Equal(40, part.Model.Flexes.Single().Length, 6);
     }
 }

@@ -28,7 +28,7 @@ public static class SheetFolder
             flanges.Remove(region);
             flanges.AddRange(Cut(region, mid, d, n, w / 2, big));
             flanges.AddRange(Cut(region, mid, d, -n, w / 2, big));
-            var strip = Clip(outer, Band(mid, d, n, -w / 2, w / 2, big)).MaxBy(a => a.Area);
+            var strip = Clip(outer, Band(mid, d, n, -w / 2, w / 2, p0.DistTo(p1) / 2)).MaxBy(a => a.Area);
             if (strip != null) bends.Add(new Zone(bl, mid, d, n, w, strip));
         }
 
