@@ -34,6 +34,8 @@ namespace Flux
         /// <summary>Adds a tab for the editor and activates it</summary>
         public void Add(IFluxDocEditor editor)
         {   mEditors.Add(editor);
+            if (editor is INotifyPropChanged n)                             // the part got other views (E3SurfaceGlob's Teach)
+                n.PWatch((_, p) => { if (p == EProp.Part) UpdateTab(); });
             Activate(editor);
         }
 
