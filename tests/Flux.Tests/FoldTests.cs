@@ -87,19 +87,19 @@ public class FoldTests
         Assert.Equal(0.5, f.Step.FoldLie(f.Lie), 9);
         Assert.Equal(1, op[EFPhase.Release].FoldLie(0));
 
-        // the flange of side A (at the blade, y < 0) flat at the start, at 45° half way, standing when done
+        // the flange of side A (in front of the blade, y > 0) flat at the start, at 45° half way, standing when done
         var flange = op.Flex.Windward.Single();
         double MaxZ(double lie) => flange.EnumMeshes().SelectMany(m => m.Pts).Max(p => (p * op.GetPoseSheet(lie)[flange].XfmToMC).Z);
-        double MinY(double lie) => flange.EnumMeshes().SelectMany(m => m.Pts).Min(p => (p * op.GetPoseSheet(lie)[flange].XfmToMC).Y);
+        double MaxY(double lie) => flange.EnumMeshes().SelectMany(m => m.Pts).Max(p => (p * op.GetPoseSheet(lie)[flange].XfmToMC).Y);
         Assert.Equal(T, MaxZ(0), 6);
-        Assert.True(MinY(0) < -F + 1);
+        Assert.True(MaxY(0) > F - 1);
         Assert.InRange(MaxZ(0.5), F * 0.6, F * 0.8);
         Assert.InRange(MaxZ(1), F, F + 3);
-        Assert.True(MinY(1) > -5);
-        // the base stays on the table, behind the blade line
+        Assert.True(MaxY(1) < 5);
+        // the base stays on the table, behind the blade line (y < 0, where the panels put the gripper and the hub)
         var bb = tech.Model.Baseplane.EnumMeshes().SelectMany(m => m.Pts).Select(p => p * op.GetPoseSheet(1)[tech.Model.Baseplane].XfmToMC).ToList();
         Assert.Equal(0, bb.Min(p => p.Z), 6);
-        Assert.True(bb.Min(p => p.Y) > -3);
+        Assert.True(bb.Max(p => p.Y) < 3);
     }
 
     [Fact]
@@ -373,6 +373,10 @@ public class FoldTests
         var set = Panel("ManualStepsGlob", post, tech);
         Assert.Contains(set, a => a.Tag == EGTag.MachineAxis);
         Assert.IsType<FSGeneric>(Assert.Single(post.Steps));
+        // the gripper's axis: its stroke (behind the blade line) takes the step's own shift
+        post.ManualSteps[0].Axis = FZCode.EAxis.Y31;
+        var shift = (GTextBox)Panel("ManualStepsGlob", post, tech).Single(a => a.Tag == EGTag.DeltaShift);
+        Assert.InRange(0.0, shift.Min, shift.Max);
     }
 
     [Fact]
@@ -455,20 +459,22 @@ public class FoldTests
         var hub = op[EFPhase.Closed].Rotor(0);
         var grip = op[EFPhase.Closed].GripperPosEx(0);
 
-        var jaw = Assert.IsType<UpperJawSelectProxy>(Click(tech, new Point3(140, 30, T + 120)));
+        var jaw = Assert.IsType<UpperJawSelectProxy>(Click(tech, new Point3(140, -30, T + 120)));
         // the setter writes the model, then refreshes the panel's screen (WPF, absent here)
         var wpf = Assert.Throws<System.Reflection.TargetInvocationException>(() => PanelFor("UpperJawGlob", jaw).Single(a => a.Tag == EGTag.ENWOffset).Value = 40.0);
         Assert.IsType<FileNotFoundException>(wpf.InnerException);
         Assert.Equal(40, tech.ENWOffset);
 
         tech.SimFrame = new FSimFrame(op[EFPhase.Closed]);
-        var blade = Assert.IsType<FoldBladeSelectProxy>(Click(tech, new Point3(600, -20, -1)));
+        var blade = Assert.IsType<FoldBladeSelectProxy>(Click(tech, new Point3(600, 20, -1)));
         PanelFor("FoldBladeGlob", blade).Single(a => a.Tag == EGTag.AirGap).Value = 0.8;
         Assert.Equal(0.8, op.AirGap, 9);
 
         tech.SimFrame = new FSimFrame(op[EFPhase.Closed]);
-        var gripper = Assert.IsType<FoldGripperSelectProxy>(Click(tech, new Point3(grip.X + 200, grip.Y + 40, T + 60)));
-        PanelFor("FoldGripperGlob", gripper).Single(a => a.Tag == EGTag.PositionYZ).Value = 300.0;
+        var gripper = Assert.IsType<FoldGripperSelectProxy>(Click(tech, new Point3(grip.X + 200, grip.Y - 40, T + 60)));
+        var y = (GTextBox)PanelFor("FoldGripperGlob", gripper).Single(a => a.Tag == EGTag.PositionYZ);
+        Assert.InRange((double)y.Value, y.Min, y.Max);      // the gripper behind the blade line (y < 0) as the panel shows it
+        y.Value = 300.0;
         Assert.Equal(-300, op.Section.GripPos.Y, 6);
 
         tech.SimFrame = new FSimFrame(tech.Rotations[0][EFPhase.Rotate]);
@@ -479,7 +485,7 @@ public class FoldTests
 
         tech.SimFrame = new FSimFrame(tech.Loading);
         Point3 bg = tech.Loading.BackGauge.Left;
-        var gauges = Assert.IsType<FoldBGSelectProxy>(Click(tech, bg + new Vector3(0, 10, 40)));
+        var gauges = Assert.IsType<FoldBGSelectProxy>(Click(tech, bg + new Vector3(0, -10, 40)));
         var load = typeof(Part).Assembly.GetType("Flux.FLoadingGlob");
         Assert.IsType(load, load.GetMethod("Make", [gauges.GetType()]).Invoke(null, [gauges]));   // its page builds WPF controls
     }

@@ -44,7 +44,7 @@ public class FoldTechVM : VModel
 		if (mTech.SimStage is not FoldOp op) return;
 		double jaw = mTech.ENWLengthOf(op.Section) / 2, t = op.Flex.Thickness;
 		Lux.Color = mTech.HasENWComposition(op.Section) ? Color32.Blue : Color32.Red;
-		Lux.DrawBox(new Bound3(-jaw, 0, t, jaw, 60, t + 120));
+		Lux.DrawBox(new Bound3(-jaw, -60, t, jaw, 0, t + 120));
 	}
 
 	/// <summary>The blade along the table, in front of the blade line under the sheet</summary>
@@ -52,7 +52,7 @@ public class FoldTechVM : VModel
 	{
 		double half = mTech.FMachine.TableLength / 2;
 		Lux.Color = Color32.Gray(90);
-		Lux.DrawBox(new Bound3(-half, -30, -60, half, -5, -1));
+		Lux.DrawBox(new Bound3(-half, 5, -60, half, 30, -1));
 	}
 
 	/// <summary>The gripper's pad where it holds the part</summary>
@@ -63,7 +63,7 @@ public class FoldTechVM : VModel
 		var p = step.GripperPosEx(f.Lie);
 		double w = op.Section.Gripper.HalfWidth, t = op.Flex.Thickness;
 		Lux.Color = Color32.Gray(140);
-		Lux.DrawBox(new Bound3(p.X - w, p.Y, p.Z + t, p.X + w, p.Y + 80, p.Z + t + 60));
+		Lux.DrawBox(new Bound3(p.X - w, p.Y - 80, p.Z + t, p.X + w, p.Y, p.Z + t + 60));
 	}
 
 	/// <summary>The rotor on the part's hub</summary>
@@ -83,7 +83,7 @@ public class FoldTechVM : VModel
 		if (mTech.SimStage is not FLoadStage load) return;
 		Lux.Color = Color32.Gray(60);
 		foreach (Point3 p in new[] { load.BackGauge.Left, load.BackGauge.Right }.Select(a => (Point3)a).Where(a => !a.IsNil))
-			Lux.DrawBox(new Bound3(p.X - 10, p.Y, 0, p.X + 10, p.Y + 20, 40));
+			Lux.DrawBox(new Bound3(p.X - 10, p.Y - 20, 0, p.X + 10, p.Y, 40));
 	}
 
 	protected override void OnShow() => mTech.PWatch(OnTechChanged);

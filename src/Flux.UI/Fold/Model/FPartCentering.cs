@@ -11,9 +11,10 @@ namespace Flux
 		internal FPartCentering(FoldTech tech) => mTech = tech;
 		internal FPartCentering(FoldSection section) => (mTech, mSection) = (section.FTech, section);
 
-		/// <summary>The turn of the part (radians about the machine's Z) that brings the side's flanges to the front</summary>
+		/// <summary>The turn of the part (radians about the machine's Z) that brings the side's flanges to the front (+Y;
+		/// the part behind the blade line at -Y, as the panels show the gripper's and hub's Y)</summary>
 		public double Theta => mSection == null ? mTech.UnskippedSections.FirstOrDefault()?.Centering.Theta ?? 0
-												: Geo.NormalizeAngle(-Math.PI / 2 - mSection.Theta);
+												: Geo.NormalizeAngle(Math.PI / 2 - mSection.Theta);
 
 		/// <summary>The centre of the base plane's outline, in model coordinates (axes of the base plane)</summary>
 		public CoordSystem Center

@@ -5,7 +5,7 @@ namespace Flux
 	/// blade holder, or taken by the KB40 unloader to a lane.</summary>
 	public class FUnloadInfo(FoldTech tech)
 	{
-		/// <summary>Depth of the table in front of the blade line that the part is carried over (mm)</summary>
+		/// <summary>Depth of the table behind the blade line that the part is carried over (mm)</summary>
 		public const double TableDepth = 1000;
 
 		/// <summary>The turn of the part before it is carried off (radians)</summary>
@@ -70,7 +70,7 @@ namespace Flux
 			}
 		}
 
-		/// <summary>The least Y the hub reaches: the part's front edge at the table's front</summary>
+		/// <summary>The least Y the hub reaches: the part's back edge at the table's back</summary>
 		public double HubYMin
 		{
 			get

@@ -1,7 +1,7 @@
 namespace Flux
 {
 	/// <summary>The edge of the part's base that meets a row of gauges: the part turned by theta on the table, its
-	/// outline's front (y min) or back (y max) line, as an x span (machine coordinates, the part centred on x = 0).
+	/// outline's front (y max) or back (y min) line, as an x span (machine coordinates, the part centred on x = 0).
 	/// Gauges are placed in pairs symmetrically inset from the edge's ends; the n-th placement is inset by
 	/// MinInset + n * Step.</summary>
 	internal class FoldGaugeEdge
@@ -17,7 +17,7 @@ namespace Flux
 			var bnd = new Bound2(pts);
 			var c = new Point2((bnd.XMin + bnd.XMax) / 2, (bnd.YMin + bnd.YMax) / 2);
 			var turned = pts.Select(p => { var v = (p - c).Rotated(theta); return new Point2(v.X, v.Y); }).ToList();
-			double y = back ? turned.Max(a => a.Y) : turned.Min(a => a.Y);
+			double y = back ? turned.Min(a => a.Y) : turned.Max(a => a.Y);
 			var on = turned.Where(a => Math.Abs(a.Y - y) < 0.5).ToList();
 			Span = on.Count >= 2 ? new DRange(on.Min(a => a.X), on.Max(a => a.X)) : new DRange(on[0].X, on[0].X);
 			Whole = new DRange(turned.Min(a => a.X), turned.Max(a => a.X));

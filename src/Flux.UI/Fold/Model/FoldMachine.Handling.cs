@@ -16,6 +16,6 @@ namespace Flux
 	public partial class FoldMachine7K : FoldMachine
 	{
 		/// <summary>The rotor's Y stroke (mm from the blade line): from the table's edge to its length</summary>
-		public DRange RotorY => new(0, TableLength);
+		public DRange RotorY => new(-TableLength, 0);
 	}
 }

@@ -133,7 +133,7 @@ namespace Flux
 			var pose = GetPoseSheet(0);
 			double front = Flex.Radius + 2 * Flex.Thickness;
 			return pose.Entities.Where(e => !carried.Contains(e))
-					   .Any(e => e.EnumMeshes().SelectMany(m => m.Pts).Select(p => p * pose[e].XfmToMC).Any(p => p.Y < -front && Math.Abs(p.Z) > front));
+					   .Any(e => e.EnumMeshes().SelectMany(m => m.Pts).Select(p => p * pose[e].XfmToMC).Any(p => p.Y > front && Math.Abs(p.Z) > front));
 		}
 	}
 }

@@ -50,11 +50,11 @@ namespace Flux.Internal
 			const double slide = 500;
 			return (Stage, Phase) switch
 			{
-				(FLoadStage, EFPhase.Placement) => Matrix3.Translation(new Vector3(0, slide * (1 - lie), 0)),
+				(FLoadStage, EFPhase.Placement) => Matrix3.Translation(new Vector3(0, -slide * (1 - lie), 0)),
 				(FRotateStage r, EFPhase.Rotate) => Matrix3.Rotation(EAxis.Z, -r.Angle * (1 - lie)),
 				(FRotateStage r, EFPhase.Release) => Matrix3.Rotation(EAxis.Z, -r.Angle),
-				(FUnloadStage, EFPhase.UnloadHorizontal) => Matrix3.Translation(new Vector3(0, slide * lie, 0)),
-				(FUnloadStage, EFPhase.UnloadComplete) => Matrix3.Translation(new Vector3(0, slide, 0)),
+				(FUnloadStage, EFPhase.UnloadHorizontal) => Matrix3.Translation(new Vector3(0, -slide * lie, 0)),
+				(FUnloadStage, EFPhase.UnloadComplete) => Matrix3.Translation(new Vector3(0, -slide, 0)),
 				_ => Matrix3.Identity,
 			};
 		}

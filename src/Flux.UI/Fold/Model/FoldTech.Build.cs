@@ -126,7 +126,7 @@ namespace Flux
 
 		#region Poses
 		/// <summary>The part with the fold op made to the share lie, the folds before it done and later ones flat, placed
-		/// on the machine: the side's flanges to the front (-Y), the op's bend line on the blade line (y = 0), the side
+		/// on the machine: the side's flanges to the front (+Y), the op's bend line on the blade line (y = 0), the side
 		/// centred on x = 0, the sheet on the table (z = 0)</summary>
 		internal FPoseSheet Pose(FoldOp op, double lie)
 		{

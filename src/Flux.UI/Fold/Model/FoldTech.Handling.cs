@@ -45,7 +45,7 @@ namespace Flux
 			if (op == null) return false;
 			var p = step.GripperPosEx(lie);
 			double half = FMachine.TableLength / 2, pad = op.Section.Gripper.HalfWidth;
-			top = p.Y > FMachine.TableLength - op.Section.Gripper.FrontY + 1e-6;
+			top = p.Y < op.Section.Gripper.FrontY - FMachine.TableLength - 1e-6;
 			left = p.X - pad < -half - 1e-6;
 			right = p.X + pad > half + 1e-6;
 			return top || left || right;
@@ -61,8 +61,8 @@ namespace Flux
 		public FoldSection FindSection(double theta)
 			=> UnskippedSections.FirstOrDefault(a => Math.Abs(Geo.NormalizeAngle(a.Centering.Theta - theta)) < 1e-3);
 
-		/// <summary>Where the rotor can hold the part's hub (Y on the machine, mm): from the blade line to the table's back</summary>
-		public DRange RotorYStroke => FMachine is FoldMachine7K k ? k.RotorY : new DRange(0, FMachine.TableLength);
+		/// <summary>Where the rotor can hold the part's hub (Y on the machine, mm): from the table's back to the blade line</summary>
+		public DRange RotorYStroke => FMachine is FoldMachine7K k ? k.RotorY : new DRange(-FMachine.TableLength, 0);
 
 		/// <summary>The turn between the part as drawn and as loaded (radians)</summary>
 		public double GetRotazioneOffset() => Centering.Theta;
