@@ -435,15 +435,18 @@ public class FoldTests
         Assert.True(steep.Sections[0].Ops[0].State.HasFlag(EFStatus.GripperOvertravel));
     }
 
-    /// <summary>What a click at the world point selects in the fold view (GLMouse: the picked VModel's object)</summary>
+    /// <summary>What a click at the world point selects in the fold view framed as FoldAgent frames it (the point on
+    /// the screen; GLMouse: the picked VModel's object)</summary>
     static object Click(FoldTech tech, Point3 at)
     {
         Lux.SetViewport(800, 600);
         Lux.UIScene = null;
-        var scene = new Scene(new FoldTechVM(tech), new Bound3(-1300, -300, -100, 1300, 1300, 300)) { Viewpoint = Viewpoint.Top };
+        var scene = new Scene(new FoldTechVM(tech), tech.Bound) { Viewpoint = Viewpoint.Top };
         scene.Resize(800, 600);
         Lux.UIScene = scene;
-        return Lux.Pick(Lux.WorldToPixel(at))?.VModel.Obj;
+        var px = Lux.WorldToPixel(at);
+        Assert.True(px.X is > 0 and < 800 && px.Y is > 0 and < 600, $"{at} off the screen at {px}");
+        return Lux.Pick(px)?.VModel.Obj;
     }
 
     /// <summary>The panel the selection gets (Glob.GetFor: the panel's Make for the proxy)</summary>
@@ -466,7 +469,7 @@ public class FoldTests
         Assert.Equal(40, tech.ENWOffset);
 
         tech.SimFrame = new FSimFrame(op[EFPhase.Closed]);
-        var blade = Assert.IsType<FoldBladeSelectProxy>(Click(tech, new Point3(600, 20, -1)));
+        var blade = Assert.IsType<FoldBladeSelectProxy>(Click(tech, new Point3(150, 20, -1)));
         PanelFor("FoldBladeGlob", blade).Single(a => a.Tag == EGTag.AirGap).Value = 0.8;
         Assert.Equal(0.8, op.AirGap, 9);
 

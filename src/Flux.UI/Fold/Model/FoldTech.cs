@@ -52,8 +52,8 @@ namespace Flux
 		public int ErrorCount => Stages.Count(a => a.State.E() != 0);
 		public int WarningCount => Stages.Count(a => a.State.W() != 0);
 
-		/// <summary>The box of the part as modelled</summary>
-		public Bound3 Bound => Model?.Bound ?? Bound3.Empty;
+		/// <summary>The box of the part on the machine at the start of its first fold (what the fold view frames), else as modelled</summary>
+		public Bound3 Bound => Ops.FirstOrDefault()?.GetPoseSheet(0).Bound ?? Model?.Bound ?? Bound3.Empty;
 
 		/// <summary>The view state the folding view left</summary>
 		public AgentState AgentState { get; set; }
