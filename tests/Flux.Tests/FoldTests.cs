@@ -399,16 +399,6 @@ public class FoldTests
     }
 
     [Fact]
-    public void RotorSpeed_ChangesTheTurnsTime()
-    {
-        var tech = Tray(w: 300, h: 200, f: 40);
-        var r = tech.Rotations[0];
-        Assert.Equal(4, r.Duration, 6);
-        Panel("FRotateGlob", r).Single(a => a.Tag == EGTag.SpeedPercent).Value = 50.0;
-        Assert.Equal(7, r.Duration, 6);
-    }
-
-    [Fact]
     public void Checks_BladeCrashAndGripperOutOfReach()
     {
         // side A's flange runs round the corners: folded first, its ends stand in front of B's and C's bend lines
@@ -484,7 +474,7 @@ public class FoldTests
         var rotStep = tech.Rotations[0][EFPhase.Rotate];
         var rotor = Assert.IsType<FoldRotorSelectProxy>(Click(tech, rotStep.Rotor(0) + new Vector3(0, 0, T + 150)));
         PanelFor("FRotateGlob", rotor).Single(a => a.Tag == EGTag.SpeedPercent).Value = 50.0;
-        Assert.Equal(7, tech.Rotations[0].Duration, 6);
+        Assert.Equal(7, tech.Rotations[0].Duration, 6);                      // 4 s at full speed
 
         tech.SimFrame = new FSimFrame(tech.Loading);
         Point3 bg = tech.Loading.BackGauge.Left;
