@@ -15,7 +15,7 @@ namespace Flux
 	/// <summary>A panel bender with a C-type rotor (7K): the rotor's reach in Y limits where the part can be turned.</summary>
 	public partial class FoldMachine7K : FoldMachine
 	{
-		/// <summary>The rotor's Y stroke (mm from the blade line): from the table's edge to its length</summary>
+		/// <summary>The rotor's Y stroke (mm from the blade line): from the table's back to the blade line</summary>
 		public DRange RotorY => new(-TableLength, 0);
 	}
 }
