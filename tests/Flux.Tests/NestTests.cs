@@ -89,8 +89,12 @@ public class NestTests
         Assert.Equal(nested - pat.Qty, a.Quantity.Nested);
         Assert.True(new PartInserter(pat.Layout, job).Insert(a));             // the job editor's insert
         Assert.Equal(nested, a.Quantity.Nested);
+        Call(New("PlacementsGlob", (object)pat.Layout.Children.Where(c => c.PartID == a.UID).Take(2).ToArray()), "Group");   // the panel's Group
+        Assert.Equal(nested, a.Quantity.Nested);
         pat.Qty += 1;                                                         // JobBar.UpdateCopies
         Assert.Equal(nested + n, a.Quantity.Nested);
+        var thumbs = (IThumbnailsSource)pat.Layout;                           // a report's thumbnails of the layout
+        Assert.Contains($"A x{n}", Enumerable.Range(0, thumbs.Count).Select(thumbs.GetCaption));
         job.Patterns.Remove(pat);                                             // JobBar.OnRemovePattern
         Assert.Equal(job.Patterns.Sum(p => p.Qty * p.Elements.Count(e => e.Part == a)), a.Quantity.Nested);
         Assert.True(a.Quantity.Nested < nested);

@@ -44,6 +44,8 @@ namespace Flux
             public bool IsPartPlacement => Tech is not FlatArranger;
             /// <summary>How many parts it places (a group's, or a common-line pair's)</summary>
             public int PartCount => Tech switch { FlatArranger fa => fa.PartCount, CLGroup cl => cl.PartCount, _ => 1 };
+            /// <summary>The placements of single parts it stands for: itself, or those of its group</summary>
+            public IEnumerable<Placement> Singles => Tech is FlatArranger fa ? fa.Children.SelectMany(a => a.Singles) : [this];
             public string PartName => IsPartPlacement ? OriginalTech.Dwg?.Owner?.DisplayName : null;
 
             public Matrix2 Xfm => (Mirrored ? Matrix2.HMirror : Matrix2.Identity) * Matrix2.Rotation(Angle) * Matrix2.Translation(Pt);

@@ -33,7 +33,7 @@ namespace Flux
             if (mContextLayout == null)
                 return;
             foreach (var p in Parts)
-                p.Quantity.Nested = mContextLayout.Children.Sum(c => string.Equals(c.OriginalTech.Dwg?.Owner?.Info.FileName, p.Filename, StringComparison.OrdinalIgnoreCase) ? c.PartCount : 0);
+                p.Quantity.Nested = mContextLayout.Children.SelectMany(c => c.Singles).Sum(c => string.Equals(c.OriginalTech.Dwg?.Owner?.Info.FileName, p.Filename, StringComparison.OrdinalIgnoreCase) ? c.PartCount : 0);
         }
 
         /// <summary>Writes each pattern's layout as a DXF (the sheet on layer "Sheet", the parts on their layers):

@@ -18,7 +18,7 @@ namespace Flux
         public void CountNested(NestPattern gone = null)
         {
             foreach (var p in Parts)
-                p.Quantity.Nested = Patterns.Where(a => a != gone).Sum(a => a.Qty * a.Layout.Children.Sum(c => c.PartID == p.UID ? c.PartCount : 0));
+                p.Quantity.Nested = Patterns.Where(a => a != gone).Sum(a => a.Qty * a.Elements.Sum(e => e.Part == p ? e.Pcmt.PartCount : 0));
         }
 
         public CutConfig Config { get; }

@@ -19,9 +19,9 @@ namespace Flux
         {
             if (e.Index < 0 || e.Index >= Layout.Children.Count)
                 return;
-            var part = Job.GetPart(Layout.Children[e.Index].PartID);            // added: after the add; removed: before
-            if (part != null)
-                part.Quantity.Nested += (e.Action == AListAction.Add ? Qty : -Qty) * Layout.Children[e.Index].PartCount;
+            foreach (var c in Layout.Children[e.Index].Singles)                 // added: after the add; removed: before
+                if (Job.GetPart(c.PartID) is { } part)
+                    part.Quantity.Nested += (e.Action == AListAction.Add ? Qty : -Qty) * c.PartCount;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Flux
         int mQty = 1;
         public int Group { get; set; }
 
-        public IEnumerable<Element> Elements => Layout.Children.Select(a => new Element(Job.GetPart(a.PartID), a)).Where(a => a.Part != null);
+        public IEnumerable<Element> Elements => Layout.Children.SelectMany(a => a.Singles).Select(a => new Element(Job.GetPart(a.PartID), a)).Where(a => a.Part != null);
         public int PartsOnSheet => Layout.PartCount;
 
         /// <summary>Share of the nest region not covered by parts</summary>
