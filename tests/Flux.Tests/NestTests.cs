@@ -202,6 +202,8 @@ public class NestTests
         var frame = lay.Children.Single(c => c.PartID == job.Parts[^1].UID).GetNestBound();
         var hole = new Bound2(frame.XMin + 25, frame.YMin + 25, frame.XMax - 25, frame.YMax - 25);
         Assert.Equal(on, lay.Children.Any(c => hole.Contains(c.GetNestBound())));
+        var atoms = lay.Sequence.Atoms;                                       // what lies in the hole is cut before the frame
+        Assert.All(atoms.Where(t => hole.Contains(t.Pcmt.GetNestBound())), t => Assert.True(atoms.IndexOf(t) < atoms.FindIndex(f => f.Pcmt.PartID == job.Parts[^1].UID)));
         Assert.Equal(ECutStatus.None, lay.GetWarnings() & (ECutStatus.Collisions | ECutStatus.OutsideSheet));
         Assert.Equal(job.Parts.Count - 1, job.Parts.Count(p => !p.Quantity.NestedCountOutOfRange));
     }

@@ -76,9 +76,9 @@ namespace Flux
         public void SequenceDirty() => mSeq = null;
         public void RoutingDirty() => mSeq = null;
 
-        /// <summary>The arranger's own steps first, then the placements from the nearest to where the head is, each
-        /// in its own technology's order (ordered afresh from where the head is when the part does not retain its
-        /// sequence) with its steps moved to the placement</summary>
+        /// <summary>The arranger's own steps first, then the placements from the nearest to where the head is (one
+        /// lying within another's extent before it), each in its own technology's order (ordered afresh from where the
+        /// head is when the part does not retain its sequence) with its steps moved to the placement</summary>
         public void ComputeSequenceNow()
         {
             var seq = new IStepCollection.CutSeqManager(this, null);
@@ -92,8 +92,10 @@ namespace Flux
             foreach (var a in own.Atoms)
                 Append(a.Step);
             var left = Children.ToList();
+            var bounds = left.ToDictionary(p => p, p => p.GetNestBound());
             while (left.Count > 0)
-            {   var next = left.OrderBy(p => p.GetBound().Midpoint.DistTo(at)).First();
+            {   var near = left.OrderBy(p => p.GetBound().Midpoint.DistTo(at)).ToList();
+                var next = near.FirstOrDefault(p => !left.Any(q => q != p && bounds[p].Contains(bounds[q]))) ?? near[0];   // what lies in its holes first
                 left.Remove(next);
                 var order = next.Tech.Sequence;
                 if (next.Tech is FlatTech { RetainNativeSeq: false })
