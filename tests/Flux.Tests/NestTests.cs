@@ -211,16 +211,17 @@ public class NestTests
     [Fact]
     public void LessNestPatterns()
     {
-        int Patterns(bool less)
+        (int, int) Patterns(bool less, int a)
         {   var job = IssueJob();
             job.LessNestPatterns = less;                                      // the Info tab's box
-            job.Parts[0].Quantity.Min = job.Parts[0].Quantity.Max = 30;
+            job.Parts[0].Quantity.Min = job.Parts[0].Quantity.Max = a;
             job.Parts[1].Quantity.Max = job.Parts[2].Quantity.Max = 4;       // 3-4 wanted
             job.DoNesting(false, null);
             Assert.Equal(3, job.Parts.Count(p => !p.Quantity.NestedCountOutOfRange));
-            return job.Patterns.Count;
+            return (job.Patterns.Count, job.Patterns.Sum(p => p.Qty));
         }
-        Assert.True(Patterns(true) < Patterns(false));
+        Assert.True(Patterns(true, 30).Item1 < Patterns(false, 30).Item1);
+        Assert.Equal((1, 1), Patterns(true, 4));                              // all on one sheet (the part too long for any left out)
     }
 
     [Fact]

@@ -30,7 +30,7 @@ namespace Flux
         public float Bridge { get => Config.SettingsNest.PartGap; set => Config.SettingsNest.PartGap = value; }
         public ECorner StartCorner { get; set; }
         public bool NestInHoles { get; set; }
-        /// <summary>Prefer fewer different patterns (repeat a layout while it is still wanted whole)</summary>
+        /// <summary>Prefer fewer different patterns (a layout's parts spread evenly over the sheets it is cut on)</summary>
         public bool LessNestPatterns { get; set; }
 
         public AList<NestPart> Parts { get; } = new();
@@ -140,10 +140,10 @@ namespace Flux
                 foreach (var s in sheets.OrderBy(a => a.Priority).Where(a => used.GetValueOrDefault(a) < a.Qty))
                 {   lay = s.MakeLayout(Config);
                     var counts = Fill(lay, parts, a => a.Quantity.Required);
-                    // fewer patterns: the parts spread evenly over the k sheets (by area) the layout is then cut on
+                    // fewer patterns: the parts the sheet takes spread evenly over the k sheets (by area) it is then cut on
                     double Area(NestPart p) => p.Part.Dwg.Bound.Area;
                     int k = LessNestPatterns && counts.Count > 0 ? Math.Min(s.Qty - used.GetValueOrDefault(s),
-                        (int)Math.Ceiling(needed.Sum(p => p.Quantity.Required * Area(p)) / counts.Sum(c => c.Value * Area(c.Key)) - 1e-9)) : 1;
+                        (int)Math.Ceiling(counts.Sum(c => c.Key.Quantity.Required * Area(c.Key)) / counts.Sum(c => c.Value * Area(c.Key)) - 1e-9)) : 1;
                     var spread = k > 1 ? s.MakeLayout(Config) : null;
                     if (spread != null && Fill(spread, parts, a => Math.Min((a.Quantity.Required + k - 1) / k, (a.Quantity.Max - a.Quantity.Nested) / k)).Count > 0)
                     {   (lay, sheet) = (spread, s);
