@@ -271,7 +271,9 @@ public class NestTests
 
             var file = Path.Combine(dir, "l.fxlyt");
             Assert.True(lay.SaveFX(file));
-            Assert.Equal(2, Layout.Load(file).Children.Count(c => c.Tech is CLGroup { PartCount: 2 }));
+            var back = Layout.Load(file).Children.Where(c => c.Tech is CLGroup { PartCount: 2 }).ToList();
+            Assert.Equal(2, back.Count);
+            Assert.Single(((CLGroup)back[0].Tech).GetTwinlineMicrojointPoints());           // the panel's joints kept
         }
         finally { Directory.Delete(dir, true); }
     }

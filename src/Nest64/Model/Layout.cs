@@ -205,7 +205,10 @@ namespace Flux
             void Put(FlatArranger fa)
             {   foreach (var c in fa.Children)
                     if (c.IsPartPlacement)
-                        w.WriteLine($"{(c.Tech is CLGroup ? "Twin" : "Place")} {F(c.Pt.X)} {F(c.Pt.Y)} {F(c.Angle)} {(c.Mirrored ? 1 : 0)} {c.Grain} {c.PartID} {c.OriginalTech.Dwg.Owner?.Info.FileName}");
+                    {   w.WriteLine($"{(c.Tech is CLGroup ? "Twin" : "Place")} {F(c.Pt.X)} {F(c.Pt.Y)} {F(c.Angle)} {(c.Mirrored ? 1 : 0)} {c.Grain} {c.PartID} {c.OriginalTech.Dwg.Owner?.Info.FileName}");
+                        if (c.Tech is CLGroup cl)                                  // the pair's joints, cut by cut
+                            w.WriteLine($"Joints {string.Join(";", cl.Steps.OfType<CLLaserCut>().Select(a => string.Join(" ", a.Wirejoints.Select(F).Prepend($"{a.EndJoint}"))))}");
+                    }
                     else
                     {   w.WriteLine($"Group {F(c.Pt.X)} {F(c.Pt.Y)} {F(c.Angle)} {(c.Mirrored ? 1 : 0)}");
                         Put((FlatArranger)c.Tech);
@@ -291,6 +294,15 @@ namespace Flux
                         into.Push(g);
                         break;
                     case "EndGroup": into.Pop(); break;
+                    case "Joints" when into.Peek().Children.LastOrDefault()?.Tech is CLGroup cl:
+                        foreach (var (cut, j) in cl.Steps.OfType<CLLaserCut>().Zip(rest.Split(';').Select(a => a.Split(' '))))
+                        {   (cut.EndJoint, cut.UserModified) = (bool.Parse(j[0]), true);
+                            cut.Wirejoints.Clear();
+                            cut.Wirejoints.AddRange(j.Skip(1).Select(D));
+                            cut.Dirty();
+                        }
+                        cl.SequenceDirty();
+                        break;
                 }
             }
             lay?.ProcessAdapters();
