@@ -98,6 +98,9 @@ public class NestTests
         job.Patterns.Remove(pat);                                             // JobBar.OnRemovePattern
         Assert.Equal(job.Patterns.Sum(p => p.Qty * p.Elements.Count(e => e.Part == a)), a.Quantity.Nested);
         Assert.True(a.Quantity.Nested < nested);
+        int left = a.Quantity.Nested;
+        pat.Layout.Children.Clear();                                          // the removed layout, still in the editor, emptied
+        Assert.Equal(left, a.Quantity.Nested);
     }
 
     [Fact]

@@ -11,7 +11,11 @@ namespace Flux
         public NestJob(CutConfig config)
         {
             Config = config;
-            Patterns.Changed += (_, e) => CountNested(e.Action == AListAction.Remove ? Patterns[e.Index] : null);
+            Patterns.Changed += (_, e) =>
+            {   if (e.Action == AListAction.Remove) Patterns[e.Index].UnTrackLayout();      // a removed pattern no longer counts
+                else Patterns[e.Index].TrackLayout(false);
+                CountNested(e.Action == AListAction.Remove ? Patterns[e.Index] : null);
+            };
         }
 
         /// <summary>Counts each part's placements on the patterns (times their sheets), leaving out gone</summary>
