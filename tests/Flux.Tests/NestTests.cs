@@ -149,6 +149,7 @@ public class NestTests
             var b = lay.Children.Where(c => c.PartID == job.Parts[1].UID).ToList();
             b[1].Pt += new Vector2(0, 2 - (b[1].GetNestBound().YMin - b[0].GetNestBound().YMax));   // 2 apart
             Call(New("PlacementsGlob", (object)lay.Children.Take(2).ToArray()), "Group");          // the panel's Group
+            Assert.Equal(ECutStatus.None, lay.GetWarnings());                                       // a group's parts are tooled
             int parts = lay.PartCount;
             Assert.True(lay.SaveFX(file));
             var back = Layout.Load(file);

@@ -129,7 +129,7 @@ namespace Flux
             if (Children.Any(a => a.IsColliding)) s |= ECutStatus.Collisions;
             if (Children.Any(a => !region.Contains(a.GetNestBound()))) s |= ECutStatus.OutsideSheet;
             if (Children.Any(a => a.GrainMismatch)) s |= ECutStatus.GrainMismatch;
-            if (Children.Any(a => !a.Tech.AllSteps.Any())) s |= ECutStatus.NoTooling;
+            if (Children.SelectMany(a => a.Singles).Any(a => !a.Tech.AllSteps.Any())) s |= ECutStatus.NoTooling;
             return s;
         }
 
