@@ -89,11 +89,18 @@ public class NestTests
         Assert.Equal(nested - pat.Qty, a.Quantity.Nested);
         Assert.True(new PartInserter(pat.Layout, job).Insert(a));             // the job editor's insert
         Assert.Equal(nested, a.Quantity.Nested);
+        Call(New("PlacementsGlob", (object)pat.Layout.Children.Where(c => c.PartID == a.UID).Take(2).ToArray()), "Group");   // the panel's Group
+        Assert.Equal(nested, a.Quantity.Nested);
         pat.Qty += 1;                                                         // JobBar.UpdateCopies
         Assert.Equal(nested + n, a.Quantity.Nested);
+        var thumbs = (IThumbnailsSource)pat.Layout;                           // a report's thumbnails of the layout
+        Assert.Contains($"A x{n}", Enumerable.Range(0, thumbs.Count).Select(thumbs.GetCaption));
         job.Patterns.Remove(pat);                                             // JobBar.OnRemovePattern
         Assert.Equal(job.Patterns.Sum(p => p.Qty * p.Elements.Count(e => e.Part == a)), a.Quantity.Nested);
         Assert.True(a.Quantity.Nested < nested);
+        int left = a.Quantity.Nested;
+        pat.Layout.Children.Clear();                                          // the removed layout, still in the editor, emptied
+        Assert.Equal(left, a.Quantity.Nested);
     }
 
     [Fact]
@@ -142,6 +149,7 @@ public class NestTests
             var b = lay.Children.Where(c => c.PartID == job.Parts[1].UID).ToList();
             b[1].Pt += new Vector2(0, 2 - (b[1].GetNestBound().YMin - b[0].GetNestBound().YMax));   // 2 apart
             Call(New("PlacementsGlob", (object)lay.Children.Take(2).ToArray()), "Group");          // the panel's Group
+            Assert.Equal(ECutStatus.None, lay.GetWarnings());                                       // a group's parts are tooled
             int parts = lay.PartCount;
             Assert.True(lay.SaveFX(file));
             var back = Layout.Load(file);
@@ -198,6 +206,8 @@ public class NestTests
         var frame = lay.Children.Single(c => c.PartID == job.Parts[^1].UID).GetNestBound();
         var hole = new Bound2(frame.XMin + 25, frame.YMin + 25, frame.XMax - 25, frame.YMax - 25);
         Assert.Equal(on, lay.Children.Any(c => hole.Contains(c.GetNestBound())));
+        var atoms = lay.Sequence.Atoms;                                       // what lies in the hole is cut before the frame
+        Assert.All(atoms.Where(t => hole.Contains(t.Pcmt.GetNestBound())), t => Assert.True(atoms.IndexOf(t) < atoms.FindIndex(f => f.Pcmt.PartID == job.Parts[^1].UID)));
         Assert.Equal(ECutStatus.None, lay.GetWarnings() & (ECutStatus.Collisions | ECutStatus.OutsideSheet));
         Assert.Equal(job.Parts.Count - 1, job.Parts.Count(p => !p.Quantity.NestedCountOutOfRange));
     }
@@ -205,16 +215,17 @@ public class NestTests
     [Fact]
     public void LessNestPatterns()
     {
-        int Patterns(bool less)
+        (int, int) Patterns(bool less, int a)
         {   var job = IssueJob();
             job.LessNestPatterns = less;                                      // the Info tab's box
-            job.Parts[0].Quantity.Min = job.Parts[0].Quantity.Max = 30;
+            job.Parts[0].Quantity.Min = job.Parts[0].Quantity.Max = a;
             job.Parts[1].Quantity.Max = job.Parts[2].Quantity.Max = 4;       // 3-4 wanted
             job.DoNesting(false, null);
             Assert.Equal(3, job.Parts.Count(p => !p.Quantity.NestedCountOutOfRange));
-            return job.Patterns.Count;
+            return (job.Patterns.Count, job.Patterns.Sum(p => p.Qty));
         }
-        Assert.True(Patterns(true) < Patterns(false));
+        Assert.True(Patterns(true, 30).Item1 < Patterns(false, 30).Item1);
+        Assert.Equal((1, 1), Patterns(true, 4));                              // all on one sheet (the part too long for any left out)
     }
 
     [Fact]
@@ -264,7 +275,9 @@ public class NestTests
 
             var file = Path.Combine(dir, "l.fxlyt");
             Assert.True(lay.SaveFX(file));
-            Assert.Equal(2, Layout.Load(file).Children.Count(c => c.Tech is CLGroup { PartCount: 2 }));
+            var back = Layout.Load(file).Children.Where(c => c.Tech is CLGroup { PartCount: 2 }).ToList();
+            Assert.Equal(2, back.Count);
+            Assert.Single(((CLGroup)back[0].Tech).GetTwinlineMicrojointPoints());           // the panel's joints kept
         }
         finally { Directory.Delete(dir, true); }
     }
