@@ -238,7 +238,13 @@ public class NestTests
         lay.GenAllOutputs();                                                  // the licence refuses NC: no outputs
         Assert.Empty(lay.Outputs);
         // past the licence check, the layout's outputs add the report the machine names, for the layout's part
-        var po = ProgOutput.ReportOf(lay.Config.Machine, "l.nc", lay.Owner ?? lay.PartPlacements.First().OriginalTech.Dwg.Owner);
+        Action link = null;
+        FX.OutHook = (kind, text, args) => link = args.OfType<Action>().LastOrDefault();
+        try { ProgOutput.ReportOf(lay.Config.Machine, "l.nc", lay.Owner ?? lay.PartPlacements.First().OriginalTech.Dwg.Owner); }
+        finally { FX.OutHook = null; }
+        ProgOutput po = null;
+        Hub.RegisterEditor(doc => doc is ProgOutput { Kind: ProgOutput.EKind.WASPExport } rep && (po = rep) != null);
+        link();                                                               // the console's link: Hub.Edit of the output
         Assert.False(File.Exists(po.OutputFile));                             // so Hub.Edit opens the designer with the template
         var report = Report.Load(po.TemplateFile);                            // as UI.ProgOutputEditorFactory
         report.Source = new() { ["Part"] = po.Part };

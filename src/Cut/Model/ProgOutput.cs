@@ -25,10 +25,15 @@ namespace Flux
         /// <summary>The part it was made for</summary>
         public Part Part { get; set; }
 
-        /// <summary>The report of the part beside its program file, opened in the report designer, when the machine's
-        /// settings name a report template (else null)</summary>
+        /// <summary>The report of the part beside its program file, when the machine's settings name a report template
+        /// (else null); the console offers it as a link that opens it (Hub.Edit: the report designer)</summary>
         public static ProgOutput ReportOf(CutMachine machine, string programFile, Part part)
-            => machine?.Settings.CutRepTemplate is { Length: > 0 } t ? new(EKind.WASPExport, Path.ChangeExtension(programFile, ".pdf")) { TemplateFile = t, Part = part } : null;
+        {
+            if (machine?.Settings.CutRepTemplate is not { Length: > 0 } t) return null;
+            var rep = new ProgOutput(EKind.WASPExport, Path.ChangeExtension(programFile, ".pdf")) { TemplateFile = t, Part = part };
+            FX.Out(EOut.Code, rep.OutputFile, (Action)(() => Hub.Edit(rep)));
+            return rep;
+        }
 
         public override string ToString() => $"{Kind}: {OutputFile} ({Status})";
     }
