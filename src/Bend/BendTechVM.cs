@@ -70,7 +70,7 @@ namespace Flux
 					Part($"ACB{which}", which == ELCBWhich.Front ? new Bound3(b.XMin, b.YMin, b.ZMin, b.XMax, b.YMin + 60, b.ZMax) : new Bound3(b.XMin, b.YMax - 60, b.ZMin, b.XMax, b.YMax, b.ZMax),
 						 new ACBSelectProxy(mTech, which), Matrix3.Translation(new Vector3(op.ACB.GetPosition(phase, which), 0, die)));
 			}
-			if (mTech.Model != null)
+			if (mTech.Model != null && mTech.SimStage is BendOp)				// in a cell stage the robot holds the part
 			{	var sheet = op.GetPoseSheet((mTech.SimStep as BendOp.Step)?.BendLie(mTech.Frame.Lie) ?? 0);
 				foreach (var e in sheet.Entities)
 					((XfmVModel)Keep(e, () => new XfmVModel(e.ToString(), Matrix3.Identity, Entity3VM.Make(e)))).Xfm = sheet[e].XfmToMC * Matrix3.Translation(new Vector3(0, 0, die));

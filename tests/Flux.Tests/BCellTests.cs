@@ -37,7 +37,7 @@ public class BCellTests
         Assert.Equal(["P", "1", "R1", "2", "D"], tech.IStages.Cast<IBSimStage>().Select(a => a.NavTag));
         tech.Frame = new SFrame(rg);
         Assert.Equal([Math.PI / 2, 0], tech.PoseAt(tech.Frame).Angles);        // at the regrip: the first bend made
-        Assert.Equal(tech.BMachine.OpenHeight, tech.PoseAt(tech.Frame).Opening);
+        Assert.Equal(tech.Ops[1].OpenStroke, tech.PoseAt(tech.Frame).Opening); // the ram open as the next bend begins
     }
 
     [Fact]

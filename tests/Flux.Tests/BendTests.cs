@@ -445,6 +445,23 @@ public class BendTests
         });
 
     [Fact]
+    public void Scene_InTheCellsStagesTheBrakeStandsSetUpForTheNextBend()
+        => InScene((tech, vm, scene) =>
+        {
+            var (first, last) = (tech.Ops[0], tech.Ops[^1]);
+            tech.Frame = new SFrame(tech.IStages.OfType<BCPickup>().Single());
+            Assert.Same(first, tech.SimOp);
+            foreach (var m in first.Setup.Mounts)                           // its tools, the ram open as the bend begins
+                Assert.IsType<BendMountVM>(Lux.FindVMByObj(m));
+            Assert.Equal(tech.BMachine.OpenHeight, vm.RamPosition, 6);
+            Assert.DoesNotContain(Tree(vm), a => a is E3PlaneVM);           // the robot holds the part
+            tech.Frame = new SFrame(tech.IStages.OfType<BCDeposit>().Single());
+            var g = last.Gauges[0];                                         // the fingers where the last bend left them
+            Assert.Equal(last.MappingPt + g.Vec, Point3.Zero * tech.SimBGMinder.FingerMechanisms[0].WorldXfm);
+            Assert.Equal(tech.Ops.Select(a => a.Angle), tech.PoseAt(tech.Frame).Angles);
+        });
+
+    [Fact]
     public void ToolDialogs_ChangeToolReplacesTheSelectedMountsAndCheckFindsEachToolsIssue()
     {
         var tech = UChannel();

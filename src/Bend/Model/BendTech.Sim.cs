@@ -29,7 +29,7 @@ namespace Flux
 					foreach (var m in mech.EnumTree)
 						if (m.Name == BendMachine.RamName) m.JValue = pose.Opening;
 						else if (m.Name == BendMachine.BGName) m.JValue = pose.BGX;
-						else if (m.SelectionProxy is BGSelectProxy bg && SimStage is BendOp op && bg.NBG < op.Gauges.Length)
+						else if (m.SelectionProxy is BGSelectProxy bg && SimOp is { } op && bg.NBG < op.Gauges.Length)
 						{	var v = op.Gauges[bg.NBG].Vec;			// the finger at its place, its depth from the backgauge's
 							m.Xfm = Matrix3.Translation(new Vector3(op.MappingX + v.X, v.Y - op.Gauges[0].Vec.Y, op.DieHeight + v.Z));
 						}
@@ -66,6 +66,9 @@ namespace Flux
 			int n = IStages.Take(Math.Max(f.Stage, 0)).OfType<BendOp>().Count();	// the ops before the stage
 			for (int i = 0; i < Ops.Count && i < n; i++)
 				angles[i] = Ops[i].IsSkipped ? 0 : Ops[i].Angle;
+			if (f.Stage >= 0 && f.Stage < IStages.Length && IStages[f.Stage] is not BendOp)	// a cell stage: the brake as the next bend begins, or as the last ended
+				return IStages.Skip(f.Stage).OfType<BendOp>().FirstOrDefault() is { } next ? PoseAt(new SFrame(next))
+					 : Ops.LastOrDefault() is { } last ? PoseAt(new SFrame(last, last.ISteps.Length - 1, 1)) : new(angles, 0, 0);
 			if (f.Stage < 0 || f.Stage >= IStages.Length || IStages[f.Stage] is not BendOp op) return new(angles, BMachine?.OpenHeight ?? 0, 0);
 			var step = (IBSimStep)op.ISteps[Math.Max(f.Step, 0)];
 			var phase = step.Phase;

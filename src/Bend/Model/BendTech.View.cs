@@ -3,10 +3,11 @@ namespace Flux
 	/// <summary>What the bending view edits: the current op, a multiple selection of ops, dragging, the backgauge surfaces.</summary>
 	public partial class BendTech
 	{
-		/// <summary>The op the simulation shows; setting it goes to its first step</summary>
+		/// <summary>The op the simulation shows (in a robot cell's stage the bend it comes before, after the last the
+		/// last: the brake is set up for it); setting it goes to its first step</summary>
 		public BendOp SimOp
 		{
-			get => SimStage as BendOp;
+			get => SimStage as BendOp ?? IStages.Skip(Math.Max(mFrame.Stage, 0)).OfType<BendOp>().FirstOrDefault() ?? Ops.LastOrDefault();
 			set { if (value != null && Ops.Contains(value)) Frame = new SFrame(value); }
 		}
 
