@@ -442,6 +442,15 @@ public class BendTests
             GLMouse.ButtonDown(false, at);
             GLMouse.ButtonUp(false, at);
             Assert.Equal(new BGSelectProxy(tech, 0), BHub.SelectionFilter(BHub.Selection));
+
+            var nodes = all.OfType<MechanismVM>().SelectMany(a => a.Mech.EnumTree).ToList();
+            foreach (var own in new object[] { new BGSelectProxy(tech, 1), new BendAidProxy(tech, 2) })     // key E B, the panels' finger and aid
+                Assert.Contains(nodes, m => ReferenceEquals(m.SelectionProxy, BHub.SelectionFilter(own)));  // choices: their node's, so their drags start
+            var finger = tech.SimBGMinder.FingerMechanisms[0];              // BGDragger's shadow: the shape less its Shift, at the finger's place
+            var shadow = finger.Meshes.SelectMany(a => a.Pts).Select(p => p - finger.Geometry.Shift + (op.MappingPt + v - Point3.Zero)).ToList();
+            var shown = finger.Model.Bound;
+            var o = Point3.Zero * finger.WorldXfm;
+            Assert.Equal((shown.XMin + o.X, shown.XMax + o.X), (shadow.Min(a => a.X), shadow.Max(a => a.X)));
         });
 
     [Fact]

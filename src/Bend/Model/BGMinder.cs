@@ -31,7 +31,7 @@ namespace Flux
 			}
 			profile.Add(new(profile[^1].X, 0));
 			Geometry = new XExtrudedGeometry(profile, BGSurfDef.Width, new Vector3(BGSurfDef.Width / 2, 0, 0));	// the place mid-width
-			Model = Geometry.Mesh.ToModel();
+			Model = BendGeometry.ExtrudeX(profile, BGSurfDef.Width, -Geometry.Shift).ToModel();
 		}
 
 		public MechGeometry Geometry { get; }
@@ -51,9 +51,9 @@ namespace Flux
 		public string File => file;
 	}
 
-	/// <summary>A closed profile in the Y-Z plane extruded length along X (from X 0), the shape moved by -shift.</summary>
+	/// <summary>A closed profile in the Y-Z plane extruded length along X (from X 0).</summary>
 	public sealed class XExtrudedGeometry(IReadOnlyList<Point2> profile, double length, Vector3 shift)
-		: MechGeometry(BendGeometry.ExtrudeX(profile, length, -shift), shift)
+		: MechGeometry(BendGeometry.ExtrudeX(profile, length, default), shift)
 	{
 		public IReadOnlyList<Point2> Profile => profile;
 		public double Length => length;
