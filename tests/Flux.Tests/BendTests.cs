@@ -357,12 +357,18 @@ public class BendTests
     [Fact]
     public void ManualSequence_PickedBendsTakeTheirPlaces()
     {
-        var tech = MakePart(150, (30, Math.PI / 2, false), (75, Math.PI / 4, false), (120, Math.PI / 2, false)).BendTech;
+        MCIndex.Reload();                                                   // on the robot cell's brake: the pickup is stage 0
+        var tech = MakePart((BendMachine)Machine.Get("3"), 150, (30, Math.PI / 2, false), (75, Math.PI / 4, false), (120, Math.PI / 2, false)).BendTech;
         var ops = tech.Ops.ToList();
-        void Pick(BendOp op) => tech.SelStages = [tech.Ops.IndexOf(op)];   // the navigator's click on a bend
+        void Pick(BendOp op)                                                // the navigator's click on a bend
+        {   int at = tech.IStages.IndexOf(op);
+            tech.Frame = new(at);
+            tech.SelStages = [at];
+        }
         tech.ManualSeqStage = "F0";                                         // SeqForward
         Pick(ops[2]);
         Assert.Equal(("F1", ops[2]), (tech.ManualSeqStage, tech.Ops[0]));
+        Assert.Equal((ops[2], tech.IStages.IndexOf(ops[2])), (tech.SimStage, tech.SelStages.Single()));   // shown and selected in its new place
         tech.AutoSequence();                                                // as a pre-bend added re-sequences:
         tech.ManualSeqStage = null;                                         // setting the stage again puts the picks back
         tech.ManualSeqStage = "F1";

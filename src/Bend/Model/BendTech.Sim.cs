@@ -99,7 +99,7 @@ namespace Flux
 			set
 			{
 				mSel = value ?? [];
-				if (mSel.Length == 1 && IStages.ElementAtOrDefault(mSel[0]) is BendOp op && PickManualSeq(op)) mSel = [Ops.IndexOf(op)];
+				if (mSel.Length == 1 && IStages.ElementAtOrDefault(mSel[0]) is BendOp op && PickManualSeq(op)) mSel = [IStages.IndexOf(op)];
 				PFire(EProp.Selected);
 			}
 		}
@@ -178,7 +178,7 @@ namespace Flux
 				return false;
 			}
 			IsSequenceLocked = true;
-			Frame = new SFrame(Ops.IndexOf(op));
+			Frame = new SFrame(op);
 			ManualSeqStage = mSeqPicks.Count < Ops.Count ? mManualSeq : null;
 			return true;
 		}
