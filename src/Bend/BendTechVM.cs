@@ -81,8 +81,7 @@ namespace Flux
 
 		public override void Draw()
 		{
-			var op = mTech.SimOp;
-			if (op == null) return;
+			if (mTech.SimStage is not BendOp op) return;						// in a cell stage the robot holds the part
 			var pose = mTech.PoseAt(mTech.Frame);
 			var section = Section(op, pose.Angles);
 			var xs = mTech.OutlinePts.Select(a => op.MappingX + op.ToTableX(a)).DefaultIfEmpty(0).ToList();

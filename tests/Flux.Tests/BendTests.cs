@@ -469,7 +469,9 @@ public class BendTests
             foreach (var m in first.Setup.Mounts)                           // its tools, the ram open as the bend begins
                 Assert.IsType<BendMountVM>(Lux.FindVMByObj(m));
             Assert.Equal(tech.BMachine.OpenHeight, vm.RamPosition, 6);
-            Assert.DoesNotContain(Tree(vm), a => a is E3PlaneVM);           // the robot holds the part
+            Lux.Invalidate();
+            Assert.DoesNotContain(Tree(vm), a => a is E3PlaneVM);           // the robot holds the part: no pieces, no section
+            Assert.DoesNotContain(Lux.Frame.Prims, a => a.VM == vm);
             tech.Frame = new SFrame(tech.IStages.OfType<BCDeposit>().Single());
             var g = last.Gauges[0];                                         // the fingers where the last bend left them
             Assert.Equal(last.MappingPt + g.Vec, Point3.Zero * tech.SimBGMinder.FingerMechanisms[0].WorldXfm);
