@@ -126,8 +126,9 @@ public class BendTests
         op.SetMappingX(300);
         Assert.Equal(300 - 50, op.ACB.GetPosition(ELCBPhase.Measure, ELCBWhich.Front), 6);    // a quarter in from each end
         Assert.Equal(300 + 50, op.ACB.GetPosition(ELCBPhase.Measure, ELCBWhich.Back), 6);
-        op.ACB.SetPosition(ELCBPhase.Measure, ELCBWhich.Back, 600, LCBPos.ECoord.Extern);       // NC X from the left end
-        Assert.Equal(100, op.ACB.GetPosition(ELCBPhase.Measure, ELCBWhich.Back), 6);
+        var panel = New("ACBSettingsGlob", new ACBSelectProxy(op.Tech));  // its remove position typed 600 (NC X): SetP gives 600 - 500
+        op.ACB.SetPosition(ELCBPhase.Standby, ELCBWhich.SwitchFront_RetractBack, 600 - 500, LCBPos.ECoord.Extern);
+        Assert.Equal(600, (double)panel.GetType().GetProperty("RemovePosX", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel), 6);
         var g = op.Gauges[0];
         Assert.Equal(250, g.R, 6);                                          // the fingers moved with the part
         Assert.True(op.SetBGRetractStr(0, 1, "0,5,2") && op.SetBGRetractStr(0, 0, "3"));

@@ -18,7 +18,7 @@ namespace Flux
 	public enum ELCBPhase : byte { Prebend = 0, Measure = 1, Measure01 = Measure, Measure2 = 2, PreMeasure = 3, Standby = 4 }
 
 	/// <summary>Laser positions' coordinates: Intern from the op's mapping point along the part, Machine from it along the
-	/// table, Extern the NC X (from the table's left end).</summary>
+	/// table, Extern along the table from its centre (the panel's NC X less the centre).</summary>
 	public static class LCBPos
 	{
 		public enum ECoord { Intern, Machine, Extern }
@@ -118,7 +118,7 @@ namespace Flux
 		/// <summary>Sets the laser's place in the phase: x in the coordinates given</summary>
 		public void SetPosition(ELCBPhase phase, ELCBWhich which, double x, LCBPos.ECoord coord)
 		{
-			x = coord == LCBPos.ECoord.Extern ? x - (Op.Tech.BMachine?.NCXCenter ?? 0) - Op.MappingX : x;
+			x = coord == LCBPos.ECoord.Extern ? x - Op.MappingX : x;
 			ELCBWhich[] set = which switch {
 				ELCBWhich.SwitchFront_RetractBack	=> [ELCBWhich.ExtractFront, ELCBWhich.SwitchFront, ELCBWhich.RetractBack],
 				ELCBWhich.ExtractGap_SwitchBack		=> [ELCBWhich.ExtractGap, ELCBWhich.ExtractBack],
