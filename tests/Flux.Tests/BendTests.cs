@@ -433,6 +433,7 @@ public class BendTests
         => InScene((tech, vm, scene) =>
         {
             var op = tech.Ops[0];
+            _ = UChannel(tech.BMachine).SimBGMinder;                        // another part bending on the same brake
             var all = Tree(vm).ToList();
             var picked = all.OfType<MechanismVM>().Select(a => BHub.SelectionFilter(a.Mech)).ToList();
             Assert.Contains(new BGSelectProxy(tech, 1), picked);

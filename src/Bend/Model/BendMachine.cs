@@ -48,13 +48,11 @@ namespace Flux
 		}
 		BToolLibrary mInventory;
 
-		/// <summary>The moving parts: the table, with the ram (rising along Z, JValue its opening above the die) and the
-		/// backgauge (back along Y, JValue its depth) on it</summary>
-		public Mechanism Mechanism => mMech ??= MakeMechanism();
-		Mechanism mMech;
 		public const string RamName = "Ram", BGName = "Backgauge";
 
-		Mechanism MakeMechanism()
+		/// <summary>A set of the moving parts (each bending poses its own): the table, with the ram (rising along Z, JValue
+		/// its opening above the die) and the backgauge (back along Y, JValue its depth) on it</summary>
+		public Mechanism MakeMechanism()
 		{
 			var table = new Mechanism("Table");
 			table.Add(new Mechanism(RamName) { Joint = Mechanism.EJoint.Linear, JAxis = Vector3.ZAxis, JMin = -50, JMax = OpenHeight, JValue = OpenHeight });

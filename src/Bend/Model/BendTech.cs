@@ -52,8 +52,9 @@ namespace Flux
 			if (fire) PFire(EProp.Shape);
 		}
 
-		/// <summary>The machine's moving parts (table, ram, backgauge) posed at the frame</summary>
-		public Mechanism	SimMechanism => BMachine?.Mechanism;
+		/// <summary>The machine's moving parts (table, ram, backgauge) posed at the frame, this bending's own</summary>
+		public Mechanism	SimMechanism => mSimMech ??= BMachine?.MakeMechanism();
+		Mechanism mSimMech;
 
 		/// <summary>The part flat on the table, with room above for the ram</summary>
 		public Bound3 Bound
