@@ -31,7 +31,8 @@ namespace Flux
 			Mechanism { SelectionProxy: { } p } => p,
 			E3Flex f				=> mTech.Ops.FirstOrDefault(a => a.Flexes.Contains(f)) ?? mTech.SimOp ?? o,
 			E3Plane					=> mTech.SimOp ?? o,
-			_						=> o };
+			_						=> mCache.Values.OfType<MechanismVM>().SelectMany(a => a.Mech.EnumTree).Select(a => a.SelectionProxy)
+										 .FirstOrDefault(p => p != null && p.Equals(o)) ?? o };	// a panel's own proxy: the node's, which its drag looks for
 
 		public override VModel GetChildVM(int n)
 		{
@@ -70,7 +71,7 @@ namespace Flux
 					Part($"ACB{which}", which == ELCBWhich.Front ? new Bound3(b.XMin, b.YMin, b.ZMin, b.XMax, b.YMin + 60, b.ZMax) : new Bound3(b.XMin, b.YMax - 60, b.ZMin, b.XMax, b.YMax, b.ZMax),
 						 new ACBSelectProxy(mTech, which), Matrix3.Translation(new Vector3(op.ACB.GetPosition(phase, which), 0, die)));
 			}
-			if (mTech.Model != null)
+			if (mTech.Model != null && mTech.SimStage is BendOp)				// in a cell stage the robot holds the part
 			{	var sheet = op.GetPoseSheet((mTech.SimStep as BendOp.Step)?.BendLie(mTech.Frame.Lie) ?? 0);
 				foreach (var e in sheet.Entities)
 					((XfmVModel)Keep(e, () => new XfmVModel(e.ToString(), Matrix3.Identity, Entity3VM.Make(e)))).Xfm = sheet[e].XfmToMC * Matrix3.Translation(new Vector3(0, 0, die));
@@ -80,8 +81,7 @@ namespace Flux
 
 		public override void Draw()
 		{
-			var op = mTech.SimOp;
-			if (op == null) return;
+			if (mTech.SimStage is not BendOp op) return;						// in a cell stage the robot holds the part
 			var pose = mTech.PoseAt(mTech.Frame);
 			var section = Section(op, pose.Angles);
 			var xs = mTech.OutlinePts.Select(a => op.MappingX + op.ToTableX(a)).DefaultIfEmpty(0).ToList();

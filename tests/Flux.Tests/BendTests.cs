@@ -126,8 +126,9 @@ public class BendTests
         op.SetMappingX(300);
         Assert.Equal(300 - 50, op.ACB.GetPosition(ELCBPhase.Measure, ELCBWhich.Front), 6);    // a quarter in from each end
         Assert.Equal(300 + 50, op.ACB.GetPosition(ELCBPhase.Measure, ELCBWhich.Back), 6);
-        op.ACB.SetPosition(ELCBPhase.Measure, ELCBWhich.Back, 600, LCBPos.ECoord.Extern);       // NC X from the left end
-        Assert.Equal(100, op.ACB.GetPosition(ELCBPhase.Measure, ELCBWhich.Back), 6);
+        var panel = New("ACBSettingsGlob", new ACBSelectProxy(op.Tech));  // its remove position typed 600 (NC X): SetP gives 600 - 500
+        op.ACB.SetPosition(ELCBPhase.Standby, ELCBWhich.SwitchFront_RetractBack, 600 - 500, LCBPos.ECoord.Extern);
+        Assert.Equal(600, (double)panel.GetType().GetProperty("RemovePosX", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel), 6);
         var g = op.Gauges[0];
         Assert.Equal(250, g.R, 6);                                          // the fingers moved with the part
         Assert.True(op.SetBGRetractStr(0, 1, "0,5,2") && op.SetBGRetractStr(0, 0, "3"));
@@ -357,12 +358,18 @@ public class BendTests
     [Fact]
     public void ManualSequence_PickedBendsTakeTheirPlaces()
     {
-        var tech = MakePart(150, (30, Math.PI / 2, false), (75, Math.PI / 4, false), (120, Math.PI / 2, false)).BendTech;
+        MCIndex.Reload();                                                   // on the robot cell's brake: the pickup is stage 0
+        var tech = MakePart((BendMachine)Machine.Get("3"), 150, (30, Math.PI / 2, false), (75, Math.PI / 4, false), (120, Math.PI / 2, false)).BendTech;
         var ops = tech.Ops.ToList();
-        void Pick(BendOp op) => tech.SelStages = [tech.Ops.IndexOf(op)];   // the navigator's click on a bend
+        void Pick(BendOp op)                                                // the navigator's click on a bend
+        {   int at = tech.IStages.IndexOf(op);
+            tech.Frame = new(at);
+            tech.SelStages = [at];
+        }
         tech.ManualSeqStage = "F0";                                         // SeqForward
         Pick(ops[2]);
         Assert.Equal(("F1", ops[2]), (tech.ManualSeqStage, tech.Ops[0]));
+        Assert.Equal((ops[2], tech.IStages.IndexOf(ops[2])), (tech.SimStage, tech.SelStages.Single()));   // shown and selected in its new place
         tech.AutoSequence();                                                // as a pre-bend added re-sequences:
         tech.ManualSeqStage = null;                                         // setting the stage again puts the picks back
         tech.ManualSeqStage = "F1";
@@ -426,6 +433,7 @@ public class BendTests
         => InScene((tech, vm, scene) =>
         {
             var op = tech.Ops[0];
+            _ = UChannel(tech.BMachine).SimBGMinder;                        // another part bending on the same brake
             var all = Tree(vm).ToList();
             var picked = all.OfType<MechanismVM>().Select(a => BHub.SelectionFilter(a.Mech)).ToList();
             Assert.Contains(new BGSelectProxy(tech, 1), picked);
@@ -442,6 +450,34 @@ public class BendTests
             GLMouse.ButtonDown(false, at);
             GLMouse.ButtonUp(false, at);
             Assert.Equal(new BGSelectProxy(tech, 0), BHub.SelectionFilter(BHub.Selection));
+
+            var nodes = all.OfType<MechanismVM>().SelectMany(a => a.Mech.EnumTree).ToList();
+            foreach (var own in new object[] { new BGSelectProxy(tech, 1), new BendAidProxy(tech, 2) })     // key E B, the panels' finger and aid
+                Assert.Contains(nodes, m => ReferenceEquals(m.SelectionProxy, BHub.SelectionFilter(own)));  // choices: their node's, so their drags start
+            var finger = tech.SimBGMinder.FingerMechanisms[0];              // BGDragger's shadow: the shape less its Shift, at the finger's place
+            var shadow = finger.Meshes.SelectMany(a => a.Pts).Select(p => p - finger.Geometry.Shift + (op.MappingPt + v - Point3.Zero)).ToList();
+            var shown = finger.Model.Bound;
+            var o = Point3.Zero * finger.WorldXfm;
+            Assert.Equal((shown.XMin + o.X, shown.XMax + o.X), (shadow.Min(a => a.X), shadow.Max(a => a.X)));
+        });
+
+    [Fact]
+    public void Scene_InTheCellsStagesTheBrakeStandsSetUpForTheNextBend()
+        => InScene((tech, vm, scene) =>
+        {
+            var (first, last) = (tech.Ops[0], tech.Ops[^1]);
+            tech.Frame = new SFrame(tech.IStages.OfType<BCPickup>().Single());
+            Assert.Same(first, tech.SimOp);
+            foreach (var m in first.Setup.Mounts)                           // its tools, the ram open as the bend begins
+                Assert.IsType<BendMountVM>(Lux.FindVMByObj(m));
+            Assert.Equal(tech.BMachine.OpenHeight, vm.RamPosition, 6);
+            Lux.Invalidate();
+            Assert.DoesNotContain(Tree(vm), a => a is E3PlaneVM);           // the robot holds the part: no pieces, no section
+            Assert.DoesNotContain(Lux.Frame.Prims, a => a.VM == vm);
+            tech.Frame = new SFrame(tech.IStages.OfType<BCDeposit>().Single());
+            var g = last.Gauges[0];                                         // the fingers where the last bend left them
+            Assert.Equal(last.MappingPt + g.Vec, Point3.Zero * tech.SimBGMinder.FingerMechanisms[0].WorldXfm);
+            Assert.Equal(tech.Ops.Select(a => a.Angle), tech.PoseAt(tech.Frame).Angles);
         });
 
     [Fact]
