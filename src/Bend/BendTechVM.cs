@@ -3,8 +3,8 @@ namespace Flux
 	/// <summary>The bending scene: the part's cross-section through the bend being made, posed at the frame (each flange
 	/// turned by the angles of the parallel bends made so far), drawn at both ends of the part along the table; as
 	/// children the mounts of the simulated op's setup, the brake (its backgauge fingers), its tables, bending aids and
-	/// angle lasers (nodes whose SelectionProxy a pick selects), and the part's pieces posed at the frame. Z is the
-	/// height over the beam (the die top at the op's DieHeight).</summary>
+	/// angle lasers (nodes whose SelectionProxy a pick selects), the part's pieces posed at the frame, and the robot cell
+	/// (in its own stages too). Z is the height over the beam (the die top at the op's DieHeight).</summary>
 	public class BendTechVM : VModel
 	{
 		public BendTechVM(BendTech tech) : base(tech) => mTech = tech;
@@ -47,11 +47,12 @@ namespace Flux
 			void Part(string name, Bound3 box, object proxy, Matrix3 xfm)
 				=> ((MechanismVM)Keep(name, () => MechanismVM.Make(new Mechanism(name, BendGeometry.Box(box).ToModel()) { SelectionProxy = proxy }))).Mech.Xfm = xfm;
 
+			if (mTech.Cell is { } cell) Keep(cell, () => new BCellVM(cell));
 			var op = mTech.SimOp;
 			var bm = mTech.BMachine;
 			var view = mTech.Settings.View;
 			_ = mTech.SimBGMinder;
-			if (bm == null || op == null) return [];
+			if (bm == null || op == null) return [.. mCache.Values];
 			foreach (var m in op.Setup?.Mounts ?? []) Keep(m, () => new BendMountVM(m));
 			Keep(mTech.SimMechanism, () => MechanismVM.Make(mTech.SimMechanism));
 			double half = bm.TableLength / 2, die = op.DieHeight;

@@ -1,3 +1,5 @@
+using System.Reflection;
+
 namespace Flux.Tests;
 
 public class BCellTests
@@ -7,10 +9,19 @@ public class BCellTests
     // the U channel from a 200x100x2 blank (bends up 90° at 30 and 70) on a brake served by a robot (HasRobot set
     // here; the shipped robotic brake reads it from its settings)
     static BendTech RoboticU(double x = 200, double y = 100, double t = 2, params double[] bends)
-    {
-        var bm = new BendMachine { SHDict = new() { [SH.TableLength] = 3000f }, HasRobot = true,
+        => U(new BendMachine { SHDict = new() { [SH.TableLength] = 3000f }, HasRobot = true,
             Inventory = BToolLibrary.Parse(["punch P88 height=120 angle=88 radius=1 width=26 maxload=1000 pieces=100x2,50x1,20x2,10x1",
-                                            "die V12 height=60 angle=88 v=12 radius=1.5 maxload=800 pieces=100x2,50x1,20x2,10x1"]) };
+                                            "die V12 height=60 angle=88 v=12 radius=1.5 maxload=800 pieces=100x2,50x1,20x2,10x1"]) }, x, y, t, bends);
+
+    // the same on the shipped robotic brake (mc 3) and its standard cell
+    static BendTech ShippedU(double x = 200, double y = 100, double t = 2, params double[] bends)
+    {
+        MCIndex.Reload();
+        return U((BendMachine)Machine.Get("3"), x, y, t, bends);
+    }
+
+    static BendTech U(BendMachine bm, double x, double y, double t, double[] bends)
+    {
         var dwg = new Drawing2();
         dwg.Add(Pline.MakeRectangle(0, 0, x, y));
         foreach (var b in bends.Length == 0 && y == 100 ? [30.0, 70] : bends)
@@ -51,7 +62,7 @@ public class BCellTests
         Assert.False(pose.IsIKBroken());
         // the hold (the flat's centre, on the web's top face) posed with the web as the bend has gone
         var web = tech.Model.Planes.First(a => a.TrueShape[0].QContains(new Point2(100, 50)));
-        var xfm = tech.SimPoseSheet[web].XfmToMC;
+        var xfm = tech.SimPoseSheet[web].XfmToMC * Matrix3.Translation(new Vector3(0, 0, op.DieHeight));   // on the die, as the scene shows it
         var tip = new Point3(100, 50, 2) * xfm;
         var into = -Vector3.ZAxis * xfm;                                      // the gripper points into the top face
         Assert.True((tip - into * Arm.ToolLength).DistTo(pose.WristPt) < 1e-6);
@@ -320,5 +331,57 @@ public class BCellTests
         Assert.Null(new BendMountVM(mount).GetChildVM(0));
         mount.SensorPair = new BSensorPair("S", 40);
         Assert.Equal(new SensorDiskProxy(mount), new BendMountVM(mount).GetChildVM(0).Obj);
+    }
+
+    static Glob Panel(string glob, object obj)
+        => (Glob)typeof(Part).Assembly.GetType("Flux." + glob, true).GetMethod("Make", [obj.GetType()]).Invoke(null, [obj]);
+
+    [Fact]
+    public void Scene_TheCellsPartsArePickedForTheirPanels()
+    {
+        // the U channel on the shipped robotic brake at its pickup (a cell stage), in the bending scene BendAgent shows
+        var tech = ShippedU();
+        var cell = tech.Cell;
+        var editor = new PartEditor(tech.Owner);
+        typeof(PartEditor).GetField("mSkin", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(editor, EPartView.Bending);
+        typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
+        var scene = new Scene(new BendTechVM(tech), new Bound3(-3000, -3000, -900, 3000, 500, 1000)) { Viewpoint = Viewpoint.Top };
+        Lux.SetViewport(800, 600);
+        scene.Resize(800, 600);
+        Lux.UIScene = scene;
+        object Click(Point3 at)
+        {
+            var px = Lux.WorldToPixel(at);
+            GLMouse.ButtonDown(false, px);
+            GLMouse.ButtonUp(false, px);
+            return BHub.SelectionFilter(BHub.Selection);
+        }
+        try
+        {
+            Assert.True(tech.SimulateTo(cell.Pickup, EBPhase.PkpClosing, 1));
+            var drop = cell.Deposits[0].Shelf;                              // the deposit pallet: its floor and pallet panels
+            Assert.Same(drop, Click(new Point3(600, 400, 0) * drop.Xfm));
+            Assert.NotNull(Panel("BFloorComponentGlob", drop));
+            Assert.NotNull(Panel("BPalletGlob", drop));
+            Assert.IsType<BRobotRailProxy>(Click(new Point3(2000, cell.Arm.RailY, cell.CellOrigin.Z)));   // the robot: its waypoints
+            Assert.NotNull(Panel("BWaypointGlob", new BRobotRailProxy()));
+            var tip = tech.SimStep.RobotPose(1).TipCS;                     // the gripper on the blank
+            var gripper = cell.GripperBC;
+            Assert.Same(gripper, Click(tip.Org));
+            Assert.NotNull(Panel("BCupGripGlob", gripper));
+            scene.Viewpoint = new Viewpoint(0, 90);                         // from the side, between its plate and the blank: a cup
+            var cup = Assert.IsType<BSuctionCupProxy>(Click(Point3.Zero * gripper.Mech.FindChild("CUP:4").Xfm * Matrix3.To(tip) - tip.VecZ * 30));
+            Assert.Same(gripper, cup.Component);
+            Assert.NotNull(Panel("BCupGripCupsGlob", cup));
+            var edit = CoreJobTests.Panel(Panel("BCPickupGlob", cell.Pickup)).OfType<GNavigate>().Single(a => a.Tag == EGTag.EditGripper);
+            edit.Action();                                                  // the pickup panel's link to the gripper
+            Assert.Same(gripper, BHub.Selection);
+        }
+        finally
+        {
+            Lux.UIScene = null;
+            BHub.ClearSelection();
+            typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null);
+        }
     }
 }

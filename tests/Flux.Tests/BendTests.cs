@@ -395,6 +395,7 @@ public class BendTests
         MCIndex.Reload();
         var tech = UChannel((BendMachine)Machine.Get("3"));
         tech.Settings.View.ShowBendAid = EShading.RawB;                     // as the view settings show the aids
+        tech.Settings.View.ShowBRobot = EShading.Off;                       // the cell's robot hidden, the brake in view
         var vm = new BendTechVM(tech);
         var scene = new Scene(vm, tech.Bound);
         Lux.SetViewport(800, 600);

@@ -6,7 +6,9 @@ namespace Flux
 		public BCPickup			Pickup		{ get; set; }
 		public List<BCRegrip>	Regrips		{ get; } = [];
 		public AList<BCDeposit>	Deposits	{ get; } = [];
-		public BGripper			Gripper		{ get; set; }
+		/// <summary>The robot's gripper (its component, GripperBC, stands among the cell's components)</summary>
+		public BGripper			Gripper		{ get => mGripper; set { mGripper = value; _ = GripperBC; } }
+		BGripper mGripper;
 		public BDepositPlan		DPlan		=> mDPlan ??= new() { Cell = this };
 		BDepositPlan mDPlan;
 		public BDepositExpert	DepositExpert => mDepositExpert ??= new(this);
@@ -76,7 +78,7 @@ namespace Flux
 					if (f[0] == "P") Pickup = new BCPickup(this, c);
 					else if (f[0] == "D") Deposits.Add(new BCDeposit(this, c, Deposits.Count));
 				}
-			if (Components.Count == 0)
+			if (!Components.Any(a => a.IsOnFloor))
 			{
 				var pick = new BCComponent(this, BPallet.All[0], new CoordSystem(new Point3(-2500, -2600, 0) + CellOrigin));
 				var drop = new BCComponent(this, BPallet.All[0], new CoordSystem(new Point3(1300, -2600, 0) + CellOrigin));

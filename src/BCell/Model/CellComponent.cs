@@ -16,8 +16,11 @@ namespace Flux
 		Matrix3 mXfm;
 		public CoordSystem CS { get => Xfm.ToCS(); set => Xfm = Matrix3.To(value); }
 
-		/// <summary>The item's box as a mechanism placed by Xfm</summary>
-		public Mechanism Mech => mMech ??= new Mechanism(Item.Name) { Xfm = Xfm };
+		/// <summary>The item's box as a mechanism placed by Xfm, picked as the component: a floor item's from its corner, an
+		/// item on the robot (a gripper) centred on the tip and reaching back from it, behind its cups</summary>
+		public Mechanism Mech => mMech ??= new Mechanism(Item.Name, BendGeometry.Box(Box).ToModel()) { Xfm = Xfm, SelectionProxy = this };
+		Bound3 Box => Item.Size is var s && Item.IsFloorItem ? new(0, 0, 0, s.X, s.Y, s.Z)
+			: new(-s.X / 2, -s.Y / 2, -s.Z, s.X / 2, s.Y / 2, -((Item as BCupGrip)?.Cup.Height ?? 0));
 		Mechanism mMech;
 
 		/// <summary>The item's floor print in the cell</summary>
