@@ -384,4 +384,15 @@ public class BCellTests
             typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null);
         }
     }
+
+    [Fact]
+    public void Deposit_GripsTheBentPartWhereItIsHeld()
+    {
+        // the 600x300 channel lies on a flange as modelled: the hold on its web is found on the part on the stack
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        var d = tech.Cell.Deposits[0];
+        Assert.Equal((EBCStatus)0, d.CState & (EBCStatus.Unreachable | EBCStatus.Overtravel));
+        var floor = d.Shelf.FloorBound;
+        Assert.All(d.Steps, s => Assert.True(floor.Contains((Point2)s.RobotPose(1).WristPt)));
+    }
 }

@@ -21,7 +21,7 @@ namespace Flux
 		public int			RegripId	{ get; set; } = -1;
 		/// <summary>The part is laid with the changer's second gripper</summary>
 		public bool			AltGripper	{ get; set; }
-		/// <summary>The hold the part arrives in (the last regrip's, else the pickup's)</summary>
+		/// <summary>The hold the part arrives in (the last regrip's, else the pickup's; on the flat part)</summary>
 		public Matrix3		GripperHoldXfm => (Cell.Regrips.LastOrDefault() as IGripSource ?? Cell.Pickup as IGripSource)?.GripperHoldXfm ?? Cell.DefaultHold();
 
 		/// <summary>The part's place on the stack: the plan's, on the shelf's floor</summary>
@@ -53,7 +53,7 @@ namespace Flux
 				var drop = (hold * Matrix3.To(info.DropPos) * (Shelf?.Xfm ?? Matrix3.Identity)).ToCS();
 				return before.WithTipCS(drop.WithOrg(drop.Org with { Z = (new Point3(0, 0, Cell.PartBox.ZMax) * PartXfm).Z }));
 			}
-			var grip = (GripperHoldXfm * PartXfm).ToCS();
+			var grip = (BCellUtil.BentHold(Tech, GripperHoldXfm) * PartXfm).ToCS();
 			return phase is EBPhase.Pre or EBPhase.End ? before.WithTipCS(grip.WithOrg(grip.Org - grip.VecZ * 300)) : before.WithTipCS(grip);
 		}
 

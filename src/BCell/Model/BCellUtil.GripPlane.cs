@@ -10,6 +10,10 @@ namespace Flux
 		public static Matrix3 PlaneToFlat(BendTech tech, E3Plane plane)
 			=> tech.Ops.Count > 0 ? plane.Xfm * tech.Ops[0].GetPoseSheet(0)[plane].Xfm : plane.Xfm;
 
+		/// <summary>A hold on the flat part as a hold on the bent part in its model's frame (moved with the plane it grips)</summary>
+		public static Matrix3 BentHold(BendTech tech, Matrix3 hold)
+			=> PlaneUnder(tech, hold) is { } plane ? hold * PlaneToFlat(tech, plane).GetInverse() * plane.Xfm : hold;
+
 		/// <summary>The plane of the part under a hold's origin in the flat (null if it stands on none)</summary>
 		public static E3Plane PlaneUnder(BendTech tech, Matrix3 hold)
 		{
