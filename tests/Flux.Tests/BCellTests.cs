@@ -395,4 +395,17 @@ public class BCellTests
         var floor = d.Shelf.FloorBound;
         Assert.All(d.Steps, s => Assert.True(floor.Contains((Point2)s.RobotPose(1).WristPt)));
     }
+
+    [Fact]
+    public void Regrip_WithoutRegrippingHoldsOnAndPlays()
+    {
+        var tech = ShippedU();
+        var rg = tech.Cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Station, true);
+        rg.Flavor = BCRegrip.EFlavor.NoRegrip;                              // as the regrip panel's method choice
+        rg.Dirty();
+        tech.Frame = new SFrame(rg, EBPhase.Regrip, 0.5);
+        var before = ((IBSimStage)tech.Ops[0]).Steps[^1].RobotPose(1);
+        Assert.Equal(before.Axes, tech.SimStep.RobotPose(1).Axes);
+        Assert.Same(tech.Cell.Pickup.GripperHoldXfm, tech.SimStep.RobotPose(1).Hold);
+    }
 }

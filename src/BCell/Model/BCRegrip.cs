@@ -77,13 +77,15 @@ namespace Flux
 				return m * Matrix3.Translation(org - Point3.Zero);
 			}
 		}
-		protected override IEnumerable<EBPhase> BasePhases => Flavor == EFlavor.NoRegrip ? []
+		protected override IEnumerable<EBPhase> BasePhases => Flavor == EFlavor.NoRegrip ? [EBPhase.Regrip]
 			: UsesStation
 			? [EBPhase.StationLeaveReady, EBPhase.Regrip, EBPhase.Opened, EBPhase.Flip, EBPhase.ClosedC, EBPhase.RgpRating]
 			: [EBPhase.Regrip, EBPhase.Opened, EBPhase.ClosedC];
 
+		/// <summary>(NoRegrip: the robot holds on where it is, in its one step)</summary>
 		protected override BRobotPose PoseFor(EBPhase phase, BRobotPose before)
 		{
+			if (Flavor == EFlavor.NoRegrip) return before.Clone();
 			var part = PartOnRegripStnXfm;
 			var old = (GripperHoldXfmBefore * part).ToCS();
 			var nw = (GripperHoldXfm * part).ToCS();
