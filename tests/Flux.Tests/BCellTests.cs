@@ -408,4 +408,16 @@ public class BCellTests
         Assert.Equal(before.Axes, tech.SimStep.RobotPose(1).Axes);
         Assert.Same(tech.Cell.Pickup.GripperHoldXfm, tech.SimStep.RobotPose(1).Hold);
     }
+
+    [Fact]
+    public void ManualSequence_PicksTheBendsAmongTheCellsStages()
+    {
+        var tech = ShippedU(200, 150, 2, 30, 75, 120);
+        var ops = tech.Ops.ToList();
+        tech.ManualSeqStage = "F0";                                         // SeqForward
+        tech.SelStages = [tech.IStages.IndexOf(ops[2])];                    // the navigator's click on a bend
+        Assert.Equal(ops[2], tech.Ops[0]);
+        Assert.Equal([1], tech.SelStages);                                  // after the pickup
+        Assert.Same(ops[2], tech.SimStage);
+    }
 }

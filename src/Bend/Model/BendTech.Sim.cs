@@ -96,7 +96,7 @@ namespace Flux
 			set
 			{
 				mSel = value ?? [];
-				if (mSel.Length == 1 && IStages.ElementAtOrDefault(mSel[0]) is BendOp op && PickManualSeq(op)) mSel = [Ops.IndexOf(op)];
+				if (mSel.Length == 1 && IStages.ElementAtOrDefault(mSel[0]) is BendOp op && PickManualSeq(op)) mSel = [IStages.IndexOf(op)];
 				PFire(EProp.Selected);
 			}
 		}
@@ -175,7 +175,7 @@ namespace Flux
 				return false;
 			}
 			IsSequenceLocked = true;
-			Frame = new SFrame(Ops.IndexOf(op));
+			Frame = new SFrame(op);
 			ManualSeqStage = mSeqPicks.Count < Ops.Count ? mManualSeq : null;
 			return true;
 		}
