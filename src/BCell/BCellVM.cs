@@ -1,9 +1,9 @@
 namespace Flux
 {
 	/// <summary>The robot cell in the bending scene (a child of BendTechVM), posed at the frame shown: the components on
-	/// its floor (a pick selects the component), and while the view shows the robot (ShowBRobot) the robot, its rail and
-	/// arm drawn as lines (a pick opens its waypoints), with the gripper at its tip (a pick selects the gripper, a cup the
-	/// cup).</summary>
+	/// its floor (a pick selects the component), the camera's field on the blank to be picked (a pick edits its
+	/// pictures), and while the view shows the robot (ShowBRobot) the robot, its rail and arm drawn as lines (a pick opens
+	/// its waypoints), with the gripper at its tip (a pick selects the gripper, a cup the cup).</summary>
 	public class BCellVM : VModel
 	{
 		public BCellVM(BCellTech cell) : base(cell)
@@ -23,6 +23,14 @@ namespace Flux
 			mCache = [];
 			VModel Keep(Mechanism m) => mCache[m] = old.GetValueOrDefault(m) ?? MechanismVM.Make(m);
 			List<VModel> kids = [.. mCell.Components.Where(a => a.IsOnFloor).Select(a => Keep(a.Mech))];
+			if (mCell.Pickup is { } p && !mCell.UsingJawGripper)
+			{	// the camera's field on the blank where its (first) picture is taken
+				var f = p.Images.FirstOrDefault()?.Focus ?? BCellUtil.Outline(mCell.Tech)?.Bound.Midpoint ?? Point2.Zero;
+				double w = p.ImagingSize.Width / 2, h = p.ImagingSize.Height / 2, t = mCell.Tech.Thickness;
+				mCamera.Model = BendGeometry.Box(new Bound3(f.X - w, f.Y - h, t, f.X + w, f.Y + h, t + 1)).ToModel();
+				mCamera.Xfm = p.ImagingPartXfm;
+				kids.Add(Keep(mCamera));
+			}
 			mGripper = null;
 			if (mCell.Tech.Settings.View.ShowBRobot.On())
 			{
@@ -64,6 +72,7 @@ namespace Flux
 
 		readonly BCellTech mCell;
 		readonly VModel mRobot;
+		readonly Mechanism mCamera = new("Camera") { SelectionProxy = new BCameraProxy() };
 		XfmVModel mGripper;
 		List<VModel> mKids;
 		Dictionary<Mechanism, VModel> mCache = [];

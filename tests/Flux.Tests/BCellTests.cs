@@ -376,6 +376,10 @@ public class BCellTests
             var edit = CoreJobTests.Panel(Panel("BCPickupGlob", cell.Pickup)).OfType<GNavigate>().Single(a => a.Tag == EGTag.EditGripper);
             edit.Action();                                                  // the pickup panel's link to the gripper
             Assert.Same(gripper, BHub.Selection);
+            tech.Frame = new SFrame(tech.Ops[0]);                          // the robot at the brake: the next blank, its pictures
+            scene.Viewpoint = Viewpoint.Top;
+            Assert.IsType<BCameraProxy>(Click(new Point3(100, 50, 2) * cell.Pickup.PartXfm));
+            Assert.NotNull(Panel("BMCameraGlob", new BCameraProxy()));
         }
         finally
         {
