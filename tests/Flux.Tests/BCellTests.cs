@@ -424,4 +424,21 @@ public class BCellTests
         Assert.Equal([1], tech.SelStages);                                  // after the pickup
         Assert.Same(ops[2], tech.SimStage);
     }
+
+    [Fact]
+    public void DepositPanel_AddingARegripGivesTheDepositOne()
+    {
+        var tech = ShippedU();
+        var d = tech.Cell.Deposits[0];
+        Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
+        Glob panel;
+        try { panel = Panel("BDepositGlob", d); }
+        finally { Hub.PickingForTooltip = false; }
+        var add = (string)panel.GetType().GetField("mAdd", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        var name = panel.GetType().GetProperty("RegripName", BindingFlags.Instance | BindingFlags.NonPublic);
+        var wpf = Assert.Throws<TargetInvocationException>(() => name.SetValue(panel, add));   // the regrip row's "Add"; then
+        Assert.IsType<FileNotFoundException>(wpf.InnerException);                              // the panel's refresh (WPF)
+        Assert.NotNull(d.Regrip);
+        Assert.Equal(["P", "1", "2", "R1", "D"], tech.Stages.Select(a => a.NavTag));
+    }
 }

@@ -52,8 +52,17 @@ namespace Flux
 
 			/// <summary>The deposit stage for this part, on the shelf of the plan's first deposit</summary>
 			public BCDeposit MakeDeposit() => new(Plan.Cell, Plan.Cell.Deposits.FirstOrDefault()?.Shelf, Index);
-			/// <summary>The part is regripped before it is deposited</summary>
-			public bool			UseRegrip	{ get; set; }
+			/// <summary>The part is regripped before it is deposited: setting it gives the part's deposit a regrip after the
+			/// last bend (added unless the deposit has one), clearing it leaves the deposit without</summary>
+			public bool			UseRegrip
+			{
+				get => Deposit is { RegripId: not -1 };
+				set
+				{
+					if (Deposit is { } d && value != UseRegrip)
+						d.RegripId = value ? Plan.Cell.AddRegrip(Plan.Cell.Tech.LastOp, BCRegrip.EFlavor.PostBend, true).UID : -1;
+				}
+			}
 			/// <summary>Turn of the part about the vertical (radians)</summary>
 			public double		DYaw		{ get; set; }
 			/// <summary>Tilt of an inclined part (radians)</summary>
