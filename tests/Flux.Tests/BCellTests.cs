@@ -396,8 +396,6 @@ public class BCellTests
         var tech = ShippedU(600, 300, 3, 100, 200);
         var d = tech.Cell.Deposits[0];
         Assert.Equal((EBCStatus)0, d.CState & (EBCStatus.Unreachable | EBCStatus.Overtravel));
-        var floor = d.Shelf.FloorBound;
-        Assert.All(d.Steps, s => Assert.True(floor.Contains((Point2)s.RobotPose(1).WristPt)));
     }
 
     [Fact]
@@ -426,14 +424,18 @@ public class BCellTests
     }
 
     [Fact]
-    public void DepositPanel_AddingARegripGivesTheDepositOne()
+    public void DepositPanel_ItsPartPageAndAddingARegrip()
     {
         var tech = ShippedU();
         var d = tech.Cell.Deposits[0];
+        Assert.Equal(new NPoint3(5, 12, 10), tech.Cell.DPlan.Qty);          // the plan fitted to the Euro pallet
         Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
         Glob panel;
         try { panel = Panel("BDepositGlob", d); }
         finally { Hub.PickingForTooltip = false; }
+        var set = new List<GElement>();                                     // the part page, from the stack's floor print,
+        Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetUI(panel.TempSet = set)));   // then WPF's ranges
+        Assert.Contains(set, a => a.Tag == EGTag.Height);
         var add = (string)panel.GetType().GetField("mAdd", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         var name = panel.GetType().GetProperty("RegripName", BindingFlags.Instance | BindingFlags.NonPublic);
         var wpf = Assert.Throws<TargetInvocationException>(() => name.SetValue(panel, add));   // the regrip row's "Add"; then

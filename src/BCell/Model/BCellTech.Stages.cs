@@ -9,7 +9,8 @@ namespace Flux
 		/// <summary>The robot's gripper (its component, GripperBC, stands among the cell's components)</summary>
 		public BGripper			Gripper		{ get => mGripper; set { mGripper = value; _ = GripperBC; } }
 		BGripper mGripper;
-		public BDepositPlan		DPlan		=> mDPlan ??= new() { Cell = this };
+		/// <summary>The deposit plan (a new one fitted to the deposit pallet by the deposit expert)</summary>
+		public BDepositPlan		DPlan		{ get { if (mDPlan == null) { mDPlan = new() { Cell = this }; DepositExpert.Initialize(); } return mDPlan; } }
 		BDepositPlan mDPlan;
 		public BDepositExpert	DepositExpert => mDepositExpert ??= new(this);
 		BDepositExpert mDepositExpert;
