@@ -293,6 +293,10 @@ public class BCellTests
         Assert.Equal(new Point3(-2200, -2500, -900), pallet.CS.Org);
         Assert.Equal(pallet.CS.Org, pallet.Mech.Xfm.ToCS().Org);
         Assert.True((tip + new Vector3(300, 100, 0)).DistTo(pickup.GetStep(EBPhase.Pickup).RobotPose(1).TipPt) < 1e-6);
+        var mid = pallet.CS.Org + new Vector3(600, 400, 0);
+        var w = pickup.GetStep(EBPhase.Pickup).RobotPose(1).WristPt;
+        pallet.NHeading = 180;                                                // turned about its middle (the floor panel's angle)
+        Assert.True(new Point3(2 * mid.X - w.X, 2 * mid.Y - w.Y, w.Z).DistTo(pickup.GetStep(EBPhase.Pickup).RobotPose(1).WristPt) < 1e-6);
     }
 
     [Fact]

@@ -39,7 +39,6 @@ namespace Flux
 			set
 			{
 				CS = CS.WithOrg(value + (Owner?.CellOrigin ?? Vector3.Zero));
-				foreach (var s in Owner?.Tech.Stages.OfType<BCStage>() ?? []) s.Dirty();
 				PFire(EProp.Shape);
 			}
 		}
@@ -85,7 +84,12 @@ namespace Flux
 			return new BCComponent(cell, item, new CoordSystem(Point3.Zero + cell.CellOrigin));
 		}
 
-		public void PFire(EProp prop) => Owner?.Tech.PFire(prop);
+		/// <summary>Tells the bending a property changed (its shape, place or turn: the stages are posed anew)</summary>
+		public void PFire(EProp prop)
+		{
+			if (prop == EProp.Shape) foreach (var s in Owner?.Tech.Stages.OfType<BCStage>() ?? []) s.Dirty();
+			Owner?.Tech.PFire(prop);
+		}
 		public override string ToString() => Item.Name;
 	}
 }
