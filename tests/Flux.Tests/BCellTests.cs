@@ -69,6 +69,8 @@ public class BCellTests
         // the part's frame as held: the gripper sits at the flat's centre, 100 and 50 from its corner
         var hold = pose.TipCS.Org - pose.HoldingCS.Org;
         Assert.Equal(Math.Sqrt(100 * 100 + 50 * 50 + 2 * 2), hold.Length, 6);
+        // the robot holds the sheet through every step of the bends, from the flat laid in the die on
+        Assert.All(tech.Ops.SelectMany(a => ((IBSimStage)a).Steps), s => Assert.False(s.RobotPose(0).IsIKBroken() || s.RobotPose(1).IsIKBroken()));
     }
 
     [Fact]

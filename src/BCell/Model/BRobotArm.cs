@@ -6,8 +6,9 @@ namespace Flux
 	/// the floor datum; the gripper's tip lies ToolLength beyond the wrist along the forearm.</summary>
 	public sealed record BRobotArm(double UpperArm, double Forearm, double RailY, double RailZ, double ToolLength, DRange[] Limits)
 	{
-		/// <summary>A cell robot with 5 m of rail and 1.2 m arms</summary>
-		public static BRobotArm Default => new(1200, 1200, -1500, 800, 250,
+		/// <summary>A cell robot with 5 m of rail 1.1 m before the die, a 1.5 m upper arm and a 1.2 m forearm: its gripper
+		/// reaches down onto the sheet in the die as onto the pallets behind the rail</summary>
+		public static BRobotArm Default => new(1500, 1200, -1100, 800, 250,
 			[new(-2500, 2500), new(-180, 180), new(-100, 100), new(-160, 160), new(-360, 360)]);
 
 		public BRobotArm WithLimits(DRange[] limits) => this with { Limits = limits };
