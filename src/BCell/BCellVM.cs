@@ -58,7 +58,7 @@ namespace Flux
 
 		void OnTechPropChanged(object sender, EProp prop)
 		{
-			if (prop is EProp.Shape or EProp.SimRebuild)
+			if (prop is EProp.Shape or EProp.SimRebuild or EProp.Components)
 			{
 				var old = mKids ?? [];
 				mKids = MakeKids();
