@@ -50,16 +50,16 @@ namespace Flux
 		VModel mDisks;
 
 		/// <summary>The two disks of a punch's sensor pair: at the middle of its span, Spacing / 2 either side of its tip
-		/// line, standing on the sheet</summary>
+		/// line, standing on the sheet (on the die's top)</summary>
 		sealed class DisksVM(SensorDiskProxy proxy) : VModel(proxy)
 		{
 			public override void Draw()
 			{
 				if (proxy.Mount.SensorPair is not { } sp) return;
-				double x = proxy.Mount.XSpan.Mid, r = BSensorPair.DiskDiameter / 2;
+				double x = proxy.Mount.XSpan.Mid, r = BSensorPair.DiskDiameter / 2, z = proxy.Mount.Setup?.Owner?.SimOp?.DieHeight ?? 0;
 				Lux.Color = Color32.Orange;
 				foreach (double y in new[] { -sp.Spacing / 2, sp.Spacing / 2 })
-					Lux.DrawBox(new Bound3(x - r, y - 2, 0, x + r, y + 2, 2 * r));
+					Lux.DrawBox(new Bound3(x - r, y - 2, z, x + r, y + 2, z + 2 * r));
 			}
 		}
 

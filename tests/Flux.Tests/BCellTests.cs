@@ -330,13 +330,32 @@ public class BCellTests
     }
 
     [Fact]
-    public void SensorDisks_PickedAsTheirMountsProxy()
+    public void SensorDisks_PickedForTheirPanel()
     {
-        var tech = RoboticU();
-        var mount = tech.Ops[0].PunchMounts[0];
-        Assert.Null(new BendMountVM(mount).GetChildVM(0));
-        mount.SensorPair = new BSensorPair("S", 40);
-        Assert.Equal(new SensorDiskProxy(mount), new BendMountVM(mount).GetChildVM(0).Obj);
+        var tech = ShippedU();
+        var op = tech.Ops[0];
+        var mount = op.PunchMounts[0];
+        mount.SensorPair = new BSensorPair("S", 40);                        // the angle sensor's pair chosen for the punch
+        tech.Settings.View.ShowBRobot = EShading.Off;                       // the robot hidden, the brake in view
+        tech.Frame = new SFrame(op);
+        var scene = new Scene(new BendTechVM(tech), tech.Bound) { Viewpoint = new Viewpoint(0, 90) };
+        Lux.SetViewport(800, 600);
+        scene.Resize(800, 600);
+        Lux.UIScene = scene;
+        try
+        {
+            var px = Lux.WorldToPixel(new Point3(mount.XSpan.Mid, -20, op.DieHeight + 10));   // the front disk, from the front
+            GLMouse.ButtonDown(false, px);
+            GLMouse.ButtonUp(false, px);
+            var disk = Assert.IsType<SensorDiskProxy>(BHub.SelectionFilter(BHub.Selection));
+            Assert.Same(mount, disk.Mount);
+            Assert.NotNull(CoreJobTests.New("SensorDiskGlob", disk));
+        }
+        finally
+        {
+            Lux.UIScene = null;
+            BHub.ClearSelection();
+        }
     }
 
     static Glob Panel(string glob, object obj)
