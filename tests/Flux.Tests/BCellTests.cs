@@ -1,3 +1,5 @@
+using System.Reflection;
+
 namespace Flux.Tests;
 
 public class BCellTests
@@ -7,10 +9,19 @@ public class BCellTests
     // the U channel from a 200x100x2 blank (bends up 90° at 30 and 70) on a brake served by a robot (HasRobot set
     // here; the shipped robotic brake reads it from its settings)
     static BendTech RoboticU(double x = 200, double y = 100, double t = 2, params double[] bends)
-    {
-        var bm = new BendMachine { SHDict = new() { [SH.TableLength] = 3000f }, HasRobot = true,
+        => U(new BendMachine { SHDict = new() { [SH.TableLength] = 3000f }, HasRobot = true,
             Inventory = BToolLibrary.Parse(["punch P88 height=120 angle=88 radius=1 width=26 maxload=1000 pieces=100x2,50x1,20x2,10x1",
-                                            "die V12 height=60 angle=88 v=12 radius=1.5 maxload=800 pieces=100x2,50x1,20x2,10x1"]) };
+                                            "die V12 height=60 angle=88 v=12 radius=1.5 maxload=800 pieces=100x2,50x1,20x2,10x1"]) }, x, y, t, bends);
+
+    // the same on the shipped robotic brake (mc 3) and its standard cell
+    static BendTech ShippedU(double x = 200, double y = 100, double t = 2, params double[] bends)
+    {
+        MCIndex.Reload();
+        return U((BendMachine)Machine.Get("3"), x, y, t, bends);
+    }
+
+    static BendTech U(BendMachine bm, double x, double y, double t, double[] bends)
+    {
         var dwg = new Drawing2();
         dwg.Add(Pline.MakeRectangle(0, 0, x, y));
         foreach (var b in bends.Length == 0 && y == 100 ? [30.0, 70] : bends)
@@ -51,13 +62,15 @@ public class BCellTests
         Assert.False(pose.IsIKBroken());
         // the hold (the flat's centre, on the web's top face) posed with the web as the bend has gone
         var web = tech.Model.Planes.First(a => a.TrueShape[0].QContains(new Point2(100, 50)));
-        var xfm = tech.SimPoseSheet[web].XfmToMC;
+        var xfm = tech.SimPoseSheet[web].XfmToMC * Matrix3.Translation(new Vector3(0, 0, op.DieHeight));   // on the die, as the scene shows it
         var tip = new Point3(100, 50, 2) * xfm;
         var into = -Vector3.ZAxis * xfm;                                      // the gripper points into the top face
         Assert.True((tip - into * Arm.ToolLength).DistTo(pose.WristPt) < 1e-6);
         // the part's frame as held: the gripper sits at the flat's centre, 100 and 50 from its corner
         var hold = pose.TipCS.Org - pose.HoldingCS.Org;
         Assert.Equal(Math.Sqrt(100 * 100 + 50 * 50 + 2 * 2), hold.Length, 6);
+        // the robot holds the sheet through every step of the bends, from the flat laid in the die on
+        Assert.All(tech.Ops.SelectMany(a => ((IBSimStage)a).Steps), s => Assert.False(s.RobotPose(0).IsIKBroken() || s.RobotPose(1).IsIKBroken()));
     }
 
     [Fact]
@@ -282,6 +295,10 @@ public class BCellTests
         Assert.Equal(new Point3(-2200, -2500, -900), pallet.CS.Org);
         Assert.Equal(pallet.CS.Org, pallet.Mech.Xfm.ToCS().Org);
         Assert.True((tip + new Vector3(300, 100, 0)).DistTo(pickup.GetStep(EBPhase.Pickup).RobotPose(1).TipPt) < 1e-6);
+        var mid = pallet.CS.Org + new Vector3(600, 400, 0);
+        var w = pickup.GetStep(EBPhase.Pickup).RobotPose(1).WristPt;
+        pallet.NHeading = 180;                                                // turned about its middle (the floor panel's angle)
+        Assert.True(new Point3(2 * mid.X - w.X, 2 * mid.Y - w.Y, w.Z).DistTo(pickup.GetStep(EBPhase.Pickup).RobotPose(1).WristPt) < 1e-6);
     }
 
     [Fact]
@@ -313,12 +330,142 @@ public class BCellTests
     }
 
     [Fact]
-    public void SensorDisks_PickedAsTheirMountsProxy()
+    public void SensorDisks_PickedForTheirPanel()
     {
-        var tech = RoboticU();
-        var mount = tech.Ops[0].PunchMounts[0];
-        Assert.Null(new BendMountVM(mount).GetChildVM(0));
-        mount.SensorPair = new BSensorPair("S", 40);
-        Assert.Equal(new SensorDiskProxy(mount), new BendMountVM(mount).GetChildVM(0).Obj);
+        var tech = ShippedU();
+        var op = tech.Ops[0];
+        var mount = op.PunchMounts[0];
+        mount.SensorPair = new BSensorPair("S", 40);                        // the angle sensor's pair chosen for the punch
+        tech.Settings.View.ShowBRobot = EShading.Off;                       // the robot hidden, the brake in view
+        tech.Frame = new SFrame(op);
+        var scene = new Scene(new BendTechVM(tech), tech.Bound) { Viewpoint = new Viewpoint(0, 90) };
+        Lux.SetViewport(800, 600);
+        scene.Resize(800, 600);
+        Lux.UIScene = scene;
+        try
+        {
+            var px = Lux.WorldToPixel(new Point3(mount.XSpan.Mid, -20, op.DieHeight + 10));   // the front disk, from the front
+            GLMouse.ButtonDown(false, px);
+            GLMouse.ButtonUp(false, px);
+            var disk = Assert.IsType<SensorDiskProxy>(BHub.SelectionFilter(BHub.Selection));
+            Assert.Same(mount, disk.Mount);
+            Assert.NotNull(CoreJobTests.New("SensorDiskGlob", disk));
+        }
+        finally
+        {
+            Lux.UIScene = null;
+            BHub.ClearSelection();
+        }
+    }
+
+    static Glob Panel(string glob, object obj)
+        => (Glob)typeof(Part).Assembly.GetType("Flux." + glob, true).GetMethod("Make", [obj.GetType()]).Invoke(null, [obj]);
+
+    [Fact]
+    public void Scene_TheCellsPartsArePickedForTheirPanels()
+    {
+        // the U channel on the shipped robotic brake at its pickup (a cell stage), in the bending scene BendAgent shows
+        var tech = ShippedU();
+        var cell = tech.Cell;
+        var editor = new PartEditor(tech.Owner);
+        typeof(PartEditor).GetField("mSkin", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(editor, EPartView.Bending);
+        typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
+        var scene = new Scene(new BendTechVM(tech), new Bound3(-3000, -3000, -900, 3000, 500, 1000)) { Viewpoint = Viewpoint.Top };
+        Lux.SetViewport(800, 600);
+        scene.Resize(800, 600);
+        Lux.UIScene = scene;
+        object Click(Point3 at)
+        {
+            var px = Lux.WorldToPixel(at);
+            GLMouse.ButtonDown(false, px);
+            GLMouse.ButtonUp(false, px);
+            return BHub.SelectionFilter(BHub.Selection);
+        }
+        try
+        {
+            Assert.True(tech.SimulateTo(cell.Pickup, EBPhase.PkpClosing, 1));
+            var drop = cell.Deposits[0].Shelf;                              // the deposit pallet: its floor and pallet panels
+            Assert.Same(drop, Click(new Point3(600, 400, 0) * drop.Xfm));
+            Assert.NotNull(Panel("BFloorComponentGlob", drop));
+            Assert.NotNull(Panel("BPalletGlob", drop));
+            Assert.IsType<BRobotRailProxy>(Click(new Point3(2000, cell.Arm.RailY, cell.CellOrigin.Z)));   // the robot: its waypoints
+            Assert.NotNull(Panel("BWaypointGlob", new BRobotRailProxy()));
+            var tip = tech.SimStep.RobotPose(1).TipCS;                     // the gripper on the blank
+            var gripper = cell.GripperBC;
+            Assert.Same(gripper, Click(tip.Org));
+            Assert.NotNull(Panel("BCupGripGlob", gripper));
+            scene.Viewpoint = new Viewpoint(0, 90);                         // from the side, between its plate and the blank: a cup
+            var cup = Assert.IsType<BSuctionCupProxy>(Click(Point3.Zero * gripper.Mech.FindChild("CUP:4").Xfm * Matrix3.To(tip) - tip.VecZ * 30));
+            Assert.Same(gripper, cup.Component);
+            Assert.NotNull(Panel("BCupGripCupsGlob", cup));
+            var edit = CoreJobTests.Panel(Panel("BCPickupGlob", cell.Pickup)).OfType<GNavigate>().Single(a => a.Tag == EGTag.EditGripper);
+            edit.Action();                                                  // the pickup panel's link to the gripper
+            Assert.Same(gripper, BHub.Selection);
+            tech.Frame = new SFrame(tech.Ops[0]);                          // the robot at the brake: the next blank, its pictures
+            scene.Viewpoint = Viewpoint.Top;
+            Assert.IsType<BCameraProxy>(Click(new Point3(100, 50, 2) * cell.Pickup.PartXfm));
+            Assert.NotNull(Panel("BMCameraGlob", new BCameraProxy()));
+        }
+        finally
+        {
+            Lux.UIScene = null;
+            BHub.ClearSelection();
+            typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null);
+        }
+    }
+
+    [Fact]
+    public void Deposit_GripsTheBentPartWhereItIsHeld()
+    {
+        // the 600x300 channel lies on a flange as modelled: the hold on its web is found on the part on the stack
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        var d = tech.Cell.Deposits[0];
+        Assert.Equal((EBCStatus)0, d.CState & (EBCStatus.Unreachable | EBCStatus.Overtravel));
+    }
+
+    [Fact]
+    public void Regrip_WithoutRegrippingHoldsOnAndPlays()
+    {
+        var tech = ShippedU();
+        var rg = tech.Cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Station, true);
+        rg.Flavor = BCRegrip.EFlavor.NoRegrip;                              // as the regrip panel's method choice
+        rg.Dirty();
+        tech.Frame = new SFrame(rg, EBPhase.Regrip, 0.5);
+        var before = ((IBSimStage)tech.Ops[0]).Steps[^1].RobotPose(1);
+        Assert.Equal(before.Axes, tech.SimStep.RobotPose(1).Axes);
+        Assert.Same(tech.Cell.Pickup.GripperHoldXfm, tech.SimStep.RobotPose(1).Hold);
+    }
+
+    [Fact]
+    public void ManualSequence_PicksTheBendsAmongTheCellsStages()
+    {
+        var tech = ShippedU(200, 150, 2, 30, 75, 120);
+        var ops = tech.Ops.ToList();
+        tech.ManualSeqStage = "F0";                                         // SeqForward
+        tech.SelStages = [tech.IStages.IndexOf(ops[2])];                    // the navigator's click on a bend
+        Assert.Equal(ops[2], tech.Ops[0]);
+        Assert.Equal([1], tech.SelStages);                                  // after the pickup
+        Assert.Same(ops[2], tech.SimStage);
+    }
+
+    [Fact]
+    public void DepositPanel_ItsPartPageAndAddingARegrip()
+    {
+        var tech = ShippedU();
+        var d = tech.Cell.Deposits[0];
+        Assert.Equal(new NPoint3(5, 12, 10), tech.Cell.DPlan.Qty);          // the plan fitted to the Euro pallet
+        Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
+        Glob panel;
+        try { panel = Panel("BDepositGlob", d); }
+        finally { Hub.PickingForTooltip = false; }
+        var set = new List<GElement>();                                     // the part page, from the stack's floor print,
+        Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetUI(panel.TempSet = set)));   // then WPF's ranges
+        Assert.Contains(set, a => a.Tag == EGTag.Height);
+        var add = (string)panel.GetType().GetField("mAdd", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        var name = panel.GetType().GetProperty("RegripName", BindingFlags.Instance | BindingFlags.NonPublic);
+        var wpf = Assert.Throws<TargetInvocationException>(() => name.SetValue(panel, add));   // the regrip row's "Add"; then
+        Assert.IsType<FileNotFoundException>(wpf.InnerException);                              // the panel's refresh (WPF)
+        Assert.NotNull(d.Regrip);
+        Assert.Equal(["P", "1", "2", "R1", "D"], tech.Stages.Select(a => a.NavTag));
     }
 }
