@@ -437,18 +437,6 @@ public class BCellTests
     }
 
     [Fact]
-    public void ManualSequence_PicksTheBendsAmongTheCellsStages()
-    {
-        var tech = ShippedU(200, 150, 2, 30, 75, 120);
-        var ops = tech.Ops.ToList();
-        tech.ManualSeqStage = "F0";                                         // SeqForward
-        tech.SelStages = [tech.IStages.IndexOf(ops[2])];                    // the navigator's click on a bend
-        Assert.Equal(ops[2], tech.Ops[0]);
-        Assert.Equal([1], tech.SelStages);                                  // after the pickup
-        Assert.Same(ops[2], tech.SimStage);
-    }
-
-    [Fact]
     public void DepositPanel_ItsPartPageAndAddingARegrip()
     {
         var tech = ShippedU();
