@@ -521,6 +521,17 @@ public class FoldTests
     }
 
     [Fact]
+    public void GripperPanel_TakesAPositionOnASideOfTwoFolds()
+    {
+        var tech = Tray(mc: Shipped(), w: 300, h: 200, f: 40, lip: 15);
+        var a = tech.Sections[0];
+        tech.SimFrame = new FSimFrame(a.Ops[0][EFPhase.Closed]);
+        PanelFor("FoldGripperGlob", new FoldGripperSelectProxy(tech)).Single(e => e.Tag == EGTag.PositionYZ).Value = 300.0;
+        Assert.Equal(-300, a.GripPos.Y, 6);
+        Assert.Same(a.Ops[^1][EFPhase.GripperDescend], tech.SimFrame.Step);     // the view on the gripper coming down for the side's last fold
+    }
+
+    [Fact]
     public void Machine7K_MadeFromItsModel_RotorReachLimitsTheTurnCentre()
     {
         var old = FX.DataDir;

@@ -85,7 +85,7 @@ namespace Flux
 			}
 			double deg = Math.Abs(Angle.R2D());
 			yield return new FoldStep(this, EFPhase.Assemble);
-			if (IsSectionStart)
+			if (IsSectionStart || this == Section.Ops[0] || this == Section.Ops[^1])   // also where the gripper panel shows it (FoldGripperGlob)
 				yield return new FoldStep(this, EFPhase.GripperDescend);
 			yield return new FoldStep(this, EFPhase.Closed);
 			if (UsesZBWTool)
