@@ -532,6 +532,17 @@ public class FoldTests
     }
 
     [Fact]
+    public void FoldPanel_SplitSideThenMergeGivesTheSidesBack()
+    {
+        var tech = Tray(w: 300, h: 200, f: 40, lip: 15);
+        var sides = tech.Sections.Select(s => s.Ops.ToArray()).ToList();
+        var op = tech.Sections[0].Ops[1];
+        Panel("FoldOpGlob", op).OfType<GButton>().Single(e => e.Tag == EGTag.SplitSideHere).Action();
+        Panel("FoldOpGlob", op).OfType<GButton>().Single(e => e.Tag == EGTag.MergeWithPrev).Action();
+        Assert.Equal(sides, tech.Sections.Select(s => s.Ops.ToArray()));
+    }
+
+    [Fact]
     public void Machine7K_MadeFromItsModel_RotorReachLimitsTheTurnCentre()
     {
         var old = FX.DataDir;

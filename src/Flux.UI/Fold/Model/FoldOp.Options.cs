@@ -99,8 +99,8 @@ namespace Flux
 			int i = Tech.Sections.IndexOf(Section);
 			if (i < 1) return;
 			var prev = Tech.Sections[i - 1];
-			foreach (var op in Section.Ops) op.Section = prev;
 			prev.Ops.AddRange(Section.Ops);
+			foreach (var op in Section.Ops) op.Section = prev;
 			Tech.Sections.RemoveAt(i);
 			Tech.Rebuild();
 		}
