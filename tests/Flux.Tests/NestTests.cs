@@ -239,9 +239,11 @@ public class NestTests
         Assert.Empty(lay.Outputs);
         // past the licence check, the layout's outputs add the report the machine names, for the layout's part
         Action link = null;
-        FX.OutHook = (kind, text, args) => link = args.OfType<Action>().LastOrDefault();
+        string said = null;
+        FX.OutHook = (kind, text, args) => (said, link) = (text, args.OfType<Action>().LastOrDefault());
         try { ProgOutput.ReportOf(lay.Config.Machine, "l.nc", lay.Owner ?? lay.PartPlacements.First().OriginalTech.Dwg.Owner); }
         finally { FX.OutHook = null; }
+        Assert.Matches(@"\*.+\*", said);                                      // the console makes a link of the text between asterisks
         ProgOutput po = null;
         Hub.RegisterEditor(doc => doc is ProgOutput { Kind: ProgOutput.EKind.WASPExport } rep && (po = rep) != null);
         link();                                                               // the console's link: Hub.Edit of the output
