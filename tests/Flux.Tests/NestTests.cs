@@ -226,6 +226,13 @@ public class NestTests
         }
         Assert.True(Patterns(true, 30).Item1 < Patterns(false, 30).Item1);
         Assert.Equal((1, 1), Patterns(true, 4));                              // all on one sheet (the part too long for any left out)
+        // fixed odd quantities: spread out on two sheets, B's seventh would take a third and no pattern is saved
+        var odd = Job(500, 300, 10);
+        Add(odd, Rect("A", 100, 50), 30, 30);
+        Add(odd, Rect("B", 80, 80), 7, 7);
+        odd.LessNestPatterns = true;
+        odd.DoNesting(false, null);
+        Assert.Equal((2, 2), (odd.Patterns.Count, odd.Patterns.Sum(p => p.Qty)));
     }
 
     [Fact]

@@ -149,7 +149,8 @@ namespace Flux
                     int k = LessNestPatterns && counts.Count > 0 ? Math.Min(s.Qty - used.GetValueOrDefault(s),
                         (int)Math.Ceiling(counts.Sum(c => c.Key.Quantity.Required * Area(c.Key)) / counts.Sum(c => c.Value * Area(c.Key)) - 1e-9)) : 1;
                     var spread = k > 1 ? s.MakeLayout(Config) : null;
-                    if (spread != null && Fill(spread, parts, a => Math.Min((a.Quantity.Required + k - 1) / k, (a.Quantity.Max - a.Quantity.Nested) / k)).Count > 0)
+                    if (spread != null && Fill(spread, parts, a => Math.Min((a.Quantity.Required + k - 1) / k, (a.Quantity.Max - a.Quantity.Nested) / k)) is { Count: > 0 } got
+                        && counts.Keys.All(a => a.Quantity.Required <= k * got.GetValueOrDefault(a)))   // kept only if its k sheets make all the sheet takes: else no pattern is saved
                     {   (lay, sheet) = (spread, s);
                         break;
                     }
