@@ -422,6 +422,20 @@ public class BendTests
     }
 
     [Fact]
+    public void Scene_AngleLasersStandWhereTheirPanelPlacesThem()
+        => InScene((tech, vm, scene) =>
+        {
+            var op = tech.Ops[0];
+            op.ACB.Mode = EACBMode.Laser;                                   // the bend measured by the lasers
+            var panel = New("ACBSettingsGlob", new ACBSelectProxy(tech));
+            double X(string name) => (double)panel.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+            Assert.Equal((1500, 1600), (X("FrontX"), X("BackX")));          // NC X (the table's centre 1550): a quarter in from each end
+            op.ACB.SetPosition(ELCBPhase.Measure01, ELCBWhich.ExtractFront, 1400 - 1550 - op.MappingX, LCBPos.ECoord.Intern);   // FrontX typed 1400 (SetP)
+            var drawn = Tree(vm).OfType<MechanismVM>().Where(a => a.Mech.SelectionProxy is ACBSelectProxy).Select(a => (Point3.Zero * a.Mech.Xfm).X + 1550);
+            Assert.Equal([1400.0, 1600.0], drawn);
+        });
+
+    [Fact]
     public void Scene_EachMountHasItsViewUnderTheBendingScene()
         => InScene((tech, vm, scene) =>
         {

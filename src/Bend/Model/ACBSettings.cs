@@ -97,6 +97,10 @@ namespace Flux
 
 		readonly Dictionary<(ELCBPhase, ELCBWhich), double> mPos = [];
 
+		/// <summary>The laser a name places: the front one (extracted, retracted, switched: the panel's FrontX), the back one</summary>
+		static ELCBWhich Laser(ELCBWhich w) => w is ELCBWhich.ExtractFront or ELCBWhich.RetractFront or ELCBWhich.SwitchFront ? ELCBWhich.Front
+											 : w is ELCBWhich.ExtractBack or ELCBWhich.RetractBack ? ELCBWhich.Back : w;
+
 		/// <summary>The laser's default place (from the mapping point): a quarter of the span in from its end (front the
 		/// left end, back the right), at least the edge margin in, within the table</summary>
 		public double DefaultPosition(ELCBWhich which)
@@ -113,7 +117,7 @@ namespace Flux
 
 		/// <summary>The laser's place in the phase along the table (from the table's centre)</summary>
 		public double GetPosition(ELCBPhase phase, ELCBWhich which)
-			=> Op.MappingX + (mPos.TryGetValue((phase, which), out var x) ? x : DefaultPosition(which));
+			=> Op.MappingX + (mPos.TryGetValue((phase, Laser(which)), out var x) ? x : DefaultPosition(Laser(which)));
 
 		/// <summary>Sets the laser's place in the phase: x in the coordinates given</summary>
 		public void SetPosition(ELCBPhase phase, ELCBWhich which, double x, LCBPos.ECoord coord)
@@ -123,8 +127,9 @@ namespace Flux
 				ELCBWhich.SwitchFront_RetractBack	=> [ELCBWhich.ExtractFront, ELCBWhich.SwitchFront, ELCBWhich.RetractBack],
 				ELCBWhich.ExtractGap_SwitchBack		=> [ELCBWhich.ExtractGap, ELCBWhich.ExtractBack],
 				_									=> [which] };
-			foreach (var w in set) mPos[(phase, w)] = x;
+			foreach (var w in set) mPos[(phase, Laser(w))] = x;
 			Op.Tech.CodeDirty = true;
+			Op.Tech.Redraw();									// the scene's lasers moved (typed in the panel, dragged)
 		}
 
 		/// <summary>The older dragger's access: measure n, the front laser or the back one</summary>
