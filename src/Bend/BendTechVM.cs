@@ -65,6 +65,9 @@ namespace Flux
 					Part($"BA{i + 1}", new Bound3(t.XMin, t.YMin, -50, t.XMax, t.YMax, 0), new BendAidProxy(mTech, i), Matrix3.Translation(new Vector3(op.BAPos[i].X, 0, die + op.BAPos[i].Z)));
 				}
 			}
+			foreach (var c in op.Setup?.ClampProxies ?? [])					// the clamps under the ram, picked for ClampProxyGlob (its ClampDragger)
+				((XfmVModel)Keep(c, () => new XfmVModel("Clamp", Matrix3.Identity, MechanismVM.Make(new Mechanism("Clamp", BendGeometry.Box(bm.ClampMesh.Bound).ToModel()) { SelectionProxy = c }), c)))
+					.Xfm = Matrix3.Translation(new Vector3(op.Setup.ClampPos[c.Id], 0, RamPosition));
 			if (bm.HasACBLaser && view.ShowBACBLaser.On())
 			{	var b = bm.ACBLaser.Bound;
 				var phase = op.ACB.IsLaserActive ? (ELCBPhase)op.ACB.ShownMeasure : ELCBPhase.PreMeasure;

@@ -436,6 +436,31 @@ public class BendTests
         });
 
     [Fact]
+    public void Scene_AClampPickedIsDraggedAlongTheBeam()
+        => InScene((tech, vm, scene) =>
+        {
+            var setup = tech.Ops[0].Setup;                                  // six clamps 500 apart: the third's left end at -300
+            Point2 At(double x) => Lux.WorldToPixel(new Point3(x, 60, vm.RamPosition + 75));
+            GLMouse.ButtonDown(false, At(-250));
+            GLMouse.ButtonUp(false, At(-250));
+            var clamp = Assert.IsType<ClampProxy>(BHub.SelectionFilter(BHub.Selection));
+            GlobActors.Add((Glob)New("ClampProxyGlob", clamp));             // its panel, as Glob.Select shows it
+            try
+            {
+                GLMouse.ButtonDown(false, At(-250));
+                foreach (var x in new[] { -200, -150, -50 }) GLMouse.MoveTo(At(x));   // the panel starts ClampDragger, anchored at -150
+                Assert.Equal((2, -200f), (clamp.Id, setup.ClampPos[2]));
+                Assert.Equal(-200, (Point3.Zero * ((XfmVModel)Lux.FindVMByObj(clamp)).Xfm).X, 3);
+            }
+            finally
+            {
+                scene.Viewpoint = Viewpoint.Top;                            // released edge-on to its plane: dropped unfinished (the panel's Refresh needs WPF)
+                GLMouse.ButtonUp(false, At(-50));
+                GlobActors.Reset();
+            }
+        });
+
+    [Fact]
     public void Scene_EachMountHasItsViewUnderTheBendingScene()
         => InScene((tech, vm, scene) =>
         {

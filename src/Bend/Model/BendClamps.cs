@@ -57,7 +57,7 @@ namespace Flux
 		public float[] ClampPos
 		{
 			get => mClampPos ?? BMachine?.DefaultClampPos.Select(a => (float)a).ToArray() ?? [];
-			set => mClampPos = [.. value.Order()];
+			set { mClampPos = [.. value.Order()]; Owner?.Redraw(); }			// the clamps drawn where they now are
 		}
 		float[] mClampPos;
 	}

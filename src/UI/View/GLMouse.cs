@@ -38,7 +38,7 @@ public static class GLMouse
     /// <summary>Where the last button went down, in pixels.</summary>
     public static Point2 DownPos { get; private set; }
 
-    /// <summary>True while a button is held and the mouse went further than <see cref="DragThreshold"/> from <see cref="DownPos"/>.</summary>
+    /// <summary>True while a button is held and the mouse went further than <see cref="DragThreshold"/> from <see cref="DownPos"/> (from after the drag's first event).</summary>
     public static bool IsDragging { get; private set; }
 
     /// <summary>Wheel turn of the last wheel event (120 a notch).</summary>
@@ -61,11 +61,11 @@ public static class GLMouse
     public static void MoveTo(Point2 pix)
     {
         Pos = pix;
-        if (sButton != 0 && !IsDragging && pix.DistTo(DownPos) > DragThreshold)
-            IsDragging = true;
+        bool start = sButton != 0 && !IsDragging && pix.DistTo(DownPos) > DragThreshold;
         if (sButton == 0) Dispatch(EMouse.Hover, EMouse.Move);
-        else if (!IsDragging) Dispatch(EMouse.Move);
+        else if (!IsDragging && !start) Dispatch(EMouse.Move);
         else Dispatch(sButton == 1 ? EMouse.Drag : EMouse.RightDrag, EMouse.Move);
+        IsDragging |= start;                    // after the drag's first event: a panel picks what it starts on (ClampProxyGlob)
     }
 
     public static void ButtonUp(bool right, Point2 pix)

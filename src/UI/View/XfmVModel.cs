@@ -1,9 +1,9 @@
 namespace Flux;
 
-/// <summary>Shows one child VModel moved by a transform (a placed part, an instance...).</summary>
+/// <summary>Shows one child VModel moved by a transform (a placed part, an instance... of obj: a pick's XfmSrc.Obj).</summary>
 public class XfmVModel : VModel
 {
-    public XfmVModel(string name, Matrix3 xfm, VModel child) : base(null)
+    public XfmVModel(string name, Matrix3 xfm, VModel child, object obj = null) : base(obj)
     {
         Name = name;
         mXfm = xfm;
