@@ -456,4 +456,14 @@ public class BCellTests
         Assert.NotNull(d.Regrip);
         Assert.Equal(["P", "1", "2", "R1", "D"], tech.Stages.Select(a => a.NavTag));
     }
+
+    [Fact]
+    public void Regrip_AtTheStationTurnsTheWristWithinItsLimits()
+    {
+        var tech = ShippedU();                                              // bend 1 leaves the wrist (D) at -313
+        BA.Testing = true;                                                  // the bend panel's "Add regrip" (at the station)
+        try { Assert.True(BendOpGlob.AddRegrip(tech.Ops[1])); }
+        finally { BA.Testing = false; }
+        Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).AnyOvertravel));
+    }
 }

@@ -83,7 +83,7 @@ namespace Flux
 			// rail takes the side the wrist lies on), the other side when the kept one is past an axis limit
 			double s = Asin(dy / r).R2D(), cosA = Cos(mAxes[1].D2R());
 			bool plusX = Abs(cosA) < 1e-9 ? wcs.Org.X >= mAxes[0] : cosA > 0;
-			var sides = new[] { plusX ? s : 180 - s, plusX ? 180 - s : s }.Select(Heading).ToArray();
+			var sides = new[] { plusX ? s : 180 - s, plusX ? 180 - s : s }.Select(h => Near(1, h)).ToArray();
 			double a = sides.FirstOrDefault(h => Fits(1, h) && Fits(0, wcs.Org.X - r * Cos(h.D2R())), sides[0]);
 			double x = wcs.Org.X - r * Cos(a.D2R());
 			double b = Atan2(eh, er).R2D();
@@ -92,12 +92,12 @@ namespace Flux
 			var x0 = new Vector3(-Sin(a.D2R()), Cos(a.D2R()), 0);
 			var zf = new Vector3(Cos(phi) * Cos(a.D2R()), Cos(phi) * Sin(a.D2R()), Sin(phi));
 			var y0 = zf * x0;
-			double d = Wrap(Atan2(wcs.VecX.Dot(y0), wcs.VecX.Dot(x0)).R2D(), mAxes[4]);
+			double d = Near(4, Atan2(wcs.VecX.Dot(y0), wcs.VecX.Dot(x0)).R2D());
 			return new BRobotPose(Arm, x, a, b, Wrap(c, mAxes[3]), d) { Kinematic = Kinematic };
 
 			BRobotPose Broken() { var p = Clone(); p.mBroken = true; return p; }
-			// the heading nearest the anchor's, by whole turns within A's limits when it can be
-			double Heading(double h) { h = Wrap(h, mAxes[1]); return Fits(1, h) ? h : Fits(1, h - 360) ? h - 360 : Fits(1, h + 360) ? h + 360 : h; }
+			// the angle of an axis nearest the anchor's, by whole turns within its limits when it can be
+			double Near(int i, double v) { v = Wrap(v, mAxes[i]); return Fits(i, v) ? v : Fits(i, v - 360) ? v - 360 : Fits(i, v + 360) ? v + 360 : v; }
 			bool Fits(int axis, double v) => Arm.Limits is not { Length: 5 } l || l[axis].Contains(v);
 		}
 
