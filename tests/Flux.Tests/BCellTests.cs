@@ -466,4 +466,20 @@ public class BCellTests
         finally { BA.Testing = false; }
         Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).AnyOvertravel));
     }
+
+    [Fact]
+    public void GripperPanel_TypedShiftReadsBack()
+    {
+        var tech = ShippedU();
+        var rg = tech.Cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Station, true);
+        foreach (IBSimStage stage in new IBSimStage[] { tech.Cell.Pickup, rg })   // the gripper's panel at the pickup, the regrip
+        {
+            tech.Frame = new SFrame(stage);
+            var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+            var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
+            var wpf = Assert.Throws<TargetInvocationException>(() => y.SetValue(panel, 60.0));   // Y typed 60 (was 50); then
+            Assert.IsType<FileNotFoundException>(wpf.InnerException);                         // the panel's refresh (WPF)
+            Assert.Equal(60.0, y.GetValue(panel));
+        }
+    }
 }

@@ -31,7 +31,8 @@ namespace Flux
 		/// <summary>The part is picked with the changer's second gripper</summary>
 		public bool			AltGripper	{ get; set; }
 
-		public Matrix3		GripperHoldXfm	{ get; set; }
+		public Matrix3		GripperHoldXfm	{ get => mHold; set { mHold = value; Dirty(); } }
+		Matrix3 mHold;
 		public BGripConfig	GripConfig		{ get => GripperConfig(ref mGripConfig); set => mGripConfig = value; }
 		BGripConfig mGripConfig;
 		public E3Plane		GripperPlane	{ get; set; }

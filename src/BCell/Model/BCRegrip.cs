@@ -54,7 +54,8 @@ namespace Flux
 
 		/// <summary>The hold before the regrip (the new one is GripperHoldXfm)</summary>
 		public Matrix3		GripperHoldXfmBefore { get; set; }
-		public Matrix3		GripperHoldXfm	{ get; set; }
+		public Matrix3		GripperHoldXfm	{ get => mHold; set { mHold = value; Dirty(); } }
+		Matrix3 mHold;
 		public BGripConfig	GripConfig		{ get => GripperConfig(ref mGripConfig); set => mGripConfig = value; }
 		BGripConfig mGripConfig;
 		public E3Plane		GripperPlane	{ get; set; }
