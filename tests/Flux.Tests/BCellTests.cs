@@ -482,4 +482,11 @@ public class BCellTests
             Assert.Equal(60.0, y.GetValue(panel));
         }
     }
+
+    [Fact]
+    public void Cell_HoldsAPlaneOfThePartThroughItsBend()
+    {
+        var tech = ShippedU(600, 300, 3, 150);                              // the flat's centre lies on the bend zone
+        Assert.All(((IBSimStage)tech.Ops[0]).Steps, s => Assert.False(s.RobotPose(1)?.IsIKBroken() ?? true));
+    }
 }
