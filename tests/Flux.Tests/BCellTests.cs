@@ -489,4 +489,14 @@ public class BCellTests
         var tech = ShippedU(600, 300, 3, 150);                              // the flat's centre lies on the bend zone
         Assert.All(((IBSimStage)tech.Ops[0]).Steps, s => Assert.False(s.RobotPose(1)?.IsIKBroken() ?? true));
     }
+
+    [Fact]
+    public void DepositPlan_NewPlanFitsThePalletsStackHeight()
+    {
+        foreach (var tech in new[] { ShippedU(600, 300, 3, 100, 200), ShippedU(1000, 600, 10, 100, 500) })   // 105 and 109 high
+        {
+            Assert.Equal(9, tech.Cell.DPlan.Qty.Z);                         // 9 layers within the Euro pallet's 1000
+            Assert.Equal((EBCStatus)0, tech.Cell.Deposits[0].CState & EBCStatus.StackTooHigh);
+        }
+    }
 }
