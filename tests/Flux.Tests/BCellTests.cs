@@ -456,4 +456,47 @@ public class BCellTests
         Assert.NotNull(d.Regrip);
         Assert.Equal(["P", "1", "2", "R1", "D"], tech.Stages.Select(a => a.NavTag));
     }
+
+    [Fact]
+    public void Regrip_AtTheStationTurnsTheWristWithinItsLimits()
+    {
+        var tech = ShippedU();                                              // bend 1 leaves the wrist (D) at -313
+        BA.Testing = true;                                                  // the bend panel's "Add regrip" (at the station)
+        try { Assert.True(BendOpGlob.AddRegrip(tech.Ops[1])); }
+        finally { BA.Testing = false; }
+        Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).AnyOvertravel));
+    }
+
+    [Fact]
+    public void GripperPanel_TypedShiftReadsBack()
+    {
+        var tech = ShippedU();
+        var rg = tech.Cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Station, true);
+        foreach (IBSimStage stage in new IBSimStage[] { tech.Cell.Pickup, rg })   // the gripper's panel at the pickup, the regrip
+        {
+            tech.Frame = new SFrame(stage);
+            var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+            var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
+            var wpf = Assert.Throws<TargetInvocationException>(() => y.SetValue(panel, 60.0));   // Y typed 60 (was 50); then
+            Assert.IsType<FileNotFoundException>(wpf.InnerException);                         // the panel's refresh (WPF)
+            Assert.Equal(60.0, y.GetValue(panel));
+        }
+    }
+
+    [Fact]
+    public void Cell_HoldsAPlaneOfThePartThroughItsBend()
+    {
+        var tech = ShippedU(600, 300, 3, 150);                              // the flat's centre lies on the bend zone
+        Assert.All(((IBSimStage)tech.Ops[0]).Steps, s => Assert.False(s.RobotPose(1)?.IsIKBroken() ?? true));
+    }
+
+    [Fact]
+    public void DepositPlan_NewPlanFitsThePalletsStackHeight()
+    {
+        foreach (var tech in new[] { ShippedU(600, 300, 3, 100, 200), ShippedU(1000, 600, 10, 100, 500) })   // 105 and 109 high
+        {
+            Assert.Equal(9, tech.Cell.DPlan.Qty.Z);                         // 9 layers within the Euro pallet's 1000
+            Assert.Equal((EBCStatus)0, tech.Cell.Deposits[0].CState & EBCStatus.StackTooHigh);
+        }
+    }
 }
