@@ -85,6 +85,19 @@ public class CoreJobTests
         Assert.Equal(-4, dwg.Bound.XMin, 9);
     }
 
+    [Fact]
+    public void LineTool_ALineStartingWhereTheLastEnds_IsAnEntityOfItsOwn()
+    {
+        var dwg = new Drawing2();
+        foreach (var (x, vec) in new[] { (0.0, new Vector2(50, 0)), (50.0, new Vector2(0, 40)) })
+        {   var line = Tool("LineMaker", dwg, 2, 6);
+            SetField(line, "Arg", new[] { x, 0, 50, 0, 0, 0 });
+            SetField(line, "mVec", vec);            // what typing dX, dY leaves (its TypedIn shows them on the mode bar)
+            Call(line, "RunCompleted");
+        }
+        Assert.Equal([50.0, 40.0], dwg.E2Plines.Select(e => e.Pline.Perimeter));
+    }
+
     // ---- Panels: the values a panel reads and writes into the model ----
 
     static E2Bendline Bend(double y, double angle) => new([new(0, y), new(200, y)], angle, 2, 2) { KFactor = 0.4 };

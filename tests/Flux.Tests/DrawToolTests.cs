@@ -138,11 +138,11 @@ public class DrawToolTests
         // what ConnectedLinesMaker adds click by click (Ctrl: an arc leaving the last segment's slope)
         var dwg = new Drawing2();
         var first = new Segment(new Point2(0, 0), new Point2(100, 0));
-        Assert.False(dwg.Add(first.ToPline()));                                   // the chain goes on, its slope kept
+        Assert.False(dwg.Add(first.ToPline(), true));                                   // the chain goes on, its slope kept
         var arc = Pline.MakeArc(first.B, first.GetSlopeAt(1), new Point2(100, 50))[0];
-        Assert.False(dwg.Add(arc.ToPline()));
-        Assert.False(dwg.Add(Pline.MakeLine(new Point2(100, 50), new Point2(0, 50))));
-        Assert.True(dwg.Add(Pline.MakeLine(new Point2(0, 50), new Point2(0, 0))));  // back at the start: ended
+        Assert.False(dwg.Add(arc.ToPline(), true));
+        Assert.False(dwg.Add(Pline.MakeLine(new Point2(100, 50), new Point2(0, 50)), true));
+        Assert.True(dwg.Add(Pline.MakeLine(new Point2(0, 50), new Point2(0, 0)), true));  // back at the start: ended
         var pl = Assert.Single(dwg.E2Plines).Pline;
         Assert.True(pl.IsClosed);
         Near(100 * 50 + Math.PI * 25 * 25 / 2, pl.Area);                         // the arc bulges out tangentially

@@ -123,7 +123,7 @@ class ConnectedLinesMaker : DwgWidget
 
       this.mSlope = s.GetSlopeAt(1);
 
-      if (this.Dwg.Add(s.ToPline()))
+      if (this.Dwg.Add(s.ToPline(), true))
       {
          this.mLast = Point2.Nil;
          this.mSlope = double.NaN;

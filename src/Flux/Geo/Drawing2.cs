@@ -67,12 +67,12 @@ namespace Flux
         public bool MultipleLayersUsed => Entities.Select(a => a.Layer).Distinct().Skip(1).Any();
         public bool MultipleColorsUsed => Entities.Select(a => a.DrawColor).Distinct().Skip(1).Any();
 
-        /// <summary>Adds a polyline on the current layer; an open one starting where the last entity (an open polyline on
+        /// <summary>Adds a polyline on the current layer; with chain (the Lines tool's segments) an open one starting where the last entity (an open polyline on
         /// that layer) ends continues it. True once the polyline so made is closed (the chain ended); false if it has no segments.</summary>
-        public bool Add(Pline pline)
+        public bool Add(Pline pline, bool chain = false)
         {
             if (pline == null || pline.Count == 0) return false;
-            if (Entities.LastOrDefault() is not E2Pline { Pline: { IsClosed: false } last } ep || ep.Layer != CurrentLayer
+            if (!chain || Entities.LastOrDefault() is not E2Pline { Pline: { IsClosed: false } last } ep || ep.Layer != CurrentLayer
                 || pline.IsClosed || !last.P2.EQ(pline.P1))
                 Entities.Add(ep = new E2Pline(pline));
             else
