@@ -125,6 +125,20 @@ public class Model3Tests
     }
 
     [Fact]
+    public void FlexEdits_AreWhatTheFlatIsUnfoldedFrom()
+    {
+        var (part, _) = Blank();
+        part.DoSwitchTo3D();
+        var flex = part.Model.Flexes.Single();
+        flex.Radius = 5;                                                    // E3FlexGlob's Radius and K rows (then they refresh the panel's window)
+        flex.KFactor = 0.3;
+        part.DoSwitchTo3D();                                                // key 3: PartEditor.ShowModel
+        Assert.Equal((5, 0.3), (part.Model.Flexes.Single().Radius, part.Model.Flexes.Single().KFactor));
+        Assert.True(part.Dwg != null || part.DoUnfold());                   // key 2: PartEditor.ShowDrawing
+        Assert.Equal((5, 0.3), (part.Dwg.Bendlines.Single().Radius, part.Dwg.Bendlines.Single().KFactor));
+    }
+
+    [Fact]
     public void UpdateThickness_MovesThePiecesBeyondTheBend()
     {
         var (part, _) = Blank();
