@@ -139,7 +139,7 @@ public class Model3Tests
     }
 
     [Fact]
-    public void UpdateThickness_MovesThePiecesBeyondTheBend()
+    public void UpdateThickness_MovesThePiecesBeyondTheBend_TheFlatStaysOneOutline()
     {
         var (part, _) = Blank();
         Assert.True(part.DoFoldTo3D());
@@ -148,8 +148,9 @@ public class Model3Tests
         var flex = m.Flexes.Single();
         var leg = flex.Windward.OfType<E3Plane>().Single();
         Assert.Equal(0, (flex.GetTailCS().Org * leg.InvXfm).Z, 9);          // the leg stands on the bend's tail
-        var flat = SheetUnfolder.Unfold(m).Bound;
-        Assert.Equal(100 + BendRule.Allowance(Math.PI / 2, R, 3, K) - W, flat.YMax - flat.YMin, 6);
+        var flat = SheetUnfolder.Unfold(m);
+        Assert.Single(flat.E2Plines);                                       // the bend zone meets both flanges
+        Assert.Equal(100 + BendRule.Allowance(Math.PI / 2, R, 3, K) - W, flat.Bound.YMax - flat.Bound.YMin, 6);
     }
 
     [Fact]

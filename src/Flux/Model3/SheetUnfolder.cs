@@ -27,8 +27,8 @@ public static class SheetUnfolder
                 var o = ((Point2) s.Org) * g;
                 var d = new Vector2(s.VecX.X, s.VecX.Y).Normalized() * g;
                 var y = new Vector2(-d.Y, d.X);
-                double w = flex.FlatLength, len = flex.Length;
-                outlines.Add(new Pline([o, o + d * len, o + d * len + y * w, o + y * w]).Close());
+                double w = flex.FlatLength, len = flex.Length, e = 1e-5;      // the zone overlaps its planes by e: their shapes keep 6 decimals
+                outlines.Add(new Pline([o - y * e, o + d * len - y * e, o + d * len + y * (w + e), o + y * (w + e)]).Close());
                 var mid = o + y * (w / 2);
                 bendlines.Add(new E2Bendline([mid, mid + d * len], (flex.IsUp ? 1 : -1) * flex.Spine.Angle, flex.Thickness, flex.Radius)
                     { KFactor = flex.KFactor, IsPreBent = flex.IsPreBent, IsPostBent = flex.IsPostBent, IsCoining = flex.IsCoining });
