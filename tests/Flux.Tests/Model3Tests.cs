@@ -176,4 +176,22 @@ public class Model3Tests
         Assert.True(part.DoFoldTo3D());
         Assert.Equal(40, part.Model.Flexes.Single().Length, 6);
     }
+
+    [Fact]
+    public void Fold_FlangesRunningToTheCorners_KeepTheirLength()
+    {
+        // a 300 x 200 tray from a cross-shaped blank, its four 40 mm flanges running to the corners
+        var dwg = new Drawing2();
+        dwg.Add(new Pline([new(0, -40), new(300, -40), new(300, 0), new(340, 0), new(340, 200), new(300, 200), new(300, 240), new(0, 240),
+                           new(0, 200), new(-40, 200), new(-40, 0), new(0, 0)]).Close());
+        Point2[] c = [new(0, 0), new(300, 0), new(300, 200), new(0, 200)];
+        for (int i = 0; i < 4; i++) dwg.Entities.Add(new E2Bendline([c[i], c[(i + 1) % 4]], Math.PI / 2, T, R) { KFactor = K });
+        var part = new Part { Dwg = dwg, Thickness = T };
+        Assert.True(part.DoFoldTo3D());                                     // key 3
+        var flanges = part.Model.Planes.Skip(1).Select(a => a.TrueShape[0].Bound).Select(b => Math.Round(Math.Max(b.XMax - b.XMin, b.YMax - b.YMin), 6));
+        Assert.Equal([300.0, 200, 300, 200], flanges);
+        part.Dwg = null;
+        Assert.True(part.DoUnfold());                                       // key 2 on the model
+        Assert.Equal(100000, Assert.Single(part.Dwg.E2Plines).Pline.Area, 3);
+    }
 }

@@ -13,7 +13,6 @@ public static class SheetFolder
         if (closed.Count == 0 || !(thickness > 0)) return null;
         var outer = closed[0];
         var holes = closed.Skip(1).Where(h => h.Nodes.All(p => outer.Contains(p, 1e-6) != EContainment.No)).ToList();
-        double big = 4 * (outer.Bound.Diagonal + 1);
 
         var flanges = new List<Pline> { outer };
         var bends = new List<Zone>();
@@ -26,8 +25,7 @@ public static class SheetFolder
             var region = flanges.FirstOrDefault(a => a.Contains(mid, 1e-6) != EContainment.No);
             if (region == null) continue;
             flanges.Remove(region);
-            flanges.AddRange(Cut(region, mid, d, n, w / 2, big));
-            flanges.AddRange(Cut(region, mid, d, -n, w / 2, big));
+            flanges.AddRange(Cut(region, mid, d, n, w / 2, p0.DistTo(p1) / 2));
             var strip = Clip(outer, Band(mid, d, n, -w / 2, w / 2, p0.DistTo(p1) / 2)).MaxBy(a => a.Area);
             if (strip != null) bends.Add(new Zone(bl, mid, d, n, w, strip));
         }
@@ -90,14 +88,14 @@ public static class SheetFolder
             && Math.Min(hi, Math.Max((s.A - z.Mid).Dot(z.D), (s.B - z.Mid).Dot(z.D))) - Math.Max(lo, Math.Min((s.A - z.Mid).Dot(z.D), (s.B - z.Mid).Dot(z.D))) > tol);
     }
 
-    /// <summary>The pieces of the region beyond the offset line on the side of normal n.</summary>
-    static IEnumerable<Pline> Cut(Pline region, Point2 mid, Vector2 d, Vector2 n, double off, double big)
-        => Clip(region, Band(mid, d, n, off, big, big));
+    /// <summary>The pieces of the region on either side of the band within off of the line through mid along d, as long as the line (half either way).</summary>
+    static IEnumerable<Pline> Cut(Pline region, Point2 mid, Vector2 d, Vector2 n, double off, double half)
+        => PlineBoolean.DoOperation(PlineBoolean.EOp.Subtraction, [region, Band(mid, d, n, -off, off, half)]).Where(a => a.Area > 1e-6);
 
     static IEnumerable<Pline> Clip(Pline region, Pline band)
         => PlineBoolean.DoOperation(PlineBoolean.EOp.Intersection, [region, band]).Where(a => a.Area > 1e-6);
 
-    /// <summary>The rectangle between the offsets a and b from the line through mid along d (normal n), long enough to cross everything.</summary>
+    /// <summary>The rectangle between the offsets a and b from the line through mid along d (normal n), reaching big either way along d.</summary>
     static Pline Band(Point2 mid, Vector2 d, Vector2 n, double a, double b, double big)
         => new Pline([mid + n * a - d * big, mid + n * a + d * big, mid + n * b + d * big, mid + n * b - d * big]).Close();
 }
