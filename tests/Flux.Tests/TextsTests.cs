@@ -88,7 +88,7 @@ public class ShippedTextsAndArtTests
 		// JobBar's BigChooser on removing a nested part: three choices, each a title and its description
 		var choices = Enumerable.Range(0, 6).Select(a => MiscExtensions.XL(a + 6230)).ToList();
 		Assert.Equal(["Delete the patterns", "Remove the part from the patterns", "Cancel"], new[] { choices[0], choices[2], choices[4] });
-		int[] ids = [175, 363, 399, 475, 476, 477, 480, 481, 482, 483, 484, 630, 739, 798, 820, 1052, 1159, 2579, 2580, 2581,
+		int[] ids = [175, 363, 399, 475, 476, 477, 480, 481, 482, 483, 484, 630, 739, 798, 799, 820, 1052, 1159, 2579, 2580, 2581,
 			4403, 4899, 4900, 4901, 4902, 6004, 6006, 6015, 6016, 6057, 6065, 6402, 6406];
 		Assert.All(ids, id => Assert.False(id.XL().StartsWith("XL"), $"entry {id} is missing"));
 		Assert.Equal("Add a clamp", "XLBend.1.ClampAdd".XL());
