@@ -115,21 +115,22 @@ public class DocumentTests
     // ---- Start, open and save ----
 
     [Fact]
-    public void Start_AMissingOrUnreadableJobOrLayoutIsReported_AndANewPartOpens()
+    public void Start_AMissingOrUnreadableJobLayoutOrPartIsReported_AndANewPartOpens()
     {
         var dir = Directory.CreateTempSubdirectory().FullName;
         var bad = Path.Combine(dir, "bad.fxlyt");
         File.WriteAllText(bad, "FXLYT 1\nSheet 1 x\n");
+        File.WriteAllText(Path.Combine(dir, "torn.fx"), "not a part\n");
         var said = new List<string>();
         FX.OutHook = (kind, text, args) => said.Add(text);
         try
         {
-            foreach (var file in new[] { Path.Combine(dir, "gone.fxjob"), bad })
+            foreach (var file in new[] { Path.Combine(dir, "gone.fxjob"), bad, Path.Combine(dir, "torn.fx") })
             {   var doc = Assert.IsType<Part>(DocCmds.OpenStart([file]));
                 Assert.NotNull(doc.Dwg);
                 Assert.StartsWith(file, said[^1]);
             }
-            Assert.Equal(2, said.Count);
+            Assert.Equal(3, said.Count);
         }
         finally { FX.OutHook = null; Directory.Delete(dir, true); }
     }

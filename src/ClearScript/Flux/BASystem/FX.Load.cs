@@ -9,8 +9,8 @@ namespace Flux
         {
             try
             {   var ext = Path.GetExtension(file).ToLowerInvariant();
-                if (ext is ".fx" or ".fxdiag")
-                    return Part.LoadFX(file, flags);
+                if (ext is ".fx" or ".fxdiag" && Part.LoadFX(file, flags) is Part fx)
+                    return fx;
                 var part = ext switch
                 {   ".dxf"            => new Part { Dwg = new DXFReader(file, keys).Load() },
                     ".geo" or ".wzg"  => new Part { Dwg = new GEOReader(file, keys).LoadAsync(default).GetAwaiter().GetResult() },
