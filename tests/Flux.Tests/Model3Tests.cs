@@ -125,7 +125,21 @@ public class Model3Tests
     }
 
     [Fact]
-    public void UpdateThickness_MovesThePiecesBeyondTheBend()
+    public void FlexEdits_AreWhatTheFlatIsUnfoldedFrom()
+    {
+        var (part, _) = Blank();
+        part.DoSwitchTo3D();
+        var flex = part.Model.Flexes.Single();
+        flex.Radius = 5;                                                    // E3FlexGlob's Radius and K rows (then they refresh the panel's window)
+        flex.KFactor = 0.3;
+        part.DoSwitchTo3D();                                                // key 3: PartEditor.ShowModel
+        Assert.Equal((5, 0.3), (part.Model.Flexes.Single().Radius, part.Model.Flexes.Single().KFactor));
+        Assert.True(part.Dwg != null || part.DoUnfold());                   // key 2: PartEditor.ShowDrawing
+        Assert.Equal((5, 0.3), (part.Dwg.Bendlines.Single().Radius, part.Dwg.Bendlines.Single().KFactor));
+    }
+
+    [Fact]
+    public void UpdateThickness_MovesThePiecesBeyondTheBend_TheFlatStaysOneOutline()
     {
         var (part, _) = Blank();
         Assert.True(part.DoFoldTo3D());
@@ -134,8 +148,9 @@ public class Model3Tests
         var flex = m.Flexes.Single();
         var leg = flex.Windward.OfType<E3Plane>().Single();
         Assert.Equal(0, (flex.GetTailCS().Org * leg.InvXfm).Z, 9);          // the leg stands on the bend's tail
-        var flat = SheetUnfolder.Unfold(m).Bound;
-        Assert.Equal(100 + BendRule.Allowance(Math.PI / 2, R, 3, K) - W, flat.YMax - flat.YMin, 6);
+        var flat = SheetUnfolder.Unfold(m);
+        Assert.Single(flat.E2Plines);                                       // the bend zone meets both flanges
+        Assert.Equal(100 + BendRule.Allowance(Math.PI / 2, R, 3, K) - W, flat.Bound.YMax - flat.Bound.YMin, 6);
     }
 
     [Fact]
@@ -160,5 +175,23 @@ public class Model3Tests
         part = new Part { Dwg = dwg, Thickness = T };
         Assert.True(part.DoFoldTo3D());
         Assert.Equal(40, part.Model.Flexes.Single().Length, 6);
+    }
+
+    [Fact]
+    public void Fold_FlangesRunningToTheCorners_KeepTheirLength()
+    {
+        // a 300 x 200 tray from a cross-shaped blank, its four 40 mm flanges running to the corners
+        var dwg = new Drawing2();
+        dwg.Add(new Pline([new(0, -40), new(300, -40), new(300, 0), new(340, 0), new(340, 200), new(300, 200), new(300, 240), new(0, 240),
+                           new(0, 200), new(-40, 200), new(-40, 0), new(0, 0)]).Close());
+        Point2[] c = [new(0, 0), new(300, 0), new(300, 200), new(0, 200)];
+        for (int i = 0; i < 4; i++) dwg.Entities.Add(new E2Bendline([c[i], c[(i + 1) % 4]], Math.PI / 2, T, R) { KFactor = K });
+        var part = new Part { Dwg = dwg, Thickness = T };
+        Assert.True(part.DoFoldTo3D());                                     // key 3
+        var flanges = part.Model.Planes.Skip(1).Select(a => a.TrueShape[0].Bound).Select(b => Math.Round(Math.Max(b.XMax - b.XMin, b.YMax - b.YMin), 6));
+        Assert.Equal([300.0, 200, 300, 200], flanges);
+        part.Dwg = null;
+        Assert.True(part.DoUnfold());                                       // key 2 on the model
+        Assert.Equal(100000, Assert.Single(part.Dwg.E2Plines).Pline.Area, 3);
     }
 }
