@@ -472,6 +472,8 @@ public class BCellTests
     {
         var tech = ShippedU();
         var rg = tech.Cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Station, true);
+        IBSimStage deposit = tech.Cell.Deposits[0];
+        Assert.NotNull(deposit.Steps[^1].RobotPose(1).Hold);                 // posed with the regrip's hold
         foreach (IBSimStage stage in new IBSimStage[] { tech.Cell.Pickup, rg })   // the gripper's panel at the pickup, the regrip
         {
             tech.Frame = new SFrame(stage);
@@ -481,6 +483,7 @@ public class BCellTests
             Assert.IsType<FileNotFoundException>(wpf.InnerException);                         // the panel's refresh (WPF)
             Assert.Equal(60.0, y.GetValue(panel));
         }
+        Assert.Equal(rg.GripperHoldXfm, deposit.Steps[^1].RobotPose(1).Hold); // the deposit posed anew with the hold typed
     }
 
     [Fact]

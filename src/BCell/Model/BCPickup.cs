@@ -31,7 +31,7 @@ namespace Flux
 		/// <summary>The part is picked with the changer's second gripper</summary>
 		public bool			AltGripper	{ get; set; }
 
-		public Matrix3		GripperHoldXfm	{ get => mHold; set { mHold = value; Dirty(); } }
+		public Matrix3		GripperHoldXfm	{ get => mHold; set { mHold = value; Dirty(); foreach (var s in Cell.Arrange(Tech.Ops).OfType<BCStage>()) s.Dirty(); } }	// the later stages hold by it
 		Matrix3 mHold;
 		public BGripConfig	GripConfig		{ get => GripperConfig(ref mGripConfig); set => mGripConfig = value; }
 		BGripConfig mGripConfig;

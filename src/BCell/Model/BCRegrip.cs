@@ -54,7 +54,7 @@ namespace Flux
 
 		/// <summary>The hold before the regrip (the new one is GripperHoldXfm)</summary>
 		public Matrix3		GripperHoldXfmBefore { get; set; }
-		public Matrix3		GripperHoldXfm	{ get => mHold; set { mHold = value; Dirty(); } }
+		public Matrix3		GripperHoldXfm	{ get => mHold; set { mHold = value; Dirty(); foreach (var s in Cell.Arrange(Tech.Ops).OfType<BCStage>()) s.Dirty(); } }	// the later stages hold by it
 		Matrix3 mHold;
 		public BGripConfig	GripConfig		{ get => GripperConfig(ref mGripConfig); set => mGripConfig = value; }
 		BGripConfig mGripConfig;
