@@ -233,6 +233,9 @@ public class NestTests
         odd.LessNestPatterns = true;
         odd.DoNesting(false, null);
         Assert.Equal((2, 2), (odd.Patterns.Count, odd.Patterns.Sum(p => p.Qty)));
+        odd.Parts[0].Quantity.Min = odd.Parts[0].Quantity.Max = 90;         // k >= 3: A spread with B over 5 sheets, B's rest on a 6th: 2 patterns (3 without)
+        odd.DoNesting(false, null);
+        Assert.Equal(2, odd.Patterns.Count);
     }
 
     [Fact]

@@ -113,15 +113,21 @@ namespace Flux
             progress(EProgress.Preparing, 0);
             PrecomputeNestData(Parts.Where(a => a.State == ENestPartState.Invalid));
             var parts = GoodParts.OrderBy(a => a.Priority).ThenByDescending(a => a.Part.Dwg.Bound.Area).ToList();
-            var patterns = keepPatterns ? Patterns.ToList() : [];
-            foreach (var p in Parts) p.Quantity.Nested = 0;
-            foreach (var pat in patterns)
-                foreach (var e in pat.Elements) e.Part.Quantity.Nested += pat.Qty * e.Pcmt.PartCount;
-            int total = Math.Max(1, parts.Sum(a => a.Quantity.Required));
-            Nest(parts, Sheets, patterns, () => progress(EProgress.Nesting, 1 - (double)parts.Sum(a => a.Quantity.Required) / total));
+            List<NestPattern> kept = keepPatterns ? Patterns.ToList() : [], patterns = null;
+            foreach (bool all in LessNestPatterns ? [false, true] : new[] { false })   // fewer patterns: spread also where its sheets leave parts over, kept if that makes fewer
+            {   if (patterns != null && progress(EProgress.Nesting, 1)) break;   // stopped: the first run stays
+                var made = kept.ToList();
+                foreach (var p in Parts) p.Quantity.Nested = 0;
+                foreach (var pat in made)
+                    foreach (var e in pat.Elements) e.Part.Quantity.Nested += pat.Qty * e.Pcmt.PartCount;
+                int total = Math.Max(1, parts.Sum(a => a.Quantity.Required));
+                Nest(parts, Sheets, made, () => progress(EProgress.Nesting, 1 - (double)parts.Sum(a => a.Quantity.Required) / total), all);
+                if (patterns == null || made.Count < patterns.Count) patterns = made;
+            }
             progress(EProgress.Grouping, 1);
             Patterns.Clear();
             Patterns.AddRange(Group(patterns));
+            CountNested();
             if (Config.SettingsNest.SpreadOutLastLayout && Patterns.Count > 0)
                 Patterns[^1].Layout.SpreadOut();
             Modified = true;
@@ -131,7 +137,7 @@ namespace Flux
         /// <summary>Adds patterns of the sheets (those in patterns count as used) while parts are short of their
         /// minimum and a sheet is left, adding to the parts' nested counts; step is called after each pattern and
         /// returns true to stop</summary>
-        void Nest(List<NestPart> parts, IEnumerable<NestSheet> sheets, List<NestPattern> patterns, Func<bool> step)
+        void Nest(List<NestPart> parts, IEnumerable<NestSheet> sheets, List<NestPattern> patterns, Func<bool> step, bool all = false)
         {
             var used = new Dictionary<NestSheet, int>();
             foreach (var pat in patterns)
@@ -150,7 +156,7 @@ namespace Flux
                         (int)Math.Ceiling(counts.Sum(c => c.Key.Quantity.Required * Area(c.Key)) / counts.Sum(c => c.Value * Area(c.Key)) - 1e-9)) : 1;
                     var spread = k > 1 ? s.MakeLayout(Config) : null;
                     if (spread != null && Fill(spread, parts, a => Math.Min((a.Quantity.Required + k - 1) / k, (a.Quantity.Max - a.Quantity.Nested) / k)) is { Count: > 0 } got
-                        && counts.Keys.All(a => a.Quantity.Required <= k * got.GetValueOrDefault(a)))   // kept only if its k sheets make all the sheet takes: else no pattern is saved
+                        && (all || counts.Keys.All(a => a.Quantity.Required <= k * got.GetValueOrDefault(a))))   // kept only if its k sheets make all the sheet takes: else no pattern is saved
                     {   (lay, sheet) = (spread, s);
                         break;
                     }
