@@ -128,6 +128,10 @@ public class Model3Tests
     public void FlexEdits_AreWhatTheFlatIsUnfoldedFrom()
     {
         var (part, _) = Blank();
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, new BendMachine()));   // a part once bent
+        var dwg = part.Dwg;
+        part.BendTech.UpdateFlexKFactors(false);                            // BendAgent: its bending keeps its flat
+        Assert.Same(dwg, part.Dwg);
         part.DoSwitchTo3D();
         var flex = part.Model.Flexes.Single();
         flex.Radius = 5;                                                    // E3FlexGlob's Radius and K rows (then they refresh the panel's window)

@@ -48,7 +48,7 @@ namespace Flux
 			var flexes = Model?.Flexes.ToList() ?? [];
 			foreach (var l in Ops.SelectMany(a => a.Lines))
 				foreach (var f in flexes.Where(f => f.BendlineUID == l.UID))
-					f.KFactor = l.KFactor;
+					f.Spine.KFactor = l.KFactor;
 			if (fire) PFire(EProp.Shape);
 		}
 

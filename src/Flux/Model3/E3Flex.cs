@@ -61,8 +61,8 @@ public class E3Flex : E3Thick
     public double KFactor { get => mSpine.KFactor; set { mSpine.KFactor = value; PFire(EProp.Shape); DropFlat(); } }
 
     /// <summary>An edit of the bend drops its part's flat, to be unfolded from the model again (as a thickness change in the
-    /// model view does); not while the part is bent, whose bending gives the bends the K-factors of the flat's lines.</summary>
-    void DropFlat() { if (Model?.Owner is { BendTech: null } part) part.Dwg = null; }
+    /// model view does); the bending gives the bends the K-factors of the flat's lines through their spines.</summary>
+    void DropFlat() { if (Model?.Owner is Part part) part.Dwg = null; }
 
     /// <summary>The bend deduction; setting it sets the K-factor.</summary>
     public double Deduction
