@@ -179,6 +179,11 @@ public class Model3Tests
         part = new Part { Dwg = dwg, Thickness = T };
         Assert.True(part.DoFoldTo3D());
         Assert.Equal(40, part.Model.Flexes.Single().Length, 6);
+        // a bend line stopping short of the outline folds the plate all across
+        var (blank, bend) = Blank();
+        bend.Pts = [new(0.5, 50), new(199.5, 50)];
+        Assert.True(blank.DoFoldTo3D());
+        Assert.Equal(2, blank.Model.Planes.Count());
     }
 
     [Fact]

@@ -13,6 +13,7 @@ public static class SheetFolder
         if (closed.Count == 0 || !(thickness > 0)) return null;
         var outer = closed[0];
         var holes = closed.Skip(1).Where(h => h.Nodes.All(p => outer.Contains(p, 1e-6) != EContainment.No)).ToList();
+        double big = 4 * (outer.Bound.Diagonal + 1);
 
         var flanges = new List<Pline> { outer };
         var bends = new List<Zone>();
@@ -25,7 +26,8 @@ public static class SheetFolder
             var region = flanges.FirstOrDefault(a => a.Contains(mid, 1e-6) != EContainment.No);
             if (region == null) continue;
             flanges.Remove(region);
-            flanges.AddRange(Cut(region, mid, d, n, w / 2, p0.DistTo(p1) / 2));
+            var cut = Cut(region, mid, d, n, w / 2, p0.DistTo(p1) / 2).ToList();  // a bend line stopping short of the outline folds the region all across
+            flanges.AddRange(cut.Count > 1 && cut.All(a => a.Contains(mid) == EContainment.No) ? cut : Cut(region, mid, d, n, w / 2, big));
             var strip = Clip(outer, Band(mid, d, n, -w / 2, w / 2, p0.DistTo(p1) / 2)).MaxBy(a => a.Area);
             if (strip != null) bends.Add(new Zone(bl, mid, d, n, w, strip));
         }
