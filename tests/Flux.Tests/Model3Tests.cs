@@ -128,6 +128,10 @@ public class Model3Tests
     public void FlexEdits_AreWhatTheFlatIsUnfoldedFrom()
     {
         var (part, _) = Blank();
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, new BendMachine()));   // a part once bent
+        var dwg = part.Dwg;
+        part.BendTech.UpdateFlexKFactors(false);                            // BendAgent: its bending keeps its flat
+        Assert.Same(dwg, part.Dwg);
         part.DoSwitchTo3D();
         var flex = part.Model.Flexes.Single();
         flex.Radius = 5;                                                    // E3FlexGlob's Radius and K rows (then they refresh the panel's window)
@@ -175,6 +179,11 @@ public class Model3Tests
         part = new Part { Dwg = dwg, Thickness = T };
         Assert.True(part.DoFoldTo3D());
         Assert.Equal(40, part.Model.Flexes.Single().Length, 6);
+        // a bend line stopping short of the outline folds the plate all across
+        var (blank, bend) = Blank();
+        bend.Pts = [new(0.5, 50), new(199.5, 50)];
+        Assert.True(blank.DoFoldTo3D());
+        Assert.Equal(2, blank.Model.Planes.Count());
     }
 
     [Fact]
