@@ -120,6 +120,36 @@ public class FoldTests
     }
 
     [Fact]
+    public void TimingTooltip_EveryStepTimed_ZBWAndKB40Too()
+    {
+        // the status tray's Ctrl+Shift tooltip (ToolTray) times each step by the machine's table, adding up to the cycle
+        static double Tip(FoldTech t) => FTimeComputer.GetRawTiming(t).Sum(d => t.FMachine.TimingDict[d.Tag] * d.Count);
+        var old = FX.DataDir;
+        FX.DataDir = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            using (var z = new ZipArchive(BA.OpenWrite("ftool:ZT.tdata"), ZipArchiveMode.Create))
+            using (var w = new StreamWriter(z.CreateEntry("data.ini").Open()))
+                w.Write("[Data]\nClass=Fold-ZBW\nLengths=200\n");
+            var tech = Tray();
+            Assert.Equal(29.5, Tip(tech), 6);
+            tech.FMachine.Settings.ZBWConfig = new FZBWConfig { ZBWInstalled = true, ZBWCarriers = 4 };
+            tech.FMachine.MCConfig.FZBWBlades = ["ZT"];
+            tech.Ops[0].TryUseZBWBlade(-1);
+            tech.Settings.UsingKB40 = true;
+            tech.UnloadInfo.DisablePushback = true;
+            Assert.NotNull(tech.Ops[0][EFPhase.StartZBWEngage]);
+            Assert.NotNull(tech.Unloading[EFPhase.UnloadBlank]);
+            Assert.Equal(29.5 - 2.5, Tip(tech), 6);
+        }
+        finally
+        {
+            Directory.Delete(FX.DataDir, true);
+            FX.DataDir = old;
+        }
+    }
+
+    [Fact]
     public void KB40_StationsAndPartDataSaveLoad()
     {
         var pallet = new KB40Pallet();

@@ -42,6 +42,8 @@ namespace Flux
 					[nameof(EFPhase.Placement)] = 2, [nameof(EFPhase.PreCentering)] = 1, [nameof(EFPhase.GuideCentered)] = 1,
 					[nameof(EFPhase.Grip)] = 0.5, [nameof(EFPhase.Closed)] = 0.5, [nameof(EFPhase.Release)] = 0.5,
 					[nameof(EFPhase.UnloadA)] = 0.5, [nameof(EFPhase.UnloadHorizontal)] = 2, [nameof(EFPhase.UnloadComplete)] = 0.5,
+					[nameof(EFPhase.Assemble)] = 0, [nameof(EFPhase.GripperDescend)] = 0, [nameof(EFPhase.StartZBWEngage)] = 0,
+					[nameof(EFPhase.StartZBWRelease)] = 0, [nameof(EFPhase.UnloadBlank)] = 0,
 					["Degree"] = 1.0 / s.FoldBladeSpeed, ["Quarter"] = s.FoldRotateTime, ["HandQuarter"] = 2 * s.FoldRotateTime,
 				};
 			}
