@@ -562,6 +562,18 @@ public class FoldTests
     }
 
     [Fact]
+    public void GripperPanel_SideWhoseLastFoldIsSkipped_ViewStaysOnTheSide()
+    {
+        var tech = Tray(mc: Shipped(), w: 300, h: 200, f: 40, lip: 15);
+        var a = tech.Sections[0];
+        Panel("FoldOpGlob", a.Ops[1]).OfType<GButton>().Single(e => e.Tag == EGTag.SkipForBending).Action();
+        tech.SimFrame = new FSimFrame(a.Ops[0][EFPhase.Closed]);
+        PanelFor("FoldGripperGlob", new FoldGripperSelectProxy(tech)).Single(e => e.Tag == EGTag.PositionYZ).Value = 300.0;
+        Assert.Equal(-300, a.GripPos.Y, 6);
+        Assert.Same(a.Ops[0], tech.Stages[tech.Frame.Stage]);      // the navigator's stage: the side's fold made
+    }
+
+    [Fact]
     public void FoldPanel_SplitSideThenMergeGivesTheSidesBack()
     {
         var tech = Tray(w: 300, h: 200, f: 40, lip: 15);

@@ -81,7 +81,8 @@ namespace Flux
 		KB40Pallet mPallet;
 
 		#region The frame shown
-		/// <summary>The frame shown; setting it fires SimFrame (and Stage and SimStage when the stage changes)</summary>
+		/// <summary>The frame shown (one on a skipped fold, no stage, shows its side's last fold made); setting it fires
+		/// SimFrame (and Stage and SimStage when the stage changes)</summary>
 		public FSimFrame SimFrame
 		{
 			get => mFrame ??= new FSimFrame(Stages.FirstOrDefault());
@@ -89,6 +90,8 @@ namespace Flux
 			{
 				var old = mFrame?.Stage;
 				mFrame = value ?? new FSimFrame(Stages.FirstOrDefault());
+				if (mFrame.Stage is FoldOp { IsSkipped: true } op && op.Section.Ops.LastOrDefault(a => !a.IsSkipped) is { } made)
+					mFrame = made[mFrame.Step.Phase] is { } step ? new FSimFrame(step, mFrame.Lie) : new FSimFrame(made);
 				PFire(EProp.SimFrame);
 				if (old != mFrame.Stage) { PFire(EProp.Stage); PFire(EProp.SimStage); }
 			}
