@@ -187,6 +187,19 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Fold_ABendLineShortOfTheOutline_BendsAndUnfoldsAllAcross()
+    {
+        var (part, bend) = Blank();
+        bend.Pts = [new(10, 60), new(190, 60)];                             // an L, the line 10 mm short of either side
+        part.DoSwitchTo3D();                                                // key 3: PartEditor.ShowModel
+        var flex = part.Model.Flexes.Single();
+        Assert.Equal(200, flex.Length, 6);
+        flex.KFactor = K;                                                   // E3FlexGlob's K row drops the flat
+        Assert.True(part.Dwg != null || part.DoUnfold());                   // key 2: PartEditor.ShowDrawing
+        Assert.Equal(20000, Assert.Single(part.Dwg.E2Plines).Pline.Area, 3);
+    }
+
+    [Fact]
     public void Fold_FlangesRunningToTheCorners_KeepTheirLength()
     {
         // a 300 x 200 tray from a cross-shaped blank, its four 40 mm flanges running to the corners

@@ -26,9 +26,11 @@ public static class SheetFolder
             var region = flanges.FirstOrDefault(a => a.Contains(mid, 1e-6) != EContainment.No);
             if (region == null) continue;
             flanges.Remove(region);
-            var cut = Cut(region, mid, d, n, w / 2, p0.DistTo(p1) / 2).ToList();  // a bend line stopping short of the outline folds the region all across
-            flanges.AddRange(cut.Count > 1 && cut.All(a => a.Contains(mid) == EContainment.No) ? cut : Cut(region, mid, d, n, w / 2, big));
-            var strip = Clip(outer, Band(mid, d, n, -w / 2, w / 2, p0.DistTo(p1) / 2)).MaxBy(a => a.Area);
+            double half = p0.DistTo(p1) / 2;
+            var cut = Cut(region, mid, d, n, w / 2, half).ToList();  // a bend line stopping short of the outline folds the region all across, its zone too
+            if (cut.Count < 2 || cut.Any(a => a.Contains(mid) != EContainment.No)) cut = Cut(region, mid, d, n, w / 2, half = big).ToList();
+            flanges.AddRange(cut);
+            var strip = Clip(outer, Band(mid, d, n, -w / 2, w / 2, half)).MaxBy(a => a.Area);
             if (strip != null) bends.Add(new Zone(bl, mid, d, n, w, strip));
         }
 
