@@ -200,6 +200,23 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Fold_AHoleAcrossTheBend_IsInTheFlatAgain()
+    {
+        var (part, bend) = Blank();
+        bend.Pts = [new(0, 60), new(200, 60)];
+        part.Dwg.Add(Pline.MakeCircle(new Point2(100, 60), 8));
+        part.Dwg.Add(Pline.MakeCircle(new Point2(100, 25), 5));
+        part.Dwg.Add(Pline.MakeRectangle(30, 55, 50, 65));                  // a 20 x 10 slot across the bend
+        part.DoSwitchTo3D();                                                // key 3: PartEditor.ShowModel
+        part.Model.Flexes.Single().Radius = 3;                              // E3FlexGlob's Radius row drops the flat
+        Assert.True(part.Dwg != null || part.DoUnfold());                   // key 2: PartEditor.ShowDrawing
+        double dw = BendRule.Allowance(Math.PI / 2, 3, T, K) - W;           // the zone's part of each hole grows with the zone
+        var holes = part.Dwg.E2Plines.Select(a => a.Pline.Bound).Where(b => b.XMax - b.XMin < 200);
+        Assert.Equal([(10, 10), (16, Math.Round(16 + dw, 1)), (20, Math.Round(10 + dw, 1))],
+                     holes.Select(b => (Math.Round(b.XMax - b.XMin, 1), Math.Round(b.YMax - b.YMin, 1))).Order());
+    }
+
+    [Fact]
     public void Fold_FlangesRunningToTheCorners_KeepTheirLength()
     {
         // a 300 x 200 tray from a cross-shaped blank, its four 40 mm flanges running to the corners

@@ -118,8 +118,13 @@ public class E3Flex : E3Thick
         }
     }
 
-    /// <summary>The bend zone in the flat: X along the bend line, Y across it over the flat length.</summary>
-    public Pline[] Trims => [Pline.MakeRectangle(0, 0, Length, FlatLength)];
+    /// <summary>The bend zone in the flat: X along the bend line, Y across it over the flat length; its outlines
+    /// (counter-clockwise) and holes (clockwise) as folded, stretched across with the flat length.</summary>
+    public Pline[] Trims
+    {
+        get => mTrims == null ? [Pline.MakeRectangle(0, 0, Length, FlatLength)] : [.. mTrims.Select(a => a.Xformed(Matrix2.Scaling(Point2.Zero, 1, FlatLength / mTrimsW)))];
+        set { mTrims = value; mTrimsW = FlatLength; }
+    }
 
     /// <summary>How far each flange reaches beyond the bend: the leeward one against Socket.VecY, the windward one
     /// along the tail's VecY (0 where no plane hangs).</summary>
@@ -204,4 +209,6 @@ public class E3Flex : E3Thick
 
     CoordSystem mSocket;
     readonly FlexSpine mSpine;
+    Pline[] mTrims;
+    double mTrimsW;
 }

@@ -4,7 +4,7 @@ namespace Flux;
 /// bend line into flanges (planes) and bend zones as wide as the bend's allowance (BendRule, from its radius and
 /// K-factor), then, from the biggest flange, each bend turns the flange beyond it about the bend axis. Each plane
 /// keeps its flat region as its shape, so its transform maps flat coordinates into the model. Holes go with the
-/// flange that holds them whole.</summary>
+/// flange that holds them whole; a hole across a bend notches its flanges and the zone's trims.</summary>
 public static class SheetFolder
 {
     public static Model3 Fold(Drawing2 dwg, double thickness)
@@ -60,6 +60,7 @@ public static class SheetFolder
                 var socket = new CoordSystem((Point3) o2 * m, d2.ToVector3() * m, y2.ToVector3() * m);
                 var flex = new E3Flex(socket, us.Max() - us.Min(), z.Line.Radius, z.Line.Angle, z.Line.Angle > 0, thickness, z.Line.KFactor)
                     { BendlineUID = z.Line.UID, IsPreBent = z.Line.IsPreBent, IsPostBent = z.Line.IsPostBent, IsCoining = z.Line.IsCoining };
+                flex.Trims = [.. PlineBoolean.DoOperation(PlineBoolean.EOp.Subtraction, [z.Strip, .. holes]).Select(a => a.Xformed(Matrix2.Translation(-(Vector2) o2) * Matrix2.Rotation(-d2.Slope)))];
                 model.Add(flex);
                 flex.LinkTo(lee);
                 if (far == null) continue;
@@ -77,7 +78,9 @@ public static class SheetFolder
 
     static E3Plane Plane(Pline shape, List<Pline> holes, Matrix3 xfm, double t, Model3 model)
     {
-        var inside = holes.Where(h => h.Nodes.All(p => shape.Contains(p, 1e-6) == EContainment.Yes));
+        var inside = holes.Where(h => h.Discretize(PlineBoolean.ArcTol).All(p => shape.Contains(p, 1e-6) == EContainment.Yes)).ToList();
+        var across = holes.Except(inside).Where(h => Clip(shape, h).Any()).ToList();   // a hole across a bend notches the flange
+        if (across.Count > 0) shape = PlineBoolean.DoOperation(PlineBoolean.EOp.Subtraction, [shape, .. across]).MaxBy(a => a.Area);
         var plane = new E3Plane([shape, .. inside], xfm, t);
         model.Add(plane);
         return plane;

@@ -1,9 +1,9 @@
 namespace Flux;
 
 /// <summary>Lays a sheet-metal model flat: from the base plane, each bend's windward plane is placed beyond a bend
-/// zone as wide as the bend's flat length (its allowance by <see cref="BendRule"/>), with a bend line in the middle
-/// of the zone carrying the bend's angle, radius and K-factor. The flat outline is the union of the planes and the
-/// bend zones; the planes' holes are kept.</summary>
+/// zone as wide as the bend's flat length (its allowance by <see cref="BendRule"/>), laid from its flex's trims, with a
+/// bend line in the middle of the zone carrying the bend's angle, radius and K-factor. The flat outline is the union
+/// of the planes and the bend zones; the planes' and zones' holes are kept.</summary>
 public static class SheetUnfolder
 {
     public static Drawing2 Unfold(Model3 model)
@@ -28,7 +28,8 @@ public static class SheetUnfolder
                 var d = new Vector2(s.VecX.X, s.VecX.Y).Normalized() * g;
                 var y = new Vector2(-d.Y, d.X);
                 double w = flex.FlatLength, len = flex.Length, e = 1e-5;      // the zone overlaps its planes by e: their shapes keep 6 decimals
-                outlines.Add(new Pline([o - y * e, o + d * len - y * e, o + d * len + y * (w + e), o + y * (w + e)]).Close());
+                var zone = Matrix2.Scaling(new Point2(0, w / 2), 1, (w + 2 * e) / w) * new Matrix2(d.X, d.Y, y.X, y.Y, o.X, o.Y);
+                foreach (var t in flex.Trims) (t.Winding == EWinding.CCW ? outlines : holes).Add(t.Xformed(zone));
                 var mid = o + y * (w / 2);
                 bendlines.Add(new E2Bendline([mid, mid + d * len], (flex.IsUp ? 1 : -1) * flex.Spine.Angle, flex.Thickness, flex.Radius)
                     { KFactor = flex.KFactor, IsPreBent = flex.IsPreBent, IsPostBent = flex.IsPostBent, IsCoining = flex.IsCoining });
