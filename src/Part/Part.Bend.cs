@@ -6,14 +6,15 @@ namespace Flux
 		/// <summary>The bending of the part (null until the part is switched to bending)</summary>
 		public BendTech BendTech { get; set; }
 
-		/// <summary>Makes the bending technology unless there is one (or always with ForceRetool or Rematerialized): the
+		/// <summary>Makes the bending technology unless there is one made from the current flat (or always with ForceRetool or Rematerialized): the
 		/// bend lines of the drawing (unfolded from the model first if needed, folded into it if there is none), collinear ones of the same angle and
 		/// radius in one stroke, a hem with its pre-bend, tools from the machine's inventory (mc, default:
 		/// BendMachine.Default) in one setup, and a valid order. Failed, with a message unless Silent, if there are no
 		/// bend lines or no press brake.</summary>
 		public EResult DoSwitchToBending(EDoFlags flags = EDoFlags.None, BendMachine mc = null)
 		{
-			if (BendTech != null && !flags.HasFlag(EDoFlags.ForceRetool) && !flags.HasFlag(EDoFlags.Rematerialized))
+			if (BendTech != null && !flags.HasFlag(EDoFlags.ForceRetool) && !flags.HasFlag(EDoFlags.Rematerialized)
+				&& BendTech.Ops.All(a => a.Lines.All(l => Dwg?.Entities.Contains(l) == true)))
 				return EResult.OK;
 			if (Dwg == null && !DoUnfold(flags))
 				return EResult.Failed;

@@ -143,6 +143,22 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Bending_AfterAFlexEdit_IsMadeFromTheFlatUnfoldedAgain()
+    {
+        var (part, _) = Blank();
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, new BendMachine()));   // B: PartEditor.ShowBending
+        part.DoSwitchTo3D();                                                // back to the model view
+        var flex = part.Model.Flexes.Single();
+        flex.Radius = 5;                                                    // E3FlexGlob's Radius and K rows
+        flex.KFactor = 0.3;
+        Assert.True(part.DoUnfold());                                       // key 2 (the flat was dropped)
+        part.DoSwitchTo3D();                                                // key 3
+        Assert.Equal(EResult.OK, part.DoSwitchToBending());                 // B again
+        var op = part.BendTech.Ops.Single();
+        Assert.Equal((5, 0.3, true, 1), (op.Radius, op.KFactor, part.Dwg.Entities.Contains(op.Lines[0]), op.Flexes.Length));
+    }
+
+    [Fact]
     public void UpdateThickness_MovesThePiecesBeyondTheBend_TheFlatStaysOneOutline()
     {
         var (part, _) = Blank();
