@@ -121,9 +121,10 @@ class ConnectedLinesMaker : DwgWidget
       this.Set(4, this.mLast.DistTo(this.PtRecent), true);
       this.Set(5, this.mLast.AngleTo(this.PtRecent), true);
 
+      bool chain = !this.mSlope.IsNaN();
       this.mSlope = s.GetSlopeAt(1);
 
-      if (this.Dwg.Add(s.ToPline(), true))
+      if (this.Dwg.Add(s.ToPline(), chain))
       {
          this.mLast = Point2.Nil;
          this.mSlope = double.NaN;
