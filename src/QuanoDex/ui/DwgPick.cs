@@ -185,6 +185,7 @@ namespace Flux
 					{
 						mOrg = P0;
 						BHub.ClickOnEmptySpace = null;
+						GLMouse.Handled = true;
 					}
 					return;
 				case EMouse.Drag:
