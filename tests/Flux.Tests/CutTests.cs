@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
@@ -142,7 +143,7 @@ public class CutTests
         Assert.Same(first, cuts[0]);
         Assert.True(cuts[0].A.EQ(new Point2(200, 0)) && cuts[0].B.EQ(new Point2(200, 98)));
         Assert.True(cuts[1].A.EQ(new Point2(200, 202)) && cuts[1].B.EQ(new Point2(200, 500)));
-        Assert.True(first.Owner.IsFinalCut);
+        Assert.False(first.Owner.IsFinalCut);
         Assert.Same(first.Owner, cuts[1].Owner);
         // the slice line's panel (Up from a segment): flipped, the cuts in the steps run the other way; deleted, they go
         var line = Panel("SliceLineGlob", first.Owner);
@@ -150,6 +151,38 @@ public class CutTests
         Assert.True(lay.Steps.OfType<SliceCut>().First().A.EQ(new Point2(200, 202)) && lay.Steps.OfType<SliceCut>().All(a => a.Reversed));
         CoreJobTests.Call(line, "Supress");
         Assert.Empty(lay.Steps.OfType<SliceCut>());
+    }
+
+    [Fact]
+    public void SliceLine_PressedOnIsDraggedByItsPanel_AClickOffLeavesIt()
+    {
+        var lay = new Layout(Plate().Config) { SheetSize = new Size2(500, 300) };
+        var line = lay.AddSliceLine(new Point2(0, 50), 0, -1).Owner;               // across the sheet at y 50
+        var scene = new Scene(new LayoutShellVM(lay), new Bound2(0, 0, 500, 300));
+        Lux.SetViewport(800, 600);
+        scene.Resize(800, 600);
+        Lux.UIScene = scene;
+        GlobActors.Add((Glob)Panel("SliceLineGlob", line));                        // its panel, as Glob.Select shows it
+        Point2 At(double y) => Lux.WorldToPixel(new Point2(250, y));
+        try
+        {
+            GLMouse.ButtonDown(false, At(150));
+            GLMouse.ButtonUp(false, At(150));                                       // a click off the line
+            Assert.Equal(50, line.Pt.Y);
+            GLMouse.ButtonDown(false, At(50));                                      // pressed on it: its SliceLineDragger
+            var handlers = (List<(Action<EMouse> Handler, EMouse Mask)>)typeof(GLMouse).GetField("sHandlers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var drag = Assert.IsAssignableFrom<DragOperation2D>(handlers[^1].Handler.Target);
+            GLMouse.Unregister(handlers[^1].Handler);                               // its moves reach the keyboard (WPF): moved as they move it
+            typeof(DragOperation2D).GetField("mPt", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(drag, new Point2(250, 80));
+            CoreJobTests.Call(drag, "Action", Enum.Parse(typeof(DragOperation).GetNestedType("EAct", BindingFlags.NonPublic), "Move"));
+            Assert.Equal(80, line.Pt.Y, 6);
+        }
+        finally
+        {
+            GLMouse.ButtonUp(false, At(80));
+            GlobActors.Reset();
+            Lux.UIScene = null;
+        }
     }
 
     [Fact]

@@ -12,6 +12,7 @@ namespace Flux
                 return null;
             Steps.InsertRange(index < 0 || index >= Steps.Count ? Steps.Count : index, cuts);
             SequenceDirty();
+            CodeDirty = true;
             return cuts[0];
         }
     }

@@ -59,6 +59,7 @@ namespace Flux
                 Layout.Steps.RemoveAll(a => old.Contains(a));
                 Layout.Steps.InsertRange(at, Supressed ? [] : SegmentTooling);
                 Layout.SequenceDirty();
+                Layout.CodeDirty = true;
             }
 
             /// <summary>Where the line may be moved: the sheet</summary>
@@ -80,8 +81,8 @@ namespace Flux
             public IEnumerable<Pline> Segments => SegmentTooling.Select(a => a.Toolpaths[0]);
             public bool HasSegments => SegmentTooling.Count > 0;
 
-            /// <summary>Are the segment cuts in the layout's steps (sliced for good)?</summary>
-            public bool IsFinalCut => mCuts != null && mCuts.Any(Layout.Steps.Contains);
+            /// <summary>Are the segment cuts in the layout's steps and its NC code written since (sliced for good)?</summary>
+            public bool IsFinalCut => !Layout.CodeDirty && mCuts != null && mCuts.Any(Layout.Steps.Contains);
 
             List<SliceCut> MakeCuts()
             {

@@ -10,11 +10,11 @@ public enum EMouse
     None = 0,
     /// <summary>Left button pressed.</summary>
     LeftDown = 1 << 0, L_Down = LeftDown, LDown = LeftDown, _LDown = LeftDown, Down = LeftDown, Mouse1 = LeftDown,
-    LeftButton = LeftDown, L_P = LeftDown,
+    LeftButton = LeftDown, L_P = LeftDown, Left = LeftDown,
     /// <summary>Left button released.</summary>
     LeftUp = 1 << 1, L_Up = LeftUp, Up = LeftUp, _LUp = LeftUp, Leftup = LeftUp,
     /// <summary>Left button pressed and released without dragging.</summary>
-    LeftClick = 1 << 2, Click = LeftClick, _LClick = LeftClick, Click1 = LeftClick, Edit = LeftClick, Left = LeftClick,
+    LeftClick = 1 << 2, Click = LeftClick, _LClick = LeftClick, Click1 = LeftClick, Edit = LeftClick,
     LeftDoubleClick = 1 << 3, DoubleClick = LeftDoubleClick, _LDoubleClick = LeftDoubleClick,
     /// <summary>Mouse moved with no button held.</summary>
     Hover = 1 << 4, Over = Hover, OverGeo = Hover, Moved = Hover,

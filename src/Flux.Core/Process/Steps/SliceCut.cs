@@ -137,7 +137,7 @@ class SliceCutGlob: CutStepGlob
    private string[] PierceTypes => Pierces.Select(a => a.XL()).ToArray();
 }
 
-[Glob(Draw = true, Mouse = EMouse.Over)]
+[Glob(Draw = true, Mouse = EMouse.Over | EMouse.Left)]
 class SliceLineGlob: Glob
 {
    private readonly SheetSliceAdapter.SliceLine mSliceLine;
