@@ -239,6 +239,21 @@ public class NestTests
     }
 
     [Fact]
+    public void LessNestPatterns_OnAShortStock_NestsAsMany_AndAStoppedSecondRunLeavesTheFirst()
+    {
+        var job = Job(500, 300, 10, 5);
+        Add(job, Rect("A", 100, 50), 90, 90);
+        Add(job, Rect("B", 80, 80), 7, 7);
+        job.LessNestPatterns = true;
+        job.DoNesting(false, null);                                           // 5 sheets: as without it (the spread nested B 5 of 7)
+        Assert.Equal([90, 7], job.Parts.Select(p => p.Quantity.Nested));
+        job.Sheets[0].Qty = 10;
+        int n = 0;
+        job.DoNesting(false, (e, _) => e == NestJob.EProgress.Nesting && ++n > 5);   // Stop pressed in the second run (at its last pattern)
+        Assert.Equal((3, 7), (job.Patterns.Count, job.Parts[1].Quantity.Nested));  // the first run's 3 patterns, not the stopped run's 2
+    }
+
+    [Fact]
     public void JobOutputs_IncludeTheMachinesReport_ForTheDesigner()
     {
         var job = IssueJob();

@@ -114,6 +114,8 @@ namespace Flux
             PrecomputeNestData(Parts.Where(a => a.State == ENestPartState.Invalid));
             var parts = GoodParts.OrderBy(a => a.Priority).ThenByDescending(a => a.Part.Dwg.Bound.Area).ToList();
             List<NestPattern> kept = keepPatterns ? Patterns.ToList() : [], patterns = null;
+            int missing = 0;
+            bool stopped = false;
             foreach (bool all in LessNestPatterns ? [false, true] : new[] { false })   // fewer patterns: spread also where its sheets leave parts over, kept if that makes fewer
             {   if (patterns != null && progress(EProgress.Nesting, 1)) break;   // stopped: the first run stays
                 var made = kept.ToList();
@@ -121,8 +123,10 @@ namespace Flux
                 foreach (var pat in made)
                     foreach (var e in pat.Elements) e.Part.Quantity.Nested += pat.Qty * e.Pcmt.PartCount;
                 int total = Math.Max(1, parts.Sum(a => a.Quantity.Required));
-                Nest(parts, Sheets, made, () => progress(EProgress.Nesting, 1 - (double)parts.Sum(a => a.Quantity.Required) / total), all);
-                if (patterns == null || made.Count < patterns.Count) patterns = made;
+                Nest(parts, Sheets, made, () => stopped = progress(EProgress.Nesting, 1 - (double)parts.Sum(a => a.Quantity.Required) / total), all);
+                int left = parts.Sum(a => a.Quantity.Required);
+                if (patterns == null || !stopped && made.Count < patterns.Count && left <= missing)   // never with more parts short, nor stopped
+                    (patterns, missing) = (made, left);
             }
             progress(EProgress.Grouping, 1);
             Patterns.Clear();
