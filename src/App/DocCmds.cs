@@ -105,7 +105,7 @@ public static class DocCmds
             };
         }
         catch (Exception e)
-        {   FX.Out(EOut.Error, $"{file}: {e.Message}");
+        {   FX.Out(EOut.Error, "{0}: {1}", file, e.Message);
             return null;
         }
     }

@@ -122,7 +122,7 @@ public class DocumentTests
         File.WriteAllText(bad, "FXLYT 1\nSheet 1 x\n");
         File.WriteAllText(Path.Combine(dir, "torn.fx"), "not a part\n");
         var said = new List<string>();
-        FX.OutHook = (kind, text, args) => said.Add(text);
+        FX.OutHook = (kind, text, args) => said.Add(string.Format(text, args));   // as MConsole.Out
         try
         {
             foreach (var file in new[] { Path.Combine(dir, "gone.fxjob"), bad, Path.Combine(dir, "torn.fx") })
@@ -156,7 +156,7 @@ public class DocumentTests
         var obj = Path.Combine(dir, "roof.obj");
         File.WriteAllText(obj, "v 0 0 0\nv 100 0 0\nv 100 50 20\nv 0 50 20\nf 1 2 3 4\n");
         var said = new List<string>();
-        FX.OutHook = (kind, text, args) => said.Add(text);
+        FX.OutHook = (kind, text, args) => said.Add(string.Format(text, args));   // as MConsole.Out
         try
         {
             var part = Assert.IsType<Part>(DocCmds.Load(obj));                             // the open dialog's choice

@@ -265,10 +265,10 @@ public class NestTests
         // past the licence check, the layout's outputs add the report the machine names, for the layout's part
         Action link = null;
         string said = null;
-        FX.OutHook = (kind, text, args) => (said, link) = (text, args.OfType<Action>().LastOrDefault());
-        try { ProgOutput.ReportOf(lay.Config.Machine, "l.nc", lay.Owner ?? lay.PartPlacements.First().OriginalTech.Dwg.Owner); }
+        FX.OutHook = (kind, text, args) => (said, link) = (string.Format(text, args), args.OfType<Action>().LastOrDefault());   // as MConsole.Out
+        try { ProgOutput.ReportOf(lay.Config.Machine, "job{1}.nc", lay.Owner ?? lay.PartPlacements.First().OriginalTech.Dwg.Owner); }
         finally { FX.OutHook = null; }
-        Assert.Matches(@"\*.+\*", said);                                      // the console makes a link of the text between asterisks
+        Assert.Equal("*job{1}.pdf*", said);                                   // the console makes a link of the text between asterisks
         ProgOutput po = null;
         Hub.RegisterEditor(doc => doc is ProgOutput { Kind: ProgOutput.EKind.WASPExport } rep && (po = rep) != null);
         link();                                                               // the console's link: Hub.Edit of the output

@@ -31,7 +31,7 @@ namespace Flux
         {
             if (machine?.Settings.CutRepTemplate is not { Length: > 0 } t) return null;
             var rep = new ProgOutput(EKind.WASPExport, Path.ChangeExtension(programFile, ".pdf")) { TemplateFile = t, Part = part };
-            FX.Out(EOut.Code, $"*{rep.OutputFile}*", (Action)(() => Hub.Edit(rep)));
+            FX.Out(EOut.Code, "*{0}*", rep.OutputFile, (Action)(() => Hub.Edit(rep)));
             return rep;
         }
 

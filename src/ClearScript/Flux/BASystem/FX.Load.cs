@@ -27,7 +27,7 @@ namespace Flux
                 if (ext is ".igs" or ".iges" && part.Model is { Entities.Count: 0 })     // an IGES drawing
                     (part.Dwg, part.Model) = (new IGESReader(file, keys).Load2D(), null);
                 if (part?.Dwg == null && part?.Model == null)
-                {   Out(EOut.Error, $"{file}: cannot be read as a part, drawing or model");
+                {   Out(EOut.Error, "{0}: cannot be read as a part, drawing or model", file);
                     return null;
                 }
                 part.Info.SrcFilename = file;
@@ -36,7 +36,7 @@ namespace Flux
                 return part;
             }
             catch (Exception e) when (e is IOException or UnauthorizedAccessException or FormatException or System.Xml.XmlException)
-            {   Out(EOut.Error, $"{file}: {e.Message}");
+            {   Out(EOut.Error, "{0}: {1}", file, e.Message);
                 return null;
             }
         }
@@ -51,7 +51,7 @@ namespace Flux
                 case ".fx" or ".fxdiag":
                     return Part.LoadFX(file, Part.EFXLoadFlags.Base)?.Dwg;
                 default:
-                    Out(EOut.Error, $"{file}: not a drawing");
+                    Out(EOut.Error, "{0}: not a drawing", file);
                     return null;
             }
         }

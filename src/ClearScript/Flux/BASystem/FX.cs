@@ -146,9 +146,9 @@ namespace Flux
         /// <summary>Opens a file (a text, a report, an attachment) in the program the system opens its kind with</summary>
         public static void EditDoc(string file)
         {
-            if (!File.Exists(file)) { Out(EOut.Error, $"{file}: no such file"); return; }
+            if (!File.Exists(file)) { Out(EOut.Error, "{0}: no such file", file); return; }
             try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file) { UseShellExecute = true }); }
-            catch (System.ComponentModel.Win32Exception e) { Out(EOut.Error, $"{file}: {e.Message}"); }
+            catch (System.ComponentModel.Win32Exception e) { Out(EOut.Error, "{0}: {1}", file, e.Message); }
         }
 
         /// <summary>Places a window at the given offset from the main window's top left corner</summary>
