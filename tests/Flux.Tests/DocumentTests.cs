@@ -172,6 +172,18 @@ public class DocumentTests
         finally { FX.OutHook = null; Directory.Delete(dir, true); }
     }
 
+    [Fact]
+    public void InsertIntoALayout_ATornPartFileIsReadAsNone()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "torn.fx");
+        File.WriteAllText(file, "FLUXPART 1\nPLINE|0\n");                               // cut after its first entity's layer
+        var said = new List<object[]>();
+        FX.OutHook = (kind, text, args) => said.Add(args);
+        try { Assert.Null(FX.LoadPart(file, Part.EFXLoadFlags.Base, null)); }         // as LayEditor.InsertParts loads it (its body reaches MsgBox, WPF): null, so it says 6251 and skips it
+        finally { FX.OutHook = null; }
+        Assert.Equal(file, Assert.Single(said)[0]);                                     // "torn.fx: ..." in the console
+    }
+
     // ---- Thumbnails the open dialogs preview ----
 
     [Fact]

@@ -35,7 +35,8 @@ namespace Flux
                 part.IsDirty = false;
                 return part;
             }
-            catch (Exception e) when (e is IOException or UnauthorizedAccessException or FormatException or System.Xml.XmlException)
+            catch (Exception e) when (e is IOException or UnauthorizedAccessException or FormatException or System.Xml.XmlException
+                                       or IndexOutOfRangeException or ArgumentException or System.Text.Json.JsonException)   // a torn part file
             {   Out(EOut.Error, "{0}: {1}", file, e.Message);
                 return null;
             }
