@@ -122,7 +122,7 @@ public class DocumentTests
         File.WriteAllText(bad, "FXLYT 1\nSheet 1 x\n");
         File.WriteAllText(Path.Combine(dir, "torn.fx"), "not a part\n");
         var said = new List<string>();
-        FX.OutHook = (kind, text, args) => said.Add(text);
+        FX.OutHook = (kind, text, args) => said.Add(string.Format(text, args));   // as MConsole.Out
         try
         {
             foreach (var file in new[] { Path.Combine(dir, "gone.fxjob"), bad, Path.Combine(dir, "torn.fx") })
@@ -156,7 +156,7 @@ public class DocumentTests
         var obj = Path.Combine(dir, "roof.obj");
         File.WriteAllText(obj, "v 0 0 0\nv 100 0 0\nv 100 50 20\nv 0 50 20\nf 1 2 3 4\n");
         var said = new List<string>();
-        FX.OutHook = (kind, text, args) => said.Add(text);
+        FX.OutHook = (kind, text, args) => said.Add(string.Format(text, args));   // as MConsole.Out
         try
         {
             var part = Assert.IsType<Part>(DocCmds.Load(obj));                             // the open dialog's choice
@@ -170,6 +170,18 @@ public class DocumentTests
             Assert.StartsWith(Path.Combine(dir, "box.stp"), Assert.Single(said));
         }
         finally { FX.OutHook = null; Directory.Delete(dir, true); }
+    }
+
+    [Fact]
+    public void InsertIntoALayout_ATornPartFileIsReadAsNone()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "torn.fx");
+        File.WriteAllText(file, "FLUXPART 1\nPLINE|0\n");                               // cut after its first entity's layer
+        var said = new List<object[]>();
+        FX.OutHook = (kind, text, args) => said.Add(args);
+        try { Assert.Null(FX.LoadPart(file, Part.EFXLoadFlags.Base, null)); }         // as LayEditor.InsertParts loads it (its body reaches MsgBox, WPF): null, so it says 6251 and skips it
+        finally { FX.OutHook = null; }
+        Assert.Equal(file, Assert.Single(said)[0]);                                     // "torn.fx: ..." in the console
     }
 
     // ---- Thumbnails the open dialogs preview ----
