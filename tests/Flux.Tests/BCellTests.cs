@@ -487,6 +487,22 @@ public class BCellTests
     }
 
     [Fact]
+    public void GripperPanel_AHoldOffAnyPlaneGivesBrokenPosesAndOpensAtABend()
+    {
+        var tech = ShippedU();
+        tech.Frame = new SFrame(tech.Cell.Pickup);
+        var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+        var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
+        y.SetValue(panel, 70.0);                                            // Y +20 typed at the pickup: the hold on bend 2's zone
+        Assert.Equal(EBCStatus.NoGrip, tech.Cell.Pickup.CState & EBCStatus.NoGrip);
+        Assert.All(tech.Ops.SelectMany(a => ((IBSimStage)a).Steps), s => Assert.True(s.RobotPose(1).IsIKBroken()));
+        tech.Frame = new SFrame(tech.Ops[0]);                              // the gripper's panel at a bend draws and reads its Y
+        panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+        panel.OnDraw();
+        Assert.IsType<double>(y.GetValue(panel));
+    }
+
+    [Fact]
     public void Cell_HoldsAPlaneOfThePartThroughItsBend()
     {
         var tech = ShippedU(600, 300, 3, 150);                              // the flat's centre lies on the bend zone

@@ -95,7 +95,6 @@ namespace Flux
 			double d = Near(4, Atan2(wcs.VecX.Dot(y0), wcs.VecX.Dot(x0)).R2D());
 			return new BRobotPose(Arm, x, a, b, Wrap(c, mAxes[3]), d) { Kinematic = Kinematic };
 
-			BRobotPose Broken() { var p = Clone(); p.mBroken = true; return p; }
 			// the angle of an axis nearest the anchor's, by whole turns within its limits when it can be
 			double Near(int i, double v) { v = Wrap(v, mAxes[i]); return Fits(i, v) ? v : Fits(i, v - 360) ? v - 360 : Fits(i, v + 360) ? v + 360 : v; }
 			bool Fits(int axis, double v) => Arm.Limits is not { Length: 5 } l || l[axis].Contains(v);
@@ -107,6 +106,8 @@ namespace Flux
 		/// <summary>Did the inverse kinematics that made this pose find no solution?</summary>
 		public bool IsIKBroken() => mBroken;
 		bool mBroken;
+		/// <summary>This pose flagged as having no solution (its axes kept)</summary>
+		public BRobotPose Broken() { var p = Clone(); p.mBroken = true; return p; }
 		#endregion
 
 		#region Limits, interpolation

@@ -11,18 +11,18 @@ namespace Flux
 
 		/// <summary>The robot's pose at a lie of a step of the bend: its tip on the hold of the stage whose grip it
 		/// keeps, the held piece posed as the bend has gone (on the die's top, as the scene shows it); found from the
-		/// pose the stage before ends in (null without a cell or a piece under the hold)</summary>
+		/// pose the stage before ends in (null without a cell; broken without a piece under the hold)</summary>
 		BRobotPose HeldPose(IBSimStep step, double lie)
 		{
 			if (Tech.Cell is not { } cell || ((IBSimStage)this).GetGripSource(EBPhase.None) is not { } src) return null;
-			var plane = src.GripperPlane ?? BCellUtil.PlaneUnder(Tech, src.GripperHoldXfm);
-			if (plane == null) return null;
-			var flat = Tech.Ops[0].GetPoseSheet(0)[plane].Xfm;
-			var tip = src.GripperHoldXfm * flat.GetInverse() * GetPoseSheet(step.BendLie(lie))[plane].XfmToMC * Matrix3.Translation(new Vector3(0, 0, DieHeight));
 			var stages = Tech.IStages;
 			int i = stages.IndexOf(this);
-			var before = i > 0 && stages[i - 1] is IBSimStage s && s.Steps.Count > 0 ? s.Steps[^1].RobotPose(1) : null;
-			var pose = (before ?? cell.HomePose).WithTipCS(tip.ToCS());
+			var before = (i > 0 && stages[i - 1] is IBSimStage s && s.Steps.Count > 0 ? s.Steps[^1].RobotPose(1) : null) ?? cell.HomePose;
+			var plane = src.GripperPlane ?? BCellUtil.PlaneUnder(Tech, src.GripperHoldXfm);
+			if (plane == null) { var broken = before.Broken(); broken.Hold = src.GripperHoldXfm; return broken; }
+			var flat = Tech.Ops[0].GetPoseSheet(0)[plane].Xfm;
+			var tip = src.GripperHoldXfm * flat.GetInverse() * GetPoseSheet(step.BendLie(lie))[plane].XfmToMC * Matrix3.Translation(new Vector3(0, 0, DieHeight));
+			var pose = before.WithTipCS(tip.ToCS());
 			pose.Hold = src.GripperHoldXfm;
 			return pose;
 		}
