@@ -436,6 +436,19 @@ public class BendTests
         });
 
     [Fact]
+    public void Scene_BackLaserStaysAfterPrepPositionUser()
+        => InScene((tech, vm, scene) =>
+        {
+            tech.Ops[0].ACB.Mode = EACBMode.Springback;                    // the lasers only prepared
+            var panel = New("ACBSettingsGlob", new ACBSelectProxy(tech));
+            var wpf = Assert.Throws<TargetInvocationException>(() => panel.GetType().GetProperty("PrepWhere", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(panel, ACBSettings.EPrepStrategy.User));        // "Prep position: User"; then the panel's refresh (WPF)
+            Assert.IsType<FileNotFoundException>(wpf.InnerException);
+            var back = Tree(vm).OfType<MechanismVM>().Single(a => a.Mech.SelectionProxy is ACBSelectProxy { Which: ELCBWhich.Back });
+            Assert.Equal(1600, (Point3.Zero * back.Mech.Xfm).X + 1550, 6);
+        });
+
+    [Fact]
     public void Scene_AClampPickedIsDraggedAlongTheBeam()
         => InScene((tech, vm, scene) =>
         {

@@ -115,9 +115,9 @@ namespace Flux
 			return x;
 		}
 
-		/// <summary>The laser's place in the phase along the table (from the table's centre)</summary>
+		/// <summary>The laser's place in the phase along the table (from the table's centre; a NaN place: the default)</summary>
 		public double GetPosition(ELCBPhase phase, ELCBWhich which)
-			=> Op.MappingX + (mPos.TryGetValue((phase, Laser(which)), out var x) ? x : DefaultPosition(Laser(which)));
+			=> Op.MappingX + (mPos.TryGetValue((phase, Laser(which)), out var x) && !double.IsNaN(x) ? x : DefaultPosition(Laser(which)));
 
 		/// <summary>Sets the laser's place in the phase: x in the coordinates given</summary>
 		public void SetPosition(ELCBPhase phase, ELCBWhich which, double x, LCBPos.ECoord coord)
