@@ -404,7 +404,7 @@ public class BendTests
         tech.Settings.View.ShowBendAid = EShading.RawB;                     // as the view settings show the aids
         tech.Settings.View.ShowBRobot = EShading.Off;                       // the cell's robot hidden, the brake in view
         var vm = new BendTechVM(tech);
-        var scene = new Scene(vm, tech.Bound);
+        var scene = new Scene((VModel)typeof(PartEditAgent).GetMethod("MakeWrapperVM", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, [vm]), tech.Bound);
         Lux.SetViewport(800, 600);
         scene.Resize(800, 600);
         Lux.UIScene = scene;
@@ -433,6 +433,26 @@ public class BendTests
             op.ACB.SetPosition(ELCBPhase.Measure01, ELCBWhich.ExtractFront, 1400 - 1550 - op.MappingX, LCBPos.ECoord.Intern);   // FrontX typed 1400 (SetP)
             var drawn = Tree(vm).OfType<MechanismVM>().Where(a => a.Mech.SelectionProxy is ACBSelectProxy).Select(a => (Point3.Zero * a.Mech.Xfm).X + 1550);
             Assert.Equal([1400.0, 1600.0], drawn);
+        });
+
+    [Fact]
+    public void Scene_ALasersSweepStartsAtIt()
+        => InScene((tech, vm, scene) =>
+        {
+            tech.Ops[0].ACB.Mode = EACBMode.Laser;
+            GlobActors.Add((Glob)New("ACBSettingsGlob", new ACBSelectProxy(tech)));   // its panel, as Glob.Select shows it
+            scene.Viewpoint = Viewpoint.Top;
+            try
+            {
+                foreach (var laser in Tree(vm).OfType<MechanismVM>().Where(a => a.Mech.SelectionProxy is ACBSelectProxy))
+                {
+                    var box = laser.Mech.Bound;                                 // as drawn
+                    GLMouse.MoveTo(Lux.WorldToPixel(box.Midpoint));             // hovered: its sweep drawn
+                    var sweep = Lux.Frame.Prims.Single(a => a.Draw == EDraw.LineLoop && a.Layer == ELayer.Secondary);
+                    Assert.True(box.Contains(sweep.Pts[0]), $"{laser.Mech.SelectionProxy}: {sweep.Pts[0]}");
+                }
+            }
+            finally { GlobActors.Reset(); }
         });
 
     [Fact]

@@ -60,14 +60,15 @@ namespace Flux
 		public bool IsRightLaserUsed => IsLaserActive && Op.MappingX + Op.XFullSpan.Max > 0;
 
 		/// <summary>The triangle a laser sweeps in measure n: from the laser (at its place along the table, at the front
-		/// or back of the laser's room, mid height) to the bend line, over the trace length around its place</summary>
+		/// or back of the laser's room, mid height, over the die as the scene draws it) to the bend line, over the trace
+		/// length around its place</summary>
 		public Point3[] GetSweepTriangle(int n, ELCBWhich which)
 		{
 			var lcb = Op.Tech.BMachine.ACBLaser;
 			bool front = which is ELCBWhich.Front or ELCBWhich.FrontTandem or ELCBWhich.ExtractFront or ELCBWhich.RetractFront or ELCBWhich.SwitchFront;
 			double x = GetPosition((ELCBPhase)Math.Clamp(n, 1, 2), front ? ELCBWhich.Front : ELCBWhich.Back);
 			var b = lcb.Bound;
-			double y = front ? b.YMax : b.YMin, z = (b.ZMin + b.ZMax) / 2, h = Math.Max(GetTraceLength(n), 1) / 2, zd = Op.DieHeight;
+			double y = front ? b.YMin : b.YMax, zd = Op.DieHeight, z = zd + (b.ZMin + b.ZMax) / 2, h = Math.Max(GetTraceLength(n), 1) / 2;
 			return [new(x, y, z), new(x - h, 0, zd), new(x + h, 0, zd)];
 		}
 	}
