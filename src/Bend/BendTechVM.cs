@@ -31,7 +31,7 @@ namespace Flux
 			Mechanism { SelectionProxy: { } p } => p,
 			E3Flex f				=> mTech.Ops.FirstOrDefault(a => a.Flexes.Contains(f)) ?? mTech.SimOp ?? o,
 			E3Plane					=> mTech.SimOp ?? o,
-			_						=> mCache.Values.OfType<MechanismVM>().SelectMany(a => a.Mech.EnumTree).Select(a => a.SelectionProxy)
+			_						=> mCache.Values.Select(a => a is XfmVModel x ? x.Child : a).OfType<MechanismVM>().SelectMany(a => a.Mech.EnumTree).Select(a => a.SelectionProxy)
 										 .FirstOrDefault(p => p != null && p.Equals(o)) ?? o };	// a panel's own proxy: the node's, which its drag looks for
 
 		public override VModel GetChildVM(int n)

@@ -494,6 +494,22 @@ public class BendTests
         });
 
     [Fact]
+    public void Scene_AClampPanelReachedByNextMarksItsClamp()
+        => InScene((tech, vm, scene) =>
+        {
+            var setup = tech.Ops[0].Setup;
+            GlobActors.Add((Glob)New("ClampProxyGlob", BHub.SelectionFilter(setup.ClampProxies[1])));   // Next's selection, as Glob.Select shows it
+            var at = Lux.WorldToPixel(new Point3(setup.ClampPos[1] + 50, 60, vm.RamPosition + 75));
+            GLMouse.ButtonDown(false, at);                                  // pressed on its clamp: marked
+            try { Assert.Contains(Lux.Frame.Prims, a => a.Layer == ELayer.Axes && a.VM is GlobVModel); }
+            finally
+            {
+                GLMouse.ButtonUp(false, at);
+                GlobActors.Reset();
+            }
+        });
+
+    [Fact]
     public void Scene_EachMountHasItsViewUnderTheBendingScene()
         => InScene((tech, vm, scene) =>
         {
