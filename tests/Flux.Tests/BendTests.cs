@@ -404,7 +404,7 @@ public class BendTests
         tech.Settings.View.ShowBendAid = EShading.RawB;                     // as the view settings show the aids
         tech.Settings.View.ShowBRobot = EShading.Off;                       // the cell's robot hidden, the brake in view
         var vm = new BendTechVM(tech);
-        var scene = new Scene(vm, tech.Bound);
+        var scene = new Scene((VModel)typeof(PartEditAgent).GetMethod("MakeWrapperVM", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, [vm]), tech.Bound);
         Lux.SetViewport(800, 600);
         scene.Resize(800, 600);
         Lux.UIScene = scene;
@@ -436,6 +436,39 @@ public class BendTests
         });
 
     [Fact]
+    public void Scene_ALasersSweepStartsAtIt()
+        => InScene((tech, vm, scene) =>
+        {
+            tech.Ops[0].ACB.Mode = EACBMode.Laser;
+            GlobActors.Add((Glob)New("ACBSettingsGlob", new ACBSelectProxy(tech)));   // its panel, as Glob.Select shows it
+            scene.Viewpoint = Viewpoint.Top;
+            try
+            {
+                foreach (var laser in Tree(vm).OfType<MechanismVM>().Where(a => a.Mech.SelectionProxy is ACBSelectProxy))
+                {
+                    var box = laser.Mech.Bound;                                 // as drawn
+                    GLMouse.MoveTo(Lux.WorldToPixel(box.Midpoint));             // hovered: its sweep drawn
+                    var sweep = Lux.Frame.Prims.Single(a => a.Draw == EDraw.LineLoop && a.Layer == ELayer.Secondary);
+                    Assert.True(box.Contains(sweep.Pts[0]), $"{laser.Mech.SelectionProxy}: {sweep.Pts[0]}");
+                }
+            }
+            finally { GlobActors.Reset(); }
+        });
+
+    [Fact]
+    public void Scene_BackLaserStaysAfterPrepPositionUser()
+        => InScene((tech, vm, scene) =>
+        {
+            tech.Ops[0].ACB.Mode = EACBMode.Springback;                    // the lasers only prepared
+            var panel = New("ACBSettingsGlob", new ACBSelectProxy(tech));
+            var wpf = Assert.Throws<TargetInvocationException>(() => panel.GetType().GetProperty("PrepWhere", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(panel, ACBSettings.EPrepStrategy.User));        // "Prep position: User"; then the panel's refresh (WPF)
+            Assert.IsType<FileNotFoundException>(wpf.InnerException);
+            var back = Tree(vm).OfType<MechanismVM>().Single(a => a.Mech.SelectionProxy is ACBSelectProxy { Which: ELCBWhich.Back });
+            Assert.Equal(1600, (Point3.Zero * back.Mech.Xfm).X + 1550, 6);
+        });
+
+    [Fact]
     public void Scene_AClampPickedIsDraggedAlongTheBeam()
         => InScene((tech, vm, scene) =>
         {
@@ -456,6 +489,22 @@ public class BendTests
             {
                 scene.Viewpoint = Viewpoint.Top;                            // released edge-on to its plane: dropped unfinished (the panel's Refresh needs WPF)
                 GLMouse.ButtonUp(false, At(-50));
+                GlobActors.Reset();
+            }
+        });
+
+    [Fact]
+    public void Scene_AClampPanelReachedByNextMarksItsClamp()
+        => InScene((tech, vm, scene) =>
+        {
+            var setup = tech.Ops[0].Setup;
+            GlobActors.Add((Glob)New("ClampProxyGlob", BHub.SelectionFilter(setup.ClampProxies[1])));   // Next's selection, as Glob.Select shows it
+            var at = Lux.WorldToPixel(new Point3(setup.ClampPos[1] + 50, 60, vm.RamPosition + 75));
+            GLMouse.ButtonDown(false, at);                                  // pressed on its clamp: marked
+            try { Assert.Contains(Lux.Frame.Prims, a => a.Layer == ELayer.Axes && a.VM is GlobVModel); }
+            finally
+            {
+                GLMouse.ButtonUp(false, at);
                 GlobActors.Reset();
             }
         });
