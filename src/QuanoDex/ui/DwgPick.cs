@@ -185,7 +185,7 @@ namespace Flux
 					{
 						mOrg = P0;
 						BHub.ClickOnEmptySpace = null;
-						GLMouse.Handled = true;
+						GLMouse.Handled = GLMouse.Modifiers == EModifiers.None;
 					}
 					return;
 				case EMouse.Drag:
