@@ -96,7 +96,8 @@ namespace Flux
         {
             Part part;
             using (var r = new StreamReader(file))
-                part = PartFile.Read(r);
+                try { part = PartFile.Read(r); }
+                catch (Exception e) when (e is FormatException or ArgumentException or IndexOutOfRangeException or System.Text.Json.JsonException) { return null; }   // a torn file is none either
             if (part == null) return null;
             part.Info.FileName = file;
             if (flags.HasFlag(EFXLoadFlags.ReadOnly)) part.Info.CannotSave = true;

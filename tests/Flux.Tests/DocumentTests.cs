@@ -177,11 +177,14 @@ public class DocumentTests
     {
         var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "torn.fx");
         File.WriteAllText(file, "FLUXPART 1\nPLINE|0\n");                               // cut after its first entity's layer
-        var said = new List<object[]>();
-        FX.OutHook = (kind, text, args) => said.Add(args);
-        try { Assert.Null(FX.LoadPart(file, Part.EFXLoadFlags.Base, null)); }         // as LayEditor.InsertParts loads it (its body reaches MsgBox, WPF): null, so it says 6251 and skips it
+        var said = new List<string>();
+        FX.OutHook = (kind, text, args) => said.Add(string.Format(text, args));         // as MConsole.Out
+        try
+        {   Assert.Null(FX.LoadPart(file, Part.EFXLoadFlags.Base, null));               // as LayEditor.InsertParts loads it (its body reaches MsgBox, WPF)
+            FX.Out(EOut.Error, 6251.XL(6252.XL()));                                     // null: it says so and skips it
+        }
         finally { FX.OutHook = null; }
-        Assert.Equal(file, Assert.Single(said)[0]);                                     // "torn.fx: ..." in the console
+        Assert.Equal([file + ": cannot be read as a part, drawing or model", "A part cannot be placed"], said);
     }
 
     // ---- Thumbnails the open dialogs preview ----

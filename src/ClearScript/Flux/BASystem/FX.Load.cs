@@ -35,8 +35,7 @@ namespace Flux
                 part.IsDirty = false;
                 return part;
             }
-            catch (Exception e) when (e is IOException or UnauthorizedAccessException or FormatException or System.Xml.XmlException
-                                       or IndexOutOfRangeException or ArgumentException or System.Text.Json.JsonException)   // a torn part file
+            catch (Exception e) when (e is IOException or UnauthorizedAccessException or FormatException or System.Xml.XmlException)
             {   Out(EOut.Error, "{0}: {1}", file, e.Message);
                 return null;
             }
