@@ -493,7 +493,8 @@ public class BCellTests
         tech.Frame = new SFrame(tech.Cell.Pickup);
         var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
         var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
-        y.SetValue(panel, 70.0);                                            // Y +20 typed at the pickup: the hold on bend 2's zone
+        Assert.Throws<TargetInvocationException>(() => y.SetValue(panel, 75.0));   // Y +25 typed at the pickup: the third flange
+        y.SetValue(panel, 70.0);                                            // (the panel refreshed: WPF), then 70: bend 2's zone
         Assert.Equal(EBCStatus.NoGrip, tech.Cell.Pickup.CState & EBCStatus.NoGrip);
         Assert.All(tech.Ops.SelectMany(a => ((IBSimStage)a).Steps), s => Assert.True(s.RobotPose(1).IsIKBroken()));
         tech.Frame = new SFrame(tech.Ops[0]);                              // the gripper's panel at a bend draws and reads its Y
