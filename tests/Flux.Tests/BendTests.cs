@@ -449,7 +449,7 @@ public class BendTests
                     var box = laser.Mech.Bound;                                 // as drawn
                     GLMouse.MoveTo(Lux.WorldToPixel(box.Midpoint));             // hovered: its sweep drawn
                     var sweep = Lux.Frame.Prims.Single(a => a.Draw == EDraw.LineLoop && a.Layer == ELayer.Secondary);
-                    Assert.True(box.Contains(sweep.Pts[0]), $"{laser.Mech.SelectionProxy}: {sweep.Pts[0]}");
+                    Assert.True(box.Contains(sweep.Pts[0]) && Math.Abs(sweep.Pts[0].Z - box.Midpoint.Z) < 1e-6, $"{laser.Mech.SelectionProxy}: {sweep.Pts[0]}");
                 }
             }
             finally { GlobActors.Reset(); }
