@@ -187,6 +187,27 @@ public class DocumentTests
         Assert.Equal([file + ": cannot be read as a part, drawing or model", "A part cannot be placed"], said);
     }
 
+    [Fact]
+    public void Save_ANameWithABraceIsPrintedAsItIs_TheEditorsSaveAndGoOn()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var part = Channel();
+        part.Info.FileName = Path.Combine(dir, "a{1}.fx");
+        var job = new NestJob(new CutConfig(null, "Steel", 2)) { Name = "T", Filename = Path.Combine(dir, "job{1}.fxjob") };
+        var lay = new Layout(new CutConfig(null, "Steel", 2)) { Filename = Path.Combine(dir, "lay{1}.fxlyt") };
+        Assert.True(new Part { Dwg = new Drawing2(), Thickness = 2 }.SaveFX(Path.Combine(dir, "roof{1}.fx")));
+        var said = new List<string>();
+        FX.OutHook = (kind, text, args) => said.Add(string.Format(text, args));         // as MConsole.Out
+        try
+        {   // Ctrl+S and the Document menu's Save: DocCmds.Save calls the active tab's editor's Save (DocumentTab is WPF)
+            Assert.True(new PartEditor(part).Save() && new JobEditor(job).Save() && new LayEditor(lay).Save());
+            var roof = FX.LoadPart(Path.Combine(dir, "roof{1}.fx"), Part.EFXLoadFlags.Base, null);   // LayEditor.InsertParts: no cutting
+            FX.Out(EOut.Error, 6251.XL($"\"{roof.DisplayName}\"", 6254.XL()));
+        }
+        finally { FX.OutHook = null; Directory.Delete(dir, true); }
+        Assert.Equal(new[] { "a{1}.fx", "job{1}.fxjob", "lay{1}.fxlyt" }.Select(a => "Saved " + Path.Combine(dir, a)).Append("\"roof{1}\" cannot be placed"), said);
+    }
+
     // ---- Thumbnails the open dialogs preview ----
 
     [Fact]

@@ -43,7 +43,7 @@ namespace Flux
         public static void Out(EOut kind, object msg, params object[] args)
         {
             string fmt = msg.XL();
-            if (OutHook != null) OutHook(kind, fmt, args);
+            if (OutHook != null) OutHook(kind, args.Length == 0 ? fmt.Replace("{", "{{").Replace("}", "}}") : fmt, args);   // a text with no args is printed as it is
             else Console.WriteLine($"{kind}: {Format(fmt, args)}");
         }
         /// <summary>Where messages go (MConsole.Print once the console is in the build)</summary>
