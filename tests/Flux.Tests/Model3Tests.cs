@@ -216,6 +216,23 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Fold_TwoTabsOnOneEdge_WithLinesShortOfTheirSides_BendEachOnItsOwn()
+    {
+        var dwg = new Drawing2();                                           // a 200 x 60 plate with tabs 20..80 and 120..180, 40 high
+        dwg.Add(new Pline([new(0, 0), new(200, 0), new(200, 60), new(180, 60), new(180, 100), new(120, 100), new(120, 60),
+                           new(80, 60), new(80, 100), new(20, 100), new(20, 60), new(0, 60)]).Close());
+        dwg.Entities.Add(new E2Bendline([new(25, 60), new(75, 60)], Math.PI / 2, T, R) { KFactor = K });
+        dwg.Entities.Add(new E2Bendline([new(125, 60), new(175, 60)], Math.PI / 2, T, R) { KFactor = K });
+        var part = new Part { Dwg = dwg, Thickness = T };
+        part.DoSwitchTo3D();                                                // key 3: PartEditor.ShowModel
+        Assert.Equal(3, part.Model.Planes.Count());
+        Assert.Equal([60.0, 60], part.Model.Flexes.Select(a => Math.Round(a.Length, 6)));
+        part.Model.Flexes.First().KFactor = K;                              // E3FlexGlob's K row drops the flat
+        Assert.True(part.Dwg != null || part.DoUnfold());                   // key 2: PartEditor.ShowDrawing
+        Assert.Equal(16800, Assert.Single(part.Dwg.E2Plines).Pline.Area, 3);
+    }
+
+    [Fact]
     public void Fold_AHoleAcrossTheBend_IsInTheFlatAgain()
     {
         var (part, bend) = Blank();

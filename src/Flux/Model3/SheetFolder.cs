@@ -28,7 +28,13 @@ public static class SheetFolder
             flanges.Remove(region);
             double half = p0.DistTo(p1) / 2;
             var cut = Cut(region, mid, d, n, w / 2, half).ToList();  // a bend line stopping short of the outline folds the region all across, its zone too
-            if (cut.Count < 2 || cut.Any(a => a.Contains(mid) != EContainment.No)) cut = Cut(region, mid, d, n, w / 2, half = big).ToList();
+            if (cut.Count < 2 || cut.Any(a => a.Contains(mid) != EContainment.No))
+            {   // ... as far as the outline's nearest crossings of the line beyond either end
+                var ts = outer.GetIntersections(p0, p1, true).Select(a => (a.Item1 - mid).Dot(d)).ToList();
+                double lo = ts.Where(t => t < 1e-6 - half).DefaultIfEmpty(-big).Max(), hi = ts.Where(t => t > half - 1e-6).DefaultIfEmpty(big).Min();
+                mid += d * ((lo + hi) / 2);
+                cut = Cut(region, mid, d, n, w / 2, half = (hi - lo) / 2).ToList();
+            }
             flanges.AddRange(cut);
             var strip = Clip(outer, Band(mid, d, n, -w / 2, w / 2, half)).MaxBy(a => a.Area);
             if (strip != null) bends.Add(new Zone(bl, mid, d, n, w, strip));
