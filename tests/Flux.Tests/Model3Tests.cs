@@ -159,6 +159,30 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Bending_ByF6OrTheViewChooser_AfterAFlexEdit_IsWhatKeyBMakes()
+    {
+        var (part, _) = Blank();
+        var editor = new PartEditor(part);                                  // not the current editor: its views make no agent (they reach WPF)
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, new BendMachine()));   // B: PartEditor.ShowBending (its Hourglass is WPF)
+        editor.ShowModel();                                                 // key 3
+        part.Model.Flexes.Single().KFactor = 0.3;                           // E3FlexGlob's K row
+        editor.NextSkin();                                                  // F6: the model view to the bending
+        var op = part.BendTech.Ops.Single();                                // what BendAgent takes
+        Assert.Equal((EPartView.Bending, 2, 0.3, true, 1), (editor.Skin, op.Radius, op.KFactor, part.Dwg?.Entities.Contains(op.Lines[0]) == true, op.Flexes.Length));
+        part.BendTech.UpdateFlexKFactors(false);                            // BendAgent: a manual sequence ended
+        editor.ShowDrawing();                                               // key 2
+        Assert.Equal(0.3, part.Dwg.Bendlines.Single().KFactor);
+        editor.ShowModel();
+        part.Model.Flexes.Single().Radius = 5;                              // E3FlexGlob's Radius row
+        editor.ShowDrawing();                                               // keys 2, 3, 2
+        editor.ShowModel();
+        editor.ShowDrawing();
+        editor.DocSkin = "Bending";                                         // the tab's view chooser (DocumentTab.MakeTab)
+        op = part.BendTech.Ops.Single();
+        Assert.Equal((5, 0.3, true, 1), (op.Radius, op.KFactor, part.Dwg?.Entities.Contains(op.Lines[0]) == true, op.Flexes.Length));
+    }
+
+    [Fact]
     public void UpdateThickness_MovesThePiecesBeyondTheBend_TheFlatStaysOneOutline()
     {
         var (part, _) = Blank();

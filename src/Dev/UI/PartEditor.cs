@@ -628,7 +628,9 @@ namespace Flux
         {   get => mSkin;
             set
             {   if (BA.Set(ref mSkin, value))
-                {   if (this == Current)
+                {   if (mSkin == EPartView.Bending)
+                        Part.DoSwitchToBending();       // as key B: the bending made from the current flat
+                    if (this == Current)
                     {   Agent = MakeAgent(mSkin);
                         PFire(EProp.DocVw);
                     }
