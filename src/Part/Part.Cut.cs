@@ -6,13 +6,13 @@ namespace Flux
         /// <summary>The steps that cut the part's drawing (null until the part is switched to cutting)</summary>
         public FlatTech CutTech { get; set; }
 
-        /// <summary>Makes the cutting technology unless there is one (or always with ForceRetool): the drawing (unfolded
+        /// <summary>Makes the cutting technology unless there is one made from the current drawing (or always with ForceRetool): the drawing (unfolded
         /// first if needed) auto-tooled for the machine mc (default: CutMachine.Default) with the laser page page
         /// (default: the best of the machine's book for the part's material and thickness). Failed, with a message
         /// unless Silent, if there is no drawing or no cutting machine.</summary>
         public EResult DoSwitchToCutting(EDoFlags flags, CutMachine mc, LaserDBPage page)
         {
-            if (CutTech != null && !flags.HasFlag(EDoFlags.ForceRetool))
+            if (CutTech != null && CutTech.Dwg == Dwg && !flags.HasFlag(EDoFlags.ForceRetool))
                 return EResult.OK;
             if (Dwg == null && !DoUnfold(flags))
                 return EResult.Failed;

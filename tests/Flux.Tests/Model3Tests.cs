@@ -183,6 +183,20 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Cutting_AfterAFlexEdit_CutsTheFlatUnfoldedAgain()
+    {
+        var (part, _) = Blank();
+        var editor = new PartEditor(part);
+        editor.ShowCutting();                                               // L
+        editor.ShowModel();                                                 // key 3
+        part.Model.Flexes.Single().Radius = 5;                              // E3FlexGlob's Radius row
+        editor.ShowDrawing();                                               // key 2
+        editor.ShowCutting();                                               // L
+        Assert.Same(part.Dwg, part.CutTech.Dwg);
+        Assert.Equal(104.7124, part.CutTech.Dwg.Bound.YMax - part.CutTech.Dwg.Bound.YMin, 4);
+    }
+
+    [Fact]
     public void UpdateThickness_MovesThePiecesBeyondTheBend_TheFlatStaysOneOutline()
     {
         var (part, _) = Blank();
