@@ -140,7 +140,8 @@ public partial class Pline
     /// <summary>Adds several line nodes.</summary>
     public Pline AddM(params Point2[] pts) { foreach (var p in pts) Add(p); return this; }
 
-    /// <summary>Appends a segment: its start becomes a node (unless the chain already ends there) and its end the last node.</summary>
+    /// <summary>Appends a segment by its start: the start becomes a node (unless the chain already ends there) from which
+    /// the segment runs; its end is the next one's start (an open chain's last end is added as a point).</summary>
     public Pline Add(Segment s)
     {
         if (s.IsCircle && mNodes.Count == 0)
@@ -153,11 +154,11 @@ public partial class Pline
         var last = mNodes[^1];
         last.Center = s.IsCurved ? s.Center : Point2.Nil; last.CCW = s.IsCCW;
         mNodes[^1] = last;
-        mNodes.Add(new Node(s.B, Point2.Nil, false));
         return this;
     }
 
-    internal Pline AddSeg(Segment s) => Add(s);
+    /// <summary>Appends a segment: its start becomes a node (unless the chain already ends there) and its end the last node.</summary>
+    internal Pline AddSeg(Segment s) => s.IsCircle && mNodes.Count == 0 ? Add(s) : Add(s).Add(s.B);
 
     /// <summary>Closes the chain (a last node equal to the first is dropped).</summary>
     public Pline Close()
@@ -180,7 +181,7 @@ public partial class Pline
             return this;
         }
         mNodes.Clear(); mClosed = false;
-        foreach (var s in segs) Add(s);
+        foreach (var s in segs) AddSeg(s);
         if (closed) Close();
         return this;
     }
@@ -203,7 +204,7 @@ public partial class Pline
     public static Pline MakeArc(Point2 a, Point2 center, Point2 b, bool ccw) => new Pline().Add(a, center, ccw).Add(b);
 
     /// <summary>The arc from a through mid to b (a line if they are in line).</summary>
-    public static Pline MakeArc(Point2 a, Point2 mid, Point2 b) => new Pline().Add(new Segment(a, mid, b));
+    public static Pline MakeArc(Point2 a, Point2 mid, Point2 b) => new Pline().AddSeg(new Segment(a, mid, b));
 
     /// <summary>The arc from a, leaving it in direction tangentAngle, to b.</summary>
     public static Pline MakeArc(Point2 a, double tangentAngle, Point2 b)
@@ -485,7 +486,7 @@ public partial class Pline
             var p0 = s.GetPointAt(f0); var p1 = s.GetPointAt(f1);
             var piece = s.IsCurved ? new Segment(p0, s.Center, p1, s.IsCCW) : new Segment(p0, p1);
             if (s.IsCircle && f0 <= 1e-12 && f1 >= 1 - 1e-12) piece.SetCircle(true);
-            if (!skipTiny || piece.Length > GeoTol.Eps) res.Add(piece);
+            if (!skipTiny || piece.Length > GeoTol.Eps) res.AddSeg(piece);
             lie = segEnd;
         }
         if (res.mNodes.Count == 0) res.Add(GetPointAt(a));
@@ -508,7 +509,7 @@ public partial class Pline
             bool dropFirst = dropAB.DistTo(discard) <= dropBA.DistTo(discard);
             var res = dropFirst ? detour.Clone() : detour.Clone().Reverse();
             var keep = dropFirst ? dropBA : dropAB;
-            foreach (var s in keep.Segs) res.Add(s);
+            foreach (var s in keep.Segs) res.AddSeg(s);
             res.Close();
             res.IsOuter = IsOuter;
             return res.Cleanup(false, 0);
@@ -516,8 +517,8 @@ public partial class Pline
         var d = detour.Clone();
         if (la > lb) { (la, lb) = (lb, la); d.Reverse(); }
         var r = la > 0 ? Slice(0, la) : new Pline();
-        foreach (var s in d.Segs) r.Add(s);
-        if (lb < Count) foreach (var s in Slice(lb, Count).Segs) r.Add(s);
+        foreach (var s in d.Segs) r.AddSeg(s);
+        if (lb < Count) foreach (var s in Slice(lb, Count).Segs) r.AddSeg(s);
         return r.Cleanup(false, 0);
     }
 
@@ -538,7 +539,7 @@ public partial class Pline
         if (mClosed && breaks.Count == 0)
         {
             var pl = new Pline { IsOuter = IsOuter };
-            foreach (var s in segs) pl.Add(s);
+            foreach (var s in segs) pl.AddSeg(s);
             res.Add(pl.Close());
             return [.. res];
         }
@@ -547,7 +548,7 @@ public partial class Pline
         for (int k = 0; k < n; k++)
         {
             int i = (start + k) % n;
-            cur.Add(segs[i]);
+            cur.AddSeg(segs[i]);
             if (breaks.Contains(i)) { res.Add(cur); cur = new Pline(); }
         }
         if (cur.mNodes.Count > 0) res.Add(cur);
@@ -612,7 +613,7 @@ public partial class Pline
         bool closed = mClosed;
         var first = P1;
         mNodes.Clear(); mClosed = false;
-        foreach (var s in segs) Add(s);
+        foreach (var s in segs) AddSeg(s);
         if (mNodes.Count == 0) Add(first);
         if (closed) Close();
         return this;
@@ -632,7 +633,7 @@ public partial class Pline
             if (!FindCrossing(segs, closed, out int i, out int j, out Point2 x))
             {
                 var pl = new Pline { IsOuter = IsOuter };
-                foreach (var s in segs) pl.Add(s);
+                foreach (var s in segs) pl.AddSeg(s);
                 if (closed) pl.Close();
                 if (pl.Count > 0) res.Add(pl);
                 continue;
@@ -757,8 +758,8 @@ public partial class Pline
         {
             var s = offs[k];
             var piece = s.IsCurved ? new Segment(starts[k], s.Center, ends[k], s.IsCCW) : new Segment(starts[k], ends[k]);
-            if (piece.Length > GeoTol.Eps) res.Add(piece);
-            foreach (var j in joins[k]) if (j.Length > GeoTol.Eps) res.Add(j);
+            if (piece.Length > GeoTol.Eps) res.AddSeg(piece);
+            foreach (var j in joins[k]) if (j.Length > GeoTol.Eps) res.AddSeg(j);
         }
         if (mClosed) res.Close();
         selfIntersecting = FindCrossing(res.Segs.ToList(), mClosed, out _, out _, out _);

@@ -73,8 +73,8 @@ public class Spline2
         var pts = Sample(pitch / 2);
         var pl = new Pline();
         int i = 0;
-        for (; i + 2 < pts.Count; i += 2) pl.Add(new Segment(pts[i], pts[i + 1], pts[i + 2]));
-        if (i + 1 < pts.Count) pl.Add(new Segment(pts[i], pts[i + 1]));
+        for (; i + 2 < pts.Count; i += 2) pl.AddSeg(new Segment(pts[i], pts[i + 1], pts[i + 2]));
+        if (i + 1 < pts.Count) pl.AddSeg(new Segment(pts[i], pts[i + 1]));
         return IsClosed ? pl.Close() : pl;
     }
 }

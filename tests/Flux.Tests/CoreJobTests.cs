@@ -202,6 +202,37 @@ public class CoreJobTests
     }
 
     [Fact]
+    public void DwgPicksGripStretch_LeavesOneNodeAtEachCorner_SoTheNextStretchThereHoldsTheRest()
+    {
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 100, 50));
+        dwg.Add(Pline.MakeLine(200, 0, 300, 0), true);                  // the Lines tool's run: an open L
+        dwg.Add(Pline.MakeLine(300, 0, 300, 50), true);
+        var pick = Tool("DwgPick", dwg, 1, 2);
+        SetField(pick, "mGroupVM", new GroupVModel((string)null, new List<Entity2VM>()));
+        Pline Stretch(int ent, double x, double y, double dx, double dy)
+        {
+            var ep = (E2Pline)dwg.Entities[ent];                        // a window round (x,y): Entity2Selector's grips
+            var box = new Bound2(x - 1, y - 1, x + 1, y + 1);
+            SetField(pick, "mPartialSel", ep.Pline.Nodes.Where(box.Contains).Select(n => (Entity2)new E2Point(n))
+                .Concat(ep.Pline.Segs.Where(s => box.Contains(s.A) && box.Contains(s.B)).Select(s => new E2Pline(s.ToPline())))
+                .ToDictionary(e => e, _ => (Entity2)ep));
+            SetField(pick, "mVec", new Vector2(dx, dy));                // the grip dragged (its Drag), then LeftUp
+            Call(pick, "Modify");
+            return ((E2Pline)dwg.Entities.Last()).Pline;
+        }
+        try
+        {
+            var l = Stretch(1, 300, 50, 20, 20);
+            Assert.Equal(2, l.Count);                                   // was 3: a zero-length third segment
+            var rect = Stretch(0, 100, 50, 20, 20);
+            Assert.Equal(4, rect.Nodes.Count());                        // was 5: (0,0) doubled, a zero-length closing segment
+            Assert.Equal(7250, Stretch(1, 0, 0, -10, -10).Area, 6);     // was 3250: the (100,0) corner lost
+        }
+        finally { BHub.ClearSelection(); BHub.ClickOnEmptySpace = null; }
+    }
+
+    [Fact]
     public void Panels_BindStaticMembers_AndAGangedButtonHasNoValue()
     {
         var dwg = new Drawing2();

@@ -35,9 +35,9 @@ namespace Flux
             var p = new Pline();
             if (lead != null)
                 foreach (var s in lead.Segs)
-                    p.Add(s);
+                    p.AddSeg(s);
             foreach (var s in contour.Segs)
-                p.Add(s);
+                p.AddSeg(s);
             return p;
         }
     }

@@ -83,12 +83,12 @@ namespace Flux
                 var t = new Pline();
                 if (c.IsClosed)
                 {   foreach (var s in c.Slice(lie, c.Count, false).Segs.Concat(c.Slice(0, lie, false).Segs))
-                        t.Add(s);
+                        t.AddSeg(s);
                     t.Close();
                 }
                 else
                     foreach (var s in c.Segs)
-                        t.Add(s);
+                        t.AddSeg(s);
                 if (Reversed)
                     t.Reverse();
                 return t;
@@ -174,9 +174,9 @@ namespace Flux
             var trace = Trace;
             var path = new Pline();
             if (LeadIn is { } lead)
-                path.Add(lead[0]);
+                path.AddSeg(lead[0]);
             foreach (var s in trace.Segs)
-                path.Add(s);
+                path.AddSeg(s);
             double w = new CutCAMSettings(this).WirejointWidth;
             if (EndJoint && Contour.IsClosed && path.Perimeter > w)
                 path = SliceByLength(path, 0, path.Perimeter - w);

@@ -73,7 +73,7 @@ namespace Flux
             get
             {
                 var outline = Chain(Thickness / 2);
-                foreach (var s in Chain(-Thickness / 2).Reverse().Segs) outline.Add(s);
+                foreach (var s in Chain(-Thickness / 2).Reverse().Segs) outline.AddSeg(s);
                 return outline.Close();
             }
         }
@@ -143,12 +143,12 @@ namespace Flux
             {
                 double left = g[i].Slope.D2R() + Math.PI / 2;
                 Point2 a = g[i].Ain.RadialMove(off, left), b = g[i].Bin.RadialMove(off, left);
-                if (!a.EQ(b)) pl.Add(new Segment(a, b));
+                if (!a.EQ(b)) pl.AddSeg(new Segment(a, b));
                 else if (pl.Count == 0 && i == g.Count - 1) pl.Add(a);
                 if (i == g.Count - 1) break;
                 var s = Segments[i];
                 var next = g[i + 1].Ain.RadialMove(off, g[i + 1].Slope.D2R() + Math.PI / 2);
-                if (!b.EQ(next)) pl.Add(new Segment(b, g[i].Cen, next, s.Angle > 0));
+                if (!b.EQ(next)) pl.AddSeg(new Segment(b, g[i].Cen, next, s.Angle > 0));
             }
             return pl;
         }

@@ -185,7 +185,7 @@ namespace Flux
 					{
 						mOrg = P0;
 						BHub.ClickOnEmptySpace = null;
-						GLMouse.Handled = GLMouse.Modifiers == EModifiers.None;
+						GLMouse.Handled = GLMouse.Modifiers == EModifiers.None || !FullSel.Contains(ent);
 					}
 					return;
 				case EMouse.Drag:

@@ -116,7 +116,7 @@ public static class ShapeMaker
     {
         var pts = Enumerable.Range(0, 17).Select(i => new Point2(rx * Math.Cos(i * Math.PI / 8), ry * Math.Sin(i * Math.PI / 8))).ToList();
         var pl = new Pline();
-        for (int i = 0; i < 16; i += 2) pl.Add(new Segment(pts[i], pts[i + 1], pts[i + 2]));
+        for (int i = 0; i < 16; i += 2) pl.AddSeg(new Segment(pts[i], pts[i + 1], pts[i + 2]));
         return pl.Close();
     }
 
@@ -255,8 +255,8 @@ public static class ShapeMaker
             Vector2 v1 = p - prev, v2 = next - p;
             bool ccw = v1.X * v2.Y - v1.Y * v2.X > 0;
             if (t1.EQ(t2)) continue;
-            if (round && half < Math.PI / 2 - 1e-9) res.Add(new Segment(t1, p + (u1 + u2).Normalized() * (d / Math.Cos(half)), t2, ccw));
-            else res.Add(new Segment(t1, t2));
+            if (round && half < Math.PI / 2 - 1e-9) res.AddSeg(new Segment(t1, p + (u1 + u2).Normalized() * (d / Math.Cos(half)), t2, ccw));
+            else res.AddSeg(new Segment(t1, t2));
         }
         return res.Close();
     }
