@@ -493,21 +493,35 @@ public class BendTests
             }
         });
 
+    // the clamp panel of each new selection, as UI.Init joins Glob.Select to it (the licence stand-in's viewer mode stops Glob.Select)
+    static void WithClampPanels(Action<Func<Glob>> test)
+    {
+        Glob panel = null;
+        EventHandler show = (_, _) =>
+        {
+            GlobActors.Reset();
+            GlobActors.Add(panel = (Glob)New("ClampProxyGlob", BHub.SelectionFilter(BHub.Selection)));
+        };
+        BHub.SelectionChanged += show;
+        try { test(() => panel); }
+        finally
+        {
+            BHub.SelectionChanged -= show;
+            GlobActors.Reset();
+        }
+    }
+
     [Fact]
     public void Scene_AClampPanelReachedByNextMarksItsClamp()
-        => InScene((tech, vm, scene) =>
+        => InScene((tech, vm, scene) => WithClampPanels(_ =>
         {
             var setup = tech.Ops[0].Setup;
-            GlobActors.Add((Glob)New("ClampProxyGlob", BHub.SelectionFilter(setup.ClampProxies[1])));   // Next's selection, as Glob.Select shows it
+            BHub.Selection = setup.ClampProxies[1];                         // Next's selection
             var at = Lux.WorldToPixel(new Point3(setup.ClampPos[1] + 50, 60, vm.RamPosition + 75));
-            GLMouse.ButtonDown(false, at);                                  // pressed on its clamp: marked
+            GLMouse.ButtonDown(false, at);                                  // pressed on its clamp: marked, its panel kept
             try { Assert.Contains(Lux.Frame.Prims, a => a.Layer == ELayer.Axes && a.VM is GlobVModel); }
-            finally
-            {
-                GLMouse.ButtonUp(false, at);
-                GlobActors.Reset();
-            }
-        });
+            finally { GLMouse.ButtonUp(false, at); }
+        }));
 
     [Fact]
     public void Scene_EachMountHasItsViewUnderTheBendingScene()

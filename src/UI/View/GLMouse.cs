@@ -131,16 +131,17 @@ public static class GLMouse
     public static EModifiers Modifiers { get; set; }
 
     /// <summary>A press that no handler took selects what is under the mouse (Shift adds, Control toggles; one already
-    /// selected keeps the selection, which a drag then moves), or tells <see cref="BHub.ClickOnEmptySpace"/> (else clears
-    /// the selection).</summary>
+    /// selected, or one the selection filter maps to what a selected one maps to, keeps the selection, which a drag then
+    /// moves), or tells <see cref="BHub.ClickOnEmptySpace"/> (else clears the selection).</summary>
     private static void Select()
     {
         var pick = Lux.Pick();
         if (pick?.VModel.Obj is object obj)
         {
             BHub.SelectionContainer = pick.XfmSrc;
+            var filter = BHub.SelectionFilter ?? (a => a);
             if (Modifiers != EModifiers.None) BHub.SetSelection(obj, Modifiers);
-            else BHub.Selection = BHub.SelectedObjects.Contains(obj) ? BHub.Selection : obj;
+            else BHub.Selection = BHub.SelectedObjects.Select(filter).Contains(filter(obj)) ? BHub.Selection : obj;
         }
         else if (BHub.ClickOnEmptySpace != null) BHub.ClickOnEmptySpace(Pos2D);
         else BHub.ClearSelection();
