@@ -524,6 +524,20 @@ public class BendTests
         }));
 
     [Fact]
+    public void Scene_RemoveRemoveOnAClampPanelLeavesFourClamps()
+        => InScene((tech, vm, scene) => WithClampPanels(panel =>
+        {
+            var setup = tech.Ops[0].Setup;
+            BHub.Selection = setup.ClampProxies[1];                         // Next to clamp 2 of 6
+            int Press(EGTag tag)
+            {
+                CoreJobTests.Panel(panel()).OfType<GButton>().Single(a => a.Tag == tag).Action();
+                return setup.ClampCount;
+            }
+            Assert.Equal([5, 4, 5], new[] { Press(EGTag.ClampRemove), Press(EGTag.ClampRemove), Press(EGTag.ClampAdd) });
+        }));
+
+    [Fact]
     public void Scene_EachMountHasItsViewUnderTheBendingScene()
         => InScene((tech, vm, scene) =>
         {

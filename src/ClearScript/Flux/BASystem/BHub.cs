@@ -6,8 +6,9 @@ namespace Flux
     /// the selected objects (or the objects of selected view models) have their IsSelected set while they are selected.</summary>
     public static class BHub
     {
-        /// <summary>The selected object, or a List&lt;object&gt; when several are selected, or null. Setting an equal selection
-        /// raises SelectionUnchanged instead of SelectionChanged; a list of one is that one object.</summary>
+        /// <summary>The selected object, or a List&lt;object&gt; when several are selected, or null. Setting the same selection
+        /// (the same objects: an equal new one is a new selection, its panel made anew) raises SelectionUnchanged instead of
+        /// SelectionChanged; a list of one is that one object.</summary>
         public static object Selection
         {
             get => sSelection;
@@ -73,6 +74,6 @@ namespace Flux
         }
 
         static bool SameSelection(object a, object b)
-            => a is List<object> la && b is List<object> lb ? la.SequenceEqual(lb, ReferenceEqualityComparer.Instance) : ReferenceEquals(a, b) || Equals(a, b);
+            => a is List<object> la && b is List<object> lb ? la.SequenceEqual(lb, ReferenceEqualityComparer.Instance) : ReferenceEquals(a, b);
     }
 }
