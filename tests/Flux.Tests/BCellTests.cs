@@ -504,6 +504,24 @@ public class BCellTests
     }
 
     [Fact]
+    public void CellPanel_ABendsBrokenPosesAreFlaggedAndCounted()
+    {
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        var editor = new PartEditor(tech.Owner);                            // the part's tab in the bending view
+        typeof(PartEditor).GetField("mSkin", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(editor, EPartView.Bending);
+        Assert.Equal("bend", editor.DocIcon);
+        tech.Frame = new SFrame(tech.Cell.Pickup);
+        var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+        var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
+        Record.Exception(() => y.SetValue(panel, 200.0));                   // Y 200 typed at the pickup: bend 2's zone (a refresh: WPF)
+        tech.Frame = new SFrame(tech.Ops[0]);                              // the simulation at bend 1: the pickup panel's mask button
+        var mask = CoreJobTests.Panel(Panel("BCPickupGlob", tech.Cell.Pickup)).OfType<GButton>().Single(a => a.Tag == EGTag.MaskError);
+        Assert.Contains(EBCStatus.Unreachable.XL(), (string)mask.ToolTip);
+        Assert.Equal(2, tech.ErrorCount);                                   // both bends counted: the tab's icon
+        Assert.Equal("bend-err", editor.DocIcon);
+    }
+
+    [Fact]
     public void Cell_HoldsAPlaneOfThePartThroughItsBend()
     {
         var tech = ShippedU(600, 300, 3, 150);                              // the flat's centre lies on the bend zone

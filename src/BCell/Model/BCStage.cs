@@ -94,19 +94,7 @@ namespace Flux
 		#region Checks
 		public EBStatus State => 0;
 		public EBStatus RawState => 0;
-		public EBCStatus CRawState
-		{
-			get
-			{
-				var s = Check();
-				foreach (var p in Steps.Select(a => a.RobotPose(1)).OfType<BRobotPose>())
-				{
-					if (p.IsIKBroken()) s |= EBCStatus.Unreachable;
-					else if (p.AnyOvertravel) s |= EBCStatus.Overtravel;
-				}
-				return s;
-			}
-		}
+		public EBCStatus CRawState => Check() | IBSimStage.PoseChecks(Steps);
 		public EBCStatus CState => CRawState & ~mMasked;
 		public void MaskErrors(bool mask) => mMasked = mask ? mMasked | (CRawState & EBCStatus.Errors) : 0;
 		EBCStatus mMasked;

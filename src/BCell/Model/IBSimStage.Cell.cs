@@ -14,8 +14,8 @@ namespace Flux
 		BWaypoints Waypoints => sWaypoints.GetValue(this, _ => []);
 		/// <summary>The checks before masking</summary>
 		EBStatus RawState => State;
-		/// <summary>The robot cell's checks, before and after masking</summary>
-		EBCStatus CRawState => 0;
+		/// <summary>The robot cell's checks, before and after masking (a bend's: its steps' robot poses)</summary>
+		EBCStatus CRawState => PoseChecks(Steps);
 		EBCStatus CState => CRawState & ~sMasks.GetValue(this, _ => new StrongBox<EBCStatus>()).Value;
 		/// <summary>Masks (or unmasks) the stage's current cell errors: the robot goes on despite them</summary>
 		void MaskErrors(bool mask)
@@ -30,6 +30,18 @@ namespace Flux
 		}
 		/// <summary>What the gripper holds during the stage (the stage itself when it grips)</summary>
 		IGripSource GetGripSource() => this as IGripSource;
+
+		/// <summary>The checks of the robot's poses at the ends of the steps: one it cannot reach, one past a limit</summary>
+		static EBCStatus PoseChecks(IEnumerable<IBSimStep> steps)
+		{
+			EBCStatus s = 0;
+			foreach (var p in steps.Select(a => a.RobotPose(1)).OfType<BRobotPose>())
+			{
+				if (p.IsIKBroken()) s |= EBCStatus.Unreachable;
+				else if (p.AnyOvertravel) s |= EBCStatus.Overtravel;
+			}
+			return s;
+		}
 
 		static readonly ConditionalWeakTable<IBSimStage, BWaypoints> sWaypoints = [];
 		static readonly ConditionalWeakTable<IBSimStage, StrongBox<EBCStatus>> sMasks = [];
