@@ -8,11 +8,12 @@ public class FoldTests
     const double T = 1, F = 30;
 
     /// <summary>A w x h tray (200 x 100 unless given): a cross-shaped flat with an f mm flange (30 unless given, 5 mm short
-    /// of the corners) folded up on each side by the angle, side A (at y = 0) with a lip of that length at its edge.</summary>
-    static FoldTech Tray(bool rotor = true, FoldMachine mc = null, double w = 200, double h = 100, double f = F, double angle = Math.PI / 2, double lip = 0)
+    /// of the corners) folded up on each side by the angle, side A (at y = 0) with a lip of that length at its edge (and a
+    /// return of that length at the lip's edge).</summary>
+    static FoldTech Tray(bool rotor = true, FoldMachine mc = null, double w = 200, double h = 100, double f = F, double angle = Math.PI / 2, double lip = 0, double ret = 0)
     {
         var dwg = new Drawing2();
-        double fa = f + lip;
+        double fa = f + lip + ret;
         dwg.Add(new Pline([new(5, 0), new(5, -fa), new(w - 5, -fa), new(w - 5, 0), new(w, 0), new(w, 5), new(w + f, 5), new(w + f, h - 5),
                            new(w, h - 5), new(w, h), new(w - 5, h), new(w - 5, h + f), new(5, h + f), new(5, h), new(0, h),
                            new(0, h - 5), new(-f, h - 5), new(-f, 5), new(0, 5), new(0, 0)]) { IsClosed = true });
@@ -21,6 +22,8 @@ public class FoldTests
             dwg.Entities.Add(new E2Bendline([a, b], angle, T, 1) { KFactor = 0.4 });
         if (lip > 0)
             dwg.Entities.Add(new E2Bendline([new(5, -f), new(w - 5, -f)], Math.PI / 2, T, 1) { KFactor = 0.4 });
+        if (ret > 0)
+            dwg.Entities.Add(new E2Bendline([new(5, -f - lip), new(w - 5, -f - lip)], Math.PI / 2, T, 1) { KFactor = 0.4 });
         var part = new Part { Dwg = dwg, Thickness = T };
         mc ??= new FoldMachine { SHDict = [] };
         mc.Settings.FoldHasRotor = rotor;
@@ -571,6 +574,26 @@ public class FoldTests
         PanelFor("FoldGripperGlob", new FoldGripperSelectProxy(tech)).Single(e => e.Tag == EGTag.PositionYZ).Value = 300.0;
         Assert.Equal(-300, a.GripPos.Y, 6);
         Assert.Same(a.Ops[0], tech.Stages[tech.Frame.Stage]);      // the navigator's stage: the side's fold made
+    }
+
+    [Fact]
+    public void LoadingPanel_NextPrevGoToEachSidesFirstFoldMade()
+    {
+        // the three-fold part (the lip tray with a 10 mm return), fold 1 skipped: side A starts at fold 2
+        var tech = Tray(mc: Shipped(), w: 300, h: 200, f: 40, lip: 15, ret: 10);
+        var a = tech.Sections[0].Ops;
+        Panel("FoldOpGlob", a[0]).OfType<GButton>().Single(e => e.Tag == EGTag.SkipForBending).Action();
+        // the panel a pick opens; its page builds WPF controls, so its Next/Prev actions (SetSection) are called
+        object Pick(object obj) => typeof(Part).Assembly.GetType("Flux.FLoadingGlob").GetMethod("Make", [obj.GetType()]).Invoke(null, [obj]);
+        tech.SimFrame = new FSimFrame(tech.Loading);
+        CoreJobTests.Call(Pick(new FoldBGSelectProxy(tech)), "SetSection", 1);
+        Assert.Same(a[1], tech.SimStage);
+        Assert.NotNull(Pick(BHub.Selection));                                   // the panel opens on side A
+        CoreJobTests.Call(Pick(new FoldRotorSelectProxy(tech)), "SetSection", 1);
+        Assert.Same(tech.Sections[1].Ops[0], tech.SimStage);
+        tech.SimFrame = new FSimFrame(a[1]);
+        CoreJobTests.Call(Pick(new FoldRotorSelectProxy(tech)), "SetSection", -1);
+        Assert.Same(tech.Loading, tech.SimStage);
     }
 
     [Fact]

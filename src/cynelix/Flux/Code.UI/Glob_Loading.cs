@@ -521,7 +521,7 @@ namespace Flux
 		}
 		void SetSection(int delta)
 		{
-			var list = mTech.UnskippedSections.Select(a => a.Ops[0]).OfType<FSimStage>().ToList();
+			var list = mTech.UnskippedSections.Select(a => a.Ops.First(o => !o.IsSkipped)).OfType<FSimStage>().ToList();
 			if (mTech.Rotary)
 				list.Insert(0, mLoad);
 			var index = list.IndexOf(mStage).Wrap(list.Count, delta);
