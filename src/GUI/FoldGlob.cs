@@ -21,7 +21,7 @@ namespace Flux
 			mLoadStageOK = mStage is FLoadStage ;
 
 			if (obj is FSimStage stage)
-				if (mTech.Stages.Contains (stage))
+				if (mTech.IStages.Contains (stage))
 					mStage = stage;
 
 			mOp  = mStage.Op;

@@ -597,6 +597,25 @@ public class FoldTests
     }
 
     [Fact]
+    public void Navigator_SkippedFoldPickedOpensItsPanel_Unskipped()
+    {
+        var tech = Tray(mc: Shipped(), w: 300, h: 200, f: 40, lip: 15);
+        var op = tech.Sections[0].Ops[1];
+        Panel("FoldOpGlob", op).OfType<GButton>().Single(e => e.Tag == EGTag.SkipForBending).Action();
+        Assert.DoesNotContain(op, tech.Stages);                                // left out of the timing, program and checks
+        Assert.Equal(29.5, FTimeComputer.GetTotal(tech), 6);
+        // its box in the navigator after fold 1's: played onto (or clicked) the view goes on to the turn to side B;
+        // the box clicked again selects its fold
+        int i = tech.IStages.IndexOf(op);
+        tech.Frame = new SFrame(i - 1);
+        tech.Frame = new SFrame(i);
+        Assert.Same(tech.Rotations[0], tech.IStages[tech.Frame.Stage]);
+        tech.IStages[i].OnClick();
+        Panel("FoldOpGlob", BHub.Selection).OfType<GButton>().Single(e => e.Tag == EGTag.UnskipForBending).Action();
+        Assert.Equal(32, FTimeComputer.GetTotal(tech), 6);
+    }
+
+    [Fact]
     public void FoldPanel_SplitSideThenMergeGivesTheSidesBack()
     {
         var tech = Tray(w: 300, h: 200, f: 40, lip: 15);

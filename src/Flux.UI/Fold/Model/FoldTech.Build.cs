@@ -71,20 +71,24 @@ namespace Flux
 			Unloading = new FUnloadStage(this);
 			Rotations = [];
 			var stages = new List<FSimStage> { Loading };
+			var nav = new List<FSimStage> { Loading };
 			FoldSection prev = null;
-			foreach (var s in UnskippedSections)
+			foreach (var s in Sections)
 			{
-				if (prev != null && Math.Abs(Geo.NormalizeAngle(s.Centering.Theta - prev.Centering.Theta)) > 1e-6)
+				if (!s.IsSkipped && prev != null && Math.Abs(Geo.NormalizeAngle(s.Centering.Theta - prev.Centering.Theta)) > 1e-6)
 				{
 					var r = new FRotateStage(this, prev, s);
 					Rotations.Add(r);
 					stages.Add(r);
+					nav.Add(r);
 				}
 				stages.AddRange(s.Ops.Where(a => !a.IsSkipped));
-				prev = s;
+				nav.AddRange(s.Ops);
+				if (!s.IsSkipped) prev = s;
 			}
 			stages.Add(Unloading);
 			Stages = [.. stages];
+			NavStages = [.. nav, Unloading];
 			Ops.ForEach(a => a.ResetSteps());
 			Simulate();
 			if (mFrame != null && !Stages.Contains(mFrame.Stage)) mFrame = null;

@@ -36,6 +36,8 @@ namespace Flux
 
 		/// <summary>The stages of the simulation in order</summary>
 		public FSimStage[] Stages { get; private set; } = [];
+		/// <summary>The stages the Navigator lists: the stages with the skipped folds in their places (picked to be unskipped)</summary>
+		public FSimStage[] NavStages { get; private set; } = [];
 		public FLoadStage Loading { get; private set; }
 		public FUnloadStage Unloading { get; private set; }
 		public List<FRotateStage> Rotations { get; private set; } = [];
@@ -100,20 +102,22 @@ namespace Flux
 
 		public FSimStage SimStage => SimFrame.Stage;
 
-		public ImmutableArray<ISimStage> IStages => [.. Stages];
+		public ImmutableArray<ISimStage> IStages => [.. NavStages];
 
 		public SFrame Frame
 		{
 			get
 			{
 				var f = SimFrame;
-				return new SFrame(f.Stage == null ? -1 : Array.IndexOf(Stages, f.Stage), f.Stage == null ? 0 : Math.Max(0, f.Stage.Steps.IndexOf(f.Step)), f.Lie);
+				return new SFrame(f.Stage == null ? -1 : Array.IndexOf(NavStages, f.Stage), f.Stage == null ? 0 : Math.Max(0, f.Stage.Steps.IndexOf(f.Step)), f.Lie);
 			}
 			set
 			{
-				if (value.Stage < 0 || value.Stage >= Stages.Length) { SimFrame = new FSimFrame((FSimStage) null); return; }
-				var steps = Stages[value.Stage].Steps;
-				SimFrame = steps.Count == 0 ? new FSimFrame(Stages[value.Stage]) : new FSimFrame(steps[Math.Clamp(value.Step, 0, steps.Count - 1)], value.Lie);
+				if (value.Stage < 0 || value.Stage >= NavStages.Length) { SimFrame = new FSimFrame((FSimStage) null); return; }
+				int i = value.Stage, d = i < Frame.Stage ? -1 : 1;
+				while (NavStages[i] is FoldOp { IsSkipped: true }) i += d;		// a skipped fold's box: on to the next stage made that way
+				var steps = NavStages[i].Steps;
+				SimFrame = steps.Count == 0 ? new FSimFrame(NavStages[i]) : new FSimFrame(steps[Math.Clamp(value.Step, 0, steps.Count - 1)], value.Lie);
 			}
 		}
 
@@ -126,7 +130,7 @@ namespace Flux
 
 		/// <summary>A fold drags the other folds of its side along</summary>
 		public int[] DragStages => SimStage is FoldOp op
-			? Enumerable.Range(0, Stages.Length).Where(i => Stages[i] is FoldOp o && o.Section == op.Section).ToArray() : [];
+			? Enumerable.Range(0, NavStages.Length).Where(i => NavStages[i] is FoldOp o && o.Section == op.Section).ToArray() : [];
 
 		public bool Thumbnailing => false;
 
