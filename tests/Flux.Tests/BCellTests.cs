@@ -66,9 +66,9 @@ public class BCellTests
         var tip = new Point3(100, 50, 2) * xfm;
         var into = -Vector3.ZAxis * xfm;                                      // the gripper points into the top face
         Assert.True((tip - into * Arm.ToolLength).DistTo(pose.WristPt) < 1e-6);
-        // the part's frame as held: the gripper sits at the flat's centre, 100 and 50 from its corner
+        // the part's frame as held: the web's handle, the gripper on its middle (the flat's centre), on its top face
         var hold = pose.TipCS.Org - pose.HoldingCS.Org;
-        Assert.Equal(Math.Sqrt(100 * 100 + 50 * 50 + 2 * 2), hold.Length, 6);
+        Assert.Equal(2, hold.Length, 6);
         // the robot holds the sheet through every step of the bends, from the flat laid in the die on
         Assert.All(tech.Ops.SelectMany(a => ((IBSimStage)a).Steps), s => Assert.False(s.RobotPose(0).IsIKBroken() || s.RobotPose(1).IsIKBroken()));
     }
@@ -83,14 +83,14 @@ public class BCellTests
         // from the home pose the arm turns to the pallet's side: every pickup pose within the rail and the axes
         Assert.All(pickup.Steps, s => Assert.False(s.RobotPose(1).AnyOvertravel));
         Assert.Equal((EBCStatus)0, pickup.CState & EBCStatus.Overtravel);
-        // the gripper panel's X/Y: the tip from the blank's corner as held (the hold at the flat's centre)
+        // the gripper panel's X/Y: the tip from the middle of the plane held (the hold on the web's, the flat's centre)
         var p = pickup.GetStep(EBPhase.PkpClosing).RobotPose(1);
-        Assert.Equal(100, (p.TipCS.Org - p.HoldingCS.Org).X, 6);
-        Assert.Equal(50, (p.TipCS.Org - p.HoldingCS.Org).Y, 6);
-        pickup.GripperHoldXfm *= Matrix3.Translation(p.GetGripperAdjustDir(Vector3.YAxis) * 10);   // Y set to 60, as the panel
+        Assert.Equal(0, (p.TipCS.Org - p.HoldingCS.Org).X, 6);
+        Assert.Equal(0, (p.TipCS.Org - p.HoldingCS.Org).Y, 6);
+        pickup.GripperHoldXfm *= Matrix3.Translation(p.GetGripperAdjustDir(Vector3.YAxis) * 10);   // Y set to 10, as the panel
         pickup.Dirty();
         p = pickup.GetStep(EBPhase.PkpClosing).RobotPose(1);
-        Assert.Equal(60, (p.TipCS.Org - p.HoldingCS.Org).Y, 6);
+        Assert.Equal(10, (p.TipCS.Org - p.HoldingCS.Org).Y, 6);
     }
 
     [Fact]
@@ -479,9 +479,8 @@ public class BCellTests
             tech.Frame = new SFrame(stage);
             var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
             var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
-            var wpf = Assert.Throws<TargetInvocationException>(() => y.SetValue(panel, 60.0));   // Y typed 60 (was 50); then
-            Assert.IsType<FileNotFoundException>(wpf.InnerException);                         // the panel's refresh (WPF)
-            Assert.Equal(60.0, y.GetValue(panel));
+            y.SetValue(panel, 10.0);                                        // Y typed 10 (was 0), on the same plane
+            Assert.Equal(10.0, y.GetValue(panel));
         }
         Assert.Equal(rg.GripperHoldXfm, deposit.Steps[^1].RobotPose(1).Hold); // the deposit posed anew with the hold typed
     }
@@ -493,14 +492,38 @@ public class BCellTests
         tech.Frame = new SFrame(tech.Cell.Pickup);
         var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
         var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
-        Assert.Throws<TargetInvocationException>(() => y.SetValue(panel, 75.0));   // Y +25 typed at the pickup: the third flange
-        y.SetValue(panel, 70.0);                                            // (the panel refreshed: WPF), then 70: bend 2's zone
+        Assert.Throws<TargetInvocationException>(() => y.SetValue(panel, 25.0));   // Y +25 typed at the pickup: the third flange
+        y.SetValue(panel, 70 - 86.1);                                      // (the panel refreshed: WPF), then y 70 (from the
+                                                                            // third flange's middle, 86.1): bend 2's zone
         Assert.Equal(EBCStatus.NoGrip, tech.Cell.Pickup.CState & EBCStatus.NoGrip);
         Assert.All(tech.Ops.SelectMany(a => ((IBSimStage)a).Steps), s => Assert.True(s.RobotPose(1).IsIKBroken()));
         tech.Frame = new SFrame(tech.Ops[0]);                              // the gripper's panel at a bend draws and reads its Y
         panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
         panel.OnDraw();
         Assert.IsType<double>(y.GetValue(panel));
+    }
+
+    [Fact]
+    public void GripperPanel_PutOnSurfaceHoldsThePlaneInItsMiddle()
+    {
+        var tech = ShippedU();
+        var rg = tech.Cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Station, true);
+        E3Plane At(double y) => tech.Model.Planes.Single(a => a.TrueShape[0].QContains(new Point2(100, y)));
+        foreach (var (stage, src) in new (IBSimStage, IGripSource)[] { (tech.Cell.Pickup, tech.Cell.Pickup), (rg, rg), (tech.Ops[0], tech.Cell.Pickup) })
+        {
+            tech.Frame = new SFrame(stage);                                 // the cup gripper's panel at the pickup, a regrip, bend 1
+            var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+            var put = panel.GetType().GetMethod("SetGripperPlane", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (var (plane, y) in new[] { (At(90), 86.1), (At(50), 50) })   // "Put on surface", the third flange picked, then
+            {                                                                    // the base (PickAPlane's cursor is WPF's)
+                put.Invoke(panel, [src, plane]);
+                var hold = src.GripperHoldXfm.ToCS().Org;
+                Assert.Equal(new Point3(100, y, 2), hold, (a, b) => a.DistTo(b) < 0.01);   // in the plane's middle
+                Assert.Same(plane, src.GripperPlane);
+                Assert.Equal(0.0, panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel));
+            }
+            Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));
+        }
     }
 
     [Fact]

@@ -8,6 +8,7 @@ namespace Flux
 		{
 			Shelf = shelf;
 			GripperHoldXfm = cell.DefaultHold();
+			GripperPlane = BCellUtil.PlaneUnder(Tech, GripperHoldXfm);
 		}
 
 		public override string NavTag => "P";
@@ -36,6 +37,7 @@ namespace Flux
 		public BGripConfig	GripConfig		{ get => GripperConfig(ref mGripConfig); set => mGripConfig = value; }
 		BGripConfig mGripConfig;
 		public E3Plane		GripperPlane	{ get; set; }
+		public Matrix3		HandleXfm		=> BCellUtil.HandleToFlat(Tech, GripperPlane);
 		public bool NormalizeGripPlane(BRobotPose pose) => BCellUtil.NormalizeGripPlane(this, Tech);
 
 		protected override IEnumerable<EBPhase> BasePhases => [EBPhase.Pick, EBPhase.Pickup, EBPhase.PkpClosing, EBPhase.PkpFinish, EBPhase.Release, EBPhase.PickupLeaveReady];

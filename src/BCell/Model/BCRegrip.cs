@@ -17,6 +17,7 @@ namespace Flux
 		{
 			Op = op;
 			GripperHoldXfm = GripperHoldXfmBefore = cell.DefaultHold();
+			GripperPlane = BCellUtil.PlaneUnder(Tech, GripperHoldXfm);
 		}
 
 		public override string NavTag => $"R{Cell.Regrips.IndexOf(this) + 1}";
@@ -59,6 +60,7 @@ namespace Flux
 		public BGripConfig	GripConfig		{ get => GripperConfig(ref mGripConfig); set => mGripConfig = value; }
 		BGripConfig mGripConfig;
 		public E3Plane		GripperPlane	{ get; set; }
+		public Matrix3		HandleXfm		=> BCellUtil.HandleToFlat(Tech, GripperPlane);
 		public bool NormalizeGripPlane(BRobotPose pose) => BCellUtil.NormalizeGripPlane(this, Tech);
 
 		/// <summary>The part on the station: its grip centre over the station's jaws at RegripStnPos, turned and flipped</summary>

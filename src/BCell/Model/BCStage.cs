@@ -65,7 +65,8 @@ namespace Flux
 			{
 				var target = Waypoints.TryGetValue(phase, out var w) ? w.ToPose() : PoseFor(phase, pose);
 				target.GripperArgs = [SledShift()];
-				target.Hold = ((IBSimStage)this).GetGripSource(phase)?.GripperHoldXfm;
+				target.Grip = ((IBSimStage)this).GetGripSource(phase);
+				target.Hold = target.Grip?.GripperHoldXfm;
 				steps.Add(new BCStep(this, phase, target, pose));
 				pose = target;
 			}

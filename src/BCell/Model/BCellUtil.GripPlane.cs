@@ -10,6 +10,10 @@ namespace Flux
 		public static Matrix3 PlaneToFlat(BendTech tech, E3Plane plane)
 			=> tech.Ops.Count > 0 ? plane.Xfm * tech.Ops[0].GetPoseSheet(0)[plane].Xfm : plane.Xfm;
 
+		/// <summary>The placement of a plane's handle frame in the flat (the flat's own frame without a plane)</summary>
+		public static Matrix3 HandleToFlat(BendTech tech, E3Plane plane)
+			=> plane == null ? Matrix3.Identity : plane.ToHandleCS * plane.InvXfm * PlaneToFlat(tech, plane);
+
 		/// <summary>A hold on the flat part as a hold on the bent part in its model's frame (moved with the plane it grips)</summary>
 		public static Matrix3 BentHold(BendTech tech, Matrix3 hold)
 			=> PlaneUnder(tech, hold) is { } plane ? hold * PlaneToFlat(tech, plane).GetInverse() * plane.Xfm : hold;

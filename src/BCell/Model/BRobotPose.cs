@@ -25,7 +25,7 @@ namespace Flux
 		/// <summary>The gripper's own axes at the pose: [0] the jaw sled's shift along the gripper's X (mm, negative: left)</summary>
 		public double[] GripperArgs { get; set; } = [0];
 
-		public BRobotPose Clone() => new(Arm, mAxes) { Kinematic = Kinematic, mBroken = mBroken, GripperArgs = GripperArgs, PartXfm = PartXfm, Hold = Hold };
+		public BRobotPose Clone() => new(Arm, mAxes) { Kinematic = Kinematic, mBroken = mBroken, GripperArgs = GripperArgs, PartXfm = PartXfm, Hold = Hold, Grip = Grip };
 		/// <summary>Where the held part is moved from its pose in the press (identity: the part lies in the press)</summary>
 		public Matrix3 PartXfm { get; set; } = Matrix3.Identity;
 		public BRobotPose WithAxes(IReadOnlyList<double> axes) => new(Arm, [.. axes]) { Kinematic = Kinematic, GripperArgs = GripperArgs };
@@ -51,8 +51,11 @@ namespace Flux
 		public CoordSystem TipCS { get { var w = WristCS; return w.WithOrg(w.Org + w.VecZ * Arm.ToolLength); } }
 		/// <summary>The gripper's hold on the part at the pose (its tip frame in the flat part's frame; null: none)</summary>
 		public Matrix3 Hold { get; set; }
-		/// <summary>The frame the part is held in: the flat part's frame at the pose (the tip frame without a hold)</summary>
-		public CoordSystem HoldingCS => Hold == null ? TipCS : (Hold.GetInverse() * Matrix3.To(TipCS)).ToCS();
+		/// <summary>What holds the part at the pose (a pickup or regrip; null: none)</summary>
+		public IGripSource Grip { get; set; }
+		/// <summary>The frame the part is held in: its gripped plane's handle at the pose (the flat part's frame without
+		/// a plane, the tip frame without a hold)</summary>
+		public CoordSystem HoldingCS => Hold == null ? TipCS : ((Grip?.HandleXfm ?? Matrix3.Identity) * Hold.GetInverse() * Matrix3.To(TipCS)).ToCS();
 		public Point3	WristPt		=> WristCS.Org;
 		public Vector3	WristVec	=> WristCS.VecZ;
 		public Point3	TipPt		=> TipCS.Org;
@@ -133,13 +136,13 @@ namespace Flux
 				{
 					var ax = solved.mAxes.ToArray();
 					ax[4] = d;
-					into = new BRobotPose(Arm, ax) { Kinematic = b.Kinematic, GripperArgs = lie < 1 ? GripperArgs : b.GripperArgs, Hold = lie < 1 ? Hold : b.Hold };
+					into = new BRobotPose(Arm, ax) { Kinematic = b.Kinematic, GripperArgs = lie < 1 ? GripperArgs : b.GripperArgs, Hold = lie < 1 ? Hold : b.Hold, Grip = lie < 1 ? Grip : b.Grip };
 					return into;
 				}
 			}
 			var axes = new double[5];
 			for (int i = 0; i < 5; i++) axes[i] = mAxes[i] + (b.mAxes[i] - mAxes[i]) * lie;
-			into = new BRobotPose(Arm, axes) { Kinematic = b.Kinematic, GripperArgs = lie < 1 ? GripperArgs : b.GripperArgs, Hold = lie < 1 ? Hold : b.Hold };
+			into = new BRobotPose(Arm, axes) { Kinematic = b.Kinematic, GripperArgs = lie < 1 ? GripperArgs : b.GripperArgs, Hold = lie < 1 ? Hold : b.Hold, Grip = lie < 1 ? Grip : b.Grip };
 			return into;
 		}
 

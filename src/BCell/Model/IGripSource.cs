@@ -9,6 +9,8 @@ namespace Flux
 		BGripConfig		GripConfig		{ get; set; }
 		/// <summary>The plane (flat piece) of the part's model the gripper holds (null: not known yet)</summary>
 		E3Plane			GripperPlane	{ get; set; }
+		/// <summary>The gripped plane's handle frame in the flat part's frame (the hold is measured from it)</summary>
+		Matrix3			HandleXfm		{ get; }
 		/// <summary>After the hold moved with the robot at pose: sets it on its face's level and takes the plane it
 		/// now stands on; true if the plane changed</summary>
 		bool NormalizeGripPlane(BRobotPose pose);

@@ -15,10 +15,10 @@ namespace Flux
 		/// <summary>The pieces posed at the start of the bend (the earlier bends made)</summary>
 		public FPoseSheet ZeroPoseSheet => GetPoseSheet(0);
 
-		/// <summary>The gripper's frame in the gripped plane's own frame (from the hold on the flat; the hold itself if
+		/// <summary>The gripper's frame in the gripped plane's handle frame (from the hold on the flat; the hold itself if
 		/// no plane is gripped)</summary>
 		public Matrix3 GripperXfmAtInsert
-			=> GripperPlane == null ? GripperHoldXfm : GripperHoldXfm * BCellUtil.PlaneToFlat(Tech, GripperPlane).GetInverse();
+			=> GripperHoldXfm * BCellUtil.HandleToFlat(Tech, GripperPlane).GetInverse();
 
 		/// <summary>Turns the part over for the bend and the punches with it (unless the flip is locked)</summary>
 		public void DoFlipWithPunch()

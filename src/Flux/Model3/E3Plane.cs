@@ -29,9 +29,9 @@ public class E3Plane : E3Thick
     /// <summary>From the model's coordinates to the plane's.</summary>
     public Matrix3 InvXfm => mXfm.GetInverse();
 
-    /// <summary>The plane's frame in the model (origin, axes; Z toward the thickness).</summary>
-    public CoordSystem HandleCS => CoordSystem.World * mXfm;
-    public Matrix3 ToHandleCS => mXfm;
+    /// <summary>The plane's handle frame in the model: its frame moved to the middle of its outline (origin, axes; Z toward the thickness).</summary>
+    public CoordSystem HandleCS => CoordSystem.World * ToHandleCS;
+    public Matrix3 ToHandleCS => mShape.Length == 0 ? mXfm : Matrix3.Translation((Vector3)(Point3)mShape[0].Bound.Midpoint) * mXfm;
 
     /// <summary>The thickness as a model vector: from the face the sheet stands on to the other face.</summary>
     public Vector3 ThickVector => (Vector3.ZAxis * mXfm).Normalized() * Thickness;
