@@ -527,6 +527,25 @@ public class BCellTests
     }
 
     [Fact]
+    public void JawGripperPanel_AHoldTypedOntoAnotherPlaneTurnsTheBendsAndRefreshes()
+    {
+        foreach (var (at, shift) in new[] { (0, -150.0), (1, 150.0) })     // at the pickup, at bend 1 (the part turned)
+        {
+            var tech = ShippedU(600, 300, 3, 150);
+            tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().Single(a => a.Name == "Jaw gripper 60");
+            tech.Frame = new SFrame(at == 0 ? tech.Cell.Pickup : tech.Ops[0]);
+            var panel = Panel("BJawGripGlob", tech.Cell.GripperBC);
+            var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
+            double before = tech.Cell.Pickup.GripperHoldXfm.DY;
+            var wpf = Assert.Throws<TargetInvocationException>(() => y.SetValue(panel, shift));   // Y typed from the far flange
+            Assert.IsType<FileNotFoundException>(wpf.InnerException);                             // onto the near: the refresh (WPF)
+            Assert.Equal(before - 150, tech.Cell.Pickup.GripperHoldXfm.DY, 6);
+            Assert.Same(tech.Cell.Pickup.GripperPlane, tech.Ops[0].GripperPlane);                 // the bend holds its grip source's
+            Assert.True(tech.Ops[0].IsFlipped);                                                   // the jaw's fix: turned over
+        }
+    }
+
+    [Fact]
     public void Cell_HoldsAPlaneOfThePartThroughItsBend()
     {
         var tech = ShippedU(600, 300, 3, 150);                              // the flat's centre lies on the bend zone
