@@ -546,6 +546,24 @@ public class BCellTests
     }
 
     [Fact]
+    public void GripperTool_AHoldSetBackHoldsThePlaneUnderIt()
+    {
+        var tech = ShippedU();
+        tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().OfType<BGripperS>().Single();
+        tech.Frame = new SFrame(tech.Cell.Pickup);
+        var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+        var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
+        Assert.Throws<TargetInvocationException>(() => y.SetValue(panel, 25.0));   // Y 75 typed at the pickup: the third flange
+        var tool = Panel("BGripperToolGlob", new GripperTool.Proxy(tech.Cell.GripperBC));   // the gripper tool's request (its
+        tool.GetType().GetMethod("Do", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, []);   // window is WPF's)
+        var gt = tool.GetType().GetField("gt", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tool);
+        tool.GetType().GetMethod("SetMultiGripperS", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, [gt]);
+        Assert.Equal(new Point3(100, 50, 2), tech.Cell.Pickup.GripperHoldXfm.ToCS().Org, (a, b) => a.DistTo(b) < 1e-6);   // on the base
+        var tip = ((IBSimStage)tech.Ops[1]).Steps[^1].RobotPose(1).TipPt;  // bend 2 posed on it, as the fresh part's
+        Assert.True(tip.DistTo(new Point3(-148.1, 262.1, 74)) < 0.1, $"{tip}");
+    }
+
+    [Fact]
     public void Cell_HoldsAPlaneOfThePartThroughItsBend()
     {
         var tech = ShippedU(600, 300, 3, 150);                              // the flat's centre lies on the bend zone

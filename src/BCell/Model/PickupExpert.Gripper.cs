@@ -19,6 +19,7 @@ namespace Flux
 			var now = (Point2)(fp.Midpoint * p.GripperHoldXfm);
 			var d = outline.Bound.Midpoint - now;
 			p.GripperHoldXfm *= Matrix3.Translation(new Vector3(d.X, d.Y, 0));
+			p.GripperPlane = BCellUtil.PlaneUnder(Cell.Tech, p.GripperHoldXfm);
 			p.Dirty();
 		}
 	}
