@@ -573,7 +573,7 @@ public class FoldTests
         tech.SimFrame = new FSimFrame(a.Ops[0][EFPhase.Closed]);
         PanelFor("FoldGripperGlob", new FoldGripperSelectProxy(tech)).Single(e => e.Tag == EGTag.PositionYZ).Value = 300.0;
         Assert.Equal(-300, a.GripPos.Y, 6);
-        Assert.Same(a.Ops[0], tech.Stages[tech.Frame.Stage]);      // the navigator's stage: the side's fold made
+        Assert.Same(a.Ops[0], tech.IStages[tech.Frame.Stage]);      // the navigator's stage: the side's fold made
     }
 
     [Fact]
