@@ -180,6 +180,13 @@ public class Model3Tests
         editor.DocSkin = "Bending";                                         // the tab's view chooser (DocumentTab.MakeTab)
         op = part.BendTech.Ops.Single();
         Assert.Equal((5, 0.3, true, 1), (op.Radius, op.KFactor, part.Dwg?.Entities.Contains(op.Lines[0]) == true, op.Flexes.Length));
+        editor.ShowDrawing();                                               // key 2, the bend line deleted, then B: said once
+        part.Dwg.Entities.Remove(part.Dwg.Bendlines.Single());
+        var said = new List<string>();
+        FX.OutHook = (kind, text, args) => said.Add(text);                  // as MConsole.Out
+        try { Assert.Equal(EResult.Failed, part.DoSwitchToBending()); editor.DocSkin = "Bending"; }   // B: ShowBending's call, then its view
+        finally { FX.OutHook = null; }
+        Assert.Equal(["The part has no bends."], said);
     }
 
     [Fact]

@@ -629,7 +629,7 @@ namespace Flux
             set
             {   if (BA.Set(ref mSkin, value))
                 {   if (mSkin == EPartView.Bending)
-                        Part.DoSwitchToBending();       // as key B: the bending made from the current flat
+                        Part.DoSwitchToBending(EDoFlags.Silent);       // as key B: the bending made from the current flat (B says what failed)
                     if (this == Current)
                     {   Agent = MakeAgent(mSkin);
                         PFire(EProp.DocVw);
