@@ -201,6 +201,11 @@ public class Model3Tests
         editor.ShowCutting();                                               // L
         Assert.Same(part.Dwg, part.CutTech.Dwg);
         Assert.Equal(104.7124, part.CutTech.Dwg.Bound.YMax - part.CutTech.Dwg.Bound.YMin, 4);
+        editor.ShowModel();
+        part.Model.Flexes.Single().Radius = 8;
+        editor.NextSkin();                                                  // F6: the model view to the cutting
+        Assert.Equal(EPartView.Cutting, editor.Skin);
+        Assert.Same(part.Dwg, part.CutTech.Dwg);
     }
 
     [Fact]
