@@ -513,7 +513,8 @@ public class BCellTests
         tech.Frame = new SFrame(tech.Cell.Pickup);
         var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
         var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
-        Record.Exception(() => y.SetValue(panel, 200.0));                   // Y 200 typed at the pickup: bend 2's zone (a refresh: WPF)
+        y.SetValue(panel, 200 - 251.6);                                     // Y typed at the pickup from the far flange's middle
+        Assert.Equal(200, tech.Cell.Pickup.GripperHoldXfm.DY, 0);           // (y 251.6) to y 200: bend 2's zone
         tech.Frame = new SFrame(tech.Ops[0]);                              // the simulation at bend 1: the pickup panel's mask button
         var mask = CoreJobTests.Panel(Panel("BCPickupGlob", tech.Cell.Pickup)).OfType<GButton>().Single(a => a.Tag == EGTag.MaskError);
         Assert.Contains(EBCStatus.Unreachable.XL(), (string)mask.ToolTip);
