@@ -513,10 +513,12 @@ public class BendTests
 
     [Fact]
     public void Scene_AClampPanelReachedByNextMarksItsClamp()
-        => InScene((tech, vm, scene) => WithClampPanels(_ =>
+        => InScene((tech, vm, scene) => WithClampPanels(panel =>
         {
             var setup = tech.Ops[0].Setup;
-            BHub.Selection = setup.ClampProxies[1];                         // Next's selection
+            BHub.Selection = setup.ClampProxies[0];                         // clamp 1's panel, its Next (then its refresh: WPF)
+            var next = CoreJobTests.Panel(panel()).OfType<GNavigate>().Single(a => a.Dir == GNavigate.EDir.Next);
+            Assert.IsType<FileNotFoundException>(Record.Exception(next.Action));
             var at = Lux.WorldToPixel(new Point3(setup.ClampPos[1] + 50, 60, vm.RamPosition + 75));
             GLMouse.ButtonDown(false, at);                                  // pressed on its clamp: marked, its panel kept
             try { Assert.Contains(Lux.Frame.Prims, a => a.Layer == ELayer.Axes && a.VM is GlobVModel); }
