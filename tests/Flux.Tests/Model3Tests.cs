@@ -209,6 +209,29 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Layout_ByKeyNAfterAModelEdit_LaysOutTheFlatUnfoldedAgain()
+    {
+        foreach (var (keys, high) in new[] { ("L3RN", 104.7124), ("L3R2N", 104.7124), ("N3RN", 104.7124), ("LN3R2LN", 104.7124),
+                                             ("L3TN", 100 + BendRule.Allowance(Math.PI / 2, R, 3, K) - W) })
+        {   var (part, _) = Blank();
+            var editor = new PartEditor(part);
+            foreach (var key in keys)
+                switch (key)
+                {   case 'L': editor.ShowCutting(); break;
+                    case 'N': editor.ShowLayout(); break;
+                    case '2': editor.ShowDrawing(); break;
+                    case '3': editor.ShowModel(); break;
+                    case 'R': part.Model.Flexes.Single().Radius = 5; break;            // E3FlexGlob's Radius row
+                    case 'T': Assert.True(part.Model.UpdateThickness(T, 3, false));   // PartEditor.OnThicknessKeydown in the model view
+                              part.Thickness = 3; part.Dwg = null; break;
+                }
+            var tech = part.Layout.Children.Single().OriginalTech;
+            Assert.Equal((EPartView.Layout, true, true), (editor.Skin, tech == part.CutTech, tech.Dwg == part.Dwg));
+            Assert.Equal(high, tech.Dwg.Bound.YMax - tech.Dwg.Bound.YMin, 4);
+        }
+    }
+
+    [Fact]
     public void UpdateThickness_MovesThePiecesBeyondTheBend_TheFlatStaysOneOutline()
     {
         var (part, _) = Blank();

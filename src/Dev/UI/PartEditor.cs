@@ -99,7 +99,7 @@ namespace Flux
 
         public void ShowLayout()
         {   if (Part.Layout == null)
-            {   if (Part.CutTech==null && Part.DoSwitchToCutting(EDoFlags.None, null, null).IsBad())
+            {   if (Part.DoSwitchToCutting(EDoFlags.None, null, null).IsBad())
                     return;
 
                 if (!Part.Dwg.Entities.Any())
