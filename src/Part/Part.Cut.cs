@@ -21,7 +21,9 @@ namespace Flux
             {   if (!flags.HasFlag(EDoFlags.Silent)) FX.Out(EOut.Warning, "There is no cutting machine installed.");
                 return EResult.Failed;
             }
-            CutTech = new FlatTech(Dwg, new CutConfig(mc, MatlName, Thickness, page));
+            var old = CutTech?.Config;                                  // a remade cutting keeps the part's settings, and the page picked for the same machine, material and thickness
+            page ??= (old?.Machine, old?.MaterialName, old?.Thickness) == (mc, MatlName, Thickness) ? old.LaserPage : null;
+            CutTech = new FlatTech(Dwg, new CutConfig(mc, MatlName, Thickness, page) { SHDict = old?.SHDict?.ToDictionary() });
             CutTech.DoTooling(true);
             IsDirty = true;
             return EResult.OK;

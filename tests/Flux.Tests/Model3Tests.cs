@@ -209,6 +209,42 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Cutting_RemadeAfterAModelEdit_KeepsThePagePicked_AndThePartsSettings()
+    {
+        var (part, _) = Blank();
+        var editor = new PartEditor(part);
+        editor.ShowCutting();                                               // L, then the page command (PartCutAgent.SwitchLaserDBPage, its pick is WPF)
+        var config = part.CutTech.Config;
+        var pages = LaserDBBook.Get(config.Machine.Id).GetLenientPagesFor(part.Info.Material, part.Thickness,
+                        part.Settings.Info.Film, part.Settings.Info.Treatment, out _).ToList();
+        config.LaserPage = pages.Single(a => a.PageName == "ST-5-O2").Used();
+        new FluxSettings(config).Cut.Laser.AppLength = 6;                   // the part's cutting settings (SheafEdit, EPreset.CutTech)
+        part.CutTech.Modified = true;
+        (string, double, string) Cut()
+        {   var file = Path.Combine(Path.GetTempPath(), "flux-remade-cut.fx");
+            try
+            {   Assert.True(part.SaveFX(file));
+                var outline = part.CutTech.AllSteps.OfType<PlineCut>().Single();
+                return (System.Text.RegularExpressions.Regex.Match(CutNC.Write(part.CutTech.Sequence, "P"), @"F\d+").Value, outline.LeadIn.Perimeter,
+                        File.ReadLines(file).Single(a => a.StartsWith("CUTCFG|")));
+            }
+            finally { File.Delete(file); }
+        }
+        Assert.Equal(("F2200", 6, "CUTCFG|1|3|True|AppLength%20%3D%206%0A"), Cut());
+        editor.ShowModel();                                                 // 3, Radius 5, 2, L
+        part.Model.Flexes.Single().Radius = 5;
+        editor.ShowDrawing();
+        editor.ShowCutting();
+        Assert.Equal(104.7124, part.CutTech.Dwg.Bound.YMax - part.CutTech.Dwg.Bound.YMin, 4);
+        Assert.Equal(("F2200", 6, "CUTCFG|1|3|True|AppLength%20%3D%206%0A"), Cut());
+        editor.ShowModel();                                                 // a thickness typed in the model view (OnThicknessKeydown), L
+        Assert.True(part.Model.UpdateThickness(2, 1, false));
+        (part.Thickness, part.Dwg) = (1, null);
+        editor.ShowCutting();
+        Assert.Equal(("F6000", 6, "CUTCFG|1|1|True|AppLength%20%3D%206%0A"), Cut());   // the book's page for 1 mm, the settings kept
+    }
+
+    [Fact]
     public void UpdateThickness_MovesThePiecesBeyondTheBend_TheFlatStaysOneOutline()
     {
         var (part, _) = Blank();
