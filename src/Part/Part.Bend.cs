@@ -9,7 +9,7 @@ namespace Flux
 		/// <summary>Makes the bending technology unless there is one made from the current flat (or always with ForceRetool or Rematerialized): the
 		/// bend lines of the drawing (unfolded from the model first if needed, folded into it if there is none), collinear ones of the same angle and
 		/// radius in one stroke, a hem with its pre-bend, tools from the machine's inventory (mc, default:
-		/// BendMachine.Default) in one setup, and a valid order. Failed, with a message unless Silent, if there are no
+		/// BendMachine.Default) in one setup, and a valid order. Failed, with no bending left and a message unless Silent, if there are no
 		/// bend lines or no press brake.</summary>
 		public EResult DoSwitchToBending(EDoFlags flags = EDoFlags.None, BendMachine mc = null)
 		{
@@ -23,6 +23,7 @@ namespace Flux
 			if (mc == null || lines.Count == 0)
 			{	if (!flags.HasFlag(EDoFlags.Silent))
 					FX.Out(EOut.Warning, mc == null ? "There is no press brake installed." : "The part has no bends.");
+				BendTech = null;									// its lines are gone: no bending to show or write (as ShowBending expects)
 				return EResult.Failed;
 			}
 			DoSwitchTo3D();											// the view and its panels pose the folded model

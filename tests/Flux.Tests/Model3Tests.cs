@@ -190,6 +190,27 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Bending_AfterTheLastBendLineIsDeleted_IsGoneForBF6AndTheChooser()
+    {
+        foreach (var keyB in new[] { true, false })                         // B then F6, or F6 at once
+        {
+            var (part, _) = Blank();
+            var editor = new PartEditor(part);                              // not the current editor: its views make no agent (they reach WPF)
+            Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, new BendMachine()));   // B: PartEditor.ShowBending (its Hourglass is WPF)
+            editor.ShowDrawing();                                           // key 2, the bend line deleted
+            part.Dwg.Entities.Remove(part.Dwg.Bendlines.Single());
+            var said = new List<string>();
+            FX.OutHook = (kind, text, args) => said.Add(text);              // as MConsole.Out
+            try { if (keyB) Assert.Equal(EResult.Failed, part.DoSwitchToBending()); }   // B: ShowBending's call, then it shows what is left
+            finally { FX.OutHook = null; }
+            Assert.Equal(keyB ? ["The part has no bends."] : [], said);
+            editor.NextSkin();                                              // F6 from the drawing: the model
+            editor.DocSkin = "Bending";                                     // the tab's view chooser (DocumentTab.MakeTab)
+            Assert.Equal((null, EPartView.Model, false), (part.BendTech, editor.Skin, editor.DocSkins.Contains("Bending")));
+        }
+    }
+
+    [Fact]
     public void Cutting_AfterAFlexEdit_CutsTheFlatUnfoldedAgain()
     {
         var (part, _) = Blank();
