@@ -616,6 +616,23 @@ public class FoldTests
     }
 
     [Fact]
+    public void Navigator_StagesHeldTillASkipOrUnskipChangesThem()
+    {
+        // the navigator rebuilds whenever the list it holds is not the tech's (Navigator.cs: mStages != mRoot.IStages)
+        var tech = Tray(mc: Shipped(), w: 300, h: 200, f: 40, lip: 15);
+        var held = tech.IStages;
+        Assert.True(held == tech.IStages);
+        foreach (var tag in new[] { EGTag.SkipForBending, EGTag.UnskipForBending })
+        {
+            Panel("FoldOpGlob", tech.Sections[0].Ops[1]).OfType<GButton>().Single(e => e.Tag == tag).Action();
+            Assert.True(held != tech.IStages);                  // rebuilt once
+            held = tech.IStages;
+            Assert.True(held == tech.IStages);                  // then held
+            Assert.Equal<ISimStage>(tech.NavStages, held);
+        }
+    }
+
+    [Fact]
     public void FoldPanel_SplitSideThenMergeGivesTheSidesBack()
     {
         var tech = Tray(w: 300, h: 200, f: 40, lip: 15);

@@ -125,7 +125,10 @@ public class TrimTests
         tech.AddSequence(Comp("in", 0), null);
         Assert.Empty(tech.Stages);
         tech.AddSequence(Comp("mid", 500), null);
+        var held = tech.IStages;                    // the list the navigator holds: kept till a click changes the stages
+        Assert.True(held == tech.IStages);
         tech.AddSequence(Comp("out", 2000), null);
+        Assert.True(held != tech.IStages && tech.IStages == tech.IStages);
         Assert.Equal(2, tech.Stages.Length);
         Assert.Equal(TransferStage.EKind.Pickup, tech.Stages[0].Kind);
         Assert.Equal(TransferStage.EKind.Robot, tech.Stages[1].Kind);

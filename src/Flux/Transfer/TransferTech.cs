@@ -79,7 +79,8 @@ public partial class TransferTech : ISimRoot
     }
 
     #region ISimRoot
-    public ImmutableArray<ISimStage> IStages => [.. Stages];
+    public ImmutableArray<ISimStage> IStages => mIStages is { } s && s.SequenceEqual(Stages) ? s : (mIStages = [.. Stages]).Value;
+    ImmutableArray<ISimStage>? mIStages;
 
     public SFrame Frame
     {

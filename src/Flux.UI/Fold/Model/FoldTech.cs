@@ -102,7 +102,8 @@ namespace Flux
 
 		public FSimStage SimStage => SimFrame.Stage;
 
-		public ImmutableArray<ISimStage> IStages => [.. NavStages];
+		public ImmutableArray<ISimStage> IStages => mIStages is { } s && s.SequenceEqual(NavStages) ? s : (mIStages = [.. NavStages]).Value;
+		ImmutableArray<ISimStage>? mIStages;
 
 		public SFrame Frame
 		{
