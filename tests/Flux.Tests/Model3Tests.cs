@@ -283,6 +283,29 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Fold_ABendLineAcrossNotches_BendsEachPieceOfItsStrip()
+    {
+        foreach (var (slots, lengths, area) in new (double[], double[], double)[] { ([90], [90, 90], 18600), ([40], [40, 140], 18600), ([50, 130], [50, 60, 50], 17200) })
+        {
+            var pts = new List<Point2> { new(0, 0), new(200, 0), new(200, 100) };   // a 200 x 100 plate, 20 wide slots from the top down to y 30
+            foreach (var x in slots.Reverse()) pts.AddRange([new(x + 20, 100), new(x + 20, 30), new(x, 30), new(x, 100)]);
+            var dwg = new Drawing2();
+            dwg.Add(new Pline([.. pts, new(0, 100)]).Close());
+            dwg.Entities.Add(new E2Bendline([new(0, 50), new(200, 50)], Math.PI / 2, T, R) { KFactor = K });
+            var editor = new PartEditor(new Part { Dwg = dwg, Thickness = T });
+            for (int i = 0; i < 2; i++)                                     // 3, 2, then folded back and unfolded again
+            {
+                editor.ShowModel();                                         // key 3
+                Assert.Equal(slots.Length + 2, editor.Part.Model.Planes.Count());
+                Assert.Equal(lengths, editor.Part.Model.Flexes.Select(a => Math.Round(a.Length, 6)));
+                editor.Part.Model.Flexes.First().KFactor = K;               // E3FlexGlob's K row drops the flat
+                editor.ShowDrawing();                                       // key 2
+                Assert.Equal(area, Assert.Single(editor.Part.Dwg.E2Plines).Pline.Area, 3);
+            }
+        }
+    }
+
+    [Fact]
     public void Fold_AHoleAcrossTheBend_IsInTheFlatAgain()
     {
         var (part, bend) = Blank();

@@ -19,25 +19,30 @@ public static class SheetFolder
         var bends = new List<Zone>();
         foreach (var bl in dwg.Bendlines.Where(a => a.Pts.Length >= 2 && Math.Abs(a.Angle) > 1e-9))
         {
-            Point2 p0 = bl.Pts[0], p1 = bl.Pts[^1], mid = new((p0.X + p1.X) / 2, (p0.Y + p1.Y) / 2);
+            Point2 p0 = bl.Pts[0], p1 = bl.Pts[^1], c = new((p0.X + p1.X) / 2, (p0.Y + p1.Y) / 2);
             var d = (p1 - p0).Normalized();
             var n = new Vector2(-d.Y, d.X);
             double w = BendRule.Allowance(bl.Angle, bl.Radius, thickness, bl.KFactor);
-            var region = flanges.FirstOrDefault(a => a.Contains(mid, 1e-6) != EContainment.No);
-            if (region == null) continue;
-            flanges.Remove(region);
-            double half = p0.DistTo(p1) / 2;
-            var cut = Cut(region, mid, d, n, w / 2, half).ToList();  // a bend line stopping short of the outline folds the region all across, its zone too
-            if (cut.Count < 2 || cut.Any(a => a.Contains(mid) != EContainment.No))
-            {   // ... as far as the outline's nearest crossings of the line beyond either end
-                var ts = outer.GetIntersections(p0, p1, true).Select(a => (a.Item1 - mid).Dot(d)).ToList();
-                double lo = ts.Where(t => t < 1e-6 - half).DefaultIfEmpty(-big).Max(), hi = ts.Where(t => t > half - 1e-6).DefaultIfEmpty(big).Min();
-                mid += d * ((lo + hi) / 2);
-                cut = Cut(region, mid, d, n, w / 2, half = (hi - lo) / 2).ToList();
+            foreach (var piece in Clip(outer, Band(c, d, n, -w / 2, w / 2, p0.DistTo(p1) / 2)).ToList())   // a line across a notch: a bend per piece of its strip
+            {
+                var us = piece.Nodes.Select(p => (p - c).Dot(d)).ToList();
+                var mid = c + d * ((us.Min() + us.Max()) / 2);
+                double half = (us.Max() - us.Min()) / 2;
+                var region = flanges.FirstOrDefault(a => a.Contains(mid, 1e-6) != EContainment.No);
+                if (region == null) continue;
+                flanges.Remove(region);
+                var cut = Cut(region, mid, d, n, w / 2, half).ToList();  // a bend line stopping short of the outline folds the region all across, its zone too
+                if (cut.Count < 2 || cut.Any(a => a.Contains(mid) != EContainment.No))
+                {   // ... as far as the outline's nearest crossings of the line beyond either end
+                    var ts = outer.GetIntersections(p0, p1, true).Select(a => (a.Item1 - mid).Dot(d)).ToList();
+                    double lo = ts.Where(t => t < 1e-6 - half).DefaultIfEmpty(-big).Max(), hi = ts.Where(t => t > half - 1e-6).DefaultIfEmpty(big).Min();
+                    mid += d * ((lo + hi) / 2);
+                    cut = Cut(region, mid, d, n, w / 2, half = (hi - lo) / 2).ToList();
+                }
+                flanges.AddRange(cut);
+                var strip = Clip(outer, Band(mid, d, n, -w / 2, w / 2, half)).MaxBy(a => a.Area);
+                if (strip != null) bends.Add(new Zone(bl, mid, d, n, w, strip));
             }
-            flanges.AddRange(cut);
-            var strip = Clip(outer, Band(mid, d, n, -w / 2, w / 2, half)).MaxBy(a => a.Area);
-            if (strip != null) bends.Add(new Zone(bl, mid, d, n, w, strip));
         }
 
         var model = new Model3();
