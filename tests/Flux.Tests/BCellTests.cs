@@ -21,11 +21,14 @@ public class BCellTests
     }
 
     static BendTech U(BendMachine bm, double x, double y, double t, double[] bends)
+        => U(bm, Pline.MakeRectangle(0, 0, x, y), t, bends.Length == 0 && y == 100 ? [30.0, 70] : bends);
+
+    static BendTech U(BendMachine bm, Pline blank, double t, double[] bends)
     {
         var dwg = new Drawing2();
-        dwg.Add(Pline.MakeRectangle(0, 0, x, y));
-        foreach (var b in bends.Length == 0 && y == 100 ? [30.0, 70] : bends)
-            dwg.Entities.Add(new E2Bendline([new Point2(0, b), new Point2(x, b)], Math.PI / 2, 2, t) { KFactor = 0.4 });
+        dwg.Add(blank);
+        foreach (var b in bends)
+            dwg.Entities.Add(new E2Bendline([new Point2(0, b), new Point2(blank.Bound.XMax, b)], Math.PI / 2, 2, t) { KFactor = 0.4 });
         var part = new Part { Dwg = dwg, Thickness = t, MatlName = "Steel" };
         part.DoFoldTo3D();
         Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, bm));
@@ -580,6 +583,26 @@ public class BCellTests
         Assert.Equal(new Point3(100, 50, 2), tech.Cell.Pickup.GripperHoldXfm.ToCS().Org, (a, b) => a.DistTo(b) < 1e-6);   // on the base
         var tip = ((IBSimStage)tech.Ops[1]).Steps[^1].RobotPose(1).TipPt;  // bend 2 posed on it, as the fresh part's
         Assert.True(tip.DistTo(new Point3(-148.1, 262.1, 74)) < 0.1, $"{tip}");
+    }
+
+    [Fact]
+    public void GripperPanel_APartWhosePlanesMiddleIsOffItIsHeldOnIt()
+    {
+        // the 300x200 blank with a 100x120 notch from its top edge, bent at y 30: its base's box has its middle in the notch
+        MCIndex.Reload();
+        var blank = new Pline([new(0, 0), new(300, 0), new(300, 200), new(200, 200), new(200, 80), new(100, 80), new(100, 200), new(0, 200)]) { IsClosed = true };
+        var tech = U((BendMachine)Machine.Get("3"), blank, 2, [30]);
+        var pickup = tech.Cell.Pickup;
+        Assert.NotNull(pickup.GripperPlane);                                // the fresh cell holds a plane
+        tech.Frame = new SFrame(pickup);
+        var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+        var put = panel.GetType().GetMethod("SetGripperPlane", BindingFlags.Instance | BindingFlags.NonPublic);
+        foreach (var plane in tech.Model.Planes.OrderBy(a => a.Area))      // "Put on surface", the flange, then the base picked
+        {                                                                   // (PickAPlane's cursor is WPF's)
+            put.Invoke(panel, [pickup, plane]);
+            Assert.Same(plane, BCellUtil.PlaneUnder(tech, pickup.GripperHoldXfm));
+        }
+        Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));
     }
 
     [Fact]

@@ -24,14 +24,14 @@ namespace Flux
 		/// and pointing at the brake</summary>
 		public CoordSystem		LoadCS		=> new(new Point3(0, -400, 150), Vector3.XAxis, Vector3.ZAxis);
 
-		/// <summary>A hold on the centre of the part's largest plane (else of its flat), on its top face (the gripper pointing down)</summary>
+		/// <summary>A hold on the middle of the part's largest plane (its handle; else the centre of its flat), on its top face (the gripper pointing down)</summary>
 		public Matrix3 DefaultHold()
 		{
 			var o = BCellUtil.Outline(Tech);
 			var b = o == null ? new Bound2(0, 0, 0, 0) : new Bound2(o.Nodes);
 			var c = new Point3((b.XMin + b.XMax) / 2, (b.YMin + b.YMax) / 2, 0);
 			if (Tech.Model?.Planes.Where(a => a.TrueShape.Length > 0).MaxBy(a => a.TrueShape[0].Area) is { } plane)
-				c = (Point3)plane.TrueShape[0].Bound.Midpoint * BCellUtil.PlaneToFlat(Tech, plane);
+				c = Point3.Zero * BCellUtil.HandleToFlat(Tech, plane);
 			return Matrix3.To(new CoordSystem(new Point3(c.X, c.Y, Tech.Thickness), Vector3.XAxis, -Vector3.YAxis));
 		}
 
