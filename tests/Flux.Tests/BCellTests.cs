@@ -570,19 +570,25 @@ public class BCellTests
     [Fact]
     public void GripperTool_AHoldSetBackHoldsThePlaneUnderIt()
     {
-        var tech = ShippedU();
-        tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().OfType<BGripperS>().Single();
-        tech.Frame = new SFrame(tech.Cell.Pickup);
-        var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
-        var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
-        Assert.Throws<TargetInvocationException>(() => y.SetValue(panel, 25.0));   // Y 75 typed at the pickup: the third flange
-        var tool = Panel("BGripperToolGlob", new GripperTool.Proxy(tech.Cell.GripperBC));   // the gripper tool's request (its
-        tool.GetType().GetMethod("Do", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, []);   // window is WPF's)
-        var gt = tool.GetType().GetField("gt", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tool);
-        tool.GetType().GetMethod("SetMultiGripperS", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, [gt]);
-        Assert.Equal(new Point3(100, 50, 2), tech.Cell.Pickup.GripperHoldXfm.ToCS().Org, (a, b) => a.DistTo(b) < 1e-6);   // on the base
-        var tip = ((IBSimStage)tech.Ops[1]).Steps[^1].RobotPose(1).TipPt;  // bend 2 posed on it, as the fresh part's
-        Assert.True(tip.DistTo(new Point3(-148.1, 262.1, 74)) < 0.1, $"{tip}");
+        // the U with Y 75 typed (the third flange): back on the base; the 600x300 bent at 150 with Y -150 typed (the lower
+        // flange): its middle on the bend, so where the default hold stands
+        foreach (var (make, typed, at) in new (Func<BendTech>, double, Point3)[] { (() => ShippedU(), 25, new(100, 50, 2)), (() => ShippedU(600, 300, 3, 150), -150, new(300, 226.6, 3)) })
+        {
+            var tech = make();
+            tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().OfType<BGripperS>().Single();
+            tech.Frame = new SFrame(tech.Cell.Pickup);
+            var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+            var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.Throws<TargetInvocationException>(() => y.SetValue(panel, typed));   // Y typed at the pickup: another plane
+            var tool = Panel("BGripperToolGlob", new GripperTool.Proxy(tech.Cell.GripperBC));   // the gripper tool's request (its
+            tool.GetType().GetMethod("Do", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, []);   // window is WPF's)
+            var gt = tool.GetType().GetField("gt", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tool);
+            tool.GetType().GetMethod("SetMultiGripperS", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, [gt]);
+            Assert.Equal(at, tech.Cell.Pickup.GripperHoldXfm.ToCS().Org, (a, b) => a.DistTo(b) < 0.1);
+            Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));
+            var tip = ((IBSimStage)tech.Ops[^1]).Steps[^1].RobotPose(1).TipPt;   // the last bend posed on it, as the fresh part's
+            Assert.True(tip.DistTo(((IBSimStage)make().Ops[^1]).Steps[^1].RobotPose(1).TipPt) < 0.1, $"{tip}");
+        }
     }
 
     [Fact]

@@ -3,8 +3,8 @@ namespace Flux
 	public partial class PickupExpert
 	{
 		/// <summary>Sets the gripper on the blank at the pickup: the middle of the cups switched on (the gripper's
-		/// footprint for a gripper without cups) over the middle of the blank's outline, keeping the hold's heading and
-		/// height</summary>
+		/// footprint for a gripper without cups) over the middle of the blank's outline (the hold where the default hold
+		/// stands if that is on no plane of the part), keeping the hold's heading and height</summary>
 		public void PlaceGripperOnBlank()
 		{
 			var p = Cell.Pickup;
@@ -18,6 +18,8 @@ namespace Flux
 			}
 			var now = (Point2)(fp.Midpoint * p.GripperHoldXfm);
 			var d = outline.Bound.Midpoint - now;
+			if (BCellUtil.PlaneUnder(Cell.Tech, p.GripperHoldXfm * Matrix3.Translation(new Vector3(d.X, d.Y, 0))) == null)
+				d = (Point2)Cell.DefaultHold().ToCS().Org - (Point2)p.GripperHoldXfm.ToCS().Org;
 			p.GripperHoldXfm *= Matrix3.Translation(new Vector3(d.X, d.Y, 0));
 			p.GripperPlane = BCellUtil.PlaneUnder(Cell.Tech, p.GripperHoldXfm);
 			p.Dirty();
