@@ -564,6 +564,31 @@ public class BCellTests
         }
     }
 
+    // a pick on a plane, as PickAPlane hands it to the panel's callback (its test pick; the constructor reaches WPF's
+    // cursors): what the callback threw
+    static Exception Pick(Glob panel, E3Plane plane, Point3 at)
+        => Record.Exception(() => panel.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+            .Single(m => m.GetParameters().Select(a => a.ParameterType).SequenceEqual([typeof(E3Plane), typeof(EMouse), typeof(Point3)]))
+            .Invoke(panel, [plane, EMouse.RightClick, at]))?.InnerException;
+
+    [Fact]
+    public void JawGripperPanel_PutOnSurfaceHoldsThePickedPlane()
+    {
+        var tech = ShippedU(600, 300, 3, 150);                              // held on the far flange
+        tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().Single(a => a.Name == "Jaw gripper 60");
+        tech.Frame = new SFrame(tech.Cell.Pickup);
+        var panel = Panel("BJawGripGlob", tech.Cell.GripperBC);
+        foreach (var y in new[] { 73.35, 226.65 })                          // "Put on surface", the near flange picked, then the far
+        {
+            var plane = tech.Model.Planes.Single(a => a.TrueShape[0].QContains(new Point2(300, y)));
+            var wpf = Pick(panel, plane, Point3.Zero);
+            Assert.Equal(new Point3(300, y, 3), tech.Cell.Pickup.GripperHoldXfm.ToCS().Org, (a, b) => a.DistTo(b) < 0.01);   // in its middle
+            Assert.Same(plane, tech.Cell.Pickup.GripperPlane);
+            Assert.IsType<FileNotFoundException>(wpf);                      // the panel's refresh (WPF)
+        }
+        Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));
+    }
+
     [Fact]
     public void GripperTool_AHoldSetBackHoldsThePlaneUnderIt()
     {

@@ -24,9 +24,10 @@ public enum EMouse
     Drag = 1 << 6, _LDrag = Drag, Drag1 = Drag, L_DG = Drag, L_DP = Drag,
     /// <summary>Left button released after a drag (before <see cref="LeftUp"/>).</summary>
     DragEnd = 1 << 7,
-    RightDown = 1 << 8, RDown = RightDown,
+    RightDown = 1 << 8,
     RightUp = 1 << 9,
-    RightClick = 1 << 10,
+    /// <summary>Right button pressed and released without dragging (a plane picker's pick: <see cref="RDown"/> of the jaw panels).</summary>
+    RightClick = 1 << 10, RDown = RightClick,
     RightDrag = 1 << 11,
     /// <summary>Either button released.</summary>
     RLUp = 1 << 12,
