@@ -590,6 +590,30 @@ public class BCellTests
     }
 
     [Fact]
+    public void JawPickupPanel_AlignToEdgeTurnsThePickedEdgeAlongTheDispenser()
+    {
+        var tech = ShippedU(600, 300, 3, 150);
+        var cell = tech.Cell;
+        cell.Gripper = cell.Computer.GetGrippers().Single(a => a.Name == "Jaw gripper 60");
+        var disp = BCComponent.AutoPlace(cell, BDispenser.All[0]);           // a dispenser added, used for the pickup (floor panel)
+        cell.Components.Add(disp);
+        cell.Pickup.Shelf = disp;
+        tech.Frame = new SFrame(cell.Pickup);
+        var panel = Panel("BJawPickupGlob", cell.Pickup);
+        var plane = tech.Model.Planes.Single(a => a.TrueShape[0].QContains(new Point2(300, 50)));
+        foreach (int turns in new[] { 0, 2, 3 })                            // the blank at 0°, 90°, 180° ("Rotate part")
+        {
+            cell.DispenserExpert.NextHeading(cell.Pickup, turns);
+            for (int i = 0; i < 2; i++)                                     // "Align to edge" (X), the flat's bottom edge picked; again
+            {
+                var wpf = Pick(panel, plane, (Point3)new Point2(300, 0) * plane.Xfm);
+                Assert.Equal(-Math.PI / 2, BDispenserExpert.GetHeading(cell.Pickup), 6);   // the edge along Y, its outside to -X
+                Assert.IsType<FileNotFoundException>(wpf);                  // the panel's update (WPF)
+            }
+        }
+    }
+
+    [Fact]
     public void GripperTool_AHoldSetBackHoldsThePlaneUnderIt()
     {
         var tech = ShippedU();

@@ -16,11 +16,12 @@ namespace Flux
 			return Math.Atan2(x.Y, x.X);
 		}
 
-		/// <summary>Turns the blank on the pickup's shelf about its middle to the heading given (radians)</summary>
+		/// <summary>Turns the blank on the pickup's shelf about its middle by the heading given, back (radians): what lay at
+		/// that heading in the cell comes to lie along X</summary>
 		public void AlignPickupToHeading(double heading)
 		{
 			if (Cell.Pickup is not { } p) return;
-			Turn(p, heading - GetHeading(p));
+			Turn(p, -heading);
 		}
 
 		/// <summary>Turns the blank on the shelf by quarter turns about its middle (a stage that is not the pickup
