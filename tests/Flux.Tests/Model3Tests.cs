@@ -208,6 +208,17 @@ public class Model3Tests
             editor.DocSkin = "Bending";                                     // the tab's view chooser (DocumentTab.MakeTab)
             Assert.Equal((null, EPartView.Model, false), (part.BendTech, editor.Skin, editor.DocSkins.Contains("Bending")));
         }
+        var (p, _) = Blank();                                               // B, L, 2, the line deleted, 3, a thickness typed in the model view: the
+        var ed = new PartEditor(p);                                         // chooser's Bending falls back to the cutting, of the flat unfolded again
+        Assert.Equal(EResult.OK, p.DoSwitchToBending(EDoFlags.None, new BendMachine()));
+        ed.ShowCutting();
+        ed.ShowDrawing();
+        p.Dwg.Entities.Remove(p.Dwg.Bendlines.Single());
+        ed.ShowModel();
+        Assert.True(p.Model.UpdateThickness(T, 3, false));                  // PartEditor.OnThicknessKeydown
+        (p.Thickness, p.Dwg) = (3, null);
+        ed.DocSkin = "Bending";
+        Assert.Equal((null, EPartView.Cutting, true), (p.BendTech, ed.Skin, p.CutTech.Dwg == p.Dwg));
     }
 
     [Fact]

@@ -630,10 +630,10 @@ namespace Flux
             {   if (BA.Set(ref mSkin, value))
                 {   if (mSkin == EPartView.Bending)
                         Part.DoSwitchToBending(EDoFlags.Silent);       // as key B: the bending made from the current flat (B says what failed)
-                    else if (mSkin == EPartView.Cutting)
-                        Part.DoSwitchToCutting(EDoFlags.Silent, null, null);   // as key L: the cutting of the current flat
                     if (mSkin == EPartView.Bending && Part.BendTech == null)
                         mSkin = PossibleSkins[0];                       // no bend line left, no bending (as FoldAgent with no folding)
+                    if (mSkin == EPartView.Cutting)
+                        Part.DoSwitchToCutting(EDoFlags.Silent, null, null);   // as key L: the cutting of the current flat
                     if (this == Current)
                     {   Agent = MakeAgent(mSkin);
                         PFire(EProp.DocVw);
