@@ -264,6 +264,21 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Layout_TakenBackByUndo_LeavesTheLayoutView()
+    {
+        var (part, _) = Blank();
+        var editor = new PartEditor(part);
+        Undo.Site = editor;                                                 // as PartEditor.Activate with FLUX_EXPERIMENTAL=UndoBend
+        try
+        {   editor.ShowCutting();                                           // L, N, then Undo: the flat restored is another drawing, so no layout
+            editor.ShowLayout();
+            Assert.True(Undo.Revert());
+            Assert.Equal((null, EPartView.Cutting), (part.Layout, editor.Skin));   // the tab's text reads Part.Layout.PartCount in the Layout view
+        }
+        finally { Undo.Dispose(editor); }
+    }
+
+    [Fact]
     public void Cutting_RemadeAfterAModelEdit_KeepsThePagePicked_AndThePartsSettings()
     {
         var (part, _) = Blank();

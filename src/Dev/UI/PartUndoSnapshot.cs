@@ -60,6 +60,8 @@ namespace Flux
                 mEditor.Skin = skin;
             else if (skins.Contains(mEditor.Skin))
                 mEditor.Agent?.Refresh(mEditor.Agent.State);        // the same view shows the restored part
+            else
+                mEditor.Skin = skins[0];                            // its view is gone (a layout of the flat restored is not made yet)
         }
 
         readonly PartEditor mEditor;
