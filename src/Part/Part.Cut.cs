@@ -7,9 +7,9 @@ namespace Flux
         public FlatTech CutTech { get; set; }
 
         /// <summary>Makes the cutting technology unless there is one made from the current drawing (or always with ForceRetool): the drawing (unfolded
-        /// first if needed) auto-tooled for the machine mc (default: CutMachine.Default) with the laser page page
-        /// (default: the best of the machine's book for the part's material and thickness). Failed, with a message
-        /// unless Silent, if there is no drawing or no cutting machine.</summary>
+        /// first if needed) auto-tooled for the machine mc (default: the old cutting's, else CutMachine.Default) with the laser page page
+        /// (default: the old cutting's for the same machine, material and thickness, else the best of the machine's book for them)
+        /// and the old cutting's settings. Failed, with a message unless Silent, if there is no drawing or no cutting machine.</summary>
         public EResult DoSwitchToCutting(EDoFlags flags, CutMachine mc, LaserDBPage page)
         {
             if (CutTech != null && CutTech.Dwg == Dwg && !flags.HasFlag(EDoFlags.ForceRetool))
