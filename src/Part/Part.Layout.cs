@@ -8,7 +8,7 @@ namespace Flux
         [Rep("Layout")]
         public Layout Layout
         {
-            get => mLayout?.Children.All(a => a.OriginalTech.Dwg == Dwg) == false ? null : mLayout;
+            get => mLayout?.Children.SelectMany(a => a.Singles).All(a => a.OriginalTech.Dwg == Dwg) == false ? null : mLayout;
             set => mLayout = value;
         }
         Layout mLayout;

@@ -264,16 +264,21 @@ public class Model3Tests
     }
 
     [Fact]
-    public void Layout_TakenBackByUndo_LeavesTheLayoutView()
+    public void LayoutView_HasTheLayoutTheTabReads_AfterAGroup_OrIsLeftAfterAnUndo()
     {
         var (part, _) = Blank();
         var editor = new PartEditor(part);
         Undo.Site = editor;                                                 // as PartEditor.Activate with FLUX_EXPERIMENTAL=UndoBend
         try
-        {   editor.ShowCutting();                                           // L, N, then Undo: the flat restored is another drawing, so no layout
+        {   editor.ShowCutting();                                           // L, N, a copy of the placement (PlacementMover's clone), both grouped
             editor.ShowLayout();
-            Assert.True(Undo.Revert());
-            Assert.Equal((null, EPartView.Cutting), (part.Layout, editor.Skin));   // the tab's text reads Part.Layout.PartCount in the Layout view
+            var lay = part.Layout;
+            var p = lay.Children.Single();
+            lay.Children.Add(new FlatArranger.Placement(p.Tech, p.Pt + new Vector2(0, 150), p.Angle));
+            CoreJobTests.Panel((Glob)CoreJobTests.New("PlacementsGlob", new object[] { lay.Children.ToArray() })).OfType<GButton>().Single(a => a.Tag == EGTag.Group).Action();
+            Assert.Equal((lay, EPartView.Layout), (part.Layout, editor.Skin));     // the tab's text reads Part.Layout.PartCount in the Layout view
+            Assert.True(Undo.Revert());                                     // Undo: the flat restored is another drawing, so no layout
+            Assert.Equal((null, EPartView.Cutting), (part.Layout, editor.Skin));
         }
         finally { Undo.Dispose(editor); }
     }
