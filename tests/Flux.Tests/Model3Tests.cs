@@ -208,6 +208,17 @@ public class Model3Tests
             editor.DocSkin = "Bending";                                     // the tab's view chooser (DocumentTab.MakeTab)
             Assert.Equal((null, EPartView.Model, false), (part.BendTech, editor.Skin, editor.DocSkins.Contains("Bending")));
         }
+        var (p, _) = Blank();                                               // B, L, 2, the line deleted, 3, a thickness typed in the model view: the
+        var ed = new PartEditor(p);                                         // chooser's Bending falls back to the cutting, of the flat unfolded again
+        Assert.Equal(EResult.OK, p.DoSwitchToBending(EDoFlags.None, new BendMachine()));
+        ed.ShowCutting();
+        ed.ShowDrawing();
+        p.Dwg.Entities.Remove(p.Dwg.Bendlines.Single());
+        ed.ShowModel();
+        Assert.True(p.Model.UpdateThickness(T, 3, false));                  // PartEditor.OnThicknessKeydown
+        (p.Thickness, p.Dwg) = (3, null);
+        ed.DocSkin = "Bending";
+        Assert.Equal((null, EPartView.Cutting, true), (p.BendTech, ed.Skin, p.CutTech.Dwg == p.Dwg));
     }
 
     [Fact]
@@ -250,6 +261,26 @@ public class Model3Tests
             Assert.Equal((EPartView.Layout, true, true), (editor.Skin, tech == part.CutTech, tech.Dwg == part.Dwg));
             Assert.Equal(high, tech.Dwg.Bound.YMax - tech.Dwg.Bound.YMin, 4);
         }
+    }
+
+    [Fact]
+    public void LayoutView_HasTheLayoutTheTabReads_AfterAGroup_OrIsLeftAfterAnUndo()
+    {
+        var (part, _) = Blank();
+        var editor = new PartEditor(part);
+        Undo.Site = editor;                                                 // as PartEditor.Activate with FLUX_EXPERIMENTAL=UndoBend
+        try
+        {   editor.ShowCutting();                                           // L, N, a copy of the placement (PlacementMover's clone), both grouped
+            editor.ShowLayout();
+            var lay = part.Layout;
+            var p = lay.Children.Single();
+            lay.Children.Add(new FlatArranger.Placement(p.Tech, p.Pt + new Vector2(0, 150), p.Angle));
+            CoreJobTests.Panel((Glob)CoreJobTests.New("PlacementsGlob", new object[] { lay.Children.ToArray() })).OfType<GButton>().Single(a => a.Tag == EGTag.Group).Action();
+            Assert.Equal((lay, EPartView.Layout), (part.Layout, editor.Skin));     // the tab's text reads Part.Layout.PartCount in the Layout view
+            Assert.True(Undo.Revert());                                     // Undo: the flat restored is another drawing, so no layout
+            Assert.Equal((null, EPartView.Cutting), (part.Layout, editor.Skin));
+        }
+        finally { Undo.Dispose(editor); }
     }
 
     [Fact]
