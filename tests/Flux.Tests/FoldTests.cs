@@ -630,6 +630,14 @@ public class FoldTests
             Assert.True(held == tech.IStages);                  // then held
             Assert.Equal<ISimStage>(tech.NavStages, held);
         }
+        tech.Redraw(full: true);                                // checked again, nothing new found: held
+        Assert.True(held == tech.IStages);
+        var (mc, enw) = (tech.FMachine, tech.ENWToolName);
+        var had = mc.GetToolInventory(enw, "ENW");
+        mc.SetToolInventory(enw, [Tuple.Create(100, 1)]);       // the tools dialog (FoldAgent, ECmd.FoldTools)
+        tech.InventoryChanged();
+        mc.SetToolInventory(enw, had);                          // the shipped folder is shared by the tests
+        Assert.True(held != tech.IStages && tech.IStages == tech.IStages);     // the sides now without a jaw: rebuilt once
     }
 
     [Fact]

@@ -99,9 +99,11 @@ namespace Flux
 		/// <summary>Runs the checks of every stage</summary>
 		internal void Simulate()
 		{
+			var was = NavStages.Select(a => a.State).ToList();
 			foreach (var op in Ops) op.Check();
 			var bnd = Model?.Baseplane?.TrueShape.FirstOrDefault()?.Bound;
 			Loading.RawState = bnd != null && Math.Min(bnd.Value.Width, bnd.Value.Height) > FMachine.TableLength ? EFStatus.TooLong : EFStatus.None;
+			if (!was.SequenceEqual(NavStages.Select(a => a.State))) mIStages = null;	// found otherwise: the navigator shows the stages anew
 		}
 
 		/// <summary>Puts the sides in the order asked (sides not named keep their order after those named) with the
