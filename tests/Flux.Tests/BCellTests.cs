@@ -658,6 +658,14 @@ public class BCellTests
             Assert.Same(plane, BCellUtil.PlaneUnder(tech, pickup.GripperHoldXfm));
         }
         Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));
+        tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().Single(a => a.Name == "Jaw gripper 60");
+        var jaw = Panel("BJawGripGlob", tech.Cell.GripperBC);
+        foreach (var plane in tech.Model.Planes.OrderBy(a => a.Area))      // the jaw gripper's "Put on surface", the same picks
+        {
+            Assert.IsType<FileNotFoundException>(Pick(jaw, plane, Point3.Zero));   // the panel's refresh (WPF)
+            Assert.Same(plane, BCellUtil.PlaneUnder(tech, pickup.GripperHoldXfm));
+        }
+        Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));
     }
 
     [Fact]

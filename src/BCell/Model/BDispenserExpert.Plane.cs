@@ -3,13 +3,12 @@ namespace Flux
 	/// <summary>Putting the gripper on a plane of the part.</summary>
 	public partial class BDispenserExpert
 	{
-		/// <summary>The hold (in the flat part's frame) moved to the centre of a plane, heading kept, on the plane's face
-		/// turned toward the robot (in front of the brake, -Y) as the part is posed in sheet</summary>
+		/// <summary>The hold (in the flat part's frame) moved to the middle of a plane (its handle), heading kept, on the
+		/// plane's face turned toward the robot (in front of the brake, -Y) as the part is posed in sheet</summary>
 		public Matrix3 PlaceGripperOnPlane(E3Plane plane, FPoseSheet sheet, Matrix3 hold)
 		{
 			if (plane == null || plane.TrueShape.Length == 0) return hold;
-			var b = new Bound2(plane.TrueShape[0].Nodes);
-			var org = new Point3((b.XMin + b.XMax) / 2, (b.YMin + b.YMax) / 2, 0) * BCellUtil.PlaneToFlat(Cell.Tech, plane);
+			var org = Point3.Zero * BCellUtil.HandleToFlat(Cell.Tech, plane);
 			var normal = (Vector3.ZAxis * plane.Xfm * (sheet?[plane].XfmToMC ?? Matrix3.Identity)).Normalized();
 			int face = normal.Y <= 0 ? 1 : -1;
 			var cs = hold.ToCS();
