@@ -596,11 +596,10 @@ public class BCellTests
     public void JawPickupPanel_AlignToEdgeTurnsThePickedEdgeAlongTheDispenser()
     {
         var tech = ShippedU(600, 300, 3, 150);
+        tech.Frame = new SFrame(tech.Cell.Pickup);
+        var cup = Panel("BCupGripGlob", tech.Cell.GripperBC);              // "Use jaw gripper" (its button's tip is WPF's)
+        cup.GetType().GetMethod("SwitchGripper", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cup, [true]);
         var cell = tech.Cell;
-        cell.Gripper = cell.Computer.GetGrippers().Single(a => a.Name == "Jaw gripper 60");
-        var disp = BCComponent.AutoPlace(cell, BDispenser.All[0]);           // a dispenser added, used for the pickup (floor panel)
-        cell.Components.Add(disp);
-        cell.Pickup.Shelf = disp;
         tech.Frame = new SFrame(cell.Pickup);
         var panel = Panel("BJawPickupGlob", cell.Pickup);
         var plane = tech.Model.Planes.Single(a => a.TrueShape[0].QContains(new Point2(300, 50)));
@@ -610,10 +609,11 @@ public class BCellTests
             for (int i = 0; i < 2; i++)                                     // "Align to edge" (X), the flat's bottom edge picked; again
             {
                 var wpf = Pick(panel, plane, (Point3)new Point2(300, 0) * plane.Xfm);
-                Assert.Equal(-Math.PI / 2, BDispenserExpert.GetHeading(cell.Pickup), 6);   // the edge along Y, its outside to -X
                 Assert.IsType<FileNotFoundException>(wpf);                  // the panel's update (WPF)
+                Assert.Equal(-Math.PI / 2, BDispenserExpert.GetHeading(cell.Pickup), 6);   // the edge along Y, its outside to -X
             }
         }
+        Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));   // laid on the dispenser
     }
 
     [Fact]

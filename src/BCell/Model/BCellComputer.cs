@@ -62,6 +62,11 @@ namespace Flux
 					?? choices.Where(a => a.GetPayload() >= weight).MinBy(a => a.GetPayload())
 					?? choices.MaxBy(a => a.GetPayload());
 				if (g != null) Cell.Gripper = g;
+				if (Cell.UsingJawGripper && Cell.Dispenser == null && Cell.Pickup is { } p)	// a jaw gripper picks from a dispenser
+				{
+					Cell.Components.Add(p.Shelf = BCComponent.AutoPlace(Cell, BDispenser.All[0]));
+					Cell.DispenserExpert.Recompute(false);
+				}
 			}
 			if (!resetHolds) return;
 			var hold = Cell.DefaultHold();
