@@ -610,7 +610,8 @@ public class BCellTests
             {
                 var wpf = Pick(panel, plane, (Point3)new Point2(300, 0) * plane.Xfm);
                 Assert.IsType<FileNotFoundException>(wpf);                  // the panel's update (WPF)
-                Assert.Equal(-Math.PI / 2, BDispenserExpert.GetHeading(cell.Pickup), 6);   // the edge along Y, its outside to -X
+                var x = Vector3.XAxis * cell.Pickup.PartRestXfm;                  // the blank's heading on the shelf
+                Assert.Equal(-Math.PI / 2, Math.Atan2(x.Y, x.X), 6);           // the edge along Y, its outside to -X
             }
         }
         Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));   // laid on the dispenser

@@ -6,9 +6,6 @@ namespace Flux
 		/// <summary>The blank as it lies on the pickup's shelf</summary>
 		public BPickupSheet GetPickupPoseSheet() => new(Cell.Tech, Cell.Pickup?.PartXfm ?? Matrix3.Identity);
 
-		/// <summary>The blank's heading on its shelf: the angle of the flat part's X axis (radians)</summary>
-		public static double GetHeading(BCPickup p) => Math.Atan2((Vector3.XAxis * p.PartRestXfm).Y, (Vector3.XAxis * p.PartRestXfm).X);
-
 		/// <summary>The jaw's heading on the shelf: the angle of the gripper's X axis as it holds the blank (radians)</summary>
 		public double GetJawHeading2(BCPickup p)
 		{
