@@ -51,9 +51,9 @@ namespace Flux
         }
 
         /// <summary>Makes the 3D model from the drawing unless there is one already that does not come from the drawing.</summary>
-        public void DoSwitchTo3D()
+        public void DoSwitchTo3D(EDoFlags flags = EDoFlags.None)
         {
-            if (mModel == null || !Info.IsSrc3D && mDwg != null) DoFoldTo3D();
+            if (mModel == null || !Info.IsSrc3D && mDwg != null) DoFoldTo3D(flags);
         }
 
         Model3 mModel, mSurfaceModel;

@@ -21,7 +21,7 @@ public class CoreJobTests
         throw new MissingMethodException(name);
     }
 
-    static void SetField(object o, string name, object value)
+    internal static void SetField(object o, string name, object value)
     {
         var t = o.GetType();
         while (t.GetField(name, Any) == null) t = t.BaseType;
@@ -39,7 +39,7 @@ public class CoreJobTests
 
     /// <summary>A tool as DwgAgent.SetMode makes it. Its constructor cannot run here (Widget sets Phase, whose
     /// setter reaches the ModeBar window), so the test sets what Widget/DwgWidget's constructors set.</summary>
-    static object Tool(string name, Drawing2 dwg, int phases, int boxes)
+    internal static object Tool(string name, Drawing2 dwg, int phases, int boxes)
     {
         var w = RuntimeHelpers.GetUninitializedObject(Flux.GetType("Flux." + name, true));
         SetField(w, "Dwg", dwg);
@@ -51,7 +51,7 @@ public class CoreJobTests
     }
 
     /// <summary>What the mode bar does when a value is typed into box n (Widget.PanelTypedIn).</summary>
-    static void Type(object tool, params double[] values)
+    internal static void Type(object tool, params double[] values)
     {
         var arg = (double[])tool.GetType().GetField("Arg").GetValue(tool);
         for (int n = 0; n < values.Length; n++)

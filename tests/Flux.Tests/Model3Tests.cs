@@ -222,6 +222,32 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Model_ByF6OrTheViewChooser_AfterADrawingEdit_IsWhatKey3Folds()
+    {
+        foreach (var chooser in new[] { false, true })
+        {   var (part, _) = Blank();
+            var editor = new PartEditor(part);                              // not the current editor: its views make no agent (they reach WPF)
+            void ToModel() { if (chooser) editor.DocSkin = "Model"; else editor.NextSkin(); }   // the tab's view chooser, or F6 from the drawing
+            editor.ShowModel();                                             // 3, 2, a circle r10 at (100,25) with the Circle tool, then F6
+            editor.ShowDrawing();
+            var circle = CoreJobTests.Tool("CircleMaker", part.Dwg, 2, 4);
+            CoreJobTests.Type(circle, 100, 25);
+            CoreJobTests.SetField(circle, "mR", 10.0);                      // what typing R leaves (its TypedIn shows R and D on the mode bar, WPF)
+            CoreJobTests.Call(circle, "RunCompleted");
+            ToModel();
+            Assert.Equal((EPartView.Model, 2), (editor.Skin, SheetUnfolder.Unfold(part.Model).E2Plines.Count()));   // the outline and the hole
+            part.Model.Flexes.Single().Radius = 5;                          // E3FlexGlob's Radius row, then 2
+            editor.ShowDrawing();
+            Assert.Equal((104.7124, 2), (Math.Round(part.Dwg.Bound.YMax - part.Dwg.Bound.YMin, 4), part.Dwg.E2Plines.Count()));
+            editor.ShowModel();                                             // 3, 2, the bend line deleted, F6: no flex
+            editor.ShowDrawing();
+            part.Dwg.Entities.Remove(part.Dwg.Bendlines.Single());
+            ToModel();
+            Assert.Equal((EPartView.Model, 0), (editor.Skin, part.Model.Flexes.Count()));
+        }
+    }
+
+    [Fact]
     public void Cutting_AfterAFlexEdit_CutsTheFlatUnfoldedAgain()
     {
         var (part, _) = Blank();

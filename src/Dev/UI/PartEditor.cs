@@ -634,6 +634,8 @@ namespace Flux
                         mSkin = PossibleSkins[0];                       // no bend line left, no bending (as FoldAgent with no folding)
                     if (mSkin == EPartView.Cutting)
                         Part.DoSwitchToCutting(EDoFlags.Silent, null, null);   // as key L: the cutting of the current flat
+                    if (mSkin == EPartView.Model)
+                        Part.DoSwitchTo3D(EDoFlags.Silent);                    // as key 3: the model folded from the current flat
                     if (this == Current)
                     {   Agent = MakeAgent(mSkin);
                         PFire(EProp.DocVw);
