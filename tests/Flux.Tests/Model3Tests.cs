@@ -284,6 +284,29 @@ public class Model3Tests
     }
 
     [Fact]
+    public void LayoutView_StaysThePartsLayout_AfterAddPartsInItsLayoutTab()
+    {
+        var (part, _) = Blank();
+        var editor = new PartEditor(part);
+        editor.ShowCutting();                                               // L, N, JobEdit: DocCmds opens Part.Layout in a LayEditor (its tab is WPF)
+        editor.ShowLayout();
+        var lay = new LayEditor(part.Layout).Layout;
+        var file = Path.Combine(Path.GetTempPath(), "flux-100x50.fx");
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 100, 50));
+        try
+        {   Assert.True(new Part { Dwg = dwg, Thickness = T }.SaveFX(file));
+            var other = FX.LoadPart(file, Part.EFXLoadFlags.Base, null);    // Add parts: LayEditor.InsertParts (its MsgBox, for another material, is WPF)
+            other.Info.FileName = file;
+            Assert.True(lay.Config.IsPartMaterialOK(other.Info) && lay.ComputePosAndAddParts([other]));
+        }
+        finally { File.Delete(file); }
+        Assert.Equal((lay, true), (part.Layout, editor.DocSkins.Contains("Layout")));   // back in the part's tab: its view, the chooser's Layout
+        editor.ShowLayout();                                                // N
+        Assert.Equal((lay, EPartView.Layout, 2), (part.Layout, editor.Skin, part.Layout.PartCount));   // the tab's "2 parts" (DocDescription; its UI.WithUnit is WPF)
+    }
+
+    [Fact]
     public void Cutting_RemadeAfterAModelEdit_KeepsThePagePicked_AndThePartsSettings()
     {
         var (part, _) = Blank();

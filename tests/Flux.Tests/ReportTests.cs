@@ -166,7 +166,7 @@ public class ReportTests
         part.Dwg.Add(Pline.MakeRectangle(0, 0, 100, 50));
         var config = new CutConfig(null, "Steel", 2);
         part.Layout = new Layout(config);
-        var tech = new FlatTech(part.Dwg, config);
+        var tech = part.CutTech = new FlatTech(part.Dwg, config);            // the part's layout places its cutting (PartEditor.ShowLayout)
         part.Layout.Children.AddM(new FlatArranger.Placement(tech, new Point2(10, 10), 0), new FlatArranger.Placement(tech, new Point2(10, 70), 0));
         var pic = new RIPicture(rep, "Part.Dwg") { Bound = new(36, 36, 236, 136) };
         rep.Items.AddM(pic, new RIThumbnails(rep, "Part.Layout") { Bound = new(36, 150, 236, 200) });
