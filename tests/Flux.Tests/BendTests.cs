@@ -356,6 +356,28 @@ public class BendTests
     }
 
     [Fact]
+    public void NotchedPart_StandsOnItsToolsAtTheEndOfItsBend()
+    {
+        MCIndex.Reload();
+        foreach (var brake in new[] { Brake(), (BendMachine)Machine.Get("3") })        // and on the robot cell's brake
+        {
+            var dwg = new Drawing2();                                       // 200x100 with a 20 wide slot from the bottom edge up to y 70
+            dwg.Add(new Pline([new(0, 0), new(90, 0), new(90, 70), new(110, 70), new(110, 0), new(200, 0), new(200, 100), new(0, 100)]).Close());
+            dwg.Entities.Add(new E2Bendline([new Point2(0, 50), new Point2(200, 50)], Math.PI / 2, 2, 2) { KFactor = 0.4 });
+            var part = new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
+            Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, brake));
+            var (tech, plain) = (part.BendTech, MakePart(brake, 100, (50, Math.PI / 2, false)).BendTech);
+            foreach (var t in new[] { tech, plain }) Assert.True(t.SimulateTo(t.Ops[0], EBPhase.Release, 1));
+            var drawn = Tree(new BendTechVM(tech)).OfType<XfmVModel>().Where(a => a.Child.Obj is E3Thick)   // the pieces as the scene draws them
+                .SelectMany(a => ((Entity3)a.Child.Obj).EnumMeshes().SelectMany(m => m.Pts).Select(p => (p * a.Xfm).X)).ToList();
+            Assert.Equal((-100, 100), (Math.Round(drawn.Min(), 6), Math.Round(drawn.Max(), 6)));
+            Assert.All(tech.Ops[0].Setup.Mounts, m => Assert.Equal((-100, 100), (m.XSpan.Min, m.XSpan.Max)));
+            if (tech.Cell != null)                                          // held on its base where the plain plate is
+                Assert.True(plain.SimStep.RobotPose(1).TipPt.DistTo(tech.SimStep.RobotPose(1).TipPt) < 1e-6);
+        }
+    }
+
+    [Fact]
     public void ManualSequence_PickedBendsTakeTheirPlaces()
     {
         MCIndex.Reload();                                                   // on the robot cell's brake: the pickup is stage 0

@@ -60,14 +60,17 @@ namespace Flux
 		}
 
 		/// <summary>The part on the brake with op's bend (turned by the angle turn) over the die: its line along the
-		/// table from the start of the op's span, the bend turning up, the two sides rising alike</summary>
+		/// table from the start of the op's span (the first end of its flexes: a notched line has one to a piece), the
+		/// bend turning up, the two sides rising alike</summary>
 		Matrix3 Placement(BendOp op, double turn, Dictionary<Entity3, Matrix3> xfm)
 		{
 			var flex = Model.Flexes.FirstOrDefault(a => a.BendlineUID == op.Lines[0].UID);
 			if (flex == null || !xfm.TryGetValue(flex, out var m)) return Matrix3.Identity;
 			var flip = flex.IsUp ? Matrix3.Identity : Matrix3.Rotation(EAxis.X, Math.PI);
 			var tilt = Matrix3.Rotation(EAxis.X, (flex.IsUp ? -1 : 1) * turn / 2);
-			return Matrix3.To(flex.Socket * m).GetInverse() * flip * tilt * Matrix3.Translation(new Vector3(op.MappingX + op.XFullSpan.Min, 0, 0));
+			var to = Matrix3.To(flex.Socket * m).GetInverse();
+			double lo = op.Flexes.Where(xfm.ContainsKey).Min(f => Math.Min((f.Socket.Org * xfm[f] * to).X, ((f.Socket.Org + f.Socket.VecX * f.Length) * xfm[f] * to).X));
+			return to * flip * tilt * Matrix3.Translation(new Vector3(op.MappingX + op.XFullSpan.Min - lo, 0, 0));
 		}
 	}
 }
