@@ -417,6 +417,25 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Fold_ASlotEndingInTheBendZone_FoldsEveryPieceOfThePlate()
+    {
+        foreach (var (x, y, area) in new (double, double, double)[] { (90, 51, 19020), (90, 50, 19000), (90, 49, 18980), (40, 50, 19000) })
+        {
+            var dwg = new Drawing2();                                       // the 200 x 100 plate, a 20 wide slot from the top into the zone (47.8..52.2)
+            dwg.Add(new Pline([new(0, 0), new(200, 0), new(200, 100), new(x + 20, 100), new(x + 20, y), new(x, y), new(x, 100), new(0, 100)]).Close());
+            dwg.Entities.Add(new E2Bendline([new(0, 50), new(200, 50)], Math.PI / 2, T, R) { KFactor = K });
+            var editor = new PartEditor(new Part { Dwg = dwg, Thickness = T });
+            editor.ShowModel();                                             // key 3
+            Assert.Equal(3, editor.Part.Model.Planes.Count());
+            Assert.Equal(2, editor.Part.Model.Flexes.Single().Windward.Count());
+            editor.Part.Model.Flexes.First().KFactor = K;                   // E3FlexGlob's K row drops the flat
+            editor.ShowDrawing();                                           // key 2
+            Assert.Equal(area, Assert.Single(editor.Part.Dwg.E2Plines).Pline.Area, 3);
+            Assert.Single(editor.Part.Dwg.Bendlines);
+        }
+    }
+
+    [Fact]
     public void Fold_AHoleAcrossTheBend_IsInTheFlatAgain()
     {
         var (part, bend) = Blank();

@@ -28,7 +28,7 @@ public static class SheetFolder
                 var us = piece.Nodes.Select(p => (p - c).Dot(d)).ToList();
                 var mid = c + d * ((us.Min() + us.Max()) / 2);
                 double half = (us.Max() - us.Min()) / 2;
-                var region = flanges.FirstOrDefault(a => a.Contains(mid, 1e-6) != EContainment.No);
+                var region = flanges.FirstOrDefault(a => a.Contains(mid, 1e-6) != EContainment.No) ?? flanges.FirstOrDefault(a => Clip(a, piece).Any());   // mid may fall in a notch ending in the zone
                 if (region == null) continue;
                 flanges.Remove(region);
                 var cut = Cut(region, mid, d, n, w / 2, half).ToList();  // a bend line stopping short of the outline folds the region all across, its zone too
@@ -59,8 +59,8 @@ public static class SheetFolder
             {
                 int side = Touches(f, z, 1) ? 1 : Touches(f, z, -1) ? -1 : 0;
                 if (side == 0) continue;
-                var far = flanges.FirstOrDefault(a => a != f && Touches(a, z, -side));
-                if (far != null && placed.ContainsKey(far)) continue;
+                var fars = flanges.Where(a => a != f && Touches(a, z, -side)).ToList();   // a notch ending in the zone splits the flange beyond
+                if (fars.Any(placed.ContainsKey)) continue;
                 used.Add(z);
                 var y2 = z.N * -side;                      // across the bend, away from the leeward flange
                 var d2 = new Vector2(y2.Y, -y2.X);         // so that d2 x y2 is +Z
@@ -74,12 +74,14 @@ public static class SheetFolder
                 flex.Trims = [.. PlineBoolean.DoOperation(PlineBoolean.EOp.Subtraction, [z.Strip, .. holes]).Select(a => a.Xformed(Matrix2.Translation(-(Vector2) o2) * Matrix2.Rotation(-d2.Slope)))];
                 model.Add(flex);
                 flex.LinkTo(lee);
-                if (far == null) continue;
                 var flatW = new CoordSystem((Point3) (o2 + y2 * z.W), d2.ToVector3(), y2.ToVector3());
-                var wind = Plane(far, holes, Matrix3.To(flatW).GetInverse() * Matrix3.To(flex.GetTailCS()), thickness, model);
-                wind.LinkTo(flex);
-                placed[far] = wind;
-                todo.Enqueue(far);
+                foreach (var far in fars)
+                {
+                    var wind = Plane(far, holes, Matrix3.To(flatW).GetInverse() * Matrix3.To(flex.GetTailCS()), thickness, model);
+                    wind.LinkTo(flex);
+                    placed[far] = wind;
+                    todo.Enqueue(far);
+                }
             }
         }
         return model;
