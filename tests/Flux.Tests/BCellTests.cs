@@ -685,4 +685,46 @@ public class BCellTests
             Assert.Equal((EBCStatus)0, tech.Cell.Deposits[0].CState & EBCStatus.StackTooHigh);
         }
     }
+
+    // a test that writes machine 3's saved cell layout (Machines/3/cell.txt beside the program, the floor panel's Save
+    // config): the file is put back as it was after it
+    static void WithMachine3Layout(Action test)
+    {
+        var file = Path.Combine(AppContext.BaseDirectory, "Machines", "3", "cell.txt");
+        var old = File.Exists(file) ? File.ReadAllBytes(file) : null;
+        try { test(); }
+        finally { if (old != null) File.WriteAllBytes(file, old); else if (File.Exists(file)) File.Delete(file); }
+    }
+
+    // the floor panel's Advanced "Save config": the cell saves its layout (the panel's method past its check for a
+    // cellconfig.curl, none for machine 3: its confirmation, MsgBox on GlobHost.It, is WPF's and fails the method)
+    static void SaveConfig(BCComponent comp)
+    {
+        Assert.Contains(CoreJobTests.Panel(Panel("BFloorComponentGlob", comp)), a => a.Tag == EGTag.SaveConfig);
+        comp.Owner.SaveConfig();
+    }
+
+    static IEnumerable<(string, Point3, int)> Floor(BCellTech cell)
+        => cell.Components.Where(a => a.IsOnFloor).Select(a => (a.Item.Name, a.CS.Org, a.NHeading));
+
+    [Fact]
+    public void FloorPanel_SaveConfigBuildsTheNextCellAsSaved()
+    {
+        WithMachine3Layout(() =>
+        {
+            var tech = ShippedU(600, 300, 3, 150);
+            var drop = tech.Cell.Deposits[0].Shelf;
+            var panel = Panel("BFloorComponentGlob", drop);
+            var angle = panel.GetType().GetProperty("Angle", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (int turn in new[] { 0, 1 })                            // the standard layout; the deposit pallet at 90°
+            {
+                if (turn > 0) Assert.IsType<FileNotFoundException>(Record.Exception(() => angle.SetValue(panel, turn)).InnerException);   // its refresh (WPF)
+                SaveConfig(drop);
+                var next = ShippedU();                                      // the machine's next cell, another part
+                Assert.Equal(Floor(tech.Cell), Floor(next.Cell));           // each component at its place and heading
+                Assert.Equal(["P", "1", "2", "D"], next.Stages.Select(a => a.NavTag));
+            }
+            Assert.Equal(90, drop.NHeading);
+        });
+    }
 }

@@ -77,7 +77,8 @@ namespace Flux
 					var item = BCellItem.GetPlaceable(this).FirstOrDefault(a => a.Name == f[1]);
 					if (f[0] == "G") { Gripper = BCupGrip.MakeGrid(f[1], (int)x, (int)y, z, h); continue; }
 					if (item == null) continue;
-					var c = new BCComponent(this, item, new CoordSystem(new Point3(x, y, z))) { NHeading = h, IsFromConfig = true };
+					var r = Matrix3.Rotation(EAxis.Z, h * Math.PI / 180);	// the place saved is the turned item's corner
+					var c = new BCComponent(this, item, new CoordSystem(new Point3(x, y, z), Vector3.XAxis * r, Vector3.YAxis * r)) { IsFromConfig = true };
 					Components.Add(c);
 					if (f[0] == "P") Pickup = new BCPickup(this, c);
 					else if (f[0] == "D") Deposits.Add(new BCDeposit(this, c, Deposits.Count));
