@@ -727,4 +727,29 @@ public class BCellTests
             Assert.Equal(90, drop.NHeading);
         });
     }
+
+    [Fact]
+    public void FloorPanel_ASavedJawCellsLaterCellsPickFromAShelfTheirGripperUses()
+    {
+        WithMachine3Layout(() =>
+        {
+            static void UseJaw(BendTech tech)                               // the cup gripper panel's "Use jaw gripper"
+            {
+                var cup = Panel("BCupGripGlob", tech.Cell.GripperBC);
+                cup.GetType().GetMethod("SwitchGripper", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cup, [true]);
+            }
+            var tech = ShippedU(600, 300, 3, 150);
+            UseJaw(tech);
+            var saved = Floor(tech.Cell).ToList();                          // the dispenser and both pallets
+            SaveConfig(tech.Cell.Dispenser);
+            foreach (bool jaw in new[] { false, true })                     // the next cell (a cup gripper); its part on the jaw
+            {
+                var next = ShippedU(600, 300, 3, 150);
+                if (jaw) UseJaw(next);
+                Assert.Equal(saved, Floor(next.Cell));                      // every saved component back, none added
+                Assert.Equal(["P", "1", "D"], next.Stages.Select(a => a.NavTag));
+                Assert.True(jaw ? next.Cell.Pickup.Shelf.Item is BDispenser : next.Cell.Pickup.Shelf.Item is BPallet { CouldPickup: true });
+            }
+        });
+    }
 }

@@ -64,7 +64,8 @@ namespace Flux
 				if (g != null) Cell.Gripper = g;
 				if (Cell.UsingJawGripper && Cell.Dispenser == null && Cell.Pickup is { } p)	// a jaw gripper picks from a dispenser
 				{
-					Cell.Components.Add(p.Shelf = BCComponent.AutoPlace(Cell, BDispenser.All[0]));
+					p.Shelf = Cell.Components.FirstOrDefault(a => a.Item is BDispenser);	// the machine's saved one, else one placed
+					if (p.Shelf == null) Cell.Components.Add(p.Shelf = BCComponent.AutoPlace(Cell, BDispenser.All[0]));
 					Cell.DispenserExpert.Recompute(false);
 				}
 			}

@@ -74,7 +74,7 @@ namespace Flux
 				{
 					var f = line.Split('|');
 					if (f.Length < 6 || !double.TryParse(f[2], out double x) || !double.TryParse(f[3], out double y) || !double.TryParse(f[4], out double z) || !int.TryParse(f[5], out int h)) continue;
-					var item = BCellItem.GetPlaceable(this).FirstOrDefault(a => a.Name == f[1]);
+					var item = BCellItem.AllItems.FirstOrDefault(a => a.Name == f[1]);
 					if (f[0] == "G") { Gripper = BCupGrip.MakeGrid(f[1], (int)x, (int)y, z, h); continue; }
 					if (item == null) continue;
 					var r = Matrix3.Rotation(EAxis.Z, h * Math.PI / 180);	// the place saved is the turned item's corner
@@ -83,6 +83,8 @@ namespace Flux
 					if (f[0] == "P") Pickup = new BCPickup(this, c);
 					else if (f[0] == "D") Deposits.Add(new BCDeposit(this, c, Deposits.Count));
 				}
+			if (Pickup?.Shelf.Item is null or BDispenser && Components.FirstOrDefault(a => a.Item is BPallet { CouldPickup: true } && !a.ForDeposit) is { } shelf)
+				Pickup = new BCPickup(this, shelf);	// the cell's cup gripper picks from a pallet, not a saved jaw cell's dispenser
 			if (!Components.Any(a => a.IsOnFloor))
 			{
 				var pick = new BCComponent(this, BPallet.All[0], new CoordSystem(new Point3(-2500, -2600, 0) + CellOrigin));
