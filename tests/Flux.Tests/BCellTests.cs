@@ -23,10 +23,10 @@ public class BCellTests
     static BendTech U(BendMachine bm, double x, double y, double t, double[] bends)
         => U(bm, Pline.MakeRectangle(0, 0, x, y), t, bends.Length == 0 && y == 100 ? [30.0, 70] : bends);
 
-    static BendTech U(BendMachine bm, Pline blank, double t, double[] bends)
+    static BendTech U(BendMachine bm, Pline blank, double t, double[] bends, params Pline[] holes)
     {
         var dwg = new Drawing2();
-        dwg.Add(blank);
+        foreach (var pl in holes.Prepend(blank)) dwg.Add(pl);
         foreach (var b in bends)
             dwg.Entities.Add(new E2Bendline([new Point2(0, b), new Point2(blank.Bound.XMax, b)], Math.PI / 2, 2, t) { KFactor = 0.4 });
         var part = new Part { Dwg = dwg, Thickness = t, MatlName = "Steel" };
@@ -667,6 +667,41 @@ public class BCellTests
             Assert.Same(plane, BCellUtil.PlaneUnder(tech, pickup.GripperHoldXfm));
         }
         Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));
+    }
+
+    [Fact]
+    public void GripperPanel_APlaneWhoseMiddleIsInAHoleIsHeldOnItsMaterial()
+    {
+        // the 300x200 blank with a 100x100 hole at x 100..200, y 66..166, bent at y 30: its base's box has its middle in the hole
+        MCIndex.Reload();
+        var hole = Pline.MakeRectangle(100, 66, 200, 166);
+        var tech = U((BendMachine)Machine.Get("3"), Pline.MakeRectangle(0, 0, 300, 200), 2, [30], hole);
+        var (pickup, bas) = (tech.Cell.Pickup, tech.Model.Planes.MaxBy(a => a.Area));
+        void HeldOnTheBase()
+        {
+            Assert.False(hole.QContains((Point2)pickup.GripperHoldXfm.ToCS().Org), $"{pickup.GripperHoldXfm.ToCS().Org}");
+            Assert.Same(bas, BCellUtil.PlaneUnder(tech, pickup.GripperHoldXfm));
+            Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));
+        }
+        HeldOnTheBase();                                                    // the fresh cell's hold
+        tech.Frame = new SFrame(pickup);
+        var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);             // "Put on surface", the base picked (PickAPlane's cursor is WPF's)
+        panel.GetType().GetMethod("SetGripperPlane", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, [pickup, bas]);
+        HeldOnTheBase();
+        var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
+        y.SetValue(panel, 116 - pickup.GripperHoldXfm.DY);                 // Y typed into the hole: held on no plane
+        Assert.All(tech.Ops.SelectMany(a => ((IBSimStage)a).Steps), s => Assert.True(s.RobotPose(1).IsIKBroken()));
+        tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().Single(a => a.Name == "Jaw gripper 60");
+        var jaw = Panel("BJawGripGlob", tech.Cell.GripperBC);
+        foreach (var plane in tech.Model.Planes.OrderBy(a => a.Area))      // the jaw's "Put on surface", the flange, then the base
+            Assert.IsType<FileNotFoundException>(Pick(jaw, plane, Point3.Zero));   // picked: the panel's refresh (WPF)
+        HeldOnTheBase();
+        tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().OfType<BGripperS>().Single();
+        var tool = Panel("BGripperToolGlob", new GripperTool.Proxy(tech.Cell.GripperBC));   // the gripper tool's request (its window
+        tool.GetType().GetMethod("Do", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, []);   // is WPF's): the blank's
+        var gt = tool.GetType().GetField("gt", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tool);   // middle is in the hole
+        tool.GetType().GetMethod("SetMultiGripperS", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, [gt]);
+        HeldOnTheBase();
     }
 
     [Fact]

@@ -26,7 +26,7 @@ namespace Flux
 			{
 				if (plane.TrueShape.Length == 0) continue;
 				var p = org * PlaneToFlat(tech, plane).GetInverse();
-				if (plane.TrueShape[0].QContains(new Point2(p.X, p.Y))) return plane;
+				if (plane.Holds(new Point2(p.X, p.Y))) return plane;
 			}
 			return null;
 		}

@@ -33,7 +33,7 @@ public class E3Plane : E3Thick
     public CoordSystem HandleCS => CoordSystem.World * ToHandleCS;
     public Matrix3 ToHandleCS => mShape.Length == 0 ? mXfm : Matrix3.Translation((Vector3)(Point3)Middle) * mXfm;
 
-    /// <summary>The middle of the plane, on it: its outline's box's middle if the outline holds it, else, of the stretches
+    /// <summary>The middle of the plane, on it: its outline's box's middle if the plane holds it, else, of the stretches
     /// of the plane on the lines across the box through that middle, the middle nearest to it.</summary>
     Point2 Middle
     {
@@ -41,16 +41,20 @@ public class E3Plane : E3Thick
         {
             var o = mShape[0];
             var m = o.Bound.Midpoint;
-            if (o.QContains(m)) return m;
+            if (Holds(m)) return m;
             IEnumerable<Point2> Stretches(Vector2 v)
             {
-                var c = o.GetIntersections(m, m + v, true).Select(a => a.Item1).OrderBy(a => (a - m).Dot(v)).ToList();
+                var c = mShape.SelectMany(a => a.GetIntersections(m, m + v, true)).Select(a => a.Item1).OrderBy(a => (a - m).Dot(v)).ToList();
                 return c.Zip(c.Skip(1), (a, b) => a.Midpoint(b));
             }
             return Stretches(Vector2.XAxis).Concat(Stretches(new Vector2(0, 1)))
-                .Where(a => o.Contains(a) == EContainment.Yes).DefaultIfEmpty(m).MinBy(a => a.DistTo(m));
+                .Where(Holds).DefaultIfEmpty(m).MinBy(a => a.DistTo(m));
         }
     }
+
+    /// <summary>True if a point (in the plane's coordinates) is on the plane's material: inside its outline, off its holes.</summary>
+    public bool Holds(Point2 p)
+        => mShape.Length > 0 && mShape[0].Contains(p) == EContainment.Yes && mShape.Skip(1).All(a => a.Contains(p) == EContainment.No);
 
     /// <summary>The thickness as a model vector: from the face the sheet stands on to the other face.</summary>
     public Vector3 ThickVector => (Vector3.ZAxis * mXfm).Normalized() * Thickness;
