@@ -50,6 +50,50 @@ public class BendTests
         Assert.True(tech.Ops[0].BendingForce > 0);
     }
 
+    // the 200 x 100 plate with 20 wide slots from its top down to y 30 (or the outline given), bent at (0,50)-(200,50) 90° up, r 2, t 2, k 0.4
+    static Part Notched(params double[] slots)
+        => Notched([new(0, 0), new(200, 0), new(200, 100), .. slots.Reverse().SelectMany(x => new Point2[] { new(x + 20, 100), new(x + 20, 30), new(x, 30), new(x, 100) }), new(0, 100)]);
+    static Part Notched(Point2[] outline)
+    {
+        var dwg = new Drawing2();
+        dwg.Add(new Pline(outline).Close());
+        dwg.Entities.Add(new E2Bendline([new Point2(0, 50), new Point2(200, 50)], Math.PI / 2, 2, 2) { KFactor = 0.4 });
+        return new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
+    }
+
+    // the first stroke's values in the program (GenAllOutputs writes it behind its licence check)
+    static Dictionary<string, string> NC(BendTech tech)
+    {
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, tech.MakeProgram());
+        var v = new BNCReader(file).Bends[0].Values;
+        File.Delete(file);
+        return v;
+    }
+
+    [Fact]
+    public void NotchedBend_LengthAndForceAreOfThePiecesOnThePart()
+    {
+        foreach (var (slots, spans, force) in new (double[], double[], string)[] { ([90], [90, 90], "34.1"), ([50, 130], [50, 60, 50], "30.3"), ([40], [40, 140], "34.1"), ([], [200], "37.9") })
+            foreach (var remade in new[] { false, true })
+            {
+                var part = Notched(slots);
+                if (remade)
+                {   var editor = new PartEditor(part);
+                    editor.ShowModel();                                     // key 3
+                    part.Model.Flexes.First().KFactor = 0.4;                // E3FlexGlob's K row drops the flat
+                    editor.ShowDrawing();                                   // key 2: the flat made again from the model
+                }
+                Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));   // B: PartEditor.ShowBending (its Hourglass is WPF)
+                var op = part.BendTech.Ops.Single();
+                var nc = NC(part.BendTech);
+                Assert.Equal((spans.Sum().ToString(), force), (nc["L"], nc["F"]));
+                // the op's panel (BendOpGlob.GetTips reaches UI's static init, WPF): the spans and the press force it shows
+                Assert.Equal(spans, op.UnmergedXSpans.Select(a => Math.Round(a.Length, 6)));
+                Assert.Equal(double.Parse(force, System.Globalization.CultureInfo.InvariantCulture), op.BendingForce, 1);
+            }
+    }
+
     [Fact]
     public void Backgauge_FlatEdgeFirstThenTheBentFlangesOuterFace()
     {
