@@ -95,6 +95,17 @@ public class BendTests
     }
 
     [Fact]
+    public void NotchedBend_BackgaugeIsSetToThePartsEdge()
+    {
+        Point2[] bottom = [new(0, 0), new(90, 0), new(90, 70), new(110, 70), new(110, 0), new(200, 0), new(200, 100), new(0, 100)];
+        foreach (var part in new[] { Notched(90), Notched(30, 90, 150), Notched(bottom), Notched() })
+        {
+            Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));   // B: PartEditor.ShowBending (its Hourglass is WPF)
+            Assert.Equal("50", NC(part.BendTech)["X"]);                      // the part's edge, not the notch's bottom
+        }
+    }
+
+    [Fact]
     public void Backgauge_FlatEdgeFirstThenTheBentFlangesOuterFace()
     {
         var tech = UChannel();

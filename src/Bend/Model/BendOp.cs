@@ -176,7 +176,8 @@ namespace Flux
 		public double GaugeDepth(int side, IEnumerable<BendOp> before = null)
 		{
 			var l = Lines[0];
-			var mid = l.Pts[0] + (l.Pts[1] - l.Pts[0]) * 0.5;
+			var (a, b) = OnPart(l.Pts[0], l.Pts[1]).MaxBy(p => p.A.DistTo(p.B));	// the middle of its longest piece on the part
+			var mid = a + (b - a) * 0.5;
 			l.GetFlangeSizes(mid, out double tH, out double bH, out _, out _);
 			double depth = side > 0 ? tH : bH;
 			var normal = new Vector2(-Dir.Y, Dir.X) * side;
