@@ -785,6 +785,10 @@ public class BCellTests
                 Assert.Equal(["P", "1", "D"], next.Stages.Select(a => a.NavTag));
                 Assert.True(jaw ? next.Cell.Pickup.Shelf.Item is BDispenser : next.Cell.Pickup.Shelf.Item is BPallet { CouldPickup: true });
             }
+            var spare = Panel("BFloorComponentGlob", tech.Cell.Components.Single(a => a.Item is BPallet && !a.IsInUse));
+            spare.GetType().GetMethod("RemoveItem", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(spare, []);   // its "Remove"
+            SaveConfig(tech.Cell.Dispenser);                                // saved with no pallet to pick from: the cup cell places one
+            Assert.True(ShippedU(600, 300, 3, 150).Cell.Pickup.Shelf.Item is BPallet { CouldPickup: true });
         });
     }
 }

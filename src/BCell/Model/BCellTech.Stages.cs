@@ -83,8 +83,8 @@ namespace Flux
 					if (f[0] == "P") Pickup = new BCPickup(this, c);
 					else if (f[0] == "D") Deposits.Add(new BCDeposit(this, c, Deposits.Count));
 				}
-			if (Pickup?.Shelf.Item is null or BDispenser && Components.FirstOrDefault(a => a.Item is BPallet { CouldPickup: true } && !a.ForDeposit) is { } shelf)
-				Pickup = new BCPickup(this, shelf);	// the cell's cup gripper picks from a pallet, not a saved jaw cell's dispenser
+			if (Pickup?.Shelf.Item is null or BDispenser && Components.Any(a => a.IsOnFloor))	// the cell's cup gripper picks from a pallet (one placed if none), not a saved jaw cell's dispenser
+				Pickup = new BCPickup(this, Components.FirstOrDefault(a => a.Item is BPallet { CouldPickup: true } && !a.ForDeposit) ?? new PickupExpert(this).AddPallet(true, BPallet.All[0]));
 			if (!Components.Any(a => a.IsOnFloor))
 			{
 				var pick = new BCComponent(this, BPallet.All[0], new CoordSystem(new Point3(-2500, -2600, 0) + CellOrigin));
