@@ -490,6 +490,8 @@ namespace Flux
             set {   var skins = PossibleSkins;
                     var skinStrings = skins.Select(a => a.XL()).ToList();
                     var idx = skinStrings.IndexOf(value);
+                    if (idx != -1 && skins[idx] == EPartView.Model)
+                        Part.DoSwitchTo3D(EDoFlags.Silent);     // F6 and the chooser as key 3 (TmpSkin(Unfold) keeps the model the fold view picks on)
                     if (idx != -1)
                         Skin = skins[idx];
                 }
@@ -634,8 +636,8 @@ namespace Flux
                         mSkin = PossibleSkins[0];                       // no bend line left, no bending (as FoldAgent with no folding)
                     if (mSkin == EPartView.Cutting)
                         Part.DoSwitchToCutting(EDoFlags.Silent, null, null);   // as key L: the cutting of the current flat
-                    if (mSkin == EPartView.Model)
-                        Part.DoSwitchTo3D(EDoFlags.Silent);                    // as key 3: the model folded from the current flat
+                    if (mSkin == EPartView.Model && value == EPartView.Bending)
+                        Part.DoSwitchTo3D(EDoFlags.Silent);                    // the model shown instead, as key 3: folded from the current flat
                     if (this == Current)
                     {   Agent = MakeAgent(mSkin);
                         PFire(EProp.DocVw);
