@@ -47,6 +47,7 @@ namespace Flux
                 return false;
             }
             Model = model;
+            FoldTech = null;                // the folding was made on the old model's bends (F makes it anew)
             return true;
         }
 

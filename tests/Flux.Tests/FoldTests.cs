@@ -534,6 +534,22 @@ public class FoldTests
     }
 
     [Fact]
+    public void FoldView_AfterF6RoundThroughTheModel_PosesTheModelShown()
+    {
+        var tech = Tray();
+        var part = tech.Owner;
+        var bound = tech.Bound;
+        var editor = new PartEditor(part);                                  // not the current editor: FoldAgent.Activate reaches the navigator (WPF)
+        editor.ShowFolding();                                               // F, F6 to the model (folded from the flat again), F6 to the drawing
+        editor.NextSkin(); editor.NextSkin();
+        Assert.Equal(EPartView.Drawing, editor.Skin);
+        part.DoSwitchToFolding(fm: tech.FMachine);                          // F: ShowFolding's UI.PickMC picks from a list (WPF)
+        editor.ShowFolding();
+        Assert.Equal(EPartView.FoldIt, editor.Skin);
+        Assert.Equal(bound, part.FoldTech.Bound);                           // the part posed on the machine, as FoldAgent.Refresh frames it
+    }
+
+    [Fact]
     public void KB40_StationsAndStacksPicked_StacksWrittenToTheProgram()
     {
         var tech = Tray(mc: Shipped(), w: 300, h: 200, f: 40);
