@@ -98,10 +98,14 @@ public class BendTests
     public void NotchedBend_BackgaugeIsSetToThePartsEdge()
     {
         Point2[] bottom = [new(0, 0), new(90, 0), new(90, 70), new(110, 70), new(110, 0), new(200, 0), new(200, 100), new(0, 100)];
-        foreach (var part in new[] { Notched(90), Notched(30, 90, 150), Notched(bottom), Notched() })
+        Point2[] zone = [new(0, 0), new(200, 0), new(200, 100), new(110, 100), new(110, 49), new(90, 49), new(90, 100), new(0, 100)];  // the slot ends in the bend zone
+        foreach (var part in new[] { Notched(90), Notched(30, 90, 150), Notched(bottom), Notched(zone), Notched() })
         {
             Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));   // B: PartEditor.ShowBending (its Hourglass is WPF)
             Assert.Equal("50", NC(part.BendTech)["X"]);                      // the part's edge, not the notch's bottom
+            var sheet = (FXRotTableData)New("BSheet", part.BendTech);       // the bend's CNC table: the guard's box over the 50 flange
+            Assert.Equal(50 * Math.Sin(Math.PI / 4) + 2, Convert.ToDouble(sheet.GetData(Enum.Parse(typeof(Part).Assembly.GetType("Flux.BSheet+E", true), "BoxHeight"), 0)), 6);
+            Assert.False(part.BendTech.Ops[0].ErrFlangeTooNarrow);           // no short flange in the notch (BendMountsGL's tool check)
         }
     }
 

@@ -13,13 +13,14 @@ namespace Flux
 		public BendOpSettings Settings => mSettings ??= new(this);
 		BendOpSettings mSettings;
 
-		/// <summary>The shorter and longer flat distance from the bend line's middle to the part's edge</summary>
+		/// <summary>The shorter and longer flat distance from the middle of the bend line's longest piece on the part to the part's edge</summary>
 		(double Short, double Long) FlangeSizes
 		{
 			get
 			{
 				var l = Lines[0];
-				l.GetFlangeSizes(l.Pts[0] + (l.Pts[1] - l.Pts[0]) * 0.5, out double tH, out double bH, out _, out _);
+				var (a, b) = OnPart(l.Pts[0], l.Pts[1]).MaxBy(p => p.A.DistTo(p.B));	// at the middle of its longest piece on the part
+				l.GetFlangeSizes(a + (b - a) * 0.5, out double tH, out double bH, out _, out _);
 				var f = new[] { tH, bH }.Where(a => a < 99999).DefaultIfEmpty(0).ToArray();
 				return (f.Min(), f.Max());
 			}

@@ -270,7 +270,8 @@ namespace Flux
 			if (UsedDie != null)
 			{
 				var l = Lines[0];
-				l.GetFlangeSizes(l.Pts[0] + (l.Pts[1] - l.Pts[0]) * 0.5, out double tH, out double bH, out _, out _);
+				var (a, b) = OnPart(l.Pts[0], l.Pts[1]).MaxBy(p => p.A.DistTo(p.B));	// at the middle of its longest piece on the part
+				l.GetFlangeSizes(a + (b - a) * 0.5, out double tH, out double bH, out _, out _);
 				if (Math.Min(tH, bH) < UsedDie.VWidth / 2) s |= EBStatus.FlangeShort;
 			}
 			if (Tech.BreaksRule(this, Tech.Ops)) s |= EBStatus.Sequence;
