@@ -419,18 +419,22 @@ public class BendTests
     {
         MCIndex.Reload();
         foreach (var brake in new[] { Brake(), (BendMachine)Machine.Get("3") })        // and on the robot cell's brake
+        foreach (var x in new[] { 90, 30 })
         {
             var dwg = new Drawing2();                                       // 200x100 with a 20 wide slot from the bottom edge up to y 70
-            dwg.Add(new Pline([new(0, 0), new(90, 0), new(90, 70), new(110, 70), new(110, 0), new(200, 0), new(200, 100), new(0, 100)]).Close());
+            dwg.Add(new Pline([new(0, 0), new(x, 0), new(x, 70), new(x + 20, 70), new(x + 20, 0), new(200, 0), new(200, 100), new(0, 100)]).Close());
             dwg.Entities.Add(new E2Bendline([new Point2(0, 50), new Point2(200, 50)], Math.PI / 2, 2, 2) { KFactor = 0.4 });
             var part = new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
             Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, brake));
             var (tech, plain) = (part.BendTech, MakePart(brake, 100, (50, Math.PI / 2, false)).BendTech);
             foreach (var t in new[] { tech, plain }) Assert.True(t.SimulateTo(t.Ops[0], EBPhase.Release, 1));
-            var drawn = Tree(new BendTechVM(tech)).OfType<XfmVModel>().Where(a => a.Child.Obj is E3Thick)   // the pieces as the scene draws them
-                .SelectMany(a => ((Entity3)a.Child.Obj).EnumMeshes().SelectMany(m => m.Pts).Select(p => (p * a.Xfm).X)).ToList();
-            Assert.Equal((-100, 100), (Math.Round(drawn.Min(), 6), Math.Round(drawn.Max(), 6)));
+            var pieces = Tree(new BendTechVM(tech)).OfType<XfmVModel>().Where(a => a.Child.Obj is E3Thick)   // the pieces as the scene draws them
+                .Select(a => (Flex: a.Child.Obj is E3Flex, X: ((Entity3)a.Child.Obj).EnumMeshes().SelectMany(m => m.Pts).Select(p => Math.Round((p * a.Xfm).X, 6)).ToList())).ToList();
+            var drawn = pieces.SelectMany(a => a.X).ToList();
+            Assert.Equal((-100, 100), (drawn.Min(), drawn.Max()));
             Assert.All(tech.Ops[0].Setup.Mounts, m => Assert.Equal((-100, 100), (m.XSpan.Min, m.XSpan.Max)));
+            var op = tech.Ops[0];                                           // its bends stand on the op's spans (the tools', fingers' and panel's)
+            Assert.Equal(op.XSpans.Select(s => (Math.Round(s.Min + op.MappingX, 6), Math.Round(s.Max + op.MappingX, 6))), pieces.Where(a => a.Flex).Select(a => (a.X.Min(), a.X.Max())).Order());
             if (tech.Cell != null)                                          // held on its base where the plain plate is
                 Assert.True(plain.SimStep.RobotPose(1).TipPt.DistTo(tech.SimStep.RobotPose(1).TipPt) < 1e-6);
         }

@@ -92,7 +92,8 @@ namespace Flux
 			double d(Point2 q) => (q - o).Dot(Dir);
 			var pts = Tech.OutlinePts;
 			double mid = pts.Count == 0 ? 0 : (pts.Min(d) + pts.Max(d)) / 2;
-			return d(p) - mid;
+			var f = Tech.Model?.Flexes.FirstOrDefault(a => a.BendlineUID == Lines[0].UID);	// the part stands with its flex along the table (Placement)
+			return f?.Leeward is E3Plane lee && (f.Socket * lee.InvXfm).VecX is var v && v.X * Dir.X + v.Y * Dir.Y < 0 ? mid - d(p) : d(p) - mid;
 		}
 
 		/// <summary>Where the middle of the part's extent along the bend comes to lie along the table (0: the table's centre)</summary>
