@@ -505,6 +505,34 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Fold_ASlotEndingInTheBendZone_KeepsEveryPieceWhenAPieceIsUsedAsTheBasePlane()
+    {
+        var dwg = new Drawing2();                                           // the centred slot from the top down to y 50, in the bend zone
+        dwg.Add(new Pline([new(0, 0), new(200, 0), new(200, 100), new(110, 100), new(110, 50), new(90, 50), new(90, 100), new(0, 100)]).Close());
+        dwg.Entities.Add(new E2Bendline([new(0, 50), new(200, 50)], Math.PI / 2, T, R) { KFactor = K });
+        var part = new Part { Dwg = dwg, Thickness = T };
+        var editor = new PartEditor(part);
+        editor.ShowModel();                                                 // key 3
+        Assert.Equal(EResult.OK, part.DoSwitchToFolding(EDoFlags.None, new FoldMachine { SHDict = [] }));   // F: ShowFolding's UI.PickMC picks from a list (WPF)
+        editor.ShowFolding();
+        var (piece, fold) = (part.Model.Planes.Last(), part.FoldTech);
+        typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
+        try
+        {   var use = CoreJobTests.Panel((Glob)typeof(Part).Assembly.GetType("Flux.E3PlaneGlob", true).GetMethod("Make", [typeof(E3PlaneVM)]).Invoke(null, [new E3PlaneVM(piece)]))
+                .OfType<GButton>().Single(b => b.Tag == EGTag.UseAsBasePlane);    // the fold view's panel of a piece beyond the bend, picked
+            typeof(PartEditor).GetField("mSkin", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(editor, EPartView.Unfold);
+            use.Action();                                                   // (its TmpSkin(Unfold) would make the model view's agent: WPF)
+        }
+        finally { typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null); }
+        Assert.Same(piece, part.Model.Baseplane);
+        Assert.NotSame(fold, part.FoldTech);                                // folded again from the piece
+        part.Model.Flexes.First().KFactor = K;                              // E3FlexGlob's K row drops the flat
+        editor.ShowDrawing();                                               // key 2
+        Assert.Equal(19000, Assert.Single(part.Dwg.E2Plines).Pline.Area, 3);
+        Assert.Single(part.Dwg.Bendlines);
+    }
+
+    [Fact]
     public void Fold_AHoleAcrossTheBend_IsInTheFlatAgain()
     {
         var (part, bend) = Blank();

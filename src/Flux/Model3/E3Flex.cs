@@ -194,6 +194,7 @@ public class E3Flex : E3Thick
     {
         var t = GetTailCS();
         mSocket = new CoordSystem(t.Org + t.VecX * Length, -t.VecX, -t.VecY);
+        if (mTrims != null) mTrims = [.. mTrims.Select(a => a.Xformed(Matrix2.Rotation(Math.PI) * Matrix2.Translation(new Vector2(Length, mTrimsW))))];   // the zone seen from its other side
         ShapeChanged();
     }
 

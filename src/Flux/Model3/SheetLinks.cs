@@ -7,7 +7,7 @@ static class SheetLinks
     public static void Build(Model3 model)
     {
         var flexes = model.Flexes.ToList();
-        var ends = flexes.ToDictionary(f => f, f => (lee: f.Leeward, wind: f.Windward.FirstOrDefault()));
+        var ends = flexes.ToDictionary(f => f, f => (lee: f.Leeward, winds: f.Windward.ToList()));
         foreach (var t in model.Entities.OfType<E3Thick>()) t.Unlink();
         var root = model.Baseplane;
         if (root == null) return;
@@ -18,12 +18,14 @@ static class SheetLinks
             var at = todo.Dequeue();
             foreach (var (f, e) in ends)
             {
-                if (seen.Contains(f) || (e.lee != at && e.wind != at)) continue;
+                if (seen.Contains(f) || (e.lee != at && !e.winds.Contains(at))) continue;
                 if (e.lee != at) f.TurnRound();
-                var other = e.lee == at ? e.wind : e.lee;
                 f.LinkTo(at);
                 seen.Add(f);
-                if (other != null && seen.Add(other)) { other.LinkTo(f); todo.Enqueue(other); }
+                foreach (var other in e.lee == at ? e.winds : [e.lee])
+                    if (other != null && seen.Add(other)) { other.LinkTo(f); todo.Enqueue(other); }
+                foreach (var w in e.lee == at ? [] : e.winds)      // the flange's other pieces (a notch ending in the zone splits it) stay with at
+                    if (seen.Add(w)) { w.LinkTo(at); todo.Enqueue(w); }
             }
         }
     }

@@ -21,6 +21,7 @@ public static class SheetUnfolder
             outlines.Add(plane.TrueShape[0].Xformed(g));
             holes.AddRange(plane.TrueShape.Skip(1).Select(a => a.Xformed(g)));
             var inv = plane.InvXfm;
+            foreach (var w in plane.Windward.OfType<E3Plane>().Where(seen.Add)) todo.Enqueue((w, g));   // a piece beside it (SheetLinks), in the same flat
             foreach (var flex in plane.Windward.OfType<E3Flex>())
             {
                 var s = flex.Socket * inv;                                  // the socket in the plane's coordinates
