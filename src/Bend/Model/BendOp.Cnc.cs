@@ -18,9 +18,7 @@ namespace Flux
 		{
 			get
 			{
-				var l = Lines[0];
-				var (a, b) = OnPart(l.Pts[0], l.Pts[1]).MaxBy(p => p.A.DistTo(p.B));	// at the middle of its longest piece on the part
-				l.GetFlangeSizes(a + (b - a) * 0.5, out double tH, out double bH, out _, out _);
+				Lines[0].GetFlangeSizes(MidOnPart, out double tH, out double bH, out _, out _);
 				var f = new[] { tH, bH }.Where(a => a < 99999).DefaultIfEmpty(0).ToArray();
 				return (f.Min(), f.Max());
 			}

@@ -128,6 +128,9 @@ namespace Flux
 			return pieces.Count > 0 ? pieces : [(a, b)];
 		}
 
+		/// <summary>The middle of the first bend line's longest piece on the part (where its flanges are measured)</summary>
+		Point2 MidOnPart { get { var l = Lines[0]; var (a, b) = OnPart(l.Pts[0], l.Pts[1]).MaxBy(p => p.A.DistTo(p.B)); return a + (b - a) * 0.5; } }
+
 		/// <summary>From the left end of the first span to the right end of the last</summary>
 		public DRange XFullSpan { get { var s = XSpans; return new(s[0].Min, s.Max(a => a.Max)); } }
 		#endregion
@@ -177,8 +180,7 @@ namespace Flux
 		public double GaugeDepth(int side, IEnumerable<BendOp> before = null)
 		{
 			var l = Lines[0];
-			var (a, b) = OnPart(l.Pts[0], l.Pts[1]).MaxBy(p => p.A.DistTo(p.B));	// the middle of its longest piece on the part
-			var mid = a + (b - a) * 0.5;
+			var mid = MidOnPart;
 			l.GetFlangeSizes(mid, out double tH, out double bH, out _, out _);
 			double depth = side > 0 ? tH : bH;
 			var normal = new Vector2(-Dir.Y, Dir.X) * side;
@@ -270,9 +272,7 @@ namespace Flux
 			else if (force > 0.9 * limit) s |= EBStatus.ForceMargin;
 			if (UsedDie != null)
 			{
-				var l = Lines[0];
-				var (a, b) = OnPart(l.Pts[0], l.Pts[1]).MaxBy(p => p.A.DistTo(p.B));	// at the middle of its longest piece on the part
-				l.GetFlangeSizes(a + (b - a) * 0.5, out double tH, out double bH, out _, out _);
+				Lines[0].GetFlangeSizes(MidOnPart, out double tH, out double bH, out _, out _);
 				if (Math.Min(tH, bH) < UsedDie.VWidth / 2) s |= EBStatus.FlangeShort;
 			}
 			if (Tech.BreaksRule(this, Tech.Ops)) s |= EBStatus.Sequence;
