@@ -33,14 +33,14 @@ namespace Flux
         public double Thickness
         {
             get => mThickness;
-            set { if (mThickness != value) { mThickness = value; IsDirty = true; mDwg?.UpdateBendAnnotations(); } }
+            set { if (mThickness != value) { mThickness = value; IsDirty = true; mDwg?.UpdateBendAnnotations(); if (CutTech != null) CutTech.Config.Thickness = value; } }
         }
 
         [Rep(6223)]
         public string MatlName
         {
             get => Info.MatlName;
-            set { if (Info.MatlName != value) { Info.MatlName = value; IsDirty = true; } }
+            set { if (Info.MatlName != value) { Info.MatlName = value; IsDirty = true; if (CutTech != null) CutTech.Config.MaterialName = value; } }   // the cutting brought along, as the Cutting view's SwitchedMaterial
         }
 
         /// <summary>True while the part has changes not saved.</summary>

@@ -389,6 +389,33 @@ public class Model3Tests
     }
 
     [Fact]
+    public void LayoutAndSavedCutting_AfterAMaterialOrThicknessTypedInAnotherView_AreOfThePartsMaterialAndThickness()
+    {
+        string Feed(IStepCollection.CutSeqManager s) => System.Text.RegularExpressions.Regex.Match(CutNC.Write(s, "P"), @"F\d+").Value;
+        foreach (var (aluminium, page, feed) in new[] { (true, "AL-2-N2", "F6000"), (false, "ST-5-O2", "F2200") })
+        {   var (part, _) = Blank();
+            var editor = new PartEditor(part);
+            editor.ShowCutting();                                           // L, N, the part's cutting settings (SheafEdit, EPreset.CutTech)
+            editor.ShowLayout();
+            new FluxSettings(part.CutTech.Config).Cut.Laser.AppLength = 6;
+            if (aluminium) { editor.ShowModel(); part.MatlName = "Aluminium"; }                // 3, the material box (OnMaterialChanged)
+            else { editor.ShowDrawing(); (part.Thickness, part.Model) = (5, null); }        // 2, the thickness box (OnThicknessKeydown)
+            editor.ShowLayout();                                            // N: the layout as Write code writes it (GenAllOutputs is behind the licence)
+            Assert.Equal((page, feed), (part.Layout.Config.LaserPage.PageName, Feed(part.Layout.Sequence)));
+            var file = Path.Combine(Path.GetTempPath(), "flux-typed-matl.fx");
+            try
+            {   Assert.True(part.SaveFX(file));                             // save, reopen, L, N
+                var back = FX.LoadPart(file, Part.EFXLoadFlags.Base, null);
+                editor = new PartEditor(back);
+                editor.ShowCutting();
+                editor.ShowLayout();
+                Assert.Equal((page, feed, 6.0), (back.Layout.Config.LaserPage.PageName, Feed(back.Layout.Sequence), new FluxSettings(back.CutTech.Config).Cut.Laser.AppLength));
+            }
+            finally { File.Delete(file); }
+        }
+    }
+
+    [Fact]
     public void UpdateThickness_MovesThePiecesBeyondTheBend_TheFlatStaysOneOutline()
     {
         var (part, _) = Blank();
