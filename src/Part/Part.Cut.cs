@@ -6,17 +6,14 @@ namespace Flux
         /// <summary>The steps that cut the part's drawing (null until the part is switched to cutting)</summary>
         public FlatTech CutTech { get; set; }
 
-        /// <summary>Makes the cutting technology unless there is one made from the current drawing, then brought to the part's material and
-        /// thickness (or always with ForceRetool): the drawing (unfolded
+        /// <summary>Makes the cutting technology unless there is one made from the current drawing (or always with ForceRetool): the drawing (unfolded
         /// first if needed) auto-tooled for the machine mc (default: the old cutting's, else CutMachine.Default) with the laser page page
         /// (default: the old cutting's for the same machine, material and thickness, else the best of the machine's book for them)
         /// and the old cutting's settings. Failed, with a message unless Silent, if there is no drawing or no cutting machine.</summary>
         public EResult DoSwitchToCutting(EDoFlags flags, CutMachine mc, LaserDBPage page)
         {
             if (CutTech != null && CutTech.Dwg == Dwg && !flags.HasFlag(EDoFlags.ForceRetool))
-            {   (CutTech.Config.MaterialName, CutTech.Config.Thickness) = (MatlName, Thickness);   // as the Cutting view's SwitchedMaterial: a material or thickness typed elsewhere
                 return EResult.OK;
-            }
             if (Dwg == null && !DoUnfold(flags))
                 return EResult.Failed;
             mc ??= CutTech?.Config.Machine ?? CutMachine.Default;
