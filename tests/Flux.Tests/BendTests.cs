@@ -110,6 +110,22 @@ public class BendTests
     }
 
     [Fact]
+    public void HoleAcrossBend_IsOffTheLengthAndTheGauge()
+    {
+        foreach (var remade in new[] { false, true })
+        {
+            var part = Notched();
+            part.Dwg.Add(Pline.MakeRectangle(90, 30, 110, 70));             // the 20 x 40 hole across the line
+            if (remade) { var editor = new PartEditor(part); editor.ShowModel(); part.Model.Flexes.First().KFactor = 0.4; editor.ShowDrawing(); }   // keys 3, 2
+            Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));   // B
+            var nc = NC(part.BendTech);
+            Assert.Equal(("180", "34.1", "50"), (nc["L"], nc["F"], nc["X"]));
+            var sheet = (FXRotTableData)New("BSheet", part.BendTech);
+            Assert.Equal(50 * Math.Sin(Math.PI / 4) + 2, Convert.ToDouble(sheet.GetData(Enum.Parse(typeof(Part).Assembly.GetType("Flux.BSheet+E", true), "BoxHeight"), 0)), 6);
+        }
+    }
+
+    [Fact]
     public void Backgauge_FlatEdgeFirstThenTheBentFlangesOuterFace()
     {
         var tech = UChannel();

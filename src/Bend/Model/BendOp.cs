@@ -117,13 +117,14 @@ namespace Flux
 			=> Lines.SelectMany(l => Enumerable.Range(0, l.Pts.Length / 2).SelectMany(i => OnPart(l.Pts[2 * i], l.Pts[2 * i + 1])).Select(a => (ToTableX(a.A), ToTableX(a.B))))
 					.Select(a => (Math.Min(a.Item1, a.Item2), Math.Max(a.Item1, a.Item2))).OrderBy(a => a.Item1).ToList();
 
-		/// <summary>The pieces of a bend line's stretch a-b on the part: between its crossings with the part's outline, inside it
-		/// (a notch across the line parts it; a stretch wholly off the part is kept whole)</summary>
+		/// <summary>The pieces of a bend line's stretch a-b on the part: between its crossings with the part's outline and holes, on
+		/// its material (a notch or a hole across the line parts it; a stretch wholly off the part is kept whole)</summary>
 		List<(Point2 A, Point2 B)> OnPart(Point2 a, Point2 b)
 		{
-			var outer = Tech.Dwg?.E2PlinesStd.Select(e => e.Pline).Where(e => e.IsClosed).MaxBy(e => e.Area);
-			var ts = (outer?.GetIntersections(a, b, false) ?? []).Select(x => (x.Item1 - a).Dot(b - a) / (b - a).Dot(b - a)).Concat([0, 1]).Order().ToList();
-			var pieces = ts.Zip(ts.Skip(1)).Where(t => t.Second - t.First > 1e-9 && outer?.Contains(a + (b - a) * ((t.First + t.Second) / 2)) == EContainment.Yes)
+			var shape = Tech.Dwg?.E2PlinesStd.Select(e => e.Pline).Where(e => e.IsClosed).OrderByDescending(e => e.Area).ToArray() ?? [];
+			var flat = new E3Plane(shape, Matrix3.Identity, 0);		// outline then holes: Holds is on the material
+			var ts = shape.SelectMany(e => e.GetIntersections(a, b, false)).Select(x => (x.Item1 - a).Dot(b - a) / (b - a).Dot(b - a)).Concat([0, 1]).Order().ToList();
+			var pieces = ts.Zip(ts.Skip(1)).Where(t => t.Second - t.First > 1e-9 && flat.Holds(a + (b - a) * ((t.First + t.Second) / 2)))
 						   .Select(t => (a + (b - a) * t.First, a + (b - a) * t.Second)).ToList();
 			return pieces.Count > 0 ? pieces : [(a, b)];
 		}
