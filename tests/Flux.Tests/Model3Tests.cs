@@ -504,32 +504,67 @@ public class Model3Tests
         }
     }
 
-    [Fact]
-    public void Fold_ASlotEndingInTheBendZone_KeepsEveryPieceWhenAPieceIsUsedAsTheBasePlane()
+    /// <summary>The 200 x 100 plate bent at y 50, the centred slot from the top down to y 50 (in the bend zone): key 3, F.</summary>
+    static PartEditor SlotToTheBend()
     {
-        var dwg = new Drawing2();                                           // the centred slot from the top down to y 50, in the bend zone
+        var dwg = new Drawing2();
         dwg.Add(new Pline([new(0, 0), new(200, 0), new(200, 100), new(110, 100), new(110, 50), new(90, 50), new(90, 100), new(0, 100)]).Close());
         dwg.Entities.Add(new E2Bendline([new(0, 50), new(200, 50)], Math.PI / 2, T, R) { KFactor = K });
-        var part = new Part { Dwg = dwg, Thickness = T };
-        var editor = new PartEditor(part);
+        var editor = new PartEditor(new Part { Dwg = dwg, Thickness = T });
         editor.ShowModel();                                                 // key 3
-        Assert.Equal(EResult.OK, part.DoSwitchToFolding(EDoFlags.None, new FoldMachine { SHDict = [] }));   // F: ShowFolding's UI.PickMC picks from a list (WPF)
+        Assert.Equal(EResult.OK, editor.Part.DoSwitchToFolding(EDoFlags.None, new FoldMachine { SHDict = [] }));   // F: ShowFolding's UI.PickMC picks from a list (WPF)
         editor.ShowFolding();
-        var (piece, fold) = (part.Model.Planes.Last(), part.FoldTech);
+        return editor;
+    }
+
+    /// <summary>Use as base plane on the fold view's panel of the piece picked.</summary>
+    static void UseAsBasePlane(PartEditor editor, E3Plane piece)
+    {
         typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
         try
         {   var use = CoreJobTests.Panel((Glob)typeof(Part).Assembly.GetType("Flux.E3PlaneGlob", true).GetMethod("Make", [typeof(E3PlaneVM)]).Invoke(null, [new E3PlaneVM(piece)]))
-                .OfType<GButton>().Single(b => b.Tag == EGTag.UseAsBasePlane);    // the fold view's panel of a piece beyond the bend, picked
-            typeof(PartEditor).GetField("mSkin", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(editor, EPartView.Unfold);
+                .OfType<GButton>().Single(b => b.Tag == EGTag.UseAsBasePlane);
+            var skin = typeof(PartEditor).GetField("mSkin", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var was = skin.GetValue(editor);
+            skin.SetValue(editor, EPartView.Unfold);
             use.Action();                                                   // (its TmpSkin(Unfold) would make the model view's agent: WPF)
+            skin.SetValue(editor, was);                                     // the fold view again, as TmpSkin leaves it
         }
         finally { typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null); }
+    }
+
+    [Fact]
+    public void Fold_ASlotEndingInTheBendZone_KeepsEveryPieceWhenAPieceIsUsedAsTheBasePlane()
+    {
+        var editor = SlotToTheBend();
+        var part = editor.Part;
+        var (piece, fold) = (part.Model.Planes.Last(), part.FoldTech);
+        UseAsBasePlane(editor, piece);                                      // the fold view's panel of a piece beyond the bend, picked
         Assert.Same(piece, part.Model.Baseplane);
         Assert.NotSame(fold, part.FoldTech);                                // folded again from the piece
         part.Model.Flexes.First().KFactor = K;                              // E3FlexGlob's K row drops the flat
         editor.ShowDrawing();                                               // key 2
         Assert.Equal(19000, Assert.Single(part.Dwg.E2Plines).Pline.Area, 3);
         Assert.Single(part.Dwg.Bendlines);
+    }
+
+    [Fact]
+    public void Fold_ASlotEndingInTheBendZone_KeepsEveryPieceWhenTwoPiecesAreUsedAsTheBasePlaneInTurn()
+    {
+        foreach (var (a, b) in new[] { (0, 1), (0, 2), (1, 0), (1, 2), (2, 0), (2, 1) })
+        {
+            var editor = SlotToTheBend();
+            var part = editor.Part;
+            var pieces = part.Model.Planes.OrderBy(p => p == part.Model.Baseplane ? -1 : p.HandleCS.Org.X).ToArray();   // the bottom, left, right
+            if (a != 0) UseAsBasePlane(editor, pieces[a]);                  // (the base's own button is disabled)
+            var fold = part.FoldTech;
+            UseAsBasePlane(editor, pieces[b]);
+            Assert.Same(pieces[b], part.Model.Baseplane);
+            Assert.NotSame(fold, part.FoldTech);                            // folded again from the second piece
+            part.Model.Flexes.First().KFactor = K;                          // E3FlexGlob's K row drops the flat
+            editor.ShowDrawing();                                           // key 2
+            Assert.Equal(19000, Assert.Single(part.Dwg.E2Plines).Pline.Area, 3);
+        }
     }
 
     [Fact]
