@@ -670,38 +670,69 @@ public class BCellTests
     }
 
     [Fact]
-    public void GripperPanel_APlaneWhoseMiddleIsInAHoleIsHeldOnItsMaterial()
+    public void GripperPanel_APlaneWhoseMiddleIsInAHoleIsHeldOverItByCupsAndOnItsMaterialByJaws()
     {
         // the 300x200 blank with a 100x100 hole at x 100..200, y 66..166, bent at y 30: its base's box has its middle in the hole
         MCIndex.Reload();
         var hole = Pline.MakeRectangle(100, 66, 200, 166);
         var tech = U((BendMachine)Machine.Get("3"), Pline.MakeRectangle(0, 0, 300, 200), 2, [30], hole);
         var (pickup, bas) = (tech.Cell.Pickup, tech.Model.Planes.MaxBy(a => a.Area));
-        void HeldOnTheBase()
-        {
-            Assert.False(hole.QContains((Point2)pickup.GripperHoldXfm.ToCS().Org), $"{pickup.GripperHoldXfm.ToCS().Org}");
+        void HeldOnTheBase(bool overHole)                                   // a cup gripper's hold may stand over the hole (its
+        {                                                                   // cups are checked), a jaw gripper's stays on material
+            Assert.Equal(overHole, hole.QContains((Point2)pickup.GripperHoldXfm.ToCS().Org));
             Assert.Same(bas, BCellUtil.PlaneUnder(tech, pickup.GripperHoldXfm));
             Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));
         }
-        HeldOnTheBase();                                                    // the fresh cell's hold
+        HeldOnTheBase(true);                                                // the fresh cell's hold
         tech.Frame = new SFrame(pickup);
         var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);             // "Put on surface", the base picked (PickAPlane's cursor is WPF's)
         panel.GetType().GetMethod("SetGripperPlane", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, [pickup, bas]);
-        HeldOnTheBase();
-        var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
-        y.SetValue(panel, 116 - pickup.GripperHoldXfm.DY);                 // Y typed into the hole: held on no plane
-        Assert.All(tech.Ops.SelectMany(a => ((IBSimStage)a).Steps), s => Assert.True(s.RobotPose(1).IsIKBroken()));
+        HeldOnTheBase(true);
         tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().Single(a => a.Name == "Jaw gripper 60");
         var jaw = Panel("BJawGripGlob", tech.Cell.GripperBC);
         foreach (var plane in tech.Model.Planes.OrderBy(a => a.Area))      // the jaw's "Put on surface", the flange, then the base
             Assert.IsType<FileNotFoundException>(Pick(jaw, plane, Point3.Zero));   // picked: the panel's refresh (WPF)
-        HeldOnTheBase();
+        Assert.Equal(new Point3(150, 183, 2), pickup.GripperHoldXfm.ToCS().Org, (a, b) => a.DistTo(b) < 0.1);
+        HeldOnTheBase(false);
+        var y = jaw.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
+        y.SetValue(jaw, 116 - pickup.GripperHoldXfm.DY);                   // the jaw's Y typed into the hole: held on no plane
+        Assert.All(tech.Ops.SelectMany(a => ((IBSimStage)a).Steps), s => Assert.True(s.RobotPose(1).IsIKBroken()));
         tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().OfType<BGripperS>().Single();
         var tool = Panel("BGripperToolGlob", new GripperTool.Proxy(tech.Cell.GripperBC));   // the gripper tool's request (its window
         tool.GetType().GetMethod("Do", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, []);   // is WPF's): the blank's
         var gt = tool.GetType().GetField("gt", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tool);   // middle is in the hole
         tool.GetType().GetMethod("SetMultiGripperS", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, [gt]);
-        HeldOnTheBase();
+        HeldOnTheBase(true);
+    }
+
+    [Fact]
+    public void CupGripperPanel_AHoldOverAHoleGripsAndBends()
+    {
+        // machine 3's 2x2 cup gripper on the 200x260x2 blank bent at y 50 with a 40x140 slot at x 80..120, y 90..230, and
+        // on the 600x400x3 bent at y 50 with a 40x40 hole about its base's middle: the base's middle is over the hole
+        MCIndex.Reload();
+        foreach (var (blank, t, hole, at) in new[] { (Pline.MakeRectangle(0, 0, 200, 260), 2.0, Pline.MakeRectangle(80, 90, 120, 230), new Point3(100, 156.1, 2)),
+            (Pline.MakeRectangle(0, 0, 600, 400), 3.0, Pline.MakeRectangle(280, 206.6, 320, 246.6), new Point3(300, 226.6, 3)) })
+        {
+            var tech = U((BendMachine)Machine.Get("3"), blank, t, [50], hole);
+            tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().Single(a => a.Name == "Cup gripper 2x2");
+            var pickup = tech.Cell.Pickup;
+            void HeldOverTheHole()
+            {
+                Assert.Equal(at, pickup.GripperHoldXfm.ToCS().Org, (a, b) => a.DistTo(b) < 0.1);
+                Assert.Equal(0, ((BCupGrip)tech.Cell.Gripper).GetLeakyCups(tech.Ops[0], pickup, false, false).Count);   // all cups on the part
+                Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));
+            }
+            HeldOverTheHole();                                              // the fresh cell's hold
+            tech.Frame = new SFrame(pickup);
+            var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+            var shift = Record.Exception(() => panel.GetType().GetMethod("AutoShift", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, []));
+            Assert.IsType<FileNotFoundException>(shift.InnerException);    // "Auto shift" (its menu is WPF's): the panel's update (WPF)
+            HeldOverTheHole();
+            foreach (var plane in tech.Model.Planes.OrderBy(a => a.Area))  // "Put on surface", the flange, then the base picked
+                panel.GetType().GetMethod("SetGripperPlane", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, [pickup, plane]);
+            HeldOverTheHole();
+        }
     }
 
     [Fact]

@@ -37,8 +37,8 @@ namespace Flux
 		public BGripConfig	GripConfig		{ get => GripperConfig(ref mGripConfig); set => mGripConfig = value; }
 		BGripConfig mGripConfig;
 		public E3Plane		GripperPlane	{ get; set; }
-		public Matrix3		HandleXfm		=> BCellUtil.HandleToFlat(Tech, GripperPlane);
-		public bool NormalizeGripPlane(BRobotPose pose) => BCellUtil.NormalizeGripPlane(this, Tech);
+		public Matrix3		HandleXfm		=> BCellUtil.HandleToFlat(Tech, GripperPlane, Cell.UsingJawGripper);
+		public bool NormalizeGripPlane(BRobotPose pose) => BCellUtil.NormalizeGripPlane(this, Tech, Cell.UsingJawGripper);
 
 		protected override IEnumerable<EBPhase> BasePhases => [EBPhase.Pick, EBPhase.Pickup, EBPhase.PkpClosing, EBPhase.PkpFinish, EBPhase.Release, EBPhase.PickupLeaveReady];
 

@@ -60,8 +60,8 @@ namespace Flux
 		public BGripConfig	GripConfig		{ get => GripperConfig(ref mGripConfig); set => mGripConfig = value; }
 		BGripConfig mGripConfig;
 		public E3Plane		GripperPlane	{ get; set; }
-		public Matrix3		HandleXfm		=> BCellUtil.HandleToFlat(Tech, GripperPlane);
-		public bool NormalizeGripPlane(BRobotPose pose) => BCellUtil.NormalizeGripPlane(this, Tech);
+		public Matrix3		HandleXfm		=> BCellUtil.HandleToFlat(Tech, GripperPlane, Cell.UsingJawGripper);
+		public bool NormalizeGripPlane(BRobotPose pose) => BCellUtil.NormalizeGripPlane(this, Tech, Cell.UsingJawGripper);
 
 		/// <summary>The part on the station: its grip centre over the station's jaws at RegripStnPos, turned and flipped</summary>
 		public Matrix3 PartOnRegripStnXfm

@@ -31,7 +31,7 @@ namespace Flux
 			var b = o == null ? new Bound2(0, 0, 0, 0) : new Bound2(o.Nodes);
 			var c = new Point3((b.XMin + b.XMax) / 2, (b.YMin + b.YMax) / 2, 0);
 			if (Tech.Model?.Planes.Where(a => a.TrueShape.Length > 0).MaxBy(a => a.TrueShape[0].Area) is { } plane)
-				c = Point3.Zero * BCellUtil.HandleToFlat(Tech, plane);
+				c = Point3.Zero * BCellUtil.HandleToFlat(Tech, plane, UsingJawGripper);
 			return Matrix3.To(new CoordSystem(new Point3(c.X, c.Y, Tech.Thickness), Vector3.XAxis, -Vector3.YAxis));
 		}
 

@@ -8,7 +8,7 @@ namespace Flux
 		public Matrix3 PlaceGripperOnPlane(E3Plane plane, FPoseSheet sheet, Matrix3 hold)
 		{
 			if (plane == null || plane.TrueShape.Length == 0) return hold;
-			var org = Point3.Zero * BCellUtil.HandleToFlat(Cell.Tech, plane);
+			var org = Point3.Zero * BCellUtil.HandleToFlat(Cell.Tech, plane, Cell.UsingJawGripper);
 			var normal = (Vector3.ZAxis * plane.Xfm * (sheet?[plane].XfmToMC ?? Matrix3.Identity)).Normalized();
 			int face = normal.Y <= 0 ? 1 : -1;
 			var cs = hold.ToCS();

@@ -18,7 +18,7 @@ namespace Flux
 			var stages = Tech.IStages;
 			int i = stages.IndexOf(this);
 			var before = (i > 0 && stages[i - 1] is IBSimStage s && s.Steps.Count > 0 ? s.Steps[^1].RobotPose(1) : null) ?? cell.HomePose;
-			var plane = BCellUtil.PlaneUnder(Tech, src.GripperHoldXfm) is { } under ? src.GripperPlane ?? under : null;
+			var plane = BCellUtil.PlaneUnder(Tech, src.GripperHoldXfm, cell.UsingJawGripper) is { } under ? src.GripperPlane ?? under : null;
 			if (plane == null) { var broken = before.Broken(); broken.Hold = src.GripperHoldXfm; broken.Grip = src; return broken; }
 			var flat = Tech.Ops[0].GetPoseSheet(0)[plane].Xfm;
 			var tip = src.GripperHoldXfm * flat.GetInverse() * GetPoseSheet(step.BendLie(lie))[plane].XfmToMC * Matrix3.Translation(new Vector3(0, 0, DieHeight));

@@ -31,7 +31,11 @@ public class E3Plane : E3Thick
 
     /// <summary>The plane's handle frame in the model: its frame moved to the middle of its outline (origin, axes; Z toward the thickness).</summary>
     public CoordSystem HandleCS => CoordSystem.World * ToHandleCS;
-    public Matrix3 ToHandleCS => mShape.Length == 0 ? mXfm : Matrix3.Translation((Vector3)(Point3)Middle) * mXfm;
+    public Matrix3 ToHandleCS => ToHandle(false);
+    /// <summary>The same with its middle on the plane's material (onMaterial: a jaw gripper's hold), else its outline's
+    /// box's middle if the outline holds it (a cup gripper's: only its cups need material, and they are checked).</summary>
+    public Matrix3 ToHandle(bool onMaterial) => mShape.Length == 0 ? mXfm
+        : Matrix3.Translation((Vector3)(Point3)(onMaterial || !mShape[0].QContains(mShape[0].Bound.Midpoint) ? Middle : mShape[0].Bound.Midpoint)) * mXfm;
 
     /// <summary>The middle of the plane, on it: its outline's box's middle if the plane holds it, else, of the stretches
     /// of the plane on the lines across the box through that middle, the middle nearest to it.</summary>
