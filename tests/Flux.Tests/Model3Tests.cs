@@ -595,6 +595,36 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Fold_ASlotEndingInTheBendZoneOnTheBaseSide_FoldsEveryPieceWithEachPieceAsTheBase()
+    {
+        foreach (var (line, y, mirror, area) in new (double, double, bool, double)[] { (20, 19, false, 18380), (20, 20, false, 18400), (20, 21, false, 18420), (20, 19, true, 18380), (30, 29, false, 18580) })
+            for (int i = -1; i < 3; i++)                                    // as folded, then each piece used as the base plane
+            {
+                Point2 P(double x, double v) => new(x, mirror ? 100 - v : v);   // the mirror: line at y 80, the slot from the bottom up to y 81
+                Point2[] pts = [P(0, 0), P(200, 0), P(200, 100), P(110, 100), P(110, y), P(90, y), P(90, 100), P(0, 100)];
+                var dwg = new Drawing2();                                   // the 200 x 100 plate, a 20 wide slot from the top into the zone on the larger flange's side
+                dwg.Add(new Pline(mirror ? pts.Reverse() : pts).Close());
+                dwg.Entities.Add(new E2Bendline([P(0, line), P(200, line)], Math.PI / 2, T, R) { KFactor = K });
+                var editor = new PartEditor(new Part { Dwg = dwg, Thickness = T });
+                var part = editor.Part;
+                editor.ShowModel();                                         // key 3
+                Assert.Equal(3, part.Model.Planes.Count());
+                if (i >= 0 && part.Model.Planes.ElementAt(i) is var piece && piece != part.Model.Baseplane)   // (the base's own button is disabled)
+                {
+                    Assert.Equal(EResult.OK, part.DoSwitchToFolding(EDoFlags.None, new FoldMachine { SHDict = [] }));   // F: ShowFolding's UI.PickMC (WPF)
+                    editor.ShowFolding();
+                    var fold = part.FoldTech;
+                    UseAsBasePlane(editor, piece);
+                    Assert.Same(piece, part.Model.Baseplane);
+                    Assert.NotSame(fold, part.FoldTech);                    // folded again from the piece
+                }
+                part.Model.Flexes.First().KFactor = K;                      // E3FlexGlob's K row drops the flat
+                editor.ShowDrawing();                                       // key 2
+                Assert.Equal(area, Assert.Single(part.Dwg.E2Plines).Pline.Area, 3);
+            }
+    }
+
+    [Fact]
     public void Fold_AHoleAcrossTheBend_IsInTheFlatAgain()
     {
         var (part, bend) = Blank();

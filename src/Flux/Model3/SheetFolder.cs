@@ -62,6 +62,11 @@ public static class SheetFolder
                 var fars = flanges.Where(a => a != f && Touches(a, z, -side)).ToList();   // a notch ending in the zone splits the flange beyond
                 if (fars.Any(placed.ContainsKey)) continue;
                 used.Add(z);
+                foreach (var sib in flanges.Where(a => a != f && !placed.ContainsKey(a) && Touches(a, z, side)).ToList())   // ... or this side: the flange's other pieces, in its flat
+                {
+                    (placed[sib] = Plane(sib, holes, lee.Xfm, thickness, model)).LinkTo(lee);
+                    todo.Enqueue(sib);
+                }
                 var y2 = z.N * -side;                      // across the bend, away from the leeward flange
                 var d2 = new Vector2(y2.Y, -y2.X);         // so that d2 x y2 is +Z
                 var b = z.Mid + z.N * (side * z.W / 2);
