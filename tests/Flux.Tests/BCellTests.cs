@@ -564,6 +564,7 @@ public class BCellTests
             Assert.Equal(before - 150, tech.Cell.Pickup.GripperHoldXfm.DY, 6);
             Assert.Same(tech.Cell.Pickup.GripperPlane, tech.Ops[0].GripperPlane);                 // the bend holds its grip source's
             Assert.True(tech.Ops[0].IsFlipped);                                                   // the jaw's fix: turned over
+            Assert.True(tech.Ops[0][EBPhase.ThickSideIn].RobotPose(1).TipCS.Org.Y < 0);          // turned round: the held flange in front
         }
     }
 

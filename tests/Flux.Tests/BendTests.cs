@@ -109,15 +109,53 @@ public class BendTests
         }
     }
 
+    // each bend's X in the program and the part's edge behind the die as the bend starts (its planes posed on the brake;
+    // the bend's zone stands behind the die's centre line: the edge lies half its flat width off)
+    static void GaugedBehind(BendTech tech, params double[] xs)
+    {
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, tech.MakeProgram());
+        var nc = new BNCReader(file).Bends;
+        File.Delete(file);
+        foreach (var op in tech.Ops)
+        {
+            var pose = op.GetPoseSheet(0);
+            Assert.Equal(xs[op.SeqNo], double.Parse(nc[op.SeqNo].Values["X"], System.Globalization.CultureInfo.InvariantCulture), 3);
+            Assert.Equal(xs[op.SeqNo], pose.Entities.OfType<E3Plane>().Max(e => e.EnumMeshes().SelectMany(m => m.Pts).Max(p => (p * pose[e].XfmToMC).Y)), op.FlatWidth / 2 + 1e-6);
+        }
+    }
+
+    [Fact]
+    public void Flip_TurnsThePartRoundOnTheBrakeAndItsGaugeGoesWithIt()
+    {
+        MCIndex.Reload();
+        var tech = MakePart(BendMachine.Default, 100, (30, Math.PI / 2, false)).BendTech;   // B on the default machine
+        tech.SimOp = tech.Ops[0];
+        GaugedBehind(tech, 30);                                             // the 30 flange behind, the base in front
+        var wpf = Assert.Throws<TargetInvocationException>(() => CoreJobTests.Call(new BendOpGlob(tech.Ops[0]), "FlipOp"));
+        Assert.IsType<FileNotFoundException>(wpf.InnerException);          // the op panel's Flip: its refresh (WPF)
+        GaugedBehind(tech, 70);                                             // turned round: the base behind
+        wpf = Assert.Throws<TargetInvocationException>(() => CoreJobTests.Call(New("BGGlob", new BGSelectProxy(tech, 0)), "FlipPart"));
+        Assert.IsType<FileNotFoundException>(wpf.InnerException);          // the backgauge panel's Flip part: DataToScreen (WPF)
+        GaugedBehind(tech, 30);
+        GaugedBehind(MakePart(BendMachine.Default, 100, (25, Math.PI / 2, false), (75, Math.PI / 2, false)).BendTech, 25, 25);   // the U
+        GaugedBehind(MakePart(BendMachine.Default, 100, (30, -Math.PI / 2, false)).BendTech, 30);                                // down
+        var cell = MakePart((BendMachine)Machine.Get("3"), 100, (30, Math.PI / 2, false)).BendTech;
+        GaugedBehind(cell, 30);
+        Assert.True(cell.Ops[0][EBPhase.ThickSideIn].RobotPose(1).TipCS.Org.Y < 0);   // the robot holds the base, in front
+    }
+
     [Fact]
     public void Backgauge_FlatEdgeFirstThenTheBentFlangesOuterFace()
     {
         var tech = UChannel();
         var first = tech.Ops[0].Gauges;
         Assert.Equal(2, first.Length);
-        Assert.Equal(Flat - Edge, first[0].X, 3);                           // flat: to the far edge
+        Assert.Equal(Edge, first[0].X, 3);                                  // flat: to the flange's edge (the web in front)
         Assert.Equal(-50, first[0].R, 3);                                    // fingers at 1/4 and 3/4 of the span (table centre 0)
         Assert.Equal(50, first[1].R, 3);
+        tech.Ops[1].IsFlipped = true;                                        // turned round: the web and the first flange behind
+        tech.Ops[1].DoPositionGauges();
         Assert.Equal(100 - 4 + 2.1991, tech.Ops[1].Gauges[0].X, 3);         // to the outside of the first flange
     }
 
@@ -175,7 +213,7 @@ public class BendTests
         var nc = new BNCReader(file);
         Assert.Equal(2, nc.Tools.Count);
         Assert.Equal(["1", "2"], nc.Bends.Select(a => a.Tag));
-        Assert.Equal((Flat - Edge).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture), nc.Bends[0].Values["X"]);
+        Assert.Equal(Edge.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture), nc.Bends[0].Values["X"]);
         Directory.Delete(dir, true);
     }
     [Fact]
@@ -234,15 +272,15 @@ public class BendTests
         var p = new BGPlacer(tech, false);
         (int, double, double) At() => (op.Gauges[0].NSurface, Math.Round(op.Gauges[0].X, 3), op.Gauges[0].Z);
         Assert.True(p.AutoPlace(op));
-        Assert.Equal((0, Math.Round(Flat - Edge, 3), 0), At());                            // deeper edge first, lowest surface
+        Assert.Equal((0, Math.Round(Edge, 3), 0), At());                                   // the flange's edge first, lowest surface
         Assert.True(p.AutoPlace());
-        Assert.Equal((1, Math.Round(Flat - Edge - 15, 3), -10), At());                     // the step: 15 back, 10 up
+        Assert.Equal((1, Math.Round(Edge - 15, 3), -10), At());                            // the step: 15 back, 10 up
         Assert.True(p.AutoPlace() && p.AutoPlace());
-        Assert.Equal((1, Math.Round(Edge - 15, 3), -10), At());
+        Assert.Equal((1, Math.Round(Flat - Edge - 15, 3), -10), At());
         Assert.False(p.AutoPlace());
         op.IsFlipped = true;
         Assert.True(p.AutoPlace(op));
-        Assert.Equal(Edge, op.Gauges[0].X, 6);                              // turned over: the other edge first
+        Assert.Equal(Flat - Edge, op.Gauges[0].X, 6);                       // turned round: the other edge first
         var test = () => tech.Crasher.TestFrameSpecific(new SFrame(op, EBPhase.BGMotion, 0), tech.CrashState, NBendCrash.ETest.Gauges);
         test();
         Assert.Equal([false, false], tech.CrashState.Gauges);

@@ -1,7 +1,7 @@
 namespace Flux
 {
-	/// <summary>Places the backgauge fingers of a bend: against the part's edge on a side of the bend line (the side with
-	/// the deeper reachable edge first, the other first when the sheet is turned over), on a finger surface, and with
+	/// <summary>Places the backgauge fingers of a bend: against the part's edge on a side of the bend line (the op's
+	/// GaugeSides: its windward side first, the other first when the sheet is turned round), on a finger surface, and with
 	/// each further AutoPlace() the next such choice. Also the points and edges a dragged finger snaps to.</summary>
 	public sealed class BGPlacer(BendTech tech, bool bRover)
 	{
@@ -26,8 +26,7 @@ namespace Flux
 		public bool AutoPlace(BendOp op)
 		{
 			Op = op;
-			var sides = new[] { 1, -1 }.Select(s => (Side: s, D: Depth(s))).Where(a => a.D < 99999).OrderByDescending(a => a.D).Select(a => a.Side).ToList();
-			if (op.IsFlipped) sides.Reverse();
+			var sides = op.GaugeSides.Where(s => Depth(s) < 99999).ToList();
 			int surfaces = tech.BGSurfaces.Select(a => a.Length).DefaultIfEmpty(0).Min();
 			mAlts = [.. from ends in AllowQuadrant ? new[] { false, true } : [false]
 						from side in sides

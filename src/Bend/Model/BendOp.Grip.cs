@@ -20,11 +20,12 @@ namespace Flux
 		public Matrix3 GripperXfmAtInsert
 			=> GripperHoldXfm * BCellUtil.HandleToFlat(Tech, GripperPlane).GetInverse();
 
-		/// <summary>Turns the part over for the bend and the punches with it (unless the flip is locked)</summary>
+		/// <summary>Turns the part round for the bend, its gauge and the punches with it (unless the flip is locked)</summary>
 		public void DoFlipWithPunch()
 		{
 			if (FlipLocked) return;
 			IsFlipped = !IsFlipped;
+			DoPositionGauges();
 			foreach (var m in PunchMounts.Where(a => a.CanFlip)) m.DoFlip();
 		}
 	}

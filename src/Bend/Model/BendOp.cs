@@ -93,7 +93,7 @@ namespace Flux
 			var pts = Tech.OutlinePts;
 			double mid = pts.Count == 0 ? 0 : (pts.Min(d) + pts.Max(d)) / 2;
 			var f = Tech.Model?.Flexes.FirstOrDefault(a => a.BendlineUID == Lines[0].UID);	// the part stands with its flex along the table (Placement)
-			return f?.Leeward is E3Plane lee && (f.Socket * lee.InvXfm).VecX is var v && v.X * Dir.X + v.Y * Dir.Y < 0 ? mid - d(p) : d(p) - mid;
+			return f?.Leeward is E3Plane lee && (f.Socket * lee.InvXfm).VecX is var v && v.X * Dir.X + v.Y * Dir.Y < 0 != TurnedRound ? mid - d(p) : d(p) - mid;
 		}
 
 		/// <summary>Where the middle of the part's extent along the bend comes to lie along the table (0: the table's centre)</summary>
@@ -172,8 +172,21 @@ namespace Flux
 		/// <summary>The finger positions of this bend (at rest, against no surface: no edge to gauge against)</summary>
 		public BGPos[] Gauges { get; private set; } = [];
 
-		/// <summary>Side of the bend line the backgauge is on (+1 left of the line's direction, -1 right)</summary>
+		/// <summary>Side of the bend line the backgauge is on (+1 left of the line's direction, -1 right): the side that
+		/// stands behind the die (Placement)</summary>
 		public int GaugeSide { get; private set; } = 1;
+
+		/// <summary>Side of the bend line its flex's windward piece lies on in the flat (as GaugeSide)</summary>
+		int WindwardSide => Tech.Model?.Flexes.FirstOrDefault(a => a.BendlineUID == Lines[0].UID) is { Leeward: E3Plane lee } f
+							&& (f.Socket * lee.InvXfm).VecY is var v && v.Y * Dir.X - v.X * Dir.Y < 0 ? -1 : 1;
+
+		/// <summary>The sides the backgauge takes, the first preferred: the windward side (the base in front), the other
+		/// first when the part is flipped</summary>
+		internal int[] GaugeSides => IsFlipped ? [-WindwardSide, WindwardSide] : [WindwardSide, -WindwardSide];
+
+		/// <summary>The part stands turned round on the brake (its flex's X against the table's) for its gauged side to stand
+		/// behind the die: the leeward side of an up bend, the windward side of a down bend</summary>
+		internal bool TurnedRound => Tech.Model?.Flexes.FirstOrDefault(a => a.BendlineUID == Lines[0].UID) is { } f && f.IsUp != (GaugeSide == WindwardSide);
 
 		/// <summary>The gauge depth on a side: the flat distance from the bend line to the part's edge, or, where a bend
 		/// made before lies between, to that bend's outer face (its line's distance less half its flat width plus its setback)</summary>
@@ -195,7 +208,7 @@ namespace Flux
 			return depth;
 		}
 
-		/// <summary>Places the fingers: on the side with the longer reachable gauge depth, two fingers at a quarter and
+		/// <summary>Places the fingers: on the first of GaugeSides the gauge reaches, two fingers at a quarter and
 		/// three quarters of the bend's span (one at its middle for a single-finger backgauge)</summary>
 		public void DoPositionGauges() => DoPositionGauges(null);
 
@@ -204,9 +217,9 @@ namespace Flux
 		{
 			var bm = Tech.BMachine;
 			double min = bm?.BGXMin ?? 0, max = bm?.BGXMax ?? double.MaxValue;
-			var sides = new[] { 1, -1 }.Select(s => (Side: s, X: GaugeDepth(s, before))).Where(a => a.X < 99999).ToList();
-			var pick = sides.Where(a => a.X >= min && a.X <= max).OrderByDescending(a => a.X).Cast<(int Side, double X)?>().FirstOrDefault()
-					?? sides.OrderByDescending(a => a.X).Cast<(int Side, double X)?>().FirstOrDefault();
+			var sides = GaugeSides.Select(s => (Side: s, X: GaugeDepth(s, before))).Where(a => a.X < 99999).ToList();
+			var pick = sides.Where(a => a.X >= min && a.X <= max).Cast<(int Side, double X)?>().FirstOrDefault()
+					?? sides.Cast<(int Side, double X)?>().FirstOrDefault();
 			if (pick == null) { RestGauges(); return; }
 			GaugeSide = pick.Value.Side;
 			var (a0, a1) = XFullSpan;

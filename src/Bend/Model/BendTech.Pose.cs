@@ -61,16 +61,17 @@ namespace Flux
 
 		/// <summary>The part on the brake with op's bend (turned by the angle turn) over the die: its line along the
 		/// table from the start of the op's span (the first end of its flexes: a notched line has one to a piece), the
-		/// bend turning up, the two sides rising alike</summary>
+		/// bend turning up, the two sides rising alike, the op's gauged side behind the die (turned round if need be)</summary>
 		Matrix3 Placement(BendOp op, double turn, Dictionary<Entity3, Matrix3> xfm)
 		{
 			var flex = Model.Flexes.FirstOrDefault(a => a.BendlineUID == op.Lines[0].UID);
 			if (flex == null || !xfm.TryGetValue(flex, out var m)) return Matrix3.Identity;
 			var flip = flex.IsUp ? Matrix3.Identity : Matrix3.Rotation(EAxis.X, Math.PI);
 			var tilt = Matrix3.Rotation(EAxis.X, (flex.IsUp ? -1 : 1) * turn / 2);
+			var round = op.TurnedRound ? Matrix3.Rotation(EAxis.Z, Math.PI) : Matrix3.Identity;
 			var to = Matrix3.To(flex.Socket * m).GetInverse();
-			double lo = op.Flexes.Where(xfm.ContainsKey).Min(f => Math.Min((f.Socket.Org * xfm[f] * to).X, ((f.Socket.Org + f.Socket.VecX * f.Length) * xfm[f] * to).X));
-			return to * flip * tilt * Matrix3.Translation(new Vector3(op.MappingX + op.XFullSpan.Min - lo, 0, 0));
+			double lo = op.Flexes.Where(xfm.ContainsKey).Min(f => Math.Min((f.Socket.Org * xfm[f] * to * round).X, ((f.Socket.Org + f.Socket.VecX * f.Length) * xfm[f] * to * round).X));
+			return to * flip * tilt * round * Matrix3.Translation(new Vector3(op.MappingX + op.XFullSpan.Min - lo, 0, 0));
 		}
 	}
 }
