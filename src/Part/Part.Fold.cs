@@ -11,6 +11,8 @@ namespace Flux
 		/// is no fold machine, no sheet-metal model or no bend to fold; Cancel if there is no model and the drawing cannot be folded.</summary>
 		public EResult DoSwitchToFolding(EDoFlags flags = EDoFlags.None, FoldMachine fm = null)
 		{
+			fm ??= FoldTech?.FMachine;
+			DoSwitchTo3D(flags | EDoFlags.Silent);		// a flat edited since the model was folded: its model, whose folding is made anew
 			if (FoldTech != null && !flags.HasFlag(EDoFlags.ForceRetool))
 				return EResult.OK;
 			fm ??= FoldTech?.FMachine ?? FoldMachine.Default;

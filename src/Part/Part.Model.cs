@@ -47,16 +47,28 @@ namespace Flux
                 return false;
             }
             Model = model;
+            mFoldedFlat = (mDwg, FlatText());
             FoldTech = null;                // the folding was made on the old model's bends (F makes it anew)
             return true;
         }
 
-        /// <summary>Makes the 3D model from the drawing unless there is one already that does not come from the drawing.</summary>
+        /// <summary>Makes the 3D model from the drawing unless there is one already that does not come from the drawing,
+        /// or that comes from the drawing as it is (the same drawing, its part file text unchanged since the model was folded
+        /// from it: the flexes keep its bend lines).</summary>
         public void DoSwitchTo3D(EDoFlags flags = EDoFlags.None)
         {
-            if (mModel == null || !Info.IsSrc3D && mDwg != null) DoFoldTo3D(flags);
+            if (mModel == null || !Info.IsSrc3D && mDwg != null && (mDwg, FlatText()) != mFoldedFlat) DoFoldTo3D(flags);
+        }
+
+        /// <summary>The drawing's lines of the part file.</summary>
+        string FlatText()
+        {
+            using var w = new StringWriter();
+            PartFile.WriteDwg(w, mDwg);
+            return w.ToString();
         }
 
         Model3 mModel, mSurfaceModel;
+        (Drawing2, string) mFoldedFlat;
     }
 }

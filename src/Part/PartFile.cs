@@ -27,6 +27,13 @@ namespace Flux
                 w.WriteLine($"ATTACH|{Esc(a.File)}|{a.ExportNC}|{a.Link}|{(a.Link || a.Data == null ? "" : Convert.ToBase64String(a.Data))}");
             var dwg = part.Dwg;
             if (dwg == null) return;
+            WriteDwg(w, dwg);
+            WriteCut(w, part);
+        }
+
+        /// <summary>Writes the drawing's lines: layers, dimension settings, blocks and entities.</summary>
+        public static void WriteDwg(TextWriter w, Drawing2 dwg)
+        {
             foreach (var l in dwg.Layers)
                 w.WriteLine($"LAYER|{Esc(l.Name)}|{C(l.Color)}|{(int) l.LineType}|{(int) l.Use}|{l.Visible}");
             w.WriteLine($"CURLAYER|{dwg.Layers.IndexOf(dwg.CurrentLayer)}");
@@ -39,7 +46,6 @@ namespace Flux
                 w.WriteLine("ENDBLOCK");
             }
             foreach (var e in dwg.Entities) WriteEntity(w, dwg, e);
-            WriteCut(w, part);
         }
 
         /// <summary>Reads a part; null if the text is not a part file.</summary>

@@ -550,6 +550,40 @@ public class FoldTests
     }
 
     [Fact]
+    public void FoldView_F6Key3BAndTheChooser_KeepTheModelAndItsFolding_TillTheFlatIsEdited()
+    {
+        var part = Tray().Owner;                                            // the tray on a folder picked at F, Use as base plane, fold 3 skipped on its panel
+        var model = part.Model;
+        var editor = new PartEditor(part);                                  // not the current editor: its views make no agent (they reach WPF)
+        editor.ShowFolding();
+        Model3Tests.UseAsBasePlane(editor, model.Planes.Last());
+        var tech = part.FoldTech;
+        Panel("FoldOpGlob", tech.Ops[2]).OfType<GButton>().Single(e => e.Tag == EGTag.SkipForBending).Action();
+        editor.NextSkin(); editor.NextSkin(); editor.NextSkin();            // F6 round: model, drawing, folding
+        Assert.Equal((EPartView.FoldIt, tech, model), (editor.Skin, part.FoldTech, part.Model));
+        editor.ShowModel(); editor.ShowFolding();                           // key 3, F; the chooser; B
+        editor.DocSkin = EPartView.Model.XL(); editor.DocSkin = EPartView.FoldIt.XL();
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, new BendMachine()));   // ShowBending's Hourglass is WPF
+        Assert.Equal((EPartView.FoldIt, tech, model, model.Planes.Last()), (editor.Skin, part.FoldTech, part.Model, model.Baseplane));
+        editor.ShowModel();                                                 // key 3, PreBent ticked on a bend's panel, 2, 3, F
+        typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
+        try { Panel("E3FlexGlob", model.Flexes.First()).Single(a => a.Tag == EGTag.PreBent).Value = true; }
+        finally { typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null); }
+        editor.ShowDrawing();
+        editor.ShowModel();
+        part.DoSwitchToFolding(fm: tech.FMachine);                          // ShowFolding's UI.PickMC picks from a list (WPF)
+        editor.ShowFolding();
+        Assert.Equal((1, 1), (part.Dwg.Bendlines.Count(a => a.IsPreBent), part.FoldTech.Ops.Count(a => a.IsPreBend)));
+        editor.ShowDrawing();                                               // 2, a hole drawn (circle r10 at the middle), F6 round to the folding: the new model's
+        var circle = CoreJobTests.Tool("CircleMaker", part.Dwg, 2, 4);
+        CoreJobTests.Type(circle, 100, 50);
+        CoreJobTests.SetField(circle, "mR", 10.0);
+        CoreJobTests.Call(circle, "RunCompleted");
+        editor.NextSkin();
+        Assert.Equal((EPartView.FoldIt, tech.FMachine, 2), (editor.Skin, part.FoldTech.FMachine, SheetUnfolder.Unfold(part.FoldTech.Model).E2Plines.Count()));
+    }
+
+    [Fact]
     public void KB40_StationsAndStacksPicked_StacksWrittenToTheProgram()
     {
         var tech = Tray(mc: Shipped(), w: 300, h: 200, f: 40);

@@ -545,7 +545,7 @@ public class Model3Tests
     }
 
     /// <summary>Use as base plane on the fold view's panel of the piece picked.</summary>
-    static void UseAsBasePlane(PartEditor editor, E3Plane piece)
+    internal static void UseAsBasePlane(PartEditor editor, E3Plane piece)
     {
         typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
         try

@@ -71,6 +71,7 @@ namespace Flux
             {   var fm = UI.PickMC(FoldMachine.Default) as FoldMachine;
                 resu = Part.DoSwitchToFolding(fm: fm);
             }
+            else resu = Part.DoSwitchToFolding();      // the folding of the model of the current flat (as B)
 
             var ft = Part.FoldTech;
             if (ft is not null)
@@ -632,7 +633,9 @@ namespace Flux
             {   if (BA.Set(ref mSkin, value))
                 {   if (mSkin == EPartView.Bending)
                         Part.DoSwitchToBending(EDoFlags.Silent);       // as key B: the bending made from the current flat (B says what failed)
-                    if (mSkin == EPartView.Bending && Part.BendTech == null)
+                    if (mSkin == EPartView.FoldIt)
+                        Part.DoSwitchToFolding(EDoFlags.Silent);        // as key F: the folding of the model of the current flat
+                    if (mSkin == EPartView.Bending && Part.BendTech == null || mSkin == EPartView.FoldIt && Part.FoldTech == null)
                         mSkin = PossibleSkins[0];                       // no bend line left, no bending (as FoldAgent with no folding)
                     if (mSkin == EPartView.Cutting)
                         Part.DoSwitchToCutting(EDoFlags.Silent, null, null);   // as key L: the cutting of the current flat

@@ -79,9 +79,9 @@ public class E3Flex : E3Thick
     public double FlatLength => Spine.Allowance;
 
     public bool IsRadiusFixed { get; set; }
-    public bool IsPreBent { get; set; }
+    public bool IsPreBent { get => mPreBent; set { mPreBent = value; DropFlat(); } }
     public bool IsPostBent { get; set; }
-    public bool IsCoining { get => Kind == EKind.Coin; set => Kind = value ? EKind.Coin : EKind.Bend; }
+    public bool IsCoining { get => Kind == EKind.Coin; set { Kind = value ? EKind.Coin : EKind.Bend; DropFlat(); } }
 
     /// <summary>Number of strokes the bend is made in.</summary>
     public int PhaseCount { get; set; } = 1;
@@ -212,4 +212,5 @@ public class E3Flex : E3Thick
     readonly FlexSpine mSpine;
     Pline[] mTrims;
     double mTrimsW;
+    bool mPreBent;
 }
