@@ -60,12 +60,12 @@ namespace Flux
             if (mModel == null || !Info.IsSrc3D && mDwg != null && (mDwg, FlatText()) != mFoldedFlat) DoFoldTo3D(flags);
         }
 
-        /// <summary>The drawing's lines of the part file.</summary>
+        /// <summary>The drawing's lines of the part file, and its bend lines' UIDs (by which the flexes and the bending find them).</summary>
         string FlatText()
         {
             using var w = new StringWriter();
             PartFile.WriteDwg(w, mDwg);
-            return w.ToString();
+            return w + string.Join(",", mDwg.Bendlines.Select(a => a.UID));
         }
 
         Model3 mModel, mSurfaceModel;

@@ -248,6 +248,24 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Bending_AfterABendLineDeletedAndDrawnAgain_FindsTheBendOfEachLine()
+    {
+        var (part, _) = Blank();                                            // a second line at y 80: 3, B, 2, that line deleted and drawn again, B
+        part.Dwg.Entities.Add(new E2Bendline([new(0, 80), new(200, 80)], Math.PI / 2, T, R) { KFactor = K });
+        var editor = new PartEditor(part);
+        editor.ShowModel();
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, new BendMachine()));   // ShowBending's Hourglass is WPF
+        editor.ShowDrawing();
+        part.Dwg.Entities.Remove(part.Dwg.Bendlines.Last());
+        var tool = CoreJobTests.Tool("BendlineMaker", part.Dwg, 2, 4);     // the bend line tool, (0,80) to (200,80) typed, Enter: the same line
+        CoreJobTests.Type(tool, 0, 80, 200, 80);
+        CoreJobTests.SetField(tool, "mBendline", CoreJobTests.Call(tool, "MakeBendline", 1));   // what its DrawMore leaves (Completed's UI.CtrlPressed is WPF)
+        CoreJobTests.Call(tool, "RunCompleted");
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, part.BendTech.BMachine));
+        Assert.All(part.BendTech.Ops, op => Assert.Single(op.Flexes));    // the bend its view, panels and backgauge stand the part by
+    }
+
+    [Fact]
     public void Cutting_AfterAFlexEdit_CutsTheFlatUnfoldedAgain()
     {
         var (part, _) = Blank();
