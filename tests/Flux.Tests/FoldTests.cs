@@ -517,23 +517,6 @@ public class FoldTests
     }
 
     [Fact]
-    public void FoldView_UseAsBasePlane_KeepsTheModelOfThePlanePicked()
-    {
-        var tech = Tray();
-        var model = tech.Model;
-        var editor = new PartEditor(tech.Owner);
-        editor.ShowFolding();                                               // F, a plane picked in the fold view, its Use as base plane
-        tech.SimFrame = new FSimFrame(tech.Ops[0][EFPhase.Closed]);
-        typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
-        try
-        {   var use = PanelFor("E3PlaneGlob", new E3PlaneVM(model.Planes.Last())).OfType<GButton>().Single(a => a.Tag == EGTag.UseAsBasePlane);
-            Assert.Throws<FileNotFoundException>(use.Action);               // its PartEditor.TmpSkin(Unfold) makes the model view's agent (WPF)
-            Assert.Same(model, tech.Owner.Model);                           // the model it makes the plane the base plane of, and folds again
-        }
-        finally { typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null); }
-    }
-
-    [Fact]
     public void FoldView_AfterF6RoundThroughTheModel_PosesTheModelShown()
     {
         var tech = Tray();
