@@ -387,26 +387,6 @@ public class Model3Tests
     }
 
     [Fact]
-    public void Cutting_AfterAMaterialOrThicknessTypedInAnotherView_IsOfThePartsMaterialAndThickness_AndLaidOut()
-    {
-        foreach (var (aluminium, page, feed) in new[] { (true, "AL-2-N2", "F6000"), (false, "ST-5-O2", "F2200") })
-        {   var (part, _) = Blank();
-            var editor = new PartEditor(part);
-            editor.ShowCutting();                                           // L, N, the part's cutting settings (SheafEdit, EPreset.CutTech)
-            editor.ShowLayout();
-            new FluxSettings(part.CutTech.Config).Cut.Laser.AppLength = 6;
-            if (aluminium) { editor.ShowModel(); part.MatlName = "Aluminium"; }                // 3, the material box (OnMaterialChanged)
-            else { editor.ShowDrawing(); (part.Thickness, part.Model) = (5, null); }        // 2, the thickness box (OnThicknessKeydown)
-            editor.ShowCutting();                                           // L, N
-            var config = part.CutTech.Config;
-            Assert.Equal((page, feed, 6.0), (config.LaserPage.PageName, System.Text.RegularExpressions.Regex.Match(CutNC.Write(part.CutTech.Sequence, "P"), @"F\d+").Value,
-                                           new FluxSettings(config).Cut.Laser.AppLength));
-            editor.ShowLayout();
-            Assert.Equal((EPartView.Layout, part.CutTech, page), (editor.Skin, part.Layout.Children.Single().OriginalTech, part.Layout.Config.LaserPage.PageName));
-        }
-    }
-
-    [Fact]
     public void LayoutAndSavedCutting_AfterAMaterialOrThicknessTypedInAnotherView_AreOfThePartsMaterialAndThickness()
     {
         string Feed(IStepCollection.CutSeqManager s) => System.Text.RegularExpressions.Regex.Match(CutNC.Write(s, "P"), @"F\d+").Value;
@@ -420,6 +400,10 @@ public class Model3Tests
             else { editor.ShowDrawing(); (part.Thickness, part.Model) = (5, null); }        // 2, the thickness box (OnThicknessKeydown)
             editor.ShowLayout();                                            // N: the layout as Write code writes it (GenAllOutputs is behind the licence)
             Assert.Equal((page, feed), (part.Layout.Config.LaserPage.PageName, Feed(part.Layout.Sequence)));
+            editor.ShowCutting();                                           // L, N
+            Assert.Equal((page, feed, 6.0), (part.CutTech.Config.LaserPage.PageName, Feed(part.CutTech.Sequence), new FluxSettings(part.CutTech.Config).Cut.Laser.AppLength));
+            editor.ShowLayout();
+            Assert.Equal((EPartView.Layout, part.CutTech), (editor.Skin, part.Layout.Children.Single().OriginalTech));
             var file = Path.Combine(Path.GetTempPath(), "flux-typed-matl.fx");
             try
             {   Assert.True(part.SaveFX(file));                             // save, reopen, L, N
