@@ -79,6 +79,7 @@ namespace Flux
         /// <summary>Writes the part in the program's own format to file; the part then belongs to that file.</summary>
         public bool SaveFX(string file, ESaveFX flags = ESaveFX.None)
         {
+            if (Dwg == null) DoUnfold(EDoFlags.Silent);     // the file holds the flat: a model edited since, unfolded first (as L and B)
             try
             {
                 using (var w = new StreamWriter(file))

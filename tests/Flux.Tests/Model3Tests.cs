@@ -30,6 +30,24 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Save_InTheModelViewAfterATickOnTheFlexPanel_WritesTheFlatWithIt()
+    {
+        var (part, _) = Blank();
+        var editor = new PartEditor(part);
+        editor.ShowModel();                                                 // 3, PreBent ticked on the bend's panel, save, reopen
+        typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
+        try { CoreJobTests.Panel((Glob)CoreJobTests.New("E3FlexGlob", part.Model.Flexes.Single())).Single(a => a.Tag == EGTag.PreBent).Value = true; }
+        finally { typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null); }
+        var file = Path.Combine(Path.GetTempPath(), "flux-ticked.fx");
+        try
+        {   Assert.True(part.SaveFX(file));
+            var back = Part.LoadFX(file, Part.EFXLoadFlags.All).Dwg;
+            Assert.Equal((1, true), (back.Bendlines.Count(), back.Bendlines.Single().IsPreBent));
+        }
+        finally { File.Delete(file); }
+    }
+
+    [Fact]
     public void Fold_TurnsTheFlangesAboutTheBendLines()
     {
         var m = UChannel().Model;
