@@ -625,6 +625,20 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Fold_TwoBendLinesMeeting_BendsBoth()
+    {
+        var (part, bend) = Blank();
+        bend.Pts = [new(0, 20), new(200, 20)];
+        part.Dwg.Entities.Add(new E2Bendline([new(150, 100), new(150, 20)], Math.PI / 2, T, R) { KFactor = K });   // from the top edge to the first line
+        var editor = new PartEditor(part);
+        editor.ShowModel();                                                 // key 3
+        Assert.Equal(2, part.Model.Flexes.Count());
+        part.Model.Flexes.First().KFactor = K;                              // E3FlexGlob's K row drops the flat
+        editor.ShowDrawing();                                               // key 2
+        Assert.Equal((20000, 2), (Math.Round(Assert.Single(part.Dwg.E2Plines).Pline.Area, 3), part.Dwg.Bendlines.Count()));
+    }
+
+    [Fact]
     public void Fold_AHoleAcrossTheBend_IsInTheFlatAgain()
     {
         var (part, bend) = Blank();

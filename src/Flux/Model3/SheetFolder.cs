@@ -51,8 +51,15 @@ public static class SheetFolder
         var todo = new Queue<Pline>([baseShape]);
         placed[baseShape] = Plane(baseShape, holes, Matrix3.Identity, thickness, model);
         var used = new HashSet<Zone>();
-        while (todo.Count > 0)
+        var sibs = new Queue<(Pline, E3Plane)>();
+        while (todo.Count > 0 || sibs.Count > 0)
         {
+            if (todo.Count == 0)
+            {
+                var (sib, at) = sibs.Dequeue();
+                if (!placed.ContainsKey(sib)) { (placed[sib] = Plane(sib, holes, at.Xfm, thickness, model)).LinkTo(at); todo.Enqueue(sib); }
+                continue;
+            }
             var f = todo.Dequeue();
             var lee = placed[f];
             foreach (var z in bends.Where(a => !used.Contains(a)))
@@ -62,11 +69,7 @@ public static class SheetFolder
                 var fars = flanges.Where(a => a != f && Touches(a, z, -side)).ToList();   // a notch ending in the zone splits the flange beyond
                 if (fars.Any(placed.ContainsKey)) continue;
                 used.Add(z);
-                foreach (var sib in flanges.Where(a => a != f && !placed.ContainsKey(a) && Touches(a, z, side)).ToList())   // ... or this side: the flange's other pieces, in its flat
-                {
-                    (placed[sib] = Plane(sib, holes, lee.Xfm, thickness, model)).LinkTo(lee);
-                    todo.Enqueue(sib);
-                }
+                foreach (var sib in flanges.Where(a => a != f && Touches(a, z, side))) sibs.Enqueue((sib, lee));   // ... or this side: the flange's other pieces, in its flat if no bend places them
                 var y2 = z.N * -side;                      // across the bend, away from the leeward flange
                 var d2 = new Vector2(y2.Y, -y2.X);         // so that d2 x y2 is +Z
                 var b = z.Mid + z.N * (side * z.W / 2);
