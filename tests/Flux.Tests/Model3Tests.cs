@@ -531,12 +531,13 @@ public class Model3Tests
         }
     }
 
-    /// <summary>The 200 x 100 plate bent at y 50, the centred slot from the top down to y 50 (in the bend zone): key 3, F.</summary>
-    static PartEditor SlotToTheBend()
+    /// <summary>The 200 x 100 plate bent at y 50 (and on the lines given), the centred slot from the top down to y 50 (in the bend zone): key 3, F.</summary>
+    static PartEditor SlotToTheBend(params Point2[] lines)
     {
         var dwg = new Drawing2();
         dwg.Add(new Pline([new(0, 0), new(200, 0), new(200, 100), new(110, 100), new(110, 50), new(90, 50), new(90, 100), new(0, 100)]).Close());
-        dwg.Entities.Add(new E2Bendline([new(0, 50), new(200, 50)], Math.PI / 2, T, R) { KFactor = K });
+        foreach (var ends in lines.Prepend(new(200, 50)).Prepend(new(0, 50)).Chunk(2))
+            dwg.Entities.Add(new E2Bendline(ends, Math.PI / 2, T, R) { KFactor = K });
         var editor = new PartEditor(new Part { Dwg = dwg, Thickness = T });
         editor.ShowModel();                                                 // key 3
         Assert.Equal(EResult.OK, editor.Part.DoSwitchToFolding(EDoFlags.None, new FoldMachine { SHDict = [] }));   // F: ShowFolding's UI.PickMC picks from a list (WPF)
@@ -591,6 +592,17 @@ public class Model3Tests
             part.Model.Flexes.First().KFactor = K;                          // E3FlexGlob's K row drops the flat
             editor.ShowDrawing();                                           // key 2
             Assert.Equal(19000, Assert.Single(part.Dwg.E2Plines).Pline.Area, 3);
+        }
+    }
+
+    [Fact]
+    public void Folding_OfASlotEndingInTheBendZone_FoldsEveryBendWithEachPieceAsTheBasePlane()
+    {
+        for (int i = 1; i < 5; i++)
+        {
+            var editor = SlotToTheBend(new(0, 80), new(90, 80), new(110, 80), new(200, 80));   // a flange on each piece beside the slot
+            UseAsBasePlane(editor, editor.Part.Model.Planes.ElementAt(i));
+            Assert.Equal(3, editor.Part.FoldTech.Ops.Count);               // the bends of the base's piece beside it, and beyond, too
         }
     }
 

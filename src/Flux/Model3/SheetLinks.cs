@@ -32,7 +32,7 @@ static class SheetLinks
     }
 
     /// <summary>The pieces of one side of a bend: those given and the pieces linked to them plane to plane (a flange a notch splits).</summary>
-    static List<E3Thick> Side(IEnumerable<E3Thick> pieces)
+    internal static List<E3Thick> Side(IEnumerable<E3Thick> pieces)
     {
         var side = pieces.Where(a => a != null).ToList();
         for (int i = 0; i < side.Count; i++)

@@ -18,7 +18,7 @@ namespace Flux
 			if (b == null) return;
 			var inv = b.InvXfm;
 			var groups = new List<(double Theta, double Offset, List<E3Flex> Flexes)>();
-			foreach (var f in b.Windward.OfType<E3Flex>())
+			foreach (var f in SheetLinks.Side([b]).SelectMany(p => p.Windward.OfType<E3Flex>()))   // its pieces beside it too (a flange a notch splits)
 			{
 				var o = f.Socket.Org * inv;
 				var n = f.Socket.VecY * inv;
@@ -52,7 +52,7 @@ namespace Flux
 		void Collect(FoldSection sec, E3Flex f, List<FoldOp> ops)
 		{
 			ops.Add(new FoldOp(this, sec, f));
-			foreach (var p in f.Windward)
+			foreach (var p in SheetLinks.Side(f.Windward))
 				foreach (var g in p.Windward.OfType<E3Flex>())
 					Collect(sec, g, ops);
 		}
