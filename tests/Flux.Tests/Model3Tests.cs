@@ -551,12 +551,13 @@ public class Model3Tests
         }
     }
 
-    /// <summary>The 200 x 100 plate bent at y 50, the centred slot from the top down to y 50 (in the bend zone): key 3, F.</summary>
-    static PartEditor SlotToTheBend()
+    /// <summary>The 200 x 100 plate bent at y 50 (and on the lines given), the centred slot from the top down to y 50 (in the bend zone): key 3, F.</summary>
+    static PartEditor SlotToTheBend(params Point2[] lines)
     {
         var dwg = new Drawing2();
         dwg.Add(new Pline([new(0, 0), new(200, 0), new(200, 100), new(110, 100), new(110, 50), new(90, 50), new(90, 100), new(0, 100)]).Close());
-        dwg.Entities.Add(new E2Bendline([new(0, 50), new(200, 50)], Math.PI / 2, T, R) { KFactor = K });
+        foreach (var ends in lines.Prepend(new(200, 50)).Prepend(new(0, 50)).Chunk(2))
+            dwg.Entities.Add(new E2Bendline(ends, Math.PI / 2, T, R) { KFactor = K });
         var editor = new PartEditor(new Part { Dwg = dwg, Thickness = T });
         editor.ShowModel();                                                 // key 3
         Assert.Equal(EResult.OK, editor.Part.DoSwitchToFolding(EDoFlags.None, new FoldMachine { SHDict = [] }));   // F: ShowFolding's UI.PickMC picks from a list (WPF)
@@ -615,6 +616,17 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Folding_OfASlotEndingInTheBendZone_FoldsEveryBendWithEachPieceAsTheBasePlane()
+    {
+        for (int i = 1; i < 5; i++)
+        {
+            var editor = SlotToTheBend(new(0, 80), new(90, 80), new(110, 80), new(200, 80));   // a flange on each piece beside the slot
+            UseAsBasePlane(editor, editor.Part.Model.Planes.ElementAt(i));
+            Assert.Equal(3, editor.Part.FoldTech.Ops.Count);               // the bends of the base's piece beside it, and beyond, too
+        }
+    }
+
+    [Fact]
     public void Fold_ASlotEndingInTheBendZoneOnTheBaseSide_FoldsEveryPieceWithEachPieceAsTheBase()
     {
         foreach (var (line, y, mirror, area) in new (double, double, bool, double)[] { (20, 19, false, 18380), (20, 20, false, 18400), (20, 21, false, 18420), (20, 19, true, 18380), (30, 29, false, 18580) })
@@ -642,6 +654,20 @@ public class Model3Tests
                 editor.ShowDrawing();                                       // key 2
                 Assert.Equal(area, Assert.Single(part.Dwg.E2Plines).Pline.Area, 3);
             }
+    }
+
+    [Fact]
+    public void Fold_TwoBendLinesMeeting_BendsBoth()
+    {
+        var (part, bend) = Blank();
+        bend.Pts = [new(0, 20), new(200, 20)];
+        part.Dwg.Entities.Add(new E2Bendline([new(150, 100), new(150, 20)], Math.PI / 2, T, R) { KFactor = K });   // from the top edge to the first line
+        var editor = new PartEditor(part);
+        editor.ShowModel();                                                 // key 3
+        Assert.Equal(2, part.Model.Flexes.Count());
+        part.Model.Flexes.First().KFactor = K;                              // E3FlexGlob's K row drops the flat
+        editor.ShowDrawing();                                               // key 2
+        Assert.Equal((20000, 2), (Math.Round(Assert.Single(part.Dwg.E2Plines).Pline.Area, 3), part.Dwg.Bendlines.Count()));
     }
 
     [Fact]
