@@ -109,8 +109,8 @@ public class BendTests
         }
     }
 
-    // each bend's X in the program and the part's edge behind the die as the bend starts (its planes posed on the brake;
-    // the bend's zone stands behind the die's centre line: the edge lies half its flat width off)
+    // each bend's X in the program and the part's edge behind the die as the bend starts (its planes posed on the brake,
+    // the bend line on the die's centre line)
     static void GaugedBehind(BendTech tech, params double[] xs)
     {
         var file = Path.GetTempFileName();
@@ -121,7 +121,7 @@ public class BendTests
         {
             var pose = op.GetPoseSheet(0);
             Assert.Equal(xs[op.SeqNo], double.Parse(nc[op.SeqNo].Values["X"], System.Globalization.CultureInfo.InvariantCulture), 3);
-            Assert.Equal(xs[op.SeqNo], pose.Entities.OfType<E3Plane>().Max(e => e.EnumMeshes().SelectMany(m => m.Pts).Max(p => (p * pose[e].XfmToMC).Y)), op.FlatWidth / 2 + 1e-6);
+            Assert.Equal(xs[op.SeqNo], pose.Entities.OfType<E3Plane>().Max(e => e.EnumMeshes().SelectMany(m => m.Pts).Max(p => (p * pose[e].XfmToMC).Y)), 6);
         }
     }
 

@@ -56,7 +56,8 @@ public class FrameTests
 
         tech.Frame = new SFrame(0, 3, 1);                                                // the first bend released
         var flex = tech.Model.Flexes.First(a => a.BendlineUID == op.Lines[0].UID);
-        var onDie = flex.Socket.Org * op.GetPoseSheet(1)[flex].Xfm * tech.PartSimXfm;
+        var pose = op.GetPoseSheet(1);                                                  // the middle of its zone on the die's centre
+        var onDie = (flex.Socket.Org * pose[flex].Xfm).Midpoint(flex.GetTailCS().Org * pose[flex.Windward.First()].Xfm) * tech.PartSimXfm;
         Assert.True(onDie.DistTo(new Point3(op.XFullSpan.Min, 0, 0)) < 1e-6, onDie.ToString());
     }
 }

@@ -61,7 +61,8 @@ namespace Flux
 
 		/// <summary>The part on the brake with op's bend (turned by the angle turn) over the die: its line along the
 		/// table from the start of the op's span (the first end of its flexes: a notched line has one to a piece), the
-		/// bend turning up, the two sides rising alike, the op's gauged side behind the die (turned round if need be)</summary>
+		/// bend turning up, the two sides rising alike, the middle of its zone (the bend line) on the die's centre line, the
+		/// op's gauged side behind the die (turned round if need be)</summary>
 		Matrix3 Placement(BendOp op, double turn, Dictionary<Entity3, Matrix3> xfm)
 		{
 			var flex = Model.Flexes.FirstOrDefault(a => a.BendlineUID == op.Lines[0].UID);
@@ -71,7 +72,8 @@ namespace Flux
 			var round = op.TurnedRound ? Matrix3.Rotation(EAxis.Z, Math.PI) : Matrix3.Identity;
 			var to = Matrix3.To(flex.Socket * m).GetInverse();
 			double lo = op.Flexes.Where(xfm.ContainsKey).Min(f => Math.Min((f.Socket.Org * xfm[f] * to * round).X, ((f.Socket.Org + f.Socket.VecX * f.Length) * xfm[f] * to * round).X));
-			return to * flip * tilt * round * Matrix3.Translation(new Vector3(op.MappingX + op.XFullSpan.Min - lo, 0, 0));
+			var line = flex.Windward.FirstOrDefault(xfm.ContainsKey) is { } w ? (flex.Socket.Org * m).Midpoint(flex.GetTailCS().Org * xfm[w]) : flex.Socket.Org * m;
+			return to * flip * tilt * round * Matrix3.Translation(new Vector3(op.MappingX + op.XFullSpan.Min - lo, -(line * to * flip * tilt * round).Y, 0));
 		}
 	}
 }
