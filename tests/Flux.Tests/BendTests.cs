@@ -140,6 +140,7 @@ public class BendTests
         GaugedBehind(tech, 30);
         GaugedBehind(MakePart(BendMachine.Default, 100, (25, Math.PI / 2, false), (75, Math.PI / 2, false)).BendTech, 25, 25);   // the U
         GaugedBehind(MakePart(BendMachine.Default, 100, (30, -Math.PI / 2, false)).BendTech, 30);                                // down
+        GaugedBehind(MakePart(BendMachine.Default, 100, (10, Math.PI / 2, false)).BendTech, 90);   // a flange short of the die's safety depth: turned round
         var cell = MakePart((BendMachine)Machine.Get("3"), 100, (30, Math.PI / 2, false)).BendTech;
         GaugedBehind(cell, 30);
         Assert.True(cell.Ops[0][EBPhase.ThickSideIn].RobotPose(1).TipCS.Org.Y < 0);   // the robot holds the base, in front

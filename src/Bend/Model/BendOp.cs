@@ -217,7 +217,7 @@ namespace Flux
 		public void DoPositionGauges(IEnumerable<BendOp> before)
 		{
 			var bm = Tech.BMachine;
-			double min = bm?.BGXMin ?? 0, max = bm?.BGXMax ?? double.MaxValue;
+			double min = Math.Max(bm?.BGXMin ?? 0, BendCrasher.DieSafetyY(this)), max = bm?.BGXMax ?? double.MaxValue;
 			var sides = GaugeSides.Select(s => (Side: s, X: GaugeDepth(s, before))).Where(a => a.X < 99999).ToList();
 			var pick = sides.Where(a => a.X >= min && a.X <= max).Cast<(int Side, double X)?>().FirstOrDefault()
 					?? sides.Cast<(int Side, double X)?>().FirstOrDefault();
