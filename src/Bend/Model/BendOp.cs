@@ -121,10 +121,9 @@ namespace Flux
 		/// its material (a notch or a hole across the line parts it; a stretch wholly off the part is kept whole)</summary>
 		List<(Point2 A, Point2 B)> OnPart(Point2 a, Point2 b)
 		{
-			var shape = Tech.Dwg?.E2PlinesStd.Select(e => e.Pline).Where(e => e.IsClosed).OrderByDescending(e => e.Area).ToArray() ?? [];
-			var flat = new E3Plane(shape, Matrix3.Identity, 0);		// outline then holes: Holds is on the material
+			var shape = Tech.Dwg?.E2PlinesStd.Select(e => e.Pline).Where(e => e.IsClosed).OrderByDescending(e => e.Area).ToArray() ?? [];	// outline, holes
 			var ts = shape.SelectMany(e => e.GetIntersections(a, b, false)).Select(x => (x.Item1 - a).Dot(b - a) / (b - a).Dot(b - a)).Concat([0, 1]).Order().ToList();
-			var pieces = ts.Zip(ts.Skip(1)).Where(t => t.Second - t.First > 1e-9 && flat.Holds(a + (b - a) * ((t.First + t.Second) / 2)))
+			var pieces = ts.Zip(ts.Skip(1)).Where(t => t.Second - t.First > 1e-9 && E3Plane.Holds(shape, a + (b - a) * ((t.First + t.Second) / 2)))
 						   .Select(t => (a + (b - a) * t.First, a + (b - a) * t.Second)).ToList();
 			return pieces.Count > 0 ? pieces : [(a, b)];
 		}

@@ -57,8 +57,10 @@ public class E3Plane : E3Thick
     }
 
     /// <summary>True if a point (in the plane's coordinates) is on the plane's material: inside its outline, off its holes.</summary>
-    public bool Holds(Point2 p)
-        => mShape.Length > 0 && mShape[0].Contains(p) == EContainment.Yes && mShape.Skip(1).All(a => a.Contains(p) == EContainment.No);
+    public bool Holds(Point2 p) => Holds(mShape, p);
+    /// <summary>The same for a shape (outline first, then holes).</summary>
+    public static bool Holds(Pline[] shape, Point2 p)
+        => shape.Length > 0 && shape[0].Contains(p) == EContainment.Yes && shape.Skip(1).All(a => a.Contains(p) == EContainment.No);
 
     /// <summary>The thickness as a model vector: from the face the sheet stands on to the other face.</summary>
     public Vector3 ThickVector => (Vector3.ZAxis * mXfm).Normalized() * Thickness;
