@@ -147,6 +147,17 @@ public class BendTests
     }
 
     [Fact]
+    public void FlipPart_PutsTheFingersAtTheQuartersOfTheBendTurnedRound()
+    {
+        var part = Notched(new Point2[] { new(0, 0), new(200, 0), new(200, 100), new(20, 100), new(20, 30), new(0, 30) });   // a corner notch: the line on the part from x 20
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));   // B: the line at -80..100 on the table, fingers at -35 and 55
+        var op = part.BendTech.Ops[0];
+        var wpf = Assert.Throws<TargetInvocationException>(() => CoreJobTests.Call(New("BGGlob", new BGSelectProxy(part.BendTech, 0)), "FlipPart"));
+        Assert.IsType<FileNotFoundException>(wpf.InnerException);          // the backgauge panel's Flip part: DataToScreen (WPF)
+        Assert.Equal((-100, 80, -55, 35), (op.XFullSpan.Min, op.XFullSpan.Max, Math.Round(op.Gauges[0].R, 6), Math.Round(op.Gauges[1].R, 6)));   // as the op panel's Flip
+    }
+
+    [Fact]
     public void HoleAcrossBend_IsOffTheLengthAndTheGauge()
     {
         foreach (var remade in new[] { false, true })

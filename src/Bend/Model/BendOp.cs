@@ -174,7 +174,7 @@ namespace Flux
 
 		/// <summary>Side of the bend line the backgauge is on (+1 left of the line's direction, -1 right): the side that
 		/// stands behind the die (Placement)</summary>
-		public int GaugeSide { get; private set; } = 1;
+		public int GaugeSide { get; internal set; } = 1;
 
 		/// <summary>Side of the bend line its flex's windward piece lies on in the flat (as GaugeSide)</summary>
 		int WindwardSide => Tech.Model?.Flexes.FirstOrDefault(a => a.BendlineUID == Lines[0].UID) is { Leeward: E3Plane lee } f
