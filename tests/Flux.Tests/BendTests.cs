@@ -147,14 +147,21 @@ public class BendTests
     }
 
     [Fact]
-    public void FlipPart_PutsTheFingersAtTheQuartersOfTheBendTurnedRound()
+    public void Flip_TurnsTheNotchedPartRoundWithItsBendOnItsToolsAndTheFingersAtTheBendsQuarters()
     {
-        var part = Notched(new Point2[] { new(0, 0), new(200, 0), new(200, 100), new(20, 100), new(20, 30), new(0, 30) });   // a corner notch: the line on the part from x 20
-        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));   // B: the line at -80..100 on the table, fingers at -35 and 55
-        var op = part.BendTech.Ops[0];
-        var wpf = Assert.Throws<TargetInvocationException>(() => CoreJobTests.Call(New("BGGlob", new BGSelectProxy(part.BendTech, 0)), "FlipPart"));
-        Assert.IsType<FileNotFoundException>(wpf.InnerException);          // the backgauge panel's Flip part: DataToScreen (WPF)
-        Assert.Equal((-100, 80, -55, 35), (op.XFullSpan.Min, op.XFullSpan.Max, Math.Round(op.Gauges[0].R, 6), Math.Round(op.Gauges[1].R, 6)));   // as the op panel's Flip
+        foreach (var flip in new[] { "FlipOp", "FlipPart" })               // the op panel's Flip, the backgauge panel's Flip part
+        {
+            var part = Notched(new Point2[] { new(0, 0), new(200, 0), new(200, 100), new(20, 100), new(20, 30), new(0, 30) });   // a corner notch: the line on the part from x 20
+            Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));   // B: the line and its tools at -80..100 on the table, fingers at -35 and 55
+            var op = part.BendTech.Ops[0];
+            var wpf = Assert.Throws<TargetInvocationException>(() => CoreJobTests.Call(flip == "FlipOp" ? new BendOpGlob(op) : New("BGGlob", new BGSelectProxy(part.BendTech, 0)), flip));
+            Assert.IsType<FileNotFoundException>(wpf.InnerException);      // its refresh (WPF)
+            var pose = op.GetPoseSheet(0);
+            double[] x(IEnumerable<E3Thick> es) { var a = es.SelectMany(e => e.EnumMeshes().SelectMany(m => m.Pts).Select(p => Math.Round((p * pose[e].XfmToMC).X, 6))).ToList(); return [a.Min(), a.Max()]; }
+            op.Validate();                                                  // turned round about its line, which stays on its tools
+            Assert.Equal([-80, 120, -80, 100, -80, 100, -35, 55, 0], [.. x(pose.Entities.OfType<E3Plane>()), .. x(pose.Entities.OfType<E3Flex>()), op.Setup.Mounts[0].XSpan.Min,
+                         op.Setup.Mounts[0].XSpan.Max, Math.Round(op.Gauges[0].R, 6), Math.Round(op.Gauges[1].R, 6), part.BendTech.ErrorCount]);
+        }
     }
 
     [Fact]

@@ -69,10 +69,7 @@ namespace Flux
 		List<Vector3> Places(int side, int surf, bool ends)
 		{
 			double depth = Depth(side);
-			int was = Op.GaugeSide;
-			Op.GaugeSide = side;								// the span as the part stands gauged on that side (turned round or not)
 			var (a0, a1) = Op.XFullSpan;
-			Op.GaugeSide = was;
 			int n = tech.BMachine?.BGCount ?? 2;
 			double[] rs = bRover && Op.Gauges.Length == n ? [.. Op.Gauges.Select(g => g.Vec.X)]
 						: n < 2 ? [(a0 + a1) / 2] : ends ? [a0, a1] : [a0 + (a1 - a0) / 4, a0 + 3 * (a1 - a0) / 4];

@@ -85,13 +85,15 @@ namespace Flux
 		/// <summary>Unit direction of the bend line in the flat</summary>
 		public Vector2 Dir { get { var l = Lines[0]; return (l.Pts[^1] - l.Pts[0]).Normalized(); } }
 
-		/// <summary>Where a flat point comes to lie along the table, from the mapping point (the part's middle)</summary>
+		/// <summary>Where a flat point comes to lie along the table, from the mapping point (the part's middle; turned round,
+		/// about the middle of the bend's span, which stands on its tools where it stood)</summary>
 		public double ToTableX(Point2 p)
 		{
 			var o = Lines[0].Pts[0];
 			double d(Point2 q) => (q - o).Dot(Dir);
 			var pts = Tech.OutlinePts;
 			double mid = pts.Count == 0 ? 0 : (pts.Min(d) + pts.Max(d)) / 2;
+			if (TurnedRound && Pieces.SelectMany(a => new[] { d(a.A), d(a.B) }).ToList() is var ds) mid = ds.Min() + ds.Max() - mid;
 			var f = Tech.Model?.Flexes.FirstOrDefault(a => a.BendlineUID == Lines[0].UID);	// the part stands with its flex along the table (Placement)
 			return f?.Leeward is E3Plane lee && (f.Socket * lee.InvXfm).VecX is var v && v.X * Dir.X + v.Y * Dir.Y < 0 != TurnedRound ? mid - d(p) : d(p) - mid;
 		}
@@ -114,8 +116,11 @@ namespace Flux
 
 		/// <summary>The pieces of the bend lines along the table (left, right, from the mapping point), left to right</summary>
 		public List<(double Min, double Max)> XSpans
-			=> Lines.SelectMany(l => Enumerable.Range(0, l.Pts.Length / 2).SelectMany(i => OnPart(l.Pts[2 * i], l.Pts[2 * i + 1])).Select(a => (ToTableX(a.A), ToTableX(a.B))))
+			=> Pieces.Select(a => (ToTableX(a.A), ToTableX(a.B)))
 					.Select(a => (Math.Min(a.Item1, a.Item2), Math.Max(a.Item1, a.Item2))).OrderBy(a => a.Item1).ToList();
+
+		/// <summary>The pieces of the bend lines on the part (OnPart)</summary>
+		IEnumerable<(Point2 A, Point2 B)> Pieces => Lines.SelectMany(l => Enumerable.Range(0, l.Pts.Length / 2).SelectMany(i => OnPart(l.Pts[2 * i], l.Pts[2 * i + 1])));
 
 		/// <summary>The pieces of a bend line's stretch a-b on the part: between its crossings with the part's outline and holes, on
 		/// its material (a notch or a hole across the line parts it; a stretch wholly off the part is kept whole)</summary>
@@ -174,7 +179,7 @@ namespace Flux
 
 		/// <summary>Side of the bend line the backgauge is on (+1 left of the line's direction, -1 right): the side that
 		/// stands behind the die (Placement)</summary>
-		public int GaugeSide { get; internal set; } = 1;
+		public int GaugeSide { get; private set; } = 1;
 
 		/// <summary>Side of the bend line its flex's windward piece lies on in the flat (as GaugeSide)</summary>
 		int WindwardSide => Tech.Model?.Flexes.FirstOrDefault(a => a.BendlineUID == Lines[0].UID) is { Leeward: E3Plane lee } f
