@@ -737,6 +737,25 @@ public class BCellTests
     }
 
     [Fact]
+    public void CupGripperPanel_TheGripperChosenIsTheCells()
+    {
+        var tech = ShippedU(600, 300, 3, 150);
+        tech.Frame = new SFrame(tech.Cell.Pickup);
+        var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+        var gripper = panel.GetType().GetProperty("Gripper", BindingFlags.Instance | BindingFlags.NonPublic);
+        foreach (var (name, off) in new[] { ("Cup gripper 2x2", 2), ("Cup gripper 3x4", 4) })   // the Gripper choice, then back
+        {
+            var g = (BCupGrip)tech.Cell.Computer.GetGrippers().Single(a => a.Name == name);
+            Assert.IsType<FileNotFoundException>(Record.Exception(() => gripper.SetValue(panel, g)).InnerException);   // its refresh (WPF)
+            Assert.Same(g, tech.Cell.Gripper);
+            Assert.Same(g, gripper.GetValue(Panel("BCupGripGlob", tech.Cell.GripperBC)));   // a fresh panel
+            Assert.Same(g, ((BCupGripConfig)tech.Cell.Pickup.GripConfig).Gripper);
+            Assert.Equal(off, g.GetLeakyCups(tech.Ops[0], tech.Cell.Pickup, false, false).Count);
+            Assert.All(tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps), s => Assert.False(s.RobotPose(1).IsIKBroken()));
+        }
+    }
+
+    [Fact]
     public void Cell_HoldsAPlaneOfThePartThroughItsBend()
     {
         var tech = ShippedU(600, 300, 3, 150);                              // the flat's centre lies on the bend zone

@@ -6,9 +6,8 @@ namespace Flux
 		public BCPickup			Pickup		{ get; set; }
 		public List<BCRegrip>	Regrips		{ get; } = [];
 		public AList<BCDeposit>	Deposits	{ get; } = [];
-		/// <summary>The robot's gripper (its component, GripperBC, stands among the cell's components)</summary>
-		public BGripper			Gripper		{ get => mGripper; set { mGripper = value; _ = GripperBC; } }
-		BGripper mGripper;
+		/// <summary>The robot's gripper: its component's item (GripperBC, among the cell's components; the cup panel swaps the item)</summary>
+		public BGripper			Gripper		{ get => (BGripper)GripperBC?.Item; set => SetGripper(value); }
 		/// <summary>The deposit plan (a new one fitted to the deposit pallet by the deposit expert)</summary>
 		public BDepositPlan		DPlan		{ get { if (mDPlan == null) { mDPlan = new() { Cell = this }; DepositExpert.Initialize(); } return mDPlan; } }
 		BDepositPlan mDPlan;
