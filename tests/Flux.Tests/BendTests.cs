@@ -181,6 +181,23 @@ public class BendTests
     }
 
     [Fact]
+    public void HoleInTheGaugedFlange_IsNotThePartsEdge()
+    {
+        MCIndex.Reload();
+        var dwg = new Drawing2();
+        dwg.Add(Pline.MakeRectangle(0, 0, 600, 400));
+        dwg.Add(Pline.MakeRectangle(280, 205, 320, 245));                  // the 40 x 40 hole in the 350 flange
+        dwg.Entities.Add(new E2Bendline([new Point2(0, 50), new Point2(600, 50)], Math.PI / 2, 2, 3) { KFactor = 0.4 });
+        var part = new Part { Dwg = dwg, Thickness = 3, MatlName = "Steel" };
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, BendMachine.Default));   // B
+        var sheet = (FXRotTableData)New("BSheet", part.BendTech);           // the guard's box over the 350 flange
+        Assert.Equal(350 * Math.Sin(Math.PI / 4) + 3, Convert.ToDouble(sheet.GetData(Enum.Parse(typeof(Part).Assembly.GetType("Flux.BSheet+E", true), "BoxHeight"), 0)), 6);
+        var wpf = Assert.Throws<TargetInvocationException>(() => CoreJobTests.Call(new BendOpGlob(part.BendTech.Ops[0]), "FlipOp"));
+        Assert.IsType<FileNotFoundException>(wpf.InnerException);          // the op panel's Flip: its refresh (WPF)
+        GaugedBehind(part.BendTech, 350);                                   // the NC and the simulation: the edge, not the hole
+    }
+
+    [Fact]
     public void Backgauge_FlatEdgeFirstThenTheBentFlangesOuterFace()
     {
         var tech = UChannel();

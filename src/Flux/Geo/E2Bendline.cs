@@ -133,8 +133,8 @@ namespace Flux
         {
             double best = 99999;
             if (Dwg == null) return best;
-            foreach (var ep in Dwg.E2PlinesStd)
-                foreach (var s in ep.Pline.Segs)
+            foreach (var pl in Dwg.OuterPlinesStd)                 // the part's edge: holes are no outline of the flange
+                foreach (var s in pl.Segs)
                     best = Math.Min(best, Geom2.RayHit(from, angle, s));
             return best;
         }
