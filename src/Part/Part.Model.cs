@@ -29,9 +29,10 @@ namespace Flux
                 if (!flags.HasFlag(EDoFlags.Silent)) FX.Out(EOut.Warning, "There is no sheet-metal model to unfold.");
                 return false;
             }
-            var dwg = SheetUnfolder.Unfold(mModel);
+            var dwg = SheetUnfolder.Unfold(mModel, true);
             if (dwg == null) return false;
             Dwg = dwg;
+            mFoldedFlat = (mDwg, FlatText());       // the model is the flat's own, its bends on its lines (the next way in keeps it)
             IsDirty = true;
             return true;
         }

@@ -567,6 +567,34 @@ public class FoldTests
     }
 
     [Fact]
+    public void FoldView_ASaveInTheModelViewAfterATick_KeepsTheModelItsBasePlaneAndItsFolding()
+    {
+        var part = Tray().Owner;                                            // the tray on a folder picked at F, Use as base plane, fold 3 skipped on its panel
+        var model = part.Model;
+        var editor = new PartEditor(part);                                  // not the current editor: its views make no agent (they reach WPF)
+        editor.ShowFolding();
+        Model3Tests.UseAsBasePlane(editor, model.Planes.Last());
+        var tech = part.FoldTech;
+        Panel("FoldOpGlob", tech.Ops[2]).OfType<GButton>().Single(e => e.Tag == EGTag.SkipForBending).Action();
+        editor.ShowModel();                                                 // key 3, PreBent ticked on a bend's panel, Ctrl+S
+        typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
+        try { Panel("E3FlexGlob", model.Flexes.First()).Single(a => a.Tag == EGTag.PreBent).Value = true; }
+        finally { typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null); }
+        part.Info.FileName = Path.Combine(Path.GetTempPath(), "flux-tray-saved.fx");
+        try
+        {   Assert.True(editor.Save());                                     // DocCmds.Save's call (its tab update is WPF)
+            Assert.Single(Part.LoadFX(part.Info.FileName, Part.EFXLoadFlags.All).Dwg.Bendlines, a => a.IsPreBent);
+        }
+        finally { File.Delete(part.Info.FileName); }
+        editor.NextSkin(); editor.NextSkin();                               // F6 twice: the drawing, the folding
+        editor.ShowModel(); editor.ShowFolding();                           // key 3, F; the chooser
+        editor.DocSkin = EPartView.Model.XL(); editor.DocSkin = EPartView.FoldIt.XL();
+        Assert.Equal((EPartView.FoldIt, tech, model, model.Planes.Last(), true, 1), (editor.Skin, part.FoldTech, part.Model, model.Baseplane, tech.Ops[2].IsSkipped, tech.Ops.Count(a => a.IsPreBend)));
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, new BendMachine()));   // B (ShowBending's Hourglass is WPF): a bend of each line
+        Assert.All(part.BendTech.Ops, a => Assert.Equal(a.Lines.Count, a.Flexes.Length));
+    }
+
+    [Fact]
     public void KB40_StationsAndStacksPicked_StacksWrittenToTheProgram()
     {
         var tech = Tray(mc: Shipped(), w: 300, h: 200, f: 40);

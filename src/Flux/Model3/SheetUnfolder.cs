@@ -3,10 +3,11 @@ namespace Flux;
 /// <summary>Lays a sheet-metal model flat: from the base plane, each bend's windward plane is placed beyond a bend
 /// zone as wide as the bend's flat length (its allowance by <see cref="BendRule"/>), laid from its flex's trims, with a
 /// bend line in the middle of the zone carrying the bend's angle, radius and K-factor. The flat outline is the union
-/// of the planes and the bend zones; the planes' and zones' holes are kept.</summary>
+/// of the planes and the bend zones; the planes' and zones' holes are kept. With own (the flat is to be the model's
+/// part's drawing), each bend takes its bend line's UID, by which the bending finds it.</summary>
 public static class SheetUnfolder
 {
-    public static Drawing2 Unfold(Model3 model)
+    public static Drawing2 Unfold(Model3 model, bool own = false)
     {
         var root = model.Baseplane;
         if (root == null) return null;
@@ -34,6 +35,7 @@ public static class SheetUnfolder
                 var mid = o + y * (w / 2);
                 bendlines.Add(new E2Bendline([mid, mid + d * len], (flex.IsUp ? 1 : -1) * flex.Spine.Angle, flex.Thickness, flex.Radius)
                     { KFactor = flex.KFactor, IsPreBent = flex.IsPreBent, IsPostBent = flex.IsPostBent, IsCoining = flex.IsCoining });
+                if (own) flex.BendlineUID = bendlines[^1].UID;
                 foreach (var wind in flex.Windward.OfType<E3Plane>().Where(seen.Add))
                 {
                     var t = flex.GetTailCS() * wind.InvXfm;                 // the tail in the windward plane's coordinates
