@@ -32,7 +32,7 @@ namespace Flux
             var dwg = SheetUnfolder.Unfold(mModel, true);
             if (dwg == null) return false;
             Dwg = dwg;
-            mFoldedFlat = (mDwg, FlatText());       // the model is the flat's own, its bends on its lines (the next way in keeps it)
+            if (!mModel.MirrorAfterUnfold) mFoldedFlat = (mDwg, FlatText());   // the model is the flat's own, its bends on its lines (the next way in keeps it); a mirrored flat is folded anew, as the bending sides its bends by the flat
             IsDirty = true;
             return true;
         }

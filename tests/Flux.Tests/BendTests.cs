@@ -111,7 +111,7 @@ public class BendTests
 
     // each bend's X in the program and the part's edge behind the die as the bend starts (its planes posed on the brake,
     // the bend line on the die's centre line)
-    static void GaugedBehind(BendTech tech, params double[] xs)
+    internal static void GaugedBehind(BendTech tech, params double[] xs)
     {
         var file = Path.GetTempFileName();
         File.WriteAllText(file, tech.MakeProgram());

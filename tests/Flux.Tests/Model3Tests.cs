@@ -284,6 +284,25 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Bending_AfterFlipUnfoldingInTheModelView_GaugesTheEdgeItPosesBehindTheDie()
+    {
+        var dwg = new Drawing2();                                           // the 200 x 120 plate bent at x 60: 3, Flip unfolding on a plane's panel, B
+        dwg.Add(Pline.MakeRectangle(0, 0, 200, 120));
+        dwg.Entities.Add(new E2Bendline([new(60, 0), new(60, 120)], Math.PI / 2, T, R) { KFactor = K });
+        var part = new Part { Dwg = dwg, Thickness = T };
+        var editor = new PartEditor(part);
+        editor.ShowModel();
+        typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
+        try
+        {   CoreJobTests.Panel((Glob)typeof(Part).Assembly.GetType("Flux.E3PlaneGlob", true).GetMethod("Make", [typeof(E3PlaneVM)]).Invoke(null, [new E3PlaneVM(part.Model.Planes.First())]))
+                .OfType<GButton>().Single(b => b.Tag == EGTag.FlipUnfolding).Action();
+        }
+        finally { typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null); }
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, new BendMachine()));   // ShowBending's Hourglass is WPF
+        BendTests.GaugedBehind(part.BendTech, 60);                          // the X in the program is the edge the simulation stands behind the die
+    }
+
+    [Fact]
     public void Cutting_AfterAFlexEdit_CutsTheFlatUnfoldedAgain()
     {
         var (part, _) = Blank();
