@@ -7,7 +7,7 @@ public class BCellTests
     static readonly BRobotArm Arm = BRobotArm.Default;
 
     // the U channel from a 200x100x2 blank (bends up 90° at 30 and 70) on a brake served by a robot (HasRobot set
-    // here; the shipped robotic brake reads it from its settings)
+    // here; the shipped robotic brake reads it from its settings); a bend at -y is bent down at y
     static BendTech RoboticU(double x = 200, double y = 100, double t = 2, params double[] bends)
         => U(new BendMachine { SHDict = new() { [SH.TableLength] = 3000f }, HasRobot = true,
             Inventory = BToolLibrary.Parse(["punch P88 height=120 angle=88 radius=1 width=26 maxload=1000 pieces=100x2,50x1,20x2,10x1",
@@ -28,7 +28,7 @@ public class BCellTests
         var dwg = new Drawing2();
         foreach (var pl in holes.Prepend(blank)) dwg.Add(pl);
         foreach (var b in bends)
-            dwg.Entities.Add(new E2Bendline([new Point2(0, b), new Point2(blank.Bound.XMax, b)], Math.PI / 2, 2, t) { KFactor = 0.4 });
+            dwg.Entities.Add(new E2Bendline([new Point2(0, Math.Abs(b)), new Point2(blank.Bound.XMax, Math.Abs(b))], Math.CopySign(Math.PI / 2, b), 2, t) { KFactor = 0.4 });
         var part = new Part { Dwg = dwg, Thickness = t, MatlName = "Steel" };
         part.DoFoldTo3D();
         Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, bm));
@@ -741,6 +741,42 @@ public class BCellTests
     {
         var tech = ShippedU(600, 300, 3, 150);                              // the flat's centre lies on the bend zone
         Assert.All(((IBSimStage)tech.Ops[0]).Steps, s => Assert.False(s.RobotPose(1)?.IsIKBroken() ?? true));
+    }
+
+    [Fact]
+    public void PickupPanels_AFlipTurnsADownBentBlankOverAndTheCellReachesIt()
+    {
+        // machine 3's 200x100x2 plate bent 90 down at y 30 and 600x300x3 at y 150: held from the top, bend 1 out of reach
+        foreach (var (x, y, t, at) in new[] { (200.0, 100.0, 2.0, 30.0), (600, 300, 3, 150) })
+            foreach (bool jaw in new[] { false, true })
+            {
+                var tech = ShippedU(x, y, t, -at);
+                tech.Frame = new SFrame(tech.Cell.Pickup);                  // the cup panel's "Use jaw gripper": a new cell
+                if (jaw) { var cup = Panel("BCupGripGlob", tech.Cell.GripperBC); cup.GetType().GetMethod("SwitchGripper", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cup, [true]); }
+                var p = tech.Cell.Pickup;
+                var panel = Panel(jaw ? "BJawPickupGlob" : "BCPickupGlob", p);
+                void Press(string button, int n = 1)                        // the jaw pickup panel's buttons (then its refresh, WPF)
+                {
+                    for (int i = 0; i < n; i++)
+                        Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetType().GetMethod(button, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, [])).InnerException);
+                }
+                void Flip(bool on)                                          // FlipPickup ticked or unticked; the jaw's Flip
+                {
+                    if (jaw) Press("FlipPart");
+                    else panel.GetType().GetProperty("FlipPickup", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, on);
+                }
+                int Broken() => tech.IStages.Cast<IBSimStage>().SelectMany(a => a.Steps).Count(s => s.RobotPose(1).IsIKBroken());
+                var (hold, blank) = (p.GripperHoldXfm.ToCS().Org, Point3.Zero * p.PartXfm);
+                Assert.Equal(4, Broken());                                  // bend 1 (the 600x300 stacked by its height)
+                int turns = jaw && x == 600 ? 2 : 0;                        // the jaw's 600x300: Rotate part twice, its hold in front
+                Flip(true);                                                 // the blank turned over, held from its other face
+                Press("NextDir", turns);
+                Assert.Equal(0, Broken());
+                Press("NextDir", turns);
+                Flip(false);                                                // unticked, a second Flip: as it was
+                Assert.Equal(4, Broken());
+                Assert.True(hold.DistTo(p.GripperHoldXfm.ToCS().Org) < 1e-6 && blank.DistTo(Point3.Zero * p.PartXfm) < 1e-6);
+            }
     }
 
     [Fact]

@@ -24,7 +24,8 @@ namespace Flux
 		/// <summary>The hold the part arrives in (the last regrip's, else the pickup's; on the flat part)</summary>
 		public Matrix3		GripperHoldXfm => (Cell.Regrips.LastOrDefault() as IGripSource ?? Cell.Pickup as IGripSource)?.GripperHoldXfm ?? Cell.DefaultHold();
 
-		/// <summary>The part's place on the stack: the plan's, on the shelf's floor</summary>
+		/// <summary>The part's place on the stack: the plan's, on the shelf's floor; turned over in its box when held from
+		/// the flat's bottom face (the gripper lays it from above)</summary>
 		public Matrix3 PartXfm
 		{
 			get
@@ -33,6 +34,7 @@ namespace Flux
 				int n = Math.Min(SimIndex, Math.Max(plan.CParts(NDeposit) - 1, 0));
 				var floor = Shelf?.Item is IBPallet p ? p.Floor : new Bound2(0, 0, 1200, 800);
 				var xfm = plan.PartXfm(NDeposit, n, Cell.PartBox, floor);
+				if (BCellUtil.HoldFace(GripperHoldXfm) < 0) xfm = BCellUtil.TurnOver(Cell.PartBox) * xfm;
 				return Shelf == null ? xfm : xfm * Matrix3.Translation(Vector3.ZAxis * Shelf.FloorHeight) * Shelf.Xfm;
 			}
 		}
@@ -51,7 +53,7 @@ namespace Flux
 				if (phase == EBPhase.Stock)
 					return before.WithTipCS((hold * Matrix3.To(info.PickPos) * Matrix3.Translation(Vector3.ZAxis * info.Pallet.FloorHeight) * info.Pallet.Xfm).ToCS());
 				var drop = (hold * Matrix3.To(info.DropPos) * (Shelf?.Xfm ?? Matrix3.Identity)).ToCS();
-				return before.WithTipCS(drop.WithOrg(drop.Org with { Z = (new Point3(0, 0, Cell.PartBox.ZMax) * PartXfm).Z }));
+				return before.WithTipCS(drop.WithOrg(drop.Org with { Z = (Cell.PartBox.Midpoint * PartXfm).Z + Cell.PartBox.Size.Z / 2 }));
 			}
 			var grip = (BCellUtil.BentHold(Tech, GripperHoldXfm) * PartXfm).ToCS();
 			return phase is EBPhase.Pre or EBPhase.End ? before.WithTipCS(grip.WithOrg(grip.Org - grip.VecZ * 300)) : before.WithTipCS(grip);
@@ -65,7 +67,7 @@ namespace Flux
 			{
 				var plan = Cell.DPlan;
 				int layers = plan.Qty.Z;
-				if (layers * Cell.PartBox.ZMax > p.StackHeight) s |= EBCStatus.StackTooHigh;
+				if (layers * Cell.PartBox.Size.Z > p.StackHeight) s |= EBCStatus.StackTooHigh;
 				if (!plan.Fits(NDeposit, Cell.PartBox, p.Floor)) s |= EBCStatus.DepositOff;
 			}
 			return s;

@@ -20,8 +20,10 @@ namespace Flux
 		public BCComponent	BackLight	{ get; set; }
 		/// <summary>The blank on the light box (from the flat part's frame to the box's glass)</summary>
 		public Matrix3		PartLightXfm { get; set; } = Matrix3.Identity;
-		/// <summary>The blank lies upside down (its bent side down)</summary>
-		public bool			PartFlipped	{ get; set; }
+		/// <summary>The blank lies upside down (its bent side down): turned over in its flat box (PartXfm) and gripped
+		/// from its other face (setting it takes the hold to that face)</summary>
+		public bool			PartFlipped	{ get => mFlipped; set { if (value != mFlipped) { mFlipped = value; GripOtherSide(); } } }
+		bool mFlipped;
 		/// <summary>The dispenser turns the blank over before presenting it (null: not chosen yet); the blank's shift on
 		/// the shelf from where it was laid (mm, X and Y of the shelf)</summary>
 		public bool?		DispenseFlip { get; set; }
@@ -42,8 +44,9 @@ namespace Flux
 
 		protected override IEnumerable<EBPhase> BasePhases => [EBPhase.Pick, EBPhase.Pickup, EBPhase.PkpClosing, EBPhase.PkpFinish, EBPhase.Release, EBPhase.PickupLeaveReady];
 
-		/// <summary>The blank's frame in the cell</summary>
-		public Matrix3 PartXfm => Shelf == null ? PartRestXfm : PartRestXfm * Matrix3.Translation(new Vector3(DispenserShift.X, DispenserShift.Y, Shelf.FloorHeight)) * Shelf.Xfm;
+		/// <summary>The blank's frame in the cell (turned over when it lies flipped)</summary>
+		public Matrix3 PartXfm => (PartFlipped ? BCellUtil.TurnOver(Cell.FlatBox) : Matrix3.Identity)
+			* (Shelf == null ? PartRestXfm : PartRestXfm * Matrix3.Translation(new Vector3(DispenserShift.X, DispenserShift.Y, Shelf.FloorHeight)) * Shelf.Xfm);
 
 		protected override BRobotPose PoseFor(EBPhase phase, BRobotPose before)
 		{

@@ -35,13 +35,14 @@ namespace Flux
 			return Matrix3.To(new CoordSystem(new Point3(c.X, c.Y, Tech.Thickness), Vector3.XAxis, -Vector3.YAxis));
 		}
 
-		/// <summary>The bent part's box as held (its model's box, else its flat with the thickness)</summary>
-		public Bound3 PartBox
+		/// <summary>The bent part's box as held (its model's box, else its flat's)</summary>
+		public Bound3 PartBox => Tech.Model?.Bound is { IsEmpty: false } b ? b : FlatBox;
+
+		/// <summary>The flat blank's box: its outline with the thickness</summary>
+		public Bound3 FlatBox
 		{
 			get
 			{
-				var b = Tech.Model?.Bound ?? Bound3.Empty;
-				if (!b.IsEmpty) return b;
 				var o = BCellUtil.Outline(Tech);
 				var f = o == null ? new Bound2(0, 0, 100, 100) : new Bound2(o.Nodes);
 				return new Bound3(f.XMin, f.YMin, 0, f.XMax, f.YMax, Math.Max(Tech.Thickness, 0.1));

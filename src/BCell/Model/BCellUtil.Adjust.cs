@@ -11,5 +11,9 @@ namespace Flux
 			var n = (Vector3.ZAxis * partXfm).Normalized();
 			return v - n * v.Dot(n);
 		}
+
+		/// <summary>A part turned over in its box: half a turn about the X line through the box's middle (a blank lying
+		/// flipped on its shelf, a part laid from a hold on the flat's bottom face)</summary>
+		public static Matrix3 TurnOver(Bound3 box) => Matrix3.Rotation(box.Midpoint, Vector3.XAxis, Math.PI);
 	}
 }

@@ -52,7 +52,7 @@ namespace Flux
 			var floor = (Cell.Deposits.FirstOrDefault()?.Shelf?.Item as IBPallet)?.Floor ?? new Bound2(0, 0, 1200, 800);
 			int nx = Math.Max(1, (int)((floor.Width + plan.XYGap.X) / (s.X + plan.XYGap.X)));
 			int ny = Math.Max(1, (int)((floor.Height + plan.XYGap.Y) / (s.Y + plan.XYGap.Y)));
-			int nz = Cell.Deposits.FirstOrDefault()?.Shelf?.Item is BPallet p ? Math.Min(plan.Qty.Z, (int)(p.StackHeight / Cell.PartBox.ZMax)) : plan.Qty.Z;
+			int nz = Cell.Deposits.FirstOrDefault()?.Shelf?.Item is BPallet p ? Math.Min(plan.Qty.Z, (int)(p.StackHeight / Cell.PartBox.Size.Z)) : plan.Qty.Z;
 			plan.Qty = new NPoint3(nx, ny, Math.Max(nz, 1));
 			plan.Hull = Pline.MakeRectangle(floor.XMin, floor.YMin, floor.XMin + nx * s.X + (nx - 1) * plan.XYGap.X, floor.YMin + ny * s.Y + (ny - 1) * plan.XYGap.Y);
 		}

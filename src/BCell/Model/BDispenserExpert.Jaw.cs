@@ -28,20 +28,12 @@ namespace Flux
 			if (stage is BCPickup p && quarters % 4 != 0) Turn(p, quarters * Math.PI / 2);
 		}
 
-		/// <summary>The dispenser's flip was changed: the blank lies on its other face, gripped from the face now on
-		/// top, and is laid again in the middle of the shelf</summary>
+		/// <summary>The dispenser's flip was changed: the blank lies on its other face (PartFlipped), gripped from the
+		/// face now on top, and is laid again in the middle of the shelf</summary>
 		public void BlankFlipped()
 		{
 			if (Cell.Pickup is not { } p) return;
-			bool flipped = p.DispenseFlip == true;
-			if (p.PartFlipped != flipped)
-			{
-				var mid = Middle(p);
-				p.PartRestXfm = Matrix3.Rotation(mid, Vector3.XAxis, Math.PI) * p.PartRestXfm;
-				p.PartRestXfm *= Matrix3.Translation(new Vector3(0, 0, Cell.Tech.Thickness));
-				p.PartFlipped = flipped;
-				p.GripOtherSide();
-			}
+			p.PartFlipped = p.DispenseFlip == true;
 			Recompute(false);
 		}
 
