@@ -756,6 +756,25 @@ public class BCellTests
     }
 
     [Fact]
+    public void CupGripperPanel_AFlexibleGripperChosenTakesItsOwnArmSettings()
+    {
+        var tech = ShippedU(1500, 800, 3, 400);
+        tech.Frame = new SFrame(tech.Cell.Pickup);
+        Glob Arms(string name)                                              // the cup panel's Gripper choice, then its Configure: the arms' panel
+        {
+            var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+            var g = tech.Cell.Computer.GetGrippers().Single(a => a.Name == name);
+            Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetType().GetProperty("Gripper", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, g)).InnerException);   // its refresh (WPF)
+            return Panel(name == "MultigripperS" ? "BGripperSGlob" : "BGripperMGlob", new BFlexiGripper.Proxy(tech.Cell.GripperBC));
+        }
+        var s = Arms("MultigripperS");
+        s.GetType().GetProperty("SValue", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(s, 60.0);   // arm A turned 15
+        var m = Arms("MultigripperM");
+        Assert.Equal(-350.0, m.GetType().GetProperty("Slide", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(m));   // arm A where M's settings put it
+        Assert.IsType<FileNotFoundException>(Record.Exception(() => m.GetType().GetProperty("Symmetry", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m, 2)).InnerException);   // its refresh (WPF)
+    }
+
+    [Fact]
     public void Cell_HoldsAPlaneOfThePartThroughItsBend()
     {
         var tech = ShippedU(600, 300, 3, 150);                              // the flat's centre lies on the bend zone

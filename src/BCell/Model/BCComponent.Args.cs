@@ -18,6 +18,8 @@ namespace Flux
 			}
 		}
 		double[] mArgs;
+		/// <summary>The settings made for the old item go: the new one's defaults (a flexible gripper's cups where they put them)</summary>
+		protected override void ItemSwapped() { mArgs = null; if (Item is BFlexiGripper f) f.UpdateCups(f.CupsAt(Args)); }
 
 		/// <summary>The cup type on each of a dispenser's 4 arms (names of BSuctionCup.All)</summary>
 		public ImmutableArray<string> CupTypes

@@ -10,7 +10,9 @@ namespace Flux
 			Xfm = xfm ?? Matrix3.Identity;
 		}
 
-		public BCellItem Item { get => mItem; set { mItem = value; mMech = null; } }
+		public BCellItem Item { get => mItem; set { mItem = value; mMech = null; ItemSwapped(); } }
+		/// <summary>The item was swapped for another (the cup panel's gripper choice)</summary>
+		protected virtual void ItemSwapped() { }
 		BCellItem mItem;
 		public Matrix3 Xfm { get => mXfm; set { mXfm = value; if (mMech != null) mMech.Xfm = value; } }
 		Matrix3 mXfm;
