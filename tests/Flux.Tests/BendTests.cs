@@ -198,6 +198,25 @@ public class BendTests
     }
 
     [Fact]
+    public void DxfOutlineOfLines_IsThePartsEdgeForTheGaugeAndTheBox()
+    {
+        MCIndex.Reload();                                                   // the 200 x 100 plate drawn in LINEs, the one at y 30 made a bend line
+        static string Line(double x0, double y0, double x1, double y1) => $"0\nLINE\n8\n0\n10\n{x0}\n20\n{y0}\n11\n{x1}\n21\n{y1}\n";
+        var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "lines.dxf");
+        File.WriteAllText(file, "0\nSECTION\n2\nENTITIES\n" + Line(0, 0, 200, 0) + Line(200, 0, 200, 100) + Line(200, 100, 0, 100) + Line(0, 100, 0, 0)
+                              + Line(0, 30, 200, 30) + "0\nENDSEC\n0\nEOF\n");
+        var part = FX.LoadPart(file);
+        Directory.Delete(Path.GetDirectoryName(file), true);
+        part.Thickness = 2;
+        var line = part.Dwg.E2Plines.Single(a => a.Pline.Nodes.All(p => p.Y == 30));
+        part.Dwg.ToBendLine(line, line.Pline.Segs.First());                // the line's panel
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, BendMachine.Default));   // B
+        var sheet = (FXRotTableData)New("BSheet", part.BendTech);           // the guard's box over the 70 flange
+        Assert.Equal(70 * Math.Sin(Math.PI / 4) + 2, Convert.ToDouble(sheet.GetData(Enum.Parse(typeof(Part).Assembly.GetType("Flux.BSheet+E", true), "BoxHeight"), 0)), 6);
+        Assert.Equal(("70", 0), (NC(part.BendTech)["X"], part.BendTech.ErrorCount));   // gauged at the edge drawn in lines
+    }
+
+    [Fact]
     public void Backgauge_FlatEdgeFirstThenTheBentFlangesOuterFace()
     {
         var tech = UChannel();

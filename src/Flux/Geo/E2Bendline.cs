@@ -133,7 +133,7 @@ namespace Flux
         {
             double best = 99999;
             if (Dwg == null) return best;
-            foreach (var pl in Dwg.OuterPlinesStd)                 // the part's edge: holes are no outline of the flange
+            foreach (var pl in Dwg.E2PlinesStd.Select(a => a.Pline).Where(a => !a.IsClosed).Concat(Dwg.OuterPlinesStd))   // the part's edge (its lines, its outer contours): holes are no outline of the flange
                 foreach (var s in pl.Segs)
                     best = Math.Min(best, Geom2.RayHit(from, angle, s));
             return best;
