@@ -55,7 +55,7 @@ namespace Flux
 
         /// <summary>Makes the 3D model from the drawing unless there is one already that does not come from the drawing,
         /// or that comes from the drawing as it is (the same drawing, its part file text unchanged since the model was folded
-        /// from it: the flexes keep its bend lines).</summary>
+        /// from it or unfolded into it: the flexes keep its bend lines).</summary>
         public void DoSwitchTo3D(EDoFlags flags = EDoFlags.None)
         {
             if (mModel == null || !Info.IsSrc3D && mDwg != null && (mDwg, FlatText()) != mFoldedFlat) DoFoldTo3D(flags);
