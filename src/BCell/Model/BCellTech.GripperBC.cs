@@ -4,7 +4,7 @@ namespace Flux
 	public partial class BCellTech
 	{
 		/// <summary>The gripper's component (null: no gripper), one of the cell's components; rebuilt when the gripper is
-		/// swapped, a cup gripper's cups made nodes of its mechanism (picked to edit them)</summary>
+		/// set (Gripper; the cup panel swaps its item instead), a cup gripper's cups made nodes of its mechanism (picked to edit them)</summary>
 		public BCComponent GripperBC => mGripperBC;
 		BCComponent mGripperBC;
 
