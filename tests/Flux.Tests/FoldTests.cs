@@ -532,16 +532,31 @@ public class FoldTests
         Assert.Equal(bound, part.FoldTech.Bound);                           // the part posed on the machine, as FoldAgent.Refresh frames it
     }
 
-    [Fact]
-    public void FoldView_F6Key3BAndTheChooser_KeepTheModelAndItsFolding_TillTheFlatIsEdited()
+    /// <summary>The tray on a folder picked at F, Use as base plane on its last plane, fold 3 skipped on its panel</summary>
+    static (Part part, Model3 model, PartEditor editor, FoldTech tech) TrayOnItsLastPlaneFold3Skipped()
     {
-        var part = Tray().Owner;                                            // the tray on a folder picked at F, Use as base plane, fold 3 skipped on its panel
+        var part = Tray().Owner;
         var model = part.Model;
         var editor = new PartEditor(part);                                  // not the current editor: its views make no agent (they reach WPF)
         editor.ShowFolding();
         Model3Tests.UseAsBasePlane(editor, model.Planes.Last());
         var tech = part.FoldTech;
         Panel("FoldOpGlob", tech.Ops[2]).OfType<GButton>().Single(e => e.Tag == EGTag.SkipForBending).Action();
+        return (part, model, editor, tech);
+    }
+
+    /// <summary>PreBent ticked on a bend's panel (the panel reads the current editor)</summary>
+    static void TickPreBent(PartEditor editor, E3Flex flex)
+    {
+        typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
+        try { Panel("E3FlexGlob", flex).Single(a => a.Tag == EGTag.PreBent).Value = true; }
+        finally { typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null); }
+    }
+
+    [Fact]
+    public void FoldView_F6Key3BAndTheChooser_KeepTheModelAndItsFolding_TillTheFlatIsEdited()
+    {
+        var (part, model, editor, tech) = TrayOnItsLastPlaneFold3Skipped();
         editor.NextSkin(); editor.NextSkin(); editor.NextSkin();            // F6 round: model, drawing, folding
         Assert.Equal((EPartView.FoldIt, tech, model), (editor.Skin, part.FoldTech, part.Model));
         editor.ShowModel(); editor.ShowFolding();                           // key 3, F; the chooser; B
@@ -549,9 +564,7 @@ public class FoldTests
         Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, new BendMachine()));   // ShowBending's Hourglass is WPF
         Assert.Equal((EPartView.FoldIt, tech, model, model.Planes.Last()), (editor.Skin, part.FoldTech, part.Model, model.Baseplane));
         editor.ShowModel();                                                 // key 3, PreBent ticked on a bend's panel, 2, 3, F
-        typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
-        try { Panel("E3FlexGlob", model.Flexes.First()).Single(a => a.Tag == EGTag.PreBent).Value = true; }
-        finally { typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null); }
+        TickPreBent(editor, model.Flexes.First());
         editor.ShowDrawing();
         editor.ShowModel();
         part.DoSwitchToFolding(fm: tech.FMachine);                          // ShowFolding's UI.PickMC picks from a list (WPF)
@@ -569,17 +582,9 @@ public class FoldTests
     [Fact]
     public void FoldView_ASaveInTheModelViewAfterATick_KeepsTheModelItsBasePlaneAndItsFolding()
     {
-        var part = Tray().Owner;                                            // the tray on a folder picked at F, Use as base plane, fold 3 skipped on its panel
-        var model = part.Model;
-        var editor = new PartEditor(part);                                  // not the current editor: its views make no agent (they reach WPF)
-        editor.ShowFolding();
-        Model3Tests.UseAsBasePlane(editor, model.Planes.Last());
-        var tech = part.FoldTech;
-        Panel("FoldOpGlob", tech.Ops[2]).OfType<GButton>().Single(e => e.Tag == EGTag.SkipForBending).Action();
+        var (part, model, editor, tech) = TrayOnItsLastPlaneFold3Skipped();
         editor.ShowModel();                                                 // key 3, PreBent ticked on a bend's panel, Ctrl+S
-        typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, editor);
-        try { Panel("E3FlexGlob", model.Flexes.First()).Single(a => a.Tag == EGTag.PreBent).Value = true; }
-        finally { typeof(PartEditor).GetProperty(nameof(PartEditor.Current)).SetValue(null, null); }
+        TickPreBent(editor, model.Flexes.First());
         part.Info.FileName = Path.Combine(Path.GetTempPath(), "flux-tray-saved.fx");
         try
         {   Assert.True(editor.Save());                                     // DocCmds.Save's call (its tab update is WPF)
