@@ -2,7 +2,7 @@ namespace Flux
 {
 	/// <summary>An item placed in a cell: the item and where it stands (Xfm: from the item's frame, its corner at the
 	/// origin, to the cell's), with the mechanism that shows it.</summary>
-	public class CellComponent
+	public abstract class CellComponent
 	{
 		public CellComponent(BCellItem item, Matrix3 xfm)
 		{
@@ -12,7 +12,7 @@ namespace Flux
 
 		public BCellItem Item { get => mItem; set { mItem = value; mMech = null; ItemSwapped(); } }
 		/// <summary>The item was swapped for another (the cup panel's gripper choice)</summary>
-		protected virtual void ItemSwapped() { }
+		protected abstract void ItemSwapped();
 		BCellItem mItem;
 		public Matrix3 Xfm { get => mXfm; set { mXfm = value; if (mMech != null) mMech.Xfm = value; } }
 		Matrix3 mXfm;
