@@ -80,6 +80,7 @@ namespace Flux
         public bool SaveFX(string file, ESaveFX flags = ESaveFX.None)
         {
             if (Dwg == null) DoUnfold(EDoFlags.Silent);     // the file holds the flat: a model edited since, unfolded first (as L and B)
+            if (CutTech != null) DoSwitchToCutting(EDoFlags.Silent, null, null);   // and the cutting of that flat, brought to it with the part's settings as L does
             try
             {
                 using (var w = new StreamWriter(file))

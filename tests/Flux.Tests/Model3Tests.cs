@@ -424,6 +424,29 @@ public class Model3Tests
     }
 
     [Fact]
+    public void Save_AfterAModelEdit_WritesTheCuttingOfTheFlatWithThePartsSettings()
+    {
+        foreach (var key2 in new[] { false, true })                         // L, AppLength 6, 3, Radius 5, Ctrl+S in the Model view or after 2, reopen, L
+        {   var (part, _) = Blank();
+            var editor = new PartEditor(part);
+            editor.ShowCutting();
+            new FluxSettings(part.CutTech.Config).Cut.Laser.AppLength = 6;  // the part's cutting settings (SheafEdit, EPreset.CutTech)
+            editor.ShowModel();
+            part.Model.Flexes.Single().Radius = 5;                          // E3FlexGlob's Radius row
+            if (key2) editor.ShowDrawing();
+            part.Info.FileName = Path.Combine(Path.GetTempPath(), "flux-edited-cut.fx");
+            try
+            {   Assert.True(editor.Save());                                 // DocCmds.Save's call (its tab update is WPF)
+                Assert.EndsWith("|AppLength%20%3D%206%0A", File.ReadLines(part.Info.FileName).Single(a => a.StartsWith("CUTCFG|")));
+                var back = FX.LoadPart(part.Info.FileName, Part.EFXLoadFlags.Base, null);
+                new PartEditor(back).ShowCutting();
+                Assert.Equal((6, 104.7124), (back.CutTech.AllSteps.OfType<PlineCut>().Single().LeadIn.Perimeter, Math.Round(back.CutTech.Dwg.Bound.YMax - back.CutTech.Dwg.Bound.YMin, 4)));
+            }
+            finally { File.Delete(part.Info.FileName); }
+        }
+    }
+
+    [Fact]
     public void LayoutAndSavedCutting_AfterAMaterialOrThicknessTypedInAnotherView_AreOfThePartsMaterialAndThickness()
     {
         string Feed(IStepCollection.CutSeqManager s) => System.Text.RegularExpressions.Regex.Match(CutNC.Write(s, "P"), @"F\d+").Value;
