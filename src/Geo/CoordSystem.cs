@@ -29,8 +29,8 @@ public struct CoordSystem
 
     /// <summary>Unit X axis; setting it keeps Z and turns X (as near the value as possible) and Y about it.</summary>
     public Vector3 VecX { readonly get => mVecX; set => this = WithVecX(value); }
-    /// <summary>Unit Y axis; setting it keeps Z and turns Y (as near the value as possible) and X about it.</summary>
-    public Vector3 VecY { readonly get => mVecY; set => this = WithVecX(value * mVecZ); }
+    /// <summary>Unit Y axis; setting it keeps X and turns Y (as near the value as possible) and Z about it.</summary>
+    public Vector3 VecY { readonly get => mVecY; set => this = new(Org, mVecX, value); }
     /// <summary>Unit Z axis (VecX × VecY).</summary>
     public readonly Vector3 VecZ => mVecZ;
 

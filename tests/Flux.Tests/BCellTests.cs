@@ -489,6 +489,25 @@ public class BCellTests
     }
 
     [Fact]
+    public void RegripPanel_GripOtherSideTurnsTheHoldToTheOtherFace()
+    {
+        // the 600x300x3 U with a station regrip before bend 2: the cup panel's Advanced "Grip other side" (the panel's
+        // buttons are WPF's), pressed twice: held from below, the station out of reach; then as it was
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        var rg = tech.Cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Station, true);
+        tech.Frame = new SFrame(rg);
+        var hold = rg.GripperHoldXfm.ToCS();
+        foreach (var (org, z, x, unreachable) in new[] { (hold.Org with { Z = 0 }, Vector3.ZAxis, hold.VecX, true), (hold.Org, hold.VecZ, hold.VecX, false) })
+        {
+            var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
+            panel.GetType().GetMethod("GripOtherSide", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, []);
+            var cs = rg.GripperHoldXfm.ToCS();
+            Assert.True(cs.Org.DistTo(org) < 1e-6 && (cs.VecZ - z).Length < 1e-6 && (cs.VecX - x).Length < 1e-6, $"{cs}");
+            Assert.Equal(unreachable, (rg.CState & EBCStatus.Unreachable) != 0);
+        }
+    }
+
+    [Fact]
     public void GripperPanel_AHoldOffAnyPlaneGivesBrokenPosesAndOpensAtABend()
     {
         var tech = ShippedU();
