@@ -64,7 +64,7 @@ namespace Flux
 			return true;
 		}
 
-		/// <summary>The fingers' places for a side and surface: at the quarters of the bend's span (at its ends with ends,
+		/// <summary>The fingers' places for a side and surface: at the quarters of the bend's span on the part (at its ends with ends,
 		/// in the middle for one finger; where they are with bRover (the fingers rove in depth only)), or null if one cannot reach</summary>
 		List<Vector3> Places(int side, int surf, bool ends)
 		{
@@ -72,7 +72,7 @@ namespace Flux
 			var (a0, a1) = Op.XFullSpan;
 			int n = tech.BMachine?.BGCount ?? 2;
 			double[] rs = bRover && Op.Gauges.Length == n ? [.. Op.Gauges.Select(g => g.Vec.X)]
-						: n < 2 ? [(a0 + a1) / 2] : ends ? [a0, a1] : [a0 + (a1 - a0) / 4, a0 + 3 * (a1 - a0) / 4];
+						: n >= 2 && ends ? [a0, a1] : Op.FingerXs(n);
 			var vecs = rs.Select((r, i) => tech.BGSurfaces[i][surf].PlaceFor(new Point3(r, depth, 0))).ToList();
 			return vecs.Select((v, i) => Fits(i, v)).All(a => a) ? vecs : null;
 		}

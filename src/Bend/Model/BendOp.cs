@@ -136,6 +136,18 @@ namespace Flux
 		/// <summary>The middle of the first bend line's longest piece on the part (where its flanges are measured)</summary>
 		Point2 MidOnPart { get { var l = Lines[0]; var (a, b) = OnPart(l.Pts[0], l.Pts[1]).MaxBy(p => p.A.DistTo(p.B)); return a + (b - a) * 0.5; } }
 
+		/// <summary>Where n fingers stand along the table: at a quarter and three quarters of the bend's span (one at its middle),
+		/// each off the part moved to the nearest piece on it</summary>
+		internal double[] FingerXs(int n)
+		{
+			var (a0, a1) = XFullSpan;
+			double[] rs = n < 2 ? [(a0 + a1) / 2] : [a0 + (a1 - a0) / 4, a0 + 3 * (a1 - a0) / 4];
+			return [.. rs.Select(r => XSpans.Select(s => Math.Clamp(r, s.Min, s.Max)).MinBy(x => Math.Abs(x - r)))];
+		}
+
+		/// <summary>The point of the first bend line in the flat that comes to lie at x along the table (ToTableX turned back)</summary>
+		Point2 AtTableX(double x) { var o = Lines[0].Pts[0]; double x0 = ToTableX(o); return o + Dir * ((x - x0) * (ToTableX(o + Dir) - x0)); }
+
 		/// <summary>From the left end of the first span to the right end of the last</summary>
 		public DRange XFullSpan { get { var s = XSpans; return new(s[0].Min, s.Max(a => a.Max)); } }
 		#endregion
@@ -193,14 +205,14 @@ namespace Flux
 		/// behind the die: the leeward side of an up bend, the windward side of a down bend</summary>
 		internal bool TurnedRound => Tech.Model?.Flexes.FirstOrDefault(a => a.BendlineUID == Lines[0].UID) is { } f && f.IsUp != (GaugeSide == WindwardSide);
 
-		/// <summary>The gauge depth on a side: the flat distance from the bend line to the part's edge, or, where a bend
-		/// made before lies between, to that bend's outer face (its line's distance less half its flat width plus its setback)</summary>
+		/// <summary>The gauge depth on a side: the flat distance from the bend line to the part's edge where the fingers stand
+		/// (FingerXs; the deepest, their one depth), or, where a bend made before lies between, to that bend's outer face (its
+		/// line's distance less half its flat width plus its setback)</summary>
 		public double GaugeDepth(int side, IEnumerable<BendOp> before = null)
 		{
 			var l = Lines[0];
 			var mid = MidOnPart;
-			l.GetFlangeSizes(mid, out double tH, out double bH, out _, out _);
-			double depth = side > 0 ? tH : bH;
+			double depth = FingerXs(Tech.BMachine?.BGCount ?? 2).Max(x => { l.GetFlangeSizes(AtTableX(x), out double tH, out double bH, out _, out _); return side > 0 ? tH : bH; });
 			var normal = new Vector2(-Dir.Y, Dir.X) * side;
 			foreach (var op in (before ?? Tech.Ops.Take(Math.Max(SeqNo, 0))).Where(a => a != this && !a.IsSkipped))
 			{
@@ -214,7 +226,7 @@ namespace Flux
 		}
 
 		/// <summary>Places the fingers: on the first of GaugeSides the gauge reaches, two fingers at a quarter and
-		/// three quarters of the bend's span (one at its middle for a single-finger backgauge)</summary>
+		/// three quarters of the bend's span (one at its middle for a single-finger backgauge), on the part (FingerXs)</summary>
 		public void DoPositionGauges() => DoPositionGauges(null);
 
 		/// <summary>Places the fingers against the edges left by the ops before (null: the ops ahead in the sequence)</summary>
@@ -227,9 +239,7 @@ namespace Flux
 					?? sides.Cast<(int Side, double X)?>().FirstOrDefault();
 			if (pick == null) { RestGauges(); return; }
 			GaugeSide = pick.Value.Side;
-			var (a0, a1) = XFullSpan;
-			double[] rs = (bm?.BGCount ?? 2) < 2 ? [(a0 + a1) / 2] : [a0 + (a1 - a0) / 4, a0 + 3 * (a1 - a0) / 4];
-			Gauges = rs.Select((r, i) => new BGPos(this, i, new Vector3(r, pick.Value.X, 0))).ToArray();
+			Gauges = FingerXs(bm?.BGCount ?? 2).Select((r, i) => new BGPos(this, i, new Vector3(r, pick.Value.X, 0))).ToArray();
 		}
 
 		/// <summary>Puts the fingers at rest: fully back, at their places, against no surface</summary>
