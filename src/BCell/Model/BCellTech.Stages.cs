@@ -63,8 +63,9 @@ namespace Flux
 		string ConfigFile => Tech.BMachine?.Id is { } id ? Path.Combine(AppContext.BaseDirectory, "Machines", id, "cell.txt") : null;
 
 		/// <summary>Builds the cell from the machine's saved layout (components by item name, heading and place; the
-		/// gripper), else a standard cell: a pickup pallet left of the brake, a deposit pallet right of it, a 3x4 cup
-		/// gripper and one regrip station</summary>
+		/// gripper: the one of its name the cell can take, else a grid of its saved rows, columns and pitch), else a
+		/// standard cell: a pickup pallet left of the brake, a deposit pallet right of it, a 3x4 cup gripper and one
+		/// regrip station</summary>
 		public void LoadConfig()
 		{
 			Components.Clear();
@@ -75,7 +76,7 @@ namespace Flux
 					var f = line.Split('|');
 					if (f.Length < 6 || !double.TryParse(f[2], out double x) || !double.TryParse(f[3], out double y) || !double.TryParse(f[4], out double z) || !int.TryParse(f[5], out int h)) continue;
 					var item = BCellItem.AllItems.FirstOrDefault(a => a.Name == f[1]);
-					if (f[0] == "G") { Gripper = BCupGrip.MakeGrid(f[1], (int)x, (int)y, z, h); continue; }
+					if (f[0] == "G") { Gripper = Computer.GetGrippers().OfType<BCupGrip>().FirstOrDefault(a => a.Name == f[1]) ?? BCupGrip.MakeGrid(f[1], (int)x, (int)y, z, h); continue; }
 					if (item == null) continue;
 					var r = Matrix3.Rotation(EAxis.Z, h * Math.PI / 180);	// the place saved is the turned item's corner
 					var c = new BCComponent(this, item, new CoordSystem(new Point3(x, y, z), Vector3.XAxis * r, Vector3.YAxis * r)) { IsFromConfig = true };
