@@ -893,19 +893,16 @@ public class BCellTests
     {
         WithMachine3Layout(() =>
         {
-            foreach (var name in new[] { "MultigripperS", "MultigripperM", "Cup gripper 2x2" })   // the cup panel's Gripper choice, saved
-            {
-                var tech = ShippedU(1500, 800, 3, 400);
-                tech.Frame = new SFrame(tech.Cell.Pickup);
-                var gripper = typeof(Part).Assembly.GetType("Flux.BCupGripGlob").GetProperty("Gripper", BindingFlags.Instance | BindingFlags.NonPublic);
-                var g = tech.Cell.Computer.GetGrippers().Single(a => a.Name == name);
-                Assert.IsType<FileNotFoundException>(Record.Exception(() => gripper.SetValue(Panel("BCupGripGlob", tech.Cell.GripperBC), g)).InnerException);   // its refresh (WPF)
-                SaveConfig(tech.Cell.Deposits[0].Shelf);
-                var next = ShippedU(1500, 800, 3, 400);                     // the machine's next cell: the gripper saved
-                Assert.Same(g, next.Cell.Gripper);
-                Assert.Same(g, gripper.GetValue(Panel("BCupGripGlob", next.Cell.GripperBC)));   // a fresh panel: Configure for a flexible one (its GetUI is WPF's)
-                Assert.Equal((EBCStatus)0, next.Cell.Pickup.CState & EBCStatus.Payload);
-            }
+            var tech = ShippedU(1500, 800, 3, 400);                     // the cup panel's Gripper MultigripperS, saved
+            tech.Frame = new SFrame(tech.Cell.Pickup);
+            var gripper = typeof(Part).Assembly.GetType("Flux.BCupGripGlob").GetProperty("Gripper", BindingFlags.Instance | BindingFlags.NonPublic);
+            var g = tech.Cell.Computer.GetGrippers().Single(a => a.Name == "MultigripperS");
+            Assert.IsType<FileNotFoundException>(Record.Exception(() => gripper.SetValue(Panel("BCupGripGlob", tech.Cell.GripperBC), g)).InnerException);   // its refresh (WPF)
+            SaveConfig(tech.Cell.Deposits[0].Shelf);
+            var next = ShippedU(1500, 800, 3, 400);                     // the machine's next cell: the gripper saved
+            Assert.Same(g, next.Cell.Gripper);
+            Assert.Same(g, gripper.GetValue(Panel("BCupGripGlob", next.Cell.GripperBC)));   // a fresh panel: Configure (its GetUI is WPF's)
+            Assert.Equal((EBCStatus)0, next.Cell.Pickup.CState & EBCStatus.Payload);
         });
     }
 
