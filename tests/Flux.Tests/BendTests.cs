@@ -168,11 +168,16 @@ public class BendTests
     public void Backgauge_FingersStandOnThePartAndGaugeTheDeepestEdgeAtThem()
     {
         MCIndex.Reload();
-        var tabs = new Drawing2();                                          // 300 x 100, past the line y 70 only the tabs at x 0..100 and 260..300
-        tabs.Add(new Pline([new(0, 0), new(300, 0), new(300, 100), new(260, 100), new(260, 50), new(100, 50), new(100, 100), new(0, 100)]).Close());
-        tabs.Entities.Add(new E2Bendline([new Point2(0, 70), new Point2(300, 70)], Math.PI / 2, 2, 2) { KFactor = 0.4 });
-        foreach (var (part, gauge) in new[] { (Notched(new Point2[] { new(0, 0), new(200, 20), new(200, 100), new(0, 100) }), ("45", "-50", "50")),   // the back edge 45 and 35 away at the fingers
-                                              (new Part { Dwg = tabs, Thickness = 2, MatlName = "Steel" }, ("30", "-75", "110")) })        // the quarter off the part moved onto the tab
+        Part Tabs(double x)                                                 // 300 x 100, past the line y 70 only the tabs at x 0..x and 260..300
+        {
+            var tabs = new Drawing2();
+            tabs.Add(new Pline([new(0, 0), new(300, 0), new(300, 100), new(260, 100), new(260, 50), new(x, 50), new(x, 100), new(0, 100)]).Close());
+            tabs.Entities.Add(new E2Bendline([new Point2(0, 70), new Point2(300, 70)], Math.PI / 2, 2, 2) { KFactor = 0.4 });
+            return new Part { Dwg = tabs, Thickness = 2, MatlName = "Steel" };
+        }
+        foreach (var (part, gauge, flipped) in new[] { (Notched(new Point2[] { new(0, 0), new(200, 20), new(200, 100), new(0, 100) }), ("45", "-50", "50"), ("50", "-50", "50")),   // the back edge 45 and 35 away at the fingers
+                                                       (Tabs(100), ("30", "-75", "110"), ("70", "-110", "75")),        // the quarter off the part moved onto the tab, turned round with the part
+                                                       (Tabs(40), ("30", "-110", "110"), ("70", "-110", "110")) })     // both at a tab's end: the base's edge 70 away, not the cut's 20
         {
             Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, BendMachine.Default));   // B
             var nc = NC(part.BendTech);
@@ -181,6 +186,10 @@ public class BendTests
             Assert.IsType<FileNotFoundException>(wpf.InnerException);      // the backgauge panel's Auto place: DataToScreen (WPF)
             nc = NC(part.BendTech);
             Assert.Equal(gauge, (nc["X"], nc["R1"], nc["R2"]));
+            wpf = Assert.Throws<TargetInvocationException>(() => CoreJobTests.Call(New("BGGlob", new BGSelectProxy(part.BendTech, 0)), "FlipPart"));
+            Assert.IsType<FileNotFoundException>(wpf.InnerException);      // Flip part: the other side behind, as the op panel's Flip puts it
+            nc = NC(part.BendTech);
+            Assert.Equal(flipped, (nc["X"], nc["R1"], nc["R2"]));
         }
     }
 

@@ -72,7 +72,7 @@ namespace Flux
 			var (a0, a1) = Op.XFullSpan;
 			int n = tech.BMachine?.BGCount ?? 2;
 			double[] rs = bRover && Op.Gauges.Length == n ? [.. Op.Gauges.Select(g => g.Vec.X)]
-						: n >= 2 && ends ? [a0, a1] : Op.FingerXs(n);
+						: n >= 2 && ends ? [a0, a1] : Op.FingerXs(n, side);
 			var vecs = rs.Select((r, i) => tech.BGSurfaces[i][surf].PlaceFor(new Point3(r, depth, 0))).ToList();
 			return vecs.Select((v, i) => Fits(i, v)).All(a => a) ? vecs : null;
 		}

@@ -137,13 +137,16 @@ namespace Flux
 		Point2 MidOnPart { get { var l = Lines[0]; var (a, b) = OnPart(l.Pts[0], l.Pts[1]).MaxBy(p => p.A.DistTo(p.B)); return a + (b - a) * 0.5; } }
 
 		/// <summary>Where n fingers stand along the table: at a quarter and three quarters of the bend's span (one at its middle),
-		/// each off the part moved to the nearest piece on it</summary>
-		internal double[] FingerXs(int n)
+		/// each off the part moved to the nearest piece on it (inset inside its end: at the end the cut's side meets the line)</summary>
+		internal double[] FingerXs(int n, double inset = 0)
 		{
 			var (a0, a1) = XFullSpan;
 			double[] rs = n < 2 ? [(a0 + a1) / 2] : [a0 + (a1 - a0) / 4, a0 + 3 * (a1 - a0) / 4];
-			return [.. rs.Select(r => XSpans.Select(s => Math.Clamp(r, s.Min, s.Max)).MinBy(x => Math.Abs(x - r)))];
+			return [.. rs.Select(r => XSpans.Select(s => Math.Clamp(r, Math.Min(s.Min + inset, (s.Min + s.Max) / 2), Math.Max(s.Max - inset, (s.Min + s.Max) / 2))).MinBy(x => Math.Abs(x - r)))];
 		}
+
+		/// <summary>FingerXs with the part standing for its gauge on side (turned round for it or not, TurnedRound)</summary>
+		internal double[] FingerXs(int n, int side) { int s = GaugeSide; GaugeSide = side; var xs = FingerXs(n); GaugeSide = s; return xs; }
 
 		/// <summary>The point of the first bend line in the flat that comes to lie at x along the table (ToTableX turned back)</summary>
 		Point2 AtTableX(double x) { var o = Lines[0].Pts[0]; double x0 = ToTableX(o); return o + Dir * ((x - x0) * (ToTableX(o + Dir) - x0)); }
@@ -212,7 +215,7 @@ namespace Flux
 		{
 			var l = Lines[0];
 			var mid = MidOnPart;
-			double depth = FingerXs(Tech.BMachine?.BGCount ?? 2).Max(x => { l.GetFlangeSizes(AtTableX(x), out double tH, out double bH, out _, out _); return side > 0 ? tH : bH; });
+			double depth = FingerXs(Tech.BMachine?.BGCount ?? 2, 1e-3).Max(x => { l.GetFlangeSizes(AtTableX(x), out double tH, out double bH, out _, out _); return side > 0 ? tH : bH; });
 			var normal = new Vector2(-Dir.Y, Dir.X) * side;
 			foreach (var op in (before ?? Tech.Ops.Take(Math.Max(SeqNo, 0))).Where(a => a != this && !a.IsSkipped))
 			{
