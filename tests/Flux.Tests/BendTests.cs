@@ -50,14 +50,14 @@ public class BendTests
         Assert.True(tech.Ops[0].BendingForce > 0);
     }
 
-    // the 200 x 100 plate with 20 wide slots from its top down to y 30 (or the outline given), bent at (0,50)-(200,50) 90° up, r 2, t 2, k 0.4
+    // the 200 x 100 plate with 20 wide slots from its top down to y 30 (or the outline given), bent at (0,50)-(200,50) (or (0,y)-(length,y)) 90° up, r 2, t 2, k 0.4
     static Part Notched(params double[] slots)
         => Notched([new(0, 0), new(200, 0), new(200, 100), .. slots.Reverse().SelectMany(x => new Point2[] { new(x + 20, 100), new(x + 20, 30), new(x, 30), new(x, 100) }), new(0, 100)]);
-    static Part Notched(Point2[] outline)
+    static Part Notched(Point2[] outline, double y = 50, double length = 200)
     {
         var dwg = new Drawing2();
         dwg.Add(new Pline(outline).Close());
-        dwg.Entities.Add(new E2Bendline([new Point2(0, 50), new Point2(200, 50)], Math.PI / 2, 2, 2) { KFactor = 0.4 });
+        dwg.Entities.Add(new E2Bendline([new Point2(0, y), new Point2(length, y)], Math.PI / 2, 2, 2) { KFactor = 0.4 });
         return new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
     }
 
@@ -169,12 +169,7 @@ public class BendTests
     {
         MCIndex.Reload();
         Part Tabs(double x)                                                 // 300 x 100, past the line y 70 only the tabs at x 0..x and 260..300
-        {
-            var tabs = new Drawing2();
-            tabs.Add(new Pline([new(0, 0), new(300, 0), new(300, 100), new(260, 100), new(260, 50), new(x, 50), new(x, 100), new(0, 100)]).Close());
-            tabs.Entities.Add(new E2Bendline([new Point2(0, 70), new Point2(300, 70)], Math.PI / 2, 2, 2) { KFactor = 0.4 });
-            return new Part { Dwg = tabs, Thickness = 2, MatlName = "Steel" };
-        }
+            => Notched([new(0, 0), new(300, 0), new(300, 100), new(260, 100), new(260, 50), new(x, 50), new(x, 100), new(0, 100)], 70, 300);
         foreach (var (part, gauge, flipped) in new[] { (Notched(new Point2[] { new(0, 0), new(200, 20), new(200, 100), new(0, 100) }), ("45", "-50", "50"), ("50", "-50", "50")),   // the back edge 45 and 35 away at the fingers
                                                        (Tabs(100), ("30", "-75", "110"), ("70", "-110", "75")),        // the quarter off the part moved onto the tab, turned round with the part
                                                        (Tabs(40), ("30", "-110", "110"), ("70", "-110", "110")) })     // both at a tab's end: the base's edge 70 away, not the cut's 20
