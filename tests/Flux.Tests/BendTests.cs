@@ -53,7 +53,7 @@ public class BendTests
     // the 200 x 100 plate with 20 wide slots from its top down to y 30 (or the outline given), bent at (0,50)-(200,50) (or (0,y)-(length,y)) 90° up, r 2, t 2, k 0.4
     static Part Notched(params double[] slots)
         => Notched([new(0, 0), new(200, 0), new(200, 100), .. slots.Reverse().SelectMany(x => new Point2[] { new(x + 20, 100), new(x + 20, 30), new(x, 30), new(x, 100) }), new(0, 100)]);
-    static Part Notched(Point2[] outline, double y = 50, double length = 200)
+    internal static Part Notched(Point2[] outline, double y = 50, double length = 200)
     {
         var dwg = new Drawing2();
         dwg.Add(new Pline(outline).Close());

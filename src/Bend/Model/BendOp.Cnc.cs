@@ -13,12 +13,23 @@ namespace Flux
 		public BendOpSettings Settings => mSettings ??= new(this);
 		BendOpSettings mSettings;
 
-		/// <summary>The shorter and longer flat distance from the middle of the bend line's longest piece on the part to the part's edge</summary>
+		/// <summary>The flat distance from the bend line to the part's edge on each side (as GetFlangeSizes: 99999 if none), each the
+		/// longest of its measures at the middle of the line's longest piece on the part and where the fingers stand (GaugeDepth's points)</summary>
+		(double tH, double bH) FlangeDepths
+		{
+			get
+			{
+				var hs = FingerXs(Tech.BMachine?.BGCount ?? 2, 1e-3).Select(AtTableX).Prepend(MidOnPart).Select(p => { Lines[0].GetFlangeSizes(p, out double tH, out double bH, out _, out _); return (tH, bH); }).ToArray();
+				return (hs.Select(a => a.tH).Where(a => a < 99999).DefaultIfEmpty(99999).Max(), hs.Select(a => a.bH).Where(a => a < 99999).DefaultIfEmpty(99999).Max());
+			}
+		}
+
+		/// <summary>The shorter and longer flat distance from the bend line to the part's edge (FlangeDepths)</summary>
 		(double Short, double Long) FlangeSizes
 		{
 			get
 			{
-				Lines[0].GetFlangeSizes(MidOnPart, out double tH, out double bH, out _, out _);
+				var (tH, bH) = FlangeDepths;
 				var f = new[] { tH, bH }.Where(a => a < 99999).DefaultIfEmpty(0).ToArray();
 				return (f.Min(), f.Max());
 			}

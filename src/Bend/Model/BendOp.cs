@@ -303,7 +303,7 @@ namespace Flux
 			else if (force > 0.9 * limit) s |= EBStatus.ForceMargin;
 			if (UsedDie != null)
 			{
-				Lines[0].GetFlangeSizes(MidOnPart, out double tH, out double bH, out _, out _);
+				var (tH, bH) = FlangeDepths;
 				if (Math.Min(tH, bH) < UsedDie.VWidth / 2) s |= EBStatus.FlangeShort;
 			}
 			if (Tech.BreaksRule(this, Tech.Ops)) s |= EBStatus.Sequence;
