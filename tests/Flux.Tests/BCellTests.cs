@@ -934,4 +934,25 @@ public class BCellTests
             Assert.True(ShippedU(600, 300, 3, 150).Cell.Pickup.Shelf.Item is BPallet { CouldPickup: true });
         });
     }
+
+    [Fact]
+    public void BendPanel_AStationRegripOfABlankPickedFlippedHoldsItByItsLowerFaceAndReaches()
+    {
+        // machine 3's 200x100x2 U bent down at 25 and 75 and 600x300x3 U at 100 and 200, the pickup panel's FlipPickup
+        // ticked (held by the lower face), then the bend panel's "Add regrip" at the station before bend 2
+        foreach (var (x, y, t, a, b) in new[] { (200.0, 100.0, 2.0, 25.0, 75.0), (600, 300, 3, 100, 200) })
+        {
+            var tech = ShippedU(x, y, t, -a, -b);
+            var panel = Panel("BCPickupGlob", tech.Cell.Pickup);
+            panel.GetType().GetProperty("FlipPickup", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, true);
+            BA.Testing = true;                                              // (its pick of the regrip's kind is WPF's)
+            try { Assert.True(BendOpGlob.AddRegrip(tech.Ops[1])); }
+            finally { BA.Testing = false; }
+            var rg = tech.Cell.Regrips.Single();
+            Assert.Equal(tech.Cell.Pickup.GripperHoldXfm, rg.GripperHoldXfmBefore);   // the hold the gripper has, the lower face's
+            Assert.Equal(0, tech.IStages.Cast<IBSimStage>().SelectMany(s => s.Steps).Count(s => s.RobotPose(1).IsIKBroken()));
+            Assert.Equal((EBCStatus)0, rg.CState & EBCStatus.Errors);       // the regrip and bend 2 reached
+            Assert.Equal(0, tech.ErrorCount);
+        }
+    }
 }

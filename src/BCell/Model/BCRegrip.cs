@@ -16,7 +16,7 @@ namespace Flux
 		public BCRegrip(BCellTech cell, BendOp op) : base(cell)
 		{
 			Op = op;
-			GripperHoldXfm = GripperHoldXfmBefore = cell.DefaultHold();
+			GripperHoldXfm = GripperHoldXfmBefore = ((IBSimStage)this).GetGripSource(EBPhase.Regrip)?.GripperHoldXfm ?? cell.DefaultHold();	// the hold the gripper has then
 			GripperPlane = BCellUtil.PlaneUnder(Tech, GripperHoldXfm);
 		}
 
@@ -71,9 +71,11 @@ namespace Flux
 				var stn = Station ?? Cell.RegripStns.FirstOrDefault();
 				var org = (stn?.Pos ?? Cell.RegripStnHome) + (PartOnStnCenter - Point3.Zero);
 				var centre = GripperHoldXfmBefore.ToCS().Org;
-				// the chosen face down on the station: the part is laid in that plane's frame, turned face down; then
-				// the grip centre is brought to the station's origin
-				var m = RegripStnPlane != null ? RegripStnPlane.InvXfm * Matrix3.Rotation(EAxis.X, Math.PI) : Matrix3.Identity;
+				// the chosen face down on the station: the part is laid in that plane's frame, turned face down (none: the
+				// held face up, turned over when held by the flat's bottom face, as the deposit lays it); then the grip
+				// centre is brought to the station's origin
+				var m = RegripStnPlane != null ? RegripStnPlane.InvXfm * Matrix3.Rotation(EAxis.X, Math.PI)
+					: BCellUtil.HoldFace(GripperHoldXfmBefore) < 0 ? Matrix3.Rotation(EAxis.X, Math.PI) : Matrix3.Identity;
 				m *= Matrix3.Translation(Point3.Zero - centre * m);
 				m *= Matrix3.Rotation(EAxis.Z, PartOnStnRotate);
 				if (PartOnStnFlipped != 0) m *= Matrix3.Rotation(EAxis.X, Math.PI);
