@@ -545,6 +545,35 @@ public class BCellTests
     }
 
     [Fact]
+    public void CellPanel_APickupOrDepositErrorIsCountedOnThePartsTab()
+    {
+        // machine 3: the 200x100x2 plate bent up at y 30 (the pickup finds no hold), the 1500x800x3 plate bent at 400
+        // with the cup panel's Gripper MultigripperS (the deposit off the pallet), the U with a station regrip (clean)
+        string Icon(BendTech tech)                                          // the part's tab in the bending view
+        {
+            var editor = new PartEditor(tech.Owner);
+            typeof(PartEditor).GetField("mSkin", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(editor, EPartView.Bending);
+            return editor.DocIcon;
+        }
+        var plate = ShippedU(200, 100, 2, 30);
+        var big = ShippedU(1500, 800, 3, 400);
+        big.Frame = new SFrame(big.Cell.Pickup);
+        var g = big.Cell.Computer.GetGrippers().Single(a => a.Name == "MultigripperS");
+        Assert.IsType<FileNotFoundException>(Record.Exception(() => typeof(Part).Assembly.GetType("Flux.BCupGripGlob").GetProperty("Gripper", BindingFlags.Instance | BindingFlags.NonPublic)
+            .SetValue(Panel("BCupGripGlob", big.Cell.GripperBC), g)).InnerException);   // its refresh (WPF)
+        var clean = ShippedU();
+        clean.Cell.AddRegrip(clean.Ops[1], BCRegrip.EFlavor.Station, true);
+        Assert.Equal(EBCStatus.NoGrip, plate.Cell.Pickup.CState & EBCStatus.NoGrip);
+        Assert.Equal(EBCStatus.DepositOff, big.Cell.Deposits[0].CState & EBCStatus.DepositOff);
+        Assert.Equal((1, 1, 0), (plate.ErrorCount, big.ErrorCount, clean.ErrorCount));
+        Assert.Equal(("bend-err", "bend-err", "bend"), (Icon(plate), Icon(big), Icon(clean)));
+        plate.Frame = new SFrame(plate.Cell.Pickup);                        // the pickup panel's Mask errors (then its refresh, WPF)
+        var mask = CoreJobTests.Panel(Panel("BCPickupGlob", plate.Cell.Pickup)).OfType<GButton>().Single(a => a.Tag == EGTag.MaskError);
+        Assert.IsType<FileNotFoundException>(Record.Exception(mask.Action));
+        Assert.Equal((0, "bend"), (plate.ErrorCount, Icon(plate)));
+    }
+
+    [Fact]
     public void GripperPanel_PutOnSurfaceHoldsThePlaneInItsMiddle()
     {
         var tech = ShippedU();

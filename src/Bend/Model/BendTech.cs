@@ -69,7 +69,7 @@ namespace Flux
 		#endregion
 
 		#region Checks
-		public int		ErrorCount		=> ValidOps.Count(a => (a.State & ~EBStatus.Warnings & ~EBStatus.Computing) != 0 || (((IBSimStage)a).CState & EBCStatus.Errors) != 0);
+		public int		ErrorCount		=> Stages.Count(a => a is not BendOp { IsSkipped: true } && ((a.State & ~EBStatus.Warnings & ~EBStatus.Computing) != 0 || (a.CState & EBCStatus.Errors) != 0));
 		public int		WarningCount	=> ValidOps.Count(a => (a.State & EBStatus.Warnings) != 0);
 		public bool		AnyErrors		=> ErrorCount > 0;
 		public bool		AnyWarnings		=> WarningCount > 0;
