@@ -189,6 +189,43 @@ public class BendTests
     }
 
     [Fact]
+    public void Backgauge_ADraggedFingerGaugesTheEdgeWhereItStands()
+    {
+        MCIndex.Reload();
+        foreach (var (outline, to, x) in new[] { (new Point2[] { new(0, 0), new(30, 0), new(30, 20), new(170, 20), new(170, 0), new(200, 0), new(200, 100), new(0, 100) }, -90.0, "50"),  // B: X 30 at the notch's bottom, 50 at -90
+                                                 (new Point2[] { new(0, 0), new(200, 20), new(200, 100), new(0, 100) }, 90.0, "49") })     // B: X 45, the back edge 49 away at +90
+        {
+            var part = Notched(outline);
+            Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, BendMachine.Default));   // B
+            var op = part.BendTech.Ops[0];
+            var scene = new Scene(new BendTechVM(part.BendTech), new Bound3(-200, -100, 0, 200, 200, 100)) { Viewpoint = Viewpoint.Top };
+            Lux.SetViewport(800, 600);
+            scene.Resize(800, 600);
+            Lux.UIScene = scene;
+            void Drag(double x, double y)                                   // finger 1 dragged in the table's plane (BGGlob.OnMouseOverVM's dragger; its Glob.Refresh at the end is WPF)
+            {   var at = op.MappingPt + op.Gauges[0].Vec;
+                New("BGDragger", op, 0, new PlaneDef(at, at + Vector3.XAxis, at + Vector3.YAxis), true, (Action)(() => { }));
+                GLMouse.ButtonDown(false, Lux.WorldToPixel(at));
+                var px = Lux.WorldToPixel(new Point3(op.MappingX + x, y, at.Z));
+                GLMouse.MoveTo(px);
+                GLMouse.ButtonUp(false, px);
+            }
+            try
+            {
+                Drag(to, op.Gauges[0].Vec.Y);                               // along the table
+                var panel = New("BGGlob", new BGSelectProxy(part.BendTech, 0));
+                var wpf = Assert.Throws<TargetInvocationException>(() => panel.GetType().GetProperty("NSurface", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, 0));
+                Assert.IsType<FileNotFoundException>(wpf.InnerException);  // the backgauge panel's surface chosen: Glob.Refresh (WPF)
+                var nc = NC(part.BendTech);
+                Assert.Equal((x, $"{to}"), (nc["X"], nc["R1"]));
+                Drag(to, 17);                                               // let go at 17: it snaps at the depths where it stands, 50/35 (49/34), not at B's places' 30/15 (45/30)
+                Assert.Equal(17, op.Gauges[0].Vec.Y, 6);
+            }
+            finally { Lux.UIScene = null; BHub.ClearSelection(); }
+        }
+    }
+
+    [Fact]
     public void HoleAcrossBend_IsOffTheLengthAndTheGauge()
     {
         foreach (var remade in new[] { false, true })

@@ -19,8 +19,8 @@ namespace Flux
 		List<(int Side, int Surf, bool Ends)> mAlts = [];
 		int mNext;
 
-		/// <summary>The gauge depth on a side, with the bends before (or all others) made</summary>
-		double Depth(int side) => Op.GaugeDepth(side, ConsiderAllFlexEdges ? tech.Ops.Where(a => a != Op && !a.IsSkipped) : null);
+		/// <summary>The gauge depth on a side, with the bends before (or all others) made, at xs along the table (null: FingerXs)</summary>
+		double Depth(int side, double[] xs = null) => Op.GaugeDepth(side, ConsiderAllFlexEdges ? tech.Ops.Where(a => a != Op && !a.IsSkipped) : null, xs);
 
 		/// <summary>Places op's fingers by the first choice that fits (false: none does, the fingers are left)</summary>
 		public bool AutoPlace(BendOp op)
@@ -58,7 +58,7 @@ namespace Flux
 		{
 			Op = op;
 			if (nbg >= op.Gauges.Length || nbg >= tech.BGSurfaces.Length || nsurf < 0 || nsurf >= tech.BGSurfaces[nbg].Length) return false;
-			var v = tech.BGSurfaces[nbg][nsurf].PlaceFor(new Point3(op.Gauges[nbg].Vec.X, Depth(op.GaugeSide), 0));
+			var v = tech.BGSurfaces[nbg][nsurf].PlaceFor(new Point3(op.Gauges[nbg].Vec.X, Depth(op.GaugeSide, [op.Gauges[nbg].Vec.X]), 0));
 			if (!Fits(nbg, v)) return false;
 			op.Gauges[nbg].Set(v, nsurf);
 			return true;
@@ -68,11 +68,11 @@ namespace Flux
 		/// in the middle for one finger; where they are with bRover (the fingers rove in depth only)), or null if one cannot reach</summary>
 		List<Vector3> Places(int side, int surf, bool ends)
 		{
-			double depth = Depth(side);
 			var (a0, a1) = Op.XFullSpan;
 			int n = tech.BMachine?.BGCount ?? 2;
 			double[] rs = bRover && Op.Gauges.Length == n ? [.. Op.Gauges.Select(g => g.Vec.X)]
 						: n >= 2 && ends ? [a0, a1] : Op.FingerXs(n, side);
+			double depth = Depth(side, bRover && Op.Gauges.Length == n ? rs : null);
 			var vecs = rs.Select((r, i) => tech.BGSurfaces[i][surf].PlaceFor(new Point3(r, depth, 0))).ToList();
 			return vecs.Select((v, i) => Fits(i, v)).All(a => a) ? vecs : null;
 		}
@@ -86,7 +86,7 @@ namespace Flux
 			if (Op == null || nbg >= Op.Gauges.Length || nbg >= tech.BGSurfaces.Length) yield break;
 			foreach (int side in new[] { 1, -1 })
 			{
-				double depth = Depth(side);
+				double depth = Depth(side, [Op.Gauges[nbg].Vec.X]);
 				if (depth >= 99999) continue;
 				foreach (var s in tech.BGSurfaces[nbg])
 					yield return Op.MappingPt + s.PlaceFor(new Point3(Op.Gauges[nbg].Vec.X, depth, 0));
@@ -102,7 +102,7 @@ namespace Flux
 				if (Op == null) return [];
 				var (a0, a1) = Op.XFullSpan;
 				double z = Op.MappingPt.Z + Op.Thickness / 2;
-				return [.. new[] { 1, -1 }.Select(Depth).Where(d => d < 99999 && (AllSharpSites || d <= (tech.BMachine?.BGXMax ?? d)))
+				return [.. new[] { 1, -1 }.Select(s => Depth(s)).Where(d => d < 99999 && (AllSharpSites || d <= (tech.BMachine?.BGXMax ?? d)))
 							.SelectMany(d => new[] { new Point3(Op.MappingX + a0, d, z), new Point3(Op.MappingX + a1, d, z) })];
 			}
 		}

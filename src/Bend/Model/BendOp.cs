@@ -209,13 +209,13 @@ namespace Flux
 		internal bool TurnedRound => Tech.Model?.Flexes.FirstOrDefault(a => a.BendlineUID == Lines[0].UID) is { } f && f.IsUp != (GaugeSide == WindwardSide);
 
 		/// <summary>The gauge depth on a side: the flat distance from the bend line to the part's edge where the fingers stand
-		/// (FingerXs; the deepest, their one depth), or, where a bend made before lies between, to that bend's outer face (its
+		/// (FingerXs, or xs along the table; the deepest, their one depth), or, where a bend made before lies between, to that bend's outer face (its
 		/// line's distance less half its flat width plus its setback)</summary>
-		public double GaugeDepth(int side, IEnumerable<BendOp> before = null)
+		public double GaugeDepth(int side, IEnumerable<BendOp> before = null, double[] xs = null)
 		{
 			var l = Lines[0];
 			var mid = MidOnPart;
-			double depth = FingerXs(Tech.BMachine?.BGCount ?? 2, 1e-3).Max(x => { l.GetFlangeSizes(AtTableX(x), out double tH, out double bH, out _, out _); return side > 0 ? tH : bH; });
+			double depth = (xs ?? FingerXs(Tech.BMachine?.BGCount ?? 2, 1e-3)).Max(x => { l.GetFlangeSizes(AtTableX(x), out double tH, out double bH, out _, out _); return side > 0 ? tH : bH; });
 			var normal = new Vector2(-Dir.Y, Dir.X) * side;
 			foreach (var op in (before ?? Tech.Ops.Take(Math.Max(SeqNo, 0))).Where(a => a != this && !a.IsSkipped))
 			{
