@@ -984,4 +984,26 @@ public class BCellTests
             Assert.Equal(0, tech.ErrorCount);
         }
     }
+
+    [Fact]
+    public void DepositPanel_ARegripAddedAfterAStationRegripStartsFromItsHold()
+    {
+        // machine 3's U, a station regrip before bend 2 held 10 mm further (Y typed on the gripper panel), then the
+        // deposit panel's regrip row "Add" (a regrip after bend 2): it starts from the station regrip's hold, not the pickup's
+        var tech = ShippedU();
+        var rg = tech.Cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Station, true);
+        tech.Frame = new SFrame(rg);
+        var grip = Panel("BCupGripGlob", tech.Cell.GripperBC);
+        grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, 10.0);
+        Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
+        Glob panel;
+        try { panel = Panel("BDepositGlob", tech.Cell.Deposits[0]); }
+        finally { Hub.PickingForTooltip = false; }
+        var add = panel.GetType().GetField("mAdd", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetType().GetProperty("RegripName", BindingFlags.Instance | BindingFlags.NonPublic)
+            .SetValue(panel, add)).InnerException);                         // (then the panel's refresh, WPF)
+        Assert.Equal(["P", "1", "R1", "2", "R2", "D"], tech.Stages.Select(a => a.NavTag));
+        Assert.Equal(rg.GripperHoldXfm, tech.Cell.Regrips[1].GripperHoldXfmBefore);
+        Assert.Equal(rg.GripperHoldXfm, ((IBSimStage)tech.Cell.Deposits[0]).Steps[^1].RobotPose(1).Hold);   // the deposit keeps it
+    }
 }

@@ -13,9 +13,10 @@ namespace Flux
 		/// <summary>The gripper swivels 180° to win stroke: along X (left, or right: StrokeXR) or along Y; Off: no swivel</summary>
 		public enum ESwivel { None, Left, Right, StrokeY, Off = None, StroekX = Left, StrokeXR = Right }
 
-		public BCRegrip(BCellTech cell, BendOp op) : base(cell)
+		public BCRegrip(BCellTech cell, BendOp op, bool atPostBend = false) : base(cell)
 		{
 			Op = op;
+			AtPostBend = atPostBend;	// (before the hold: it places the regrip among the stages)
 			GripperHoldXfm = GripperHoldXfmBefore = ((IBSimStage)this).GetGripSource(EBPhase.Regrip)?.GripperHoldXfm ?? cell.DefaultHold();	// the hold the gripper has then
 			GripperPlane = BCellUtil.PlaneUnder(Tech, GripperHoldXfm);
 		}

@@ -6,10 +6,9 @@ namespace Flux
 		/// during the bend (the flavor); align puts the part's grip centre on the station's centre. The stages are rebuilt.</summary>
 		public BCRegrip AddRegrip(BendOp op, BCRegrip.EFlavor flavor, bool align)
 		{
-			var rg = new BCRegrip(this, op)
+			var rg = new BCRegrip(this, op, flavor == BCRegrip.EFlavor.PostBend)
 			{
 				Flavor = flavor == BCRegrip.EFlavor.PostBend ? BCRegrip.EFlavor.Clamp : flavor,
-				AtPostBend = flavor == BCRegrip.EFlavor.PostBend,
 				// not aligned: the part's grip centre stays at the brake's centre (X 0), off the station's centre
 				PartOnStnCenter = align || RegripStns.FirstOrDefault() is not { } stn ? Point3.Zero : new Point3(-stn.Pos.X, 0, 0),
 			};
