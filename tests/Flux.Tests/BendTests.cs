@@ -193,7 +193,10 @@ public class BendTests
     {
         MCIndex.Reload();
         foreach (var (outline, to, x) in new[] { (new Point2[] { new(0, 0), new(30, 0), new(30, 20), new(170, 20), new(170, 0), new(200, 0), new(200, 100), new(0, 100) }, -90.0, "50"),  // B: X 30 at the notch's bottom, 50 at -90
-                                                 (new Point2[] { new(0, 0), new(200, 20), new(200, 100), new(0, 100) }, 90.0, "49") })     // B: X 45, the back edge 49 away at +90
+                                                 (new Point2[] { new(0, 0), new(200, 20), new(200, 100), new(0, 100) }, 90.0, "49"),       // B: X 45, the back edge 49 away at +90
+                                                 // the back flange's wings past the line's ends, the front flange cut down to 15 at its right end: at -120, over the
+                                                 // right wing, its back edge 50 away, not the wing's side 10; turned round, the finger there gauges the front flange's 150 at its left end
+                                                 (new Point2[] { new(-50, 0), new(250, 0), new(250, 40), new(200, 40), new(200, 65), new(170, 65), new(170, 200), new(0, 200), new(0, 40), new(-50, 40) }, -120.0, "50") })
         {
             var part = Notched(outline);
             Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, BendMachine.Default));   // B
@@ -218,7 +221,7 @@ public class BendTests
                 Assert.IsType<FileNotFoundException>(wpf.InnerException);  // the backgauge panel's surface chosen: Glob.Refresh (WPF)
                 var nc = NC(part.BendTech);
                 Assert.Equal((x, $"{to}"), (nc["X"], nc["R1"]));
-                Drag(to, 17);                                               // let go at 17: it snaps at the depths where it stands, 50/35 (49/34), not at B's places' 30/15 (45/30)
+                Drag(to, 17);                                               // let go at 17: it snaps at the depths where it stands, 50/35 (49/34; 50/35, 150/135), not at B's places' 30/15 (45/30) nor at the wing's side 10 or the cut's 15/0
                 Assert.Equal(17, op.Gauges[0].Vec.Y, 6);
             }
             finally { Lux.UIScene = null; BHub.ClearSelection(); }

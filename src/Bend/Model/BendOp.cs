@@ -136,12 +136,12 @@ namespace Flux
 		/// <summary>The middle of the first bend line's longest piece on the part (where its flanges are measured)</summary>
 		Point2 MidOnPart { get { var l = Lines[0]; var (a, b) = OnPart(l.Pts[0], l.Pts[1]).MaxBy(p => p.A.DistTo(p.B)); return a + (b - a) * 0.5; } }
 
-		/// <summary>Where n fingers stand along the table: at a quarter and three quarters of the bend's span (one at its middle),
+		/// <summary>Where n fingers stand along the table: at a quarter and three quarters of the bend's span (one at its middle; or at rs),
 		/// each off the part moved to the nearest piece on it (inset inside its end: at the end the cut's side meets the line)</summary>
-		internal double[] FingerXs(int n, double inset = 0)
+		internal double[] FingerXs(int n, double inset = 0, double[] rs = null)
 		{
 			var (a0, a1) = XFullSpan;
-			double[] rs = n < 2 ? [(a0 + a1) / 2] : [a0 + (a1 - a0) / 4, a0 + 3 * (a1 - a0) / 4];
+			rs ??= n < 2 ? [(a0 + a1) / 2] : [a0 + (a1 - a0) / 4, a0 + 3 * (a1 - a0) / 4];
 			return [.. rs.Select(r => XSpans.Select(s => Math.Clamp(r, Math.Min(s.Min + inset, (s.Min + s.Max) / 2), Math.Max(s.Max - inset, (s.Min + s.Max) / 2))).MinBy(x => Math.Abs(x - r)))];
 		}
 
@@ -209,13 +209,15 @@ namespace Flux
 		internal bool TurnedRound => Tech.Model?.Flexes.FirstOrDefault(a => a.BendlineUID == Lines[0].UID) is { } f && f.IsUp != (GaugeSide == WindwardSide);
 
 		/// <summary>The gauge depth on a side: the flat distance from the bend line to the part's edge where the fingers stand
-		/// (FingerXs, or xs along the table; the deepest, their one depth), or, where a bend made before lies between, to that bend's outer face (its
+		/// (FingerXs, or xs along the table, each on the part as it stands for side; the deepest, their one depth), or, where a bend made before lies between, to that bend's outer face (its
 		/// line's distance less half its flat width plus its setback)</summary>
 		public double GaugeDepth(int side, IEnumerable<BendOp> before = null, double[] xs = null)
 		{
 			var l = Lines[0];
 			var mid = MidOnPart;
-			double depth = (xs ?? FingerXs(Tech.BMachine?.BGCount ?? 2, 1e-3)).Max(x => { l.GetFlangeSizes(AtTableX(x), out double tH, out double bH, out _, out _); return side > 0 ? tH : bH; });
+			int s = GaugeSide; GaugeSide = side;							// as the part stands for side (TurnedRound)
+			double depth = FingerXs(Tech.BMachine?.BGCount ?? 2, 1e-3, xs).Max(x => { l.GetFlangeSizes(AtTableX(x), out double tH, out double bH, out _, out _); return side > 0 ? tH : bH; });
+			GaugeSide = s;
 			var normal = new Vector2(-Dir.Y, Dir.X) * side;
 			foreach (var op in (before ?? Tech.Ops.Take(Math.Max(SeqNo, 0))).Where(a => a != this && !a.IsSkipped))
 			{
