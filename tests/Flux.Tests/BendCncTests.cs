@@ -67,20 +67,6 @@ public class BendCncTests
     }
 
     [Fact]
-    public void GuardBoxAndShortFlange_AreMeasuredWhereTheFingersStandToo()
-    {
-        MCIndex.Reload();
-        var part = BendTests.Notched([new(0, 0), new(200, 0), new(200, 100), new(110, 100), new(110, 40), new(90, 40), new(90, 100), new(0, 100)], 30);
-        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, BendMachine.Default));   // B: the long flange 70, 10 at the line's middle
-        var sheet = (FXRotTableData)Activator.CreateInstance(Sheet, part.BendTech);           // the guard's box over the rising 70 flange
-        Assert.Equal(70 * Math.Sin(Math.PI / 4) + 2, Convert.ToDouble(sheet.GetData(Row("BoxHeight"), 0)), 6);
-        part = BendTests.Notched([new(0, 0), new(90, 0), new(90, 47), new(110, 47), new(110, 0), new(200, 0), new(200, 100), new(0, 100)]);
-        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, BendMachine.Default));   // B: a 3 mm lip at the middle, the fingers on the 50 flange
-        // no error, so B writes the program (GenAllOutputs, behind the licence: its text is MakeProgram's), the bend gauged at 50
-        Assert.Equal((0, 1), (part.BendTech.ErrorCount, part.BendTech.MakeProgram().Split('\n').Count(a => a.StartsWith("B ") && a.Contains(" X=50 "))));
-    }
-
-    [Fact]
     public void Program_WritesThePerBendValuesTheSheetSets()
     {
         var tech = Tech(false);

@@ -53,7 +53,7 @@ public class BendTests
     // the 200 x 100 plate with 20 wide slots from its top down to y 30 (or the outline given), bent at (0,50)-(200,50) (or (0,y)-(length,y)) 90° up, r 2, t 2, k 0.4
     static Part Notched(params double[] slots)
         => Notched([new(0, 0), new(200, 0), new(200, 100), .. slots.Reverse().SelectMany(x => new Point2[] { new(x + 20, 100), new(x + 20, 30), new(x, 30), new(x, 100) }), new(0, 100)]);
-    internal static Part Notched(Point2[] outline, double y = 50, double length = 200)
+    static Part Notched(Point2[] outline, double y = 50, double length = 200)
     {
         var dwg = new Drawing2();
         dwg.Add(new Pline(outline).Close());
@@ -99,13 +99,15 @@ public class BendTests
     {
         Point2[] bottom = [new(0, 0), new(90, 0), new(90, 70), new(110, 70), new(110, 0), new(200, 0), new(200, 100), new(0, 100)];
         Point2[] zone = [new(0, 0), new(200, 0), new(200, 100), new(110, 100), new(110, 49), new(90, 49), new(90, 100), new(0, 100)];  // the slot ends in the bend zone
-        foreach (var part in new[] { Notched(90), Notched(30, 90, 150), Notched(bottom), Notched(zone), Notched() })
+        Point2[] lip = [new(0, 0), new(90, 0), new(90, 47), new(110, 47), new(110, 0), new(200, 0), new(200, 100), new(0, 100)];     // a 3 mm lip at the line's middle, 50 at the fingers
+        Point2[] cut = [new(0, 0), new(200, 0), new(200, 100), new(110, 100), new(110, 40), new(90, 40), new(90, 100), new(0, 100)];  // bent at y 30: the long flange 70, 10 at the middle
+        foreach (var (part, y) in new[] { (Notched(90), 50), (Notched(30, 90, 150), 50), (Notched(bottom), 50), (Notched(zone), 50), (Notched(lip), 50), (Notched(cut, 30), 30), (Notched(), 50) })
         {
             Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));   // B: PartEditor.ShowBending (its Hourglass is WPF)
-            Assert.Equal("50", NC(part.BendTech)["X"]);                      // the part's edge, not the notch's bottom
-            var sheet = (FXRotTableData)New("BSheet", part.BendTech);       // the bend's CNC table: the guard's box over the 50 flange
-            Assert.Equal(50 * Math.Sin(Math.PI / 4) + 2, Convert.ToDouble(sheet.GetData(Enum.Parse(typeof(Part).Assembly.GetType("Flux.BSheet+E", true), "BoxHeight"), 0)), 6);
-            Assert.False(part.BendTech.Ops[0].ErrFlangeTooNarrow);           // no short flange in the notch (BendMountsGL's tool check)
+            Assert.Equal($"{y}", NC(part.BendTech)["X"]);                    // the part's edge, not the notch's bottom
+            var sheet = (FXRotTableData)New("BSheet", part.BendTech);       // the bend's CNC table: the guard's box over the long flange, measured where the fingers stand too
+            Assert.Equal((100 - y) * Math.Sin(Math.PI / 4) + 2, Convert.ToDouble(sheet.GetData(Enum.Parse(typeof(Part).Assembly.GetType("Flux.BSheet+E", true), "BoxHeight"), 0)), 6);
+            Assert.False(part.BendTech.Ops[0].ErrFlangeTooNarrow);           // no short flange in the notch, nor at the lip (BendMountsGL's tool check)
         }
     }
 
