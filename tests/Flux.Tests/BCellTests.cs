@@ -529,9 +529,7 @@ public class BCellTests
     public void CellPanel_ABendsBrokenPosesAreFlaggedAndCounted()
     {
         var tech = ShippedU(600, 300, 3, 100, 200);
-        var editor = new PartEditor(tech.Owner);                            // the part's tab in the bending view
-        typeof(PartEditor).GetField("mSkin", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(editor, EPartView.Bending);
-        Assert.Equal("bend", editor.DocIcon);
+        Assert.Equal("bend", Icon(tech));
         tech.Frame = new SFrame(tech.Cell.Pickup);
         var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);
         var y = panel.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -541,7 +539,15 @@ public class BCellTests
         var mask = CoreJobTests.Panel(Panel("BCPickupGlob", tech.Cell.Pickup)).OfType<GButton>().Single(a => a.Tag == EGTag.MaskError);
         Assert.Contains(EBCStatus.Unreachable.XL(), (string)mask.ToolTip);
         Assert.Equal(2, tech.ErrorCount);                                   // both bends counted: the tab's icon
-        Assert.Equal("bend-err", editor.DocIcon);
+        Assert.Equal("bend-err", Icon(tech));
+    }
+
+    // the part's tab in the bending view: its icon
+    static string Icon(BendTech tech)
+    {
+        var editor = new PartEditor(tech.Owner);
+        typeof(PartEditor).GetField("mSkin", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(editor, EPartView.Bending);
+        return editor.DocIcon;
     }
 
     [Fact]
@@ -549,12 +555,6 @@ public class BCellTests
     {
         // machine 3: the 200x100x2 plate bent up at y 30 (the pickup finds no hold), the 1500x800x3 plate bent at 400
         // with the cup panel's Gripper MultigripperS (the deposit off the pallet), the U with a station regrip (clean)
-        string Icon(BendTech tech)                                          // the part's tab in the bending view
-        {
-            var editor = new PartEditor(tech.Owner);
-            typeof(PartEditor).GetField("mSkin", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(editor, EPartView.Bending);
-            return editor.DocIcon;
-        }
         var plate = ShippedU(200, 100, 2, 30);
         var big = ShippedU(1500, 800, 3, 400);
         big.Frame = new SFrame(big.Cell.Pickup);

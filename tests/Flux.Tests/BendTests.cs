@@ -203,10 +203,7 @@ public class BendTests
             var part = Notched(outline);
             Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, BendMachine.Default));   // B
             var op = part.BendTech.Ops[0];
-            var scene = new Scene(new BendTechVM(part.BendTech), new Bound3(-200, -100, 0, 200, 200, 100)) { Viewpoint = Viewpoint.Top };
-            Lux.SetViewport(800, 600);
-            scene.Resize(800, 600);
-            Lux.UIScene = scene;
+            ViewTests.Show(new Scene(new BendTechVM(part.BendTech), new Bound3(-200, -100, 0, 200, 200, 100)) { Viewpoint = Viewpoint.Top });
             void Drag(double x, double y)                                   // finger 1 dragged in the table's plane (BGGlob.OnMouseOverVM's dragger; its Glob.Refresh at the end is WPF)
             {   var at = op.MappingPt + op.Gauges[0].Vec;
                 New("BGDragger", op, 0, new PlaneDef(at, at + Vector3.XAxis, at + Vector3.YAxis), true, (Action)(() => { }));

@@ -12,7 +12,7 @@ public class ViewTests
         public override void Draw() => draw();
     }
 
-    static Scene Show(Scene scene)
+    internal static Scene Show(Scene scene)
     {
         Lux.SetViewport(800, 600);
         Lux.UIScene = null;
