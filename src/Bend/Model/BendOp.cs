@@ -209,8 +209,9 @@ namespace Flux
 		internal bool TurnedRound => Tech.Model?.Flexes.FirstOrDefault(a => a.BendlineUID == Lines[0].UID) is { } f && f.IsUp != (GaugeSide == WindwardSide);
 
 		/// <summary>The gauge depth on a side: the flat distance from the bend line to the part's edge where the fingers stand
-		/// (FingerXs, or xs along the table, each on the part as it stands for side; the deepest, their one depth), or, where a bend made before lies between, to that bend's outer face (its
-		/// line's distance less half its flat width plus its setback)</summary>
+		/// (FingerXs, or xs along the table, each on the part as it stands for side; the deepest, their one depth), or,
+		/// where a bend made before lies between, to that bend's outer face (its line's distance less half its flat width
+		/// plus its setback)</summary>
 		public double GaugeDepth(int side, IEnumerable<BendOp> before = null, double[] xs = null)
 		{
 			var l = Lines[0];
