@@ -880,4 +880,17 @@ public class BendTests
         tech.Settings.InfiniteBInventory = true;
         Assert.Equal(EBATIssue.None, tech.GetToolIssue(die));
     }
+
+    [Fact]
+    public void SlotOpenToTheSide_IsGaugedAtTheEdgeBehindIt()
+    {
+        MCIndex.Reload();                                                   // bent at y 50, the slot x 0..170, y 20..30 open to the left in the back flange, or x 30..200, y 70..80 open to the right in the front one, under both fingers
+        foreach (var outline in new[] { new Point2[] { new(0, 0), new(200, 0), new(200, 100), new(0, 100), new(0, 30), new(170, 30), new(170, 20), new(0, 20) },
+                                        new Point2[] { new(0, 0), new(200, 0), new(200, 70), new(30, 70), new(30, 80), new(200, 80), new(200, 100), new(0, 100) } })
+        {
+            var part = Notched(outline);
+            Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, BendMachine.Default));   // B
+            Assert.Equal("50", NC(part.BendTech)["X"]);                     // the edge a finger coming from behind meets, not the slot's side 20 away
+        }
+    }
 }

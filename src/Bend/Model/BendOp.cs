@@ -217,7 +217,7 @@ namespace Flux
 			var l = Lines[0];
 			var mid = MidOnPart;
 			int s = GaugeSide; GaugeSide = side;							// as the part stands for side (TurnedRound)
-			double depth = FingerXs(Tech.BMachine?.BGCount ?? 2, 1e-3, xs).Max(x => { l.GetFlangeSizes(AtTableX(x), out double tH, out double bH, out _, out _); return side > 0 ? tH : bH; });
+			double depth = FingerXs(Tech.BMachine?.BGCount ?? 2, 1e-3, xs).Max(x => l.RayToOutline(AtTableX(x), l.Pts[0].AngleTo(l.Pts[^1]) + side * Math.PI / 2, true));
 			GaugeSide = s;
 			var normal = new Vector2(-Dir.Y, Dir.X) * side;
 			foreach (var op in (before ?? Tech.Ops.Take(Math.Max(SeqNo, 0))).Where(a => a != this && !a.IsSkipped))

@@ -129,13 +129,14 @@ namespace Flux
 
         void SetK(double k) { if (!double.IsNaN(k)) KFactor = k; }
 
-        double RayToOutline(Point2 from, double angle)
+        /// <summary>The flat distance along a ray to the part's edge (99999 if none): its nearest crossing, or (far) its farthest, the one a finger coming from behind meets first</summary>
+        internal double RayToOutline(Point2 from, double angle, bool far = false)
         {
             double best = 99999;
             if (Dwg == null) return best;
             foreach (var pl in Dwg.E2PlinesStd.Select(a => a.Pline).Where(a => !a.IsClosed).Concat(Dwg.OuterPlinesStd))   // the part's edge (its lines, its outer contours): holes are no outline of the flange
                 foreach (var s in pl.Segs)
-                    best = Math.Min(best, Geom2.RayHit(from, angle, s));
+                    if (Geom2.RayHit(from, angle, s) is var t && t < 99999) best = far && best < 99999 ? Math.Max(best, t) : Math.Min(best, t);
             return best;
         }
 
