@@ -261,7 +261,7 @@ public class BCellTests
         var tech = RoboticU();
         var cell = tech.Cell;
         var plan = cell.DPlan;
-        cell.AddRegrip(tech.Ops[^1], BCRegrip.EFlavor.PostBend, true);        // a regrip before the deposit, not chosen
+        cell.AddRegrip(null, BCRegrip.EFlavor.PostBend, true);                // a regrip before the deposit, not chosen
         Assert.Equal(-1, cell.Deposits[0].RegripId);
         Assert.Null(cell.Deposits[0].Regrip);
         plan.Pattern = EBDeposit.Alternating;                                 // the second part and its deposit
@@ -1005,5 +1005,16 @@ public class BCellTests
         Assert.Equal(["P", "1", "R1", "2", "R2", "D"], tech.Stages.Select(a => a.NavTag));
         Assert.Equal(rg.GripperHoldXfm, tech.Cell.Regrips[1].GripperHoldXfmBefore);
         Assert.Equal(rg.GripperHoldXfm, ((IBSimStage)tech.Cell.Deposits[0]).Steps[^1].RobotPose(1).Hold);   // the deposit keeps it
+    }
+
+    [Fact]
+    public void BendPanel_AddAtPostBendPutsTheRegripRightAfterTheBend()
+    {
+        // machine 3's 300x200x2 bent up at 50, 100 and 150: bend 1's panel, "Add regrip", then "Add at post bend" (the
+        // menu's pick is WPF's: the call it makes, with the next bend, as for "Add at station 2")
+        var tech = ShippedU(300, 200, 2, 50, 100, 150);
+        Assert.True(BendOpGlob.AddRegrip(tech.Ops[0], true));
+        tech.Cell.AddRegrip(tech.Ops[0].NextOp, BCRegrip.EFlavor.PostBend, true);
+        Assert.Equal(["P", "1", "R1", "2", "3", "D"], tech.Stages.Select(a => a.NavTag));   // was P, 1, 2, R1, 3, D
     }
 }

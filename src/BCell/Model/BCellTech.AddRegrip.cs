@@ -2,11 +2,12 @@ namespace Flux
 {
 	public partial class BCellTech
 	{
-		/// <summary>Adds a regrip before op (PostBend: right after it, at the brake): at the station, at the clamp or
-		/// during the bend (the flavor); align puts the part's grip centre on the station's centre. The stages are rebuilt.</summary>
+		/// <summary>Adds a regrip before op (PostBend: right after the bend before it, at the brake; op null: after the
+		/// last bend): at the station, at the clamp or during the bend (the flavor); align puts the part's grip centre on
+		/// the station's centre. The stages are rebuilt.</summary>
 		public BCRegrip AddRegrip(BendOp op, BCRegrip.EFlavor flavor, bool align)
 		{
-			var rg = new BCRegrip(this, op, flavor == BCRegrip.EFlavor.PostBend)
+			var rg = new BCRegrip(this, flavor != BCRegrip.EFlavor.PostBend ? op : op == null ? Tech.LastOp : op.PrevOp, flavor == BCRegrip.EFlavor.PostBend)
 			{
 				Flavor = flavor == BCRegrip.EFlavor.PostBend ? BCRegrip.EFlavor.Clamp : flavor,
 				// not aligned: the part's grip centre stays at the brake's centre (X 0), off the station's centre

@@ -60,7 +60,7 @@ namespace Flux
 				set
 				{
 					if (Deposit is { } d && value != UseRegrip)
-						d.RegripId = value ? Plan.Cell.AddRegrip(Plan.Cell.Tech.LastOp, BCRegrip.EFlavor.PostBend, true).UID : -1;
+						d.RegripId = value ? Plan.Cell.AddRegrip(null, BCRegrip.EFlavor.PostBend, true).UID : -1;
 				}
 			}
 			/// <summary>Turn of the part about the vertical (radians)</summary>
