@@ -14,7 +14,7 @@ namespace Flux
 		public EResult DoSwitchToBending(EDoFlags flags = EDoFlags.None, BendMachine mc = null)
 		{
 			if (BendTech != null && !flags.HasFlag(EDoFlags.ForceRetool) && !flags.HasFlag(EDoFlags.Rematerialized)
-				&& BendTech.Ops.All(a => a.Lines.All(l => Dwg?.Entities.Contains(l) == true)))
+				&& BendTech.Ops.All(a => a.Lines.All(l => Dwg?.Entities.Contains(l) == true)) && OutlineText() == mBentOutline)
 				return EResult.OK;
 			if (Dwg == null && !DoUnfold(flags))
 				return EResult.Failed;
@@ -52,8 +52,14 @@ namespace Flux
 				pre.DoAssignSetup(pre.PrebendOf.Setup, pre.PrebendOf.NStation);
 			tech.AutoSequence();
 			BendTech = tech;
+			mBentOutline = OutlineText();							// the outline its depths, box and checks were measured on
 			IsDirty = true;
 			return EResult.OK;
 		}
+
+		/// <summary>The drawing's outline (its plines) in the part file's lines: its bend lines, which the bending view edits, left out.</summary>
+		string OutlineText() => string.Join("\n", FlatText().Split('\n').Where(a => a.StartsWith("PLINE|")));
+
+		string mBentOutline;
 	}
 }

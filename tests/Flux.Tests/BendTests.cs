@@ -111,6 +111,27 @@ public class BendTests
         }
     }
 
+    [Fact]
+    public void Bending_AfterTheOutlineIsEdited_IsMeasuredOnTheNewOutline()
+    {
+        MCIndex.Reload();
+        foreach (var (y0, y1, x) in new[] { (-20.0, 100.0, 50), (0, 150, 30), (0, 60, 30) })   // the gauged flange 50; the long flange 120; 30
+        {
+            var part = Notched([new(0, 0), new(200, 0), new(200, 100), new(0, 100)], 30);
+            var editor = new PartEditor(part);
+            Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, BendMachine.Default));   // B: X 30, box 51.497
+            var tech = part.BendTech;
+            editor.ShowDrawing();                                           // key 2, B with the outline as it was: the bending kept as it stands
+            Assert.Equal((EResult.OK, tech), (part.DoSwitchToBending(), part.BendTech));
+            part.Dwg.Entities.Remove(part.Dwg.E2Plines.Single());           // the outline replaced by the rectangle
+            part.Dwg.Add(Pline.MakeRectangle(0, y0, 200, y1));
+            Assert.Equal(EResult.OK, part.DoSwitchToBending());             // B again: PartEditor.ShowBending's call (its Hourglass is WPF)
+            Assert.Equal($"{x}", NC(part.BendTech)["X"]);
+            var sheet = (FXRotTableData)New("BSheet", part.BendTech);
+            Assert.Equal((y1 - 30) * Math.Sin(Math.PI / 4) + 2, Convert.ToDouble(sheet.GetData(Enum.Parse(typeof(Part).Assembly.GetType("Flux.BSheet+E", true), "BoxHeight"), 0)), 6);
+        }
+    }
+
     // each bend's X in the program and the part's edge behind the die as the bend starts (its planes posed on the brake,
     // the bend line on the die's centre line)
     internal static void GaugedBehind(BendTech tech, params double[] xs)
