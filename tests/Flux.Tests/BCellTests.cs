@@ -574,6 +574,31 @@ public class BCellTests
     }
 
     [Fact]
+    public void DepositPanel_ThePartIsLaidWithTheHoldOfTheLastRegripBeforeIt()
+    {
+        // machine 3's 600x300x3 U: the deposit panel's regrip row "Add" (R1, after bend 2), then the bend panel's "Add
+        // regrip" at the station on bend 2 (R2, before it), then Y -20 typed on R1's cup panel: laid with R1's hold, not R2's
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
+        Glob panel;
+        try { panel = Panel("BDepositGlob", tech.Cell.Deposits[0]); }
+        finally { Hub.PickingForTooltip = false; }
+        var add = panel.GetType().GetField("mAdd", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetType().GetProperty("RegripName", BindingFlags.Instance | BindingFlags.NonPublic)
+            .SetValue(panel, add)).InnerException);                         // (then the panel's refresh, WPF)
+        BA.Testing = true;                                                  // (its pick of the regrip's kind is WPF's)
+        try { Assert.True(BendOpGlob.AddRegrip(tech.Ops[1])); }
+        finally { BA.Testing = false; }
+        Assert.Equal(["P", "1", "R2", "2", "R1", "D"], tech.Stages.Select(a => a.NavTag));
+        var r1 = tech.Cell.Regrips[0];
+        tech.Frame = new SFrame(r1);
+        var grip = Panel("BCupGripGlob", tech.Cell.GripperBC);
+        grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, -20.0);
+        Assert.Equal(231.6, r1.GripperHoldXfm.DY, 1);
+        Assert.All(((IBSimStage)tech.Cell.Deposits[0]).Steps, s => Assert.Equal(-1952.1, s.RobotPose(1).TipPt.Y, 1));   // (R2's: -1932.1)
+    }
+
+    [Fact]
     public void GripperPanel_PutOnSurfaceHoldsThePlaneInItsMiddle()
     {
         var tech = ShippedU();
