@@ -1042,4 +1042,15 @@ public class BCellTests
         tech.Cell.AddRegrip(tech.Ops[0].NextOp, BCRegrip.EFlavor.PostBend, true);
         Assert.Equal(["P", "1", "R1", "2", "3", "D"], tech.Stages.Select(a => a.NavTag));   // was P, 1, 2, R1, 3, D
     }
+
+    [Fact]
+    public void RegripPanel_DeleteTakesOutARegripAddedAtPostBendOnBend1()
+    {
+        // machine 3's U: bend 1's "Add regrip" at post bend (the menu's call), then the regrip panel's "Delete regrip"
+        var tech = ShippedU();
+        var rg = tech.Cell.AddRegrip(tech.Ops[0].NextOp, BCRegrip.EFlavor.PostBend, true);
+        var panel = Panel("BRegripGlob", rg);
+        panel.GetType().GetMethod("RemoveRegrip", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, null);   // (its button is WPF's)
+        Assert.Equal(["P", "1", "2", "D"], tech.Stages.Select(a => a.NavTag));   // it threw (no bend before it)
+    }
 }

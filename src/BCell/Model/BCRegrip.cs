@@ -25,7 +25,7 @@ namespace Flux
 		/// <summary>The bend the regrip comes before (after, when AtPostBend)</summary>
 		public BendOp		Op			{ get; set; }
 		/// <summary>The bend before it (null: right after the pickup)</summary>
-		public BendOp		Op0			=> Tech.Ops.TakeWhile(a => a != Op).LastOrDefault();
+		public BendOp		Op0			=> AtPostBend ? Op : Tech.Ops.TakeWhile(a => a != Op).LastOrDefault();
 		public bool			AtPostBend	{ get; set; }
 		public EFlavor		Flavor		{ get; set; } = EFlavor.Station;
 		public bool			DuringBend	=> Flavor is EFlavor.Brake or EFlavor.HalfStand or EFlavor.FullStand;
