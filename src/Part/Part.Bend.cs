@@ -57,8 +57,9 @@ namespace Flux
 			return EResult.OK;
 		}
 
-		/// <summary>The drawing's outline (its plines) in the part file's lines: its bend lines, which the bending view edits, left out.</summary>
-		string OutlineText() => string.Join("\n", FlatText().Split('\n').Where(a => a.StartsWith("PLINE|")));
+		/// <summary>The drawing's outline (its plines on the part's layers) in the part file's lines, not the bend lines the bending view edits.</summary>
+		string OutlineText() => string.Join("\n", FlatText().Split('\n').Where(a => a.StartsWith("PLINE|")
+			&& Dwg.Layers.ElementAtOrDefault(int.Parse(a.Split('|')[1]))?.IsGeometry != false));	// as E2PlinesStd (a hidden layer's are not)
 
 		string mBentOutline;
 	}

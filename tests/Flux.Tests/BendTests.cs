@@ -115,21 +115,28 @@ public class BendTests
     public void Bending_AfterTheOutlineIsEdited_IsMeasuredOnTheNewOutline()
     {
         MCIndex.Reload();
-        foreach (var (y0, y1, x) in new[] { (-20.0, 100.0, 50), (0, 150, 30), (0, 60, 30) })   // the gauged flange 50; the long flange 120; 30
-        {
-            var part = Notched([new(0, 0), new(200, 0), new(200, 100), new(0, 100)], 30);
-            var editor = new PartEditor(part);
-            Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, BendMachine.Default));   // B: X 30, box 51.497
-            var tech = part.BendTech;
-            editor.ShowDrawing();                                           // key 2, B with the outline as it was: the bending kept as it stands
-            Assert.Equal((EResult.OK, tech), (part.DoSwitchToBending(), part.BendTech));
-            part.Dwg.Entities.Remove(part.Dwg.E2Plines.Single());           // the outline replaced by the rectangle
-            part.Dwg.Add(Pline.MakeRectangle(0, y0, 200, y1));
-            Assert.Equal(EResult.OK, part.DoSwitchToBending());             // B again: PartEditor.ShowBending's call (its Hourglass is WPF)
-            Assert.Equal($"{x}", NC(part.BendTech)["X"]);
+        var part = Notched([new(0, 0), new(200, 0), new(200, 100), new(0, 100)], 30);
+        var sketch = new Layer2("1", Color32.Black, ELType.Normal, Layer2.EUse.Construction);
+        part.Dwg.Layers.Add(sketch);
+        part.Dwg.Entities.Add(new E2Pline(Pline.MakeRectangle(0, -20, 200, 150)) { Layer = sketch });   // a bigger outline sketched on a construction layer
+        var editor = new PartEditor(part);
+        void B(string x, double flange)                                 // PartEditor.ShowBending's call (its Hourglass is WPF): X, the guard's box over the long flange
+        {   Assert.Equal(EResult.OK, part.DoSwitchToBending());
+            Assert.Equal(x, NC(part.BendTech)["X"]);
             var sheet = (FXRotTableData)New("BSheet", part.BendTech);
-            Assert.Equal((y1 - 30) * Math.Sin(Math.PI / 4) + 2, Convert.ToDouble(sheet.GetData(Enum.Parse(typeof(Part).Assembly.GetType("Flux.BSheet+E", true), "BoxHeight"), 0)), 6);
+            Assert.Equal(flange * Math.Sin(Math.PI / 4) + 2, Convert.ToDouble(sheet.GetData(Enum.Parse(typeof(Part).Assembly.GetType("Flux.BSheet+E", true), "BoxHeight"), 0)), 6);
         }
+        B("30", 70);
+        var tech = part.BendTech;
+        editor.ShowDrawing();                                           // key 2, B with the outline as it was: the bending kept as it stands
+        B("30", 70);
+        Assert.Same(tech, part.BendTech);
+        part.Dwg.Entities.Remove(part.Dwg.E2PlinesStd.Single());        // the outline replaced by the rectangle 200x60: the long flange 30
+        part.Dwg.Add(Pline.MakeRectangle(0, 0, 200, 60));
+        B("30", 30);
+        part.Dwg.Layers[0].Use = Layer2.EUse.Construction;              // the layers dialog's Use: the sketch is the outline (the gauged flange 50, the long one 120)
+        sketch.Use = Layer2.EUse.Normal;
+        B("50", 120);
     }
 
     // each bend's X in the program and the part's edge behind the die as the bend starts (its planes posed on the brake,
