@@ -129,7 +129,8 @@ namespace Flux
 
         void SetK(double k) { if (!double.IsNaN(k)) KFactor = k; }
 
-        /// <summary>The flat distance along a ray to the part's edge (99999 if none): its nearest crossing, or (far) its farthest, the one a finger coming from behind meets first</summary>
+        /// <summary>The flat distance along a ray to the part's edge (99999 if none): its nearest crossing, or (far) its
+        /// farthest, the one a finger coming from behind meets first</summary>
         internal double RayToOutline(Point2 from, double angle, bool far = false)
         {
             double best = 99999;
