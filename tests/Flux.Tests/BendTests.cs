@@ -101,7 +101,9 @@ public class BendTests
         Point2[] zone = [new(0, 0), new(200, 0), new(200, 100), new(110, 100), new(110, 49), new(90, 49), new(90, 100), new(0, 100)];  // the slot ends in the bend zone
         Point2[] lip = [new(0, 0), new(90, 0), new(90, 47), new(110, 47), new(110, 0), new(200, 0), new(200, 100), new(0, 100)];     // a 3 mm lip at the line's middle, 50 at the fingers
         Point2[] cut = [new(0, 0), new(200, 0), new(200, 100), new(110, 100), new(110, 40), new(90, 40), new(90, 100), new(0, 100)];  // bent at y 30: the long flange 70, 10 at the middle
-        foreach (var (part, y) in new[] { (Notched(90), 50), (Notched(30, 90, 150), 50), (Notched(bottom), 50), (Notched(zone), 50), (Notched(lip), 50), (Notched(cut, 30), 30), (Notched(), 50) })
+        Point2[] back = [new(0, 0), new(200, 0), new(200, 100), new(0, 100), new(0, 30), new(170, 30), new(170, 20), new(0, 20)];    // a slot open to the side under both fingers: the edge behind it
+        Point2[] front = [new(0, 0), new(200, 0), new(200, 70), new(30, 70), new(30, 80), new(200, 80), new(200, 100), new(0, 100)]; // the same in the other flange, gauged there
+        foreach (var (part, y) in new[] { (Notched(90), 50), (Notched(30, 90, 150), 50), (Notched(bottom), 50), (Notched(zone), 50), (Notched(lip), 50), (Notched(cut, 30), 30), (Notched(back), 50), (Notched(front), 50), (Notched(), 50) })
         {
             Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));   // B: PartEditor.ShowBending (its Hourglass is WPF)
             Assert.Equal($"{y}", NC(part.BendTech)["X"]);                    // the part's edge, not the notch's bottom
@@ -907,18 +909,5 @@ public class BendTests
         Assert.Equal(EBATIssue.KNoRes | EBATIssue.KStockTooSmall, tech.GetToolIssue(die));
         tech.Settings.InfiniteBInventory = true;
         Assert.Equal(EBATIssue.None, tech.GetToolIssue(die));
-    }
-
-    [Fact]
-    public void SlotOpenToTheSide_IsGaugedAtTheEdgeBehindIt()
-    {
-        MCIndex.Reload();                                                   // bent at y 50, the slot x 0..170, y 20..30 open to the left in the back flange, or x 30..200, y 70..80 open to the right in the front one, under both fingers
-        foreach (var outline in new[] { new Point2[] { new(0, 0), new(200, 0), new(200, 100), new(0, 100), new(0, 30), new(170, 30), new(170, 20), new(0, 20) },
-                                        new Point2[] { new(0, 0), new(200, 0), new(200, 70), new(30, 70), new(30, 80), new(200, 80), new(200, 100), new(0, 100) } })
-        {
-            var part = Notched(outline);
-            Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, BendMachine.Default));   // B
-            Assert.Equal("50", NC(part.BendTech)["X"]);                     // the edge a finger coming from behind meets, not the slot's side 20 away
-        }
     }
 }
