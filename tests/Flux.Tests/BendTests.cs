@@ -121,6 +121,7 @@ public class BendTests
         var sketch = new Layer2("1", Color32.Black, ELType.Normal, Layer2.EUse.Construction);
         part.Dwg.Layers.Add(sketch);
         part.Dwg.Entities.Add(new E2Pline(Pline.MakeRectangle(0, -20, 200, 150)) { Layer = sketch });   // a bigger outline sketched on a construction layer
+        part.Dwg.Layers.Insert(0, new Layer2("Defpoints", Color32.Black, ELType.Normal, Layer2.EUse.Normal));   // an unused layer first, as a DXF brings
         var editor = new PartEditor(part);
         void B(string x, double flange)                                 // PartEditor.ShowBending's call (its Hourglass is WPF): X, the guard's box over the long flange
         {   Assert.Equal(EResult.OK, part.DoSwitchToBending());
@@ -130,7 +131,8 @@ public class BendTests
         }
         B("30", 70);
         var tech = part.BendTech;
-        editor.ShowDrawing();                                           // key 2, B with the outline as it was: the bending kept as it stands
+        editor.ShowDrawing();                                           // key 2, the layers dialog's "Delete unused" (its window is WPF),
+        part.Dwg.Layers.RemoveIf(a => part.Dwg.Entities.All(e => e.Layer != a));   // B with the outline as it was: the bending kept as it stands
         B("30", 70);
         Assert.Same(tech, part.BendTech);
         part.Dwg.Entities.Remove(part.Dwg.E2PlinesStd.Single());        // the outline replaced by the rectangle 200x60: the long flange 30
