@@ -573,12 +573,9 @@ public class BCellTests
         Assert.Equal((0, "bend"), (plate.ErrorCount, Icon(plate)));
     }
 
-    [Fact]
-    public void DepositPanel_ThePartIsLaidWithTheHoldOfTheLastRegripBeforeIt()
+    // the deposit panel's regrip row "Add": a regrip after the last bend
+    static void AddDepositRegrip(BendTech tech)
     {
-        // machine 3's 600x300x3 U: the deposit panel's regrip row "Add" (R1, after bend 2), then the bend panel's "Add
-        // regrip" at the station on bend 2 (R2, before it), then Y -20 typed on R1's cup panel: laid with R1's hold, not R2's
-        var tech = ShippedU(600, 300, 3, 100, 200);
         Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
         Glob panel;
         try { panel = Panel("BDepositGlob", tech.Cell.Deposits[0]); }
@@ -586,6 +583,15 @@ public class BCellTests
         var add = panel.GetType().GetField("mAdd", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetType().GetProperty("RegripName", BindingFlags.Instance | BindingFlags.NonPublic)
             .SetValue(panel, add)).InnerException);                         // (then the panel's refresh, WPF)
+    }
+
+    [Fact]
+    public void DepositPanel_ThePartIsLaidWithTheHoldOfTheLastRegripBeforeIt()
+    {
+        // machine 3's 600x300x3 U: the deposit panel's regrip row "Add" (R1, after bend 2), then the bend panel's "Add
+        // regrip" at the station on bend 2 (R2, before it), then Y -20 typed on R1's cup panel: laid with R1's hold, not R2's
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        AddDepositRegrip(tech);
         BA.Testing = true;                                                  // (its pick of the regrip's kind is WPF's)
         try { Assert.True(BendOpGlob.AddRegrip(tech.Ops[1])); }
         finally { BA.Testing = false; }
@@ -1020,13 +1026,7 @@ public class BCellTests
         tech.Frame = new SFrame(rg);
         var grip = Panel("BCupGripGlob", tech.Cell.GripperBC);
         grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, 10.0);
-        Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
-        Glob panel;
-        try { panel = Panel("BDepositGlob", tech.Cell.Deposits[0]); }
-        finally { Hub.PickingForTooltip = false; }
-        var add = panel.GetType().GetField("mAdd", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetType().GetProperty("RegripName", BindingFlags.Instance | BindingFlags.NonPublic)
-            .SetValue(panel, add)).InnerException);                         // (then the panel's refresh, WPF)
+        AddDepositRegrip(tech);
         Assert.Equal(["P", "1", "R1", "2", "R2", "D"], tech.Stages.Select(a => a.NavTag));
         Assert.Equal(rg.GripperHoldXfm, tech.Cell.Regrips[1].GripperHoldXfmBefore);
         Assert.Equal(rg.GripperHoldXfm, ((IBSimStage)tech.Cell.Deposits[0]).Steps[^1].RobotPose(1).Hold);   // the deposit keeps it
