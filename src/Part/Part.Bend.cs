@@ -57,7 +57,8 @@ namespace Flux
 			return EResult.OK;
 		}
 
-		/// <summary>The drawing's outline (its plines on the part's layers) in the part file's lines, not the bend lines the bending view edits.</summary>
+		/// <summary>The drawing's outline (its plines on the part's layers) in the part file's lines, not the bend lines the
+		/// bending view edits.</summary>
 		string OutlineText() => string.Join("\n", FlatText().Split('\n').Where(a => a.StartsWith("PLINE|")
 			&& Dwg.Layers.ElementAtOrDefault(int.Parse(a.Split('|')[1]))?.IsGeometry != false)	// as E2PlinesStd (a hidden layer's are not)
 			.Select(a => a.Split('|', 4)[3]));						// their shapes (not a colour, nor a layer's place in the list)
