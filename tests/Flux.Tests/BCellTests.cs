@@ -1053,4 +1053,24 @@ public class BCellTests
         panel.GetType().GetMethod("RemoveRegrip", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, null);   // (its button is WPF's)
         Assert.Equal(["P", "1", "2", "D"], tech.Stages.Select(a => a.NavTag));   // it threw (no bend before it)
     }
+
+    [Fact]
+    public void RegripPanel_DeleteTakesOutARegripAddedDuringBend1()
+    {
+        // machine 3's 600x300x3 U bent up at 100 and 200: bend 1's "Add regrip", "Add during bend" (the menu's pick is
+        // WPF's: the calls it makes), then the regrip panel's kinds, its tooltip (bends shown to developers) and "Delete regrip"
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        Assert.True(BendOpGlob.AddRegrip(tech.Ops[0], true));
+        var rg = tech.Cell.AddRegrip(tech.Ops[0], BCRegrip.EFlavor.Clamp, true);
+        rg.Flavor = BCRegrip.EFlavor.DuringBend;
+        var panel = Panel("BRegripGlob", rg);
+        Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetType().GetProperty("Methods").GetValue(panel)).InnerException);   // its items (WPF)
+        BA.DeveloperMC = true;
+        try { panel.GetTips(panel.TempSet = []); }                      // it threw
+        finally { BA.DeveloperMC = false; }
+        Assert.Equal([1, 1], panel.TempSet.OfType<GInfo>().Where(a => a.Name is "Op0" or "Op").Select(a => (int)a.Value));
+        panel.GetType().GetMethod("RemoveRegrip", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, null);   // (its button is WPF's)
+        Assert.Equal(["P", "1", "2", "D"], tech.Stages.Select(a => a.NavTag));   // R1 stayed and the pickup was turned over
+        Assert.False(tech.Cell.Pickup.PartFlipped);
+    }
 }

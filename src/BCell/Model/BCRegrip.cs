@@ -24,8 +24,8 @@ namespace Flux
 		public override string NavTag => $"R{Cell.Regrips.IndexOf(this) + 1}";
 		/// <summary>The bend the regrip comes before (after, when AtPostBend)</summary>
 		public BendOp		Op			{ get; set; }
-		/// <summary>The bend before it (null: right after the pickup)</summary>
-		public BendOp		Op0			=> AtPostBend ? Op : Tech.Ops.TakeWhile(a => a != Op).LastOrDefault();
+		/// <summary>The bend before it (its Op when at post bend or during the bend; null: right after the pickup)</summary>
+		public BendOp		Op0			=> AtPostBend || DuringBend ? Op : Tech.Ops.TakeWhile(a => a != Op).LastOrDefault();
 		public bool			AtPostBend	{ get; set; }
 		public EFlavor		Flavor		{ get; set; } = EFlavor.Station;
 		public bool			DuringBend	=> Flavor is EFlavor.Brake or EFlavor.HalfStand or EFlavor.FullStand;

@@ -236,7 +236,7 @@ namespace Flux
                }
                else
                {
-                  var dartset = !mRegrip.DuringBend || !mRegrip.Op.PrevOp.RegripDuringBend;
+                  var dartset = !mRegrip.DuringBend || !(mRegrip.Op.PrevOp?.RegripDuringBend ?? false);
                   if (dartset)
                   {
                      p.AddM(BCRegrip.EFlavor.Sideways);
