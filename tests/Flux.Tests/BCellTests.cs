@@ -573,14 +573,14 @@ public class BCellTests
         Assert.Equal((0, "bend"), (plate.ErrorCount, Icon(plate)));
     }
 
-    // the deposit panel's regrip row "Add": a regrip after the last bend
-    static void AddDepositRegrip(BendTech tech)
+    // the deposit panel's regrip row "Add": a regrip after the last bend (or another of the row's choices: "mNone")
+    static void AddDepositRegrip(BendTech tech, string choice = "mAdd")
     {
         Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
         Glob panel;
         try { panel = Panel("BDepositGlob", tech.Cell.Deposits[0]); }
         finally { Hub.PickingForTooltip = false; }
-        var add = panel.GetType().GetField("mAdd", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        var add = panel.GetType().GetField(choice, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetType().GetProperty("RegripName", BindingFlags.Instance | BindingFlags.NonPublic)
             .SetValue(panel, add)).InnerException);                         // (then the panel's refresh, WPF)
     }
@@ -602,6 +602,29 @@ public class BCellTests
         grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, -20.0);
         Assert.Equal(231.6, r1.GripperHoldXfm.DY, 1);
         Assert.All(((IBSimStage)tech.Cell.Deposits[0]).Steps, s => Assert.Equal(-1952.1, s.RobotPose(1).TipPt.Y, 1));   // (R2's: -1932.1)
+    }
+
+    [Fact]
+    public void DepositPanel_RegripNoneLaysThePartWithTheHoldItNowArrivesIn()
+    {
+        // machine 3's 600x300x3 U: bend 1's "Add regrip" at post bend (R1, the menu's call), the deposit panel's regrip
+        // row "Add" (R2), Y -20 typed on R1's cup panel and -30 on R2's; then the row's "none": laid with R1's hold
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        var r1 = tech.Cell.AddRegrip(tech.Ops[0].NextOp, BCRegrip.EFlavor.PostBend, true);
+        AddDepositRegrip(tech);
+        IBSimStage d = tech.Cell.Deposits[0];
+        foreach (var (rg, y) in new[] { (r1, -20.0), (tech.Cell.Deposits[0].Regrip, -30.0) })
+        {
+            tech.Frame = new SFrame(rg);
+            var grip = Panel("BCupGripGlob", tech.Cell.GripperBC);
+            grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, y);
+        }
+        Assert.Equal(-1962.1, d[EBPhase.OnDock].RobotPose(1).TipPt.Y, 1);   // R2's hold
+        AddDepositRegrip(tech, "mNone");                                    // "none"; past the refresh (WPF) its setter
+        tech.Cell.Regrips.RemoveIf(a => a.PreDeposit && tech.Cell.Deposits.None(x => x.RegripId == a.UID));   // drops R2
+        tech.ResetStages();
+        Assert.Equal(["P", "1", "R1", "2", "D"], tech.Stages.Select(a => a.NavTag));
+        Assert.Equal(-1952.1, d[EBPhase.OnDock].RobotPose(1).TipPt.Y, 1);   // R1's (was R2's, -1962.1)
     }
 
     [Fact]

@@ -13,6 +13,7 @@ namespace Flux
 		public void ResetStages()
 		{
 			mStages = null;
+			foreach (var s in Stages.OfType<BCStage>()) s.Dirty();	// each starts from the stage before it, holds by the regrip before it
 			PFire(EProp.SimRebuild);
 		}
 	}
