@@ -573,8 +573,8 @@ public class BCellTests
         Assert.Equal((0, "bend"), (plate.ErrorCount, Icon(plate)));
     }
 
-    // the deposit panel's regrip row "Add": a regrip after the last bend (or another of the row's choices: "mNone")
-    static void AddDepositRegrip(BendTech tech, string choice = "mAdd")
+    // the deposit panel's regrip row: "Add" (a regrip after the last bend) or another of its choices ("mNone")
+    static void PickDepositRegrip(BendTech tech, string choice = "mAdd")
     {
         Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
         Glob panel;
@@ -591,7 +591,7 @@ public class BCellTests
         // machine 3's 600x300x3 U: the deposit panel's regrip row "Add" (R1, after bend 2), then the bend panel's "Add
         // regrip" at the station on bend 2 (R2, before it), then Y -20 typed on R1's cup panel: laid with R1's hold, not R2's
         var tech = ShippedU(600, 300, 3, 100, 200);
-        AddDepositRegrip(tech);
+        PickDepositRegrip(tech);
         BA.Testing = true;                                                  // (its pick of the regrip's kind is WPF's)
         try { Assert.True(BendOpGlob.AddRegrip(tech.Ops[1])); }
         finally { BA.Testing = false; }
@@ -611,7 +611,7 @@ public class BCellTests
         // row "Add" (R2), Y -20 typed on R1's cup panel and -30 on R2's; then the row's "none": laid with R1's hold
         var tech = ShippedU(600, 300, 3, 100, 200);
         var r1 = tech.Cell.AddRegrip(tech.Ops[0].NextOp, BCRegrip.EFlavor.PostBend, true);
-        AddDepositRegrip(tech);
+        PickDepositRegrip(tech);
         IBSimStage d = tech.Cell.Deposits[0];
         foreach (var (rg, y) in new[] { (r1, -20.0), (tech.Cell.Deposits[0].Regrip, -30.0) })
         {
@@ -620,7 +620,7 @@ public class BCellTests
             grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, y);
         }
         Assert.Equal(-1962.1, d[EBPhase.OnDock].RobotPose(1).TipPt.Y, 1);   // R2's hold
-        AddDepositRegrip(tech, "mNone");                                    // "none"; past the refresh (WPF) its setter
+        PickDepositRegrip(tech, "mNone");                                    // "none"; past the refresh (WPF) its setter
         tech.Cell.Regrips.RemoveIf(a => a.PreDeposit && tech.Cell.Deposits.None(x => x.RegripId == a.UID));   // drops R2
         tech.ResetStages();
         Assert.Equal(["P", "1", "R1", "2", "D"], tech.Stages.Select(a => a.NavTag));
@@ -1049,7 +1049,7 @@ public class BCellTests
         tech.Frame = new SFrame(rg);
         var grip = Panel("BCupGripGlob", tech.Cell.GripperBC);
         grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, 10.0);
-        AddDepositRegrip(tech);
+        PickDepositRegrip(tech);
         Assert.Equal(["P", "1", "R1", "2", "R2", "D"], tech.Stages.Select(a => a.NavTag));
         Assert.Equal(rg.GripperHoldXfm, tech.Cell.Regrips[1].GripperHoldXfmBefore);
         Assert.Equal(rg.GripperHoldXfm, ((IBSimStage)tech.Cell.Deposits[0]).Steps[^1].RobotPose(1).Hold);   // the deposit keeps it
