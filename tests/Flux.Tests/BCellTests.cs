@@ -574,11 +574,11 @@ public class BCellTests
     }
 
     // the deposit panel's regrip row: "Add" (a regrip after the last bend) or another of its choices ("mNone")
-    static void PickDepositRegrip(BendTech tech, string choice = "mAdd")
+    static void PickDepositRegrip(BendTech tech, string choice = "mAdd", int deposit = 0)
     {
         Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
         Glob panel;
-        try { panel = Panel("BDepositGlob", tech.Cell.Deposits[0]); }
+        try { panel = Panel("BDepositGlob", tech.Cell.Deposits[deposit]); }
         finally { Hub.PickingForTooltip = false; }
         var add = panel.GetType().GetField(choice, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetType().GetProperty("RegripName", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -625,6 +625,36 @@ public class BCellTests
         tech.ResetStages();
         Assert.Equal(["P", "1", "R1", "2", "D"], tech.Stages.Select(a => a.NavTag));
         Assert.Equal(-1952.1, d[EBPhase.OnDock].RobotPose(1).TipPt.Y, 1);   // R1's (was R2's, -1962.1)
+    }
+
+    [Fact]
+    public void DepositPanel_EachOfTwoDepositsIsLaidWithItsOwnRegripsHold()
+    {
+        // machine 3's 600x300x3 U: the deposit panel's Pattern = Alternating (D1, D2), D1's regrip row "Add" (R1), D2's
+        // (R2), Y -20 typed on R1's cup panel and -40 on R2's: D1 is laid with R1's hold, D2 with R2's; D1's "none": as bent
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
+        try { var panel = Panel("BDepositGlob", tech.Cell.Deposits[0]); panel.GetType().GetProperty("Pattern", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, EBDeposit.Alternating); }
+        finally { Hub.PickingForTooltip = false; }
+        double Tip(int n) => ((IBSimStage)tech.Cell.Deposits[n])[EBPhase.OnDock].RobotPose(1).TipPt.Y;
+        double bent = Tip(0);
+        PickDepositRegrip(tech, "mAdd", 0);
+        PickDepositRegrip(tech, "mAdd", 1);
+        Assert.Equal(["P", "1", "2", "R1", "R2", "D1", "D2"], tech.Stages.Select(a => a.NavTag));
+        foreach (var (rg, y) in new[] { (tech.Cell.Regrips[0], -20.0), (tech.Cell.Regrips[1], -40.0) })
+        {
+            tech.Frame = new SFrame(rg);
+            var grip = Panel("BCupGripGlob", tech.Cell.GripperBC);
+            grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, y);
+        }
+        Assert.Equal(-2074.8, Tip(0), 1);                                   // R1's (was R2's, -2094.8)
+        Assert.Equal(-1972.1, Tip(1), 1);                                   // R2's
+        PickDepositRegrip(tech, "mNone", 0);                                // D1's "none"; past the refresh (WPF) its setter
+        tech.Cell.Regrips.RemoveIf(a => a.PreDeposit && tech.Cell.Deposits.None(x => x.RegripId == a.UID));   // drops R1
+        tech.ResetStages();
+        Assert.Equal(["P", "1", "2", "R1", "D1", "D2"], tech.Stages.Select(a => a.NavTag));
+        Assert.Equal(bent, Tip(0), 1);                                      // as bent, not by R2
+        Assert.Equal(-1972.1, Tip(1), 1);
     }
 
     [Fact]

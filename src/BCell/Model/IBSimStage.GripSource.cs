@@ -5,7 +5,7 @@ namespace Flux
 	{
 		/// <summary>What the gripper holds the part by at a phase of the stage: a pickup's or regrip's own hold once
 		/// it has closed on the part (from ClosedC on; None asks for the stage's own hold), else the hold of the last
-		/// pickup or regrip before the stage</summary>
+		/// pickup or regrip before the stage (for a deposit, not a regrip that another deposit has chosen)</summary>
 		IGripSource GetGripSource(EBPhase phase) => GripSourceAt(this, phase);
 
 		/// <summary>What the gripper holds the part by at a phase of a stage (see GetGripSource)</summary>
@@ -14,7 +14,8 @@ namespace Flux
 			if (stage is IGripSource own && (phase == EBPhase.None || phase >= EBPhase.ClosedC)) return own;
 			if ((stage.Root as BendTech)?.Cell is not { } cell) return null;
 			double at = GripOrder(stage);
-			return cell.Regrips.Where(a => GripOrder(a) < at).OrderBy(GripOrder).LastOrDefault() as IGripSource ?? cell.Pickup;
+			bool OtherDeposits(BCRegrip a) => stage is BCDeposit d && a.PreDeposit && a.UID != d.RegripId && cell.Deposits.Any(o => o.RegripId == a.UID);
+			return cell.Regrips.Where(a => GripOrder(a) < at && !OtherDeposits(a)).OrderBy(GripOrder).LastOrDefault() as IGripSource ?? cell.Pickup;
 		}
 
 		/// <summary>The stage's step playing the phase (null if it plays none)</summary>
