@@ -21,7 +21,7 @@ namespace Flux
 		public int			RegripId	{ get; set; } = -1;
 		/// <summary>The part is laid with the changer's second gripper</summary>
 		public bool			AltGripper	{ get; set; }
-		/// <summary>The hold the part arrives in (the last regrip's in the bend order, else the pickup's; on the flat part)</summary>
+		/// <summary>The hold the part arrives in (the last regrip's in the bend order, not one another deposit has chosen, else the pickup's; on the flat part)</summary>
 		public Matrix3		GripperHoldXfm => GetGripSource(EBPhase.Pre)?.GripperHoldXfm ?? Cell.DefaultHold();
 
 		/// <summary>The part's place on the stack: the plan's, on the shelf's floor; turned over in its box when held from
