@@ -575,14 +575,34 @@ public class BCellTests
 
     // the deposit panel's regrip row: "Add" (a regrip after the last bend) or another of its choices ("mNone")
     static void PickDepositRegrip(BendTech tech, string choice = "mAdd", int deposit = 0)
+        => SetOnDepositPanel(tech, "RegripName", typeof(Part).Assembly.GetType("Flux.BDepositGlob").GetField(choice, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null), deposit);
+
+    // a row of the deposit panel set (past its refresh or the rows it then shows, WPF)
+    static void SetOnDepositPanel(BendTech tech, string row, object value, int deposit = 0)
     {
         Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
         Glob panel;
         try { panel = Panel("BDepositGlob", tech.Cell.Deposits[deposit]); }
         finally { Hub.PickingForTooltip = false; }
-        var add = panel.GetType().GetField(choice, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetType().GetProperty("RegripName", BindingFlags.Instance | BindingFlags.NonPublic)
-            .SetValue(panel, add)).InnerException);                         // (then the panel's refresh, WPF)
+        if (Record.Exception(() => panel.GetType().GetProperty(row, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, value)) is { } wpf)
+            Assert.IsType<FileNotFoundException>(wpf.InnerException);
+    }
+
+    [Fact]
+    public void DepositPanel_ItsStackSettingsMoveThePartTheRobotLays()
+    {
+        // machine 3's 600x300x3 U bent up at y 100 and 200, laid as the stack's last part: the deposit panel's Rows = 2
+        // lays it out of the robot's reach, its Simulate = 1 shows the first part; FreezeRest moves no part
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        IBSimStage d = tech.Cell.Deposits[0];
+        var steps = d.Steps;
+        SetOnDepositPanel(tech, "FreezeRest", true);
+        Assert.Same(steps, d.Steps);
+        SetOnDepositPanel(tech, "Rows", 2);
+        Assert.Equal((EBCStatus.Unreachable, 1), (d.CState & EBCStatus.Unreachable, tech.ErrorCount));   // (were None, 0)
+        SetOnDepositPanel(tech, "SimIndex", 1);
+        var tip = d[EBPhase.OnDock].RobotPose(1).TipPt;
+        Assert.Equal((-2545.6, -753), (Math.Round(tip.Y, 1), Math.Round(tip.Z, 1)));   // (stayed at the last's, -1932.1, 90.2)
     }
 
     [Fact]
@@ -633,9 +653,7 @@ public class BCellTests
         // machine 3's 600x300x3 U: the deposit panel's Pattern = Alternating (D1, D2), D1's regrip row "Add" (R1), D2's
         // (R2), Y -20 typed on R1's cup panel and -40 on R2's: D1 is laid with R1's hold, D2 with R2's; D1's "none": as bent
         var tech = ShippedU(600, 300, 3, 100, 200);
-        Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
-        try { var panel = Panel("BDepositGlob", tech.Cell.Deposits[0]); panel.GetType().GetProperty("Pattern", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, EBDeposit.Alternating); }
-        finally { Hub.PickingForTooltip = false; }
+        SetOnDepositPanel(tech, "Pattern", EBDeposit.Alternating);
         double Tip(int n) => ((IBSimStage)tech.Cell.Deposits[n])[EBPhase.OnDock].RobotPose(1).TipPt.Y;
         double bent = Tip(0);
         PickDepositRegrip(tech, "mAdd", 0);

@@ -39,6 +39,9 @@ namespace Flux
 			}
 		}
 
+		/// <summary>The steps are built anew once the part's place moves (a setting of the deposit panel: the plan, the part shown)</summary>
+		protected override object BuiltFor => PartXfm.ToCS();
+
 		/// <summary>The part laid; then, with separator sheets, a sheet picked from its stack (Stock) and laid on the part (Rotate3)</summary>
 		protected override IEnumerable<EBPhase> BasePhases => SeparatorInfo is { Mode: not BSeparatorInfo.EMode.Off }
 			? [EBPhase.Pre, EBPhase.OnDock, EBPhase.Opened, EBPhase.End, EBPhase.Stock, EBPhase.Rotate3] : [EBPhase.Pre, EBPhase.OnDock, EBPhase.Opened, EBPhase.End];

@@ -36,8 +36,19 @@ namespace Flux
 		public BWaypoints Waypoints { get; } = [];
 
 		public ImmutableArray<ISimStep> ISteps => [.. Steps];
-		public IReadOnlyList<IBSimStep> Steps => mSteps ??= Build();
+		public IReadOnlyList<IBSimStep> Steps
+		{
+			get
+			{
+				if (mSteps != null && !Equals(mBuiltFor, BuiltFor)) IDirty(EBInput.Placement);
+				return mSteps ??= Build();
+			}
+		}
 		List<IBSimStep> mSteps;
+		/// <summary>What the steps were built for beyond the inputs that report IDirty (the deposit: the part's place on
+		/// the stack); steps built for another are built anew</summary>
+		protected virtual object BuiltFor => null;
+		object mBuiltFor;
 
 		/// <summary>The pose the stage starts from: the end of the stage before, else the robot's home</summary>
 		public BRobotPose StartPose
@@ -54,6 +65,7 @@ namespace Flux
 
 		List<IBSimStep> Build()
 		{
+			mBuiltFor = BuiltFor;
 			var steps = new List<IBSimStep>();
 			var pose = StartPose;
 			var bases = BasePhases.ToList();
