@@ -602,7 +602,27 @@ public class BCellTests
         Assert.Equal((EBCStatus.Unreachable, 1), (d.CState & EBCStatus.Unreachable, tech.ErrorCount));   // (were None, 0)
         SetOnDepositPanel(tech, "SimIndex", 1);
         var tip = d[EBPhase.OnDock].RobotPose(1).TipPt;
-        Assert.Equal((-2545.6, -753), (Math.Round(tip.Y, 1), Math.Round(tip.Z, 1)));   // (stayed at the last's, -1932.1, 90.2)
+        Assert.Equal((-2545.6, -748), (Math.Round(tip.Y, 1), Math.Round(tip.Z, 1)));   // (stayed at the last's, -1932.1, 95.2)
+    }
+
+    [Fact]
+    public void DepositPanel_YawHeightAndPitchTurnLiftAndTiltThePartAsItIsLetGo()
+    {
+        // machine 3's 600x300x3 U bent up at y 100 and 200, six rows of it on the pallet: the deposit panel's Yaw = 90
+        // turns it (the rows no longer fit), Rows = 1, then Height = 40 (5 by default) and Pitch = 10
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        IBSimStage d = tech.Cell.Deposits[0];
+        CoordSystem Tip() => d[EBPhase.OnDock].RobotPose(1).TipCS;
+        double z = Tip().Org.Z;
+        SetOnDepositPanel(tech, "Yaw", 90.0);                               // (then the rows it shows, WPF)
+        Assert.Equal(EBCStatus.DepositOff, d.CState & EBCStatus.DepositOff);   // (fitted, by the unturned footprint)
+        SetOnDepositPanel(tech, "Rows", 1);
+        Assert.Equal((EBCStatus)0, d.CState & EBCStatus.DepositOff);
+        Assert.Equal(1, Tip().VecX.Y, 3);                                   // the tip's X turned from (1, 0, 0)
+        SetOnDepositPanel(tech, "Height", 40.0);
+        Assert.Equal(z + 35, Tip().Org.Z, 1);                               // (stayed at the place + 5)
+        SetOnDepositPanel(tech, "Pitch", 10.0);
+        Assert.Equal(Math.Cos(10 * Math.PI / 180), -Tip().VecZ.Z, 3);      // tilted 10° (stayed level)
     }
 
     [Fact]

@@ -26,21 +26,22 @@ namespace Flux
 
 		/// <summary>The part's place on the stack: the plan's, on the shelf's floor; turned over in its box when held from
 		/// the flat's bottom face (the gripper lays it from above)</summary>
-		public Matrix3 PartXfm
+		public Matrix3 PartXfm => Place(false);
+		/// <summary>The part as the gripper lets it go: the plan's DropXfm (tilted by its pitch, its Height above the place)</summary>
+		public Matrix3 DropXfm => Place(true);
+
+		Matrix3 Place(bool drop)
 		{
-			get
-			{
-				var plan = Cell.DPlan;
-				int n = Math.Min(SimIndex, Math.Max(plan.CParts(NDeposit) - 1, 0));
-				var floor = Shelf?.Item is IBPallet p ? p.Floor : new Bound2(0, 0, 1200, 800);
-				var xfm = plan.PartXfm(NDeposit, n, Cell.PartBox, floor);
-				if (BCellUtil.HoldFace(GripperHoldXfm) < 0) xfm = BCellUtil.TurnOver(Cell.PartBox) * xfm;
-				return Shelf == null ? xfm : xfm * Matrix3.Translation(Vector3.ZAxis * Shelf.FloorHeight) * Shelf.Xfm;
-			}
+			var plan = Cell.DPlan;
+			int n = Math.Min(SimIndex, Math.Max(plan.CParts(NDeposit) - 1, 0));
+			var floor = Shelf?.Item is IBPallet p ? p.Floor : new Bound2(0, 0, 1200, 800);
+			var xfm = drop ? plan.DropXfm(NDeposit, n, Cell.PartBox, floor) : plan.PartXfm(NDeposit, n, Cell.PartBox, floor);
+			if (BCellUtil.HoldFace(GripperHoldXfm) < 0) xfm = BCellUtil.TurnOver(Cell.PartBox) * xfm;
+			return Shelf == null ? xfm : xfm * Matrix3.Translation(Vector3.ZAxis * Shelf.FloorHeight) * Shelf.Xfm;
 		}
 
-		/// <summary>The steps are built anew once the part's place moves (a setting of the deposit panel: the plan, the part shown)</summary>
-		protected override object BuiltFor => PartXfm.ToCS();
+		/// <summary>The steps are built anew once the part is let go elsewhere (a setting of the deposit panel: the plan, the part shown)</summary>
+		protected override object BuiltFor => DropXfm.ToCS();
 
 		/// <summary>The part laid; then, with separator sheets, a sheet picked from its stack (Stock) and laid on the part (Rotate3)</summary>
 		protected override IEnumerable<EBPhase> BasePhases => SeparatorInfo is { Mode: not BSeparatorInfo.EMode.Off }
@@ -58,7 +59,7 @@ namespace Flux
 				var drop = (hold * Matrix3.To(info.DropPos) * (Shelf?.Xfm ?? Matrix3.Identity)).ToCS();
 				return before.WithTipCS(drop.WithOrg(drop.Org with { Z = (Cell.PartBox.Midpoint * PartXfm).Z + Cell.PartBox.Size.Z / 2 }));
 			}
-			var grip = (BCellUtil.BentHold(Tech, GripperHoldXfm) * PartXfm).ToCS();
+			var grip = (BCellUtil.BentHold(Tech, GripperHoldXfm) * DropXfm).ToCS();
 			return phase is EBPhase.Pre or EBPhase.End ? before.WithTipCS(grip.WithOrg(grip.Org - grip.VecZ * 300)) : before.WithTipCS(grip);
 		}
 

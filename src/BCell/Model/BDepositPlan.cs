@@ -63,15 +63,15 @@ namespace Flux
 						d.RegripId = value ? Plan.Cell.AddRegrip(null, BCRegrip.EFlavor.PostBend, true).UID : -1;
 				}
 			}
-			/// <summary>Turn of the part about the vertical (radians)</summary>
+			/// <summary>Turn of the part about the vertical (degrees, as the deposit panel's Yaw)</summary>
 			public double		DYaw		{ get; set; }
 			/// <summary>Tilt of an inclined part (radians)</summary>
 			public double		Pitch		{ get; set; }
 			/// <summary>The part's frame on the stack before pitch and yaw; DropCS with them</summary>
 			public CoordSystem	CanonicalDropCS { get; set; }
-			public CoordSystem	DropCS		=> CanonicalDropCS * Matrix3.Rotation(CanonicalDropCS.Org, Vector3.ZAxis, DYaw) * Matrix3.Rotation(CanonicalDropCS.Org, CanonicalDropCS.VecX, Pitch);
+			public CoordSystem	DropCS		=> CanonicalDropCS * Matrix3.Rotation(CanonicalDropCS.Org, Vector3.ZAxis, DYaw * Math.PI / 180) * Matrix3.Rotation(CanonicalDropCS.Org, CanonicalDropCS.VecX, Pitch);
 			/// <summary>Where the part comes to rest after the drop (level)</summary>
-			public CoordSystem	RestCS		=> CanonicalDropCS * Matrix3.Rotation(CanonicalDropCS.Org, Vector3.ZAxis, DYaw);
+			public CoordSystem	RestCS		=> CanonicalDropCS * Matrix3.Rotation(CanonicalDropCS.Org, Vector3.ZAxis, DYaw * Math.PI / 180);
 
 			/// <summary>Lowers the pitch of an inclined part to the gentlest drop its expert allows; false when it was already</summary>
 			public bool AutoPitch()
@@ -143,12 +143,14 @@ namespace Flux
 			}
 		}
 
-		/// <summary>The k-th part of deposit part n on the floor (the floor's frame, its surface at Z 0): placed by its
-		/// box (the bent part as held) from the part's start corner, row by row (or column by column), layer on layer
-		/// with every other layer shifted by StackShift</summary>
+		/// <summary>The k-th part of deposit part n on the floor (the floor's frame, its surface at Z 0): turned as it
+		/// rests (RestCS), placed by its turned box (the bent part as held) from the part's start corner, row by row (or
+		/// column by column), layer on layer with every other layer shifted by StackShift</summary>
 		public Matrix3 PartXfm(int n, int k, Bound3 box, Bound2 floor)
 		{
 			var part = Parts[Math.Clamp(n, 0, Parts.Count - 1)];
+			var turn = Matrix3.To(part.RestCS);
+			box = Placed(box, turn);
 			int overall = TwoParts && !ByPile ? Enum().First(a => a.NDeposit == n && a.NSpecific == Math.Min(k, CParts(n) - 1)).NOverall : k;
 			int nx = Math.Max(Qty.X, 1), ny = Math.Max(Qty.Y, 1);
 			int layer = overall / PerLayer, idx = overall % PerLayer;
@@ -161,17 +163,31 @@ namespace Flux
 			double y = top ? floor.YMax - size.Y - iy * sy - stagger.Y : floor.YMin + iy * sy + stagger.Y;
 			if (layer % 2 == 1) { x += StackShift.X; y += StackShift.Y; }
 			double z = layer * size.Z;
-			return Matrix3.Translation(new Vector3(x - box.XMin, y - box.YMin, z - box.ZMin));
+			return turn * Matrix3.Translation(new Vector3(x - box.XMin, y - box.YMin, z - box.ZMin));
 		}
+
+		/// <summary>The k-th part of deposit part n as the gripper lets it go: on its place (PartXfm) tilted by the part's
+		/// pitch about the DropCS's X axis through its edge along it that stays lowest, Height above it</summary>
+		public Matrix3 DropXfm(int n, int k, Bound3 box, Bound2 floor)
+		{
+			var part = Parts[Math.Clamp(n, 0, Parts.Count - 1)];
+			var rest = PartXfm(n, k, box, floor);
+			var b = Placed(box, rest);
+			var edge = new Point3(b.XMin, part.Pitch > 0 ? b.YMin : b.YMax, b.ZMin);
+			return rest * Matrix3.Rotation(edge, part.CanonicalDropCS.VecX, part.Pitch) * Matrix3.Translation(Vector3.ZAxis * part.Height);
+		}
+
+		/// <summary>The box around a box's corners moved by m</summary>
+		static Bound3 Placed(Bound3 box, Matrix3 m)
+			=> new(from x in new[] { box.XMin, box.XMax } from y in new[] { box.YMin, box.YMax } from z in new[] { box.ZMin, box.ZMax } select new Point3(x, y, z) * m);
 
 		/// <summary>Do all the parts of deposit part n lie within the floor?</summary>
 		public bool Fits(int n, Bound3 box, Bound2 floor)
 		{
 			for (int k = 0; k < CParts(n); k++)
 			{
-				var m = PartXfm(n, k, box, floor);
-				Point3 a = new Point3(box.XMin, box.YMin, 0) * m, b = new Point3(box.XMax, box.YMax, 0) * m;
-				if (a.X < floor.XMin - 1e-6 || a.Y < floor.YMin - 1e-6 || b.X > floor.XMax + 1e-6 || b.Y > floor.YMax + 1e-6) return false;
+				var b = Placed(box, PartXfm(n, k, box, floor));
+				if (b.XMin < floor.XMin - 1e-6 || b.YMin < floor.YMin - 1e-6 || b.XMax > floor.XMax + 1e-6 || b.YMax > floor.YMax + 1e-6) return false;
 			}
 			return true;
 		}
