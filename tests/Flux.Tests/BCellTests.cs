@@ -603,6 +603,11 @@ public class BCellTests
         SetOnDepositPanel(tech, "SimIndex", 1);
         var tip = d[EBPhase.OnDock].RobotPose(1).TipPt;
         Assert.Equal((-2545.6, -748), (Math.Round(tip.Y, 1), Math.Round(tip.Z, 1)));   // (stayed at the last's, -1932.1, 95.2)
+        SetOnDepositPanel(tech, "Pattern", EBDeposit.Alternating);          // D1 and D2; D1's start corner moves D1 only:
+        IBSimStage d1 = tech.Cell.Deposits[0], d2 = tech.Cell.Deposits[1];  // D2 then starts where D1 now ends
+        Assert.NotEmpty(d2.Steps);
+        SetOnDepositPanel(tech, "Corner1", 1);
+        Assert.Equal(0, (d2.Steps[0].RobotPose(0).TipPt - d1.Steps[^1].RobotPose(1).TipPt).Length, 6);
     }
 
     [Fact]

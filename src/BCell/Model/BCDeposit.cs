@@ -40,8 +40,9 @@ namespace Flux
 			return Shelf == null ? xfm : xfm * Matrix3.Translation(Vector3.ZAxis * Shelf.FloorHeight) * Shelf.Xfm;
 		}
 
-		/// <summary>The steps are built anew once the part is let go elsewhere (a setting of the deposit panel: the plan, the part shown)</summary>
-		protected override object BuiltFor => DropXfm.ToCS();
+		/// <summary>The steps are built anew once the part is let go elsewhere (a setting of the deposit panel: the plan, the
+		/// part shown) or the deposit before, where the robot comes from, was built anew</summary>
+		protected override object BuiltFor => (DropXfm.ToCS(), Cell.Deposits.IndexOf(this) is var i and > 0 ? Cell.Deposits[i - 1].Steps : null);
 
 		/// <summary>The part laid; then, with separator sheets, a sheet picked from its stack (Stock) and laid on the part (Rotate3)</summary>
 		protected override IEnumerable<EBPhase> BasePhases => SeparatorInfo is { Mode: not BSeparatorInfo.EMode.Off }

@@ -151,7 +151,8 @@ namespace Flux
 			var part = Parts[Math.Clamp(n, 0, Parts.Count - 1)];
 			var turn = Matrix3.To(part.RestCS);
 			box = Placed(box, turn);
-			int overall = TwoParts && !ByPile ? Enum().First(a => a.NDeposit == n && a.NSpecific == Math.Min(k, CParts(n) - 1)).NOverall : k;
+			int batch = IsAlternatingBatch ? Math.Max(Parts[0].Batch > 0 ? Parts[0].Batch : PerLayer, 1) : 1, kn = Math.Min(k, CParts(n) - 1);
+			int overall = TwoParts && !ByPile ? (2 * (kn / batch) + n) * batch + kn % batch : k;	// its place in Enum's order
 			int nx = Math.Max(Qty.X, 1), ny = Math.Max(Qty.Y, 1);
 			int layer = overall / PerLayer, idx = overall % PerLayer;
 			int ix = part.YFirst ? idx / ny : idx % nx, iy = part.YFirst ? idx % ny : idx / nx;
