@@ -628,6 +628,15 @@ public class BCellTests
         Assert.Equal(z + 35, Tip().Org.Z, 1);                               // (stayed at the place + 5)
         SetOnDepositPanel(tech, "Pitch", 10.0);
         Assert.Equal(Math.Cos(10 * Math.PI / 180), -Tip().VecZ.Z, 3);      // tilted 10° (stayed level)
+        var box = tech.Cell.PartBox;
+        Bound3 Box(Matrix3 m) => new(from x in new[] { box.XMin, box.XMax } from y in new[] { box.YMin, box.YMax } from z in new[] { box.ZMin, box.ZMax } select new Point3(x, y, z) * m);
+        SetOnDepositPanel(tech, "Pitch", 120.0);                            // past upright, still let go above its place
+        Assert.Equal(40, Box(tech.Cell.Deposits[0].DropXfm).ZMin - Box(tech.Cell.Deposits[0].PartXfm).ZMin, 1);
+        SetOnDepositPanel(tech, "Pattern", EBDeposit.Alternating);          // D1 and D2 side by side in the shared rows,
+        SetOnDepositPanel(tech, "Columns", 2);                              // D1 unturned and D2 turned: D2 lies clear of D1
+        SetOnDepositPanel(tech, "Yaw", 0.0);
+        SetOnDepositPanel(tech, "Yaw", 90.0, 1);
+        Assert.True(Box(tech.Cell.Deposits[1].PartXfm).XMin > Box(tech.Cell.Deposits[0].PartXfm).XMax);
     }
 
     [Fact]

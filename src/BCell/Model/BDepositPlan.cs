@@ -150,13 +150,14 @@ namespace Flux
 		{
 			var part = Parts[Math.Clamp(n, 0, Parts.Count - 1)];
 			var turn = Matrix3.To(part.RestCS);
-			box = Placed(box, turn);
+			var turned = Placed(box, turn);
 			int batch = IsAlternatingBatch ? Math.Max(Parts[0].Batch > 0 ? Parts[0].Batch : PerLayer, 1) : 1, kn = Math.Min(k, CParts(n) - 1);
 			int overall = TwoParts && !ByPile ? (2 * (kn / batch) + n) * batch + kn % batch : k;	// its place in Enum's order
 			int nx = Math.Max(Qty.X, 1), ny = Math.Max(Qty.Y, 1);
 			int layer = overall / PerLayer, idx = overall % PerLayer;
 			int ix = part.YFirst ? idx / ny : idx % nx, iy = part.YFirst ? idx % ny : idx / nx;
-			var size = box.Size;
+			// two parts sharing the rows are laid in slots of the larger of their turned footprints
+			var size = TwoParts && !ByPile ? Parts.Select(a => Placed(box, Matrix3.To(a.RestCS)).Size).Aggregate((a, b) => new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z))) : turned.Size;
 			double sx = size.X + XYGap.X, sy = size.Y + XYGap.Y;
 			var stagger = (iy % 2 == 1 ? part.Stagger : Vector2.Zero) + part.IntraStagger;
 			bool right = part.StartCorner is ECorner.BR or ECorner.TR, top = part.StartCorner is ECorner.TR or ECorner.TL;
@@ -164,18 +165,20 @@ namespace Flux
 			double y = top ? floor.YMax - size.Y - iy * sy - stagger.Y : floor.YMin + iy * sy + stagger.Y;
 			if (layer % 2 == 1) { x += StackShift.X; y += StackShift.Y; }
 			double z = layer * size.Z;
-			return turn * Matrix3.Translation(new Vector3(x - box.XMin, y - box.YMin, z - box.ZMin));
+			return turn * Matrix3.Translation(new Vector3(x - turned.XMin, y - turned.YMin, z - turned.ZMin));
 		}
 
 		/// <summary>The k-th part of deposit part n as the gripper lets it go: on its place (PartXfm) tilted by the part's
-		/// pitch about the DropCS's X axis through its edge along it that stays lowest, Height above it</summary>
+		/// pitch about the axis DropCS tilts about (the canonical frame's X) through its edge along it that stays lowest,
+		/// its lowest point Height above the place</summary>
 		public Matrix3 DropXfm(int n, int k, Bound3 box, Bound2 floor)
 		{
 			var part = Parts[Math.Clamp(n, 0, Parts.Count - 1)];
 			var rest = PartXfm(n, k, box, floor);
 			var b = Placed(box, rest);
 			var edge = new Point3(b.XMin, part.Pitch > 0 ? b.YMin : b.YMax, b.ZMin);
-			return rest * Matrix3.Rotation(edge, part.CanonicalDropCS.VecX, part.Pitch) * Matrix3.Translation(Vector3.ZAxis * part.Height);
+			var tilt = rest * Matrix3.Rotation(edge, part.CanonicalDropCS.VecX, part.Pitch);
+			return tilt * Matrix3.Translation(Vector3.ZAxis * (b.ZMin - Placed(box, tilt).ZMin + part.Height));
 		}
 
 		/// <summary>The box around a box's corners moved by m</summary>
