@@ -637,6 +637,9 @@ public class BCellTests
         SetOnDepositPanel(tech, "Yaw", 0.0);
         SetOnDepositPanel(tech, "Yaw", 90.0, 1);
         Assert.True(Box(tech.Cell.Deposits[1].PartXfm).XMin > Box(tech.Cell.Deposits[0].PartXfm).XMax);
+        SetOnDepositPanel(tech, "Corner1", 1);                              // both from the floor's right: D2, in the slot
+        SetOnDepositPanel(tech, "Corner2", 1);                              // beside D1's, lies on the floor at its right side
+        Assert.Equal((EBCStatus)0, ((IBSimStage)tech.Cell.Deposits[1]).CState & EBCStatus.DepositOff);   // (20 mm off it)
     }
 
     [Fact]

@@ -156,13 +156,13 @@ namespace Flux
 			int nx = Math.Max(Qty.X, 1), ny = Math.Max(Qty.Y, 1);
 			int layer = overall / PerLayer, idx = overall % PerLayer;
 			int ix = part.YFirst ? idx / ny : idx % nx, iy = part.YFirst ? idx % ny : idx / nx;
-			// two parts sharing the rows are laid in slots of the larger of their turned footprints
+			// two parts sharing the rows are laid in slots of the larger of their turned footprints, each from its corner
 			var size = TwoParts && !ByPile ? Parts.Select(a => Placed(box, Matrix3.To(a.RestCS)).Size).Aggregate((a, b) => new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z))) : turned.Size;
 			double sx = size.X + XYGap.X, sy = size.Y + XYGap.Y;
 			var stagger = (iy % 2 == 1 ? part.Stagger : Vector2.Zero) + part.IntraStagger;
 			bool right = part.StartCorner is ECorner.BR or ECorner.TR, top = part.StartCorner is ECorner.TR or ECorner.TL;
-			double x = right ? floor.XMax - size.X - ix * sx - stagger.X : floor.XMin + ix * sx + stagger.X;
-			double y = top ? floor.YMax - size.Y - iy * sy - stagger.Y : floor.YMin + iy * sy + stagger.Y;
+			double x = right ? floor.XMax - turned.Size.X - ix * sx - stagger.X : floor.XMin + ix * sx + stagger.X;
+			double y = top ? floor.YMax - turned.Size.Y - iy * sy - stagger.Y : floor.YMin + iy * sy + stagger.Y;
 			if (layer % 2 == 1) { x += StackShift.X; y += StackShift.Y; }
 			double z = layer * size.Z;
 			return turn * Matrix3.Translation(new Vector3(x - turned.XMin, y - turned.YMin, z - turned.ZMin));
