@@ -611,6 +611,22 @@ public class BCellTests
     }
 
     [Fact]
+    public void DepositPanel_AlternatingBatchLaysEachPartOnItsOwnLayers()
+    {
+        // machine 3's 600x300x3 U bent up at y 100 and 200 (1x6x9 on the pallet), the deposit panel's Pattern =
+        // AlternatingBatch: D1 lays layers 0, 2, .. 8 (30 parts), D2 layers 1, 3, .. 7 (24); each laid as its last
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        SetOnDepositPanel(tech, "Pattern", EBDeposit.AlternatingBatch);
+        IBSimStage d1 = tech.Cell.Deposits[0], d2 = tech.Cell.Deposits[1];
+        (double, double, double) Tip(IBSimStage d) => d[EBPhase.OnDock].RobotPose(1).TipPt is var p ? (Math.Round(p.X, 1), Math.Round(p.Y, 1), Math.Round(p.Z, 1)) : default;
+        Assert.Equal(((1600, -1932.1, 95.2), (1600, -1932.1, -10.2)), (Tip(d1), Tip(d2)));
+        Assert.Equal(0, tech.ErrorCount);                                   // (D1 at its 27th, D2 above the stack)
+        var wpf = Assert.Throws<TargetInvocationException>(() => Panel("BDepositGlob", tech.Cell.Deposits[1]));
+        Assert.IsType<FileNotFoundException>(wpf.InnerException);           // D2's panel shows its last, overall 47 (then
+        Assert.Equal(47, tech.Cell.DepositSimIndex);                        // its slider, WPF; threw: no 27th of D2's)
+    }
+
+    [Fact]
     public void DepositPanel_YawHeightAndPitchTurnLiftAndTiltThePartAsItIsLetGo()
     {
         // machine 3's 600x300x3 U bent up at y 100 and 200, six rows of it on the pallet: the deposit panel's Yaw = 90

@@ -128,8 +128,10 @@ namespace Flux
 		int PerLayer => Math.Max(Qty.X, 1) * Math.Max(Qty.Y, 1);
 		int Total => PerLayer * Math.Max(Qty.Z, 1);
 
-		/// <summary>How many parts of deposit part n the stack takes (two parts share it, the first taking the odd one)</summary>
-		public int CParts(int n) => !TwoParts ? Total : (Total + (n == 0 ? 1 : 0)) / 2;
+		/// <summary>How many parts of deposit part n the stack takes (two parts share it by turns, as Enum lays them)</summary>
+		public int CParts(int n) => !TwoParts ? Total : Total / (2 * Batch) * Batch + Math.Clamp(Total % (2 * Batch) - n * Batch, 0, Batch);
+		/// <summary>How many of a part are laid before the other part takes over (Enum's turns)</summary>
+		int Batch => IsAlternatingBatch ? Math.Max(Parts[0].Batch > 0 ? Parts[0].Batch : PerLayer, 1) : 1;
 
 		/// <summary>The parts in the order they are laid: which deposit part, its count among that part's, and overall</summary>
 		public IEnumerable<(int NDeposit, int NSpecific, int NOverall)> Enum()
@@ -151,8 +153,8 @@ namespace Flux
 			var part = Parts[Math.Clamp(n, 0, Parts.Count - 1)];
 			var turn = Matrix3.To(part.RestCS);
 			var turned = Placed(box, turn);
-			int batch = IsAlternatingBatch ? Math.Max(Parts[0].Batch > 0 ? Parts[0].Batch : PerLayer, 1) : 1, kn = Math.Min(k, CParts(n) - 1);
-			int overall = TwoParts && !ByPile ? (2 * (kn / batch) + n) * batch + kn % batch : k;	// its place in Enum's order
+			int kn = Math.Min(k, CParts(n) - 1);
+			int overall = TwoParts && !ByPile ? (2 * (kn / Batch) + n) * Batch + kn % Batch : k;	// its place in Enum's order
 			int nx = Math.Max(Qty.X, 1), ny = Math.Max(Qty.Y, 1);
 			int layer = overall / PerLayer, idx = overall % PerLayer;
 			int ix = part.YFirst ? idx / ny : idx % nx, iy = part.YFirst ? idx % ny : idx / nx;
