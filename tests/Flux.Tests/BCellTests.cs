@@ -619,8 +619,8 @@ public class BCellTests
         SetOnDepositPanel(tech, "Pattern", EBDeposit.AlternatingBatch);
         IBSimStage d1 = tech.Cell.Deposits[0], d2 = tech.Cell.Deposits[1];
         (double, double, double) Tip(IBSimStage d) => d[EBPhase.OnDock].RobotPose(1).TipPt is var p ? (Math.Round(p.X, 1), Math.Round(p.Y, 1), Math.Round(p.Z, 1)) : default;
-        Assert.Equal(((1600, -1932.1, 95.2), (1600, -1932.1, -10.2)), (Tip(d1), Tip(d2)));
-        Assert.Equal(0, tech.ErrorCount);                                   // (D1 at its 27th, D2 above the stack)
+        Assert.Equal(((1600, -1932.1, 95.2), (1600, -1932.1, -10.2)), (Tip(d1), Tip(d2)));   // (D1 at its 27th, D2
+        Assert.Equal(0, tech.ErrorCount);                                   // above the stack: 2 errors)
         var wpf = Assert.Throws<TargetInvocationException>(() => Panel("BDepositGlob", tech.Cell.Deposits[1]));
         Assert.IsType<FileNotFoundException>(wpf.InnerException);           // D2's panel shows its last, overall 47 (then
         Assert.Equal(47, tech.Cell.DepositSimIndex);                        // its slider, WPF; threw: no 27th of D2's)
