@@ -627,6 +627,43 @@ public class BCellTests
     }
 
     [Fact]
+    public void DepositPanel_ManualLaysEachAddedPartAtEveryPlaceShiftedByItsStagger()
+    {
+        // machine 3's 600x300x3 U bent up at y 100 and 200 (1x6x9), the deposit panel's Pattern = Manual, then "Add a
+        // part by hand" on D1's panel (D2), StaggerX = 600 on D2's: D2 lies beside D1 at each of the 54 places
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        SetOnDepositPanel(tech, "Pattern", EBDeposit.Manual);
+        void Click(string button, int deposit)
+        {
+            Hub.PickingForTooltip = true;
+            Glob panel;
+            try { panel = Panel("BDepositGlob", tech.Cell.Deposits[deposit]); }
+            finally { Hub.PickingForTooltip = false; }
+            panel.GetType().GetMethod(button, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, null);
+        }
+        Click("AddManual", 0);
+        Assert.Same(tech.Cell.Deposits[1], BHub.Selection);
+        var wpf = Assert.Throws<TargetInvocationException>(() => Panel("BDepositGlob", tech.Cell.Deposits[1]));
+        Assert.IsType<FileNotFoundException>(wpf.InnerException);           // D2's panel opens (then its slider, WPF;
+        Assert.Equal(107, tech.Cell.DepositSimIndex);                       // threw: Enum gave D2 no part)
+        Assert.Equal([54, 54], tech.Cell.DPlan.Enum().GroupBy(a => a.NDeposit).Select(a => a.Count()));
+        Assert.Equal([0, 1, 0, 1], tech.Cell.DPlan.Enum().Take(4).Select(a => a.NDeposit));
+        SetOnDepositPanel(tech, "StaggerX", 600.0, 1);
+        IBSimStage d1 = tech.Cell.Deposits[0], d2 = tech.Cell.Deposits[1];
+        (double, double, double) Tip(IBSimStage d) => d[EBPhase.OnDock].RobotPose(1).TipPt is var p ? (Math.Round(p.X, 1), Math.Round(p.Y, 1), Math.Round(p.Z, 1)) : default;
+        Assert.Equal(((1600, -1932.1, 95.2), (2200, -1932.1, 95.2)), (Tip(d1), Tip(d2)));   // (D2 on D1 in even rows)
+        SetOnDepositPanel(tech, "SimIndex", 1, 1);
+        Assert.Equal((2200, -2545.6, -748), Tip(d2));                       // the first row (was on D1, X 1600)
+        Assert.Equal(0, tech.ErrorCount);
+        Click("AddManual", 1);                                              // D3, shifted 1200: off the 1200 mm pallet
+        Assert.Equal(new Vector2(1200, 0), tech.Cell.DPlan.Parts[2].Stagger);
+        Assert.Equal(EBCStatus.DepositOff, ((IBSimStage)tech.Cell.Deposits[2]).CState & EBCStatus.DepositOff);
+        Click("RemoveManual", 2);
+        Assert.Equal(["P", "1", "2", "D1", "D2"], tech.Stages.Select(a => a.NavTag));
+        Assert.Equal(0, tech.ErrorCount);
+    }
+
+    [Fact]
     public void DepositPanel_YawHeightAndPitchTurnLiftAndTiltThePartAsItIsLetGo()
     {
         // machine 3's 600x300x3 U bent up at y 100 and 200, six rows of it on the pallet: the deposit panel's Yaw = 90

@@ -133,21 +133,23 @@ namespace Flux
 		/// <summary>How many of a part are laid before the other part takes over (Enum's turns)</summary>
 		int Batch => IsAlternatingBatch ? Math.Max(Parts[0].Batch > 0 ? Parts[0].Batch : PerLayer, 1) : 1;
 
-		/// <summary>The parts in the order they are laid: which deposit part, its count among that part's, and overall</summary>
+		/// <summary>The parts in the order they are laid: which deposit part, its count among that part's, and overall
+		/// (Manual: each place takes every part by turns)</summary>
 		public IEnumerable<(int NDeposit, int NSpecific, int NOverall)> Enum()
 		{
-			int[] count = new int[2];
-			for (int i = 0; i < Total; i++)
+			int[] count = new int[Math.Max(Parts.Count, 2)];
+			for (int i = 0; i < Total * (IsManual ? Parts.Count : 1); i++)
 			{
 				int batch = Parts[0].Batch > 0 ? Parts[0].Batch : PerLayer;
-				int nd = !TwoParts ? 0 : IsAlternatingBatch ? (i / batch) % 2 : i % 2;
+				int nd = IsManual ? i % Parts.Count : !TwoParts ? 0 : IsAlternatingBatch ? (i / batch) % 2 : i % 2;
 				yield return (nd, count[nd]++, i);
 			}
 		}
 
 		/// <summary>The k-th part of deposit part n on the floor (the floor's frame, its surface at Z 0): turned as it
 		/// rests (RestCS), placed by its turned box (the bent part as held) from the part's start corner, row by row (or
-		/// column by column), layer on layer with every other layer shifted by StackShift</summary>
+		/// column by column), layer on layer with every other layer shifted by StackShift; every other row shifted by the
+		/// part's Stagger (Manual: every place of a part added by hand, beside D1's)</summary>
 		public Matrix3 PartXfm(int n, int k, Bound3 box, Bound2 floor)
 		{
 			var part = Parts[Math.Clamp(n, 0, Parts.Count - 1)];
@@ -161,7 +163,7 @@ namespace Flux
 			// two parts sharing the rows are laid in slots of the larger of their turned footprints, each from its corner
 			var size = TwoParts && !ByPile ? Parts.Select(a => Placed(box, Matrix3.To(a.RestCS)).Size).Aggregate((a, b) => new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z))) : turned.Size;
 			double sx = size.X + XYGap.X, sy = size.Y + XYGap.Y;
-			var stagger = (iy % 2 == 1 ? part.Stagger : Vector2.Zero) + part.IntraStagger;
+			var stagger = ((IsManual ? n > 0 : iy % 2 == 1) ? part.Stagger : Vector2.Zero) + part.IntraStagger;
 			bool right = part.StartCorner is ECorner.BR or ECorner.TR, top = part.StartCorner is ECorner.TR or ECorner.TL;
 			double x = right ? floor.XMax - turned.Size.X - ix * sx - stagger.X : floor.XMin + ix * sx + stagger.X;
 			double y = top ? floor.YMax - turned.Size.Y - iy * sy - stagger.Y : floor.YMin + iy * sy + stagger.Y;
