@@ -664,6 +664,25 @@ public class BCellTests
     }
 
     [Fact]
+    public void DepositPanel_StackingByPileFillsEachPlaceUpToTheTopBeforeTheNext()
+    {
+        // machine 3's 600x300x3 U bent up at y 100 and 200 (1x6x9), the deposit panel's Pattern = Alternating and
+        // Stacking = by pile: D1 and D2 go up each pile by turns; then Simple: the 2nd part on the 1st, the 10th beside
+        var tech = ShippedU(600, 300, 3, 100, 200);
+        SetOnDepositPanel(tech, "Pattern", EBDeposit.Alternating);
+        SetOnDepositPanel(tech, "Stacking", 1);
+        IBSimStage d1 = tech.Cell.Deposits[0], d2 = tech.Cell.Deposits[1];
+        (double, double, double) Tip(IBSimStage d) => d[EBPhase.OnDock].RobotPose(1).TipPt is var p ? (Math.Round(p.X, 1), Math.Round(p.Y, 1), Math.Round(p.Z, 1)) : default;
+        Assert.Equal(((1600, -1932.1, -10.2), (1600, -1932.1, 95.2)), (Tip(d1), Tip(d2)));   // the last pile's top two
+        Assert.Equal(0, tech.ErrorCount);                                   // (both at (1600, -2300.2, -326.4))
+        SetOnDepositPanel(tech, "Pattern", EBDeposit.Simple);
+        SetOnDepositPanel(tech, "SimIndex", 2);
+        Assert.Equal((1600, -2545.6, -642.6), Tip(tech.Cell.Deposits[0]));  // (the 2nd row's first, (1600, -2422.9, -748))
+        SetOnDepositPanel(tech, "SimIndex", 10);
+        Assert.Equal((1600, -2422.9, -748), Tip(tech.Cell.Deposits[0]));
+    }
+
+    [Fact]
     public void DepositPanel_YawHeightAndPitchTurnLiftAndTiltThePartAsItIsLetGo()
     {
         // machine 3's 600x300x3 U bent up at y 100 and 200, six rows of it on the pallet: the deposit panel's Yaw = 90

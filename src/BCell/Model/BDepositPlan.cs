@@ -106,7 +106,8 @@ namespace Flux
 		public NPoint3		Qty			{ get; set; } = new(1, 1, 10);
 		public Vector2		XYGap		{ get; set; } = new(20, 20);
 		public Vector2		StackShift	{ get; set; }
-		/// <summary>Stack each part on its own pile (else both parts share the rows)</summary>
+		/// <summary>Fill each place of the grid up to the stack's top before the next (else layer by layer); two parts
+		/// share each pile by turns</summary>
 		public bool			ByPile		{ get; set; }
 		public int			WeaveN		{ get; set; } = 1;
 		public double		WeaveGap	{ get; set; }
@@ -148,20 +149,21 @@ namespace Flux
 
 		/// <summary>The k-th part of deposit part n on the floor (the floor's frame, its surface at Z 0): turned as it
 		/// rests (RestCS), placed by its turned box (the bent part as held) from the part's start corner, row by row (or
-		/// column by column), layer on layer with every other layer shifted by StackShift; every other row shifted by the
-		/// part's Stagger (Manual: every place of a part added by hand, beside D1's)</summary>
+		/// column by column), layer on layer (by pile: each place up to the top before the next) with every other layer
+		/// shifted by StackShift; every other row shifted by the part's Stagger (Manual: every place of a part added by
+		/// hand, beside D1's)</summary>
 		public Matrix3 PartXfm(int n, int k, Bound3 box, Bound2 floor)
 		{
 			var part = Parts[Math.Clamp(n, 0, Parts.Count - 1)];
 			var turn = Matrix3.To(part.RestCS);
 			var turned = Placed(box, turn);
 			int kn = Math.Min(k, CParts(n) - 1);
-			int overall = TwoParts && !ByPile ? (2 * (kn / Batch) + n) * Batch + kn % Batch : k;	// its place in Enum's order
-			int nx = Math.Max(Qty.X, 1), ny = Math.Max(Qty.Y, 1);
-			int layer = overall / PerLayer, idx = overall % PerLayer;
+			int overall = TwoParts ? (2 * (kn / Batch) + n) * Batch + kn % Batch : k;	// its place in Enum's order
+			int nx = Math.Max(Qty.X, 1), ny = Math.Max(Qty.Y, 1), nz = Math.Max(Qty.Z, 1);
+			int layer = ByPile ? overall % nz : overall / PerLayer, idx = ByPile ? overall / nz : overall % PerLayer;
 			int ix = part.YFirst ? idx / ny : idx % nx, iy = part.YFirst ? idx % ny : idx / nx;
-			// two parts sharing the rows are laid in slots of the larger of their turned footprints, each from its corner
-			var size = TwoParts && !ByPile ? Parts.Select(a => Placed(box, Matrix3.To(a.RestCS)).Size).Aggregate((a, b) => new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z))) : turned.Size;
+			// two parts sharing the rows (or piles) are laid in slots of the larger of their turned footprints, each from its corner
+			var size = TwoParts ? Parts.Select(a => Placed(box, Matrix3.To(a.RestCS)).Size).Aggregate((a, b) => new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z))) : turned.Size;
 			double sx = size.X + XYGap.X, sy = size.Y + XYGap.Y;
 			var stagger = ((IsManual ? n > 0 : iy % 2 == 1) ? part.Stagger : Vector2.Zero) + part.IntraStagger;
 			bool right = part.StartCorner is ECorner.BR or ECorner.TR, top = part.StartCorner is ECorner.TR or ECorner.TL;
