@@ -661,6 +661,12 @@ public class BCellTests
         Click("RemoveManual", 2);
         Assert.Equal(["P", "1", "2", "D1", "D2"], tech.Stages.Select(a => a.NavTag));
         Assert.Equal(0, tech.ErrorCount);
+        Click("RemoveManual", 1);                                           // D1 from the pallet's right, then D2 added
+        SetOnDepositPanel(tech, "Corner1", 1);                              // and shifted 600: from the right too
+        Click("AddManual", 0);
+        SetOnDepositPanel(tech, "StaggerX", 600.0, 1);
+        SetOnDepositPanel(tech, "SimIndex", int.MaxValue, 1);
+        Assert.Equal(((2200, -1932.1, 95.2), (1600, -1932.1, 95.2)), (Tip(d1), Tip(tech.Cell.Deposits[1])));   // (D2 on D1)
     }
 
     [Fact]

@@ -161,12 +161,13 @@ namespace Flux
 			int overall = TwoParts ? (2 * (kn / Batch) + n) * Batch + kn % Batch : k;	// its place in Enum's order
 			int nx = Math.Max(Qty.X, 1), ny = Math.Max(Qty.Y, 1), nz = Math.Max(Qty.Z, 1);
 			int layer = ByPile ? overall % nz : overall / PerLayer, idx = ByPile ? overall / nz : overall % PerLayer;
-			int ix = part.YFirst ? idx / ny : idx % nx, iy = part.YFirst ? idx % ny : idx / nx;
+			var lead = IsManual ? Parts[0] : part;	// parts sharing the places fill them from the first one's corner, its way
+			int ix = lead.YFirst ? idx / ny : idx % nx, iy = lead.YFirst ? idx % ny : idx / nx;
 			// two parts sharing the rows (or piles) are laid in slots of the larger of their turned footprints, each from its corner
 			var size = TwoParts ? Parts.Select(a => Placed(box, Matrix3.To(a.RestCS)).Size).Aggregate((a, b) => new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z))) : turned.Size;
 			double sx = size.X + XYGap.X, sy = size.Y + XYGap.Y;
 			var stagger = ((IsManual ? n > 0 : iy % 2 == 1) ? part.Stagger : Vector2.Zero) + part.IntraStagger;
-			bool right = part.StartCorner is ECorner.BR or ECorner.TR, top = part.StartCorner is ECorner.TR or ECorner.TL;
+			bool right = lead.StartCorner is ECorner.BR or ECorner.TR, top = lead.StartCorner is ECorner.TR or ECorner.TL;
 			double x = right ? floor.XMax - turned.Size.X - ix * sx - stagger.X : floor.XMin + ix * sx + stagger.X;
 			double y = top ? floor.YMax - turned.Size.Y - iy * sy - stagger.Y : floor.YMin + iy * sy + stagger.Y;
 			if (layer % 2 == 1) { x += StackShift.X; y += StackShift.Y; }
