@@ -686,6 +686,17 @@ public class BCellTests
         Assert.Equal((1600, -2545.6, -642.6), Tip(tech.Cell.Deposits[0]));  // (the 2nd row's first, (1600, -2422.9, -748))
         SetOnDepositPanel(tech, "SimIndex", 10);
         Assert.Equal((1600, -2422.9, -748), Tip(tech.Cell.Deposits[0]));
+        SetOnDepositPanel(tech, "Corner1", 1);                              // from the right, then Alternating: D2 shares
+        SetOnDepositPanel(tech, "Pattern", EBDeposit.Alternating);          // D1's piles
+        SetOnDepositPanel(tech, "SimIndex", int.MaxValue);
+        Assert.Equal((2200, -1932.1, 95.2), Tip(tech.Cell.Deposits[1]));   // (from the left: on nothing, X 1600)
+        SetOnDepositPanel(tech, "Pattern", EBDeposit.Inclined);             // by pile, not offered for inclined parts
+        SetOnDepositPanel(tech, "SimIndex", 2);                             // nor with sheets, lays them by rows
+        Assert.Equal((2200, -2422.9, -748), Tip(tech.Cell.Deposits[0]));
+        SetOnDepositPanel(tech, "Pattern", EBDeposit.Simple);
+        SetOnDepositPanel(tech, "SepSheet", true);
+        SetOnDepositPanel(tech, "SimIndex", 2);
+        Assert.Equal((2200, -2422.9, -748), Tip(tech.Cell.Deposits[0]));
     }
 
     [Fact]

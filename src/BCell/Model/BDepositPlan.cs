@@ -111,8 +111,8 @@ namespace Flux
 		public bool			ByPile		{ get; set; }
 		public int			WeaveN		{ get; set; } = 1;
 		public double		WeaveGap	{ get; set; }
-		/// <summary>Separator sheets between layers</summary>
-		public bool			UsesSeparator { get; set; }
+		/// <summary>Separator sheets between layers (a part of the plan has them)</summary>
+		public bool			UsesSeparator => Parts.Any(a => a.Separator);
 		/// <summary>The outline of the stack's floor print (updated by the deposit expert)</summary>
 		public Pline		Hull		{ get; set; }
 
@@ -126,6 +126,9 @@ namespace Flux
 		public bool IsBasket		=> Pattern == EBDeposit.Basket;
 		public bool IsManual		=> Pattern == EBDeposit.Manual;
 
+		/// <summary>By pile where the deposit panel offers it: not with separator sheets (each lies on a whole layer), a
+		/// basket or inclined parts</summary>
+		bool Piled => ByPile && !UsesSeparator && !IsBasket && !IsInclined;
 		int PerLayer => Math.Max(Qty.X, 1) * Math.Max(Qty.Y, 1);
 		int Total => PerLayer * Math.Max(Qty.Z, 1);
 
@@ -160,8 +163,8 @@ namespace Flux
 			int kn = Math.Min(k, CParts(n) - 1);
 			int overall = TwoParts ? (2 * (kn / Batch) + n) * Batch + kn % Batch : k;	// its place in Enum's order
 			int nx = Math.Max(Qty.X, 1), ny = Math.Max(Qty.Y, 1), nz = Math.Max(Qty.Z, 1);
-			int layer = ByPile ? overall % nz : overall / PerLayer, idx = ByPile ? overall / nz : overall % PerLayer;
-			var lead = IsManual ? Parts[0] : part;	// parts sharing the places fill them from the first one's corner, its way
+			int layer = Piled ? overall % nz : overall / PerLayer, idx = Piled ? overall / nz : overall % PerLayer;
+			var lead = IsManual || Piled ? Parts[0] : part;	// parts sharing the places fill them from the first one's corner, its way
 			int ix = lead.YFirst ? idx / ny : idx % nx, iy = lead.YFirst ? idx % ny : idx / nx;
 			// two parts sharing the rows (or piles) are laid in slots of the larger of their turned footprints, each from its corner
 			var size = TwoParts ? Parts.Select(a => Placed(box, Matrix3.To(a.RestCS)).Size).Aggregate((a, b) => new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z))) : turned.Size;
