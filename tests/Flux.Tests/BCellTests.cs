@@ -667,6 +667,11 @@ public class BCellTests
         SetOnDepositPanel(tech, "StaggerX", 600.0, 1);
         SetOnDepositPanel(tech, "SimIndex", int.MaxValue, 1);
         Assert.Equal(((2200, -1932.1, 95.2), (1600, -1932.1, 95.2)), (Tip(d1), Tip(tech.Cell.Deposits[1])));   // (D2 on D1)
+        SetOnDepositPanel(tech, "Yaw", 90.0, 1);                            // D2 turned, in D1's rows: the stack's slots
+        SetOnDepositPanel(tech, "SimIndex", 2, 1);                          // are the larger footprint's
+        var box = tech.Cell.PartBox;
+        Bound3 Box(Matrix3 m) => new(from x in new[] { box.XMin, box.XMax } from y in new[] { box.YMin, box.YMax } from z in new[] { box.ZMin, box.ZMax } select new Point3(x, y, z) * m);
+        Assert.Equal(Box(tech.Cell.Deposits[0].PartXfm).YMin, Box(tech.Cell.Deposits[1].PartXfm).YMin, 6);   // (D1's 123 apart, D2's 620)
     }
 
     [Fact]

@@ -166,8 +166,8 @@ namespace Flux
 			int layer = Piled ? overall % nz : overall / PerLayer, idx = Piled ? overall / nz : overall % PerLayer;
 			var lead = IsManual || Piled ? Parts[0] : part;	// parts sharing the places fill them from the first one's corner, its way
 			int ix = lead.YFirst ? idx / ny : idx % nx, iy = lead.YFirst ? idx % ny : idx / nx;
-			// two parts sharing the rows (or piles) are laid in slots of the larger of their turned footprints, each from its corner
-			var size = TwoParts ? Parts.Select(a => Placed(box, Matrix3.To(a.RestCS)).Size).Aggregate((a, b) => new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z))) : turned.Size;
+			// parts sharing the rows (or piles, or by hand each place) are laid in slots of the larger of their turned footprints
+			var size = TwoParts || IsManual ? Parts.Select(a => Placed(box, Matrix3.To(a.RestCS)).Size).Aggregate((a, b) => new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z))) : turned.Size;
 			double sx = size.X + XYGap.X, sy = size.Y + XYGap.Y;
 			var stagger = ((IsManual ? n > 0 : iy % 2 == 1) ? part.Stagger : Vector2.Zero) + part.IntraStagger;
 			bool right = lead.StartCorner is ECorner.BR or ECorner.TR, top = lead.StartCorner is ECorner.TR or ECorner.TL;
