@@ -577,6 +577,11 @@ public class BCellTests
     static void PickDepositRegrip(BendTech tech, string choice = "mAdd", int deposit = 0)
         => SetOnDepositPanel(tech, "RegripName", typeof(Part).Assembly.GetType("Flux.BDepositGlob").GetField(choice, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null), deposit);
 
+    // the box around the cell's part placed by m
+    static Bound3 Box(BendTech tech, Matrix3 m)
+        => new(from x in new[] { tech.Cell.PartBox.XMin, tech.Cell.PartBox.XMax } from y in new[] { tech.Cell.PartBox.YMin, tech.Cell.PartBox.YMax }
+               from z in new[] { tech.Cell.PartBox.ZMin, tech.Cell.PartBox.ZMax } select new Point3(x, y, z) * m);
+
     // a row of the deposit panel set (past its refresh or the rows it then shows, WPF)
     static void SetOnDepositPanel(BendTech tech, string row, object value, int deposit = 0)
     {
@@ -669,9 +674,7 @@ public class BCellTests
         Assert.Equal(((2200, -1932.1, 95.2), (1600, -1932.1, 95.2)), (Tip(d1), Tip(tech.Cell.Deposits[1])));   // (D2 on D1)
         SetOnDepositPanel(tech, "Yaw", 90.0, 1);                            // D2 turned, in D1's rows: the stack's slots
         SetOnDepositPanel(tech, "SimIndex", 2, 1);                          // are the larger footprint's
-        var box = tech.Cell.PartBox;
-        Bound3 Box(Matrix3 m) => new(from x in new[] { box.XMin, box.XMax } from y in new[] { box.YMin, box.YMax } from z in new[] { box.ZMin, box.ZMax } select new Point3(x, y, z) * m);
-        Assert.Equal(Box(tech.Cell.Deposits[0].PartXfm).YMin, Box(tech.Cell.Deposits[1].PartXfm).YMin, 6);   // (D1's 123 apart, D2's 620)
+        Assert.Equal(Box(tech, tech.Cell.Deposits[0].PartXfm).YMin, Box(tech, tech.Cell.Deposits[1].PartXfm).YMin, 6);   // (D1's 123 apart, D2's 620)
     }
 
     [Fact]
@@ -722,15 +725,13 @@ public class BCellTests
         Assert.Equal(z + 35, Tip().Org.Z, 1);                               // (stayed at the place + 5)
         SetOnDepositPanel(tech, "Pitch", 10.0);
         Assert.Equal(Math.Cos(10 * Math.PI / 180), -Tip().VecZ.Z, 3);      // tilted 10° (stayed level)
-        var box = tech.Cell.PartBox;
-        Bound3 Box(Matrix3 m) => new(from x in new[] { box.XMin, box.XMax } from y in new[] { box.YMin, box.YMax } from z in new[] { box.ZMin, box.ZMax } select new Point3(x, y, z) * m);
         SetOnDepositPanel(tech, "Pitch", 120.0);                            // past upright, still let go above its place
-        Assert.Equal(40, Box(tech.Cell.Deposits[0].DropXfm).ZMin - Box(tech.Cell.Deposits[0].PartXfm).ZMin, 1);
+        Assert.Equal(40, Box(tech, tech.Cell.Deposits[0].DropXfm).ZMin - Box(tech, tech.Cell.Deposits[0].PartXfm).ZMin, 1);
         SetOnDepositPanel(tech, "Pattern", EBDeposit.Alternating);          // D1 and D2 side by side in the shared rows,
         SetOnDepositPanel(tech, "Columns", 2);                              // D1 unturned and D2 turned: D2 lies clear of D1
         SetOnDepositPanel(tech, "Yaw", 0.0);
         SetOnDepositPanel(tech, "Yaw", 90.0, 1);
-        Assert.True(Box(tech.Cell.Deposits[1].PartXfm).XMin > Box(tech.Cell.Deposits[0].PartXfm).XMax);
+        Assert.True(Box(tech, tech.Cell.Deposits[1].PartXfm).XMin > Box(tech, tech.Cell.Deposits[0].PartXfm).XMax);
         SetOnDepositPanel(tech, "Corner1", 1);                              // both from the floor's right: D2, in the slot
         SetOnDepositPanel(tech, "Corner2", 1);                              // beside D1's, lies on the floor at its right side
         Assert.Equal((EBCStatus)0, ((IBSimStage)tech.Cell.Deposits[1]).CState & EBCStatus.DepositOff);   // (20 mm off it)
