@@ -508,6 +508,30 @@ public class BCellTests
     }
 
     [Fact]
+    public void CupGripperPanel_CopyForwardCopiesTheHoldToTheLaterRegrips()
+    {
+        // machine 3's 1500x800x3 plate bent up at 200, 400 and 600 held by MultigripperM, station regrips before bends 2
+        // and 3: R1's hold Y typed 10 on the cup panel, then its "Copy the grip position to the next bends" (its button
+        // is WPF's) at R1, and again at bend 2 (held as R1 holds) after Y 20 typed at R1
+        var tech = ShippedU(1500, 800, 3, 200, 400, 600);
+        var cell = tech.Cell;
+        cell.Gripper = cell.Computer.GetGrippers().OfType<BGripperM>().Single();
+        var (r1, r2) = (cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Station, true), cell.AddRegrip(tech.Ops[2], BCRegrip.EFlavor.Station, true));
+        Assert.Same(r1.GripperPlane, r2.GripperPlane);
+        foreach (var (y, at) in new (double, IBSimStage)[] { (10, r1), (20, tech.Ops[1]) })
+        {
+            tech.Frame = new SFrame(r1);
+            var grip = Panel("BCupGripGlob", cell.GripperBC);
+            grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, y);
+            tech.Frame = new SFrame(at);
+            grip = Panel("BCupGripGlob", cell.GripperBC);
+            grip.GetType().GetMethod("CopyGripPos", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grip, []);   // (threw)
+            var (o1, o2) = (r1.GripperHoldXfm.ToCS().Org, r2.GripperHoldXfm.ToCS().Org);
+            Assert.Equal((o1.X, o1.Y), (o2.X, o2.Y));
+        }
+    }
+
+    [Fact]
     public void GripperPanel_AHoldOffAnyPlaneGivesBrokenPosesAndOpensAtABend()
     {
         var tech = ShippedU();

@@ -340,10 +340,10 @@ namespace Flux
 			}
 			
 			BGripConfig cfg = GripSrc.GripConfig;
-			cfg.Name = GripConfigName;
-			if (BA.ExistsRead($@"bgrip:Configs\{cfg.Name}.fxbgripcfg") &&
+			if (BA.ExistsRead($@"bgrip:Configs\{GripConfigName}.fxbgripcfg") &&
 				MsgBox.Display(MsgBox.EStyle.YesNo , EGTag.SaveConfig.XL(), 7519.XL()) != MsgBox.EResult.Yes)
 				return;
+			cfg.Name = GripConfigName;
 			cfg.Save(GripConfigName, mGrip.Name, mGrip is BFlexiGripper ? mComponent.Args : null);
 			mGripConfig = null;
 			Refresh();
@@ -551,10 +551,10 @@ namespace Flux
 		
 		void CopyGripPos()
 		{ 
-			var regrips = mCell.Regrips.Where(a => a.GripperPlane == mPickup.GripperPlane).ToList();
+			var regrips = mTech.Stages.After(GripSrc).OfType<BCRegrip>().Where(a => a.GripperPlane == GripSrc.GripperPlane).ToList();
 			foreach (BCRegrip regrip in regrips)
 			{
-				CoordSystem cs1 = mPickup.GripperHoldXfm.ToCS();
+				CoordSystem cs1 = GripSrc.GripperHoldXfm.ToCS();
 				CoordSystem cs2 = regrip.GripperHoldXfm.ToCS();
 				cs2.Org = Geo.P3(cs1.Org.X, cs1.Org.Y, cs2.Org.Z);
 				regrip.GripperHoldXfm = cs2.To();
