@@ -536,6 +536,11 @@ public class BendTests
         Assert.Contains("ACB", Groups(tech));                               // the per-bend sheet's angle-control and guard rows
         Assert.Contains("Safety", Groups(tech));
         Assert.Equal(BendMachine.EBGSystem.Combi, bm.BGSystem);
+        var sheet = (FXRotTableData)New("BSheet", tech);                   // its Y fingers together: one Y speed row,
+        var speed = sheet.Groups.Single(a => a.ToString() == "Speed");     // typed within the fingers' top speed
+        var vy = Assert.Single(sheet.Rows(speed), a => a.ToString() == "VY");
+        sheet.GetRange(vy, 0, out _, out double max);
+        Assert.Equal(bm.Settings.OpDefault.BGY1Speed, max);                 // (was unbounded)
     }
 
     [Fact]

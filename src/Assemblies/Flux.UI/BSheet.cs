@@ -253,7 +253,7 @@ namespace Flux
 			case E.BoxHeight: min = 0; max = maxZ; break;
 			case E.StepChangeDelay: min = 0; max = 20; break;
 			case E.VX: max = set.BGXSpeed; break;
-			case E.VY1: max = set.BGY1Speed; break;
+			case E.VY1: case E.VY: max = set.BGY1Speed; break;
 			case E.VY2: case E.VY5: max = set.BGY2Speed; break;
 			case E.VZ1: case E.VZ: max = set.BGZ1Speed; break;
 			case E.VZ2: max = set.BGZ2Speed; break;
