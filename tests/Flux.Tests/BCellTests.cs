@@ -1194,6 +1194,20 @@ public class BCellTests
     }
 
     [Fact]
+    public void FloorPanel_RemovingTheLightBoxPicturesTheBlankOnItsShelf()
+    {
+        // machine 3's U pictured on a light box (the camera panel's "Use light box" places one), then the light box's
+        // floor panel "Remove": the blank is pictured on its shelf again, the light box gone from the cell and the pickup
+        var tech = ShippedU();
+        var pickup = tech.Cell.Pickup;
+        pickup.UseLightTable = true;
+        var box = pickup.BackLight;
+        var panel = Panel("BFloorComponentGlob", box);
+        panel.GetType().GetMethod("RemoveItem", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, []);
+        Assert.DoesNotContain(box, tech.Cell.Components);
+        Assert.False(pickup.UseLightTable);                                 // (stayed on, with the removed box)
+    }
+
     public void FloorPanel_ASavedJawCellsLaterCellsPickFromAShelfTheirGripperUses()
     {
         WithMachine3Layout(() =>

@@ -35,6 +35,7 @@ namespace Flux
 			if (Owner == null) return;
 			ForPickup = false;
 			ForDeposit = false;
+			if (Owner.Pickup is { } p && p.BackLight == this) p.BackLight = null;
 			Owner.Components.Remove(this);
 			PFire(EProp.Components);
 		}
