@@ -637,6 +637,31 @@ public class FoldTests
     }
 
     [Fact]
+    public void KB40Editor_StackPanelWithoutAPart_ShowsEachPageAndTakesTheHead()
+    {
+        // the pallet opened on its own (KB40Editor): no part editor, so the stack's panel has no fold tech
+        var pallet = new KB40Pallet();
+        pallet.SetDefaultPallets(1);
+        var d = new KB40Pallet.Data { Pallet = pallet, Outer = Pline.MakeRectangle(0, 0, 300, 200), Pos = pallet.Stations[0].Position + new Vector2(10, 10) };
+        pallet.Parts.Add(d);
+        d.State = d.Check();
+        void Page(KB40Pallet.Data.EPage p)          // a tab clicked: the page is set, then the panel rebuilt (WPF)
+        {   try { Panel("KB40PartGlob", d).Single(e => e.Tag == EGTag.Pages).Value = p; } catch (System.Reflection.TargetInvocationException) { }
+            Assert.Equal(p, d.Page);
+        }
+        try
+        {
+            Assert.All(Panel("KB40PartGlob", d).Where(e => e.Path != null), e => _ = e.Value);      // every value the page shows
+            Page(KB40Pallet.Data.EPage.Head);
+            Panel("KB40PartGlob", d).Single(e => e.Tag == EGTag.HeadXY).Value = 500.0;
+            Assert.Equal(500, d.HeadPos.X);
+            Page(KB40Pallet.Data.EPage.Center);
+            Assert.All(Panel("KB40PartGlob", d).Where(e => e.Path != null), e => _ = e.Value);
+        }
+        finally { Page(KB40Pallet.Data.EPage.Part); }
+    }
+
+    [Fact]
     public void GripperPanel_TakesAPositionOnASideOfTwoFolds()
     {
         var tech = Tray(mc: Shipped(), w: 300, h: 200, f: 40, lip: 15);

@@ -90,7 +90,8 @@ class KB40PartGlob : Glob
 	public override void GetUI(List<GElement> set)
 	{
 		Header(EGTag.KB40PartData);
-		Choices(EGTag.StackAngle, nameof(StackAngle), nameof(StackAngles), searchable: true);
+		if (mTech != null)
+			Choices(EGTag.StackAngle, nameof(StackAngle), nameof(StackAngles), searchable: true);
 		Tabs(EGTag.Pages, nameof(Page), nameof(Pages));
 		switch (Page)
 		{
@@ -122,7 +123,7 @@ class KB40PartGlob : Glob
 			case EPage.Center:
 				Choices(EGTag.KB40Cycle, nameof(LX1LZ2Cycle), nameof(LX1LZ2Cycles), searchable: true);
 				Number(EGTag.Z3Shift, nameof(mData.YShiftForZ3), 0, mPallet.GetZ3YShiftMaxValue(mData), 10, 1, 0, false, mData);
-				CheckBox(EGTag.InvertTX1, nameof(mData.InvertTX1), 4919, mData).Disabled = !StackAngle.Item3;
+				CheckBox(EGTag.InvertTX1, nameof(mData.InvertTX1), 4919, mData).Disabled = !(mTech == null ? mData.IsFlipped : StackAngle.Item3);
 				CheckBox(EGTag.KB40AirBlow, nameof(mData.CenteringCupsAirBlow), 0, mData);
 				CheckBox(EGTag.KB40CenteringCups, nameof(mData.CenteringCups), 0, mData);
 				CheckBox(EGTag.KB40UpperCenteringCups, nameof(mData.UpperCenteringCups), 0, mData).Disabled = mData.CenteringMode == ECenterMode.Center;
@@ -144,7 +145,7 @@ class KB40PartGlob : Glob
 	void EditTBC() => PartEditor.Current.Skin = EPartView.StackData;
 	void UpdateSimilarStack()
 	{
-		if (mData.State != KB40Pallet.EState.Ready) return;
+		if (mTech == null || mData.State != KB40Pallet.EState.Ready) return;
 		var similarStack = Centering.FindStack(mData.StackTheta, mData.CenteringMode == ECenterMode.Center ? FPartCentering.ELoadMode.WorkSurface : FPartCentering.ELoadMode.BottomArm, mData.IsFlipped);
 		similarStack?.CopyHeadSettingsFrom(mData);
 	}
