@@ -351,6 +351,22 @@ public class BendTests
     }
 
     [Fact]
+    public void Mounts_AHolderTurnedRoundTurnsTheBladeLockedToIt()
+    {
+        var tech = UChannel();
+        var lib = BToolLibrary.Parse(["adapter H height=50 pieces=100x1", "punch B height=100 angle=88 radius=1 width=26 pieces=100x1"]);
+        (lib.Tools[0].BottomValency, lib.Tools[1].TopValency) = (EBValency.Window, EBValency.Blade);
+        var setup = new BendSetup(tech);
+        var (holder, blade) = (BendMount.Compose(lib.Tools[0], setup, null, 100), BendMount.Compose(lib.Tools[1], setup, null, 100));
+        blade.LockedMount = holder;                                         // the blade hangs in the holder's window
+        setup.Mounts.AddM(holder, blade);
+        holder.DoFlip();                                                    // the holder's panel: Flip (BendMountGlob.FlipTool)
+        Assert.Equal((true, true), (holder.IsFlipped, blade.IsFlipped));
+        blade.DoFlip();
+        Assert.Equal((false, false), (holder.IsFlipped, blade.IsFlipped));
+    }
+
+    [Fact]
     public void Simulation_PosesThroughTheStepsOfAStage()
     {
         var tech = UChannel();

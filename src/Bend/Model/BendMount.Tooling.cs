@@ -10,6 +10,8 @@ namespace Flux
 		{
 			Flip();
 			if (Tool.FlipTogether && LockedMount is { } lm && lm.IsFlipped != IsFlipped) lm.Flip();
+			if (Tool.FlipTogether && Setup != null)
+				foreach (var a in Setup.Mounts.Where(a => a != this && a.LockedMount == this && a.IsFlipped != IsFlipped).ToList()) a.Flip();
 			Setup?.Owner?.Validate();
 		}
 
