@@ -361,7 +361,7 @@ namespace Flux
 			get
 			{
 				double prevX = Tech.Ops.Take(Math.Max(SeqNo, 0)).LastOrDefault(a => a.Gauges.Length > 0)?.Gauges[0].X ?? 0;
-				double bg = 0.3 + Math.Abs((Gauges.FirstOrDefault().X) - prevX) / 500;
+				double bg = 0.3 + Math.Abs((Gauges.FirstOrDefault()?.X ?? prevX) - prevX) / 500;
 				return [ new Step(this, EBPhase.BGMotion, bg, EXferFn.Ease),
 						 new Step(this, EBPhase.ThickSideIn, 1.0, EXferFn.Ease),
 						 new Step(this, EBPhase.Bend, Math.Max(0.3, StrokeDepth / 10), EXferFn.Linear),

@@ -73,8 +73,8 @@ namespace Flux
 			var step = (IBSimStep)op.ISteps[Math.Max(f.Step, 0)];
 			var phase = step.Phase;
 			double open = op.OpenStroke, touch = Thickness;
-			double bgTo = op.Gauges.FirstOrDefault().X;
 			double bgFrom = Ops.Take(n).LastOrDefault(a => a.Gauges.Length > 0)?.Gauges[0].X ?? 0;
+			double bgTo = op.Gauges.FirstOrDefault()?.X ?? bgFrom;
 			double lie = f.Lie;
 			return phase switch {
 				EBPhase.BGMotion	=> new(angles, open, bgFrom + (bgTo - bgFrom) * lie),
