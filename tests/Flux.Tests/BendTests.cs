@@ -338,6 +338,27 @@ public class BendTests
     }
 
     [Fact]
+    public void Group_RegroupedHemsArePreBentInOneStrokeOverAllTheirLines()
+    {
+        var dwg = new Drawing2();                                           // the 200 x 100 plate slotted at x 90..110 down to y 30, hemmed at y 80 on both sides
+        dwg.Add(new Pline([new(0, 0), new(200, 0), new(200, 100), new(110, 100), new(110, 30), new(90, 30), new(90, 100), new(0, 100)]).Close());
+        foreach (var (x0, x1) in new[] { (0.0, 90.0), (110.0, 200.0) })
+            dwg.Entities.Add(new E2Bendline([new Point2(x0, 80), new Point2(x1, 80)], Math.PI / 2, 2, 2) { KFactor = 0.4, IsFlatBend = true });
+        var part = new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));
+        var tech = part.BendTech;
+        var hems = tech.Ungroup(tech.Ops.Single(a => a.IsHem));            // BendOpGlob's Ungroup
+        foreach (var hem in hems) { tech.RemovePreBend(hem); tech.AddPreBend(hem); }   // its Pre-bending off and on: a pre-bend of each
+        Assert.NotNull(tech.Group(hems, false));                            // BendOpsGlob's Group
+        var one = tech.Ops.Single(a => a.IsHem);
+        var pre = tech.Ops.Single(a => a.PrebendOf != null);
+        Assert.Same(one, pre.PrebendOf);
+        Assert.Equal(one.Lines, pre.Lines);
+        tech.AutoSequence();
+        Assert.Equal([pre, one], tech.Ops);
+    }
+
+    [Fact]
     public void Mounts_ComposedFromFreeStockWithFewestPieces()
     {
         var tech = UChannel();

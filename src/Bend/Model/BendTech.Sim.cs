@@ -231,7 +231,9 @@ namespace Flux
 			foreach (var op in ops.Where(a => a != first))
 			{	first.Lines.AddRange(op.Lines);
 				Ops.Remove(op);
+				Ops.RemoveAll(a => a.PrebendOf == op);
 			}
+			first.Prebend?.Lines.AddRange(first.Lines.Except(first.Prebend.Lines));	// one pre-bend stroke over the hem's lines
 			Changed();
 			return true;
 		}
