@@ -88,6 +88,8 @@ namespace Flux
 						mRect.Union(new System.Windows.Point(x1, y1));
 						mRect.Union(new System.Windows.Point(x2, y2));
 					}
+					if(mRect.IsEmpty)
+						mRect = new Rect(0, 0, 0, 0);
 					mRect.Inflate(mBorder, mBorder);
 					mCanv.RenderTransform = new TranslateTransform(-mRect.Left, -mRect.Top);
 				}
