@@ -370,6 +370,8 @@ namespace Flux
                 {
                     ClearSelection();
                     mAtomItems[i].IsSelected = true;
+                    SelectionAnchor = mAtomItems[i];
+                    UpdateHubSelection();
                     BringIntoView(mAtomItems[i]);
                     return;
                 }
@@ -392,6 +394,8 @@ namespace Flux
                 {
                     ClearSelection();
                     mAtomItems[i].IsSelected = true;
+                    SelectionAnchor = mAtomItems[i];
+                    UpdateHubSelection();
                     BringIntoView(mAtomItems[i]);
                     return;
                 }
@@ -625,6 +629,7 @@ namespace Flux
             public readonly CutSeqTable Table;
             private GroupItem mlevelUp;
             private bool mSelected;
+            private bool mClickAttached;
             protected readonly StackPanel Panel;
             protected static SolidColorBrush sMouseOverBgrd, sSelectedBgrd;
             static Item()
@@ -712,6 +717,9 @@ namespace Flux
             }
             protected virtual void OnLoaded(object sender, RoutedEventArgs e)
             {
+                if (mClickAttached)
+                    return;
+                mClickAttached = true;
                 new LongClick(this, OnLongClick, OnShortClick);
             }
             protected virtual void ShowDetails() { }
