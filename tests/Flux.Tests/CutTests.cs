@@ -633,6 +633,12 @@ public class CutTests
         ci.Refresh();
         Assert.Null(rect.CornerOverrules);
         Assert.Equal(ECornerTreatment.Standard, ci.CD.Treatment);
+        // the contour panel's chamfer boxes: a top depth with no top angle, a bottom chamfer: the cut's angle is the bottom's
+        var panel = Panel("TraceCutGlob", rect, tech, null);
+        panel.SetField("ChamferDepthTop", 1f);
+        panel.SetField("ChamferAngleBottom", 0.2f);
+        panel.SetField("ChamferDepthBottom", 1f);
+        Assert.Equal(-0.2f, rect.GetBevelChangeAngleAt(1));
         // a chamfer change holds from its lie on and, on a closed contour, round past the start
         rect.AddBevelChangePoint(new PlineCut.BevelChangePoint(2.5, 0.3f, false));
         Assert.Equal(0.3f, rect.GetBevelChangeAngleAt(1));

@@ -17,7 +17,7 @@ namespace Flux
         public bool IsBevel => (HTop > 0 && AngleTop != 0) || (HBottom > 0 && AngleBottom != 0);
 
         /// <summary>The one chamfer angle of a single-sided bevel: the top angle, or minus the bottom angle</summary>
-        public float SignedAngle => HTop > 0 ? AngleTop : -AngleBottom;
+        public float SignedAngle => HTop > 0 && AngleTop != 0 ? AngleTop : -AngleBottom;
 
         /// <summary>Is it cut straight (no chamfer)?</summary>
         public bool IsStraightCut => !IsBevel;
