@@ -69,9 +69,9 @@ class PiercePointDragger : DragOperation2D
          }
          else if (act == EAct.Cancel)
          {
-            if (!mAppLieWasFixed)
+            if (!mAppLieWasFixed && mCut is PlineCut cancelCut)
             {
-               (mCut as PlineCut).FixedApproachLie = float.NaN;
+               cancelCut.FixedApproachLie = float.NaN;
             }
             else
             {
