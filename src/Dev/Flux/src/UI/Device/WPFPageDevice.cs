@@ -96,6 +96,7 @@ namespace Flux
 				DrawPlineArray(figure, rect);
 				return;
 			}
+			rect *= mXfm;
 			var img = new Image { Width = rect.Width, Height = rect.Height};
 			if (mImgInterp == EImgInterp.Nearest)
 				RenderOptions.SetBitmapScalingMode(img, BitmapScalingMode.NearestNeighbor);
