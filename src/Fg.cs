@@ -114,8 +114,10 @@ namespace Flux {
       case SH.App_ApproachFeed:
         return Sheaf.EState.Hidden;
 
-      case SH.Export_HoleRouteClearance:
       case SH.Export_RouteAroundHoles:
+        return Sheaf.EState.Active;
+
+      case SH.Export_HoleRouteClearance:
         return mTech.Config.SettingsLaserSeq.RouteAroundHoles
           ? Sheaf.EState.Active
           : Sheaf.EState.Inactive;

@@ -210,7 +210,6 @@ class LayoutAgent : ISheafEditFilter, ISheafEditListener {
 				}
 				return Sheaf.EState.Hidden;
 			}
-			case SH.RouteAroundHoles:
 			case SH.AvoidLeft: {
 				if (mLayout.SettingsLaserSeq.RouteAroundHoles) {
 					return Sheaf.EState.Normal;

@@ -165,6 +165,16 @@ public class NestTests
     }
 
     [Fact]
+    public void LayoutSettings_OfferRouteAroundHolesWhenItIsOff()
+    {
+        var lay = new Layout(new CutConfig(Machine.Get("1") as CutMachine, "Steel", 2));
+        var filter = (ISheafEditFilter)New("LayoutAgent", lay);                    // the filter of the layout's Settings (SheafEdit)
+        lay.SettingsLaserSeq.RouteAroundHoles = false;
+        Assert.NotEqual(Sheaf.EState.Hidden, filter.GetState(SH.RouteAroundHoles, ".Cut.Sequence"));
+        Assert.Equal(Sheaf.EState.Hidden, filter.GetState(SH.AvoidLeft, ".Cut.Sequence"));
+    }
+
+    [Fact]
     public void JobFileKeepsNestSettingsPageAndPartsFromOneFile()
     {
         var dir = Directory.CreateTempSubdirectory("job").FullName;
