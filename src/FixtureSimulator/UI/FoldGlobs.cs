@@ -54,7 +54,7 @@ namespace Flux
 
         protected override void OnFoldOpChanged()
         {
-            mSection = mOp.Section;
+            mSection = mSectionBG = mOp.Section;
             if (mSection.IsSkipped)
             {
                 BHub.Selection = null;
@@ -144,6 +144,10 @@ namespace Flux
                 if (mFrontG && LoadMode == FPartCentering.ELoadMode.BothSides && GaugeSide > 0)
                 {
                     mSectionBG = mTech.UnskippedSections.FirstOrDefault(a => (a.Centering.Theta).EQ(mGaugeThetas[GaugeSide])) ?? mSection;
+                }
+                else
+                {
+                    mSectionBG = mSection;
                 }
                 
                 set.Add(new GButton("Plan View", ShowPlanView) { Developer = true });
