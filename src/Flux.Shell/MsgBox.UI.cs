@@ -125,7 +125,7 @@ public partial class MsgBox
 			if(	e.Key==Key.Enter &&
 				(mStyle&(EStyle.DefaultYes|EStyle.OK))!=0)
 				{
-				Result=EResult.Yes;
+				Result=(mStyle&EStyle.OK)!=0?EResult.OK:EResult.Yes;
 				Close();
 				}
 			}
