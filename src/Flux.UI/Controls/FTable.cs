@@ -50,13 +50,13 @@ public abstract class FTable : UserControl
 						if (mSelection.Count > 0)
 						{
 							int row = mSelection.Last();
-							mSelection.Remove(row);
 							mRow = row;
 						}
 						else
 						{
 							mRow = -1;
 						}
+						RefreshSelection();
 						return;
 					}
 					else
