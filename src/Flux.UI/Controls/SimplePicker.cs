@@ -62,8 +62,11 @@ public class SimplePicker : Window
             mClosing = true;
             Close();
         }
-        else if (e.Key == Key.Enter && int.TryParse(mTyped, out var k) && k >= 1 && k <= mItems.Count)
-            Choose(k - 1);
+        else if (e.Key == Key.Enter)
+        {   var typed = mTyped;
+            mTyped = "";
+            if (int.TryParse(typed, out var k) && k >= 1 && k <= mItems.Count) Choose(k - 1);
+        }
         else if (e.Key is >= Key.D0 and <= Key.D9)
             mTyped += (char)('0' + (e.Key - Key.D0));
         else if (e.Key is >= Key.NumPad0 and <= Key.NumPad9)
