@@ -263,6 +263,7 @@ protected		void						Init											(string caption,EFlag flags,Window? owner=nu
 						BA.MainWin.Focus();
 
 						if(mUndoDescription!=null) Undo.Mark(mUndoDescription);
+						base.OnClosed(e);
 						}
 
 		private				void				OnKeyDown										(object sender,KeyEventArgs e)
@@ -272,7 +273,7 @@ protected		void						Init											(string caption,EFlag flags,Window? owner=nu
 						{
 						if(key==Key.Escape && mFlags.HasFlag(EFlag.CloseOnEsc))
 							{
-							DialogResult=false;
+							if(mFlags.HasFlag(EFlag.Modal)) DialogResult=false;
 							Cancelled=true;
 							Close();
 							return true;
