@@ -337,6 +337,10 @@ public class FoldTests
             var op2 = op.Tech.Ops[2];
             op2.TryUseZBWBlade(-1);
             Assert.True(op2.TooLongForZBW && !op2.UsesZBWTool);
+            // the second blade asked for by its number: long enough for side C
+            mc.MCConfig.FZBWBlades = ["Z2", "Z1"];
+            op2.TryUseZBWBlade(1);
+            Assert.Equal("Z1", op2.ZBWBlade?.Name);
         }
         finally
         {

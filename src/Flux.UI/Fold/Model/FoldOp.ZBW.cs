@@ -98,11 +98,11 @@ namespace Flux
 			var blades = Tech.FMachine.ZBWBlades;
 			var blade = nBlade >= 0 && nBlade < blades.Count ? blades[nBlade] : ZBWBlade ?? blades.FirstOrDefault();
 			var carriers = Tech.ZBWCarriersFor(IsDownFold);
-			if (blade == null || carriers.Length == 0 || TooLongForZBW) return;
+			if (blade == null || carriers.Length == 0 || new DRange(XSpans).Length > carriers.Length * CarrierReach(blade) + 1e-6) return;
 			var spans = XSpans;
 			var left = carriers.FirstOrDefault(a => a.IsLeft);
 			var right = carriers.FirstOrDefault(a => !a.IsLeft);
-			bool both = carriers.Length == 2 && (ZBWBladeSide == 2 || NeedsJoinedBlades);
+			bool both = carriers.Length == 2 && (ZBWBladeSide == 2 || spans.Any(s => s.Length > CarrierReach(blade) + 1e-6));
 			bool useLeft = both || carriers.Length == 1 ? carriers[0].IsLeft : ZBWBladeSide == 0;
 			var mounts = new List<ZBWMount>();
 			var stock = ZBWStock(blade);
