@@ -326,8 +326,8 @@ class UpperJawGlob : FoldGlob
 				mTech.JawComposition = compose;
 			mJawLength = value;
 
-			if (JawGap > 210)
-				JawGap = 210;
+			if (JawGap > MaxJawGap)
+				JawGap = MaxJawGap;
 			mTech.Sections.ForEach(a => a.TryAdjustCenterX(false));
 			mTech.Redraw(false);
 			Glob.Refresh();

@@ -521,6 +521,34 @@ public class FoldTests
     }
 
     [Fact]
+    public void UpperJawPanel_WiderSplitKeptWhenTheJawIsLengthened()
+    {
+        var old = FX.DataDir;
+        FX.DataDir = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            using (var z = new ZipArchive(BA.OpenWrite("ftool:BHX.tdata"), ZipArchiveMode.Create))
+            using (var w = new StreamWriter(z.CreateEntry("data.ini").Open()))
+                w.Write("[Data]\nClass=Fold-BH\nExtraBHGap=1\n");
+            var mc = new FoldMachine { SHDict = [] };
+            mc.MCConfig.FUpperJaw = "BHX";                                  // a blade holder whose split opens 160 mm wider
+            var tech = Tray(mc: mc, w: 300, h: 200, f: 40);
+            tech.SimFrame = new FSimFrame(tech.Ops[0]);
+            var jaw = new UpperJawSelectProxy(tech);
+            // each setter writes the model, then refreshes the panel's screen (WPF, absent here)
+            Assert.Throws<System.Reflection.TargetInvocationException>(() => PanelFor("UpperJawGlob", jaw).Single(a => a.Tag == EGTag.JawGap).Value = 300.0);
+            Assert.Equal(300, tech.UpperJawSplit);
+            Assert.Throws<System.Reflection.TargetInvocationException>(() => PanelFor("UpperJawGlob", jaw).Single(a => a.Tag == EGTag.Length).Value = 1000.0);
+            Assert.Equal(300, tech.UpperJawSplit);
+        }
+        finally
+        {
+            Directory.Delete(FX.DataDir, true);
+            FX.DataDir = old;
+        }
+    }
+
+    [Fact]
     public void FoldView_AfterF6RoundThroughTheModel_PosesTheModelShown()
     {
         var tech = Tray();
