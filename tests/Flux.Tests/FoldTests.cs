@@ -166,6 +166,8 @@ public class FoldTests
                                       StackTheta = 0.5, StackQuantity = 12, IsFlipped = true, CenteringMode = KB40Pallet.Data.ECenterMode.Corner };
         pallet.Parts.Add(d);
         Assert.Equal(KB40Pallet.EState.Ready, d.Check());
+        // the Z3 shift keeps the turned stack on its station: up to the top of its turned outline
+        Assert.Equal(pallet.Stations[1].Bound.YMax - d.Pos.Y - (300 * Math.Sin(0.5) + 200 * Math.Cos(0.5)), pallet.GetZ3YShiftMaxValue(d), 6);
         d.Pos = new Point2(-500, 0);
         Assert.Equal(KB40Pallet.EState.NoStation, d.Check());
         d.Pos = new Point2(110, 80);

@@ -103,7 +103,7 @@ namespace Flux
 		public double GetZ3YShiftMaxValue(Data d)
 		{
 			var st = d.GetStation();
-			return st == null || d.Outer == null ? 0 : Math.Max(0, st.Bound.YMax - (d.Pos.Y + d.Outer.Bound.YMax));
+			return st == null || d.Outer == null ? 0 : Math.Max(0, st.Bound.YMax - new Bound2(d.Footprint()).YMax);
 		}
 
 		public void Save() => Save(File);
