@@ -107,6 +107,19 @@ public class DrawToolTests
     }
 
     [Fact]
+    public void Join_TwoArcsWithAGap_BendsTheArcThatCanReach()
+    {
+        // a quarter arc r=1 and an arc r=10 apart: no circle of radius 1 spans the gap, one of radius 10 does
+        var joiner = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Part).Assembly.GetType("Flux.Joiner", true));
+        var end = new Point2(20.5, -Math.Sqrt(9.75));
+        object[] plines = [Pline.MakeArc(new Point2(0, -1), Point2.Zero, new Point2(1, 0), true), Pline.MakeArc(new Point2(20, 0), new Point2(30, 0), end, true)];
+        Assert.True((bool)joiner.GetType().GetMethod("JoinPlines", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(joiner, plines));
+        var joined = (Pline)plines[0];
+        Assert.Equal([1.0, 10.0], joined.Segs.Select(s => Math.Round(s.Radius, 6)));   // the small arc kept, the big one bent to it
+        Assert.True(joined.P1.EQ(new Point2(0, -1)) && joined.P2.EQ(end));
+    }
+
+    [Fact]
     public void ToolHelpersAndLayerPens()
     {
         Assert.Equal(0, 1e-7.Sign(1e-6));

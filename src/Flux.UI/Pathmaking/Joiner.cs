@@ -205,7 +205,7 @@ namespace Flux
                         Geo.Get2PCircleCenter(s1.B, s2.B, s2.Radius, true),
                         Geo.Get2PCircleCenter(s1.B, s2.B, s2.Radius, false) }).Select((p, d) => (p, d: p.DistToSq(s2.Center))).MinBy(p => p.d);
                     if (c1.p.IsNil && c2.p.IsNil) return false;
-                    if (!c2.p.IsNil || c1.d < c2.d)
+                    if (c2.p.IsNil || (!c1.p.IsNil && c1.d < c2.d))
                         ReplaceSegment(ref pl1, n - 1, new Segment(s1.A, c1.p, s2.A, s1.IsCCW));
                     else
                         ReplaceSegment(ref pl2, 0, new Segment(s1.B, c2.p, s2.B, s2.IsCCW));
