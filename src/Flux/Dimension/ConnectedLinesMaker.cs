@@ -29,9 +29,13 @@ class ConnectedLinesMaker : DwgWidget
 
       if (click)
       {
+         bool first = this.mSeg == null;
          this.AddSegment();
 
-         this.mLast = this.PtRecent;
+         if (first || this.mSeg != null)
+         {
+            this.mLast = this.PtRecent;
+         }
          return;
       }
 
@@ -68,7 +72,11 @@ class ConnectedLinesMaker : DwgWidget
          this.AddSegment();
 
          this.Set(0, p1, true);
-         this.mLast = p1;
+
+         if (this.mSeg != null)
+         {
+            this.mLast = p1;
+         }
       }
 
       this.KeyboardMode = false;
