@@ -945,18 +945,21 @@ namespace Flux
 				case ESpActions.Restore:
 					if (MsgBox.Display(MsgBox.EStyle.YesNo | MsgBox.EStyle.DefaultNo, 6436.XL(), 6437.XL(), this) == MsgBox.EResult.Yes) {
 						mSheaf.Site.SHDict?.Clear();
+						Modified = true;
 						RefreshControls();
 					}
 					break;
 				case ESpActions.RestoreMachineDefaults:
 					if (mSheaf.Site is Machine mc && MsgBox.Display(MsgBox.EStyle.YesNo | MsgBox.EStyle.DefaultNo, 6429.XL(), 6356.XL(), this) == MsgBox.EResult.Yes) {
 						mSheaf.Site.SHDict = new Dictionary<SH, object>(mc.FactoryDefaults);
+						Modified = true;
 						RefreshControls();
 					}
 					break;
 				case ESpActions.RestoreAppDefaults:
 					if (mSheaf is FluxSettings && MsgBox.Display(MsgBox.EStyle.YesNo | MsgBox.EStyle.DefaultNo, 6355.XL(), 6357.XL(), this) == MsgBox.EResult.Yes) {
 						mSheaf.Site.SHDict?.Clear();
+						Modified = true;
 						RefreshControls();
 					}
 					break;
@@ -992,6 +995,7 @@ namespace Flux
 						Sheaf.Load(stream, dict);
 						if (dict.Count > 0) {
 							mSheaf.Site.SHDict = dict;
+							Modified = true;
 							RefreshControls();
 						}
 					}
@@ -1014,6 +1018,7 @@ namespace Flux
 			var reset			= new MenuItem() { Header = 6358.XL() };
 			reset.Click			+= (_, e) => {
 				mSheaf.Site.SHDict?.Clear();
+				Modified = true;
 				RefreshControls();
 				e.Handled		= true;
 			};
