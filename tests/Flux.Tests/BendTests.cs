@@ -359,6 +359,19 @@ public class BendTests
     }
 
     [Fact]
+    public void HemPanel_ADownHemsInteriorPrebendAngleTypedKeepsItDown()
+    {
+        var hem = new E2Bendline([new Point2(0, 20), new Point2(200, 20)], -Math.PI / 2, 2, 2) { KFactor = 0.4, IsFlatBend = true };   // pre-bent -45°
+        var pre = CoreJobTests.Panel((Glob)New("E2BendlineGlob", hem)).Single(e => e.Tag == EGTag.PrebendAngle);
+        using (new PropMemo(FX.Env, nameof(FX.Env.UseExteriorAngle), false))
+        {
+            Assert.Equal(135, (double)pre.Value, 9);                        // the interior angle shown
+            Record.Exception(() => pre.Value = 120.0);                      // 120 typed (then the panel's refresh: WPF)
+            Assert.Equal(-Math.PI / 3, hem.PrebendAngle, 9);
+        }
+    }
+
+    [Fact]
     public void Mounts_ComposedFromFreeStockWithFewestPieces()
     {
         var tech = UChannel();

@@ -42,7 +42,7 @@ namespace Flux
 
         /// <summary>The angle a flat bend (hem) is pre-bent to before it is flattened.</summary>
         public double PrebendAngle { get; set; }
-        public double IntPrebendAngle { get => Math.PI - PrebendAngle; set => PrebendAngle = Math.PI - value; }
+        public double IntPrebendAngle { get => Math.PI - Math.Abs(PrebendAngle); set => PrebendAngle = (Math.PI - Math.Abs(value)) * (PrebendAngle < 0 ? -1 : 1); }
 
         public double Radius { get => mRadius; set { mRadius = value; Redraw(); } }
         public double Thickness { get => mThk; set { mThk = value; Redraw(); } }

@@ -64,7 +64,7 @@ namespace Flux
       if (isAnglePos)
         Info(EGTag.BendAngle, FX.Env.UseExteriorAngle ? b.Angle : b.InteriorAngle);
       if (b.IsFlatBend)
-        Info(EGTag.PrebendAngle, (FX.Env.UseExteriorAngle ? b.PrebendAngle : Math.PI - b.PrebendAngle).R2D());
+        Info(EGTag.PrebendAngle, (FX.Env.UseExteriorAngle ? b.PrebendAngle : b.IntPrebendAngle).R2D());
       else
       {
         if (!double.IsNaN(b.Radius))
