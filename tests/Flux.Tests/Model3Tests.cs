@@ -746,4 +746,18 @@ public class Model3Tests
         Assert.True(part.DoUnfold());                                       // key 2 on the model
         Assert.Equal(100000, Assert.Single(part.Dwg.E2Plines).Pline.Area, 3);
     }
+
+    [Fact]
+    public void Slab_OfAClockwiseOutlineWithAHole_FacesOutward()
+    {
+        var outline = Pline.MakeRectangle(0, 0, 10, 10).Reverse();                  // drawn clockwise
+        var hole = Pline.MakeRectangle(3, 3, 5, 5);                                 // drawn counter-clockwise
+        var m = MeshMaker.MakeSlab([outline, hole], T, Matrix3.Identity);
+        double volume = 0;                                                          // signed: only outward faces all round give the true one
+        for (int i = 0; i < m.Tris.Count; i += 3)
+        {   Point3 a = m.Pts[m.Tris[i]], b = m.Pts[m.Tris[i + 1]], c = m.Pts[m.Tris[i + 2]];
+            volume += ((Vector3)a).Dot((b - a) * (c - a)) / 6;
+        }
+        Assert.Equal(96 * T, volume, 6);
+    }
 }

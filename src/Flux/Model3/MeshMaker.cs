@@ -74,7 +74,7 @@ public static class MeshMaker
         }
         foreach (var loop in loops.Where(a => a != null && a.IsClosed))
         {
-            var pts = loop.Discretize(Tol);
+            var pts = Ring(loop, ReferenceEquals(loop, loops[0]));
             var wall = new List<Point3>();
             foreach (var p in pts.Append(pts[0])) { wall.Add(new Point3(p.X, p.Y, 0)); wall.Add(new Point3(p.X, p.Y, t)); }
             var w = Mesh3.MakeFenceWall(wall);
