@@ -760,4 +760,22 @@ public class Model3Tests
         }
         Assert.Equal(96 * T, volume, 6);
     }
+
+    [Fact]
+    public void CylinderPatch_IsMeshedOverItsOwnAngles_OnEitherSideOfTheSeam()
+    {
+        // a 60° patch of a cylinder r=10, h=20, trimmed by one polyline contour, about 180° and about 0°
+        static Bound3 Patch(double mid)
+        {
+            var angles = Enumerable.Range(-3, 7).Select(k => (mid + k * 10).D2R()).ToList();
+            var pts = angles.Select(a => new Point3(10 * Math.Cos(a), 10 * Math.Sin(a), 0))
+                            .Concat(angles.AsEnumerable().Reverse().Select(a => new Point3(10 * Math.Cos(a), 10 * Math.Sin(a), 20))).ToList();
+            pts.Add(pts[0]);
+            var cyl = new Cylinder(new CoordSystem(Point3.Zero), 10, 20);
+            cyl.Trims.Add(new Contour3([new NurbCurve3(pts, null, 1, [0, .. Enumerable.Range(0, pts.Count), pts.Count - 1])]));
+            return new Bound3(cyl.Mesh3.Pts);
+        }
+        Assert.Equal((-10, -8.66), (Math.Round(Patch(180).XMin, 2), Math.Round(Patch(180).XMax, 2)));
+        Assert.Equal((8.66, 10), (Math.Round(Patch(0).XMin, 2), Math.Round(Patch(0).XMax, 2)));
+    }
 }

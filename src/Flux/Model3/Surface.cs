@@ -37,7 +37,17 @@ public abstract class Surface
     /// <summary>A grid over the (u, v) range the trims cover.</summary>
     protected virtual Mesh3 Tessellate()
     {
-        var uv = Trims.SelectMany(c => c.Curves).SelectMany(a => a.Discretize(8)).Select(GetUV).ToList();
+        var uv = new List<Point2>();
+        foreach (var loop in Trims.Select(c => c.Curves.SelectMany(a => a.Discretize(8)).Select(GetUV).ToList()))
+        {
+            if (this is Cylinder or Cone && loop.Count > 0)
+            {   // u is an angle: unwrapped along the contour, the contour turned next to the ones before
+                for (int i = 1; i < loop.Count; i++) loop[i] = new(loop[i].X - Turns(loop[i].X - loop[i - 1].X), loop[i].Y);
+                double k = uv.Count == 0 ? 0 : Turns(loop.Average(p => p.X) - uv.Average(p => p.X));
+                loop.ForEach(p => uv.Add(new(p.X - k, p.Y)));
+            }
+            else uv.AddRange(loop);
+        }
         var b = uv.Count > 0 ? new Bound2(uv) : DefaultDomain;
         const int n = 16;
         var pts = new List<Point3>();
@@ -57,6 +67,8 @@ public abstract class Surface
         }
         return mesh;
     }
+
+    static double Turns(double du) => 2 * Math.PI * Math.Round(du / (2 * Math.PI));
 
     /// <summary>The (u, v) range shown when no trim says otherwise.</summary>
     protected abstract Bound2 DefaultDomain { get; }
