@@ -447,6 +447,8 @@ namespace Flux
         {
             mReport.Items.Changed += RItemsChanged;
             mReport.PWatch(ReportChanged);
+            if (mData.Count == 0)
+                mData.AddRange(mReport.Items.Select(item => new RItemVM(this, item)).ToList());
         }
 
         protected override void OnMouseDown(MouseButtonEventArgs e)
@@ -492,6 +494,7 @@ namespace Flux
             mReport.Items.Changed -= RItemsChanged;
             mReport.PUnwatch(ReportChanged);
             mData.ForEach(a => a.Detach());
+            mData.Clear();
         }
 
         void RItemsChanged(object sender, AListEventArgs ev)

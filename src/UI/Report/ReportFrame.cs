@@ -118,7 +118,7 @@ namespace Flux {
          if (rep.View != Report.EView.TextOnly) {
             ShowSourceButtons = true;
          }
-         mReport.PWatch(ReportChanged);
+         Loaded += (s, e) => { Report.Current = mReport; mReport.PWatch(ReportChanged); };
          Unloaded += (s, e) => { Report.Current = null; mReport.PUnwatch(ReportChanged); };
          ClipToBounds = true;
       }
