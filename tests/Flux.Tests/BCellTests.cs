@@ -925,6 +925,21 @@ public class BCellTests
     }
 
     [Fact]
+    public void GripperTool_AMultigripperMsRequestKeepsTheCupsItChose()
+    {
+        // machine 3's 1500x800x3 plate held by MultigripperM: the gripper tool's request (its window is WPF's) sets the
+        // arms, the cups it turns on and the cup type it chose
+        var tech = ShippedU(1500, 800, 3, 400);
+        tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().OfType<BGripperM>().Single();
+        tech.Frame = new SFrame(tech.Cell.Pickup);
+        var tool = Panel("BGripperToolGlob", new GripperTool.Proxy(tech.Cell.GripperBC));
+        tool.GetType().GetMethod("Do", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, []);
+        var gt = (GripperTool)tool.GetType().GetField("gt", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tool);
+        tool.GetType().GetMethod("SetMultiGripperM", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, [gt]);
+        Assert.All(((BCupGripConfig)tech.Cell.Pickup.GripConfig).CupType, a => Assert.Equal(gt.CupName, a));   // (were the old cups)
+    }
+
+    [Fact]
     public void GripperTool_AHoldSetBackHoldsThePlaneUnderIt()
     {
         // the U with Y 75 typed (the third flange): back on the base; the 600x300 bent at 150 with Y -150 typed (the lower

@@ -228,7 +228,7 @@ namespace Flux {
       mTech.GripSources.ForEach((a) => { var x = a.GripConfig; });
       GripSrc.GripConfig = (BGripConfig)grip.WithCupTypes(cups);
       
-      GripSrc.GripConfig = (BGripConfig)grip.WithCupState(cupState);
+      GripSrc.GripConfig = (BGripConfig)((BCupGripConfig)grip.WithCupTypes(cups)).WithCupState(cupState);
       RedoGripper(gt.GripperPos, args);
     }
     void RedoGripper(List<GripperTool.Response.GTPosition> gripperPos, double[] args = null) {
