@@ -17,7 +17,9 @@ class ManualStepsGlob : FoldGlob {
         BHub.Selection = ((FSimStage)mOp).Steps.FirstOrDefault() as FoldStep;
     }
 
-    public ManualStepsGlob(object obj, FoldTech tech, FSimFrame frame) : base(obj, tech, frame) { }
+    public ManualStepsGlob(object obj, FoldTech tech, FSimFrame frame) : base(obj, tech, frame) {
+        mStep = mOp.ManualSteps.First();
+    }
 
     public override void GetUI(List<GElement> a) {
 
