@@ -44,6 +44,10 @@ internal class CutTechGlob : Glob
 				return;
 			}
 			Point2 pos2D = GLMouse.Pos2D;
+			if (Owner.Pcmt != null)
+			{
+				pos2D *= Owner.Pcmt.InvXfm;
+			}
 			E2Point e2Point = new E2Point(Point2.Zero);
 			e2Point.Layer = Owner.Tech.Dwg.GetStdLayer(Layer2.EUse.Entities, null);
 			Owner.Tech.Dwg.Entities.Add(e2Point);
