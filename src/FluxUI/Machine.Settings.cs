@@ -9,7 +9,9 @@ public abstract partial class Machine : ISheafSite, ISheafEditFilter
     {
         get
         {   if (mSettings == null && Id != null)
+            {   _ = FactoryDefaults;                                                  // as first read: the settings dialogs' callers overwrite the file themselves
                 mSettings = ReadSettings(SettingsFile);
+            }
             return mSettings;
         }
         set => mSettings = value;
@@ -25,7 +27,7 @@ public abstract partial class Machine : ISheafSite, ISheafEditFilter
     /// <summary>The settings the machine ships with (mc:&lt;id&gt;/settings.factory.curl, else its settings file as first read)</summary>
     public Dictionary<SH, object> FactoryDefaults
         => mFactory ??= BA.ExistsRead($"mc:{Id}/settings.factory.curl") ? ReadSettings($"mc:{Id}/settings.factory.curl")
-                                                                        : new Dictionary<SH, object>(SHDict ?? []);
+                                                                        : ReadSettings(SettingsFile);
     Dictionary<SH, object> mFactory;
 
     /// <summary>All the settings of the machine as the settings dialog shows them</summary>

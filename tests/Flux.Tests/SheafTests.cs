@@ -85,6 +85,21 @@ public class SheafTests
     }
 
     [Fact]
+    public void MachineDefaultsAreTheSettingsAsShipped()
+    {
+        var mc = Machine.Get("1", justDescribe: true);
+        var shipped = File.ReadAllBytes(Path.Combine(FX.DataDir, "mc", "1", "settings.curl"));
+        try
+        {   mc.FullSettings.Set(SH.RapidFeed, 1234f);                            // edited in the machine settings dialog
+            using (var w = new StreamWriter(BA.OpenWrite(mc.SettingsFile)))      // and saved as the job editor saves it
+                mc.FullSettings.Save(w, true);
+            mc.SHDict = new Dictionary<SH, object>(mc.FactoryDefaults);        // the dialog's "Restore machine defaults"
+            Assert.Equal(60000f, new Sheaf(mc).GetF(SH.RapidFeed));
+        }
+        finally { File.WriteAllBytes(Path.Combine(FX.DataDir, "mc", "1", "settings.curl"), shipped); }
+    }
+
+    [Fact]
     public void DefaultLayersKeepTheirColoursInTheSettingsFile()
     {
         var file = Path.GetTempFileName();
