@@ -276,9 +276,8 @@ namespace Flux
     {
       var ray = Lux.GetRay();
       var vec = ray.Start - ray.End;
-      var len = vec.Length;
       vec = vec.Normalized();
-      return new PlaneDef(ray.Start + vec * len, vec);
+      return new PlaneDef(ray.Start, vec);
     }
   }
 }
