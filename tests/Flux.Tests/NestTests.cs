@@ -202,6 +202,14 @@ public class NestTests
         finally { Directory.Delete(dir, true); }
     }
 
+    [Fact]
+    public void JobEditorSave_IntoAMissingFolder_ReportsTheFailure()
+    {
+        var job = Job(500, 300, 10);
+        job.Filename = Path.Combine(Path.GetTempPath(), "no-such-dir-" + Guid.NewGuid().ToString("N"), "j.fxjob");
+        Assert.False(new JobEditor(job).Save());                                    // so Closing asks again instead of closing
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]

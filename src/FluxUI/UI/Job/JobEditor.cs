@@ -89,6 +89,7 @@ public partial class JobEditor : IFluxDocEditor, INotifyPropChanged
 	{
 		Activate(false);
 		mJob=newJob;
+		mJob.Sheets.Changed+=(a,b)=>ClearAllLayoutUndostacks();
 		Activate(true);
 		NestPart? p=mJob.Parts.FirstOrDefault(a=>a.UID==itemUID);
 		if(p!=null) CurrentPart=p; else
@@ -102,8 +103,8 @@ public partial class JobEditor : IFluxDocEditor, INotifyPropChanged
 	public bool Save()
 	{
 		if(mJob.Filename.IsBlank()) return false;
-		if(mJob.SaveFX(mJob.Filename.EndsWithIC(".fxjobdiag") ? ESaveFX.DiagInfo : 0))
-			FX.Out(EOut.Display, 1097.XL(mJob.Filename));
+		if(!mJob.SaveFX(mJob.Filename.EndsWithIC(".fxjobdiag") ? ESaveFX.DiagInfo : 0)) return false;
+		FX.Out(EOut.Display, 1097.XL(mJob.Filename));
 		return true;
 	}
 
@@ -127,8 +128,7 @@ public partial class JobEditor : IFluxDocEditor, INotifyPropChanged
 			JobBar.It.UpdateInfoTab();
 			DocumentTab.It.UpdateTab(-1);
 		}
-		Save();
-		return mJob.Filename;
+		return Save() ? mJob.Filename : null;
 	}
 
 	public void StopDiagnostic() => DiagnosticMode.Stop(mJob);
