@@ -158,7 +158,7 @@ internal class FoldBladeGlob : FoldGlob
 	{
 		var x     = 0.0;
 		var spans = new List<DRange>();
-		var dims  = (from a in text.Split(',') select a.ToDouble()).ToArray();
+		var dims  = (from a in text.Split(',') select a.ToDouble()/Scale).ToArray();
 
 		foreach(var dim in dims)
 		{

@@ -333,6 +333,11 @@ public class FoldTests
             op.ZBWBladeSide = 2;
             Assert.Equal((float)op.XSpans[0].Mid, op.ZBWRight);
             Assert.Equal([100.0, 50.0], op.ZBWMounts.Select(a => a.Length));
+            // the first mount's length typed on the blade's panel, the part in inches: 2" is 50.8 mm
+            op.Tech.Owner.Info.Unit = EUnit.Inch;
+            op.Tech.SimFrame = new FSimFrame(op[EFPhase.Closed]);
+            PanelFor("FoldBladeGlob", new FoldBladeSelectProxy(op.Tech)).Single(a => a.Tag == EGTag.ZBWLength1).Value = "2";
+            Assert.Equal(50.8, op.ZBWMounts[0].Length, 6);
 
             // 50 mm a carrier: too short for side C
             mc.MCConfig.FZBWBlades = ["Z2"];
