@@ -39,6 +39,15 @@ public class DrawToolTests
     }
 
     [Fact]
+    public void Keyhole_WithASlotShorterThanTheCircle_IsTheCircleCutAtTheSlot()
+    {
+        // slot 4 wide and 5 long below the centre of a 20 circle: it ends inside the circle, at its chord
+        var pl = ShapeMaker.Make(ShapeId.XinJian34, [5, 4, 1, 0, 20]);
+        Assert.True(pl.IsClosed);
+        Near(Math.PI * 100 - (100 * Math.Acos(Math.Sqrt(0.96)) - Math.Sqrt(96) * 2), pl.Area, 1e-6);
+    }
+
+    [Fact]
     public void TangentCirclesTouchTheirLines()
     {
         var bottom = new Segment(new Point2(0, 0), new Point2(4, 0));

@@ -202,7 +202,7 @@ public static class ShapeMaker
     /// rounded by cornerR.</summary>
     static Pline Keyhole(double d, double w, double length, double cornerR)
     {
-        double r = d / 2, u = Math.Min(w / 2, r * 0.99), y = Math.Sqrt(r * r - u * u), cr = Math.Clamp(cornerR, 0, Math.Min(u, length - y));
+        double r = d / 2, u = Math.Min(w / 2, r * 0.99), y = Math.Sqrt(r * r - u * u), cr = Math.Clamp(cornerR, 0, Math.Max(0, Math.Min(u, length - y)));
         length = Math.Max(length, y + cr);
         var pl = new Pline().Add(new Point2(u, -y), Point2.Zero, true).Add(new Point2(-u, -y));
         if (cr > 0)
