@@ -670,7 +670,7 @@ public partial class Pline
                 foreach (var p in segs[i].GetIntersections(segs[j]))
                 {
                     // skip the shared node of neighbours
-                    if (adjacent && (j == i + 1 ? p.EQ(segs[i].B) : p.EQ(segs[i].A))) continue;
+                    if (adjacent && ((j == i + 1 && p.EQ(segs[i].B)) || (closed && i == 0 && j == n - 1 && p.EQ(segs[i].A)))) continue;
                     x = p;
                     return true;
                 }

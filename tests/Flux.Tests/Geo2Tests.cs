@@ -116,6 +116,10 @@ public class Geo2Tests
         var seg = new Segment(P(0, 0), P(10, 0));
         Assert.True(seg.Offset(2).A.EQ(P(0, 2)));                         // positive is to the left
         Assert.Equal(3, new Segment(P(5, 0), P(0, 0), P(-5, 0), true).Offset(2).Radius, 9);
+        var half = new Pline().Add(P(5, 0), P(0, 0), true).Add(P(-5, 0)).Close();   // arc and chord: two segments sharing both nodes
+        var run = Task.Run(() => half.Offset(1).ToList());
+        Assert.True(run.Wait(10000), "the offset of a half disc does not end");
+        Assert.Equal(16 * Math.Acos(0.25) - Math.Sqrt(15), Assert.Single(run.Result).Area, 6);   // the part of the r=4 disc above y=1
     }
 
     [Fact]
