@@ -689,7 +689,7 @@ internal class Trimmer : TrimExtendBase
 
                         if (lieB < lieA) // Cut in middle.
                         {
-                            pol1 = new Segment(mSeg.GetPointAt(lieB), mSeg.Center, mSeg.GetPointAt(lieA), mSeg.IsCCW).ToPline();
+                            pol1 = new Segment(mSeg.GetPointAt(lies[1]), mSeg.Center, mSeg.GetPointAt(lies[0]), mSeg.IsCCW).ToPline();
                         }
                         else
                         {
