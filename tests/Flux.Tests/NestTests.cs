@@ -334,6 +334,29 @@ public class NestTests
     }
 
     [Fact]
+    public void LayoutFile_ATwinWhosePartIsGone_LeavesThePairBeforeItsJoints()
+    {
+        var dir = Directory.CreateTempSubdirectory("cl").FullName;
+        try
+        {   var job = IssueJob(dir);
+            job.Parts[0].Commonline = job.Parts[1].Commonline = true;        // the CSV's "Twin line" column
+            job.DoNesting(false, null);
+            var lay = job.Patterns[0].Layout;
+            var a = lay.Children.Last(c => c.Tech is CLGroup && c.PartID == job.Parts[0].UID);
+            var b = lay.Children.First(c => c.Tech is CLGroup && c.PartID == job.Parts[1].UID);
+            lay.Children.Remove(b);                                           // B's pair saved right after A's last
+            lay.Children.Insert(lay.Children.IndexOf(a) + 1, b);
+            ((CLGroup)a.Tech).MakeOnePiece();
+            var file = Path.Combine(dir, "l.fxlyt");
+            Assert.True(lay.SaveFX(file));
+            File.Delete(Path.Combine(dir, "B.fx"));                           // B's part file moved away
+            var back = Layout.Load(file).Children.First(c => c.Tech is CLGroup);
+            Assert.Single(((CLGroup)back.Tech).GetTwinlineMicrojointPoints());      // A's joints, not B's
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
     public void NestingKeepsMarginAndGapAndMeetsQuantities()
     {
         var job = Job(500, 300, 10);

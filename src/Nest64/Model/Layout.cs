@@ -254,6 +254,7 @@ namespace Flux
             Layout lay = null;
             string name = null;
             var into = new Stack<FlatArranger>();
+            bool placed = false;
             for (string line; (line = r.ReadLine()) != null && line != "EndLayout";)
             {   int sp = line.IndexOf(' ');
                 string key = sp < 0 ? line : line[..sp], rest = sp < 0 ? "" : line[(sp + 1)..];
@@ -285,6 +286,7 @@ namespace Flux
                             part.CutTech.DoTooling(true);
                         }
                         var tech = key == "Twin" && part != null ? CLGroup.Pair(part, lay.Config) : part?.CutTech;   // a common-line pair
+                        placed = tech != null;
                         if (tech != null)
                             into.Peek().Children.Add(new Placement(tech, new Point2(D(v[0]), D(v[1])), D(v[2]), v[3] == "1") { Grain = Enum.Parse<EGrain>(v[4]) });
                         break;
@@ -294,7 +296,7 @@ namespace Flux
                         into.Push(g);
                         break;
                     case "EndGroup": into.Pop(); break;
-                    case "Joints" when into.Peek().Children.LastOrDefault()?.Tech is CLGroup cl:
+                    case "Joints" when placed && into.Peek().Children.LastOrDefault()?.Tech is CLGroup cl:
                         foreach (var (cut, j) in cl.Steps.OfType<CLLaserCut>().Zip(rest.Split(';').Select(a => a.Split(' '))))
                         {   (cut.EndJoint, cut.UserModified) = (bool.Parse(j[0]), true);
                             cut.Wirejoints.Clear();
