@@ -564,6 +564,19 @@ public class NestTests
     }
 
     [Fact]
+    public void SliceLine_SuppressedAndBack_StandsWhereItStood()
+    {
+        var lay = new Layout(Config) { SheetSize = new Size2(1000, 500) };
+        var line = lay.AddSliceLine(new Point2(300, 200), Math.PI / 2, -1).Owner;
+        var other = lay.AddSliceLine(new Point2(600, 200), Math.PI / 2, -1);
+        line.Supressed = true;                                                // the slice line panel's Delete
+        Assert.Same(other, Assert.Single(lay.Steps));
+        line.Supressed = false;
+        Assert.Equal(2, lay.Steps.Count);
+        Assert.True(((SliceCut)lay.Steps[0]).A.EQ(new Point2(300, 0)));
+    }
+
+    [Fact]
     public void SliceLineSegments_StopShortOfParts_AndFlip()
     {
         var lay = new Layout(Config) { SheetSize = new Size2(1000, 500) };

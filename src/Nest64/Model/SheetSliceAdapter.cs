@@ -39,6 +39,7 @@ namespace Flux
                 set { mSupressed = value; Remake(); }
             }
             bool mSupressed;
+            int mSupressedAt = -1;
 
             /// <summary>Reverses the cutting direction of the segments</summary>
             public void FlipDirection()
@@ -54,9 +55,12 @@ namespace Flux
                 var old = mCuts;
                 mCuts = null;
                 int at = old == null ? -1 : Layout.Steps.FindIndex(a => old.Contains(a));
+                if (at < 0 && !Supressed && mSupressedAt >= 0)
+                    at = Math.Min(mSupressedAt, Layout.Steps.Count);
                 if (at < 0)
                     return;
-                Layout.Steps.RemoveAll(a => old.Contains(a));
+                mSupressedAt = Supressed ? at : -1;
+                Layout.Steps.RemoveAll(a => old?.Contains(a) == true);
                 Layout.Steps.InsertRange(at, Supressed ? [] : SegmentTooling);
                 Layout.SequenceDirty();
                 Layout.CodeDirty = true;
