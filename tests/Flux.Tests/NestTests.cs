@@ -70,8 +70,16 @@ public class NestTests
         Call(glob, "DoAttach", false);
         var bound = glob.GetType().GetProperty("SelectionBound", Any);
         double x = ((Bound2)bound.GetValue(glob)).XMin;                 // the panel keeps the selection's extent
+        var corner = new Bound2(lay.Children[0].PartOutlines).GetCorner(ECorner.LeftBottom);
+        string SnapAt(Point2 p)                                         // as the mouse over the panel's placements
+        {   var snap = glob.GetType().GetProperty("Snap", Any).GetValue(glob);
+            Call(snap, "Compute", p, 1.0);
+            return snap.GetType().GetProperty("Snap").GetValue(snap).ToString();
+        }
+        Assert.NotEqual("None", SnapAt(corner));
         lay.MoveContent(new Vector2(50, 0));
         Assert.Equal(x + 50, ((Bound2)bound.GetValue(glob)).XMin, 6);
+        Assert.Equal("None", SnapAt(corner));                           // nor does it snap where the parts were
         lay.Children[0].RotateAbout(Point2.Zero, Math.PI);
         Assert.Equal(new Bound2(lay.Children.Take(2).SelectMany(a => a.PartOutlines)).XMin, ((Bound2)bound.GetValue(glob)).XMin, 6);
         Call(glob, "DoDetach", false);

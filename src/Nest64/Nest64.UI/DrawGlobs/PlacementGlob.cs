@@ -545,6 +545,7 @@ namespace Flux
 			if(prop==EProp.Edited)
 			{
 				_selBound=Bound2d.Empty;
+				_snap=null;
 
 				if(IsSinglePlacement)
 				{
