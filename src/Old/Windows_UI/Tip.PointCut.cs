@@ -31,8 +31,11 @@ namespace Flux
 				GButton butt = new GButton(EGTag.ConvertPtToPlineCut, ToPlineCut);
 				set.Add(butt);
 			}
-			set.Add(new GSelection(EGTag.SelectSimilar, SelectSimilarPointCuts));
-			set.Add(new GSelection(EGTag.SelectAllPointCuts, SelectAllPointCuts));
+			if (mTech != null)
+			{
+				set.Add(new GSelection(EGTag.SelectSimilar, SelectSimilarPointCuts));
+				set.Add(new GSelection(EGTag.SelectAllPointCuts, SelectAllPointCuts));
+			}
 		}
 
 		public override void GetTips(List<GElement> set)
