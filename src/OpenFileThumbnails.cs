@@ -18,6 +18,7 @@ public static class OpenFileThumbnails {
 				sCTS.Cancel();
 				sCTS = null;
 			}
+			var token = CTS.Token;
 			if (file.IsFile() && !Debug.GetBool(EDbg.UIReadOpenExt)) { // bypass for test
 				Part? part = null;
 				BendSetup? setup = null;
@@ -58,8 +59,9 @@ public static class OpenFileThumbnails {
 							break;
 					}
 				} catch (Exception) { /* TXTBEND-2393: ThumbnailFileOpening does not alway load the correct file icon in TubeExplorer */ }
-				if (CTS.Token.IsCancellationRequested) {
+				if (token.IsCancellationRequested) {
 					part = null; setup = null;
+					return;
 				}
 				if (part is not null) { part.SetInfo(keys); figure = part.MakeThumbnail(size, Theme.ThumbnailBgrd); }
 				else if (setup is not null) figure = setup.MakeThumbnail(size, Theme.ThumbnailBgrd);
