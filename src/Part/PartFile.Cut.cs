@@ -75,7 +75,7 @@ namespace Flux
                     _ => null };
                 if (s == null)
                     continue;
-                s.SHDict = Settings(r.Settings);
+                s.SHDict = Settings(Unesc(r.Settings));
                 if (s is LaserStep ls)
                     ls.CCId = r.CCId;
                 if (s is TraceCut tc)
@@ -97,7 +97,7 @@ namespace Flux
                     foreach (var a in r.BevelChanges ?? [])
                         pc.AddBevelChangePoint(a);
                     if (r.Scrap != null)
-                        tech.Steps.Add(pc.Scrap = new ScrapCut(pc) { SHDict = Settings(r.Scrap), CCId = r.ScrapCCId });
+                        tech.Steps.Add(pc.Scrap = new ScrapCut(pc) { SHDict = Settings(Unesc(r.Scrap)), CCId = r.ScrapCCId });
                 }
                 s.UserModified = r.UserModified;
             }

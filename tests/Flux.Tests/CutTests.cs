@@ -297,6 +297,8 @@ public class CutTests
         cuts[1].CCId = tech.Config.LaserPage.GetCCs(ECut.CONTOUR).Single(a => a.Name == "Standard").Id;    // a hole cut as "Standard"
         col.Scrap(slot.EntityPline, true);
         col.IncreaseWirejoints(cuts[0].EntityPline, false);
+        var outline = cuts.Single(a => !a.IsInner);
+        (outline.Settings.EscapeOn, outline.Settings.EscLength) = (true, 2);      // the outline's own lead-out
         cuts[0].AddCornerData(new CornerTreatmentOverride(new CornerInstance(cuts[0], 2, tech, null).CD, cuts[0].Settings)
             { Treatment = ECornerTreatment.DutyCycle, DwellTime = 0.5f });
         new FluxSettings(tech.Config).Cut.Sequence.FinishRules = [new() { Size = new Size2(50, 50), Action = EAfterCut.MachineStop }];
@@ -315,6 +317,7 @@ public class CutTests
             Assert.Equal(CutNC.Write(tech.Sequence, "P"), CutNC.Write(again.Sequence, "P"));
             Assert.True(again.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle).IsAppLieFixed);
             Assert.False(again.RetainNativeSeq);
+            Assert.Equal(2, again.AllSteps.OfType<PlineCut>().Single(a => !a.IsInner).Settings.EscLength);
         }
         finally { File.Delete(file); }
         // the part editor's undo: a cut edit taken back, then a drawing edit with the cutting that followed it
