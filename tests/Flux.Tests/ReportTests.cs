@@ -81,6 +81,8 @@ public class ReportTests
         Assert.Equal(30, tab.GetActualHeight());
     }
 
+    public class Pic { [Rep] public Figure Shape { get; set; } }
+
     [Fact]
     public void TableColumns_FromRepMembers()
     {
@@ -92,6 +94,10 @@ public class ReportTests
         tab.Cols.Add(new RITable.Column { Field = "Kind", Width = 50 });
         tab.Cols.Add(new RITable.Column { Field = "Diameter" });
         Assert.Equal(new Bound2(50, 0, 200, tab.HeaderHeight), tab.GetCellRect(0, 1));
+        rep.Source["Pics"] = new List<Pic> { new() };                         // a picture column: AspectRatio times its width high
+        var pics = new RITable(rep, "Pics") { Bound = new(0, 0, 200, 50) };
+        pics.Cols.Add(new RITable.Column { Field = "Shape" });
+        Assert.Equal(150, pics.GetCellRect(1, 0).Height, 6);
     }
 
     [Fact]

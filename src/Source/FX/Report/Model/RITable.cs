@@ -75,7 +75,7 @@ public class RITable : RItem
         var et = GetRows()?.GetType() is Type t && t.IsVector(out var e) ? e : null;
         for (int i = 0; i < cols.Count; i++)
             if (et?.GetProperty(cols[i].Field)?.PropertyType == typeof(Figure))
-                h = Math.Max(h, GetColumnSpan(cols, i).Width * cols[i].AspectRatio);
+                h = Math.Max(h, GetColumnSpan(cols, i, Bound).Width * cols[i].AspectRatio);
         return h;
     }
 
