@@ -81,6 +81,24 @@ public class ReportTests
         Assert.Equal(30, tab.GetActualHeight());
     }
 
+    [Fact]
+    public void Run_ItemsBelowTablesSideBySide_MoveByTheLargerGrowth_UnderAnEmptyBand_MoveUp()
+    {
+        var rep = MakeReport(10);
+        rep.Source["Few"] = ((List<Hole>)rep.Source["Holes"]).Take(3).ToList();
+        rep.Source["None"] = new List<Hole>();
+        var tab = new RITable(rep, "Holes") { Bound = new(36, 60, 200, 90) };
+        rep.Items.AddM(tab, new RITable(rep, "Few") { Bound = new(210, 60, 400, 90) },
+            new RILabel(rep, "After") { Bound = new(36, 100, 100, 114) },
+            new RISubreport(rep, "None") { Bound = new(36, 120, 400, 160) },
+            new RILabel(rep, "End") { Bound = new(36, 170, 100, 184) });
+        var dev = new Recorder();
+        rep.Run(dev);
+        double g = tab.GetActualHeight() - 30;
+        Assert.Equal(100 + g, dev.Find("After").YMin, 6);
+        Assert.Equal(170 + g - 40, dev.Find("End").YMin, 6);                  // the band of no rows takes no room
+    }
+
     public class Pic { [Rep] public Figure Shape { get; set; } }
 
     [Fact]

@@ -96,12 +96,18 @@ public class Report : INotifyPropChanged
         var pageNos = Items.OfType<RILabel>().Where(a => a.IsPageNo).ToList();
         var flow = Items.Where(a => !pageNos.Contains(a) && a.IsVisible())
             .OrderBy(a => a.Bound.YMin).ThenBy(a => a.Bound.XMin).ToList();
-        var grow = new double[flow.Count];
+        var grow = new double[flow.Count];   // how far each item is pushed down
+        var grew = new double[flow.Count];   // how much it came out taller than its frame (less: shorter)
         double pageShift = 0;
         bool pageEmpty = true;
         for (int k = 0; k < flow.Count; k++)
         {
             var it = flow[k];
+            // pushed by the lowest items above it; of those side by side, by the one pushing most
+            bool Below(RItem a, int i) => a.Bound.YMin >= flow[i].Bound.YMax - 1e-6;
+            var above = Enumerable.Range(0, k).Where(i => Below(it, i)).ToList();
+            grow[k] = above.Where(i => !above.Any(m => m != i && Below(flow[m], i)))
+                .Select(i => grow[i] + grew[i]).DefaultIfEmpty().Max();
             double y = it.Bound.YMin + grow[k] + pageShift;
             if (!pageEmpty && (it.PageBreakBefore || y + it.GetActualHeight() > usable.YMax + 1e-6))
             {
@@ -112,10 +118,7 @@ public class Report : INotifyPropChanged
             }
             double bottom = Draw(dev, it, y - it.Bound.YMin);
             pageEmpty = false;
-            double g = bottom - it.Bound.YMax;
-            for (int j = k + 1; j < flow.Count; j++)
-                if (flow[j].Bound.YMin >= it.Bound.YMax - 1e-6)
-                    grow[j] += g;
+            grew[k] = bottom - it.Bound.YMax;
         }
         EndPage(dev, pageNos);
         dev.EndDoc();
