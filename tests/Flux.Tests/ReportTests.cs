@@ -160,6 +160,18 @@ public class ReportTests
         Assert.Equal(Math.PI, ((RIShape)back.Items[^1]).Plines[0].Area, 6);
     }
 
+    [Fact]
+    public void Template_KeepsALabelsLineBreaks()
+    {
+        var rep = new Report();
+        rep.Items.Add(new RILabel(rep, "Made by\r\nFlux"));                    // as a text box gives it
+        var file = Path.GetTempFileName();
+        rep.Save(file);
+        var back = Report.Load(file);
+        File.Delete(file);
+        Assert.Equal("Made by\r\nFlux", ((RILabel)Assert.Single(back.Items)).Text);
+    }
+
     class Sink : IModifySink
     {
         public List<object> Heard = [];

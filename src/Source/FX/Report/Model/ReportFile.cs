@@ -62,7 +62,7 @@ static class ReportFile
     }
 
     static string Pair(string key, string value)
-        => $" {key}=\"{value.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n")}\"";
+        => $" {key}=\"{value.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r")}\"";
 
     static string ToText(object v) => v switch
     {
@@ -164,7 +164,7 @@ static class ReportFile
             for (i = eq + 2; i < line.Length && line[i] != '"'; i++)
             {
                 if (line[i] == '\\' && i + 1 < line.Length)
-                    sb.Append(line[++i] == 'n' ? '\n' : line[i]);
+                    sb.Append(line[++i] switch { 'n' => '\n', 'r' => '\r', var c => c });
                 else
                     sb.Append(line[i]);
             }
