@@ -140,6 +140,7 @@ internal class PanelMaker
             if (gc is GChoices gChoices && ctl is ComboBox comboBox)
             {
                 // Set up drop-down 
+                comboBox.ItemsSource = null;
                 comboBox.Items.Clear();
                 comboBox.ItemsSource = gChoices.Choices;
                 if (!gChoices.Varying && (int)gChoices.Value >= 0 && gChoices.Choices != null)
@@ -567,7 +568,8 @@ internal class PanelMaker
             {
                 var box = (ComboBox)s!;
                 var m   = (Dictionary<int, int>)box.Tag;
-                gc.Value = m[box.SelectedIndex];
+                if (m.TryGetValue(box.SelectedIndex, out var v))
+                    gc.Value = v;
             };
         }
         else
@@ -637,7 +639,7 @@ internal class PanelMaker
         {
             var but = MakeGButton(ge, EGTag.Cancel.XL()).SetMargin(0, Gutter, 0, Gutter);
             var fe  = (FrameworkElement)LogicalTreeHelper.GetParent(mPanel);
-            but.Click += (_, _) => fe.Hide();
+            but.Click += (_, _) => Collapse(fe);
             mPanel.Add(but);
         }
         else if (ge.HasAction)
@@ -1308,7 +1310,9 @@ internal class PanelMaker
         case ComboBox comboBox:
             if (data is GChoices { Choices: { } } ccf)
             {
-                if (ccf.Value is int index)
+                if (comboBox.Tag is Dictionary<int, int> map && ccf.Value is int pv)
+                    comboBox.SelectedIndex = map.Where(p => p.Value == pv).Select(p => p.Key).DefaultIfEmpty(-1).First();
+                else if (ccf.Value is int index && ccf.Choices is not IList<GChoiceItem>)
                 {
                     if (index.Between(0, ccf.Choices.Count - 1))
                         comboBox.SelectedItem = ccf.Choices[index];
