@@ -1015,7 +1015,7 @@ namespace Flux {
 											.Where(a => SameDie(die, a))
 											.OrderBy(a => a.VWidthTangent)
 											.ToList();
-										return valid.LastOrDefault();
+										return narrower ? valid.LastOrDefault() : valid.FirstOrDefault();
 
 										bool SameDie(BDie a, BDie b) { 
 											return a.Height.EQ(b.Height, 1) && a.Angle.EQ(b.Angle, 5) && a.Radius.EQ(b.Radius, 1) && a.BottomValency == b.BottomValency

@@ -892,6 +892,22 @@ public class BendTests
         });
 
     [Fact]
+    public void Scene_AnOverloadedDiesPanelOffersTheNextWiderDie()
+        => InScene((tech, vm, scene) =>
+        {
+            var die = tech.Ops[0].UsedDie;                                  // V12 of the brake's V8, V12, V16, V24
+            var load = die.MaxLoad;
+            die.MaxLoad = 1e-3;                                             // overloaded by its bends
+            try
+            {
+                var panel = New("BendMountGlob", Lux.FindVMByObj(tech.Ops[0].DieMounts.Single()));
+                var wider = (BDie)panel.GetType().GetProperty("WiderOrNarrowerDie", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+                Assert.Equal("V16", wider.Name);                            // its button's die
+            }
+            finally { die.MaxLoad = load; }
+        });
+
+    [Fact]
     public void Scene_MachinePartsAndThePartArePickedForTheirPanels()
         => InScene((tech, vm, scene) =>
         {
