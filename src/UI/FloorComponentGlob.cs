@@ -241,7 +241,7 @@ public class BFloorComponentGlob : BCellGlob {
                (_, nw) = BPalletConveyor.CreatePalletOnTop(under, value as BPallet);
             } else {
                nw = BCComponent.AutoPlace(mCell, value);
-               nw.NHeading = NAngles[Angle]; // Preserve angle
+               nw.NHeading = mComp.NHeading; // Preserve angle
                // UI Point - one or both could be zero. Preserve original UI reference point to same point on new item, so lifts of machine variants stay in place.
                CoordSystem cs = nw.Item.UIRefPoint.IsZero && mComp.Item.UIRefPoint.IsZero ? nw.Xfm.ToCS().WithOrg(mComp.Xfm.ToCS().Org + mComp.Item.UIRefPoint) // Both are zero, ideal correct case *don't change the formula for this case as it makes everything worse for machines that already work!
                  : !nw.Item.UIRefPoint.IsZero && !mComp.Item.UIRefPoint.IsZero ? nw.Xfm.ToCS().WithOrg(mComp.Xfm.ToCS().Org + mComp.Item.UIRefPoint + (nw.Item.UIRefPoint * -1)) // This item is not zero, original is not zero - same with new item

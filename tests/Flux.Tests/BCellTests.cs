@@ -1223,6 +1223,22 @@ public class BCellTests
         Assert.False(pickup.UseLightTable);                                 // (stayed on, with the removed box)
     }
 
+    [Fact]
+    public void FloorPanel_AnItemTurnedOffTheQuarterTurnsIsSwappedAtItsHeading()
+    {
+        // machine 3's U, a safety fence placed and turned 45° on its floor panel (Angle), then its Name: the light box
+        // takes its place, turned as it was
+        var tech = ShippedU();
+        var fence = BCComponent.AutoPlace(tech.Cell, BFurniture.All[0]);
+        tech.Cell.Components.Add(fence);
+        var panel = Panel("BFloorComponentGlob", fence);
+        Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetType().GetProperty("AngleD", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, 45.0)).InnerException);   // its refresh (WPF)
+        Assert.Equal(45, fence.NHeading);
+        panel.GetType().GetProperty("Item", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, BLightBox.All[0]);
+        Assert.Equal(45, tech.Cell.Components.Single(a => a.Item is BLightBox).NHeading);   // (threw: -1, no quarter turn)
+    }
+
+    [Fact]
     public void FloorPanel_ASavedJawCellsLaterCellsPickFromAShelfTheirGripperUses()
     {
         WithMachine3Layout(() =>
