@@ -73,9 +73,9 @@ public partial class BendOpGlob : Glob
     if (mOp.Prebend is {} prebend) Info(EGTag.Prebend,263.XL(prebend.SeqNo+1));
     //show bend length, or total length and spans
     if(!mOp.IsFormBend) {
-      if (mOp.UnmergedXSpans.Length == 1) Info(EGTag.BendLength,mOp.DeformingLength.ToS(2));
+      if (mOp.UnmergedXSpans.Length == 1) Info(EGTag.BendLength,(mOp.DeformingLength * UI.UnitScale).ToS(2));
       else {
-        Info(EGTag.TotalLength,mOp.XFullSpan.Length.ToS(2));
+        Info(EGTag.TotalLength,(mOp.XFullSpan.Length * UI.UnitScale).ToS(2));
         var unitscale = UI.UnitScale;
         var udc = UI.Inch ? 3 : 2;
         Info(EGTag.Spans,mOp.UnmergedXSpans.Select(a => (unitscale * a.Length).ToS(udc)).ToCSV(",","'"));
@@ -86,7 +86,7 @@ public partial class BendOpGlob : Glob
       if (!mOp.IsFlatPreBend) {
         var ded = use3dgap ? mOp.Flexes[0].Deduction : mOp.Deduction;
         if (mOp.IsZBend) ded *= 2;
-        var dedtxt = ded.ToS((int)FX.Env.UIDecimals);
+        var dedtxt = (ded * UI.UnitScale).ToS((int)FX.Env.UIDecimals);
         if (mOp.DINDeduction || mOp.CustomDeduction) dedtxt = (ded * UI.UnitScale).ToS((int)FX.Env.UIDecimals) + (mOp.DINDeduction ? " (DIN)" : " (Custom)");
         Info(EGTag.BendDeduction, dedtxt);
       }
