@@ -1096,6 +1096,22 @@ public class BCellTests
     }
 
     [Fact]
+    public void ArmsPanel_HorizontalSymmetryMirrorsTheStretchesToo()
+    {
+        // machine 3's 1500x800x3 plate held by MultigripperM: arm A's stretches typed 200 and 100 on the arms' panel,
+        // then its Symmetry "Horizontal": arm D, A's mirror, takes A's stretches as typing them under it does
+        var tech = ShippedU(1500, 800, 3, 400);
+        tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().OfType<BGripperM>().Single();
+        tech.Frame = new SFrame(tech.Cell.Pickup);
+        var m = Panel("BGripperMGlob", new BFlexiGripper.Proxy(tech.Cell.GripperBC));
+        m.GetType().GetField("mSymmetry", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);   // (the panel's last choice)
+        m.GetType().GetProperty("Stretch1", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m, 200.0);
+        m.GetType().GetProperty("Stretch2", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m, 100.0);
+        Assert.IsType<FileNotFoundException>(Record.Exception(() => m.GetType().GetProperty("Symmetry", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m, 1)).InnerException);   // its refresh (WPF)
+        Assert.Equal([200.0, -100.0], tech.Cell.GripperBC.Args[10..12]);   // (stayed 150, -150)
+    }
+
+    [Fact]
     public void Cell_HoldsAPlaneOfThePartThroughItsBend()
     {
         var tech = ShippedU(600, 300, 3, 150);                              // the flat's centre lies on the bend zone

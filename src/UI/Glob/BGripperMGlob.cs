@@ -37,7 +37,7 @@ class BGripperMGlob : BFlexiGripperGlob
 		if (HSymmetry)
 		{
 			args[2] = -args[1]; args[3] = -args[0];
-			if (VSymmetry) { args[8] = args[6]; args[10] = args[4]; }
+			args[8] = args[6]; args[9] = args[7]; args[10] = args[4]; args[11] = args[5];
 		}
 		if (VSymmetry)
 		{
