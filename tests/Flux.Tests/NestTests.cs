@@ -500,6 +500,13 @@ public class NestTests
     }
 
     [Fact]
+    public void LayEditorSave_IntoAMissingFolder_ReportsTheFailure()
+    {
+        var lay = new Layout(Config) { Filename = Path.Combine(Path.GetTempPath(), "no-such-dir-" + Guid.NewGuid().ToString("N"), "l.fxlyt") };
+        Assert.False(new LayEditor(lay).Save());                                    // so Closing asks again instead of closing
+    }
+
+    [Fact]
     public void NestedDxfExportReadsBack()
     {
         var job = Job(400, 300, 0, sheets: 1);

@@ -274,9 +274,10 @@ namespace Flux
 				return false;
 
 			var flags = Layout.Filename.EndsWithIC(".fxlytdiag") ? ESaveFX.Diag : 0;
-			if(Layout.SaveFX(flags))
-				FX.Out(EOut.Info, 1097.XL(Layout.Filename));
+			if(!Layout.SaveFX(flags))
+				return false;
 
+			FX.Out(EOut.Info, 1097.XL(Layout.Filename));
 			return true;
 		}
 
@@ -285,8 +286,8 @@ namespace Flux
 			var curName = Path.GetFileNameWithoutExtension(Layout.Filename);
 			if(FX.GetSaveFilename(null, FileDialog.EPath.ProjLayouts, out string filename, curName.IsBlank() ? Layout.Name : curName)) {
 				Layout.Filename = filename;
-				Save();
-				return filename;
+				if(Save())
+					return filename;
 			}
 
 			return null;
