@@ -40,6 +40,7 @@ namespace Flux
          mbuilder.AddSep();
          mbuilder.Pop();
 
+         Panel.Add(mErrors,Dock.Bottom);
          Panel.Add(mEditBox,Dock.Bottom);
          mEditBox.PWatch(new PropChangedHandler(OnDocPropChanged));
          mRouter.SetMainWindow(this);
@@ -60,6 +61,7 @@ namespace Flux
          catch(Exception)
          {
             mEditBox.Load(new string[]{"Unable to load '" + filename + "'"});
+            mFile = null;
          }
       }
       void OnDocPropChanged(object sender,EProp prop)
