@@ -104,7 +104,8 @@ namespace Flux
 
 		void EditColumns()
 		{
-			mTable.SelectedIndex = 0;
+			if (mTable.Cols.Count > 0)
+				mTable.SelectedIndex = 0;
 		}
 
 		void EditTable()
