@@ -79,6 +79,7 @@ public class ReportEditor : IFluxDocEditor
                 mWindow = new Window { Title = DocName, Content = mFrame, Width = 900, Height = 1000, Owner = BA.MainWin };
                 mWindow.Loaded += (_, _) => mFrame.ZoomExtents();
                 mWindow.Closing += (_, e) => e.Cancel = DocumentTab.It?.AllEditors.Contains(this) == true && !DocumentTab.It.Close(this);
+                mWindow.Closed += (_, _) => { if (mWindow != null) { mWindow.Content = null; mWindow = null; Closed(); } };
             }
             mWindow.Show();
             BHub.Selection = mReport;
