@@ -151,7 +151,7 @@ namespace Flux {
                string     path  = (mReport.EditingSubreport as RItem).Path;
                int        di    = path.IndexOf('.');
                string     bind  = path.Substring(0, di);
-               if (!mDataSource.Keys.Contains(bind)) return;
+               if (!mDataSource.Keys.Contains(bind)) { mShowSubreportButtons = false; return; }
                object     bindo = mDataSource[bind];
                Type       bindt = bindo.GetType();
                Type       eletype = BA.GetFieldType(bindt, path.Substring(di + 1));
@@ -228,7 +228,7 @@ namespace Flux {
          while (mColumns.Count > btnTag.Level + 1) {
             Children.Remove(mColumns.RemoveLast());
          }
-         if (btnTag.Level == 0 && mReport.EditingSubreport != null) {
+         if (btnTag.Level == 0 && mReport.EditingSubreport != null && mSubreportPanel != null) {
             airspace = mSubreportPanel;
          }
          var buttons = airspace.Children.OfType<StackPanel>();
@@ -292,8 +292,8 @@ namespace Flux {
                BHub.ClearSelection();
                break;
             case EBtnTag.SubObject: {
-                  PropertyInfo mi = (PropertyInfo)btnTag.Value;
-                  foreach (MemberInfo memi in mi.PropertyType
+                  Type mt = btnTag.Value is FieldInfo fi ? fi.FieldType : ((PropertyInfo)btnTag.Value).PropertyType;
+                  foreach (MemberInfo memi in mt
                   .GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
                      if (memi is PropertyInfo || memi is FieldInfo) {
                         RepAttribute ra = memi.GetCustomAttribute<RepAttribute>();
@@ -302,7 +302,7 @@ namespace Flux {
                         }
                      }
                   }
-                  if (mReport.EditingSubreport != null) {
+                  if (mReport.EditingSubreport != null && mSubreportPanel != null) {
                      var panel = mColumns.Final();
                      panel.Measure(new Size(10000, 1000));
                      panel.Width = panel.DesiredSize.Width;
