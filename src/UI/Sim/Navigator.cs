@@ -156,6 +156,7 @@ namespace Flux
 			// Create the badges with the bending operation numbers
 			var stackNums				= new StackPanel{ Orientation = Orientation.Horizontal };
 			mSVNums						= MakeScrollViewer(stackNums);
+			mLeft						= 0;
 			mBendBoxes.Clear();
 			mLeftImg					= new Image[mCols];
 			mRightImg					= new Image[mCols];
