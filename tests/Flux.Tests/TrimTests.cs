@@ -97,6 +97,9 @@ public class TrimTests
     {
         var tech = SquarePart(0.1).TrimTech;
         tech.HasFixture = true;
+        var glob = (Glob)Activator.CreateInstance(typeof(Part).Assembly.GetType("Flux.TrimTechGlob", true), [tech]);
+        var show = CoreJobTests.Panel(glob).OfType<GCheckBox>().Single(a => a.Name == "Show Fixture");
+        Assert.Equal(false, show.Value);                                     // the panel's box: the fixture not shown yet
         var f = tech.Fixture;
         Assert.Equal(4, f.CountPlateX);
         Assert.Equal(4, f.CountPlateY);

@@ -53,7 +53,7 @@ namespace Flux
 
          set.Add( new GCheckBox( "Traversals", Tech.ShowTraversals, ShowTraversals ) );
          set.Add( new GCheckBox( "Uses Fixture", Tech.HasFixture, OptionHasFixture ) );
-         if( Tech.HasFixture ) set.Add( new GCheckBox( "Show Fixture", Tech.HasFixture, OptionShowFixture ) );
+         if( Tech.HasFixture ) set.Add( new GCheckBox( "Show Fixture", Tech.ShowFixture, OptionShowFixture ) );
          set.Add( new GCheckBox( "Flip approach dir", Tech.OtherApproachSide,  ApproachDirInverted ) );
       }
 
