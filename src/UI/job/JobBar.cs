@@ -18,6 +18,7 @@ using System.Threading.Tasks;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Media;
+using System.Globalization;
 using System.Windows.Threading;
 
 namespace Flux
@@ -1255,9 +1256,11 @@ namespace Flux
                      if (nestPart.Part != null)
                      {
                         string filePath = System.IO.Path.Combine(dlg.FileName, nestPart.Name.ToFilename('-') + ".fx");
-                        nestPart.Part.SaveFX(filePath, ESaveFX.None);
-                        nestPart.Filename = filePath;
-                        saved++;
+                        if (nestPart.Part.SaveFX(filePath, ESaveFX.None))
+                        {
+                           nestPart.Filename = filePath;
+                           saved++;
+                        }
                      }
                   }
                   FX.Out(EOut.Green, "XL6403".XLFormat(saved, dlg.FileName));
@@ -1347,7 +1350,7 @@ namespace Flux
             if (parts.Length > 7 && !parts[7].IsBlank()) { OrderName = parts[7]; }
             if (parts.Length > 8) 
             {
-               if (! float.TryParse(parts[8], out float f)) { ErrorColumn = 8; return; }
+               if (! float.TryParse(parts[8], NumberStyles.Float, CultureInfo.InvariantCulture, out float f)) { ErrorColumn = 8; return; }
                PartGap = f;
             }
          }
