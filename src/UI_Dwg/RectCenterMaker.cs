@@ -24,8 +24,8 @@ internal sealed class RectCenterMaker : OnePlineMaker {
       Set(0, P0, click);
       return;
     }
-    Set(2, mHalfW = P1.X - P0.X, click);
-    Set(3, mHalfH = P1.Y - P0.Y, click);
+    Set(2, (mHalfW = P1.X - P0.X) * 2, click);
+    Set(3, (mHalfH = P1.Y - P0.Y) * 2, click);
   }
 
   protected override Pline MakePline(int phase) => phase != 1 ? null
