@@ -28,6 +28,7 @@ public class FNumericEdit : TextBox
         Max      = max;
         Min      = min;
         NanOK    = nanOk;
+        mfValue  = val;
         Text     = val.ToString(BA.InvariantCulture);
         mnDecimals = decimals == -1 ? !linear || FX.DefaultUnit == EUnit.English ? 3 : 2 : decimals;
         miLinear   = linear;
