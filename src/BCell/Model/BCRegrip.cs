@@ -11,7 +11,7 @@ namespace Flux
 		public enum EFlavor { Station, Clamp, Brake, DuringBend = Brake, PostBend, NoRegrip, Over_top, HalfStand, FullStand, Jaws,
 			GripperSideways, Over_top_Pickup, Over_top_Deposit, Sideways_Deposit, Sideways = Station }
 		/// <summary>The gripper swivels 180° to win stroke: along X (left, or right: StrokeXR) or along Y; Off: no swivel</summary>
-		public enum ESwivel { None, Left, Right, StrokeY, Off = None, StroekX = Left, StrokeXR = Right }
+		public enum ESwivel { None, Left, Right, StrokeY, Off = None, StrokeX = Left, StrokeXR = Right }
 
 		public BCRegrip(BCellTech cell, BendOp op, bool atPostBend = false) : base(cell)
 		{

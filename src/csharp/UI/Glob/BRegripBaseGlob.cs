@@ -322,7 +322,7 @@ namespace Flux
       List<GChoiceItem> SwivelSides => new()
       {
          new(BCRegrip.ESwivel.Off),
-         new(BCRegrip.ESwivel.StroekX),
+         new(BCRegrip.ESwivel.StrokeX),
          new(BCRegrip.ESwivel.StrokeXR, enable: !mCell.Tech.BMachine.IsRegripRLocked)
       };
 
