@@ -314,7 +314,7 @@ namespace Flux
 
             if (small)
             {
-                Point2 extp1left = Point2.Along(p1left, p2left, -3), extp2left = Point2.Along(p1left, p2left, ArrowH);
+                Point2 extp1left = Point2.Along(p1left, p2left, -3), extp2left = Point2.Along(p2left, p1left, -3);
                 dimlines.Add(Pline.MakeLine(extp1left, p1left));
                 dimlines.Add(Pline.MakeLine(extp2left, p2left));
 
