@@ -20,7 +20,7 @@ public class FXPromptBox : UserControl
     private readonly     TextBox         mTextBox;
     private              Window?         mOwner;
     private              int             mIdx;
-    private static       object          mValue;
+    private              object          mValue;
     private readonly     Brush           mBackground;
     public FXPromptBox(object item)
     {
