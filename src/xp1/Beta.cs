@@ -658,7 +658,7 @@ namespace Flux
 			Point2 pt;
 			var isects = s.GetIntersections(prev, true, true, true);
 			if (isects != null)
-				pt = isects.MinBy(x => x.DistTo(prev.A));
+				pt = isects.MinBy(x => x.DistTo(prev.B));
 			else
 			{
 				pline.Add(prev.B);

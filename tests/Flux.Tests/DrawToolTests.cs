@@ -39,6 +39,20 @@ public class DrawToolTests
     }
 
     [Fact]
+    public void OffsetTool_JoinsArcsWhereTheyMeetNearTheirCorner()
+    {
+        // two clockwise arcs r=5 about (0,-3) and (0,3) meeting at (4,0); moved 1 inward their circles cross at (+-sqrt7, 0)
+        var first = new Segment(new Point2(-4, 0), new Point2(0, -3), new Point2(4, 0), false).Offset(-1);
+        var second = new Segment(new Point2(4, 0), new Point2(0, 3), new Point2(0, -2), false).Offset(-1);
+        var tool = CoreJobTests.Tool("Offset", new Drawing2(), 2, 1);               // its MakeOffset (Shift is read from WPF) joins them so:
+        var pl = new Pline().Add(first);
+        CoreJobTests.Call(tool, "ExtendAndAddSegment", pl, second, first);
+        pl.Add(second.B);
+        Assert.True(pl.Segs.First().B.EQ(new Point2(Math.Sqrt(7), 0), 1e-6), pl.Segs.First().B.ToString());
+        Assert.Equal([4.0, 4.0], pl.Segs.Select(a => Math.Round(a.Radius, 6)));
+    }
+
+    [Fact]
     public void Keyhole_WithASlotShorterThanTheCircle_IsTheCircleCutAtTheSlot()
     {
         // slot 4 wide and 5 long below the centre of a 20 circle: it ends inside the circle, at its chord
