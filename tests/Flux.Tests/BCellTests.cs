@@ -508,6 +508,30 @@ public class BCellTests
     }
 
     [Fact]
+    public void CupGripperPanel_CopyForwardCopiesTheHoldToTheLaterRegrips()
+    {
+        // machine 3's 1500x800x3 plate bent up at 200, 400 and 600 held by MultigripperM, station regrips before bends 2
+        // and 3: R1's hold Y typed 10 on the cup panel, then its "Copy the grip position to the next bends" (its button
+        // is WPF's) at R1, and again at bend 2 (held as R1 holds) after Y 20 typed at R1
+        var tech = ShippedU(1500, 800, 3, 200, 400, 600);
+        var cell = tech.Cell;
+        cell.Gripper = cell.Computer.GetGrippers().OfType<BGripperM>().Single();
+        var (r1, r2) = (cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Station, true), cell.AddRegrip(tech.Ops[2], BCRegrip.EFlavor.Station, true));
+        Assert.Same(r1.GripperPlane, r2.GripperPlane);
+        foreach (var (y, at) in new (double, IBSimStage)[] { (10, r1), (20, tech.Ops[1]) })
+        {
+            tech.Frame = new SFrame(r1);
+            var grip = Panel("BCupGripGlob", cell.GripperBC);
+            grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, y);
+            tech.Frame = new SFrame(at);
+            grip = Panel("BCupGripGlob", cell.GripperBC);
+            grip.GetType().GetMethod("CopyGripPos", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grip, []);   // (threw)
+            var (o1, o2) = (r1.GripperHoldXfm.ToCS().Org, r2.GripperHoldXfm.ToCS().Org);
+            Assert.Equal((o1.X, o1.Y), (o2.X, o2.Y));
+        }
+    }
+
+    [Fact]
     public void GripperPanel_AHoldOffAnyPlaneGivesBrokenPosesAndOpensAtABend()
     {
         var tech = ShippedU();
@@ -901,6 +925,21 @@ public class BCellTests
     }
 
     [Fact]
+    public void GripperTool_AMultigripperMsRequestKeepsTheCupsItChose()
+    {
+        // machine 3's 1500x800x3 plate held by MultigripperM: the gripper tool's request (its window is WPF's) sets the
+        // arms, the cups it turns on and the cup type it chose
+        var tech = ShippedU(1500, 800, 3, 400);
+        tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().OfType<BGripperM>().Single();
+        tech.Frame = new SFrame(tech.Cell.Pickup);
+        var tool = Panel("BGripperToolGlob", new GripperTool.Proxy(tech.Cell.GripperBC));
+        tool.GetType().GetMethod("Do", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, []);
+        var gt = (GripperTool)tool.GetType().GetField("gt", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tool);
+        tool.GetType().GetMethod("SetMultiGripperM", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, [gt]);
+        Assert.All(((BCupGripConfig)tech.Cell.Pickup.GripConfig).CupType, a => Assert.Equal(gt.CupName, a));   // (were the old cups)
+    }
+
+    [Fact]
     public void GripperTool_AHoldSetBackHoldsThePlaneUnderIt()
     {
         // the U with Y 75 typed (the third flange): back on the base; the 600x300 bent at 150 with Y -150 typed (the lower
@@ -1057,6 +1096,22 @@ public class BCellTests
     }
 
     [Fact]
+    public void ArmsPanel_HorizontalSymmetryMirrorsTheStretchesToo()
+    {
+        // machine 3's 1500x800x3 plate held by MultigripperM: arm A's stretches typed 200 and 100 on the arms' panel,
+        // then its Symmetry "Horizontal": arm D, A's mirror, takes A's stretches as typing them under it does
+        var tech = ShippedU(1500, 800, 3, 400);
+        tech.Cell.Gripper = tech.Cell.Computer.GetGrippers().OfType<BGripperM>().Single();
+        tech.Frame = new SFrame(tech.Cell.Pickup);
+        var m = Panel("BGripperMGlob", new BFlexiGripper.Proxy(tech.Cell.GripperBC));
+        m.GetType().GetField("mSymmetry", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);   // (the panel's last choice)
+        m.GetType().GetProperty("Stretch1", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m, 200.0);
+        m.GetType().GetProperty("Stretch2", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m, 100.0);
+        Assert.IsType<FileNotFoundException>(Record.Exception(() => m.GetType().GetProperty("Symmetry", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m, 1)).InnerException);   // its refresh (WPF)
+        Assert.Equal([200.0, -100.0], tech.Cell.GripperBC.Args[10..12]);   // (stayed 150, -150)
+    }
+
+    [Fact]
     public void Cell_HoldsAPlaneOfThePartThroughItsBend()
     {
         var tech = ShippedU(600, 300, 3, 150);                              // the flat's centre lies on the bend zone
@@ -1167,6 +1222,36 @@ public class BCellTests
             Assert.Same(g, gripper.GetValue(Panel("BCupGripGlob", next.Cell.GripperBC)));   // a fresh panel: Configure (its GetUI is WPF's)
             Assert.Equal((EBCStatus)0, next.Cell.Pickup.CState & EBCStatus.Payload);
         });
+    }
+
+    [Fact]
+    public void FloorPanel_RemovingTheLightBoxPicturesTheBlankOnItsShelf()
+    {
+        // machine 3's U pictured on a light box (the camera panel's "Use light box" places one), then the light box's
+        // floor panel "Remove": the blank is pictured on its shelf again, the light box gone from the cell and the pickup
+        var tech = ShippedU();
+        var pickup = tech.Cell.Pickup;
+        pickup.UseLightTable = true;
+        var box = pickup.BackLight;
+        var panel = Panel("BFloorComponentGlob", box);
+        panel.GetType().GetMethod("RemoveItem", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, []);
+        Assert.DoesNotContain(box, tech.Cell.Components);
+        Assert.False(pickup.UseLightTable);                                 // (stayed on, with the removed box)
+    }
+
+    [Fact]
+    public void FloorPanel_AnItemTurnedOffTheQuarterTurnsIsSwappedAtItsHeading()
+    {
+        // machine 3's U, a safety fence placed and turned 45° on its floor panel (Angle), then its Name: the light box
+        // takes its place, turned as it was
+        var tech = ShippedU();
+        var fence = BCComponent.AutoPlace(tech.Cell, BFurniture.All[0]);
+        tech.Cell.Components.Add(fence);
+        var panel = Panel("BFloorComponentGlob", fence);
+        Assert.IsType<FileNotFoundException>(Record.Exception(() => panel.GetType().GetProperty("AngleD", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, 45.0)).InnerException);   // its refresh (WPF)
+        Assert.Equal(45, fence.NHeading);
+        panel.GetType().GetProperty("Item", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, BLightBox.All[0]);
+        Assert.Equal(45, tech.Cell.Components.Single(a => a.Item is BLightBox).NHeading);   // (threw: -1, no quarter turn)
     }
 
     [Fact]

@@ -338,6 +338,40 @@ public class BendTests
     }
 
     [Fact]
+    public void Group_RegroupedHemsArePreBentInOneStrokeOverAllTheirLines()
+    {
+        var dwg = new Drawing2();                                           // the 200 x 100 plate slotted at x 90..110 down to y 30, hemmed at y 80 on both sides
+        dwg.Add(new Pline([new(0, 0), new(200, 0), new(200, 100), new(110, 100), new(110, 30), new(90, 30), new(90, 100), new(0, 100)]).Close());
+        foreach (var (x0, x1) in new[] { (0.0, 90.0), (110.0, 200.0) })
+            dwg.Entities.Add(new E2Bendline([new Point2(x0, 80), new Point2(x1, 80)], Math.PI / 2, 2, 2) { KFactor = 0.4, IsFlatBend = true });
+        var part = new Part { Dwg = dwg, Thickness = 2, MatlName = "Steel" };
+        Assert.Equal(EResult.OK, part.DoSwitchToBending(EDoFlags.None, Brake()));
+        var tech = part.BendTech;
+        var hems = tech.Ungroup(tech.Ops.Single(a => a.IsHem));            // BendOpGlob's Ungroup
+        foreach (var hem in hems) { tech.RemovePreBend(hem); tech.AddPreBend(hem); }   // its Pre-bending off and on: a pre-bend of each
+        Assert.NotNull(tech.Group(hems, false));                            // BendOpsGlob's Group
+        var one = tech.Ops.Single(a => a.IsHem);
+        var pre = tech.Ops.Single(a => a.PrebendOf != null);
+        Assert.Same(one, pre.PrebendOf);
+        Assert.Equal(one.Lines, pre.Lines);
+        tech.AutoSequence();
+        Assert.Equal([pre, one], tech.Ops);
+    }
+
+    [Fact]
+    public void HemPanel_ADownHemsInteriorPrebendAngleTypedKeepsItDown()
+    {
+        var hem = new E2Bendline([new Point2(0, 20), new Point2(200, 20)], -Math.PI / 2, 2, 2) { KFactor = 0.4, IsFlatBend = true };   // pre-bent -45°
+        var pre = CoreJobTests.Panel((Glob)New("E2BendlineGlob", hem)).Single(e => e.Tag == EGTag.PrebendAngle);
+        using (new PropMemo(FX.Env, nameof(FX.Env.UseExteriorAngle), false))
+        {
+            Assert.Equal(135, (double)pre.Value, 9);                        // the interior angle shown
+            Record.Exception(() => pre.Value = 120.0);                      // 120 typed (then the panel's refresh: WPF)
+            Assert.Equal(-Math.PI / 3, hem.PrebendAngle, 9);
+        }
+    }
+
+    [Fact]
     public void Mounts_ComposedFromFreeStockWithFewestPieces()
     {
         var tech = UChannel();
@@ -348,6 +382,22 @@ public class BendTests
         setup.Mounts.Add(m);
         Assert.Null(BendMount.Compose(punch, setup, null, 140));           // 130 left in stock
         Assert.Equal(130, BendMount.Compose(punch, setup, null, 125).Length);
+    }
+
+    [Fact]
+    public void Mounts_AHolderTurnedRoundTurnsTheBladeLockedToIt()
+    {
+        var tech = UChannel();
+        var lib = BToolLibrary.Parse(["adapter H height=50 pieces=100x1", "punch B height=100 angle=88 radius=1 width=26 pieces=100x1"]);
+        (lib.Tools[0].BottomValency, lib.Tools[1].TopValency) = (EBValency.Window, EBValency.Blade);
+        var setup = new BendSetup(tech);
+        var (holder, blade) = (BendMount.Compose(lib.Tools[0], setup, null, 100), BendMount.Compose(lib.Tools[1], setup, null, 100));
+        blade.LockedMount = holder;                                         // the blade hangs in the holder's window
+        setup.Mounts.AddM(holder, blade);
+        holder.DoFlip();                                                    // the holder's panel: Flip (BendMountGlob.FlipTool)
+        Assert.Equal((true, true), (holder.IsFlipped, blade.IsFlipped));
+        blade.DoFlip();
+        Assert.Equal((false, false), (holder.IsFlipped, blade.IsFlipped));
     }
 
     [Fact]
@@ -536,6 +586,11 @@ public class BendTests
         Assert.Contains("ACB", Groups(tech));                               // the per-bend sheet's angle-control and guard rows
         Assert.Contains("Safety", Groups(tech));
         Assert.Equal(BendMachine.EBGSystem.Combi, bm.BGSystem);
+        var sheet = (FXRotTableData)New("BSheet", tech);                   // its Y fingers together: one Y speed row,
+        var speed = sheet.Groups.Single(a => a.ToString() == "Speed");     // typed within the fingers' top speed
+        var vy = Assert.Single(sheet.Rows(speed), a => a.ToString() == "VY");
+        sheet.GetRange(vy, 0, out _, out double max);
+        Assert.Equal(bm.Settings.OpDefault.BGY1Speed, max);                 // (was unbounded)
     }
 
     [Fact]
@@ -834,6 +889,22 @@ public class BendTests
         {
             foreach (var m in tech.Ops[0].Setup.Mounts)                     // BendMountGlob finds the mount's view and the scene over it
                 Assert.Same(vm, scene.GetAncestorVM<BendTechVM>(Assert.IsType<BendMountVM>(Lux.FindVMByObj(m))));
+        });
+
+    [Fact]
+    public void Scene_AnOverloadedDiesPanelOffersTheNextWiderDie()
+        => InScene((tech, vm, scene) =>
+        {
+            var die = tech.Ops[0].UsedDie;                                  // V12 of the brake's V8, V12, V16, V24
+            var load = die.MaxLoad;
+            die.MaxLoad = 1e-3;                                             // overloaded by its bends
+            try
+            {
+                var panel = New("BendMountGlob", Lux.FindVMByObj(tech.Ops[0].DieMounts.Single()));
+                var wider = (BDie)panel.GetType().GetProperty("WiderOrNarrowerDie", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+                Assert.Equal("V16", wider.Name);                            // its button's die
+            }
+            finally { die.MaxLoad = load; }
         });
 
     [Fact]

@@ -297,6 +297,8 @@ public class CutTests
         cuts[1].CCId = tech.Config.LaserPage.GetCCs(ECut.CONTOUR).Single(a => a.Name == "Standard").Id;    // a hole cut as "Standard"
         col.Scrap(slot.EntityPline, true);
         col.IncreaseWirejoints(cuts[0].EntityPline, false);
+        var outline = cuts.Single(a => !a.IsInner);
+        (outline.Settings.EscapeOn, outline.Settings.EscLength) = (true, 2);      // the outline's own lead-out
         cuts[0].AddCornerData(new CornerTreatmentOverride(new CornerInstance(cuts[0], 2, tech, null).CD, cuts[0].Settings)
             { Treatment = ECornerTreatment.DutyCycle, DwellTime = 0.5f });
         new FluxSettings(tech.Config).Cut.Sequence.FinishRules = [new() { Size = new Size2(50, 50), Action = EAfterCut.MachineStop }];
@@ -315,6 +317,7 @@ public class CutTests
             Assert.Equal(CutNC.Write(tech.Sequence, "P"), CutNC.Write(again.Sequence, "P"));
             Assert.True(again.AllSteps.OfType<PlineCut>().Single(a => a.IsInner && !a.Contour.IsCircle).IsAppLieFixed);
             Assert.False(again.RetainNativeSeq);
+            Assert.Equal(2, again.AllSteps.OfType<PlineCut>().Single(a => !a.IsInner).Settings.EscLength);
         }
         finally { File.Delete(file); }
         // the part editor's undo: a cut edit taken back, then a drawing edit with the cutting that followed it
@@ -633,6 +636,12 @@ public class CutTests
         ci.Refresh();
         Assert.Null(rect.CornerOverrules);
         Assert.Equal(ECornerTreatment.Standard, ci.CD.Treatment);
+        // the contour panel's chamfer boxes: a top depth with no top angle, a bottom chamfer: the cut's angle is the bottom's
+        var panel = Panel("TraceCutGlob", rect, tech, null);
+        panel.SetField("ChamferDepthTop", 1f);
+        panel.SetField("ChamferAngleBottom", 0.2f);
+        panel.SetField("ChamferDepthBottom", 1f);
+        Assert.Equal(-0.2f, rect.GetBevelChangeAngleAt(1));
         // a chamfer change holds from its lie on and, on a closed contour, round past the start
         rect.AddBevelChangePoint(new PlineCut.BevelChangePoint(2.5, 0.3f, false));
         Assert.Equal(0.3f, rect.GetBevelChangeAngleAt(1));

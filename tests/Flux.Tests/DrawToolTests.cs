@@ -39,6 +39,29 @@ public class DrawToolTests
     }
 
     [Fact]
+    public void OffsetTool_JoinsArcsWhereTheyMeetNearTheirCorner()
+    {
+        // two clockwise arcs r=5 about (0,-3) and (0,3) meeting at (4,0); moved 1 inward their circles cross at (+-sqrt7, 0)
+        var first = new Segment(new Point2(-4, 0), new Point2(0, -3), new Point2(4, 0), false).Offset(-1);
+        var second = new Segment(new Point2(4, 0), new Point2(0, 3), new Point2(0, -2), false).Offset(-1);
+        var tool = CoreJobTests.Tool("Offset", new Drawing2(), 2, 1);               // its MakeOffset (Shift is read from WPF) joins them so:
+        var pl = new Pline().Add(first);
+        CoreJobTests.Call(tool, "ExtendAndAddSegment", pl, second, first);
+        pl.Add(second.B);
+        Assert.True(pl.Segs.First().B.EQ(new Point2(Math.Sqrt(7), 0), 1e-6), pl.Segs.First().B.ToString());
+        Assert.Equal([4.0, 4.0], pl.Segs.Select(a => Math.Round(a.Radius, 6)));
+    }
+
+    [Fact]
+    public void Keyhole_WithASlotShorterThanTheCircle_IsTheCircleCutAtTheSlot()
+    {
+        // slot 4 wide and 5 long below the centre of a 20 circle: it ends inside the circle, at its chord
+        var pl = ShapeMaker.Make(ShapeId.XinJian34, [5, 4, 1, 0, 20]);
+        Assert.True(pl.IsClosed);
+        Near(Math.PI * 100 - (100 * Math.Acos(Math.Sqrt(0.96)) - Math.Sqrt(96) * 2), pl.Area, 1e-6);
+    }
+
+    [Fact]
     public void TangentCirclesTouchTheirLines()
     {
         var bottom = new Segment(new Point2(0, 0), new Point2(4, 0));
@@ -104,6 +127,19 @@ public class DrawToolTests
         PlineStitcher.Stitch(plines, 0.1, 1e-6, out stitched, out used);  // the gap is too wide now
         Assert.Null(stitched);
         Assert.Empty(used);
+    }
+
+    [Fact]
+    public void Join_TwoArcsWithAGap_BendsTheArcThatCanReach()
+    {
+        // a quarter arc r=1 and an arc r=10 apart: no circle of radius 1 spans the gap, one of radius 10 does
+        var joiner = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Part).Assembly.GetType("Flux.Joiner", true));
+        var end = new Point2(20.5, -Math.Sqrt(9.75));
+        object[] plines = [Pline.MakeArc(new Point2(0, -1), Point2.Zero, new Point2(1, 0), true), Pline.MakeArc(new Point2(20, 0), new Point2(30, 0), end, true)];
+        Assert.True((bool)joiner.GetType().GetMethod("JoinPlines", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(joiner, plines));
+        var joined = (Pline)plines[0];
+        Assert.Equal([1.0, 10.0], joined.Segs.Select(s => Math.Round(s.Radius, 6)));   // the small arc kept, the big one bent to it
+        Assert.True(joined.P1.EQ(new Point2(0, -1)) && joined.P2.EQ(end));
     }
 
     [Fact]

@@ -166,6 +166,8 @@ public class FoldTests
                                       StackTheta = 0.5, StackQuantity = 12, IsFlipped = true, CenteringMode = KB40Pallet.Data.ECenterMode.Corner };
         pallet.Parts.Add(d);
         Assert.Equal(KB40Pallet.EState.Ready, d.Check());
+        // the Z3 shift keeps the turned stack on its station: up to the top of its turned outline
+        Assert.Equal(pallet.Stations[1].Bound.YMax - d.Pos.Y - (300 * Math.Sin(0.5) + 200 * Math.Cos(0.5)), pallet.GetZ3YShiftMaxValue(d), 6);
         d.Pos = new Point2(-500, 0);
         Assert.Equal(KB40Pallet.EState.NoStation, d.Check());
         d.Pos = new Point2(110, 80);
@@ -331,12 +333,21 @@ public class FoldTests
             op.ZBWBladeSide = 2;
             Assert.Equal((float)op.XSpans[0].Mid, op.ZBWRight);
             Assert.Equal([100.0, 50.0], op.ZBWMounts.Select(a => a.Length));
+            // the first mount's length typed on the blade's panel, the part in inches: 2" is 50.8 mm
+            op.Tech.Owner.Info.Unit = EUnit.Inch;
+            op.Tech.SimFrame = new FSimFrame(op[EFPhase.Closed]);
+            PanelFor("FoldBladeGlob", new FoldBladeSelectProxy(op.Tech)).Single(a => a.Tag == EGTag.ZBWLength1).Value = "2";
+            Assert.Equal(50.8, op.ZBWMounts[0].Length, 6);
 
             // 50 mm a carrier: too short for side C
             mc.MCConfig.FZBWBlades = ["Z2"];
             var op2 = op.Tech.Ops[2];
             op2.TryUseZBWBlade(-1);
             Assert.True(op2.TooLongForZBW && !op2.UsesZBWTool);
+            // the second blade asked for by its number: long enough for side C
+            mc.MCConfig.FZBWBlades = ["Z2", "Z1"];
+            op2.TryUseZBWBlade(1);
+            Assert.Equal("Z1", op2.ZBWBlade?.Name);
         }
         finally
         {
@@ -517,6 +528,34 @@ public class FoldTests
     }
 
     [Fact]
+    public void UpperJawPanel_WiderSplitKeptWhenTheJawIsLengthened()
+    {
+        var old = FX.DataDir;
+        FX.DataDir = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            using (var z = new ZipArchive(BA.OpenWrite("ftool:BHX.tdata"), ZipArchiveMode.Create))
+            using (var w = new StreamWriter(z.CreateEntry("data.ini").Open()))
+                w.Write("[Data]\nClass=Fold-BH\nExtraBHGap=1\n");
+            var mc = new FoldMachine { SHDict = [] };
+            mc.MCConfig.FUpperJaw = "BHX";                                  // a blade holder whose split opens 160 mm wider
+            var tech = Tray(mc: mc, w: 300, h: 200, f: 40);
+            tech.SimFrame = new FSimFrame(tech.Ops[0]);
+            var jaw = new UpperJawSelectProxy(tech);
+            // each setter writes the model, then refreshes the panel's screen (WPF, absent here)
+            Assert.Throws<System.Reflection.TargetInvocationException>(() => PanelFor("UpperJawGlob", jaw).Single(a => a.Tag == EGTag.JawGap).Value = 300.0);
+            Assert.Equal(300, tech.UpperJawSplit);
+            Assert.Throws<System.Reflection.TargetInvocationException>(() => PanelFor("UpperJawGlob", jaw).Single(a => a.Tag == EGTag.Length).Value = 1000.0);
+            Assert.Equal(300, tech.UpperJawSplit);
+        }
+        finally
+        {
+            Directory.Delete(FX.DataDir, true);
+            FX.DataDir = old;
+        }
+    }
+
+    [Fact]
     public void FoldView_AfterF6RoundThroughTheModel_PosesTheModelShown()
     {
         var tech = Tray();
@@ -634,6 +673,31 @@ public class FoldTests
             Assert.Empty(System.Xml.Linq.XDocument.Load(tech.ProgramFile).Root.Element("KB40").Elements());
         }
         finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
+    public void KB40Editor_StackPanelWithoutAPart_ShowsEachPageAndTakesTheHead()
+    {
+        // the pallet opened on its own (KB40Editor): no part editor, so the stack's panel has no fold tech
+        var pallet = new KB40Pallet();
+        pallet.SetDefaultPallets(1);
+        var d = new KB40Pallet.Data { Pallet = pallet, Outer = Pline.MakeRectangle(0, 0, 300, 200), Pos = pallet.Stations[0].Position + new Vector2(10, 10) };
+        pallet.Parts.Add(d);
+        d.State = d.Check();
+        void Page(KB40Pallet.Data.EPage p)          // a tab clicked: the page is set, then the panel rebuilt (WPF)
+        {   try { Panel("KB40PartGlob", d).Single(e => e.Tag == EGTag.Pages).Value = p; } catch (System.Reflection.TargetInvocationException) { }
+            Assert.Equal(p, d.Page);
+        }
+        try
+        {
+            Assert.All(Panel("KB40PartGlob", d).Where(e => e.Path != null), e => _ = e.Value);      // every value the page shows
+            Page(KB40Pallet.Data.EPage.Head);
+            Panel("KB40PartGlob", d).Single(e => e.Tag == EGTag.HeadXY).Value = 500.0;
+            Assert.Equal(500, d.HeadPos.X);
+            Page(KB40Pallet.Data.EPage.Center);
+            Assert.All(Panel("KB40PartGlob", d).Where(e => e.Path != null), e => _ = e.Value);
+        }
+        finally { Page(KB40Pallet.Data.EPage.Part); }
     }
 
     [Fact]

@@ -746,4 +746,36 @@ public class Model3Tests
         Assert.True(part.DoUnfold());                                       // key 2 on the model
         Assert.Equal(100000, Assert.Single(part.Dwg.E2Plines).Pline.Area, 3);
     }
+
+    [Fact]
+    public void Slab_OfAClockwiseOutlineWithAHole_FacesOutward()
+    {
+        var outline = Pline.MakeRectangle(0, 0, 10, 10).Reverse();                  // drawn clockwise
+        var hole = Pline.MakeRectangle(3, 3, 5, 5);                                 // drawn counter-clockwise
+        var m = MeshMaker.MakeSlab([outline, hole], T, Matrix3.Identity);
+        double volume = 0;                                                          // signed: only outward faces all round give the true one
+        for (int i = 0; i < m.Tris.Count; i += 3)
+        {   Point3 a = m.Pts[m.Tris[i]], b = m.Pts[m.Tris[i + 1]], c = m.Pts[m.Tris[i + 2]];
+            volume += ((Vector3)a).Dot((b - a) * (c - a)) / 6;
+        }
+        Assert.Equal(96 * T, volume, 6);
+    }
+
+    [Fact]
+    public void CylinderPatch_IsMeshedOverItsOwnAngles_OnEitherSideOfTheSeam()
+    {
+        // a 60° patch of a cylinder r=10, h=20, trimmed by one polyline contour, about 180° and about 0°
+        static Bound3 Patch(double mid)
+        {
+            var angles = Enumerable.Range(-3, 7).Select(k => (mid + k * 10).D2R()).ToList();
+            var pts = angles.Select(a => new Point3(10 * Math.Cos(a), 10 * Math.Sin(a), 0))
+                            .Concat(angles.AsEnumerable().Reverse().Select(a => new Point3(10 * Math.Cos(a), 10 * Math.Sin(a), 20))).ToList();
+            pts.Add(pts[0]);
+            var cyl = new Cylinder(new CoordSystem(Point3.Zero), 10, 20);
+            cyl.Trims.Add(new Contour3([new NurbCurve3(pts, null, 1, [0, .. Enumerable.Range(0, pts.Count), pts.Count - 1])]));
+            return new Bound3(cyl.Mesh3.Pts);
+        }
+        Assert.Equal((-10, -8.66), (Math.Round(Patch(180).XMin, 2), Math.Round(Patch(180).XMax, 2)));
+        Assert.Equal((8.66, 10), (Math.Round(Patch(0).XMin, 2), Math.Round(Patch(0).XMax, 2)));
+    }
 }

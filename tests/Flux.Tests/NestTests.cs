@@ -70,8 +70,16 @@ public class NestTests
         Call(glob, "DoAttach", false);
         var bound = glob.GetType().GetProperty("SelectionBound", Any);
         double x = ((Bound2)bound.GetValue(glob)).XMin;                 // the panel keeps the selection's extent
+        var corner = new Bound2(lay.Children[0].PartOutlines).GetCorner(ECorner.LeftBottom);
+        string SnapAt(Point2 p)                                         // as the mouse over the panel's placements
+        {   var snap = glob.GetType().GetProperty("Snap", Any).GetValue(glob);
+            Call(snap, "Compute", p, 1.0);
+            return snap.GetType().GetProperty("Snap").GetValue(snap).ToString();
+        }
+        Assert.NotEqual("None", SnapAt(corner));
         lay.MoveContent(new Vector2(50, 0));
         Assert.Equal(x + 50, ((Bound2)bound.GetValue(glob)).XMin, 6);
+        Assert.Equal("None", SnapAt(corner));                           // nor does it snap where the parts were
         lay.Children[0].RotateAbout(Point2.Zero, Math.PI);
         Assert.Equal(new Bound2(lay.Children.Take(2).SelectMany(a => a.PartOutlines)).XMin, ((Bound2)bound.GetValue(glob)).XMin, 6);
         Call(glob, "DoDetach", false);
@@ -165,6 +173,16 @@ public class NestTests
     }
 
     [Fact]
+    public void LayoutSettings_OfferRouteAroundHolesWhenItIsOff()
+    {
+        var lay = new Layout(new CutConfig(Machine.Get("1") as CutMachine, "Steel", 2));
+        var filter = (ISheafEditFilter)New("LayoutAgent", lay);                    // the filter of the layout's Settings (SheafEdit)
+        lay.SettingsLaserSeq.RouteAroundHoles = false;
+        Assert.NotEqual(Sheaf.EState.Hidden, filter.GetState(SH.RouteAroundHoles, ".Cut.Sequence"));
+        Assert.Equal(Sheaf.EState.Hidden, filter.GetState(SH.AvoidLeft, ".Cut.Sequence"));
+    }
+
+    [Fact]
     public void JobFileKeepsNestSettingsPageAndPartsFromOneFile()
     {
         var dir = Directory.CreateTempSubdirectory("job").FullName;
@@ -190,6 +208,14 @@ public class NestTests
             Assert.Equal([4, 2], back.Parts.Select(p => p.Quantity.Nested));
         }
         finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
+    public void JobEditorSave_IntoAMissingFolder_ReportsTheFailure()
+    {
+        var job = Job(500, 300, 10);
+        job.Filename = Path.Combine(Path.GetTempPath(), "no-such-dir-" + Guid.NewGuid().ToString("N"), "j.fxjob");
+        Assert.False(new JobEditor(job).Save());                                    // so Closing asks again instead of closing
     }
 
     [Theory]
@@ -311,6 +337,29 @@ public class NestTests
             var back = Layout.Load(file).Children.Where(c => c.Tech is CLGroup { PartCount: 2 }).ToList();
             Assert.Equal(2, back.Count);
             Assert.Single(((CLGroup)back[0].Tech).GetTwinlineMicrojointPoints());           // the panel's joints kept
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
+    public void LayoutFile_ATwinWhosePartIsGone_LeavesThePairBeforeItsJoints()
+    {
+        var dir = Directory.CreateTempSubdirectory("cl").FullName;
+        try
+        {   var job = IssueJob(dir);
+            job.Parts[0].Commonline = job.Parts[1].Commonline = true;        // the CSV's "Twin line" column
+            job.DoNesting(false, null);
+            var lay = job.Patterns[0].Layout;
+            var a = lay.Children.Last(c => c.Tech is CLGroup && c.PartID == job.Parts[0].UID);
+            var b = lay.Children.First(c => c.Tech is CLGroup && c.PartID == job.Parts[1].UID);
+            lay.Children.Remove(b);                                           // B's pair saved right after A's last
+            lay.Children.Insert(lay.Children.IndexOf(a) + 1, b);
+            ((CLGroup)a.Tech).MakeOnePiece();
+            var file = Path.Combine(dir, "l.fxlyt");
+            Assert.True(lay.SaveFX(file));
+            File.Delete(Path.Combine(dir, "B.fx"));                           // B's part file moved away
+            var back = Layout.Load(file).Children.First(c => c.Tech is CLGroup);
+            Assert.Single(((CLGroup)back.Tech).GetTwinlineMicrojointPoints());      // A's joints, not B's
         }
         finally { Directory.Delete(dir, true); }
     }
@@ -451,6 +500,13 @@ public class NestTests
     }
 
     [Fact]
+    public void LayEditorSave_IntoAMissingFolder_ReportsTheFailure()
+    {
+        var lay = new Layout(Config) { Filename = Path.Combine(Path.GetTempPath(), "no-such-dir-" + Guid.NewGuid().ToString("N"), "l.fxlyt") };
+        Assert.False(new LayEditor(lay).Save());                                    // so Closing asks again instead of closing
+    }
+
+    [Fact]
     public void NestedDxfExportReadsBack()
     {
         var job = Job(400, 300, 0, sheets: 1);
@@ -520,6 +576,19 @@ public class NestTests
         Assert.True(sc.A.EQ(new Point2(300, 0)) && sc.B.EQ(new Point2(300, 500)));
         Assert.Null(lay.AddSliceLine(new Point2(300, 600), 0, -1));
         Assert.Same(sc, Assert.Single(lay.Steps));
+    }
+
+    [Fact]
+    public void SliceLine_SuppressedAndBack_StandsWhereItStood()
+    {
+        var lay = new Layout(Config) { SheetSize = new Size2(1000, 500) };
+        var line = lay.AddSliceLine(new Point2(300, 200), Math.PI / 2, -1).Owner;
+        var other = lay.AddSliceLine(new Point2(600, 200), Math.PI / 2, -1);
+        line.Supressed = true;                                                // the slice line panel's Delete
+        Assert.Same(other, Assert.Single(lay.Steps));
+        line.Supressed = false;
+        Assert.Equal(2, lay.Steps.Count);
+        Assert.True(((SliceCut)lay.Steps[0]).A.EQ(new Point2(300, 0)));
     }
 
     [Fact]

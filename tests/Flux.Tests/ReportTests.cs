@@ -82,6 +82,26 @@ public class ReportTests
     }
 
     [Fact]
+    public void Run_ItemsBelowTablesSideBySide_MoveByTheLargerGrowth_UnderAnEmptyBand_MoveUp()
+    {
+        var rep = MakeReport(10);
+        rep.Source["Few"] = ((List<Hole>)rep.Source["Holes"]).Take(3).ToList();
+        rep.Source["None"] = new List<Hole>();
+        var tab = new RITable(rep, "Holes") { Bound = new(36, 60, 200, 90) };
+        rep.Items.AddM(tab, new RITable(rep, "Few") { Bound = new(210, 60, 400, 90) },
+            new RILabel(rep, "After") { Bound = new(36, 100, 100, 114) },
+            new RISubreport(rep, "None") { Bound = new(36, 120, 400, 160) },
+            new RILabel(rep, "End") { Bound = new(36, 170, 100, 184) });
+        var dev = new Recorder();
+        rep.Run(dev);
+        double g = tab.GetActualHeight() - 30;
+        Assert.Equal(100 + g, dev.Find("After").YMin, 6);
+        Assert.Equal(170 + g - 40, dev.Find("End").YMin, 6);                  // the band of no rows takes no room
+    }
+
+    public class Pic { [Rep] public Figure Shape { get; set; } }
+
+    [Fact]
     public void TableColumns_FromRepMembers()
     {
         var cols = RITable.MakeColumns(typeof(Hole));
@@ -92,6 +112,10 @@ public class ReportTests
         tab.Cols.Add(new RITable.Column { Field = "Kind", Width = 50 });
         tab.Cols.Add(new RITable.Column { Field = "Diameter" });
         Assert.Equal(new Bound2(50, 0, 200, tab.HeaderHeight), tab.GetCellRect(0, 1));
+        rep.Source["Pics"] = new List<Pic> { new() };                         // a picture column: AspectRatio times its width high
+        var pics = new RITable(rep, "Pics") { Bound = new(0, 0, 200, 50) };
+        pics.Cols.Add(new RITable.Column { Field = "Shape" });
+        Assert.Equal(150, pics.GetCellRect(1, 0).Height, 6);
     }
 
     [Fact]
@@ -134,6 +158,18 @@ public class ReportTests
         Assert.Equal(3, bsub.Columns);
         Assert.Equal("y", ((RILabel)bsub.Items[0]).TextXL[ELanguage.German]);
         Assert.Equal(Math.PI, ((RIShape)back.Items[^1]).Plines[0].Area, 6);
+    }
+
+    [Fact]
+    public void Template_KeepsALabelsLineBreaks()
+    {
+        var rep = new Report();
+        rep.Items.Add(new RILabel(rep, "Made by\r\nFlux"));                    // as a text box gives it
+        var file = Path.GetTempFileName();
+        rep.Save(file);
+        var back = Report.Load(file);
+        File.Delete(file);
+        Assert.Equal("Made by\r\nFlux", ((RILabel)Assert.Single(back.Items)).Text);
     }
 
     class Sink : IModifySink

@@ -73,8 +73,8 @@ namespace Flux
 			var step = (IBSimStep)op.ISteps[Math.Max(f.Step, 0)];
 			var phase = step.Phase;
 			double open = op.OpenStroke, touch = Thickness;
-			double bgTo = op.Gauges.FirstOrDefault().X;
 			double bgFrom = Ops.Take(n).LastOrDefault(a => a.Gauges.Length > 0)?.Gauges[0].X ?? 0;
+			double bgTo = op.Gauges.FirstOrDefault()?.X ?? bgFrom;
 			double lie = f.Lie;
 			return phase switch {
 				EBPhase.BGMotion	=> new(angles, open, bgFrom + (bgTo - bgFrom) * lie),
@@ -231,7 +231,9 @@ namespace Flux
 			foreach (var op in ops.Where(a => a != first))
 			{	first.Lines.AddRange(op.Lines);
 				Ops.Remove(op);
+				Ops.RemoveAll(a => a.PrebendOf == op);
 			}
+			first.Prebend?.Lines.AddRange(first.Lines.Except(first.Prebend.Lines));	// one pre-bend stroke over the hem's lines
 			Changed();
 			return true;
 		}
