@@ -1341,8 +1341,8 @@ namespace Flux
             {
                 if (mUnder != null)
                 {
-                    var atomix = mTable.mSeq[mUnder.StartIndex];
-                    short frame = atomix.NFrame;
+                    var atom = mTable.mSeq[mUnder.StartIndex];
+                    short frame = atom.NFrame;
                     int to = Mouse.GetPosition(mUnder).Y < mUnder.ActualHeight / 2 ? mUnder.StartIndex : mUnder.EndIndex + 1;
                     var nbrs = mTable.mSeq.CanMoveSelection(frame, to);
                     if (!nbrs.IsBlank())

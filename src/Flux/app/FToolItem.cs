@@ -102,18 +102,17 @@ class FToolItem : UserControl
 		if(mSelected)
 			p.Fill = mActive ? FBrush.UsedTool : FBrush.UnusedSelectedTool;
 					
-		string keytuff = mName;
+		string label = mName;
 		if(mGripper)
 			{
-			string txt = keytuff;
-			if(Enum.TryParse<EFGripper>( txt.Substring(4, txt.Length-4), true, out EFGripper enu))
-				keytuff = enu.XL();
+			if(Enum.TryParse<EFGripper>( label.Substring(4, label.Length-4), true, out EFGripper enu))
+				label = enu.XL();
 			}
 
 		sp.Add(p);
 		sp.Add(new TextBlock
 			{
-			Text = keytuff,
+			Text = label,
 			HorizontalAlignment = HorizontalAlignment.Center,
 			TextAlignment = TextAlignment.Center,
 			Margin = Geo.Thk(2),

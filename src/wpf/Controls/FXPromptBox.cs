@@ -84,9 +84,9 @@ public class FXPromptBox : UserControl
         border.SetValue(BorderBrushProperty, Brushes.Transparent);
         border.SetValue(MarginProperty, Geo.Thk(6, 0, 6, 0));
 
-        var dockPanal = new FrameworkElementFactory(typeof(DockPanel));
-        dockPanal.SetValue(DockPanel.LastChildFillProperty, true);
-        border.AppendChild(dockPanal);
+        var dockPanel = new FrameworkElementFactory(typeof(DockPanel));
+        dockPanel.SetValue(DockPanel.LastChildFillProperty, true);
+        border.AppendChild(dockPanel);
 
         var ell = new FrameworkElementFactory(typeof(Ellipse)) {Name = "LIEllipse"};
         ell.SetValue(WidthProperty, 8.0);
@@ -96,13 +96,13 @@ public class FXPromptBox : UserControl
 
         var binding = new Binding(".") {Converter = new TextMatchConverter(), ConverterParameter = mValue};
         ell.SetBinding(Shape.FillProperty, binding);
-        dockPanal.AppendChild(ell);
+        dockPanel.AppendChild(ell);
 
         var txtBlock = new FrameworkElementFactory(typeof(TextBlock));
         txtBlock.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
         txtBlock.SetBinding(TextBlock.TextProperty, new Binding("."));
         txtBlock.SetValue(MarginProperty, Geo.Thk(4, 1, 4, 1));
-        dockPanal.AppendChild(txtBlock);
+        dockPanel.AppendChild(txtBlock);
 
         var props = new[] {IsMouseOverProperty, ListBoxItem.IsSelectedProperty};
         props.ForEach(a =>

@@ -695,16 +695,16 @@ namespace Flux
             int f = a.IndexOf(b => b.Matches(old));
             int index = PickOne(a.Select(b => b.Id + ". " + b.Name), f);
             if (index == f) return old; // No change as the selected value is the same as the machine being replaced
-            var newMacine = Machine.Get(a[index].Id, justDescribe: false, silent: false);
-            if (newMacine == null)
+            var newMachine = Machine.Get(a[index].Id, justDescribe: false, silent: false);
+            if (newMachine == null)
                 return old;
-            if (newMacine is BendMachine bendMC)
+            if (newMachine is BendMachine bendMC)
                 BendMachine.Default = bendMC;
-            if (newMacine is FoldMachine foldMC)
+            if (newMachine is FoldMachine foldMC)
                 FoldMachine.Default = foldMC;
-            if (newMacine is CutMachine cutMC)
+            if (newMachine is CutMachine cutMC)
                 CutMachine.Default = cutMC;
-            return newMacine;
+            return newMachine;
         }
 
         /// <summary>Pick one of the items in the argument list.<br />

@@ -967,10 +967,10 @@ internal class PanelMaker
     [SuppressMessage("Minor Code Smell", "S1854:Unused assignments should be removed")]
     private FrameworkElement MakeGSelection(GSelection gs, int idx)
     {
-        var rhyz = true && idx > 0 && mPieces[idx - 1] is GSelection;
-        var rhym =        idx < mPieces.Count - 1 && mPieces[idx + 1] is GSelection;
-        var rhr  = rhyz ? 0 : 8;
-        var rhm  = rhym ? 0 : 8;
+        var prevIsSelection = idx > 0 && mPieces[idx - 1] is GSelection;
+        var nextIsSelection = idx < mPieces.Count - 1 && mPieces[idx + 1] is GSelection;
+        var topRadius    = prevIsSelection ? 0 : 8;
+        var bottomRadius = nextIsSelection ? 0 : 8;
 
         var tb = new TextBlock
         {
@@ -989,9 +989,9 @@ internal class PanelMaker
         sp.Children.Add(sp0);
         
         var bd = new Border { Background = FBrush.CtrlBgrd, Child = sp, ToolTip = gs.ToolTip,
-                              CornerRadius = new CornerRadius(rhr, rhr, rhm, rhm) };
+                              CornerRadius = new CornerRadius(topRadius, topRadius, bottomRadius, bottomRadius) };
 
-        _ = bd.SetMargin(1, rhyz ? 1 : 5, 1, 0);
+        _ = bd.SetMargin(1, prevIsSelection ? 1 : 5, 1, 0);
         bd.MouseDown += (_, _) => gs.Action();
         return MungFrameworkElement(DropShadow(bd), gs);
     }
