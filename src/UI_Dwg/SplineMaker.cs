@@ -55,7 +55,6 @@ internal class SplineMaker(Drawing2 dwg)
 
   Spline2 GetSpline(IList<Point2> pts) {
     if (pts.Count < 3) return null;
-    var spl = Spline2.FromThroughPoints(pts, !miClosed);
-    return spl;
+    return Spline2.FromThroughPoints(pts, !miClosed);
   }
 }

@@ -112,9 +112,9 @@ class BJawGripGlob : BGripperGlob
 		var grp = (BJawGrip)gripper;
 
 		string text =
-			$"{EGTag.Name.XL()}|{((BCellItem)grp).Name}\n" +
-			$"{EGTag.Weight.XL()}|{((BGripper)grp).Weight} kg\n" +
-			$"{EGTag.Payload.XL()}|{((BGripper)grp).GetPayload(FX.Settings.Bend.Cell)} kg\n";
+			$"{EGTag.Name.XL()}|{grp.Name}\n" +
+			$"{EGTag.Weight.XL()}|{grp.Weight} kg\n" +
+			$"{EGTag.Payload.XL()}|{grp.GetPayload(FX.Settings.Bend.Cell)} kg\n";
 
 		var panel = (System.Windows.Controls.StackPanel)Markdown.Render(text);
 		double scale = BA.DPIScale * 1.5;
@@ -124,7 +124,7 @@ class BJawGripGlob : BGripperGlob
 			Height = 120,
 			Margin = Geo.Thk(4),
 			Stretch = System.Windows.Media.Stretch.Uniform,
-			Source = ((BCellItem)grp).RenderThumbnail((int)(160*scale), (int)(120*scale), new Viewpoint(-60, 45)).Bitmap,
+			Source = grp.RenderThumbnail((int)(160*scale), (int)(120*scale), new Viewpoint(-60, 45)).Bitmap,
 		});
 		return panel;
 	}

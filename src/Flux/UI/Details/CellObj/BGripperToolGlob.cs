@@ -101,8 +101,7 @@ namespace Flux {
     double Angle {
       get {
         var axis = GripperCS.VecX;
-        var angle = Math.Atan2(axis.Y, axis.X);
-        return angle;
+        return Math.Atan2(axis.Y, axis.X);
       }
       set {
         Vector2 shift = mGrip.FPBound.Midpoint - ((BCupGripConfig)mCell.Pickup.GripConfig).FPBound.Midpoint;
