@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using Dan4 = System.Windows.Media.Media3D;
 
 using static Flux.Def;
 using static Flux.Def.EDimension;
