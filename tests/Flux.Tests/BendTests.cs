@@ -626,6 +626,21 @@ public class BendTests
         Assert.False(op.State.HasFlag(EBStatus.Table));
     }
 
+
+    [Fact]
+    public void OpPanel_TheSelectionFollowsTheSimulatedStage()
+    {
+        var tech = UChannel();
+        var glob = new BendOpGlob(tech.Ops[0]);
+        BHub.Selection = tech.Ops[0];                                       // the first bend's panel shown
+        CoreJobTests.Call(glob, "OnAttach");
+        try
+        {
+            tech.Frame = new SFrame(0, 1, 0);                               // a step of its own bend: the panel stays
+            Assert.Throws<FileNotFoundException>(() => tech.Frame = new SFrame(1, 0, 0));   // the navigator's next stage: the panel
+        }                                                                   // follows it (its check of Shift held is WPF)
+        finally { CoreJobTests.Call(glob, "OnDetach"); BHub.ClearSelection(); }
+    }
     [Fact]
     public void AngleControlPanel_ComesForItsSettingsNotForEveryBend()
     {
