@@ -13,8 +13,8 @@ namespace Flux
         public StancePathJogger(TrimTech tech, StancePath spath, double refSwivelAngle)
         {
             mTech = tech;
-            mPostures = ToPostures(spath).ToList();
             mRefSwivelAngle = refSwivelAngle;
+            mPostures = ToPostures(spath).ToList();
         }
 
         public double Lie

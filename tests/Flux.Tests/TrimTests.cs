@@ -32,6 +32,12 @@ public class TrimTests
         Assert.True(contour.IsOuter);
         Assert.Equal(400, contour.Length, 6);
         Assert.True(Same(contour.CreateStancePath().ComputeStanceAtLie(0.1).Vector, Vector3.ZAxis));
+
+        // the jogger along a tilted contour: the wrist on the branch nearest the swivel given (its Lie's TrimSim.Stop is WPF)
+        var tilted = SquarePart(0.1).TrimTech;
+        var jogger = CoreJobTests.New("StancePathJogger", tilted, tilted.TrimJobTech.Subparts[0].Contours[0].CreateStancePath(), 3.0);
+        var posture = (PostureInfo)CoreJobTests.Call(jogger, "GetPostureAtLie", 0.5);
+        Assert.True(Math.Abs(TrimUtil.NormalizedSwivel(posture.Pose.Swivel - 3)) <= Math.PI / 2);
     }
 
     [Fact]
