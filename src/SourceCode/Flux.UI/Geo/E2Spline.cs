@@ -116,7 +116,7 @@ namespace Flux
             var cPts = mEnt.Spline.Ctrl.ToArray();
             switch (em)
             {
-                case EMouse.Up:
+                case EMouse.Down when mnSelected == -1:
                     var ptSnap = new DwgSnap(mDwg).Compute(GLMouse.Pos2D);
                     mnSelected = cPts.IndexOf(e => e.DistToSq(ptSnap) < FX.PickBoxF * FX.PickBoxF);
                     if (mnSelected == -1)
