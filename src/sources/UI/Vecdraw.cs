@@ -80,7 +80,7 @@ namespace Flux
 
         private void LoadDrawing()
         {
-            List<string> tokens = mText.Split().Where(a => !string.IsNullOrWhiteSpace(a)).ToList();
+            List<string> tokens = System.Text.RegularExpressions.Regex.Matches(mText, @"(?:""[^""]*""|\S)+").Select(a => a.Value).ToList();   // a quoted value keeps its spaces
 
             // An expression must have the form <name> { <key=value> ... }
             for (int i = 0; i < tokens.Count; i++)
