@@ -76,7 +76,7 @@ namespace Flux
             var ft = Part.FoldTech;
             if (ft is not null)
             {   DocSkin = EPartView.FoldIt.XL();
-                if (!Permit.Trial && ft.ErrorCount==0 && Part.Info.FileName.IsBlank())
+                if (!Permit.Trial && ft.ErrorCount==0 && !Part.Info.FileName.IsBlank())
                 {
                     ft.GenAllOutputs(UI.AskBeforeOverwrite);
                 }
