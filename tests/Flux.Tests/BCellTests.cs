@@ -440,6 +440,18 @@ public class BCellTests
     }
 
     [Fact]
+    public void Regrip_AtTheClampGripsThePartInTheBrake()
+    {
+        var tech = ShippedU();                                              // the bend panel's "Add regrip" at the clamp
+        IBSimStage rg = tech.Cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.Clamp, true), bend = tech.Ops[1];
+        var at = bend.Steps[0].RobotPose(0).TipPt;                          // the hold on the part laid in for bend 2
+        Assert.Equal(0, rg[EBPhase.Regrip].RobotPose(1).TipPt.DistTo(at), 6);   // (was at the station, 1489 mm off)
+        Assert.Equal(0, rg[EBPhase.ClosedC].RobotPose(1).TipPt.DistTo(at), 6);
+        IBSimStage post = tech.Cell.AddRegrip(tech.Ops[1], BCRegrip.EFlavor.PostBend, true), bend1 = tech.Ops[0];   // where bend 1 left it
+        Assert.Equal(0, post[EBPhase.Regrip].RobotPose(1).TipPt.DistTo(bend1.Steps[^1].RobotPose(1).TipPt), 6);
+    }
+
+    [Fact]
     public void DepositPanel_ItsPartPageAndAddingARegrip()
     {
         var tech = ShippedU();
@@ -776,8 +788,8 @@ public class BCellTests
         tech.Frame = new SFrame(r1);
         var grip = Panel("BCupGripGlob", tech.Cell.GripperBC);
         grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, -20.0);
-        Assert.Equal(231.6, r1.GripperHoldXfm.DY, 1);
-        Assert.All(((IBSimStage)tech.Cell.Deposits[0]).Steps, s => Assert.Equal(-1952.1, s.RobotPose(1).TipPt.Y, 1));   // (R2's: -1932.1)
+        Assert.Equal(268.3, r1.GripperHoldXfm.DY, 1);                       // (typed at the brake, the part as bend 2 left it)
+        Assert.All(((IBSimStage)tech.Cell.Deposits[0]).Steps, s => Assert.Equal(-1915.5, s.RobotPose(1).TipPt.Y, 1));   // (R2's: -1932.1)
     }
 
     [Fact]
@@ -795,12 +807,12 @@ public class BCellTests
             var grip = Panel("BCupGripGlob", tech.Cell.GripperBC);
             grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, y);
         }
-        Assert.Equal(-1962.1, d[EBPhase.OnDock].RobotPose(1).TipPt.Y, 1);   // R2's hold
+        Assert.Equal(-1906.7, d[EBPhase.OnDock].RobotPose(1).TipPt.Y, 1);   // R2's hold
         PickDepositRegrip(tech, "mNone");                                    // "none"; past the refresh (WPF) its setter
         tech.Cell.Regrips.RemoveIf(a => a.PreDeposit && tech.Cell.Deposits.None(x => x.RegripId == a.UID));   // drops R2
         tech.ResetStages();
         Assert.Equal(["P", "1", "R1", "2", "D"], tech.Stages.Select(a => a.NavTag));
-        Assert.Equal(-1952.1, d[EBPhase.OnDock].RobotPose(1).TipPt.Y, 1);   // R1's (was R2's, -1962.1)
+        Assert.Equal(-1915.3, d[EBPhase.OnDock].RobotPose(1).TipPt.Y, 1);   // R1's (was R2's, -1906.7)
     }
 
     [Fact]
@@ -821,14 +833,14 @@ public class BCellTests
             var grip = Panel("BCupGripGlob", tech.Cell.GripperBC);
             grip.GetType().GetProperty("YPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grip, y);
         }
-        Assert.Equal(-2074.8, Tip(0), 1);                                   // R1's (was R2's, -2094.8)
-        Assert.Equal(-1972.1, Tip(1), 1);                                   // R2's
+        Assert.Equal(-2038.2, Tip(0), 1);                                   // R1's (was R2's, -2020.6)
+        Assert.Equal(-1897.9, Tip(1), 1);                                   // R2's
         PickDepositRegrip(tech, "mNone", 0);                                // D1's "none"; past the refresh (WPF) its setter
         tech.Cell.Regrips.RemoveIf(a => a.PreDeposit && tech.Cell.Deposits.None(x => x.RegripId == a.UID));   // drops R1
         tech.ResetStages();
         Assert.Equal(["P", "1", "2", "R1", "D1", "D2"], tech.Stages.Select(a => a.NavTag));
         Assert.Equal(bent, Tip(0), 1);                                      // as bent, not by R2
-        Assert.Equal(-1972.1, Tip(1), 1);
+        Assert.Equal(-1897.9, Tip(1), 1);
     }
 
     [Fact]

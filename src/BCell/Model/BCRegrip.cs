@@ -88,13 +88,21 @@ namespace Flux
 			? [EBPhase.StationLeaveReady, EBPhase.Regrip, EBPhase.Opened, EBPhase.Flip, EBPhase.ClosedC, EBPhase.RgpRating]
 			: [EBPhase.Regrip, EBPhase.Opened, EBPhase.ClosedC];
 
+		/// <summary>The part as a hold finds it: on the station, else in the brake (clamped for Op, or bent by it at post
+		/// bend) moved with the plane under the hold, on the die's top as the bend poses it (BendOp.HeldPose)</summary>
+		Matrix3 PartXfm(Matrix3 hold)
+		{
+			if (UsesStation) return PartOnRegripStnXfm;
+			var plane = BCellUtil.PlaneUnder(Tech, hold, Cell.UsingJawGripper);
+			return Tech.Ops[0].GetPoseSheet(0)[plane].Xfm.GetInverse() * Op.GetPoseSheet(AtPostBend ? 1 : 0)[plane].XfmToMC * Matrix3.Translation(new Vector3(0, 0, Op.DieHeight));
+		}
+
 		/// <summary>(NoRegrip: the robot holds on where it is, in its one step)</summary>
 		protected override BRobotPose PoseFor(EBPhase phase, BRobotPose before)
 		{
 			if (Flavor == EFlavor.NoRegrip) return before.Clone();
-			var part = PartOnRegripStnXfm;
-			var old = (GripperHoldXfmBefore * part).ToCS();
-			var nw = (GripperHoldXfm * part).ToCS();
+			var old = (GripperHoldXfmBefore * PartXfm(GripperHoldXfmBefore)).ToCS();
+			var nw = (GripperHoldXfm * PartXfm(GripperHoldXfm)).ToCS();
 			return phase switch {
 				EBPhase.StationLeaveReady	=> before.WithTipCS(old.WithOrg(old.Org - old.VecZ * 300)),
 				EBPhase.Regrip				=> before.WithTipCS(old),
