@@ -401,6 +401,21 @@ public class BendTests
     }
 
     [Fact]
+    public void Mounts_ADieWithItsVOffItsAxisTurnsRoundAndStaysTurnedWhenChanged()
+    {
+        var tech = UChannel();
+        var dies = BToolLibrary.Parse(["die S12 height=60 angle=88 v=12 radius=1.5 pieces=100x2", "die S16 height=60 angle=88 v=16 radius=1.5 pieces=100x2"]).Tools;
+        foreach (BDie d in dies) { d.YShift = 3; tech.Inventory.Tools.Add(d); }
+        var setup = tech.Ops[0].Setup;
+        BendSetup.ReplaceTools(tech, setup.Mounts.Where(a => a.Tool is BDie).ToList(), dies[0]);  // the mount panel's ChangeTool
+        var die = setup.Mounts.Single(a => a.Tool is BDie);
+        Assert.True(die.CanFlip);                                           // the panel offers Flip (BendMountGlob.FlipTool)
+        die.DoFlip();
+        BendSetup.ReplaceTools(tech, [die], dies[1]);
+        Assert.True(setup.Mounts.Single(a => a.Tool is BDie).IsFlipped);
+    }
+
+    [Fact]
     public void Simulation_PosesThroughTheStepsOfAStage()
     {
         var tech = UChannel();

@@ -30,7 +30,7 @@ namespace Flux
 			get
 			{
 				var b = new Bound2(Shape);
-				return !b.IsEmpty && Math.Abs(b.XMin + b.XMax) > 0.5;
+				return !b.IsEmpty && (Math.Abs(b.XMin + b.XMax) > 0.5 || Shape.Any(p => p.Nodes.Any(n => Shape.Min(q => q.DistTo(new Point2(-n.X, n.Y))) > 0.5)));
 			}
 		}
 
