@@ -501,6 +501,22 @@ public class BCellTests
     }
 
     [Fact]
+    public void GripperPanel_TurnGripperAtABendTurnsTheRobotsTipAndBack()
+    {
+        var tech = ShippedU();
+        var op = tech.Ops[0];
+        CoordSystem Tip() { Assert.True(tech.SimulateTo(op, EBPhase.Bend, 1)); return tech.SimStep.RobotPose(1).TipCS; }
+        var tip = Tip();
+        var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);             // the gripper's panel at the bend: Turn gripper
+        foreach (var sign in new[] { -1, 1 })                               // (its button is gated by Experimental.CanTurnGripper)
+        {
+            panel.GetType().GetMethod("TurnGripper", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, []);
+            var now = Tip();                                                // turned half a turn about the tip's Z, then back
+            Assert.True(now.Org.DistTo(tip.Org) < 1e-6 && (now.VecX - sign * tip.VecX).Length < 1e-6, $"{now}");
+        }
+    }
+
+    [Fact]
     public void RegripPanel_GripOtherSideTurnsTheHoldToTheOtherFace()
     {
         // the 600x300x3 U with a station regrip before bend 2: the cup panel's Advanced "Grip other side" (the panel's

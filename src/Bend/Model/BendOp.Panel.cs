@@ -145,8 +145,9 @@ namespace Flux
 		#region Robot grip
 		/// <summary>The plane of the model the gripper holds in this bend: its grip source's (null: none)</summary>
 		public E3Plane GripperPlane => ((IBSimStage)this).GetGripSource(EBPhase.None)?.GripperPlane;
-		/// <summary>Where the gripper holds the part (in the part's frame): its grip source's (without a cell its own)</summary>
-		public Matrix3 GripperHoldXfm { get => ((IBSimStage)this).GetGripSource(EBPhase.None)?.GripperHoldXfm ?? mHold; set => mHold = value; }
+		/// <summary>Where the gripper holds the part (in the part's frame): its grip source's, turned half a turn about
+		/// its Z when GripperSTurn (without a cell its own)</summary>
+		public Matrix3 GripperHoldXfm { get => ((IBSimStage)this).GetGripSource(EBPhase.None)?.GripperHoldXfm is { } h ? (mGripperSTurn ? Matrix3.Rotation(EAxis.Z, Math.PI) * h : h) : mHold; set => mHold = value; }
 		Matrix3 mHold = Matrix3.Identity;
 		/// <summary>The gripper's axes for this bend</summary>
 		public double[] GripperArgs { get; set; } = [];
