@@ -473,6 +473,24 @@ public class BCellTests
     }
 
     [Fact]
+    public void DepositPanel_TheSelectionFollowsTheSimulatedStage()
+    {
+        var tech = ShippedU();
+        Hub.PickingForTooltip = true;                                       // (its page's simulation slider is WPF's)
+        Glob panel;
+        try { panel = Panel("BDepositGlob", tech.Cell.Deposits[0]); }
+        finally { Hub.PickingForTooltip = false; }
+        tech.Frame = new SFrame(tech.Cell.Deposits[0]);
+        CoreJobTests.Call(panel, "OnAttach");
+        try
+        {
+            tech.Frame = new SFrame(tech.Ops[1]);                           // the navigator's previous stage: bend 2
+            Assert.Same(tech.Ops[1], BHub.Selection);
+        }
+        finally { CoreJobTests.Call(panel, "OnDetach"); BHub.ClearSelection(); }
+    }
+
+    [Fact]
     public void Regrip_AtTheStationTurnsTheWristWithinItsLimits()
     {
         var tech = ShippedU();                                              // bend 1 leaves the wrist (D) at -313

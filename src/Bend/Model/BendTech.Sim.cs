@@ -12,7 +12,8 @@ namespace Flux
 			=> mStages is { } s && s.SequenceEqual(Stages) ? s : (mStages = [.. Stages]).Value;
 		ImmutableArray<ISimStage>? mStages;
 
-		/// <summary>The frame shown; setting it poses the machine (SimMechanism) and fires SimFrame</summary>
+		/// <summary>The frame shown; setting it poses the machine (SimMechanism) and fires SimFrame (and SimStage when
+		/// it comes to another stage)</summary>
 		public SFrame Frame
 		{
 			get => mFrame;
@@ -20,6 +21,7 @@ namespace Flux
 			{
 				int n = IStages.Length;
 				if (n == 0) return;
+				var old = SimStage;
 				int stage = Math.Clamp(value.Stage, 0, n - 1);
 				int step = Math.Clamp(value.Step, 0, IStages[stage].ISteps.Length - 1);
 				mFrame = new SFrame(stage, step, Math.Clamp(value.Lie, 0, 1));
@@ -35,6 +37,7 @@ namespace Flux
 						}
 				}
 				PFire(EProp.SimFrame);
+				if (SimStage != old) PFire(EProp.SimStage);
 			}
 		}
 		SFrame mFrame;

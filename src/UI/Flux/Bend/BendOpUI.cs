@@ -340,7 +340,7 @@ public partial class BendOpGlob : Glob
   bool ShowOpPosition{set => Set(ref mShowOpPosition,value,Redraw);}
 
   void OnTechPropChanged(object sender,EProp prop) {
-    const EProp MASK = EProp.SimFrame;
+    const EProp MASK = EProp.SimStage;
     if (prop == MASK && mTech.SimStage != mOp && !UI.ShiftPressed && !UI.CtrlPressed) BHub.Selection = mTech.SimStage;
   }
 
