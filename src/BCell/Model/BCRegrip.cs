@@ -2,7 +2,8 @@ namespace Flux
 {
 	/// <summary>A regrip: the robot lays the part on the regrip station (whose jaws hold it), lets go, moves its
 	/// gripper to the new hold (the other side or turned) and grips again, before the bend Op (or after it:
-	/// AtPostBend). DuringBend: the part stays clamped in the brake while the gripper moves instead.</summary>
+	/// AtPostBend). Not UsesStation (at the clamp, during the bend): the part stays in the brake while the gripper
+	/// moves instead.</summary>
 	public class BCRegrip : BCStage, IGripSource
 	{
 		/// <summary>How the part is gripped anew: at the station (laid sideways or over the station's top; after the pickup
