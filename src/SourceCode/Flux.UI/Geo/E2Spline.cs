@@ -123,6 +123,7 @@ namespace Flux
                         KeyNotify.Inject(Key.Escape);
                     else
                         Redraw();
+                    GLMouse.Handled = mnSelected != -1;     // a press on a point is the edit's, not the view's pick
                     break;
 
                 case EMouse.Move:
@@ -144,6 +145,7 @@ namespace Flux
                         Redraw();
                     mnSelected = -1;
                     Undo.Mark(MiscExtensions.XL(4897));
+                    GLMouse.Handled = true;
                     break;
             }
         }
