@@ -528,7 +528,7 @@ public class BCellTests
         var panel = Panel("BCupGripGlob", tech.Cell.GripperBC);             // the gripper's panel at the bend: Turn gripper
         foreach (var sign in new[] { -1, 1 })                               // (its button is gated by Experimental.CanTurnGripper)
         {
-            panel.GetType().GetMethod("TurnGripper", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, []);
+            CoreJobTests.Call(panel, "TurnGripper");
             var now = Tip();                                                // turned half a turn about the tip's Z, then back
             Assert.True(now.Org.DistTo(tip.Org) < 1e-6 && (now.VecX - sign * tip.VecX).Length < 1e-6, $"{now}");
         }

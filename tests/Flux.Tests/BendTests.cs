@@ -641,7 +641,6 @@ public class BendTests
         Assert.False(op.State.HasFlag(EBStatus.Table));
     }
 
-
     [Fact]
     public void OpPanel_TheSelectionFollowsTheSimulatedStage()
     {
@@ -652,10 +651,12 @@ public class BendTests
         try
         {
             tech.Frame = new SFrame(0, 1, 0);                               // a step of its own bend: the panel stays
-            Assert.Throws<FileNotFoundException>(() => tech.Frame = new SFrame(1, 0, 0));   // the navigator's next stage: the panel
-        }                                                                   // follows it (its check of Shift held is WPF)
+            // the navigator's next stage: the panel follows it (its check of Shift held is WPF)
+            Assert.Throws<FileNotFoundException>(() => tech.Frame = new SFrame(1, 0, 0));
+        }
         finally { CoreJobTests.Call(glob, "OnDetach"); BHub.ClearSelection(); }
     }
+
     [Fact]
     public void AngleControlPanel_ComesForItsSettingsNotForEveryBend()
     {

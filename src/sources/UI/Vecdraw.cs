@@ -2,6 +2,7 @@ using System;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Point = System.Windows.Point;
 using Rect = System.Windows.Rect;
 using Flux.Internal;
@@ -80,7 +81,7 @@ namespace Flux
 
         private void LoadDrawing()
         {
-            List<string> tokens = System.Text.RegularExpressions.Regex.Matches(mText, @"(?:""[^""]*""|\S)+").Select(a => a.Value).ToList();   // a quoted value keeps its spaces
+            List<string> tokens = Regex.Matches(mText, @"(?:""[^""]*""|\S)+").Select(a => a.Value).ToList();   // a quoted value keeps its spaces
 
             // An expression must have the form <name> { <key=value> ... }
             for (int i = 0; i < tokens.Count; i++)
